@@ -1,0 +1,37 @@
+using LinqToDB.Mapping;
+
+namespace CalsaBex.DebugData.Entities;
+
+[Table("DebugMessages")]
+public class DebugMessage
+{
+    [PrimaryKey, Identity, Column]
+    public long Id { get; set; }
+
+    /// <summary>
+    /// Defaults to the same value as PlatformIdentifiers.ClaudeCode.
+    /// </summary>
+    [Column, NotNull]
+    public string Platform { get; set; } = "claude-code";
+
+    [Column, NotNull]
+    public string RawContent { get; set; } = string.Empty;
+
+    [Column, Nullable]
+    public string? SessionId { get; set; }
+
+    /// <summary>
+    /// Set in UTC on creation; stored in a TEXT column, so ordering relies on a consistent text
+    /// format.
+    /// </summary>
+    [Column, NotNull]
+    public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+
+    [Column, NotNull]
+    public int AttemptCount { get; set; } = 1;
+
+    [Column, Nullable]
+    public string? Context { get; set; }
+
+    public ExceptionLog? ExceptionLog { get; set; }
+}

@@ -1,0 +1,33 @@
+using LinqToDB.Mapping;
+
+namespace CalsaBex.DebugData.Entities;
+
+[Table("ExceptionLogs")]
+public class ExceptionLog
+{
+    [PrimaryKey, Identity, Column]
+    public long Id { get; set; }
+
+    /// <summary>
+    /// Must reference an existing DebugMessages row; deleting that row removes this log by cascade.
+    /// </summary>
+    [Column, NotNull]
+    public long DebugMessageId { get; set; }
+
+    [Column, NotNull]
+    public string ExceptionType { get; set; } = string.Empty;
+
+    [Column, NotNull]
+    public string Message { get; set; } = string.Empty;
+
+    [Column, Nullable]
+    public string? StackTrace { get; set; }
+
+    [Column, Nullable]
+    public string? InnerException { get; set; }
+
+    [Column, NotNull]
+    public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+
+    public DebugMessage? DebugMessage { get; set; }
+}

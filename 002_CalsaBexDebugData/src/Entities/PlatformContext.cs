@@ -1,0 +1,25 @@
+using LinqToDB.Mapping;
+
+namespace CalsaBex.DebugData.Entities;
+
+[Table("PlatformContext")]
+public class PlatformContext
+{
+    [PrimaryKey, Identity, Column]
+    public long Id { get; set; }
+
+    [Column, NotNull]
+    public string Platform { get; set; } = string.Empty;
+
+    [Column, Nullable]
+    public string? Version { get; set; }
+
+    [Column, Nullable]
+    public string? Configuration { get; set; }
+
+    /// <summary>
+    /// Defaults to UTC creation time unless assigned.
+    /// </summary>
+    [Column, NotNull]
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
+}

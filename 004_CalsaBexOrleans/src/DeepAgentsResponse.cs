@@ -1,0 +1,11 @@
+namespace CalsaBex.Orleans;
+
+/// <summary>
+/// Adds no fields; the alias keeps the serialized type name stable.
+/// </summary>
+[Alias("PCode.Orleans.Dto.DeepAgentsResponse")]
+[GenerateSerializer]
+public class DeepAgentsResponse : ExecutorResponse
+{
+    
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CalsaBex.Orleans;
+
+/// <summary>
+/// Grain interface for executing GitHub Copilot commands.
+/// Uses GrainId = executionMessageId for 1:1 mapping without extra state.
+/// </summary>
+[Alias("CalsaBex.Orleans.IGitHubCopilotGrain")]
+public interface IGitHubCopilotGrain : IGrainWithStringKey
+{
+    /// <summary>
+    /// Executes a command via GitHub Copilot ACP session/prompt and streams block-level responses.
+    /// ACP protocol is fundamentally request-response, not token-level streaming.
+    /// </summary>
+    [Alias("ExecuteCommandStreamAsync")]
+    [ResponseTimeout("02:00:00")]
+    IAsyncEnumerable<GitHubCopilotResponse> ExecuteCommandStreamAsync(
+        string command,
+        string? heroId = null,
+        string? executionMessageId = null,
+        string? systemMessage = null,
+        Dictionary<string, string>? requestSettings = null,
+        CancellationToken token = default);
+
+    /// <summary>
+    /// Starts an edit-capable GitHub Copilot execution while preserving the legacy stream contract.
+    /// </summary>
+    [Alias("RunEditAsync")]
+    [ResponseTimeout("02:00:00")]
+    IAsyncEnumerable<GitHubCopilotResponse> RunEditAsync(
+        string command,
+        string? heroId = null,
+        string? executionMessageId = null,
+        string? systemMessage = null,
+        Dictionary<string, string>? requestSettings = null,
+        CancellationToken token = default);
+
+    /// <summary>
+    /// Cancels the current running execution.
+    /// </summary>
+    [Alias("CancelAsync")]
+    [AlwaysInterleave]
+    [OneWay]
+    Task CancelAsync();
+
+    /// <summary>
+    /// Answers a native ACP user question request.
+    /// </summary>
+    [Alias("AnswerUserQuestionAsync")]
+    [AlwaysInterleave]
+    Task<UserQuestionDeliveryResult> AnswerUserQuestionAsync(
+        string questionId,
+        List<ExecutorUserQuestionAnswer> answers);
+
+    /// <summary>
+    /// Sends a queued steer request through the native ACP prompt path.
+    /// </summary>
+    [Alias("SteerAsync")]
+    [AlwaysInterleave]
+    Task<SteerDeliveryResult> SteerAsync(string steerId, string text, CancellationToken cancellationToken = default);
+}

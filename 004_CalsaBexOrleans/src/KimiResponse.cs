@@ -1,0 +1,12 @@
+using global::Orleans;
+
+namespace CalsaBex.Orleans;
+
+/// <summary>
+/// Adds no members; the alias fixes its wire type name.
+/// </summary>
+[GenerateSerializer]
+[Alias("CalsaBex.Orleans.Dto.KimiResponse")]
+public class KimiResponse : ExecutorResponse
+{
+}

@@ -1,0 +1,11 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+/// <summary>
+/// The numeric values are part of the contract; Checking marks a probe still in progress.
+/// </summary>
+public enum HealthStatus
+{
+    Healthy = 0,
+    Unhealthy = 1,
+    Checking = 2
+}

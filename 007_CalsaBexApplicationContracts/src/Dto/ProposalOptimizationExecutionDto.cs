@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using Orleans;
+using CalsaBex.Models;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class ProposalOptimizationExecutionRouteDto
+{
+    [Id(0)] public string CessionId { get; set; }
+    [Id(1)] public string HeroId { get; set; }
+    [Id(2)] public string HeroName { get; set; }
+    [Id(3)] public string HeroIcon { get; set; }
+    /// <summary>
+    /// This is nullable so a route can travel with no executor chosen. With a plain enum, the
+    /// default value would look the same as an explicit choice.
+    /// </summary>
+    [Id(4)] public AIProviderType? ExecutorType { get; set; }
+    [Id(5)] public string SelectionSource { get; set; }
+    [Id(6)] public string StageKey { get; set; }
+    [Id(7)] public string ScriptKey { get; set; }
+}
+
+[GenerateSerializer]
+public class ProposalOptimizationScenarioSettingsDto
+{
+    [Id(0)] public string ScriptKey { get; set; }
+    [Id(1)] public string SelectedHeroId { get; set; }
+    [Id(2)] public string CaptainHeroId { get; set; }
+    [Id(3)] public string RosterId { get; set; }
+    /// <summary>
+    /// ExtensionFields starts empty on a new instance, so lookups and adds need no null check.
+    /// </summary>
+    [Id(4)] public Dictionary<string, string> ExtensionFields { get; set; } = new();
+    [Id(5)] public string StageKey { get; set; }
+    [Id(6)] public string SelectionSource { get; set; }
+}

@@ -1,0 +1,4 @@
+using Orleans;
+using CalsaBex.Models.Hero;
+
+namespace CalsaBex.Application.Contracts.Orleans;

@@ -1,0 +1,5 @@
+using TallaTia.Libs.Core;
+using CalsaBex.ClaudeHelper;
+using AIProviderType = CalsaBex.Models.AIProviderType;
+using IOrleansRuntimeConversationMemoryCompactorClient = CalsaBex.Orleans.Services.IOrleansRuntimeConversationMemoryCompactorClient;
+#nullable enable

@@ -1,0 +1,21 @@
+using Orleans;
+using Microsoft.Extensions.Logging;
+using OrleansConcurrency = Orleans.Concurrency;
+using OrleansGrains = Orleans.Grains;
+using System.Text.Json;
+using Microsoft.Extensions.Configuration;
+using CalsaBex.Models;
+using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans.Models;
+using CalsaBex.Orleans.Services;
+
+namespace CalsaBex.Orleans;
+
+/// <summary>
+/// Carries a selected hero's id, display name and icon, and the executor type to run it with.
+/// </summary>
+internal sealed record ProposalStageHeroOverride(
+    string HeroId,
+    string HeroName,
+    string HeroIcon,
+    AIProviderType ExecutorType);

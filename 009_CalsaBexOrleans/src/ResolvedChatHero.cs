@@ -1,0 +1,21 @@
+using Orleans;
+using Microsoft.Extensions.Logging;
+using OrleansConcurrency = Orleans.Concurrency;
+using OrleansGrains = Orleans.Grains;
+using System.Text.Json;
+using Microsoft.Extensions.Configuration;
+using CalsaBex.Application.Contracts.Hero;
+using CalsaBex.Models;
+using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans.Models;
+using CalsaBex.Orleans.Services;
+
+namespace CalsaBex.Orleans;
+
+/// <summary>
+/// Hero id and executor type chosen for a chat. Summary may be null.
+/// </summary>
+internal sealed record ResolvedChatHero(
+    string HeroId,
+    AIProviderType ExecutorType,
+    ChatHeroSummaryDto? Summary);

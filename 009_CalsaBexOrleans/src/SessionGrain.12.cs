@@ -1,0 +1,111 @@
+using Microsoft.Extensions.Logging;
+using Orleans.Providers;
+using Orleans;
+using Orleans.Runtime;
+using CalsaBex.Application.Contracts;
+using CalsaBex.ClaudeHelper.AI.Mappers;
+using CalsaBex.Models;
+using CalsaBex.DomainServices;
+using CalsaBex.Orleans.Handlers;
+using CalsaBex.Orleans.Interfaces;
+using CalsaBex.Orleans.Models;
+using CalsaBex.Orleans.State;
+using CalsaBex.Orleans.IGrains;
+using CalsaBex.Telemetry;
+using AppMessageDto = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessageDto;
+using AppMessagePageRequest = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessagePageRequest;
+using AppMessagePageResult = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessagePageResult;
+using CalsaBex.Orleans.State.Adapters;
+using DomainServicesActiveControlToolCall = CalsaBex.DomainServices.ActiveControlToolCall;
+using DomainServicesLocalToolExecutionInfo = CalsaBex.DomainServices.LocalToolExecutionInfo;
+using AppLocalToolExecutionUpdate = CalsaBex.Application.Contracts.Dtos.LocalToolExecutionUpdate;
+using SessionMessageDto = CalsaBex.DomainServices.SessionMessage;
+using SessionMessageRoutingDto = CalsaBex.Models.SessionMessageRoutingDto;
+using SessionMessageImageDto = CalsaBex.Models.MessageImageDto;
+using SessionQueuedMessageDto = CalsaBex.DomainServices.QueuedSessionMessage;
+using SessionQueuedMessageStatusDto = CalsaBex.DomainServices.QueuedMessageStatus;
+using SessionQueuedMessagesDto = CalsaBex.DomainServices.QueuedSessionMessages;
+
+namespace CalsaBex.Orleans;
+
+internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IResettableGrain, IExecutorStreamMapper
+{
+    private async System.Collections.Generic.IAsyncEnumerable<CalsaBex.DomainServices.SessionMessage> ProcessExecutorStreamingAsync(
+        ExecutorStreamingResponseAggregator aggregator,
+        string? providerName,
+        string? modelName,
+        string debugPlatform,
+        CalsaBex.Models.MessageHeroSnapshotDto? heroSnapshot,
+        string executionMessageId,
+        ExecutorToolWindowTracker toolWindowTracker)
+    {
+        // Each pending response is mapped and yielded in the order the aggregator flushes them.
+        foreach (var response in aggregator.FlushPending())
+        {
+            var message = await ProcessExecutorResponseAsync(
+                response,
+                aggregator.SawTextDeltaInCurrentTurn,
+                providerName,
+                modelName,
+                debugPlatform,
+                heroSnapshot,
+                executionMessageId,
+                toolWindowTracker);
+            // Responses that map to no session message are skipped and are neither logged nor
+            // yielded.
+            if (message is null)
+            {
+                continue;
+            }
+
+            // Only responses that produced a message are logged, at the "outbound" stage.
+            LogExecutorPipelineStage(
+                "outbound",
+                State.State.SessionId,
+                providerName,
+                response.Type,
+                ExtractExecutorSubtype(response, message),
+                GetContentLengthFromSessionMessage(message),
+                aggregator.SawTextDeltaInCurrentTurn);
+            yield return message;
+        }
+    }
+
+    /// <summary>
+    /// Used when a steer cannot be applied at once: the steer text becomes an edit-associated
+    /// pending message placed at the queue boundary, so it runs as the next message.
+    /// </summary>
+    private async Task FallbackSteerToQueueAsync(SessionGrain.SessionSteerRecord record)
+    {
+        // Outcome is set before anything is persisted, so the state write below stores the record
+        // already marked as handled and queued.
+        record.Outcome = SessionSteerOutcome.QueuedAtBoundary;
+        record.OutcomeHandled = true;
+
+        // The steer's message id is carried in metadata only when the record has one; otherwise no
+        // metadata dictionary is passed at all.
+        Dictionary<string, string>? extraMetadata = record.MessageId is { } messageId
+            ? new Dictionary<string, string> { ["steerMessageId"] = messageId.ToString() }
+            : null;
+
+        var editedMessage = CalsaBex.Orleans.Models.PendingMessage.EditWithAssociation(
+            record.Content,
+            CalsaBex.Models.MessageAssociationType.Edit,
+            extraMetadata: extraMetadata);
+        editedMessage.Mode = record.Mode;
+        // The queued message is flagged as interactive user input, since it came from the user's
+        // steer.
+        editedMessage.InteractiveUserInput = true;
+
+        InsertSteerAtQueueBoundary(editedMessage, record);
+        // State is written before the steer state and the broadcast, so listeners that reload the
+        // session see the inserted message.
+        await State.WriteStateAsync();
+        await SetSteerStateAsync(record, "queued");
+        await BroadcastSessionUpdatedAsync(State.State.SessionId);
+
+        _logger.LogInformation(
+            "Steered message of session {SessionId} is queued as the next message",
+            State.State.SessionId.Value);
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+
+namespace CalsaBex.Models;
+
+/// <summary>
+/// Stage 执行器注册元数据
+/// </summary>
+[GenerateSerializer]
+[GenerateAlias]
+public record StageExecutorInfoDto
+{
+    /// <summary>
+    /// Only ProviderType and LastUpdated carry an Id, so Orleans serialization carries just these
+    /// two. The key counts, keyless flag, display name and description travel only through JSON;
+    /// they arrive null or false after a grain call.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonPropertyName("providerType")]
+    [Id(0)]
+    public AIProviderType ProviderType { get; init; }
+
+    /// <summary>实际可用的 API Key 数量</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("availableKeyCount")]
+    public int? AvailableKeyCount { get; init; }
+
+    /// <summary>冷却中的 Key 数量</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("cooldownKeyCount")]
+    public int? CooldownKeyCount { get; init; }
+
+    /// <summary>是否不依赖 API Key</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("keyless")]
+    public bool IsKeyless { get; init; }
+
+    /// <summary>Provider 显示名</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("displayName")]
+    public string? DisplayName { get; init; }
+
+    /// <summary>Provider 描述</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("description")]
+    public string? Description { get; init; }
+
+    /// <summary>最后更新时间</summary>
+    [System.Text.Json.Serialization.JsonPropertyName("lastUpdated")]
+    [Id(1)]
+    public DateTime LastUpdated { get; init; }
+}

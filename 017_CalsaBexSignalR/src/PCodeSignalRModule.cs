@@ -1,0 +1,26 @@
+using Microsoft.Extensions.DependencyInjection;
+using CalsaBex.Orleans.IGrains.Session;
+using CalsaBex.SignalR.Hubs;
+using Volo.Abp.AspNetCore.SignalR;
+using Volo.Abp.Modularity;
+
+namespace CalsaBex.SignalR;
+
+/// <summary>
+/// Depending on the ABP SignalR module makes it configure before this one, so hub services exist
+/// when the protocol and notifier are registered.
+/// </summary>
+[DependsOn(typeof(AbpAspNetCoreSignalRModule))]
+public class PCodeSignalRModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        // Singletons hold no per-request state and are shared by every hub call.
+        context.Services.AddSingleton<IMessageService, MessageService>();
+
+        // Plan-change notifier that broadcasts to every connected client.
+        context.Services.AddSingleton<IScheduledPlanChangeNotifier, ScheduledPlanChangeNotifier>();
+
+        HubProtocolConfiguration.AddPCodeHubProtocol(context.Services);
+    }
+}

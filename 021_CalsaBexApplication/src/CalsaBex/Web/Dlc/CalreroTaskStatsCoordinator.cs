@@ -1,0 +1,3 @@
+using CalsaBex.Orleans;
+
+namespace CalsaBex.Web.Dlc;

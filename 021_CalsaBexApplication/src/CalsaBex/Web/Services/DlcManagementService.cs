@@ -1,0 +1,13 @@
+using CalsaBex.Application.Contracts.Dlc;
+using CalsaBex.Dlc;
+using CalsaBex.Models;
+using System.Collections.Concurrent;
+using System.Diagnostics.CodeAnalysis;
+using CalsaBex.Web.Dlc;
+using CalsaBex.Orleans;
+using CalsaBex.Orleans.IGrains;
+using Microsoft.AspNetCore.SignalR;
+using CalsaBex.SignalR;
+using Microsoft.Extensions.Options;
+
+namespace CalsaBex.Web.Services;

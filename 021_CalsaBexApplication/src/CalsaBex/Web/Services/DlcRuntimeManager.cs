@@ -1,0 +1,8 @@
+using CalsaBex.Models;
+using System.Collections.Concurrent;
+using CalsaBex.Dlc;
+using CalsaBex.Web.Dlc;
+using CalsaBex.Orleans;
+using CalsaBex.Orleans.IGrains;
+
+namespace CalsaBex.Web.Services;

@@ -1,0 +1,10 @@
+namespace CalsaBex.Application;
+
+public interface IModelCatalogProvider
+{
+    ModelCatalogRuntimeSnapshot GetSnapshot();
+    /// <summary>
+    /// Swaps the whole runtime snapshot that later GetSnapshot calls return.
+    /// </summary>
+    void SetSnapshot(ModelCatalogRuntimeSnapshot snapshot);
+}

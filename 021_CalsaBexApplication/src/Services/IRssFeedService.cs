@@ -1,0 +1,19 @@
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using TallaTia.Libs.Core.Configuration.Options;
+using Microsoft.Extensions.Options;
+using CalsaBex.Application.Contracts.Dto;
+using Volo.Abp.DependencyInjection;
+
+namespace CalsaBex.Application.Services;
+
+public interface IRssFeedService
+{
+    /// <summary>
+    /// Leaving maxItems null lets the service apply its own item limit.
+    /// </summary>
+    Task<RssFeedResponseDto> GetFeedItemsAsync(
+        int? maxItems = null,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,16 @@
+using System.Text.Json;
+using CalsaBex.Application.Contracts.Dtos;
+using CalsaBex.Application.Contracts.IServices;
+using CalsaBex.Models;
+
+namespace CalsaBex.Application.Services;
+
+/// <summary>
+/// Outcome of reading a project's plan folder; Signature is nullable, and problems are reported
+/// alongside plans rather than thrown.
+/// </summary>
+public sealed record ProjectScheduledPlanDefinitionRead(
+    bool FolderReadable,
+    string? Signature,
+    IReadOnlyList<ScheduledPlan> Plans,
+    IReadOnlyList<ScheduledPlanDefinitionProblem> Problems);

@@ -1,0 +1,3 @@
+using CalsaBex.Orleans.IGrains;
+
+namespace CalsaBex.Application.Services;

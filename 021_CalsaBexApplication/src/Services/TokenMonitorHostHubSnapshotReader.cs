@@ -1,0 +1,5 @@
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Orleans;
+using CalsaBex.Orleans.IGrains;
+
+namespace CalsaBex.Application.Services;

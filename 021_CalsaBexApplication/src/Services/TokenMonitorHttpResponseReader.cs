@@ -1,0 +1,3 @@
+using System.Net.Http;
+
+namespace CalsaBex.Application.Services;

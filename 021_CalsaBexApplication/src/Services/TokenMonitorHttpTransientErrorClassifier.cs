@@ -1,0 +1,4 @@
+using System.Net.Http;
+using System.Net.Sockets;
+
+namespace CalsaBex.Application.Services;

@@ -1,0 +1,3 @@
+using CalsaBex.Application.Contracts.Dto;
+
+namespace CalsaBex.Application.Services;

@@ -1,0 +1,4 @@
+using System.Security.Cryptography;
+using System.Text.Json;
+
+namespace CalsaBex.Application.Services;

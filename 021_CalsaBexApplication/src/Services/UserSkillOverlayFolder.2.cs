@@ -1,0 +1,1 @@
+namespace CalsaBex.Application.Services;
