@@ -1,0 +1,1 @@
+await CalsaBex.Web.Hosting.CalsaBexWebHostBootstrap.RunAsync<CalsaBex.Web.PCodeWebModule>(args);
