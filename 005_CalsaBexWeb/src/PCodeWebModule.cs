@@ -116,7 +116,7 @@ public class PCodeWebModule : AbpModule
         });
 
         // Configure OpenTelemetry telemetry (metrics, traces, logs exporters)
-        services.AddPCodeBackendTelemetry(configuration, "PCode.Web");
+        services.AddCalsaBexBackendTelemetry(configuration, "PCode.Web");
 
         // Ensure Database.ConnectionStrings.Default + "Path" matches the resolved active data location.
         services.AddSingleton<IPostConfigureOptions<DatabaseOptions>, DatabaseConnectionStringPostConfigurer>();

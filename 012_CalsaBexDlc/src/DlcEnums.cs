@@ -24,6 +24,8 @@ namespace CalsaBex.Dlc
         InvalidContract,
         DependencyResolutionFailed,
         GrantRejected,
+        FileManifestMissing,
+        PolicyFailed,
         Failed
     }
 

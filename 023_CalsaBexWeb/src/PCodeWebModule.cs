@@ -57,7 +57,7 @@ namespace CalsaBex.Web
         typeof(PCodeDataEntityFrameworkCoreModule),
         typeof(PCodeDataEFCoreMigrationsModule),
         typeof(PCodeOrleansWebModule),
-        typeof(PCodeDebugDataModule)
+        typeof(CalsaBexDebugDataModule)
     )]
     public class PCodeWebModule : AbpModule
     {

@@ -1,4 +1,8 @@
 using LinqToDB.Mapping;
+using ColumnAttribute = LinqToDB.Mapping.ColumnAttribute;
+using TableAttribute = LinqToDB.Mapping.TableAttribute;
+using NotNullAttribute = LinqToDB.Mapping.NotNullAttribute;
+using NullableAttribute = LinqToDB.Mapping.NullableAttribute;
 
 namespace CalsaBex.DebugData.Entities;
 

@@ -1,3 +1,4 @@
+using LinqToDB.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.DebugData.Options;

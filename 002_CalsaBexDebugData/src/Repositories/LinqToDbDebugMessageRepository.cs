@@ -32,12 +32,12 @@ public class LinqToDbDebugMessageRepository(
             // The generated identity of the new message becomes the foreign key on the exception
             // log, so the message has to be inserted first. The two inserts run without a
             // transaction, so if the second one fails the message row stays behind without a log.
-            var messageId = await db.InsertWithIdentityAsync(debugMessage, cancellationToken: cancellationToken);
+            var messageId = await db.InsertWithIdentityAsync(debugMessage, token: cancellationToken);
             // The provider hands the identity back as an untyped value, so it is converted to long
             // here and again for the return value.
             exceptionLog.DebugMessageId = Convert.ToInt64(messageId);
 
-            await db.InsertAsync(exceptionLog, cancellationToken: cancellationToken);
+            await db.InsertAsync(exceptionLog, token: cancellationToken);
 
             logger.LogInformation(
                 "Added debug message {MessageId} for platform {Platform}",

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.DebugData.Entities;
 using CalsaBex.DebugData.Models;
+using ErrorType = CalsaBex.DebugData.Models.ErrorType;
 using CalsaBex.DebugData.Options;
 using CalsaBex.DebugData.Repositories;
 

@@ -1,4 +1,5 @@
 using CalsaBex.DebugData.Models;
+using ErrorType = CalsaBex.DebugData.Models.ErrorType;
 
 namespace CalsaBex.DebugData.Services;
 

@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 
 using Orleans;
 

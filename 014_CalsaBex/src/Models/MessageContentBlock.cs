@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 using Orleans;
 
 namespace CalsaBex.Models;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 
 namespace CalsaBex.Models;
 

@@ -75,7 +75,7 @@ public sealed record ProviderErrorAutoRetrySnapshot
     public IReadOnlyDictionary<string, ProviderErrorAutoRetryPolicy> CliOverrides { get; init; }
         = new Dictionary<string, ProviderErrorAutoRetryPolicy>(CliKeyComparer);
 
-    public ProviderErrorAutoRetryExecutionSnapshot ResolveExecutionSnapshot(string? cliKey, string? languagePreference = null)
+    public ProviderErrorAutoRetryExecutionSnapshot ResolveExecutionSnapshot(string? cliKey = null, string? languagePreference = null)
     {
         var normalizedCliKey = NormalizeCliKey(cliKey);
         // A blank or unknown key, or a key with no override, falls back to DefaultPolicy. The

@@ -1,4 +1,5 @@
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 
 namespace CalsaBex.Models;
 

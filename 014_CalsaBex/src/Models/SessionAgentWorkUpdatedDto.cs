@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 using Orleans;
 
 namespace CalsaBex.Models;

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 using Orleans;
 
 namespace CalsaBex.Models;

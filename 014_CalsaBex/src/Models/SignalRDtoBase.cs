@@ -3,7 +3,7 @@ namespace CalsaBex.Models;
 // Base of every server-to-client message. JSON picks the concrete class from the "type" property
 // via the tags below, and serializing a subclass that has no tag fails instead of writing an
 // untagged object, so each new message class needs its own JsonDerivedType line.
-[Orleans.GenerateSerializer]
+[global::Orleans.GenerateSerializer]
 [System.Text.Json.Serialization.JsonPolymorphic(
     TypeDiscriminatorPropertyName = "type",
     UnknownDerivedTypeHandling = System.Text.Json.Serialization.JsonUnknownDerivedTypeHandling.FailSerialization
@@ -48,7 +48,7 @@ public abstract class SignalRDtoBase
 
     // Group the message is addressed to; null leaves routing to the sender. Orleans ids on this
     // base are 0 to 3, so subclass fields must not reuse them.
-    [Orleans.Id(3)]
+    [global::Orleans.Id(3)]
     [MessagePack.Key("target")]
     public string? Target { get; set; }
 
@@ -58,18 +58,18 @@ public abstract class SignalRDtoBase
     
     // Set only by subclass constructors, and it must equal the JSON discriminator registered for
     // that class so both serializers report the same tag.
-    [Orleans.Id(0)]
+    [global::Orleans.Id(0)]
     [System.ComponentModel.DataAnnotations.Required(AllowEmptyStrings = false)]
     [MessagePack.Key("type")]
     public string Type { get; protected set; } = string.Empty;
     // A fresh GUID string per instance unless overwritten, so two messages built separately never
     // share an id by default.
-    [Orleans.Id(1)]
+    [global::Orleans.Id(1)]
     [System.ComponentModel.DataAnnotations.Required(AllowEmptyStrings = false)]
     [MessagePack.Key("id")]
     public string Id { get; set; } = Guid.NewGuid().ToString();
     // Taken in UTC when the object is constructed, not when it is sent or delivered.
-    [Orleans.Id(2)]
+    [global::Orleans.Id(2)]
     [System.ComponentModel.DataAnnotations.Required]
     [MessagePack.Key("timestamp")]
     public DateTime Timestamp { get; protected set; } = DateTime.UtcNow;

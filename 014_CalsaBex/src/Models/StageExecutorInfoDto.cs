@@ -5,6 +5,7 @@ namespace CalsaBex.Models;
 /// <summary>
 /// Stage 执行器注册元数据
 /// </summary>
+#pragma warning disable ORLEANS0004 // only the [Id] members travel through Orleans, as documented below
 [GenerateSerializer]
 [GenerateAlias]
 public record StageExecutorInfoDto

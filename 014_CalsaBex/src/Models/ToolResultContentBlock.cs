@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 using Orleans;
 
 namespace CalsaBex.Models;

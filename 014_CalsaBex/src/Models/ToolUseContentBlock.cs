@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 using Orleans;
 
 namespace CalsaBex.Models;

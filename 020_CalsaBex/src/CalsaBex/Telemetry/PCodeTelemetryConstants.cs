@@ -4,7 +4,7 @@ using System.Diagnostics.Tracing;
 
 namespace CalsaBex.Telemetry;
 
-public static class PCodeTelemetryConstants
+public static class CalsaBexTelemetryConstants
 {
     /// <summary>
     /// Source and meter share one name; the options class lists these constants, so a rename

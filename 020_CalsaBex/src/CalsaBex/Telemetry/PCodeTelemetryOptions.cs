@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 
 namespace CalsaBex.Telemetry;
 
-public class PCodeTelemetryOptions
+public class CalsaBexTelemetryOptions
 {
     /// <summary>
     /// Configuration section these options are read from; renaming it changes which settings apply.
@@ -44,7 +44,7 @@ public class PCodeTelemetryOptions
     /// </summary>
     public IReadOnlyCollection<string> GetConfiguredSources()
     {
-        return new ReadOnlyCollection<string>(new[] { PCodeTelemetryConstants.ActivitySourceName });
+        return new ReadOnlyCollection<string>(new[] { CalsaBexTelemetryConstants.ActivitySourceName });
     }
 
     /// <summary>
@@ -54,8 +54,8 @@ public class PCodeTelemetryOptions
     public IReadOnlyCollection<string> GetConfiguredMeters()
     {
         return new ReadOnlyCollection<string>(SharedRuntime.IncludeTallatiaLibsMeters
-            ? new[] { PCodeTelemetryConstants.MeterName, PCodeTelemetryConstants.TallatiaLibsCliAcpPoolMeterName }
-            : new[] { PCodeTelemetryConstants.MeterName });
+            ? new[] { CalsaBexTelemetryConstants.MeterName, CalsaBexTelemetryConstants.TallatiaLibsCliAcpPoolMeterName }
+            : new[] { CalsaBexTelemetryConstants.MeterName });
     }
 }
 

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace CalsaBex.Telemetry;
 
-public sealed class PCodeTelemetryRedactor
+public sealed class CalsaBexTelemetryRedactor
 {
     private static readonly Regex OperationRegex = new(
         @"^\s*(?<operation>[A-Za-z]+)",

@@ -1,0 +1,31 @@
+using System.Text.Json.Serialization;
+using Orleans;
+
+namespace CalsaBex.Models;
+
+/// <summary>
+/// One file of an OpenSpec change: where it is, what kind it is, whether it exists or was
+/// archived, and for a tasks file the checkbox progress.
+/// </summary>
+[GenerateSerializer]
+public sealed class OpenSpecFileInfo
+{
+    [Id(0)] [JsonPropertyName("fileName")] public string FileName { get; set; } = string.Empty;
+    [Id(1)] [JsonPropertyName("relativePath")] public string RelativePath { get; set; } = string.Empty;
+    [Id(2)] [JsonPropertyName("exists")] public bool Exists { get; set; }
+    [Id(3)] [JsonPropertyName("fileType")] public string FileType { get; set; } = string.Empty;
+    [Id(4)] [JsonPropertyName("isRequired")] public bool IsRequired { get; set; }
+    [Id(5)] [JsonPropertyName("isArchived")] public bool IsArchived { get; set; }
+    [Id(6)] [JsonPropertyName("archivedDate")] public DateTime? ArchivedDate { get; set; }
+    [Id(7)] [JsonPropertyName("taskProgress")] public OpenSpecTaskProgress? TaskProgress { get; set; }
+}
+
+/// <summary>
+/// Checked and total checkbox items of a tasks file.
+/// </summary>
+[GenerateSerializer]
+public sealed class OpenSpecTaskProgress
+{
+    [Id(0)] [JsonPropertyName("completed")] public int Completed { get; set; }
+    [Id(1)] [JsonPropertyName("total")] public int Total { get; set; }
+}
