@@ -64,6 +64,48 @@ namespace CalsaBex.Application.MonoSpecs
         /// </summary>
         [YamlMember(Alias = "path")]
         public string? Path { get; set; }
+
+        /// <summary>
+        /// Clone URL of the repository.
+        /// </summary>
+        [YamlMember(Alias = "url")]
+        public string Url { get; set; } = string.Empty;
+
+        [YamlMember(Alias = "code")]
+        public string? Code { get; set; }
+
+        [YamlMember(Alias = "display_name")]
+        public string? DisplayName { get; set; }
+
+        [YamlMember(Alias = "type")]
+        public string? Type { get; set; }
+
+        [YamlMember(Alias = "icon")]
+        public string? Icon { get; set; }
+
+        /// <summary>
+        /// Whether the workspace may lack a checkout of this repository.
+        /// </summary>
+        [YamlMember(Alias = "optional")]
+        public bool Optional { get; set; }
+
+        [YamlMember(Alias = "tags")]
+        public List<string> Tags { get; set; } = new();
+
+        [YamlMember(Alias = "ui")]
+        public MonoSpecsRepositoryUiConfig? Ui { get; set; }
+
+        /// <summary>
+        /// Nested repository-specific metadata.
+        /// </summary>
+        [YamlMember(Alias = "metadata")]
+        public Dictionary<string, object>? Metadata { get; set; }
+
+        /// <summary>
+        /// Flat metadata entries preserving editable key metadata.
+        /// </summary>
+        [YamlIgnore]
+        public List<MonoSpecsMetadataEntry> MetadataEntries { get; set; } = new();
     }
 
     /// <summary>
