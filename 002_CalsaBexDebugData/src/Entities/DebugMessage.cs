@@ -37,5 +37,6 @@ public class DebugMessage
     [Column, Nullable]
     public string? Context { get; set; }
 
+    [LinqToDB.Mapping.Association(ThisKey = nameof(Id), OtherKey = nameof(Entities.ExceptionLog.DebugMessageId))]
     public ExceptionLog? ExceptionLog { get; set; }
 }

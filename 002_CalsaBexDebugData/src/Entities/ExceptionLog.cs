@@ -33,5 +33,6 @@ public class ExceptionLog
     [Column, NotNull]
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
 
+    [LinqToDB.Mapping.Association(ThisKey = nameof(DebugMessageId), OtherKey = nameof(Entities.DebugMessage.Id))]
     public DebugMessage? DebugMessage { get; set; }
 }
