@@ -24,9 +24,9 @@ namespace CalsaBex.Dlc
         InvalidContract,
         DependencyResolutionFailed,
         GrantRejected,
+        Failed,
         FileManifestMissing,
-        PolicyFailed,
-        Failed
+        PolicyFailed
     }
 
     public enum DlcLifecycleState
