@@ -43,6 +43,15 @@ public class ModelsTests
     }
 
     [Fact]
+    public void Repository_scope_needs_a_mode_and_an_exact_access_type()
+    {
+        Assert.Null(TargetRepositoryScopeDto.Validate(new() { Mode = "all", AccessType = "read" }, "scope"));
+        Assert.Equal("scope is required.", TargetRepositoryScopeDto.Validate(null, "scope"));
+        Assert.Equal("scope.mode is required.", TargetRepositoryScopeDto.Validate(new() { AccessType = "read" }, "scope"));
+        Assert.Contains("'READ' is not supported", TargetRepositoryScopeDto.Validate(new() { Mode = "all", AccessType = "READ" }, "scope"));
+    }
+
+    [Fact]
     public void Dlc_catalog_rejects_packages_by_manifest_runtime_host_and_file_hash()
     {
         var root = Directory.CreateTempSubdirectory().FullName;
