@@ -1,7 +1,7 @@
 using TallaTia.Libs.Imaging.Engine;
 using TallaTia.Libs.Imaging.Internal;
 using NetVips;
-using NetVips.Enums;
+using static NetVips.Enums;
 
 namespace TallaTia.Libs.Imaging;
 

@@ -1,5 +1,5 @@
 using NetVips;
-using NetVips.Enums;
+using static NetVips.Enums;
 
 namespace TallaTia.Libs.Imaging.Engine;
 
@@ -97,7 +97,7 @@ internal sealed class LibvipsAvifEngine : IAvifEngine, IModelImageEngine
         }
     }
 
-    internal static NetVips.Image Load(byte[] bytes, AvifSourceFormat format, Access? access)
+    internal static NetVips.Image Load(byte[] bytes, AvifSourceFormat format, Access? access = null)
     {
         try
         {

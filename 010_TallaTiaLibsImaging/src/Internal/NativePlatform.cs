@@ -8,7 +8,7 @@ namespace TallaTia.Libs.Imaging.Internal;
 /// </summary>
 internal static class NativePlatform
 {
-    private static readonly string[] Supported = { "win-x64", "linux-x64", "osx-x64", "osx-arm64" };
+    private static readonly string[] Supported = { "win-x64", "linux-x64", "linux-arm64", "osx-x64", "osx-arm64" };
 
     internal static IReadOnlyList<string> SupportedRuntimeIdentifiers => Supported;
 
