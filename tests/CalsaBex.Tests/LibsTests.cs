@@ -1,0 +1,127 @@
+using System.Diagnostics;
+using TallaTia.Libs.Core.Discovery;
+using TallaTia.Libs.Git;
+using TallaTia.Libs.Imaging;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public sealed class LibsTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("libs-tests-").FullName;
+
+    private static readonly Dictionary<string, string> GitIdentity = new()
+    {
+        ["GIT_AUTHOR_NAME"] = "Test",
+        ["GIT_AUTHOR_EMAIL"] = "test@example.invalid",
+        ["GIT_COMMITTER_NAME"] = "Test",
+        ["GIT_COMMITTER_EMAIL"] = "test@example.invalid",
+    };
+
+    public void Dispose() => Directory.Delete(_root, recursive: true);
+
+    [Fact]
+    public async Task GitClient_stages_commits_and_clones_a_real_repository()
+    {
+        var origin = Path.Combine(_root, "origin");
+        Directory.CreateDirectory(origin);
+        Git(origin, "init", "--quiet");
+        await File.WriteAllTextAsync(Path.Combine(origin, "a.txt"), "one");
+        var git = new GitClient(new GitClientOptions { EnvironmentVariables = GitIdentity });
+
+        var dirty = await git.GetStatusAsync(origin);
+        Assert.True(dirty.Value!.HasChanges);
+        Assert.Equal(1, (await git.StageAllAsync(origin)).Value);
+        var commit = await git.CommitAsync(origin, "first");
+        Assert.True(commit.Success, commit.Failure?.Message);
+        Assert.Matches("^[0-9a-f]{7,40}$", commit.Value!.CommitSha);
+        Assert.False((await git.GetStatusAsync(origin)).Value!.HasChanges);
+
+        var target = Path.Combine(_root, "clone");
+        var cloned = await git.EnsureCloneAsync(origin, target);
+        Assert.False(cloned.Value!.ReusedExistingRepository);
+        Assert.Equal("one", await File.ReadAllTextAsync(Path.Combine(target, "a.txt")));
+        Assert.True((await git.EnsureCloneAsync(origin, target)).Value!.ReusedExistingRepository);
+    }
+
+    [Fact]
+    public async Task GitClient_refuses_a_disallowed_protocol_and_reports_a_missing_git()
+    {
+        var git = new GitClient(new GitClientOptions());
+        var target = Path.Combine(_root, "refused");
+        var refused = await git.EnsureCloneAsync("file:///nowhere/repo.git", target, new GitCloneOptions(["https"]));
+        Assert.Equal(GitFailureCode.UnsupportedProtocol, refused.Failure!.Code);
+        Assert.False(Directory.Exists(target));
+
+        var missing = new GitClient(new GitClientOptions { GitExecutablePath = Path.Combine(_root, "no-git") });
+        Assert.Equal(GitFailureCode.GitUnavailable, (await missing.EnsureCloneAsync("https://example.invalid/r.git", target)).Failure!.Code);
+    }
+
+    [Fact]
+    public void CliExecutableResolver_searches_the_supplied_PATH_for_executable_files_only()
+    {
+        var first = Directory.CreateDirectory(Path.Combine(_root, "first")).FullName;
+        var second = Directory.CreateDirectory(Path.Combine(_root, "second")).FullName;
+        File.WriteAllText(Path.Combine(first, "tool"), "plain file");
+        File.WriteAllText(Path.Combine(second, "tool"), "#!/bin/sh");
+        File.SetUnixFileMode(Path.Combine(second, "tool"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var environment = new Dictionary<string, string?> { ["PATH"] = first + Path.PathSeparator + second };
+
+        var resolver = new CliExecutableResolver();
+        Assert.Equal([Path.Combine(second, "tool")], resolver.ResolveExecutablePaths("tool", environment));
+        Assert.False(resolver.IsExecutableAvailable("absent-tool", environment));
+    }
+
+    [Fact]
+    public async Task AvifConverter_encodes_a_png_to_a_resized_avif()
+    {
+        Assert.True(AvifRuntime.Probe().IsAvailable, AvifRuntime.Probe().UnavailableReason);
+        using var image = NetVips.Image.Black(40, 20, 3);
+        var png = image.PngsaveBuffer();
+        var converter = new AvifConverter(new AvifConverterOptions());
+
+        var result = await converter.ConvertAsync(png, new AvifConversionOptions
+        {
+            Resize = new AvifResize(AvifResizeMode.Fit, 10, 10)
+        });
+
+        Assert.Equal(AvifSourceFormat.Png, result.SourceFormat);
+        Assert.Equal((10, 5), (result.OutputWidth, result.OutputHeight));
+        Assert.Equal("ftypavif", System.Text.Encoding.ASCII.GetString(result.Data, 4, 8));
+    }
+
+    [Fact]
+    public async Task AvifConverter_failures_carry_their_error_codes()
+    {
+        var converter = new AvifConverter(new AvifConverterOptions { MaxInputBytes = 64, MaxInputPixels = 100 });
+        async Task<AvifErrorCode> CodeOf(Func<Task> action) => (await Assert.ThrowsAsync<AvifConversionException>(action)).ErrorCode;
+
+        Assert.Equal(AvifErrorCode.UnsupportedSourceFormat, await CodeOf(() => converter.ConvertAsync("not an image"u8.ToArray())));
+        Assert.Equal(AvifErrorCode.SourceTooLarge, await CodeOf(() => converter.ConvertAsync(new byte[65])));
+        Assert.Equal(AvifErrorCode.InvalidOptions, await CodeOf(() => converter.ConvertAsync(new byte[8], new AvifConversionOptions { Quality = 0 })));
+
+        using var image = NetVips.Image.Black(11, 10, 3);
+        var source = Path.Combine(_root, "big.png");
+        await File.WriteAllBytesAsync(source, image.PngsaveBuffer());
+        var large = new AvifConverter(new AvifConverterOptions { MaxInputPixels = 100 });
+        Assert.Equal(AvifErrorCode.DimensionsTooLarge, await CodeOf(() => large.ConvertFileAsync(source, Path.Combine(_root, "out.avif"))));
+        var existing = Path.Combine(_root, "existing.avif");
+        await File.WriteAllBytesAsync(existing, [1]);
+        Assert.Equal(AvifErrorCode.DestinationExists, await CodeOf(() => large.ConvertFileAsync(source, existing)));
+        Assert.Equal([1], await File.ReadAllBytesAsync(existing));
+        Assert.False(File.Exists(Path.Combine(_root, "out.avif")));
+    }
+
+    private static void Git(string directory, params string[] arguments)
+    {
+        var start = new ProcessStartInfo("git") { WorkingDirectory = directory };
+        foreach (var argument in arguments)
+        {
+            start.ArgumentList.Add(argument);
+        }
+
+        using var process = Process.Start(start)!;
+        process.WaitForExit();
+        Assert.Equal(0, process.ExitCode);
+    }
+}
