@@ -117,7 +117,7 @@ public sealed class CliExecutableResolver
             }
         }
 
-        var processValue = Environment.GetEnvironmentVariable(key);
+        var processValue = System.Environment.GetEnvironmentVariable(key);
         found = processValue is not null;
         return processValue;
     }
@@ -130,7 +130,7 @@ public sealed class CliExecutableResolver
         }
 
         var home = GetVariable(environmentVariables, OperatingSystem.IsWindows() ? "USERPROFILE" : "HOME", out _)
-            ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            ?? System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
         return string.IsNullOrEmpty(home) ? path : Path.Join(home, path[1..].TrimStart('/', '\\'));
     }
 
