@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using TallaTia.Libs.Core.Discovery;
+using TallaTia.Libs.Core.Process;
 using TallaTia.Libs.Git;
 using TallaTia.Libs.Imaging;
 using Xunit;
@@ -70,6 +71,26 @@ public sealed class LibsTests : IDisposable
         var resolver = new CliExecutableResolver();
         Assert.Equal([Path.Combine(second, "tool")], resolver.ResolveExecutablePaths("tool", environment));
         Assert.False(resolver.IsExecutableAvailable("absent-tool", environment));
+    }
+
+    [Fact]
+    public async Task CliDiscoveryService_finds_a_cli_on_PATH_and_reads_its_version()
+    {
+        var bin = Directory.CreateDirectory(Path.Combine(_root, "bin")).FullName;
+        var script = Path.Combine(bin, "fake-agent");
+        File.WriteAllText(script, "#!/bin/sh\nif [ \"$1\" = \"--version\" ]; then echo \"fake-agent v1.4.2-beta.1 (build)\"; else exit 3; fi\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var descriptor = new CliInstallDescriptor("Fake", ["missing-agent", "fake-agent"], [["version"], ["--version"]], []);
+        var discovery = new CliDiscoveryService(new CliExecutableResolver(), new CliProcessManager());
+
+        var result = await discovery.DiscoverAsync(descriptor, new CliDiscoveryOptions
+        {
+            ConfiguredExecutablePath = Path.Combine(bin, "absent"),
+            EnvironmentVariables = new Dictionary<string, string?> { ["PATH"] = bin + Path.PathSeparator + "/bin" },
+        });
+
+        Assert.Equal((script, CliDiscoverySource.PathSearch, "1.4.2-beta.1"), (result.ResolvedPath, result.Source, result.Version));
+        Assert.Equal([Path.Combine(bin, "absent"), "missing-agent", "fake-agent"], result.ProbedLocations);
     }
 
     [Fact]
