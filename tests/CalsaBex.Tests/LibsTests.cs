@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Process;
+using TallaTia.Libs.Core.Tools;
+using TallaTia.Libs.Skills.Discovery;
 using TallaTia.Libs.Git;
 using TallaTia.Libs.Imaging;
 using Xunit;
@@ -91,6 +93,38 @@ public sealed class LibsTests : IDisposable
 
         Assert.Equal((script, CliDiscoverySource.PathSearch, "1.4.2-beta.1"), (result.ResolvedPath, result.Source, result.Version));
         Assert.Equal([Path.Combine(bin, "absent"), "missing-agent", "fake-agent"], result.ProbedLocations);
+    }
+
+    [Fact]
+    public void SkillFolderScanner_lists_skill_folders_and_checks_their_front_matter()
+    {
+        void Skill(string slug, string text)
+        {
+            Directory.CreateDirectory(Path.Combine(_root, slug));
+            File.WriteAllText(Path.Combine(_root, slug, "SKILL.md"), text);
+        }
+
+        Skill("b-ready", "---\nname: Ready\ndescription: Does a thing\n---\n# Body");
+        Skill("a-plain", "# No front matter");
+        Skill(".hidden", "---\nname: Hidden\ndescription: x\n---");
+        Directory.CreateDirectory(Path.Combine(_root, "not-a-skill"));
+        var scanner = new SkillFolderScanner();
+
+        var result = scanner.Scan(_root);
+
+        Assert.True(result.Succeeded);
+        Assert.Equal([("a-plain", false), ("b-ready", true)], result.Skills.Select(skill => (skill.Slug, skill.IsLoadable)));
+        Assert.Equal(SkillFolderScanFailure.FolderNotFound, scanner.Scan(Path.Combine(_root, "absent")).Failure);
+    }
+
+    [Fact]
+    public void ToolKindClassifier_prefers_mcp_names_then_the_reported_kind_then_the_tool_name_then_the_input()
+    {
+        Assert.Equal(new ToolKindResolution("mcp", "github"), ToolKindClassifier.Resolve("read", "mcp__github__list_issues", null));
+        Assert.Equal(new ToolKindResolution("switch_mode", null), ToolKindClassifier.Resolve("Switch-Mode", "Bash", null));
+        Assert.Equal(new ToolKindResolution("execute", null), ToolKindClassifier.Resolve(null, "Bash", "{}"));
+        Assert.Equal(new ToolKindResolution("fetch", null), ToolKindClassifier.Resolve(null, "custom", """{"url":"https://example.invalid"}"""));
+        Assert.Equal("other", ToolKinds.Normalize("something-else"));
     }
 
     [Fact]
