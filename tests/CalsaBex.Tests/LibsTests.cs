@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using TallaTia.Libs.Core.Audits.Services;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Process;
 using TallaTia.Libs.Core.Tools;
@@ -125,6 +126,44 @@ public sealed class LibsTests : IDisposable
         Assert.Equal(new ToolKindResolution("execute", null), ToolKindClassifier.Resolve(null, "Bash", "{}"));
         Assert.Equal(new ToolKindResolution("fetch", null), ToolKindClassifier.Resolve(null, "custom", """{"url":"https://example.invalid"}"""));
         Assert.Equal("other", ToolKinds.Normalize("something-else"));
+    }
+
+    [Fact]
+    public async Task AuditStreamMessage_writes_an_audit_record_and_hands_a_failure_to_its_handler()
+    {
+        var records = new List<AuditStreamRecord>();
+        using var subscription = DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+        {
+            if (listener.Name == AuditStreamMessage<string, string>.DiagnosticName)
+            {
+                listener.Subscribe(new Observer<KeyValuePair<string, object?>>(pair => records.Add((AuditStreamRecord)pair.Value!)));
+            }
+        }));
+        var id = Guid.NewGuid();
+
+        var stored = await AuditStreamMessage<string, string>.SaveAndEmitAsync(
+            id, "assistant",
+            processException: (_, _, _, _, result) => ValueTask.FromResult(result),
+            pipelineUsage: manager => manager.Add("Raw", "payload"),
+            processLogic: manager => Task.FromResult(manager.UsageEntities.TryAdd("message", "entity")),
+            onReturnLogic: _ => ValueTask.FromResult("stored"));
+        var failed = await AuditStreamMessage<string, string>.SaveAndEmitAsync(
+            id, "assistant",
+            processException: (exception, _, _, storedFlag, _) => ValueTask.FromResult<string?>($"{exception.Message}:{storedFlag}"),
+            pipelineUsage: null,
+            processLogic: _ => Task.FromResult(true),
+            onReturnLogic: _ => throw new InvalidOperationException("emit"));
+
+        Assert.Equal(("stored", "emit:True"), (stored, failed));
+        var record = Assert.Single(records, r => r.Failure is null && Equals(r.MessageId, id));
+        Assert.Equal(("entity", "payload", true), (record.Entity, record.Usage["Raw"], record.Stored));
+    }
+
+    private sealed class Observer<T>(Action<T> onNext) : IObserver<T>
+    {
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
+        public void OnNext(T value) => onNext(value);
     }
 
     [Fact]
