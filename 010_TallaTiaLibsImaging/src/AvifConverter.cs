@@ -31,13 +31,13 @@ public sealed class AvifConverter : IAvifConverter
     }
 
     /// <inheritdoc />
-    public Task<AvifConversionResult> ConvertAsync(
+    public async Task<AvifConversionResult> ConvertAsync(
         ReadOnlyMemory<byte> source,
         AvifConversionOptions? options = null,
         CancellationToken cancellationToken = default)
     {
         BoundedSourceReader.EnsureBufferWithinLimit(source.Length, _options.MaxInputBytes);
-        return ConvertCoreAsync(source.ToArray(), options, cancellationToken);
+        return await ConvertCoreAsync(source.ToArray(), options, cancellationToken).ConfigureAwait(false);
     }
 
     /// <inheritdoc />
