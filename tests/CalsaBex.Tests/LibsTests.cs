@@ -1,5 +1,8 @@
 using System.Diagnostics;
+using Microsoft.Extensions.DependencyInjection;
+using TallaTia.Libs.Core;
 using TallaTia.Libs.Core.Audits.Services;
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Process;
 using TallaTia.Libs.Core.Tools;
@@ -74,6 +77,19 @@ public sealed class LibsTests : IDisposable
         var resolver = new CliExecutableResolver();
         Assert.Equal([Path.Combine(second, "tool")], resolver.ResolveExecutablePaths("tool", environment));
         Assert.False(resolver.IsExecutableAvailable("absent-tool", environment));
+    }
+
+    [Fact]
+    public async Task AddTallaTiaCore_resolves_the_runtime_environment_with_the_process_PATH_first()
+    {
+        using var provider = new ServiceCollection().AddTallaTiaCore().BuildServiceProvider();
+
+        var environment = await provider.GetRequiredService<IRuntimeEnvironmentResolver>().ResolveAsync();
+
+        Assert.NotNull(provider.GetRequiredService<CliDiscoveryService>());
+        var processPath = Environment.GetEnvironmentVariable("PATH")!.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
+        Assert.Equal(processPath, environment["PATH"].Split(Path.PathSeparator).Take(processPath.Length));
+        Assert.Equal(Environment.GetEnvironmentVariable("HOME"), environment["HOME"]);
     }
 
     [Fact]
