@@ -222,6 +222,25 @@ public sealed class LibsTests : IDisposable
         Assert.False(File.Exists(Path.Combine(_root, "out.avif")));
     }
 
+    [Fact]
+    public async Task ModelImagePreparer_passes_fitting_images_and_reduces_oversized_ones()
+    {
+        using var small = NetVips.Image.Black(20, 10, 3);
+        using var large = NetVips.Image.Black(300, 100, 3);
+        var preparer = new ModelImagePreparer(1);
+        var limits = new ModelImageLimits { MaxDimension = 100 };
+
+        var passed = await preparer.PrepareAsync(small.PngsaveBuffer(), limits);
+        var reduced = await preparer.PrepareAsync(large.PngsaveBuffer(), limits);
+        var refused = await preparer.PrepareAsync("not an image"u8.ToArray(), limits);
+
+        Assert.Equal((ModelImageOutcome.PassedThrough, "image/png"), (passed.Outcome, passed.MediaType));
+        Assert.Equal((ModelImageOutcome.Reduced, "image/jpeg"), (reduced.Outcome, reduced.MediaType));
+        using var decoded = NetVips.Image.NewFromBuffer(reduced.Bytes.ToArray());
+        Assert.Equal((100, 33), (decoded.Width, decoded.Height));
+        Assert.False(refused.IsUsable);
+    }
+
     private static void Git(string directory, params string[] arguments)
     {
         var start = new ProcessStartInfo("git") { WorkingDirectory = directory };
