@@ -12,7 +12,7 @@ public interface ISessionMessagingAppService
     /// </summary>
     Task<MessageListResponseDto> GetMessages(Guid sessionId, int page, int pageSize, string historyScope, string order);
 
-    Task<CancelSessionResponseDto> CancelSession(Guid sessionId);
+    Task<Sessions.CancelSessionResponseDto> CancelSession(Guid sessionId);
 
     Task<ProcessingStatusDto> GetProcessingStatus(Guid sessionId);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Orleans;
 using Orleans.Concurrency;
-using CalsaBex.Models.Extensions.GFiles;
 
 namespace CalsaBex.Application.Contracts.Dto;
 

@@ -1,25 +1,7 @@
 using System.Collections.Generic;
 using Orleans;
-using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class ProposalOptimizationExecutionRouteDto
-{
-    [Id(0)] public string CessionId { get; set; }
-    [Id(1)] public string HeroId { get; set; }
-    [Id(2)] public string HeroName { get; set; }
-    [Id(3)] public string HeroIcon { get; set; }
-    /// <summary>
-    /// This is nullable so a route can travel with no executor chosen. With a plain enum, the
-    /// default value would look the same as an explicit choice.
-    /// </summary>
-    [Id(4)] public AIProviderType? ExecutorType { get; set; }
-    [Id(5)] public string SelectionSource { get; set; }
-    [Id(6)] public string StageKey { get; set; }
-    [Id(7)] public string ScriptKey { get; set; }
-}
 
 [GenerateSerializer]
 public class ProposalOptimizationScenarioSettingsDto

@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 /// <summary>
 /// Token throughput metrics DTO
 /// </summary>
-[Orleans.GenerateSerializer]
+[global::Orleans.GenerateSerializer]
 public class TokenThroughputDto
 {
     /// <summary>
@@ -13,52 +13,52 @@ public class TokenThroughputDto
     /// reused, or peers still running the older layout will misread the data. New fields take the
     /// next free Id, as the regular/cache split did with Ids 5 to 8.
     /// </summary>
-    [Orleans.Id(0)]
+    [global::Orleans.Id(0)]
     public int InputTokensPerMinute { get; set; }
     
-    [Orleans.Id(1)]
+    [global::Orleans.Id(1)]
     public int OutputTokensPerMinute { get; set; }
     
-    [Orleans.Id(2)]
+    [global::Orleans.Id(2)]
     public long TotalInputTokens { get; set; }
     
-    [Orleans.Id(3)]
+    [global::Orleans.Id(3)]
     public long TotalOutputTokens { get; set; }
     
-    [Orleans.Id(4)]
+    [global::Orleans.Id(4)]
     public DateTime LastUpdated { get; set; }
     
-    [Orleans.Id(5)]
+    [global::Orleans.Id(5)]
     public int RegularInputTokensPerMinute { get; set; }
     
-    [Orleans.Id(6)]
+    [global::Orleans.Id(6)]
     public int CacheInputTokensPerMinute { get; set; }
     
     /// <summary>
     /// Running totals are long, while per-minute rates are int, so cumulative counts can exceed int
     /// range without overflowing.
     /// </summary>
-    [Orleans.Id(7)]
+    [global::Orleans.Id(7)]
     public long TotalRegularInputTokens { get; set; }
     
-    [Orleans.Id(8)]
+    [global::Orleans.Id(8)]
     public long TotalCacheInputTokens { get; set; }
 }
 
 /// <summary>
 /// Snapshot of token throughput at a specific point in time
 /// </summary>
-[Orleans.GenerateSerializer]
+[global::Orleans.GenerateSerializer]
 public class TokenThroughputSnapshot
 {
-    [Orleans.Id(0)]
+    [global::Orleans.Id(0)]
     public DateTime Timestamp { get; set; }
-    [Orleans.Id(1)]
+    [global::Orleans.Id(1)]
     public int InputTokens { get; set; }
-    [Orleans.Id(2)]
+    [global::Orleans.Id(2)]
     public int OutputTokens { get; set; }
-    [Orleans.Id(3)]
+    [global::Orleans.Id(3)]
     public int RegularInputTokens { get; set; }
-    [Orleans.Id(4)]
+    [global::Orleans.Id(4)]
     public int CacheInputTokens { get; set; }
 }

@@ -1,4 +1,3 @@
 using Orleans;
-using CalsaBex.Models.Hero;
 
 namespace CalsaBex.Application.Contracts.Orleans;

@@ -1,0 +1,13 @@
+namespace CalsaBex.Application.DTOs;
+
+[GenerateSerializer]
+public class SessionMessageImageRefDto
+{
+    [Id(0)] public string SessionId { get; set; } = string.Empty;
+    [Id(1)] public string ImageId { get; set; } = string.Empty;
+    [Id(2)] public string CalreroImageUrl { get; set; } = string.Empty;
+    [Id(3)] public string PreviewUrl { get; set; } = string.Empty;
+    [Id(4)] public string FileName { get; set; } = string.Empty;
+    [Id(5)] public string ContentType { get; set; } = string.Empty;
+    [Id(6)] public long FileSize { get; set; }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class CalreroTaskSourceListResponseDto
+{
+    [Id(0)] public List<string> Items { get; set; } = [];
+    [Id(1)] public List<string> Diagnostics { get; set; } = [];
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class CommunityGalleryIndexResponseDto
+{
+    [Id(0)] public bool Succeeded { get; set; }
+    [Id(1)] public string? SchemaVersion { get; set; }
+    [Id(2)] public DateTime? GeneratedAt { get; set; }
+    [Id(3)] public DateTime? RetrievedAt { get; set; }
+    [Id(4)] public bool Stale { get; set; }
+    [Id(5)] public string? Publisher { get; set; }
+    [Id(6)] public string? Source { get; set; }
+    [Id(7)] public List<string> Tasks { get; set; } = [];
+    [Id(8)] public ErrorDto Error { get; set; }
+    [Id(9)] public string ErrorReason { get; set; } = string.Empty;
+    [Id(10)] public List<string> Diagnostics { get; set; } = [];
+}

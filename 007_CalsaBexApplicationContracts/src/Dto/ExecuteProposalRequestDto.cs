@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class ExecuteProposalRequestDto
+{
+    [Id(0)] public string HeroId { get; set; } = string.Empty;
+}

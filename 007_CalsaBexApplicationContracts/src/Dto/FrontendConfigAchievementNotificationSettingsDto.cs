@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class FrontendConfigAchievementNotificationSettingsDto
+{
+    [Id(0)] public bool ShowDailyProgressNotifications { get; set; }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class GenerateProposalRequestDto
+{
+    [Id(0)] public bool EnableExploreMode { get; set; }
+    [Id(1)] public List<PlanningDirectionOptionDto>? PlanningDirections { get; set; } = [];
+    [Id(2)] public string ProposalContentLanguage { get; set; } = string.Empty;
+    [Id(3)] public string HeroId { get; set; } = string.Empty;
+}

@@ -1,0 +1,9 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class GetBuiltInSkillDetailRequest
+{
+    [Id(0)] public string Slug { get; set; } = string.Empty;
+    [Id(1)] public string Body { get; set; } = string.Empty;
+    [Id(2)] public string BaseId { get; set; } = string.Empty;
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class GitHubAuthTokenResponse
+{
+    [Id(0)] public bool Success { get; set; }
+    [Id(1)] public string AuthSource { get; set; } = string.Empty;
+    [Id(2)] public bool GhAvailable { get; set; }
+    [Id(3)] public bool IsAuthenticated { get; set; }
+    [Id(4)] public List<string> Scopes { get; set; } = [];
+    [Id(5)] public string ErrorCode { get; set; } = string.Empty;
+    [Id(6)] public string Error { get; set; } = string.Empty;
+    [Id(7)] public string RemediationCommand { get; set; } = string.Empty;
+    [Id(8)] public string RemediationMessage { get; set; } = string.Empty;
+    [Id(9)] public string AccessToken { get; set; } = string.Empty;
+    [Id(10)] public string TokenType { get; set; } = string.Empty;
+    [Id(11)] public string User { get; set; } = string.Empty;
+    [Id(12)] public string RemediationUrl { get; set; } = string.Empty;
+}

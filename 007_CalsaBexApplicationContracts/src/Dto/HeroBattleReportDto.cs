@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class HeroBattleReportDto
+{
+    [Id(0)] public DateTime? ReportDate { get; set; }
+    [Id(1)] public DateTime? GeneratedAtUtc { get; set; }
+    [Id(2)] public string TimeZoneId { get; set; } = string.Empty;
+    [Id(3)] public DateTime? CoveredStartUtc { get; set; }
+    [Id(4)] public DateTime? CoveredEndUtc { get; set; }
+    [Id(5)] public HeroBattleReportSummaryDto Summary { get; set; }
+    [Id(6)] public List<string> Achievements { get; set; } = [];
+    [Id(7)] public string Quavazo { get; set; } = string.Empty;
+    [Id(8)] public string ActivitySummary { get; set; } = string.Empty;
+    [Id(9)] public HeroBattleReportComparisonDto Comparison { get; set; }
+    [Id(10)] public List<string> Executors { get; set; } = [];
+    [Id(11)] public List<ProjectDto> Projects { get; set; } = [];
+    [Id(12)] public List<string> Heroes { get; set; } = [];
+}

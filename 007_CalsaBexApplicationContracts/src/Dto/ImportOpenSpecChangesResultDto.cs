@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class ImportOpenSpecChangesResultDto
+{
+    [Id(0)] public List<string> Results { get; set; } = [];
+}

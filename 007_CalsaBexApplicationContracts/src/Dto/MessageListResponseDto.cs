@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class MessageListResponseDto
+{
+    [Id(0)] public string SessionId { get; set; } = string.Empty;
+    [Id(1)] public int Page { get; set; }
+    [Id(2)] public int PageSize { get; set; }
+    [Id(3)] public int TotalCount { get; set; }
+    [Id(4)] public int TotalPages { get; set; }
+    [Id(5)] public List<string> Messages { get; set; } = [];
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PostMessageResponseDto
+{
+    [Id(0)] public string Message { get; set; } = string.Empty;
+    [Id(1)] public string ScheduledMessageId { get; set; } = string.Empty;
+    [Id(2)] public DateTime? DueAtUtc { get; set; }
+}

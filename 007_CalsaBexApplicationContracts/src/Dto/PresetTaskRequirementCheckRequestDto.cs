@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PresetTaskRequirementCheckRequestDto
+{
+    [Id(0)] public string PresetTaskId { get; set; } = string.Empty;
+}

@@ -1,0 +1,8 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PresetTaskSchemaAliasDto
+{
+    [Id(0)] public string Key { get; set; } = string.Empty;
+    [Id(1)] public string Deprecated { get; set; } = string.Empty;
+}

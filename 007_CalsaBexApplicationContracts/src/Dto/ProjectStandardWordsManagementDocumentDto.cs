@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class ProjectStandardWordsManagementDocumentDto
+{
+    [Id(0)] public string SchemaVersion { get; set; } = string.Empty;
+    [Id(1)] public string ProjectId { get; set; } = string.Empty;
+    [Id(2)] public string ProjectRoot { get; set; } = string.Empty;
+    [Id(3)] public DateTimeOffset LoadedAt { get; set; }
+    [Id(4)] public List<ProjectStandardWordGroupDto> Groups { get; set; } = [];
+    [Id(5)] public List<ProjectStandardWordSourceDto> Sources { get; set; } = [];
+    [Id(6)] public List<ProjectStandardWordsOverlaySummaryDto> UserOverlaySummaries { get; set; } = [];
+    [Id(7)] public List<string> Statistics { get; set; } = [];
+    [Id(8)] public string SourceVersion { get; set; } = string.Empty;
+    [Id(9)] public List<ProjectStandardWordsDiagnosticDto> Diagnostics { get; set; } = [];
+}

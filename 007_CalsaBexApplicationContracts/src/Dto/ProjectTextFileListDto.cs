@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class ProjectTextFileListDto
+{
+    [Id(0)] public string Path { get; set; } = string.Empty;
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class SaveHeroScenarioRosterDto
+{
+    [Id(0)] public List<string> HeroIds { get; set; } = [];
+    [Id(1)] public string ExpectedVersion { get; set; } = string.Empty;
+}

@@ -1,0 +1,8 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class SessionSteerRequestDto
+{
+    [Id(0)] public string Content { get; set; } = string.Empty;
+    [Id(1)] public string ExecutionMessageId { get; set; } = string.Empty;
+}

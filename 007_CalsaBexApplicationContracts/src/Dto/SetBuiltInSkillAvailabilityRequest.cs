@@ -1,0 +1,8 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class SetBuiltInSkillAvailabilityRequest
+{
+    [Id(0)] public string Body { get; set; } = string.Empty;
+    [Id(1)] public string BaseId { get; set; } = string.Empty;
+}

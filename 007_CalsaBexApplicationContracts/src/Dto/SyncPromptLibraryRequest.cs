@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class SyncPromptLibraryRequest
+{
+    [Id(0)] public string ProjectId { get; set; } = string.Empty;
+}

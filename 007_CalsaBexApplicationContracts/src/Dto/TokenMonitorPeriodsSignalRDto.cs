@@ -1,0 +1,11 @@
+using System;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class TokenMonitorPeriodsSignalRDto
+{
+    [Id(0)] public string Today { get; set; } = string.Empty;
+    [Id(1)] public string Month { get; set; } = string.Empty;
+    [Id(2)] public DateTime? AllTime { get; set; }
+}

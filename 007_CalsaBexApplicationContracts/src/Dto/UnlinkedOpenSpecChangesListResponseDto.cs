@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class UnlinkedOpenSpecChangesListResponseDto
+{
+    [Id(0)] public List<string> Changes { get; set; } = [];
+}

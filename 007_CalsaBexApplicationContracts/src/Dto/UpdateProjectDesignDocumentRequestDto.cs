@@ -1,0 +1,9 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class UpdateProjectDesignDocumentRequestDto
+{
+    [Id(0)] public string RepositoryPath { get; set; } = string.Empty;
+    [Id(1)] public string ExpectedVersion { get; set; } = string.Empty;
+    [Id(2)] public string Content { get; set; } = string.Empty;
+}
