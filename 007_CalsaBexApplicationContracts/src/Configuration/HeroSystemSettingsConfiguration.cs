@@ -2,8 +2,12 @@ using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Configuration;
 
+/// <summary>
+/// The App:HeroSettings section; HeroSystemSettingsConfigurationValidator requires both lists to be
+/// non-empty.
+/// </summary>
 public class HeroSystemSettingsConfiguration
 {
-    public List<string> PrimaryProfessions { get; set; } = [];
-    public List<string> SecondaryProfessions { get; set; } = [];
+    public List<HeroPrimaryProfessionSettingConfiguration> PrimaryProfessions { get; set; } = [];
+    public List<HeroSecondaryProfessionSettingConfiguration> SecondaryProfessions { get; set; } = [];
 }
