@@ -3,6 +3,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class TokenMonitorPeriodCapabilitiesDto
 {
-    [Id(0)] public bool TokenComponents { get; set; }
-    [Id(1)] public bool Throughput { get; set; }
+    [Id(0)] public bool? TokenComponents { get; set; }
+    [Id(1)] public bool? Throughput { get; set; }
 }

@@ -6,13 +6,13 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class TokenMonitorPeriodSignalRDto
 {
     [Id(0)] public long TotalTokens { get; set; }
-    [Id(1)] public string CostUsd { get; set; } = string.Empty;
-    [Id(2)] public long CacheReadTokens { get; set; }
-    [Id(3)] public long CacheWriteTokens { get; set; }
-    [Id(4)] public long OutputTokens { get; set; }
-    [Id(5)] public long TimedTokens { get; set; }
-    [Id(6)] public long TimedOutputTokens { get; set; }
-    [Id(7)] public int TimedDurationMs { get; set; }
-    [Id(8)] public List<string> Capabilities { get; set; } = [];
+    [Id(1)] public decimal CostUsd { get; set; }
+    [Id(2)] public long? CacheReadTokens { get; set; }
+    [Id(3)] public long? CacheWriteTokens { get; set; }
+    [Id(4)] public long? OutputTokens { get; set; }
+    [Id(5)] public long? TimedTokens { get; set; }
+    [Id(6)] public long? TimedOutputTokens { get; set; }
+    [Id(7)] public long? TimedDurationMs { get; set; }
+    [Id(8)] public TokenMonitorPeriodCapabilitiesSignalRDto? Capabilities { get; set; }
     [Id(9)] public List<TokenMonitorPeriodClientSignalRDto> Clients { get; set; } = [];
 }

@@ -1,11 +1,9 @@
-using System;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class TokenMonitorPeriodsSignalRDto
 {
-    [Id(0)] public string Today { get; set; } = string.Empty;
-    [Id(1)] public string Month { get; set; } = string.Empty;
-    [Id(2)] public DateTime? AllTime { get; set; }
+    [Id(0)] public TokenMonitorPeriodSignalRDto? Today { get; set; }
+    [Id(1)] public TokenMonitorPeriodSignalRDto? Month { get; set; }
+    [Id(2)] public TokenMonitorPeriodSignalRDto? AllTime { get; set; }
 }

@@ -5,9 +5,9 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UpdateMonoSpecsManagementRequestDto
 {
-    [Id(0)] public List<string> Repositories { get; set; } = [];
-    [Id(1)] public Dictionary<string, string> Metadata { get; set; } = new();
-    [Id(2)] public string Version { get; set; } = string.Empty;
-    [Id(3)] public string RepoDirectory { get; set; } = string.Empty;
-    [Id(4)] public string CommitWhenArchive { get; set; } = string.Empty;
+    [Id(0)] public string? Version { get; set; }
+    [Id(1)] public string? RepoDirectory { get; set; }
+    [Id(2)] public bool CommitWhenArchive { get; set; }
+    [Id(3)] public List<MonoSpecsManagementRepositoryDto> Repositories { get; set; } = [];
+    [Id(4)] public List<MonoSpecsManagementMetadataEntryDto> Metadata { get; set; } = [];
 }

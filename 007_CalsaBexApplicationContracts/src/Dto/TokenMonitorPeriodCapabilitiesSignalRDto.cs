@@ -1,0 +1,8 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class TokenMonitorPeriodCapabilitiesSignalRDto
+{
+    [Id(0)] public bool? TokenComponents { get; set; }
+    [Id(1)] public bool? Throughput { get; set; }
+}
