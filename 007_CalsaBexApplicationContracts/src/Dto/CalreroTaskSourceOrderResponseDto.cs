@@ -8,5 +8,5 @@ public class CalreroTaskSourceOrderResponseDto
     [Id(0)] public bool Succeeded { get; set; }
     [Id(1)] public ErrorDto Error { get; set; }
     [Id(2)] public List<string> Items { get; set; } = [];
-    [Id(3)] public List<string> Diagnostics { get; set; } = [];
+    [Id(3)] public List<CalreroTaskSourceDiagnosticDto> Diagnostics { get; set; } = [];
 }

@@ -6,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class CalreroTaskSourceRefreshResponseDto
 {
     [Id(0)] public List<string> Items { get; set; } = [];
-    [Id(1)] public List<string> Diagnostics { get; set; } = [];
+    [Id(1)] public List<CalreroTaskSourceDiagnosticDto> Diagnostics { get; set; } = [];
 }

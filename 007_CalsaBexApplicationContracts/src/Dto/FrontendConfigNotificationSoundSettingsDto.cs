@@ -8,5 +8,5 @@ public class FrontendConfigNotificationSoundSettingsDto
     [Id(0)] public bool Enabled { get; set; }
     [Id(1)] public string Volume { get; set; } = string.Empty;
     [Id(2)] public List<string> Sounds { get; set; } = [];
-    [Id(3)] public List<string> Repairs { get; set; } = [];
+    [Id(3)] public List<FrontendConfigVoiceReminderSelectionRepairDto> Repairs { get; set; } = [];
 }

@@ -16,7 +16,7 @@ public class FrontendConfigSnapshotDto
     [Id(8)] public List<string> QuickActions { get; set; } = [];
     [Id(9)] public string? ConfirmDialog { get; set; }
     [Id(10)] public string? ProjectIconConfig { get; set; }
-    [Id(11)] public List<string> CommonComments { get; set; } = [];
+    [Id(11)] public List<FrontendConfigCommonCommentDto> CommonComments { get; set; } = [];
     [Id(12)] public int SessionCreationOrder { get; set; }
     [Id(13)] public string? ThemeAutoSwitch { get; set; }
     [Id(14)] public string? TokenMonitor { get; set; }

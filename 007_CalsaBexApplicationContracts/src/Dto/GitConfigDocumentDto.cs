@@ -7,6 +7,6 @@ public class GitConfigDocumentDto
 {
     [Id(0)] public string SchemaVersion { get; set; } = string.Empty;
     [Id(1)] public string? Monitoring { get; set; }
-    [Id(2)] public List<string> Profiles { get; set; } = [];
+    [Id(2)] public List<GitConfigProfileDto> Profiles { get; set; } = [];
     [Id(3)] public string? AiCommit { get; set; }
 }

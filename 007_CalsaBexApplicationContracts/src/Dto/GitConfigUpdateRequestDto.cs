@@ -6,6 +6,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class GitConfigUpdateRequestDto
 {
     [Id(0)] public string Monitoring { get; set; } = string.Empty;
-    [Id(1)] public List<string> Profiles { get; set; } = [];
+    [Id(1)] public List<GitConfigProfileDto> Profiles { get; set; } = [];
     [Id(2)] public string AiCommit { get; set; } = string.Empty;
 }

@@ -7,5 +7,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class PathReferenceCandidatesResponseDto
 {
     [Id(0)] public DateTime GeneratedAtUtc { get; set; }
-    [Id(1)] public List<string> Groups { get; set; } = [];
+    [Id(1)] public List<PathReferenceCandidateGroupDto> Groups { get; set; } = [];
 }

@@ -11,7 +11,7 @@ public class PresetTaskCreationSchemaDto
     [Id(3)] public string Title { get; set; } = string.Empty;
     [Id(4)] public string Description { get; set; } = string.Empty;
     [Id(5)] public PresetTaskSchemaScopeDto Scope { get; set; }
-    [Id(6)] public List<string> Commands { get; set; } = [];
+    [Id(6)] public List<PresetTaskCommandDto> Commands { get; set; } = [];
     [Id(7)] public List<PresetTaskSchemaParameterDto> Parameters { get; set; } = [];
     [Id(8)] public List<PresetTaskRequirementDto> Requirements { get; set; } = [];
     [Id(9)] public List<string> Scenes { get; set; } = [];

@@ -10,7 +10,7 @@ public class ProjectStandardWordsManagementDocumentDto
     [Id(1)] public string ProjectId { get; set; } = string.Empty;
     [Id(2)] public string ProjectRoot { get; set; } = string.Empty;
     [Id(3)] public DateTimeOffset LoadedAt { get; set; }
-    [Id(4)] public List<ProjectStandardWordGroupDto> Groups { get; set; } = [];
+    [Id(4)] public List<ProjectStandardWordsEditableGroupDto> Groups { get; set; } = [];
     [Id(5)] public List<ProjectStandardWordSourceDto> Sources { get; set; } = [];
     [Id(6)] public List<ProjectStandardWordsOverlaySummaryDto> UserOverlaySummaries { get; set; } = [];
     [Id(7)] public List<string> Statistics { get; set; } = [];

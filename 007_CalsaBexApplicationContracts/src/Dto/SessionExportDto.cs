@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -23,4 +24,12 @@ public enum SessionExportMetadataScope
     Bindings = 16,
     ExtensionMetadata = 32,
     All = Project | Paths | Prompt | Runtime | Bindings | ExtensionMetadata,
+}
+
+[GenerateSerializer]
+public class SessionExportDto
+{
+    [Id(0)] public DateTime? ExportedAt { get; set; }
+    [Id(1)] public SessionExportSessionDto Session { get; set; }
+    [Id(2)] public List<SessionExportMessageDto> Messages { get; set; } = [];
 }

@@ -9,7 +9,7 @@ public class SteamSyncResultDto
     [Id(1)] public bool Enabled { get; set; }
     [Id(2)] public bool Configured { get; set; }
     [Id(3)] public string ErrorSummary { get; set; } = string.Empty;
-    [Id(4)] public List<string> Items { get; set; } = [];
+    [Id(4)] public List<SteamAchievementSyncItemDto> Items { get; set; } = [];
     [Id(5)] public int Skipped { get; set; }
     [Id(6)] public int Attempted { get; set; }
     [Id(7)] public bool Succeeded { get; set; }

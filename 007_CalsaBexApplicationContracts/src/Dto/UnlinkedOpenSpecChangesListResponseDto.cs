@@ -5,5 +5,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UnlinkedOpenSpecChangesListResponseDto
 {
-    [Id(0)] public List<string> Changes { get; set; } = [];
+    [Id(0)] public List<UnlinkedOpenSpecChangeDto> Changes { get; set; } = [];
 }

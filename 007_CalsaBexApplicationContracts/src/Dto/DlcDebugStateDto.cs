@@ -1,0 +1,6 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class DlcDebugStateDto
+{
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class FrontendConfigConfirmDialogDto
+{
+    [Id(0)] public bool GlobalEnabled { get; set; }
+    [Id(1)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
+    [Id(2)] public List<ProjectDto> Projects { get; set; } = [];
+    [Id(3)] public string DefaultIconMode { get; set; } = string.Empty;
+    [Id(4)] public List<string> LineComments { get; set; } = [];
+    [Id(5)] public List<string> FileComments { get; set; } = [];
+    [Id(6)] public string LastModified { get; set; } = string.Empty;
+}

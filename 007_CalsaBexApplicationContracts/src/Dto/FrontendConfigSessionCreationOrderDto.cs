@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class FrontendConfigSessionCreationOrderDto
+{
+    [Id(0)] public List<FrontendConfigSessionCreationOrderEntryDto> Entries { get; set; } = [];
+    [Id(1)] public string Version { get; set; } = string.Empty;
+    [Id(2)] public string LastUpdated { get; set; } = string.Empty;
+}

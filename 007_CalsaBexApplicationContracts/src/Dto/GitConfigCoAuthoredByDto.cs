@@ -1,0 +1,9 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class GitConfigCoAuthoredByDto
+{
+    [Id(0)] public string Mode { get; set; } = string.Empty;
+    [Id(1)] public string Name { get; set; } = string.Empty;
+    [Id(2)] public string Email { get; set; } = string.Empty;
+}

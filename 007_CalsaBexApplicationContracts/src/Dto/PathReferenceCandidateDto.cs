@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PathReferenceCandidateDto
+{
+    [Id(0)] public string Id { get; set; } = string.Empty;
+    [Id(1)] public string Source { get; set; } = string.Empty;
+    [Id(2)] public string EntityId { get; set; } = string.Empty;
+    [Id(3)] public string ProjectId { get; set; } = string.Empty;
+    [Id(4)] public string DisplayValue { get; set; } = string.Empty;
+    [Id(5)] public string PhysicalPath { get; set; } = string.Empty;
+    [Id(6)] public string Subtitle { get; set; } = string.Empty;
+    [Id(7)] public string Description { get; set; } = string.Empty;
+    [Id(8)] public Dictionary<string, string> Metadata { get; set; } = new();
+}

@@ -1,0 +1,10 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PathReferenceCandidateGroupDto
+{
+    [Id(0)] public string Key { get; set; } = string.Empty;
+    [Id(1)] public string Label { get; set; } = string.Empty;
+    [Id(2)] public string Candidates { get; set; } = string.Empty;
+    [Id(3)] public ErrorDto Error { get; set; }
+}

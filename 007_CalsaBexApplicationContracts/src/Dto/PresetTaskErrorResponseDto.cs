@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PresetTaskErrorResponseDto
+{
+    [Id(0)] public string Error { get; set; } = string.Empty;
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class PresetTaskTargetSelectionDto
+{
+    [Id(0)] public string Id { get; set; } = string.Empty;
+    [Id(1)] public string Kind { get; set; } = string.Empty;
+    [Id(2)] public string SelectionMode { get; set; } = string.Empty;
+    [Id(3)] public List<string> AllowedAccessTypes { get; set; } = [];
+    [Id(4)] public string Output { get; set; } = string.Empty;
+    [Id(5)] public string ScopeSource { get; set; } = string.Empty;
+    [Id(6)] public bool Required { get; set; }
+}

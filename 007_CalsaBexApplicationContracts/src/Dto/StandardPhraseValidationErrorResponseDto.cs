@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class StandardPhraseValidationErrorResponseDto
+{
+    [Id(0)] public ErrorDto Error { get; set; }
+    [Id(1)] public List<string> Errors { get; set; } = [];
+}

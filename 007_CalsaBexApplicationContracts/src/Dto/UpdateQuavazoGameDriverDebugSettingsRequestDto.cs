@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class UpdateQuavazoGameDriverDebugSettingsRequestDto
+{
+    [Id(0)] public int ProbeIntervalSeconds { get; set; }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class VsCodeServerSettingsDto
+{
+    [Id(0)] public bool Enabled { get; set; }
+    [Id(1)] public string Language { get; set; } = string.Empty;
+    [Id(2)] public VsCodeServerImplementationSettingsDto CodeServer { get; set; }
+    [Id(3)] public DateTime? UpdatedAtUtc { get; set; }
+}

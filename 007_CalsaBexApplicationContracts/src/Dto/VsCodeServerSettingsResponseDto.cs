@@ -1,0 +1,8 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class VsCodeServerSettingsResponseDto
+{
+    [Id(0)] public VsCodeServerSettingsDto Settings { get; set; }
+    [Id(1)] public string Runtime { get; set; } = string.Empty;
+}
