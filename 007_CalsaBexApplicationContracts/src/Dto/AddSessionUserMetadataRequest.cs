@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -15,7 +17,7 @@ public class AddSessionUserMetadataRequest
     [Id(7)] public bool IncludeArchived { get; set; }
     [Id(8)] public bool HasProjectId { get; set; }
     [Id(9)] public string ProjectId { get; set; } = string.Empty;
-    [Id(10)] public List<string> ProjectIds { get; set; } = [];
+    [Id(10)] public List<Guid>? ProjectIds { get; set; } = [];
     [Id(11)] public string UserMetadata { get; set; } = string.Empty;
     [Id(12)] public List<string> DeleteFiles { get; set; } = [];
     [Id(13)] public string Body { get; set; } = string.Empty;

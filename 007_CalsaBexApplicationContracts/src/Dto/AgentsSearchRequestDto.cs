@@ -3,5 +3,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class AgentsSearchRequestDto
 {
-    [Id(0)] public string Pattern { get; set; } = string.Empty;
+    [Id(0)] public string? Pattern { get; set; }
 }

@@ -9,5 +9,5 @@ public class CalreroTaskSourceOperationResponseDto
     [Id(1)] public string? SourceId { get; set; }
     [Id(2)] public string? Source { get; set; }
     [Id(3)] public List<CalreroTaskSourceDiagnosticDto> Diagnostics { get; set; } = [];
-    [Id(4)] public ErrorDto Error { get; set; }
+    [Id(4)] public string? Error { get; set; }
 }

@@ -9,7 +9,7 @@ public class CommunityGalleryDetailResponseDto
     [Id(1)] public string? TaskId { get; set; }
     [Id(2)] public string? Detail { get; set; }
     [Id(3)] public string Installation { get; set; } = string.Empty;
-    [Id(4)] public ErrorDto Error { get; set; }
+    [Id(4)] public string? Error { get; set; }
     [Id(5)] public string ErrorReason { get; set; } = string.Empty;
     [Id(6)] public List<string> Diagnostics { get; set; } = [];
 }

@@ -14,7 +14,7 @@ public class CommunityGalleryIndexResponseDto
     [Id(5)] public string? Publisher { get; set; }
     [Id(6)] public string? Source { get; set; }
     [Id(7)] public List<string> Tasks { get; set; } = [];
-    [Id(8)] public ErrorDto Error { get; set; }
+    [Id(8)] public string? Error { get; set; }
     [Id(9)] public string ErrorReason { get; set; } = string.Empty;
     [Id(10)] public List<string> Diagnostics { get; set; } = [];
 }

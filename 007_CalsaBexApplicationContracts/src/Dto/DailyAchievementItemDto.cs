@@ -16,8 +16,8 @@ public class DailyAchievementItemDto
     [Id(7)] public int Progress { get; set; }
     [Id(8)] public int Target { get; set; }
     [Id(9)] public bool IsCompleted { get; set; }
-    [Id(10)] public int CompletionRewardAmount { get; set; }
-    [Id(11)] public string TotalRewardEarned { get; set; } = string.Empty;
+    [Id(10)] public long CompletionRewardAmount { get; set; }
+    [Id(11)] public long TotalRewardEarned { get; set; }
     [Id(12)] public DateTime? UpdatedAtUtc { get; set; }
     [Id(13)] public int CompletedStepCount { get; set; }
     [Id(14)] public int TotalStepCount { get; set; }
@@ -25,13 +25,13 @@ public class DailyAchievementItemDto
     [Id(16)] public string SourceHintKey { get; set; } = string.Empty;
     [Id(17)] public bool IsBadgeOnly { get; set; }
     [Id(18)] public bool IsStale { get; set; }
-    [Id(19)] public int NextRewardAmount { get; set; }
-    [Id(20)] public int LastRewardAmount { get; set; }
-    [Id(21)] public List<string> ClaimedThresholds { get; set; } = [];
-    [Id(22)] public int CurrentThreshold { get; set; }
-    [Id(23)] public int NextThreshold { get; set; }
+    [Id(19)] public long? NextRewardAmount { get; set; }
+    [Id(20)] public long? LastRewardAmount { get; set; }
+    [Id(21)] public List<int> ClaimedThresholds { get; set; } = [];
+    [Id(22)] public int? CurrentThreshold { get; set; }
+    [Id(23)] public int? NextThreshold { get; set; }
     [Id(24)] public List<DailyAchievementRewardStepDto> RewardLadder { get; set; } = [];
     [Id(25)] public List<string> LegacyAliases { get; set; } = [];
-    [Id(26)] public string CompletionContext { get; set; } = string.Empty;
-    [Id(27)] public string ErrorMessageKey { get; set; } = string.Empty;
+    [Id(26)] public string? CompletionContext { get; set; }
+    [Id(27)] public string? ErrorMessageKey { get; set; }
 }

@@ -6,13 +6,13 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class DailyAchievementOnlineGrowthDto
 {
     [Id(0)] public string State { get; set; } = string.Empty;
-    [Id(1)] public string OnlineMinutesToday { get; set; } = string.Empty;
-    [Id(2)] public string EarnedToday { get; set; } = string.Empty;
-    [Id(3)] public int DailyCap { get; set; }
+    [Id(1)] public int OnlineMinutesToday { get; set; }
+    [Id(2)] public long EarnedToday { get; set; }
+    [Id(3)] public long DailyCap { get; set; }
     [Id(4)] public int CurrentMilestoneMinutes { get; set; }
     [Id(5)] public DateTime? LastHeartbeatAtUtc { get; set; }
-    [Id(6)] public DateTime? TodayKeyUtc { get; set; }
+    [Id(6)] public string TodayKeyUtc { get; set; } = string.Empty;
     [Id(7)] public string Status { get; set; } = string.Empty;
-    [Id(8)] public int NextMilestoneMinutes { get; set; }
-    [Id(9)] public int NextRewardAmount { get; set; }
+    [Id(8)] public int? NextMilestoneMinutes { get; set; }
+    [Id(9)] public long? NextRewardAmount { get; set; }
 }

@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class DailyAchievementRewardStepDto
 {
     [Id(0)] public int Threshold { get; set; }
-    [Id(1)] public int RewardAmount { get; set; }
+    [Id(1)] public long RewardAmount { get; set; }
 }

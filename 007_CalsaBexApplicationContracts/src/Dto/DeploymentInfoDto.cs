@@ -9,14 +9,14 @@ public class DeploymentInfoDto
     [Id(1)] public bool IsContainer { get; set; }
     [Id(2)] public EnvironmentCapabilitiesDto Capabilities { get; set; }
     [Id(3)] public string Platform { get; set; } = string.Empty;
-    [Id(4)] public string ContainerMountPath { get; set; } = string.Empty;
-    [Id(5)] public bool ContainerFirstRunEnabled { get; set; }
-    [Id(6)] public bool HasWriteAccessToProjectRoot { get; set; }
-    [Id(7)] public bool HasGitInstalled { get; set; }
-    [Id(8)] public bool HasVsCodeInstalled { get; set; }
+    [Id(4)] public string? ContainerMountPath { get; set; }
+    [Id(5)] public bool? ContainerFirstRunEnabled { get; set; }
+    [Id(6)] public bool? HasWriteAccessToProjectRoot { get; set; }
+    [Id(7)] public bool? HasGitInstalled { get; set; }
+    [Id(8)] public bool? HasVsCodeInstalled { get; set; }
     [Id(9)] public bool CanLaunchHostPaths { get; set; }
     [Id(10)] public string Id { get; set; } = string.Empty;
-    [Id(11)] public string DisplayNameKey { get; set; } = string.Empty;
+    [Id(11)] public string? DisplayNameKey { get; set; }
     [Id(12)] public string DescriptionKey { get; set; } = string.Empty;
     [Id(13)] public int SortOrder { get; set; }
     [Id(14)] public List<string> PreviewSlotKeys { get; set; } = [];
@@ -31,10 +31,10 @@ public class DeploymentInfoDto
     [Id(23)] public string Status { get; set; } = string.Empty;
     [Id(24)] public string LifecycleState { get; set; } = string.Empty;
     [Id(25)] public bool IsActive { get; set; }
-    [Id(26)] public string FailureReason { get; set; } = string.Empty;
+    [Id(26)] public string? FailureReason { get; set; }
     [Id(27)] public bool HostIsInstalled { get; set; }
     [Id(28)] public bool HostIsEnabled { get; set; }
     [Id(29)] public bool HostIsVerified { get; set; }
     [Id(30)] public bool HostIsActive { get; set; }
-    [Id(31)] public string HostStatus { get; set; } = string.Empty;
+    [Id(31)] public string? HostStatus { get; set; }
 }

@@ -4,7 +4,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class DocumentSubjectTheme
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public string DisplayNameKey { get; set; } = string.Empty;
+    [Id(1)] public string? DisplayNameKey { get; set; }
     [Id(2)] public string DescriptionKey { get; set; } = string.Empty;
     [Id(3)] public int SortOrder { get; set; }
 }

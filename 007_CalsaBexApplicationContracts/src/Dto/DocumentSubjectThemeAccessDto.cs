@@ -16,17 +16,17 @@ public class DocumentSubjectThemeAccessDto
     [Id(8)] public string Status { get; set; } = string.Empty;
     [Id(9)] public string LifecycleState { get; set; } = string.Empty;
     [Id(10)] public bool IsActive { get; set; }
-    [Id(11)] public string FailureReason { get; set; } = string.Empty;
+    [Id(11)] public string? FailureReason { get; set; }
     [Id(12)] public bool HostIsInstalled { get; set; }
     [Id(13)] public bool HostIsEnabled { get; set; }
     [Id(14)] public bool HostIsVerified { get; set; }
     [Id(15)] public bool HostIsActive { get; set; }
-    [Id(16)] public string HostStatus { get; set; } = string.Empty;
-    [Id(17)] public string HostLifecycleState { get; set; } = string.Empty;
-    [Id(18)] public string HostFailureReason { get; set; } = string.Empty;
+    [Id(16)] public string? HostStatus { get; set; }
+    [Id(17)] public string? HostLifecycleState { get; set; }
+    [Id(18)] public string? HostFailureReason { get; set; }
     [Id(19)] public bool DisableOverrideApplied { get; set; }
-    [Id(20)] public string OverrideSource { get; set; } = string.Empty;
-    [Id(21)] public DateTime? OverrideUpdatedAtUtc { get; set; }
+    [Id(20)] public string? OverrideSource { get; set; }
+    [Id(21)] public DateTimeOffset? OverrideUpdatedAtUtc { get; set; }
     [Id(22)] public string PurchaseState { get; set; } = string.Empty;
     [Id(23)] public string StoreUrl { get; set; } = string.Empty;
 }

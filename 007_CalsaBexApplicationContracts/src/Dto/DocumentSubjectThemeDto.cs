@@ -22,17 +22,17 @@ public class DocumentSubjectThemeDto
     [Id(13)] public string Status { get; set; } = string.Empty;
     [Id(14)] public string LifecycleState { get; set; } = string.Empty;
     [Id(15)] public bool IsActive { get; set; }
-    [Id(16)] public string FailureReason { get; set; } = string.Empty;
+    [Id(16)] public string? FailureReason { get; set; }
     [Id(17)] public bool HostIsInstalled { get; set; }
     [Id(18)] public bool HostIsEnabled { get; set; }
     [Id(19)] public bool HostIsVerified { get; set; }
     [Id(20)] public bool HostIsActive { get; set; }
-    [Id(21)] public string HostStatus { get; set; } = string.Empty;
-    [Id(22)] public string HostLifecycleState { get; set; } = string.Empty;
-    [Id(23)] public string HostFailureReason { get; set; } = string.Empty;
+    [Id(21)] public string? HostStatus { get; set; }
+    [Id(22)] public string? HostLifecycleState { get; set; }
+    [Id(23)] public string? HostFailureReason { get; set; }
     [Id(24)] public bool DisableOverrideApplied { get; set; }
-    [Id(25)] public string OverrideSource { get; set; } = string.Empty;
-    [Id(26)] public DateTime? OverrideUpdatedAtUtc { get; set; }
+    [Id(25)] public string? OverrideSource { get; set; }
+    [Id(26)] public DateTimeOffset? OverrideUpdatedAtUtc { get; set; }
     [Id(27)] public string PurchaseState { get; set; } = string.Empty;
     [Id(28)] public string StoreUrl { get; set; } = string.Empty;
 }

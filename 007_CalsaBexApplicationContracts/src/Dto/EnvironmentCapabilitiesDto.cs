@@ -6,14 +6,14 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class EnvironmentCapabilitiesDto
 {
     [Id(0)] public string Platform { get; set; } = string.Empty;
-    [Id(1)] public string ContainerMountPath { get; set; } = string.Empty;
-    [Id(2)] public bool ContainerFirstRunEnabled { get; set; }
-    [Id(3)] public bool HasWriteAccessToProjectRoot { get; set; }
-    [Id(4)] public bool HasGitInstalled { get; set; }
-    [Id(5)] public bool HasVsCodeInstalled { get; set; }
+    [Id(1)] public string? ContainerMountPath { get; set; }
+    [Id(2)] public bool? ContainerFirstRunEnabled { get; set; }
+    [Id(3)] public bool? HasWriteAccessToProjectRoot { get; set; }
+    [Id(4)] public bool? HasGitInstalled { get; set; }
+    [Id(5)] public bool? HasVsCodeInstalled { get; set; }
     [Id(6)] public bool CanLaunchHostPaths { get; set; }
     [Id(7)] public string Id { get; set; } = string.Empty;
-    [Id(8)] public string DisplayNameKey { get; set; } = string.Empty;
+    [Id(8)] public string? DisplayNameKey { get; set; }
     [Id(9)] public string DescriptionKey { get; set; } = string.Empty;
     [Id(10)] public int SortOrder { get; set; }
     [Id(11)] public List<string> PreviewSlotKeys { get; set; } = [];
@@ -28,13 +28,13 @@ public class EnvironmentCapabilitiesDto
     [Id(20)] public string Status { get; set; } = string.Empty;
     [Id(21)] public string LifecycleState { get; set; } = string.Empty;
     [Id(22)] public bool IsActive { get; set; }
-    [Id(23)] public string FailureReason { get; set; } = string.Empty;
+    [Id(23)] public string? FailureReason { get; set; }
     [Id(24)] public bool HostIsInstalled { get; set; }
     [Id(25)] public bool HostIsEnabled { get; set; }
     [Id(26)] public bool HostIsVerified { get; set; }
     [Id(27)] public bool HostIsActive { get; set; }
-    [Id(28)] public string HostStatus { get; set; } = string.Empty;
-    [Id(29)] public string HostLifecycleState { get; set; } = string.Empty;
-    [Id(30)] public string HostFailureReason { get; set; } = string.Empty;
+    [Id(28)] public string? HostStatus { get; set; }
+    [Id(29)] public string? HostLifecycleState { get; set; }
+    [Id(30)] public string? HostFailureReason { get; set; }
     [Id(31)] public bool DisableOverrideApplied { get; set; }
 }

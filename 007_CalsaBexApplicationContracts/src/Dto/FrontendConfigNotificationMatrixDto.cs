@@ -3,7 +3,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class FrontendConfigNotificationMatrixDto
 {
-    [Id(0)] public string Toast { get; set; } = string.Empty;
-    [Id(1)] public string Browser { get; set; } = string.Empty;
-    [Id(2)] public string Speech { get; set; } = string.Empty;
+    [Id(0)] public bool Toast { get; set; }
+    [Id(1)] public bool Browser { get; set; }
+    [Id(2)] public bool Speech { get; set; }
 }

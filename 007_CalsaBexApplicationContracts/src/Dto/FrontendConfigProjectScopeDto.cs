@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class FrontendConfigProjectScopeDto
 {
-    [Id(0)] public string ScopeMode { get; set; } = string.Empty;
+    [Id(0)] public int ScopeMode { get; set; }
     [Id(1)] public List<string> SelectedProjectIds { get; set; } = [];
     [Id(2)] public List<string> ExtraProperties { get; set; } = [];
 }

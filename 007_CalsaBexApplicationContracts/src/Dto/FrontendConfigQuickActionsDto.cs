@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -7,7 +8,7 @@ public class FrontendConfigQuickActionsDto
 {
     [Id(0)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
     [Id(1)] public string Version { get; set; } = string.Empty;
-    [Id(2)] public string LastUpdated { get; set; } = string.Empty;
+    [Id(2)] public DateTime LastUpdated { get; set; }
     [Id(3)] public bool GlobalEnabled { get; set; }
     [Id(4)] public List<ProjectDto> Projects { get; set; } = [];
     [Id(5)] public string DefaultIconMode { get; set; } = string.Empty;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -7,5 +8,5 @@ public class FrontendConfigSessionCreationOrderDto
 {
     [Id(0)] public List<FrontendConfigSessionCreationOrderEntryDto> Entries { get; set; } = [];
     [Id(1)] public string Version { get; set; } = string.Empty;
-    [Id(2)] public string LastUpdated { get; set; } = string.Empty;
+    [Id(2)] public DateTime LastUpdated { get; set; }
 }

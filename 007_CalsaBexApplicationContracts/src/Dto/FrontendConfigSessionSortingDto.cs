@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -7,7 +8,7 @@ public class FrontendConfigSessionSortingDto
 {
     [Id(0)] public string Mode { get; set; } = string.Empty;
     [Id(1)] public List<FrontendConfigSessionSortRuleDto> SortRules { get; set; } = [];
-    [Id(2)] public string LastUpdated { get; set; } = string.Empty;
+    [Id(2)] public DateTime LastUpdated { get; set; }
     [Id(3)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
     [Id(4)] public string Version { get; set; } = string.Empty;
     [Id(5)] public bool GlobalEnabled { get; set; }

@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class FrontendConfigStatusBarScrollSourcesDto
 {
-    [Id(0)] public List<string> Tips { get; set; } = [];
+    [Id(0)] public List<TipEntryDto> Tips { get; set; } = [];
     [Id(1)] public string? Promote { get; set; }
 }

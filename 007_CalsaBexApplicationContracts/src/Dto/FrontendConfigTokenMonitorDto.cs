@@ -11,8 +11,8 @@ public class FrontendConfigTokenMonitorDto
     [Id(5)] public string? UsageSource { get; set; }
     [Id(6)] public string? QuotaSource { get; set; }
     [Id(7)] public string? QuotaProgressMode { get; set; }
-    [Id(8)] public string HostHubSecret { get; set; } = string.Empty;
+    [Id(8)] public string? HostHubSecret { get; set; }
     [Id(9)] public string ClearHostHubSecret { get; set; } = string.Empty;
-    [Id(10)] public string MagpieApiKey { get; set; } = string.Empty;
+    [Id(10)] public string? MagpieApiKey { get; set; }
     [Id(11)] public string ClearMagpieApiKey { get; set; } = string.Empty;
 }

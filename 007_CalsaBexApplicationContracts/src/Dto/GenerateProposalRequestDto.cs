@@ -5,8 +5,8 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class GenerateProposalRequestDto
 {
-    [Id(0)] public bool EnableExploreMode { get; set; }
+    [Id(0)] public bool? EnableExploreMode { get; set; }
     [Id(1)] public List<PlanningDirectionOptionDto>? PlanningDirections { get; set; } = [];
-    [Id(2)] public string ProposalContentLanguage { get; set; } = string.Empty;
+    [Id(2)] public string? ProposalContentLanguage { get; set; }
     [Id(3)] public string HeroId { get; set; } = string.Empty;
 }

@@ -1,4 +1,5 @@
 using System;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -14,7 +15,7 @@ public class GetScheduledPlanRequest
     [Id(6)] public bool HasDisplayTimeZone { get; set; }
     [Id(7)] public string DisplayTimeZone { get; set; } = string.Empty;
     [Id(8)] public bool HasCursor { get; set; }
-    [Id(9)] public string Cursor { get; set; } = string.Empty;
+    [Id(9)] public string? Cursor { get; set; }
     [Id(10)] public bool HasProjectId { get; set; }
     [Id(11)] public bool HasCollapseDaily { get; set; }
     [Id(12)] public string CollapseDaily { get; set; } = string.Empty;

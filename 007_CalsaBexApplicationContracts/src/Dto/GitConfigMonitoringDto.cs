@@ -6,7 +6,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class GitConfigMonitoringDto
 {
     [Id(0)] public bool AutoRefreshEnabled { get; set; }
-    [Id(1)] public List<string> MaxMonitoredRepositories { get; set; } = [];
+    [Id(1)] public int MaxMonitoredRepositories { get; set; }
     [Id(2)] public List<string> Items { get; set; } = [];
     [Id(3)] public string LastSelectedId { get; set; } = string.Empty;
     [Id(4)] public string DefaultBehavior { get; set; } = string.Empty;

@@ -10,8 +10,8 @@ public class GitHubAuthStatusResponse
     [Id(2)] public bool IsAuthenticated { get; set; }
     [Id(3)] public string User { get; set; } = string.Empty;
     [Id(4)] public List<string> Scopes { get; set; } = [];
-    [Id(5)] public string ErrorCode { get; set; } = string.Empty;
-    [Id(6)] public ErrorDto Error { get; set; }
+    [Id(5)] public string? ErrorCode { get; set; }
+    [Id(6)] public string? Error { get; set; }
     [Id(7)] public string RemediationCommand { get; set; } = string.Empty;
     [Id(8)] public string RemediationUrl { get; set; } = string.Empty;
     [Id(9)] public string RemediationMessage { get; set; } = string.Empty;

@@ -7,9 +7,9 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class HeroAvatarCatalogDto
 {
     [Id(0)] public string CatalogVersion { get; set; } = string.Empty;
-    [Id(1)] public DateTime? GeneratedAtUtc { get; set; }
+    [Id(1)] public DateTime GeneratedAtUtc { get; set; }
     [Id(2)] public string DefaultAvatarId { get; set; } = string.Empty;
-    [Id(3)] public List<string> FeaturedStyleKeys { get; set; } = [];
+    [Id(3)] public IReadOnlyList<string> FeaturedStyleKeys { get; set; }
     [Id(4)] public List<string> Plugins { get; set; } = [];
     [Id(5)] public List<string> DisabledPlugins { get; set; } = [];
     [Id(6)] public List<HeroAvatarStylePackDto> StylePacks { get; set; } = [];

@@ -9,7 +9,7 @@ public class HeroAvatarPluginPackageDto
     [Id(1)] public string PluginId { get; set; } = string.Empty;
     [Id(2)] public string DisplayName { get; set; } = string.Empty;
     [Id(3)] public string Version { get; set; } = string.Empty;
-    [Id(4)] public string Description { get; set; } = string.Empty;
+    [Id(4)] public string? Description { get; set; }
     [Id(5)] public string SourceKind { get; set; } = string.Empty;
     [Id(6)] public string Status { get; set; } = string.Empty;
     [Id(7)] public string? EnablementState { get; set; }
@@ -21,8 +21,8 @@ public class HeroAvatarPluginPackageDto
     [Id(13)] public int EntryCount { get; set; }
     [Id(14)] public List<string> StylePackKeys { get; set; } = [];
     [Id(15)] public string DlcId { get; set; } = string.Empty;
-    [Id(16)] public string DlcDisplayName { get; set; } = string.Empty;
-    [Id(17)] public string DlcVersion { get; set; } = string.Empty;
-    [Id(18)] public string DlcLifecycleState { get; set; } = string.Empty;
+    [Id(16)] public string? DlcDisplayName { get; set; }
+    [Id(17)] public string? DlcVersion { get; set; }
+    [Id(18)] public string? DlcLifecycleState { get; set; }
     [Id(19)] public List<HeroAvatarPluginDiagnosticDto> Diagnostics { get; set; } = [];
 }

@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class HeroBattleReportComparisonMetricDto
 {
     [Id(0)] public string Previous { get; set; } = string.Empty;
-    [Id(1)] public string Delta { get; set; } = string.Empty;
+    [Id(1)] public long Delta { get; set; }
 }

@@ -6,8 +6,8 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class HeroBattleReportDto
 {
-    [Id(0)] public DateTime? ReportDate { get; set; }
-    [Id(1)] public DateTime? GeneratedAtUtc { get; set; }
+    [Id(0)] public string ReportDate { get; set; } = string.Empty;
+    [Id(1)] public DateTime GeneratedAtUtc { get; set; }
     [Id(2)] public string TimeZoneId { get; set; } = string.Empty;
     [Id(3)] public DateTime? CoveredStartUtc { get; set; }
     [Id(4)] public DateTime? CoveredEndUtc { get; set; }

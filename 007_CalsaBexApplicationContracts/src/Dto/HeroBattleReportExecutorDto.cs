@@ -9,5 +9,5 @@ public class HeroBattleReportExecutorDto
     [Id(3)] public int ExecutionCount { get; set; }
     [Id(4)] public int ToolCallCount { get; set; }
     [Id(5)] public long TotalTokens { get; set; }
-    [Id(6)] public int TotalDurationMs { get; set; }
+    [Id(6)] public long TotalDurationMs { get; set; }
 }

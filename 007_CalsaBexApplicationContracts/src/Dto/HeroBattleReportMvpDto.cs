@@ -5,22 +5,22 @@ public class HeroBattleReportMvpDto
 {
     [Id(0)] public string HeroId { get; set; } = string.Empty;
     [Id(1)] public string HeroName { get; set; } = string.Empty;
-    [Id(2)] public string HeroIcon { get; set; } = string.Empty;
+    [Id(2)] public string? HeroIcon { get; set; }
     [Id(3)] public string ExecutorType { get; set; } = string.Empty;
-    [Id(4)] public string Model { get; set; } = string.Empty;
+    [Id(4)] public string? Model { get; set; }
     [Id(5)] public int Rank { get; set; }
     [Id(6)] public int BattleScore { get; set; }
     [Id(7)] public string Grade { get; set; } = string.Empty;
     [Id(8)] public int ExecutionCount { get; set; }
     [Id(9)] public int ToolCallCount { get; set; }
     [Id(10)] public long TotalTokens { get; set; }
-    [Id(11)] public int TotalDurationMs { get; set; }
+    [Id(11)] public long TotalDurationMs { get; set; }
     [Id(12)] public int CurrentLevel { get; set; }
-    [Id(13)] public string TotalExperience { get; set; } = string.Empty;
-    [Id(14)] public string CurrentLevelStartExperience { get; set; } = string.Empty;
-    [Id(15)] public string NextLevelExperience { get; set; } = string.Empty;
-    [Id(16)] public int ExperienceProgressPercent { get; set; }
-    [Id(17)] public int RemainingExperienceToNextLevel { get; set; }
+    [Id(13)] public long TotalExperience { get; set; }
+    [Id(14)] public long CurrentLevelStartExperience { get; set; }
+    [Id(15)] public long NextLevelExperience { get; set; }
+    [Id(16)] public double ExperienceProgressPercent { get; set; }
+    [Id(17)] public long RemainingExperienceToNextLevel { get; set; }
     [Id(18)] public string ExperienceGainedToday { get; set; } = string.Empty;
     [Id(19)] public string DidLevelUpToday { get; set; } = string.Empty;
     [Id(20)] public string LevelsGainedToday { get; set; } = string.Empty;

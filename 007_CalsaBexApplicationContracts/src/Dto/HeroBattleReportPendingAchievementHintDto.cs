@@ -9,5 +9,5 @@ public class HeroBattleReportPendingAchievementHintDto
     [Id(3)] public int Progress { get; set; }
     [Id(4)] public int Target { get; set; }
     [Id(5)] public int RemainingCount { get; set; }
-    [Id(6)] public string CompletionRate { get; set; } = string.Empty;
+    [Id(6)] public double CompletionRate { get; set; }
 }

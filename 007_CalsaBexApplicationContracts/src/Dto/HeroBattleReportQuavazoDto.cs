@@ -14,7 +14,7 @@ public class HeroBattleReportQuavazoDto
     [Id(5)] public int CurrentPublicBalance { get; set; }
     [Id(6)] public int CurrentTotalBalance { get; set; }
     [Id(7)] public int CurrentAccumulatedTotalBalance { get; set; }
-    [Id(8)] public string NetChange { get; set; } = string.Empty;
+    [Id(8)] public long NetChange { get; set; }
     [Id(9)] public DateTime? LastUpdatedAtUtc { get; set; }
     [Id(10)] public List<HeroBattleReportQuavazoPointDto> PublicSeries { get; set; } = [];
 }

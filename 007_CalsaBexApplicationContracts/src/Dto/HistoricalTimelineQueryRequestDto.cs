@@ -1,4 +1,5 @@
 using System;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 

@@ -1,4 +1,5 @@
 using System;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -12,7 +13,7 @@ public class ListScheduledPlanOccurrencesRequest
     [Id(4)] public bool HasDisplayTimeZone { get; set; }
     [Id(5)] public string DisplayTimeZone { get; set; } = string.Empty;
     [Id(6)] public bool HasCursor { get; set; }
-    [Id(7)] public string Cursor { get; set; } = string.Empty;
+    [Id(7)] public string? Cursor { get; set; }
     [Id(8)] public bool HasProjectId { get; set; }
     [Id(9)] public string ProjectId { get; set; } = string.Empty;
     [Id(10)] public bool HasCollapseDaily { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -13,7 +14,7 @@ public class ListScheduledPlanProblemsRequest
     [Id(5)] public bool HasDisplayTimeZone { get; set; }
     [Id(6)] public string DisplayTimeZone { get; set; } = string.Empty;
     [Id(7)] public bool HasCursor { get; set; }
-    [Id(8)] public string Cursor { get; set; } = string.Empty;
+    [Id(8)] public string? Cursor { get; set; }
     [Id(9)] public bool HasProjectId { get; set; }
     [Id(10)] public bool HasCollapseDaily { get; set; }
     [Id(11)] public string CollapseDaily { get; set; } = string.Empty;

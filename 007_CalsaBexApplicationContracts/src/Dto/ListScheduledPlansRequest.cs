@@ -1,4 +1,5 @@
 using System;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -15,7 +16,7 @@ public class ListScheduledPlansRequest
     [Id(7)] public bool HasDisplayTimeZone { get; set; }
     [Id(8)] public string DisplayTimeZone { get; set; } = string.Empty;
     [Id(9)] public bool HasCursor { get; set; }
-    [Id(10)] public string Cursor { get; set; } = string.Empty;
+    [Id(10)] public string? Cursor { get; set; }
     [Id(11)] public bool HasCollapseDaily { get; set; }
     [Id(12)] public string CollapseDaily { get; set; } = string.Empty;
     [Id(13)] public bool HasAsOf { get; set; }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -13,7 +15,7 @@ public class ListSessionsRequest
     [Id(5)] public bool IncludeArchived { get; set; }
     [Id(6)] public bool HasProjectId { get; set; }
     [Id(7)] public string ProjectId { get; set; } = string.Empty;
-    [Id(8)] public List<string> ProjectIds { get; set; } = [];
+    [Id(8)] public List<Guid>? ProjectIds { get; set; } = [];
     [Id(9)] public string UserMetadata { get; set; } = string.Empty;
     [Id(10)] public string SessionId { get; set; } = string.Empty;
     [Id(11)] public List<string> DeleteFiles { get; set; } = [];

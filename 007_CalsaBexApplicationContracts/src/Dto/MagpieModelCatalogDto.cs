@@ -10,16 +10,16 @@ public class MagpieModelCatalogDto
     [Id(1)] public bool Supported { get; set; }
     [Id(2)] public string ConnectionStatus { get; set; } = string.Empty;
     [Id(3)] public string CatalogState { get; set; } = string.Empty;
-    [Id(4)] public string BaseUrl { get; set; } = string.Empty;
-    [Id(5)] public string MagpieAgentId { get; set; } = string.Empty;
+    [Id(4)] public string? BaseUrl { get; set; }
+    [Id(5)] public string? MagpieAgentId { get; set; }
     [Id(6)] public List<MagpieModelCatalogEntryDto> Entries { get; set; } = [];
-    [Id(7)] public DateTime? LastAttemptedAtUtc { get; set; }
-    [Id(8)] public DateTime? LastSuccessfulRefreshAtUtc { get; set; }
+    [Id(7)] public DateTimeOffset? LastAttemptedAtUtc { get; set; }
+    [Id(8)] public DateTimeOffset? LastSuccessfulRefreshAtUtc { get; set; }
     [Id(9)] public bool IsStale { get; set; }
     [Id(10)] public string? StaleReason { get; set; }
-    [Id(11)] public string LastFailureKind { get; set; } = string.Empty;
-    [Id(12)] public string LastFailureDescription { get; set; } = string.Empty;
-    [Id(13)] public int RefreshDurationMs { get; set; }
+    [Id(11)] public string? LastFailureKind { get; set; }
+    [Id(12)] public string? LastFailureDescription { get; set; }
+    [Id(13)] public int? RefreshDurationMs { get; set; }
     [Id(14)] public string CliInstallState { get; set; } = string.Empty;
     [Id(15)] public string ReadyToLaunch { get; set; } = string.Empty;
     [Id(16)] public string CatalogSource { get; set; } = string.Empty;

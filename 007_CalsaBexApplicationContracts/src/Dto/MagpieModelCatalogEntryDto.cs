@@ -7,8 +7,8 @@ public class MagpieModelCatalogEntryDto
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
     [Id(1)] public string DisplayName { get; set; } = string.Empty;
-    [Id(2)] public int ContextLength { get; set; }
-    [Id(3)] public long MaxOutputTokens { get; set; }
+    [Id(2)] public int? ContextLength { get; set; }
+    [Id(3)] public int? MaxOutputTokens { get; set; }
     [Id(4)] public string ImageInput { get; set; } = string.Empty;
     [Id(5)] public string ToolCalling { get; set; } = string.Empty;
     [Id(6)] public List<string> ReasoningLevels { get; set; } = [];

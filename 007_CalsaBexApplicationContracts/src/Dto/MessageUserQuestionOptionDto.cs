@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class MessageUserQuestionOptionDto
 {
     [Id(0)] public string Label { get; set; } = string.Empty;
-    [Id(1)] public string Description { get; set; } = string.Empty;
+    [Id(1)] public string? Description { get; set; }
 }

@@ -7,8 +7,8 @@ public class ModelCatalogStatusDto
 {
     [Id(0)] public string Source { get; set; } = string.Empty;
     [Id(1)] public string Version { get; set; } = string.Empty;
-    [Id(2)] public DateTime? PublishedAt { get; set; }
-    [Id(3)] public DateTime? LoadedAt { get; set; }
+    [Id(2)] public DateTimeOffset? PublishedAt { get; set; }
+    [Id(3)] public DateTimeOffset LoadedAt { get; set; }
     [Id(4)] public bool IsStale { get; set; }
-    [Id(5)] public string LastError { get; set; } = string.Empty;
+    [Id(5)] public string? LastError { get; set; }
 }

@@ -11,6 +11,6 @@ public class OpenCodeModelCatalogStatusDto
     [Id(2)] public DateTime? LastSuccessfulRefreshAt { get; set; }
     [Id(3)] public bool IsStale { get; set; }
     [Id(4)] public string Source { get; set; } = string.Empty;
-    [Id(5)] public string LastError { get; set; } = string.Empty;
-    [Id(6)] public int RefreshDurationMs { get; set; }
+    [Id(5)] public string? LastError { get; set; }
+    [Id(6)] public int? RefreshDurationMs { get; set; }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -16,7 +18,7 @@ public class OpenSessionRequest
     [Id(8)] public bool IncludeArchived { get; set; }
     [Id(9)] public bool HasProjectId { get; set; }
     [Id(10)] public string ProjectId { get; set; } = string.Empty;
-    [Id(11)] public List<string> ProjectIds { get; set; } = [];
+    [Id(11)] public List<Guid>? ProjectIds { get; set; } = [];
     [Id(12)] public string UserMetadata { get; set; } = string.Empty;
     [Id(13)] public List<string> DeleteFiles { get; set; } = [];
 }

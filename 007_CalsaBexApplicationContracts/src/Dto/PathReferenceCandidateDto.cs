@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -12,6 +13,6 @@ public class PathReferenceCandidateDto
     [Id(4)] public string DisplayValue { get; set; } = string.Empty;
     [Id(5)] public string PhysicalPath { get; set; } = string.Empty;
     [Id(6)] public string Subtitle { get; set; } = string.Empty;
-    [Id(7)] public string Description { get; set; } = string.Empty;
+    [Id(7)] public string? Description { get; set; }
     [Id(8)] public Dictionary<string, string> Metadata { get; set; } = new();
 }

@@ -7,5 +7,5 @@ public class PostMessageResponseDto
 {
     [Id(0)] public string Message { get; set; } = string.Empty;
     [Id(1)] public string ScheduledMessageId { get; set; } = string.Empty;
-    [Id(2)] public DateTime? DueAtUtc { get; set; }
+    [Id(2)] public DateTime DueAtUtc { get; set; }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -6,5 +7,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class PresetTaskAgentRequirementDto
 {
     [Id(0)] public string Mode { get; set; } = string.Empty;
-    [Id(1)] public List<string> Agents { get; set; } = [];
+    [Id(1)] public List<AgentPoolAgent> Agents { get; set; } = [];
 }

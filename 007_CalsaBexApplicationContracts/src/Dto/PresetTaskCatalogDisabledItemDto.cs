@@ -9,6 +9,6 @@ public class PresetTaskCatalogDisabledItemDto
     [Id(1)] public string GroupId { get; set; } = string.Empty;
     [Id(2)] public string SourceKind { get; set; } = string.Empty;
     [Id(3)] public string Status { get; set; } = string.Empty;
-    [Id(4)] public string PluginRootPath { get; set; } = string.Empty;
+    [Id(4)] public string? PluginRootPath { get; set; }
     [Id(5)] public List<PresetTaskPluginDiagnosticDto> Diagnostics { get; set; } = [];
 }

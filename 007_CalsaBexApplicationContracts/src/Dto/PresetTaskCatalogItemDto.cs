@@ -9,10 +9,10 @@ public class PresetTaskCatalogItemDto
     [Id(1)] public string GroupId { get; set; } = string.Empty;
     [Id(2)] public string SourceKind { get; set; } = string.Empty;
     [Id(3)] public string Version { get; set; } = string.Empty;
-    [Id(4)] public string Icon { get; set; } = string.Empty;
+    [Id(4)] public string? Icon { get; set; }
     [Id(5)] public string DisplayName { get; set; } = string.Empty;
     [Id(6)] public string Title { get; set; } = string.Empty;
-    [Id(7)] public string Description { get; set; } = string.Empty;
+    [Id(7)] public string? Description { get; set; }
     [Id(8)] public string DefaultTitle { get; set; } = string.Empty;
     [Id(9)] public string SubmitLabel { get; set; } = string.Empty;
     [Id(10)] public string SubmittingLabel { get; set; } = string.Empty;

@@ -9,12 +9,12 @@ public class PresetTaskCreationSchemaDto
     [Id(1)] public string Version { get; set; } = string.Empty;
     [Id(2)] public string Locale { get; set; } = string.Empty;
     [Id(3)] public string Title { get; set; } = string.Empty;
-    [Id(4)] public string Description { get; set; } = string.Empty;
+    [Id(4)] public string? Description { get; set; }
     [Id(5)] public PresetTaskSchemaScopeDto Scope { get; set; }
     [Id(6)] public List<PresetTaskCommandDto> Commands { get; set; } = [];
     [Id(7)] public List<PresetTaskSchemaParameterDto> Parameters { get; set; } = [];
     [Id(8)] public List<PresetTaskRequirementDto> Requirements { get; set; } = [];
-    [Id(9)] public List<string> Scenes { get; set; } = [];
+    [Id(9)] public List<string>? Scenes { get; set; } = [];
     [Id(10)] public PresetTaskSchemaRequestDto Request { get; set; }
     [Id(11)] public string InputSchema { get; set; } = string.Empty;
     [Id(12)] public string Example { get; set; } = string.Empty;

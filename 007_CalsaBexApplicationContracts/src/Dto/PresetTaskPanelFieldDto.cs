@@ -11,7 +11,7 @@ public class PresetTaskPanelFieldDto
     [Id(5)] public string? Hint { get; set; }
     [Id(6)] public string? Placeholder { get; set; }
     [Id(7)] public bool Required { get; set; }
-    [Id(8)] public string Output { get; set; } = string.Empty;
+    [Id(8)] public string? Output { get; set; }
     [Id(9)] public string SelectionMode { get; set; } = string.Empty;
     [Id(10)] public PresetTaskFieldComponentPropsDto ComponentProps { get; set; }
 }

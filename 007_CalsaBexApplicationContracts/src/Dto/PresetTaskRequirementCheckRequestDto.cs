@@ -3,5 +3,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class PresetTaskRequirementCheckRequestDto
 {
-    [Id(0)] public string PresetTaskId { get; set; } = string.Empty;
+    [Id(0)] public string? PresetTaskId { get; set; }
 }

@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class PresetTaskSchemaAliasDto
 {
     [Id(0)] public string Key { get; set; } = string.Empty;
-    [Id(1)] public string Deprecated { get; set; } = string.Empty;
+    [Id(1)] public bool Deprecated { get; set; }
 }

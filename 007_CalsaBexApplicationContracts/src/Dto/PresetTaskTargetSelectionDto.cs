@@ -9,7 +9,7 @@ public class PresetTaskTargetSelectionDto
     [Id(1)] public string Kind { get; set; } = string.Empty;
     [Id(2)] public string SelectionMode { get; set; } = string.Empty;
     [Id(3)] public List<string> AllowedAccessTypes { get; set; } = [];
-    [Id(4)] public string Output { get; set; } = string.Empty;
+    [Id(4)] public string? Output { get; set; }
     [Id(5)] public string ScopeSource { get; set; } = string.Empty;
     [Id(6)] public bool Required { get; set; }
 }

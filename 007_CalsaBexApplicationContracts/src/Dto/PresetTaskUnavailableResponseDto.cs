@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class PresetTaskUnavailableResponseDto
 {
-    [Id(0)] public ErrorDto Error { get; set; }
+    [Id(0)] public string? Error { get; set; }
     [Id(1)] public List<PresetTaskPluginDiagnosticDto> Diagnostics { get; set; } = [];
 }

@@ -4,7 +4,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ProjectDesignDocumentDto
 {
     [Id(0)] public string Path { get; set; } = string.Empty;
-    [Id(1)] public string RepositoryPath { get; set; } = string.Empty;
+    [Id(1)] public string? RepositoryPath { get; set; }
     [Id(2)] public string Content { get; set; } = string.Empty;
     [Id(3)] public bool Exists { get; set; }
     [Id(4)] public string? Version { get; set; }

@@ -1,5 +1,3 @@
-using System;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -10,8 +8,8 @@ public class ProjectDesignSiteDocumentDto
     [Id(2)] public string Content { get; set; } = string.Empty;
     [Id(3)] public string DetailUrl { get; set; } = string.Empty;
     [Id(4)] public string DesignDownloadUrl { get; set; } = string.Empty;
-    [Id(5)] public string CacheControl { get; set; } = string.Empty;
+    [Id(5)] public string? CacheControl { get; set; }
     [Id(6)] public string ETag { get; set; } = string.Empty;
     [Id(7)] public string LastModified { get; set; } = string.Empty;
-    [Id(8)] public DateTime? Expires { get; set; }
+    [Id(8)] public string? Expires { get; set; }
 }

@@ -11,6 +11,6 @@ public class ProjectStandardWordsEditablePhraseDto
     [Id(3)] public bool Enabled { get; set; }
     [Id(4)] public int Order { get; set; }
     [Id(5)] public List<string> Tags { get; set; } = [];
-    [Id(6)] public string Language { get; set; } = string.Empty;
+    [Id(6)] public string? Language { get; set; }
     [Id(7)] public Dictionary<string, string> Metadata { get; set; } = new();
 }

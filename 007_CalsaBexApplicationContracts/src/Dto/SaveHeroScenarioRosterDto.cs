@@ -6,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class SaveHeroScenarioRosterDto
 {
     [Id(0)] public List<string> HeroIds { get; set; } = [];
-    [Id(1)] public string ExpectedVersion { get; set; } = string.Empty;
+    [Id(1)] public int? ExpectedVersion { get; set; }
 }

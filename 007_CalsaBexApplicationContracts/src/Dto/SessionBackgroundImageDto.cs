@@ -13,5 +13,5 @@ public class SessionBackgroundImageDto
     [Id(5)] public long FileSize { get; set; }
     [Id(6)] public int Width { get; set; }
     [Id(7)] public int Height { get; set; }
-    [Id(8)] public DateTime? UploadedAt { get; set; }
+    [Id(8)] public DateTime UploadedAt { get; set; }
 }

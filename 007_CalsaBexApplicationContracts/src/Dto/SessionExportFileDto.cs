@@ -1,9 +1,11 @@
+using CalsaBex.Models;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class SessionExportFileDto
 {
-    [Id(0)] public string Format { get; set; } = string.Empty;
+    [Id(0)] public TextFormat Format { get; set; }
     [Id(1)] public string FileName { get; set; } = string.Empty;
     [Id(2)] public string MediaType { get; set; } = string.Empty;
     [Id(3)] public string Content { get; set; } = string.Empty;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -11,11 +12,11 @@ public class SessionExportMessageDto
     [Id(2)] public string Type { get; set; } = string.Empty;
     [Id(3)] public string Mode { get; set; } = string.Empty;
     [Id(4)] public bool IsResultMessage { get; set; }
-    [Id(5)] public string Timestamp { get; set; } = string.Empty;
-    [Id(6)] public DateTime? CreationTime { get; set; }
+    [Id(5)] public DateTime Timestamp { get; set; }
+    [Id(6)] public DateTime CreationTime { get; set; }
     [Id(7)] public List<string> ContentBlocks { get; set; } = [];
-    [Id(8)] public string Model { get; set; } = string.Empty;
+    [Id(8)] public string? Model { get; set; }
     [Id(9)] public string Provider { get; set; } = string.Empty;
-    [Id(10)] public string StructuredMetadataJson { get; set; } = string.Empty;
+    [Id(10)] public string? StructuredMetadataJson { get; set; }
     [Id(11)] public string HeroSnapshot { get; set; } = string.Empty;
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -22,7 +23,7 @@ public class SessionExportSessionDto
     [Id(13)] public string? ProposalName { get; set; }
     [Id(14)] public string? WorkingDirectory { get; set; }
     [Id(15)] public Dictionary<string, string> Metadata { get; set; } = new();
-    [Id(16)] public string? ChatExecutorType { get; set; }
+    [Id(16)] public AIProviderType? ChatExecutorType { get; set; }
     [Id(17)] public string? ChatHero { get; set; }
     [Id(18)] public Dictionary<string, string> StageExecutorMap { get; set; } = new();
     [Id(19)] public Dictionary<string, string> StageHeroSelectionMap { get; set; } = new();

@@ -11,7 +11,7 @@ public class StageHeroSelectionDto
     [Id(3)] public string StageKey { get; set; } = string.Empty;
     [Id(4)] public string? ScenarioName { get; set; }
     [Id(5)] public string HeroName { get; set; } = string.Empty;
-    [Id(6)] public string HeroIcon { get; set; } = string.Empty;
+    [Id(6)] public string? HeroIcon { get; set; }
     [Id(7)] public string ExecutorType { get; set; } = string.Empty;
     [Id(8)] public bool UsedFallback { get; set; }
     [Id(9)] public DateTime SelectedAt { get; set; }

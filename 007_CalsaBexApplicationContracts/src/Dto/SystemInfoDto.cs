@@ -6,7 +6,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class SystemInfoDto
 {
     [Id(0)] public bool IsContainer { get; set; }
-    [Id(1)] public string DiscordLink { get; set; } = string.Empty;
+    [Id(1)] public string? DiscordLink { get; set; }
     [Id(2)] public string ServerVersion { get; set; } = string.Empty;
     [Id(3)] public DeploymentInfoDto DeploymentInfo { get; set; }
     [Id(4)] public string DefaultExecutorType { get; set; } = string.Empty;
@@ -18,14 +18,14 @@ public class SystemInfoDto
     [Id(10)] public string DeploymentType { get; set; } = string.Empty;
     [Id(11)] public List<string> Capabilities { get; set; } = [];
     [Id(12)] public string Platform { get; set; } = string.Empty;
-    [Id(13)] public string ContainerMountPath { get; set; } = string.Empty;
-    [Id(14)] public bool ContainerFirstRunEnabled { get; set; }
-    [Id(15)] public bool HasWriteAccessToProjectRoot { get; set; }
-    [Id(16)] public bool HasGitInstalled { get; set; }
-    [Id(17)] public bool HasVsCodeInstalled { get; set; }
+    [Id(13)] public string? ContainerMountPath { get; set; }
+    [Id(14)] public bool? ContainerFirstRunEnabled { get; set; }
+    [Id(15)] public bool? HasWriteAccessToProjectRoot { get; set; }
+    [Id(16)] public bool? HasGitInstalled { get; set; }
+    [Id(17)] public bool? HasVsCodeInstalled { get; set; }
     [Id(18)] public bool CanLaunchHostPaths { get; set; }
     [Id(19)] public string Id { get; set; } = string.Empty;
-    [Id(20)] public string DisplayNameKey { get; set; } = string.Empty;
+    [Id(20)] public string? DisplayNameKey { get; set; }
     [Id(21)] public string DescriptionKey { get; set; } = string.Empty;
     [Id(22)] public int SortOrder { get; set; }
     [Id(23)] public List<string> PreviewSlotKeys { get; set; } = [];

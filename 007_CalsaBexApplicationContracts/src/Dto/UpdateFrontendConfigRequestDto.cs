@@ -5,13 +5,13 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UpdateFrontendConfigRequestDto
 {
-    [Id(0)] public List<string> GeneralSettings { get; set; } = [];
+    [Id(0)] public FrontendConfigGeneralSettingsDto GeneralSettings { get; set; }
     [Id(1)] public string ProjectScope { get; set; } = string.Empty;
     [Id(2)] public string UiLanguage { get; set; } = string.Empty;
     [Id(3)] public string Theme { get; set; } = string.Empty;
     [Id(4)] public string MobileTheme { get; set; } = string.Empty;
-    [Id(5)] public string VoiceRecognition { get; set; } = string.Empty;
-    [Id(6)] public List<string> Notifications { get; set; } = [];
+    [Id(5)] public FrontendConfigVoiceRecognitionDto VoiceRecognition { get; set; }
+    [Id(6)] public FrontendConfigNotificationsDto Notifications { get; set; }
     [Id(7)] public string SessionSorting { get; set; } = string.Empty;
     [Id(8)] public List<string> QuickActions { get; set; } = [];
     [Id(9)] public string ConfirmDialog { get; set; } = string.Empty;

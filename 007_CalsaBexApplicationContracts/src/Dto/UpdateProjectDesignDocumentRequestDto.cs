@@ -3,7 +3,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UpdateProjectDesignDocumentRequestDto
 {
-    [Id(0)] public string RepositoryPath { get; set; } = string.Empty;
-    [Id(1)] public string ExpectedVersion { get; set; } = string.Empty;
+    [Id(0)] public string? RepositoryPath { get; set; }
+    [Id(1)] public int? ExpectedVersion { get; set; }
     [Id(2)] public string Content { get; set; } = string.Empty;
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -10,7 +11,7 @@ public class VaultItemDto
     [Id(1)] public string Name { get; set; } = string.Empty;
     [Id(2)] public string Type { get; set; } = string.Empty;
     [Id(3)] public string PhysicalPath { get; set; } = string.Empty;
-    [Id(4)] public DateTime? CreatedAtUtc { get; set; }
+    [Id(4)] public DateTime CreatedAtUtc { get; set; }
     [Id(5)] public DateTime? UpdatedAtUtc { get; set; }
     [Id(6)] public List<VaultBootstrapDiagnosticDto> BootstrapDiagnostics { get; set; } = [];
     [Id(7)] public string Scope { get; set; } = string.Empty;

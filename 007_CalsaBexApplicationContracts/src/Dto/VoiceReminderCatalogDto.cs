@@ -7,7 +7,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class VoiceReminderCatalogDto
 {
     [Id(0)] public string CatalogVersion { get; set; } = string.Empty;
-    [Id(1)] public DateTime? GeneratedAtUtc { get; set; }
+    [Id(1)] public DateTime GeneratedAtUtc { get; set; }
     [Id(2)] public List<string> Plugins { get; set; } = [];
     [Id(3)] public List<string> DisabledPlugins { get; set; } = [];
     [Id(4)] public List<VoiceReminderVoiceDto> Voices { get; set; } = [];

@@ -8,7 +8,7 @@ public class VoiceReminderPluginPackageDto
     [Id(0)] public string PluginId { get; set; } = string.Empty;
     [Id(1)] public string DisplayName { get; set; } = string.Empty;
     [Id(2)] public string Version { get; set; } = string.Empty;
-    [Id(3)] public string Description { get; set; } = string.Empty;
+    [Id(3)] public string? Description { get; set; }
     [Id(4)] public string SourceKind { get; set; } = string.Empty;
     [Id(5)] public string Status { get; set; } = string.Empty;
     [Id(6)] public bool IsBundled { get; set; }

@@ -8,7 +8,7 @@ public class VoiceReminderVoiceDto
     [Id(0)] public string VoiceId { get; set; } = string.Empty;
     [Id(1)] public string SelectionKey { get; set; } = string.Empty;
     [Id(2)] public string DisplayName { get; set; } = string.Empty;
-    [Id(3)] public string Description { get; set; } = string.Empty;
+    [Id(3)] public string? Description { get; set; }
     [Id(4)] public string AssetPath { get; set; } = string.Empty;
     [Id(5)] public int DurationMs { get; set; }
     [Id(6)] public List<string> CategoryTags { get; set; } = [];

@@ -6,7 +6,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class VsCodeServerSettingsDto
 {
     [Id(0)] public bool Enabled { get; set; }
-    [Id(1)] public string Language { get; set; } = string.Empty;
+    [Id(1)] public string? Language { get; set; }
     [Id(2)] public VsCodeServerImplementationSettingsDto CodeServer { get; set; }
     [Id(3)] public DateTime? UpdatedAtUtc { get; set; }
 }

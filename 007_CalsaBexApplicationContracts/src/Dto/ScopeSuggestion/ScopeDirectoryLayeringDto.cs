@@ -9,6 +9,6 @@ public class ScopeDirectoryLayeringDto
     [Id(1)] public List<string> ExpandedProjects { get; set; } = [];
     [Id(2)] public List<string> RepositoryCards { get; set; } = [];
     [Id(3)] public List<string> OmittedEntries { get; set; } = [];
-    [Id(4)] public List<string> TruncatedByEntries { get; set; } = [];
-    [Id(5)] public string TruncatedByBudget { get; set; } = string.Empty;
+    [Id(4)] public bool TruncatedByEntries { get; set; }
+    [Id(5)] public bool TruncatedByBudget { get; set; }
 }
