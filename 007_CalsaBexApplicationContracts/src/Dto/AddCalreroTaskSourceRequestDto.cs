@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -7,6 +5,4 @@ public class AddCalreroTaskSourceRequestDto
 {
     [Id(0)] public string Path { get; set; } = string.Empty;
     [Id(1)] public string DisplayName { get; set; } = string.Empty;
-    [Id(2)] public bool Enabled { get; set; }
-    [Id(3)] public List<string> SourceIds { get; set; } = [];
 }

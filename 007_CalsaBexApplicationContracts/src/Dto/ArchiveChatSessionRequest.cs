@@ -6,5 +6,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ArchiveChatSessionRequest
 {
     [Id(0)] public string SessionId { get; set; } = string.Empty;
-    [Id(1)] public string Body { get; set; } = string.Empty;
 }

@@ -9,5 +9,4 @@ public class DeletePromptRequest
     [Id(1)] public string FileName { get; set; } = string.Empty;
     [Id(2)] public bool HasExpectedHash { get; set; }
     [Id(3)] public string ExpectedHash { get; set; } = string.Empty;
-    [Id(4)] public string Body { get; set; } = string.Empty;
 }

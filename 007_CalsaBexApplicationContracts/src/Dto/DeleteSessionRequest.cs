@@ -8,5 +8,4 @@ public class DeleteSessionRequest
 {
     [Id(0)] public string SessionId { get; set; } = string.Empty;
     [Id(1)] public List<string> DeleteFiles { get; set; } = [];
-    [Id(2)] public string Body { get; set; } = string.Empty;
 }

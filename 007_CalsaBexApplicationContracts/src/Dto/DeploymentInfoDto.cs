@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -37,4 +38,11 @@ public class DeploymentInfoDto
     [Id(29)] public bool HostIsVerified { get; set; }
     [Id(30)] public bool HostIsActive { get; set; }
     [Id(31)] public string? HostStatus { get; set; }
+    [Id(32)] public string? HostLifecycleState { get; set; }
+    [Id(33)] public string? HostFailureReason { get; set; }
+    [Id(34)] public bool DisableOverrideApplied { get; set; }
+    [Id(35)] public string? OverrideSource { get; set; }
+    [Id(36)] public DateTimeOffset? OverrideUpdatedAtUtc { get; set; }
+    [Id(37)] public string PurchaseState { get; set; } = string.Empty;
+    [Id(38)] public string StoreUrl { get; set; } = string.Empty;
 }

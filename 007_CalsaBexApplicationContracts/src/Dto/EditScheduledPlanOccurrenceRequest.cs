@@ -1,5 +1,3 @@
-using System;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -7,6 +5,4 @@ public class EditScheduledPlanOccurrenceRequest
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
     [Id(1)] public string Body { get; set; } = string.Empty;
-    [Id(2)] public bool HasOccurrenceAt { get; set; }
-    [Id(3)] public DateTime? OccurrenceAt { get; set; }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -37,4 +38,8 @@ public class EnvironmentCapabilitiesDto
     [Id(29)] public string? HostLifecycleState { get; set; }
     [Id(30)] public string? HostFailureReason { get; set; }
     [Id(31)] public bool DisableOverrideApplied { get; set; }
+    [Id(32)] public string? OverrideSource { get; set; }
+    [Id(33)] public DateTimeOffset? OverrideUpdatedAtUtc { get; set; }
+    [Id(34)] public string PurchaseState { get; set; } = string.Empty;
+    [Id(35)] public string StoreUrl { get; set; } = string.Empty;
 }

@@ -9,4 +9,5 @@ public class FrontendConfigSessionCreationOrderDto
     [Id(0)] public List<FrontendConfigSessionCreationOrderEntryDto> Entries { get; set; } = [];
     [Id(1)] public string Version { get; set; } = string.Empty;
     [Id(2)] public DateTime LastUpdated { get; set; }
+    [Id(3)] public List<string> ExtraProperties { get; set; } = [];
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -5,4 +7,5 @@ public class FrontendConfigStatusBarScrollDto
 {
     [Id(0)] public bool Enabled { get; set; }
     [Id(1)] public FrontendConfigStatusBarScrollSourcesDto Sources { get; set; }
+    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -13,4 +15,6 @@ public class FrontendConfigThemeAutoSwitchDto
     [Id(7)] public string? UsageSource { get; set; }
     [Id(8)] public string QuotaSource { get; set; } = string.Empty;
     [Id(9)] public string? QuotaProgressMode { get; set; }
+    [Id(10)] public List<string> Sources { get; set; } = [];
+    [Id(11)] public List<string> ExtraProperties { get; set; } = [];
 }

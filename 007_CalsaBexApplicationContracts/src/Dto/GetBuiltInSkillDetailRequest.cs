@@ -4,6 +4,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class GetBuiltInSkillDetailRequest
 {
     [Id(0)] public string Slug { get; set; } = string.Empty;
-    [Id(1)] public string Body { get; set; } = string.Empty;
-    [Id(2)] public string BaseId { get; set; } = string.Empty;
 }

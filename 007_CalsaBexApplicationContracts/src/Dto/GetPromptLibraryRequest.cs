@@ -6,8 +6,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class GetPromptLibraryRequest
 {
     [Id(0)] public string ProjectId { get; set; } = string.Empty;
-    [Id(1)] public string FileName { get; set; } = string.Empty;
-    [Id(2)] public string Body { get; set; } = string.Empty;
-    [Id(3)] public bool HasExpectedHash { get; set; }
-    [Id(4)] public string ExpectedHash { get; set; } = string.Empty;
 }

@@ -1,27 +1,7 @@
-using System;
-using CalsaBex.Models;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class GetScheduledPlanRequest
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public string ProjectId { get; set; } = string.Empty;
-    [Id(2)] public bool HasRangeStart { get; set; }
-    [Id(3)] public string RangeStart { get; set; } = string.Empty;
-    [Id(4)] public bool HasRangeEnd { get; set; }
-    [Id(5)] public string RangeEnd { get; set; } = string.Empty;
-    [Id(6)] public bool HasDisplayTimeZone { get; set; }
-    [Id(7)] public string DisplayTimeZone { get; set; } = string.Empty;
-    [Id(8)] public bool HasCursor { get; set; }
-    [Id(9)] public string? Cursor { get; set; }
-    [Id(10)] public bool HasProjectId { get; set; }
-    [Id(11)] public bool HasCollapseDaily { get; set; }
-    [Id(12)] public string CollapseDaily { get; set; } = string.Empty;
-    [Id(13)] public bool HasAsOf { get; set; }
-    [Id(14)] public string AsOf { get; set; } = string.Empty;
-    [Id(15)] public string Body { get; set; } = string.Empty;
-    [Id(16)] public bool HasOccurrenceAt { get; set; }
-    [Id(17)] public DateTime? OccurrenceAt { get; set; }
 }

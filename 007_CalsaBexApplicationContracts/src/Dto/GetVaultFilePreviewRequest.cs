@@ -5,7 +5,4 @@ public class GetVaultFilePreviewRequest
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
     [Id(1)] public string Path { get; set; } = string.Empty;
-    [Id(2)] public bool HasPath { get; set; }
-    [Id(3)] public bool HasCurrentInterfaceLanguage { get; set; }
-    [Id(4)] public string CurrentInterfaceLanguage { get; set; } = string.Empty;
 }

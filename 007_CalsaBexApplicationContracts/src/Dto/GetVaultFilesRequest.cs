@@ -6,6 +6,4 @@ public class GetVaultFilesRequest
     [Id(0)] public string Id { get; set; } = string.Empty;
     [Id(1)] public bool HasPath { get; set; }
     [Id(2)] public string Path { get; set; } = string.Empty;
-    [Id(3)] public bool HasCurrentInterfaceLanguage { get; set; }
-    [Id(4)] public string CurrentInterfaceLanguage { get; set; } = string.Empty;
 }

@@ -3,6 +3,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class GetVsCodeServerSettingsRequest
 {
-    [Id(0)] public string Body { get; set; } = string.Empty;
-    [Id(1)] public string InstanceId { get; set; } = string.Empty;
 }

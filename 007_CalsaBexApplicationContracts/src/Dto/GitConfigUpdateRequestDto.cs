@@ -1,11 +1,9 @@
-using System.Collections.Generic;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class GitConfigUpdateRequestDto
 {
-    [Id(0)] public string Monitoring { get; set; } = string.Empty;
-    [Id(1)] public List<GitConfigProfileDto> Profiles { get; set; } = [];
-    [Id(2)] public string AiCommit { get; set; } = string.Empty;
+    [Id(0)] public GitConfigMonitoringDto? Monitoring { get; set; }
+    [Id(1)] public GitConfigProfilesDto? Profiles { get; set; }
+    [Id(2)] public GitConfigAiCommitDto? AiCommit { get; set; }
 }

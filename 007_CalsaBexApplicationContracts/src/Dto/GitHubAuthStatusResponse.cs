@@ -8,7 +8,7 @@ public class GitHubAuthStatusResponse
     [Id(0)] public string AuthSource { get; set; } = string.Empty;
     [Id(1)] public bool GhAvailable { get; set; }
     [Id(2)] public bool IsAuthenticated { get; set; }
-    [Id(3)] public string User { get; set; } = string.Empty;
+    [Id(3)] public GitHubUserInfo? User { get; set; }
     [Id(4)] public List<string> Scopes { get; set; } = [];
     [Id(5)] public string? ErrorCode { get; set; }
     [Id(6)] public string? Error { get; set; }

@@ -16,6 +16,6 @@ public class GitHubAuthTokenResponse
     [Id(8)] public string RemediationMessage { get; set; } = string.Empty;
     [Id(9)] public string AccessToken { get; set; } = string.Empty;
     [Id(10)] public string TokenType { get; set; } = string.Empty;
-    [Id(11)] public string User { get; set; } = string.Empty;
+    [Id(11)] public GitHubUserInfo? User { get; set; }
     [Id(12)] public string RemediationUrl { get; set; } = string.Empty;
 }

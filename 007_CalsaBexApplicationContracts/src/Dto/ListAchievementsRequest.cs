@@ -3,5 +3,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class ListAchievementsRequest
 {
-    [Id(0)] public string Body { get; set; } = string.Empty;
 }

@@ -1,4 +1,3 @@
-using System;
 using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -20,8 +19,4 @@ public class ListScheduledPlanOccurrencesRequest
     [Id(11)] public string CollapseDaily { get; set; } = string.Empty;
     [Id(12)] public bool HasAsOf { get; set; }
     [Id(13)] public string AsOf { get; set; } = string.Empty;
-    [Id(14)] public string Body { get; set; } = string.Empty;
-    [Id(15)] public string Id { get; set; } = string.Empty;
-    [Id(16)] public bool HasOccurrenceAt { get; set; }
-    [Id(17)] public DateTime? OccurrenceAt { get; set; }
 }

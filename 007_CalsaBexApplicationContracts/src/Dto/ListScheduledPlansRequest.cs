@@ -1,4 +1,3 @@
-using System;
 using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
@@ -8,20 +7,4 @@ public class ListScheduledPlansRequest
 {
     [Id(0)] public bool HasProjectId { get; set; }
     [Id(1)] public string ProjectId { get; set; } = string.Empty;
-    [Id(2)] public string Id { get; set; } = string.Empty;
-    [Id(3)] public bool HasRangeStart { get; set; }
-    [Id(4)] public string RangeStart { get; set; } = string.Empty;
-    [Id(5)] public bool HasRangeEnd { get; set; }
-    [Id(6)] public string RangeEnd { get; set; } = string.Empty;
-    [Id(7)] public bool HasDisplayTimeZone { get; set; }
-    [Id(8)] public string DisplayTimeZone { get; set; } = string.Empty;
-    [Id(9)] public bool HasCursor { get; set; }
-    [Id(10)] public string? Cursor { get; set; }
-    [Id(11)] public bool HasCollapseDaily { get; set; }
-    [Id(12)] public string CollapseDaily { get; set; } = string.Empty;
-    [Id(13)] public bool HasAsOf { get; set; }
-    [Id(14)] public string AsOf { get; set; } = string.Empty;
-    [Id(15)] public string Body { get; set; } = string.Empty;
-    [Id(16)] public bool HasOccurrenceAt { get; set; }
-    [Id(17)] public DateTime? OccurrenceAt { get; set; }
 }

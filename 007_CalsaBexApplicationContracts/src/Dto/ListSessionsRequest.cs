@@ -17,7 +17,4 @@ public class ListSessionsRequest
     [Id(7)] public string ProjectId { get; set; } = string.Empty;
     [Id(8)] public List<Guid>? ProjectIds { get; set; } = [];
     [Id(9)] public string UserMetadata { get; set; } = string.Empty;
-    [Id(10)] public string SessionId { get; set; } = string.Empty;
-    [Id(11)] public List<string> DeleteFiles { get; set; } = [];
-    [Id(12)] public string Body { get; set; } = string.Empty;
 }

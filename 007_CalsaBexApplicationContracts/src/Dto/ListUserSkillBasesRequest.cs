@@ -3,6 +3,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class ListUserSkillBasesRequest
 {
-    [Id(0)] public string Body { get; set; } = string.Empty;
-    [Id(1)] public string BaseId { get; set; } = string.Empty;
 }

@@ -4,5 +4,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class RescanUserSkillBaseRequest
 {
     [Id(0)] public string BaseId { get; set; } = string.Empty;
-    [Id(1)] public string Body { get; set; } = string.Empty;
 }

@@ -4,5 +4,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class UpdateVsCodeServerSettingsRequest
 {
     [Id(0)] public string Body { get; set; } = string.Empty;
-    [Id(1)] public string InstanceId { get; set; } = string.Empty;
 }

@@ -14,7 +14,7 @@ public class VaultItemDto
     [Id(4)] public DateTime CreatedAtUtc { get; set; }
     [Id(5)] public DateTime? UpdatedAtUtc { get; set; }
     [Id(6)] public List<VaultBootstrapDiagnosticDto> BootstrapDiagnostics { get; set; } = [];
-    [Id(7)] public string Scope { get; set; } = string.Empty;
+    [Id(7)] public FrontendConfigProjectScopeDto Scope { get; set; }
     [Id(8)] public string ProjectId { get; set; } = string.Empty;
     [Id(9)] public string GitUrl { get; set; } = string.Empty;
 }
