@@ -1,8 +1,0 @@
-namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class DeploymentInfo
-{
-    [Id(0)] public string DeploymentType { get; set; } = string.Empty;
-    [Id(1)] public bool IsContainer { get; set; }
-}

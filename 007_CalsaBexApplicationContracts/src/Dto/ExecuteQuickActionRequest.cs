@@ -1,7 +1,0 @@
-namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class ExecuteQuickActionRequest
-{
-    [Id(0)] public string Body { get; set; } = string.Empty;
-}

@@ -1,7 +1,0 @@
-namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class RunScheduledPlanRequest
-{
-    [Id(0)] public string Id { get; set; } = string.Empty;
-}

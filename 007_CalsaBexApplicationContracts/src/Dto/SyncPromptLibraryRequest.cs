@@ -1,9 +1,0 @@
-using CalsaBex.Models;
-
-namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class SyncPromptLibraryRequest
-{
-    [Id(0)] public string ProjectId { get; set; } = string.Empty;
-}
