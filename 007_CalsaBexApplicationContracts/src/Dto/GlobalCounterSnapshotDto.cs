@@ -1,6 +1,22 @@
+using System;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class GlobalCounterSnapshotDto
 {
+    [Id(0)] public long ProjectCreatedCount { get; set; }
+    [Id(1)] public long SessionCreatedCount { get; set; }
+    [Id(2)] public long SessionArchivedCount { get; set; }
+    [Id(3)] public long SessionDeletedCount { get; set; }
+    [Id(4)] public long ProposalOptimizedCount { get; set; }
+    [Id(5)] public long ProposalGeneratedCount { get; set; }
+    [Id(6)] public long ProposalExecutedCount { get; set; }
+    [Id(7)] public long ProposalArchivedCount { get; set; }
+    [Id(8)] public long TokenInputTotal { get; set; }
+    [Id(9)] public long TokenCachedInputTotal { get; set; }
+    [Id(10)] public long TokenOutputTotal { get; set; }
+    [Id(11)] public long TokenCachedOutputTotal { get; set; }
+    [Id(12)] public DateTime? LastUpdatedUtc { get; set; }
+    [Id(13)] public long TokenTotal { get; set; }
 }

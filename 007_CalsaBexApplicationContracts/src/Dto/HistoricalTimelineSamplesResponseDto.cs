@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class HistoricalTimelineSamplesResponseDto
 {
+    [Id(0)] public List<string> Items { get; set; } = [];
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CalsaBex.Models;
 using CalsaBex.Application.DTOs;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
