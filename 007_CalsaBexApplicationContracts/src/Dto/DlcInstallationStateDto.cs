@@ -24,6 +24,4 @@ public class DlcInstallationStateDto
     [Id(16)] public bool DisableOverrideApplied { get; set; }
     [Id(17)] public string? OverrideSource { get; set; }
     [Id(18)] public DateTimeOffset? OverrideUpdatedAtUtc { get; set; }
-    [Id(19)] public string PurchaseState { get; set; } = string.Empty;
-    [Id(20)] public string StoreUrl { get; set; } = string.Empty;
 }

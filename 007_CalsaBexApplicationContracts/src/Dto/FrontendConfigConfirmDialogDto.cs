@@ -7,21 +7,5 @@ public class FrontendConfigConfirmDialogDto
 {
     [Id(0)] public bool GlobalEnabled { get; set; }
     [Id(1)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
-    [Id(2)] public List<ProjectDto> Projects { get; set; } = [];
-    [Id(3)] public string DefaultIconMode { get; set; } = string.Empty;
-    [Id(4)] public List<string> LineComments { get; set; } = [];
-    [Id(5)] public List<string> FileComments { get; set; } = [];
-    [Id(6)] public string LastModified { get; set; } = string.Empty;
-    [Id(7)] public string Mode { get; set; } = string.Empty;
-    [Id(8)] public int? IntervalMinutes { get; set; }
-    [Id(9)] public bool Enabled { get; set; }
-    [Id(10)] public string? HostHubAddress { get; set; }
-    [Id(11)] public bool HasHostHubSecret { get; set; }
-    [Id(12)] public string? MagpieAddress { get; set; }
-    [Id(13)] public bool HasMagpieApiKey { get; set; }
-    [Id(14)] public string? UsageSource { get; set; }
-    [Id(15)] public string QuotaSource { get; set; } = string.Empty;
-    [Id(16)] public string? QuotaProgressMode { get; set; }
-    [Id(17)] public List<string> Sources { get; set; } = [];
-    [Id(18)] public List<string> ExtraProperties { get; set; } = [];
+    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
 }

@@ -13,10 +13,9 @@ public class FrontendConfigTokenMonitorDto
     [Id(5)] public string? UsageSource { get; set; }
     [Id(6)] public string? QuotaSource { get; set; }
     [Id(7)] public string? QuotaProgressMode { get; set; }
-    [Id(8)] public List<string> Sources { get; set; } = [];
-    [Id(9)] public string? HostHubSecret { get; set; }
-    [Id(10)] public string ClearHostHubSecret { get; set; } = string.Empty;
-    [Id(11)] public string? MagpieApiKey { get; set; }
-    [Id(12)] public string ClearMagpieApiKey { get; set; } = string.Empty;
-    [Id(13)] public List<string> ExtraProperties { get; set; } = [];
+    [Id(8)] public string? HostHubSecret { get; set; }
+    [Id(9)] public string ClearHostHubSecret { get; set; } = string.Empty;
+    [Id(10)] public string? MagpieApiKey { get; set; }
+    [Id(11)] public string ClearMagpieApiKey { get; set; } = string.Empty;
+    [Id(12)] public List<string> ExtraProperties { get; set; } = [];
 }

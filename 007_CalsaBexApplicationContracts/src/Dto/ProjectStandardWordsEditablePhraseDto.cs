@@ -13,7 +13,4 @@ public class ProjectStandardWordsEditablePhraseDto
     [Id(5)] public List<string> Tags { get; set; } = [];
     [Id(6)] public string? Language { get; set; }
     [Id(7)] public Dictionary<string, string> Metadata { get; set; } = new();
-    [Id(8)] public string GroupId { get; set; } = string.Empty;
-    [Id(9)] public string SourceType { get; set; } = string.Empty;
-    [Id(10)] public string SourceRelativePath { get; set; } = string.Empty;
 }

@@ -7,5 +7,4 @@ public class SaveHeroScenarioRosterDto
 {
     [Id(0)] public List<string> HeroIds { get; set; } = [];
     [Id(1)] public int? ExpectedVersion { get; set; }
-    [Id(2)] public string HeroId { get; set; } = string.Empty;
 }

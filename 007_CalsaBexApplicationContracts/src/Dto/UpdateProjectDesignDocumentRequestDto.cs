@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
@@ -8,6 +6,4 @@ public class UpdateProjectDesignDocumentRequestDto
     [Id(0)] public string? RepositoryPath { get; set; }
     [Id(1)] public int? ExpectedVersion { get; set; }
     [Id(2)] public string Content { get; set; } = string.Empty;
-    [Id(3)] public List<string> Paths { get; set; } = [];
-    [Id(4)] public bool IncludeOptional { get; set; }
 }

@@ -4,5 +4,4 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ValidateMonoSpecsRequestDto
 {
     [Id(0)] public string ProjectPath { get; set; } = string.Empty;
-    [Id(1)] public IReadOnlyDictionary<string, string>? Headers { get; set; }
 }

@@ -1,6 +1,0 @@
-namespace CalsaBex.Application.Contracts.Dto;
-
-[GenerateSerializer]
-public class ProposalOptimizationResultGovernanceBundleDto
-{
-}
