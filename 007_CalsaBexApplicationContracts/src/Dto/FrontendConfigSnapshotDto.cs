@@ -17,6 +17,6 @@ public class FrontendConfigSnapshotDto
     [Id(11)] public FrontendConfigCommonCommentsDto CommonComments { get; set; }
     [Id(12)] public FrontendConfigSessionCreationOrderDto? SessionCreationOrder { get; set; }
     [Id(13)] public FrontendConfigThemeAutoSwitchDto ThemeAutoSwitch { get; set; }
-    [Id(14)] public string? TokenMonitor { get; set; }
+    [Id(14)] public FrontendConfigTokenMonitorDto TokenMonitor { get; set; }
     [Id(15)] public FrontendConfigStatusBarScrollDto StatusBarScroll { get; set; }
 }

@@ -15,5 +15,5 @@ public class HeroBattleReportSummaryDto
     [Id(7)] public int CacheInputTokens { get; set; }
     [Id(8)] public int OutputTokens { get; set; }
     [Id(9)] public long CacheOutputTokens { get; set; }
-    [Id(10)] public string? Mvp { get; set; }
+    [Id(10)] public HeroBattleReportMvpDto Mvp { get; set; }
 }

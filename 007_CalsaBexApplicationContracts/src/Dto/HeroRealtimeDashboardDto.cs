@@ -1,6 +1,11 @@
+using System;
+using System.Collections.Generic;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
 public class HeroRealtimeDashboardDto
 {
+    [Id(0)] public DateTime GeneratedAtUtc { get; set; }
+    [Id(1)] public List<HeroDungeonCatalogItemDto> Items { get; set; } = [];
 }

@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class MonoSpecsDataDto
 {
-    [Id(0)] public string Config { get; set; } = string.Empty;
+    [Id(0)] public MonoSpecsConfigDto Config { get; set; }
     [Id(1)] public List<MonoSpecsManagementRepositoryDto> Repositories { get; set; } = [];
     [Id(2)] public Dictionary<string, string> Metadata { get; set; } = new();
 }

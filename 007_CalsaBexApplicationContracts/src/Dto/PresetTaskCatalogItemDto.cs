@@ -24,7 +24,7 @@ public class PresetTaskCatalogItemDto
     [Id(16)] public List<PresetTaskCompatibilityDto> Compatibility { get; set; } = [];
     [Id(17)] public List<PresetTaskInputBindingDto> InputBindings { get; set; } = [];
     [Id(18)] public List<PresetTaskPanelSectionDto> Sections { get; set; } = [];
-    [Id(19)] public string? CommandCatalog { get; set; }
+    [Id(19)] public PresetTaskCommandCatalogDto CommandCatalog { get; set; }
     [Id(20)] public List<PresetTaskTargetSelectionDto> TargetSelections { get; set; } = [];
     [Id(21)] public List<PresetTaskRequirementDto> Requirements { get; set; } = [];
     [Id(22)] public PresetTaskPromptStrategySummaryDto PromptStrategy { get; set; }

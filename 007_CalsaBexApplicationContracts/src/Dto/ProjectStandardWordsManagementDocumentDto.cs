@@ -15,6 +15,6 @@ public class ProjectStandardWordsManagementDocumentDto
     [Id(5)] public List<ProjectStandardWordSourceDto> Sources { get; set; } = [];
     [Id(6)] public List<ProjectStandardWordsOverlaySummaryDto> UserOverlaySummaries { get; set; } = [];
     [Id(7)] public List<string> Statistics { get; set; } = [];
-    [Id(8)] public string SourceVersion { get; set; } = string.Empty;
+    [Id(8)] public ProjectStandardWordsSourceVersionDto SourceVersion { get; set; }
     [Id(9)] public List<ProjectStandardWordsDiagnosticDto> Diagnostics { get; set; } = [];
 }

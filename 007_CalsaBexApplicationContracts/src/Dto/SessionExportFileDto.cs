@@ -9,5 +9,5 @@ public class SessionExportFileDto
     [Id(1)] public string FileName { get; set; } = string.Empty;
     [Id(2)] public string MediaType { get; set; } = string.Empty;
     [Id(3)] public string Content { get; set; } = string.Empty;
-    [Id(4)] public string Export { get; set; } = string.Empty;
+    [Id(4)] public SessionExportDto Export { get; set; }
 }

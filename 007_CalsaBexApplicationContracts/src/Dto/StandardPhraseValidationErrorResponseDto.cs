@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class StandardPhraseValidationErrorResponseDto
 {
-    [Id(0)] public ErrorDto Error { get; set; }
+    [Id(0)] public StandardPhraseValidationErrorDto Error { get; set; }
     [Id(1)] public List<string> Errors { get; set; } = [];
 }
