@@ -9,9 +9,9 @@ public class ResourceLockStatusDto
     [Id(1)] public string OwnerId { get; set; } = string.Empty;
     [Id(2)] public string Status { get; set; } = string.Empty;
     [Id(3)] public int Position { get; set; }
-    [Id(4)] public int Epoch { get; set; }
-    [Id(5)] public DateTime LeaseExpiresAt { get; set; }
-    [Id(6)] public DateTime MaxHoldExpiresAt { get; set; }
+    [Id(4)] public long Epoch { get; set; }
+    [Id(5)] public DateTime? LeaseExpiresAt { get; set; }
+    [Id(6)] public DateTime? MaxHoldExpiresAt { get; set; }
     [Id(7)] public string? HolderOwnerId { get; set; }
     [Id(8)] public string? HolderLabel { get; set; }
     [Id(9)] public int QueueLength { get; set; }
