@@ -30,8 +30,8 @@ public class HeroBattleReportHeroDto
     [Id(22)] public long NextLevelExperience { get; set; }
     [Id(23)] public double ExperienceProgressPercent { get; set; }
     [Id(24)] public long RemainingExperienceToNextLevel { get; set; }
-    [Id(25)] public string ExperienceGainedToday { get; set; } = string.Empty;
-    [Id(26)] public string DidLevelUpToday { get; set; } = string.Empty;
-    [Id(27)] public string LevelsGainedToday { get; set; } = string.Empty;
+    [Id(25)] public int ExperienceGainedToday { get; set; }
+    [Id(26)] public bool DidLevelUpToday { get; set; }
+    [Id(27)] public int LevelsGainedToday { get; set; }
     [Id(28)] public int PreviousLevel { get; set; }
 }

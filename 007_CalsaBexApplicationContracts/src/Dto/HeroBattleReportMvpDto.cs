@@ -21,8 +21,8 @@ public class HeroBattleReportMvpDto
     [Id(15)] public long NextLevelExperience { get; set; }
     [Id(16)] public double ExperienceProgressPercent { get; set; }
     [Id(17)] public long RemainingExperienceToNextLevel { get; set; }
-    [Id(18)] public string ExperienceGainedToday { get; set; } = string.Empty;
-    [Id(19)] public string DidLevelUpToday { get; set; } = string.Empty;
-    [Id(20)] public string LevelsGainedToday { get; set; } = string.Empty;
+    [Id(18)] public int ExperienceGainedToday { get; set; }
+    [Id(19)] public bool DidLevelUpToday { get; set; }
+    [Id(20)] public int LevelsGainedToday { get; set; }
     [Id(21)] public int PreviousLevel { get; set; }
 }
