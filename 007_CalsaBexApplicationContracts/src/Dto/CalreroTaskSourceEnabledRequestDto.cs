@@ -1,0 +1,7 @@
+namespace CalsaBex.Application.Contracts.Dto;
+
+[GenerateSerializer]
+public class CalreroTaskSourceEnabledRequestDto
+{
+    [Id(0)] public bool Enabled { get; set; }
+}
