@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using TallaTia.Libs.Git;
-using CalsaBex.DomainServices.Services.CodeReview;
 using Volo.Abp.DependencyInjection;
 using CalsaBex.ClaudeHelper.Utils;
 

@@ -203,7 +203,7 @@ public class GitService : IGitService
     }
 
     /// <inheritdoc />
-    public Task<(bool changed, GitPrecheckSignature? signature)> TryPrecheckChangedAsync(string repositoryPath,
+    public Task<(bool hasChanged, GitPrecheckSignature? signature)> TryPrecheckChangedAsync(string repositoryPath,
         GitPrecheckSignature? lastSignature)
     {
         // File-system reads run on the thread pool so that walking a large refs tree does not

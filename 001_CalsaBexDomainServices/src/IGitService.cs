@@ -1,4 +1,4 @@
-using CoAuthorInjector;
+using static CalsaBex.DomainServices.CoAuthorInjector;
 using CalsaBex.DomainServices.Contracts;
 
 namespace CalsaBex.DomainServices;

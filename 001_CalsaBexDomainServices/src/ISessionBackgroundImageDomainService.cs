@@ -1,4 +1,3 @@
-using CalsaBex.Application.Contracts.Dtos.Users;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain.Services;
 

@@ -2,7 +2,6 @@ using Markdig;
 using Markdig.Extensions.TaskLists;
 using Markdig.Syntax;
 using Microsoft.Extensions.Logging;
-using AutoConstructor;
 using CalsaBex.Models;
 using System.IO;
 using System.Text.RegularExpressions;

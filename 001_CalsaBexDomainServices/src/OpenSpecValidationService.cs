@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using CalsaBex.DomainServices.Models;
+using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.Models;
 
 namespace CalsaBex.DomainServices;

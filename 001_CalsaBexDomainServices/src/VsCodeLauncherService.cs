@@ -1,4 +1,3 @@
-using AutoConstructor;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Runtime.InteropServices;

@@ -1,4 +1,3 @@
-using AutoConstructor;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.Models;

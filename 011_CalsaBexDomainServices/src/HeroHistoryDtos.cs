@@ -1,7 +1,5 @@
-using CalsaBex.Models.Heroes;
 using System;
 using Volo.Abp.Domain.Entities;
-using Volo.Abp.ObjectExtending;
 
 namespace CalsaBex.DomainServices
 {

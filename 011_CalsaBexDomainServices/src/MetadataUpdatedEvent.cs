@@ -16,9 +16,9 @@ public sealed record MetadataUpdatedEvent : SessionMessageEvent
     /// Equality and hashing read this field, so two events match only when their JSON text is
     /// identical, including whitespace and key order.
     /// </summary>
+    [Id(4)]
     private readonly string metadataJson;
 
-    [Id(4)]
     public string MetadataJson
     {
         get => metadataJson;

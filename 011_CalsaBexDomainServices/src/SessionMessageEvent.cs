@@ -19,7 +19,7 @@ public abstract record SessionMessageEvent
     /// SessionId
     /// </summary>
     [Id(1)]
-    public required Models.SessionId SessionId { get; init; }
+    public required CalsaBex.Models.SessionId SessionId { get; init; }
     /// <summary>
     /// MessageId
     /// </summary>

@@ -48,6 +48,24 @@ namespace Volo.Abp.Domain.Entities
         public override object?[] GetKeys() => [Id];
     }
 
+    /// <summary>Root of an aggregate: an entity with extra properties and a concurrency stamp.</summary>
+    [Serializable]
+    public abstract class AggregateRoot<TKey> : Entity<TKey>, Volo.Abp.Data.IHasExtraProperties
+    {
+        public virtual Volo.Abp.Data.ExtraPropertyDictionary ExtraProperties { get; protected set; } = new();
+
+        public virtual string ConcurrencyStamp { get; set; } = Guid.NewGuid().ToString("N");
+
+        protected AggregateRoot()
+        {
+        }
+
+        protected AggregateRoot(TKey id)
+            : base(id)
+        {
+        }
+    }
+
     public class EntityNotFoundException : AbpException
     {
         public Type? EntityType { get; set; }
@@ -69,6 +87,53 @@ namespace Volo.Abp.Domain.Entities
 
         public EntityNotFoundException(string message)
             : base(message)
+        {
+        }
+    }
+}
+
+namespace Volo.Abp.Domain.Entities.Auditing
+{
+    /// <summary>An entity that records when and by whom it was created and last modified.</summary>
+    [Serializable]
+    public abstract class AuditedEntity<TKey> : Entity<TKey>
+    {
+        public virtual DateTime CreationTime { get; set; }
+
+        public virtual Guid? CreatorId { get; set; }
+
+        public virtual DateTime? LastModificationTime { get; set; }
+
+        public virtual Guid? LastModifierId { get; set; }
+
+        protected AuditedEntity()
+        {
+        }
+
+        protected AuditedEntity(TKey id)
+            : base(id)
+        {
+        }
+    }
+
+    /// <summary>An aggregate root that records when and by whom it was created and last modified.</summary>
+    [Serializable]
+    public abstract class AuditedAggregateRoot<TKey> : AggregateRoot<TKey>
+    {
+        public virtual DateTime CreationTime { get; set; }
+
+        public virtual Guid? CreatorId { get; set; }
+
+        public virtual DateTime? LastModificationTime { get; set; }
+
+        public virtual Guid? LastModifierId { get; set; }
+
+        protected AuditedAggregateRoot()
+        {
+        }
+
+        protected AuditedAggregateRoot(TKey id)
+            : base(id)
         {
         }
     }

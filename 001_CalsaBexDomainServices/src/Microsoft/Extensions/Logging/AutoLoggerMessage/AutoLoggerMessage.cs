@@ -5,7 +5,7 @@ using System.CodeDom.Compiler;
 
 namespace Microsoft.Extensions.Logging.AutoLoggerMessage
 {
-    internal class AutoLoggerMessage
+    internal partial class AutoLoggerMessage
     {
         [GeneratedCodeAttribute("AutoLoggerMessageGenerator", "1.0.17.0")]
         internal static void Log_CalsaBex_DomainServices_CodeServerInstanceProcessHost_StartAsync_73_24(ILogger Logger, string InstanceId, int Port)
