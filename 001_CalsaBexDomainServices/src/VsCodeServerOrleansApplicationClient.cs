@@ -1,6 +1,4 @@
 using Microsoft.Extensions.Logging;
-using CalsaBex.Application.Contracts.Interfaces;
-using CalsaBex.Application.Contracts.TransientModels;
 
 namespace CalsaBex.DomainServices;
 
