@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.Dto;
-using TallaTia.Libs.Platform;
 
 namespace CalsaBex.DomainServices;
 
