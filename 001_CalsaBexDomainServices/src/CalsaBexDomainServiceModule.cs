@@ -4,6 +4,7 @@ using Microsoft.Extensions.Hosting;
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.DomainServices.Claude;
 using CalsaBex.DomainServices.Options;
+using CalsaBex.DomainServices.ProposalDescriptionMemory;
 using CalsaBex.Models;
 using TallaTia.Libs.Git;
 using Volo.Abp.Autofac;
@@ -70,6 +71,12 @@ public class CalsaBexDomainServiceModule : AbpModule
         // Register images storage options
         context.Services.AddOptions<ImagesStorageOptions>()
             .Bind(configuration.GetSection("ImagesStorage"));
+
+        // Register proposal description memory; the store keeps per-project locks, so it is shared
+        context.Services.AddSingleton<IProposalDescriptionMemoryStore, ProposalDescriptionMemoryStore>();
+        context.Services.AddTransient<IProposalDescriptionMemoryRetriever, ProposalDescriptionMemoryRetriever>();
+        context.Services.AddTransient<IProposalDescriptionMemoryContextBuilder, ProposalDescriptionMemoryContextBuilder>();
+        context.Services.AddTransient<IProposalDescriptionMemoryService, ProposalDescriptionMemoryService>();
 
         // Register proposal name validation service
         context.Services.AddTransient<IProposalNameValidationService, ProposalNameValidationService>();

@@ -319,7 +319,7 @@ public class ProposalDescriptionMemoryRetriever : IProposalDescriptionMemoryRetr
         // highest weight wins, and evidence count breaks ties. The target keyword is added as
         // stored, without normalization.
         var topCooccurring = semanticGraph.Edges
-            .Where(edge => edge.RelationshipType == ProposalDescriptionSemanticRelationshipType.Cooccurs &&
+            .Where(edge => edge.RelationshipType == ProposalDescriptionSemanticRelationshipType.CoOccurs &&
                            string.Equals(edge.FromKeyword, canonicalKeyword, StringComparison.OrdinalIgnoreCase) &&
                            (string.IsNullOrWhiteSpace(edge.Locale) || string.Equals(edge.Locale, locale, StringComparison.OrdinalIgnoreCase)))
             .OrderByDescending(edge => edge.Weight)
