@@ -377,10 +377,11 @@ public static class HeroProgressionCalculator
         private static IReadOnlyList<HeroProgressionStageConfiguration> NormalizeStages(
             IReadOnlyCollection<HeroProgressionStageConfiguration> stages)
         {
-            // A null or empty list falls back to the default stages. Stages are then sorted by
-            // StartLevel, so the order they are configured in does not matter.
+            // A null or empty list falls back to one stage over all levels that takes the whole
+            // budget. Stages are then sorted by StartLevel, so the order they are configured in
+            // does not matter.
             var ordered = (stages == null || stages.Count == 0
-                    ? new HeroProgressionConfiguration().Stages
+                    ? [new HeroProgressionStageConfiguration { StartLevel = MinimumLevel, EndLevel = MaximumLevel, BudgetSharePercent = 100 }]
                     : stages.ToList())
                 .OrderBy(stage => stage.StartLevel)
                 .ToList();

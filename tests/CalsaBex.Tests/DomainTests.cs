@@ -1,0 +1,184 @@
+using CalsaBex.Application.Contracts.Configuration;
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.DomainServices;
+using CalsaBex.DomainServices.Contracts.ProposalDescriptionMemory;
+using CalsaBex.DomainServices.Options;
+using CalsaBex.DomainServices.ProposalDescriptionMemory;
+using CalsaBex.Models;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+using MsOptions = Microsoft.Extensions.Options.Options;
+
+namespace CalsaBex.Tests;
+
+public class DomainTests
+{
+    [Fact]
+    public async Task Code_server_registry_reuses_per_target_evicts_at_cap_and_stops_expired()
+    {
+        var host = new RecordingProcessHost();
+        var clock = new ManualClock(new DateTimeOffset(2026, 1, 1, 8, 0, 0, TimeSpan.Zero));
+        var options = new VsCodeServerOptions { ManagedInstances = { Enabled = true, MaxInstances = 2, IdleTtlMinutes = 10 } };
+        var registry = new CodeServerInstanceRegistry(host, MsOptions.Create(options), clock, NullLogger<CodeServerInstanceRegistry>.Instance);
+
+        var first = await registry.EnsureManagedInstanceAsync(new CodeServerLaunchTarget("folder", "/a"), "127.0.0.1", "none", null);
+        clock.Advance(TimeSpan.FromMinutes(1));
+        var again = await registry.EnsureManagedInstanceAsync(new CodeServerLaunchTarget("folder", "/a"), "127.0.0.1", "none", null);
+        clock.Advance(TimeSpan.FromMinutes(1));
+        await registry.EnsureManagedInstanceAsync(new CodeServerLaunchTarget("folder", "/b"), "127.0.0.1", "none", null);
+        clock.Advance(TimeSpan.FromMinutes(1));
+        await registry.EnsureManagedInstanceAsync(new CodeServerLaunchTarget("file", "/c.txt"), "127.0.0.1", "none", null);
+
+        Assert.Same(first, again);
+        Assert.Equal(3, host.Started.Count);
+        // "/a" was started and touched before "/b" started, so "/a" is the least recently active.
+        Assert.Equal([first.InstanceId], host.Stopped);
+        Assert.Equal(2, registry.ListManagedSnapshots().Count);
+
+        clock.Advance(TimeSpan.FromMinutes(11));
+        foreach (var instanceId in registry.GetExpiredInstanceIds())
+        {
+            await registry.StopExpiredAsync(instanceId);
+        }
+
+        Assert.Empty(registry.ListManagedSnapshots());
+        Assert.Equal(CodeServerShutdownOutcome.NotFound, await registry.ShutdownManagedAsync(first.InstanceId));
+    }
+
+    [Fact]
+    public async Task Quick_action_substitutes_parameters_and_reports_timeouts()
+    {
+        if (OperatingSystem.IsWindows())
+        {
+            return;
+        }
+
+        var executor = new QuickActionExecutor(
+            NullLogger<QuickActionExecutor>.Instance,
+            MsOptions.Create(new QuickActionOptions { DefaultTimeoutSeconds = 1, MaxOutputSizeBytes = 1024 }));
+        var workingDirectory = Path.GetTempPath();
+
+        var echoed = await executor.ExecuteAsync("echo hello-{name}", workingDirectory, new() { ["name"] = "domain" }, "t1");
+        var timedOut = await executor.ExecuteAsync("sleep 5", workingDirectory, new(), "t2");
+        var badDirectory = await executor.ExecuteAsync("echo x", "relative/dir", new(), "t3");
+
+        Assert.True(echoed.Success);
+        Assert.Equal("hello-domain", echoed.Output?.Trim());
+        Assert.Equal(QuickActionErrorCodes.Timeout, timedOut.ErrorDetails?.Code);
+        Assert.Equal(QuickActionErrorCodes.InvalidWorkingDir, badDirectory.ErrorDetails?.Code);
+    }
+
+    [Fact]
+    public async Task Proposal_description_memory_offers_a_confirmed_example_for_a_similar_request()
+    {
+        var root = Directory.CreateTempSubdirectory("pdm-");
+        var projectPath = Directory.CreateTempSubdirectory("pdm-project-").FullName;
+        try
+        {
+            var store = new ProposalDescriptionMemoryStore(
+                NullLogger<ProposalDescriptionMemoryStore>.Instance,
+                MsOptions.Create(new ProposalDescriptionMemoryOptions { RootPath = root.FullName }));
+            var service = new ProposalDescriptionMemoryService(store, new ProposalDescriptionMemoryRetriever(), new ProposalDescriptionMemoryContextBuilder());
+
+            await service.SaveCandidateAsync(new ProposalDescriptionMemoryCandidateWriteRequest
+            {
+                ProjectPath = projectPath,
+                Locale = "en",
+                Title = "Add invoice export",
+                OriginalDescription = "export invoices to csv from the billing page",
+                OptimizedDescription = "Add a CSV export of invoices to the billing page."
+            });
+            var saved = (await store.LoadProjectAsync(projectPath)).CandidateExamples.Single();
+            var moderation = await store.ModerateAsync(new ProposalDescriptionMemoryModerationRequest
+            {
+                ProjectPath = projectPath,
+                MemoryId = saved.MemoryId,
+                Action = ProposalDescriptionMemoryModerationAction.Confirm
+            });
+
+            var context = await service.GetContextAsync(projectPath, "Invoice export", "export invoices to csv", "en");
+
+            Assert.Equal(ProposalDescriptionMemoryEntryStatus.Accepted, moderation.CurrentStatus);
+            Assert.Contains(context!.SimilarExamples, example => example.MemoryId == saved.MemoryId);
+            Assert.Null(await service.GetContextAsync(" ", "Invoice export", "export invoices", "en"));
+        }
+        finally
+        {
+            root.Delete(recursive: true);
+            Directory.Delete(projectPath, recursive: true);
+        }
+    }
+
+    [Fact]
+    public void Hero_experience_grant_is_capped_per_hour_and_the_capped_remainder_is_dropped()
+    {
+        HeroProgressionCalculator.Configure(new HeroProgressionConfiguration
+        {
+            RawExperiencePerStoredExperienceM = 10,
+            HourlyExperienceGainLimitM = 5,
+            DailyExperienceGainLimitM = 100
+        });
+        try
+        {
+            var state = new HeroProgressionGrantWindowState();
+            var at = new DateTime(2026, 1, 1, 10, 15, 0, DateTimeKind.Utc);
+
+            var granted = HeroProgressionCalculator.ApplyCappedStoredExperience(0, 101, at, state, out var remainder);
+            var sameHour = HeroProgressionCalculator.ApplyCappedStoredExperience(0, 10, at.AddMinutes(10), state, out _);
+            var nextHour = HeroProgressionCalculator.ApplyCappedStoredExperience(0, 10, at.AddHours(1), state, out _);
+
+            Assert.Equal(5, granted);
+            Assert.Equal(0, remainder);
+            Assert.Equal(0, sameHour);
+            Assert.Equal(1, nextHour);
+        }
+        finally
+        {
+            HeroProgressionCalculator.ResetConfiguration();
+        }
+    }
+
+    [Fact]
+    public void Project_compares_on_trimmed_upper_case_name_and_full_path()
+    {
+        var project = new Project(ProjectId.New(), "  My App ", "repo/../repo", "demo");
+
+        Assert.Equal("My App", project.Name);
+        Assert.Equal("MY APP", project.NormalizedName);
+        Assert.Equal(Path.GetFullPath("repo").ToUpperInvariant(), project.NormalizedPath);
+        Assert.Throws<ArgumentException>(() => project.UpdateName(" "));
+    }
+
+    private sealed class ManualClock(DateTimeOffset now) : TimeProvider
+    {
+        private DateTimeOffset _now = now;
+
+        public override DateTimeOffset GetUtcNow() => _now;
+
+        public void Advance(TimeSpan by) => _now += by;
+    }
+
+    private sealed class RecordingProcessHost : ICodeServerInstanceProcessHost
+    {
+        public List<string> Started { get; } = [];
+
+        public List<string> Stopped { get; } = [];
+
+        public Task<int> StartAsync(CodeServerStartRequest request, CancellationToken cancellationToken = default)
+        {
+            Started.Add(request.InstanceId);
+            return Task.FromResult(41000 + Started.Count);
+        }
+
+        public bool HasExited(string instanceId) => !Started.Contains(instanceId) || Stopped.Contains(instanceId);
+
+        public Task<DateTimeOffset?> ReadLastHeartbeatAsync(string instanceId, CancellationToken cancellationToken = default)
+            => Task.FromResult<DateTimeOffset?>(null);
+
+        public Task StopAsync(string instanceId, CancellationToken cancellationToken = default)
+        {
+            Stopped.Add(instanceId);
+            return Task.CompletedTask;
+        }
+    }
+}
