@@ -147,6 +147,6 @@ namespace CalsaBex.DomainServices
         /// <param name="fileName">文件名</param>
         /// <param name="contentType">内容类型</param>
         /// <param name="fileSize">文件大小</param>
-        (bool isValid, string error) ValidateImage(string fileName, string contentType, long fileSize);
+        (bool IsValid, string ErrorMessage) ValidateImage(string fileName, string contentType, long fileSize);
     }
 }
