@@ -40,7 +40,7 @@ public partial class StructuredMessageDomainService :
         string content,
         TextFormat format = TextFormat.Markdown,
         Dictionary<string, object>? metadata = null,
-        MessageMode mode = MessageMode.Execution,
+        MessageMode mode = MessageMode.Edit,
         string? provider = null,
         IReadOnlyList<SessionMessageImageReference>? imageRefs = null)
     {

@@ -14,13 +14,13 @@ namespace CalsaBex.DomainServices
         /// <param name="content">消息内容</param>
         /// <param name="format">内容格式</param>
         /// <param name="metadata">元数据</param>
-        /// <param name="mode">消息模式（默认：Conversation）</param>
+        /// <param name="mode">消息模式（默认：Readonly）</param>
         Task<SessionMessage> CreateUserMessageAsync(
             SessionId sessionId,
             string content,
-            TextFormat format = TextFormat.Raw,
+            TextFormat format = TextFormat.Plain,
             Dictionary<string, object>? metadata = null,
-            MessageMode mode = MessageMode.Conversation,
+            MessageMode mode = MessageMode.Readonly,
             string? provider = null,
             IReadOnlyList<SessionMessageImageReference>? imageRefs = null);
 

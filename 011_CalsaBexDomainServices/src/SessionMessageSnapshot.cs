@@ -24,7 +24,7 @@ public sealed record SessionMessageSnapshot
     public MessageType Type { get; init; }
 
     [Id(3)]
-    public MessageMode Mode { get; init; } = MessageMode.Default;
+    public MessageMode Mode { get; init; } = MessageMode.Readonly;
 
     [Id(4)]
     public bool IsResultMessage { get; init; }
