@@ -186,6 +186,25 @@ namespace Volo.Abp.Domain.Services
         public IAbpLazyServiceProvider LazyServiceProvider { get; set; } = default!;
 
         protected ILogger Logger => LazyServiceProvider?.LazyGetService<ILoggerFactory>()?.CreateLogger(GetType().FullName!) ?? NullLogger.Instance;
+
+        protected Volo.Abp.Guids.IGuidGenerator GuidGenerator =>
+            LazyServiceProvider?.LazyGetService<Volo.Abp.Guids.IGuidGenerator>() ?? Volo.Abp.Guids.SimpleGuidGenerator.Instance;
+    }
+}
+
+namespace Volo.Abp.Guids
+{
+    public interface IGuidGenerator
+    {
+        Guid Create();
+    }
+
+    /// <summary>Generates random GUIDs.</summary>
+    public class SimpleGuidGenerator : IGuidGenerator
+    {
+        public static SimpleGuidGenerator Instance { get; } = new();
+
+        public virtual Guid Create() => Guid.NewGuid();
     }
 }
 
