@@ -210,7 +210,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "提案名称已设置",
-                    Status = ValidationCheckStatus.Failed,
+                    Status = ValidationCheckStatus.Error,
                     Message = "提案名称未设置，请先生成提案名称"
                 });
                 result.IsValid = false;
@@ -220,7 +220,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "提案名称已设置",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"提案名称: {session.ProposalName}"
                 });
             }
@@ -236,7 +236,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "OpenSpec 文件夹存在",
-                    Status = ValidationCheckStatus.Failed,
+                    Status = ValidationCheckStatus.Error,
                     Message = $"提案文件夹不存在: {proposalPath}"
                 });
                 result.IsValid = false;
@@ -246,7 +246,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "OpenSpec 文件夹存在",
-                    Status = ValidationCheckStatus.Passed
+                    Status = ValidationCheckStatus.Success
                 });
             }
 
@@ -261,7 +261,7 @@ public class OpenSpecValidationService
                     result.Checks.Add(new ValidationCheckDto
                     {
                         Name = "proposal.md 文件存在",
-                        Status = ValidationCheckStatus.Failed,
+                        Status = ValidationCheckStatus.Error,
                         Message = "提案文件 proposal.md 不存在"
                     });
                     result.IsValid = false;
@@ -271,7 +271,7 @@ public class OpenSpecValidationService
                     result.Checks.Add(new ValidationCheckDto
                     {
                         Name = "proposal.md 文件存在",
-                        Status = ValidationCheckStatus.Passed
+                        Status = ValidationCheckStatus.Success
                     });
                 }
             }
@@ -293,7 +293,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话状态允许执行",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"当前状态: {GetSessionStatusDisplayName(session.Status)}"
                 });
             }
@@ -308,7 +308,7 @@ public class OpenSpecValidationService
             result.Checks.Add(new ValidationCheckDto
             {
                 Name = "验证过程",
-                Status = ValidationCheckStatus.Failed,
+                Status = ValidationCheckStatus.Error,
                 Message = $"验证过程出错: {ex.Message}"
             });
             // Any unexpected exception becomes a failed "验证过程" check, so callers always get a
@@ -335,7 +335,7 @@ public class OpenSpecValidationService
         {
             // 检查会话状态是否允许转为待执行
             if (session.Status != SessionStatus.Reviewing &&
-                session.Status != SessionStatus.CompletedExecution &&
+                session.Status != SessionStatus.ExecutionCompleted &&
                 session.Status != SessionStatus.Completed)
             {
                 result.Checks.Add(new ValidationCheckDto
@@ -350,7 +350,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话状态允许转为待执行",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"当前状态: {GetSessionStatusDisplayName(session.Status)}"
                 });
             }
@@ -370,7 +370,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "提案已审查",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"提案名称: {session.ProposalName}"
                 });
             }
@@ -383,7 +383,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话类型",
-                    Status = ValidationCheckStatus.Failed,
+                    Status = ValidationCheckStatus.Error,
                     Message = $"只有提案会话可以转为待执行状态"
                 });
                 result.IsValid = false;
@@ -393,7 +393,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话类型",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = "提案会话"
                 });
             }
@@ -408,7 +408,7 @@ public class OpenSpecValidationService
             result.Checks.Add(new ValidationCheckDto
             {
                 Name = "验证过程",
-                Status = ValidationCheckStatus.Failed,
+                Status = ValidationCheckStatus.Error,
                 Message = $"验证过程出错: {ex.Message}"
             });
             result.IsValid = false;
@@ -433,7 +433,7 @@ public class OpenSpecValidationService
         {
             // 检查会话状态是否允许归档
             if (session.Status != SessionStatus.Completed &&
-                session.Status != SessionStatus.CompletedExecution)
+                session.Status != SessionStatus.ExecutionCompleted)
             {
                 result.Checks.Add(new ValidationCheckDto
                 {
@@ -447,7 +447,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话状态允许归档",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"当前状态: {GetSessionStatusDisplayName(session.Status)}"
                 });
             }
@@ -467,7 +467,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "提案名称已设置",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = $"提案名称: {session.ProposalName}"
                 });
             }
@@ -487,7 +487,7 @@ public class OpenSpecValidationService
                 result.Checks.Add(new ValidationCheckDto
                 {
                     Name = "会话类型",
-                    Status = ValidationCheckStatus.Passed,
+                    Status = ValidationCheckStatus.Success,
                     Message = "提案会话"
                 });
             }
@@ -502,7 +502,7 @@ public class OpenSpecValidationService
             result.Checks.Add(new ValidationCheckDto
             {
                 Name = "验证过程",
-                Status = ValidationCheckStatus.Failed,
+                Status = ValidationCheckStatus.Error,
                 Message = $"验证过程出错: {ex.Message}"
             });
             result.IsValid = false;
@@ -523,13 +523,13 @@ public class OpenSpecValidationService
             SessionStatus.Init => "初始化",
             SessionStatus.Completed => "已完成",
             SessionStatus.Archived => "已归档",
-            SessionStatus.Draft => "草稿中",
-            SessionStatus.CompletedExecution => "执行完成",
-            SessionStatus.Refining => "优化中",
-            SessionStatus.GeneratingProposal => "生成规划中",
+            SessionStatus.Drafting => "草稿中",
+            SessionStatus.ExecutionCompleted => "执行完成",
+            SessionStatus.Optimizing => "优化中",
+            SessionStatus.Openspecing => "生成规划中",
             SessionStatus.Reviewing => "审查中",
-            SessionStatus.Error => "执行中",
-            SessionStatus.WaitingForExecution => "等待回复",
+            SessionStatus.Executing => "执行中",
+            SessionStatus.WaitingForReply => "等待回复",
             SessionStatus.Archiving => "归档中",
             _ => status.ToString()
         };

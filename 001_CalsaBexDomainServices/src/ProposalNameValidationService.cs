@@ -45,7 +45,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (!isFileSystemUnique)
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.NotUniqueInFileSystem,
+                ProposalNameValidationError.DuplicateInFileSystem,
                 $"A folder with name '{proposalName}' already exists in openspec/changes/");
         }
 
@@ -70,7 +70,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (!isDatabaseUnique)
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.NotUniqueInDatabase,
+                ProposalNameValidationError.DuplicateInDatabase,
                 $"Another session in this project already uses the proposal name '{proposalName}'");
         }
 
@@ -181,7 +181,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (proposalName.StartsWith('-'))
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.HasLeadingHyphen,
+                ProposalNameValidationError.StartsWithHyphen,
                 "Proposal name cannot start with a hyphen");
         }
 
@@ -189,7 +189,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (proposalName.EndsWith('-'))
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.HasTrailingHyphen,
+                ProposalNameValidationError.EndsWithHyphen,
                 "Proposal name cannot end with a hyphen");
         }
 
@@ -197,7 +197,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (proposalName.Contains("--"))
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.HasConsecutiveHyphens,
+                ProposalNameValidationError.ConsecutiveHyphens,
                 "Proposal name cannot contain consecutive hyphens");
         }
 
@@ -205,7 +205,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (char.IsDigit(proposalName[0]))
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.StartsWithDigit,
+                ProposalNameValidationError.StartsWithNumber,
                 "Proposal name must start with a letter");
         }
 
@@ -213,7 +213,7 @@ public partial class ProposalNameValidationService : IProposalNameValidationServ
         if (!KebabCaseRegex.IsMatch(proposalName))
         {
             return ProposalNameValidationResult.Failure(
-                ProposalNameValidationError.InvalidKebabCase,
+                ProposalNameValidationError.InvalidFormat,
                 "Proposal name must contain only lowercase letters, numbers, and hyphens (kebab-case)");
         }
 
