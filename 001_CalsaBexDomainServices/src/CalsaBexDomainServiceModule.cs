@@ -37,6 +37,10 @@ public class CalsaBexDomainServiceModule : AbpModule
         // them.
         context.Services.AddTransient<IGitService, GitService>();
 
+        // Workspace and local VS Code launching for sessions
+        context.Services.AddTransient<IWorkspaceService, WorkspaceService>();
+        context.Services.AddTransient<IVsCodeLauncherService, VsCodeLauncherService>();
+
         // Register images domain service
         context.Services.AddTransient<IImagesDomainService, ImagesDomainService>();
 
