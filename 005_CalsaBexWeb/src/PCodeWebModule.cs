@@ -67,7 +67,7 @@ using Volo.Abp.Modularity;
     typeof(PCodeSignalRModule),
     typeof(AbpAutofacModule),
     typeof(PCodeApplicationModule),
-    typeof(PCodeDomainServiceModule),
+    typeof(CalsaBexDomainServiceModule),
     typeof(PCodeDataRelationalModule),
     typeof(PCodeDataLinqToDbModule),
     typeof(PCodeDataEntityFrameworkCoreModule),

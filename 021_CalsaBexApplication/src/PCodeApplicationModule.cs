@@ -42,7 +42,7 @@ namespace CalsaBex.Application;
 /// PCode.Application 模块定义
 /// </summary>
 [DependsOn(
-    typeof(PCodeDomainServiceModule),
+    typeof(CalsaBexDomainServiceModule),
     typeof(PCodeClaudeHelperModule),
     typeof(AbpAutofacModule),
     typeof(AbpMapperlyModule))]

@@ -53,7 +53,7 @@ namespace CalsaBex.Web
         typeof(AbpAutofacModule),
         typeof(AbpSwashbuckleModule),
         typeof(PCodeApplicationModule),
-        typeof(PCodeDomainServiceModule),
+        typeof(CalsaBexDomainServiceModule),
         typeof(PCodeDataEntityFrameworkCoreModule),
         typeof(PCodeDataEFCoreMigrationsModule),
         typeof(PCodeOrleansWebModule),
