@@ -48,8 +48,8 @@ using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Options;
 using CalsaBex.HistoricalTimeline.Infrastructure;
 using CalsaBex.HistoricalTimeline.Options;
-using PCode.QuavazoStatistics.Infrastructure;
-using PCode.CalreroInputStorage.Options;
+using CalsaBex.QuavazoStatistics.Infrastructure;
+using CalsaBex.CalreroInputStorage.Options;
 using Volo.Abp;
 using Volo.Abp.AspNetCore;
 using Volo.Abp.AspNetCore.ExceptionHandling;
@@ -68,10 +68,10 @@ using Volo.Abp.Modularity;
     typeof(AbpAutofacModule),
     typeof(PCodeApplicationModule),
     typeof(PCodeDomainServiceModule),
-    typeof(PCodeDataRelationalModule),
-    typeof(PCodeDataLinqToDbModule),
+    typeof(CalsaBexDataRelationalModule),
+    typeof(CalsaBexDataLinqToDbModule),
     typeof(PCodeDataEntityFrameworkCoreModule),
-    typeof(PCodeDataEFCoreMigrationsModule),
+    typeof(CalsaBexDataEFCoreMigrationsModule),
     typeof(PCodeOrleansWebModule))]
 public class PCodeWebModule : AbpModule
 {

@@ -6,7 +6,7 @@ namespace CalsaBex.Data.EntityFrameworkCore;
 /// Module for database migrations including DbUp pre-migrations.
 /// Add this module to applications that need database migration support.
 /// </summary>
-[DependsOn(typeof(CalsaBexDataEntityFrameworkCoreModule))]
+[DependsOn(typeof(PCodeDataEntityFrameworkCoreModule))]
 public class CalsaBexDataEFCoreMigrationsModule : AbpModule
 {
 }

@@ -30,7 +30,7 @@ public partial class DatabaseMigrationService : DomainService
     public async Task MigrateAsync()
     {
         var opts = _options.Value;
-        _logger.LogInformation("Database Provider: {Provider}", DatabaseProvider.SqlServer);
+        _logger.LogInformation("Database Provider: {Provider}", opts.Provider);
         var masked = MaskConnectionString(_configuration.GetConnectionString("Default"));
         _logger.LogInformation("Database Connection: {ConnectionString}", masked);
 

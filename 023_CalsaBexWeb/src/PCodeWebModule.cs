@@ -55,7 +55,7 @@ namespace CalsaBex.Web
         typeof(PCodeApplicationModule),
         typeof(PCodeDomainServiceModule),
         typeof(PCodeDataEntityFrameworkCoreModule),
-        typeof(PCodeDataEFCoreMigrationsModule),
+        typeof(CalsaBexDataEFCoreMigrationsModule),
         typeof(PCodeOrleansWebModule),
         typeof(PCodeDebugDataModule)
     )]

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.SaveMigration;
-using PCode.CalreroInputStorage.Options;
+using CalsaBex.CalreroInputStorage.Options;
 
 namespace CalsaBex.Web.Configuration.PostConfigurers;
 

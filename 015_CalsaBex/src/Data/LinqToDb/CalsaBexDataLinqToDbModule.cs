@@ -11,6 +11,7 @@ using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Repositories;
 using CalsaBex.HeroExecutionStatistics.Routing;
 using CalsaBex.HeroHistoryStorage.Infrastructure;
+using CalsaBex.HeroHistoryStorage.Repositories;
 using CalsaBex.HeroHistoryStorage.Routing;
 using CalsaBex.HistoricalTimeline.Infrastructure;
 using CalsaBex.HistoricalTimeline.Repositories;
@@ -24,7 +25,7 @@ namespace CalsaBex.Data.LinqToDb;
 
 [DependsOn(
     typeof(CalsaBexDataRelationalModule),
-    typeof(CalsaBexDataEntityFrameworkCoreModule))]
+    typeof(PCodeDataEntityFrameworkCoreModule))]
 public class CalsaBexDataLinqToDbModule : AbpModule
 {
     public override void ConfigureServices(ServiceConfigurationContext context)
@@ -43,6 +44,7 @@ public class CalsaBexDataLinqToDbModule : AbpModule
         context.Services.AddSingleton<ShardedHeroHistorySchemaInitializer>();
         context.Services.AddSingleton<ShardedHeroHistoryConnectionFactory>();
         context.Services.AddSingleton<HeroHistoryStartupInitializer>();
+        context.Services.AddTransient<IHeroHistoryRepository, SqliteHeroHistoryRepository>();
         context.Services.AddSingleton<HeroExecutionStatisticsShardResolver>();
         // The interface resolves to the same singleton as the concrete type, so both share one
         // instance.

@@ -13,7 +13,7 @@ namespace CalsaBex.Data.LinqToDb;
 /// DbContext supplied by the ABP provider.
 /// </summary>
 public class EfCoreProjectRepository(
-    IDbContextProvider<PCodeDbContext> dbContextProvider,
+    IDbContextProvider<CalsaBexDbContext> dbContextProvider,
     LinqToDbRelationalRuntimeContextFactory runtimeContextFactory) : LinqToDbRuntimeRepositoryBase<Project, ProjectId>(
         dbContextProvider,
         runtimeContextFactory

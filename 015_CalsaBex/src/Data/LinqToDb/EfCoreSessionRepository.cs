@@ -18,7 +18,7 @@ public class EfCoreSessionRepository
         new(JsonSerializerDefaults.Web);
 
     public EfCoreSessionRepository(
-        IDbContextProvider<PCodeDbContext> dbContextProvider,
+        IDbContextProvider<CalsaBexDbContext> dbContextProvider,
         LinqToDbRelationalRuntimeContextFactory runtimeContextFactory)
         : base(dbContextProvider, runtimeContextFactory)
     {

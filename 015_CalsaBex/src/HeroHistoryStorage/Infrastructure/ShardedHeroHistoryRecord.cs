@@ -1,4 +1,8 @@
 using LinqToDB.Mapping;
+using ColumnAttribute = LinqToDB.Mapping.ColumnAttribute;
+using NotNullAttribute = LinqToDB.Mapping.NotNullAttribute;
+using NullableAttribute = LinqToDB.Mapping.NullableAttribute;
+using TableAttribute = LinqToDB.Mapping.TableAttribute;
 
 namespace CalsaBex.HeroHistoryStorage.Infrastructure;
 

@@ -2,6 +2,10 @@ using LinqToDB;
 using LinqToDB.Data;
 using LinqToDB.DataProvider.SQLite;
 using LinqToDB.Mapping;
+using ColumnAttribute = LinqToDB.Mapping.ColumnAttribute;
+using NotNullAttribute = LinqToDB.Mapping.NotNullAttribute;
+using NullableAttribute = LinqToDB.Mapping.NullableAttribute;
+using TableAttribute = LinqToDB.Mapping.TableAttribute;
 
 namespace CalsaBex.MessageStorage.Infrastructure;
 

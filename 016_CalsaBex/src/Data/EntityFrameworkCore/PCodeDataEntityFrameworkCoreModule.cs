@@ -13,8 +13,8 @@ namespace CalsaBex.Data.EntityFrameworkCore;
 [DependsOn(
     typeof(AbpDataModule),
     typeof(AbpEntityFrameworkCoreModule),
-    typeof(PCodeDataRelationalModule),
-    typeof(PCodeDomainServiceModule)
+    typeof(CalsaBexDataRelationalModule),
+    typeof(CalsaBexDomainServiceModule)
 )]
 public class PCodeDataEntityFrameworkCoreModule : AbpModule
 {
@@ -23,10 +23,10 @@ public class PCodeDataEntityFrameworkCoreModule : AbpModule
         base.ConfigureServices(context);
 
         var configuration = context.Services.GetConfiguration();
-        context.Services.AddPCodeDatabaseTelemetry();
+        context.Services.AddCalsaBexDatabaseTelemetry();
         // Registered before the options below; with includeAllEntities, every entity gets a
         // default repository, not only aggregate roots.
-        context.Services.AddAbpDbContext<PCodeDbContext>(options =>
+        context.Services.AddAbpDbContext<CalsaBexDbContext>(options =>
         {
             /* Remove "includeAllEntities" to disable default repositories */
             options.AddDefaultRepositories(includeAllEntities: true);
@@ -35,10 +35,10 @@ public class PCodeDataEntityFrameworkCoreModule : AbpModule
         Configure<AbpDbContextOptions>(options =>
         {
             /* The main point to change your DBMS. */
-            options.Configure<PCodeDbContext>(ctx =>
+            options.Configure<CalsaBexDbContext>(ctx =>
             {
                 // The connection string is read inside the per-context callback, so a missing
-                // value fails only when a PCodeDbContext is first configured, not at startup.
+                // value fails only when a CalsaBexDbContext is first configured, not at startup.
                 var connectionString = configuration.GetConnectionString("Default")
                     ?? throw new InvalidOperationException(
                         "SQLite connection string was not configured. Leave ConnectionStrings:Default unset to auto-generate it or provide a SQLite Data Source=... value.");
@@ -57,14 +57,14 @@ public class PCodeDataEntityFrameworkCoreModule : AbpModule
                     // SaveChanges sends per round trip.
                     sqliteOptions.CommandTimeout(60);
                     sqliteOptions.MaxBatchSize(50);
-                    // Migrations live in a separate SQLite-specific assembly, so this name must
-                    // match that project's assembly name or migrations will not be found.
-                    sqliteOptions.MigrationsAssembly("PCode.Data.EntityFrameworkCore.Sqlite");
+                    // The migrations are compiled into the same assembly as the DbContext, so this
+                    // name must match that assembly's name or migrations will not be found.
+                    sqliteOptions.MigrationsAssembly(typeof(CalsaBexDbContext).Assembly.GetName().Name);
                 });
             });
         });
 
-        context.Services.AddTransient<IEntityFrameworkCorePCodeDbContextSchemaMigrator, EntityFrameworkCorePCodeDbContextSchemaMigrator>();
+        context.Services.AddTransient<IEntityFrameworkCoreCalsaBexDbContextSchemaMigrator, EntityFrameworkCoreCalsaBexDbContextSchemaMigrator>();
         context.Services.AddTransient<DbUpMigrator>();
     }
 }

@@ -1,6 +1,8 @@
 using System.Reflection;
 using System.Text.Json;
 using LinqToDB.Mapping;
+using ColumnAttribute = LinqToDB.Mapping.ColumnAttribute;
+using TableAttribute = LinqToDB.Mapping.TableAttribute;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Volo.Abp.Data;

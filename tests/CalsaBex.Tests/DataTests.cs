@@ -1,0 +1,92 @@
+using CalsaBex.CalreroInputStorage.Infrastructure;
+using CalsaBex.CalreroInputStorage.Options;
+using CalsaBex.CalreroInputStorage.Repositories;
+using CalsaBex.DomainServices;
+using CalsaBex.HeroExecutionStatistics.Infrastructure;
+using CalsaBex.HeroExecutionStatistics.Options;
+using CalsaBex.HeroExecutionStatistics.Repositories;
+using CalsaBex.HeroExecutionStatistics.Routing;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Volo.Abp.Domain.Entities;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public class DataTests : IDisposable
+{
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "calsabex-data-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        if (Directory.Exists(_root))
+        {
+            Directory.Delete(_root, recursive: true);
+        }
+    }
+
+    [Fact]
+    public async Task Hero_execution_statistics_are_saved_per_shard_and_read_back_in_the_battle_report()
+    {
+        var options = Options.Create(new HeroExecutionStatisticsOptions { DirectoryPath = Path.Combine(_root, "stats"), UseWalMode = false });
+        var factory = new ShardedHeroExecutionStatisticsConnectionFactory(
+            options,
+            new ShardedHeroExecutionStatisticsSchemaInitializer(options, NullLogger<ShardedHeroExecutionStatisticsSchemaInitializer>.Instance),
+            NullLogger<ShardedHeroExecutionStatisticsConnectionFactory>.Instance);
+        var store = new SqliteHeroExecutionStatisticsStore(new HeroExecutionStatisticsShardResolver(), factory, NullLogger<SqliteHeroExecutionStatisticsStore>.Instance);
+        var reader = new SqliteHeroBattleReportReader(factory, NullLogger<SqliteHeroBattleReportReader>.Instance);
+        var day = new DateTime(2026, 3, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        HeroExecutionStatistic Run(string id, string heroId, int input, int hour) => new()
+        {
+            ExecutionMessageId = id, HeroId = heroId, InputTokens = input, OutputTokens = 10, ToolCallCount = 1,
+            TotalDurationMs = 1000, Provider = "p", Model = "m", CreatedAtUtc = day.AddHours(hour), CompletedAtUtc = day.AddHours(hour)
+        };
+
+        await store.SaveAsync(Run("a", "hero-1", 100, 1));
+        await store.SaveAsync(Run("b", "hero-2", 50, 2));
+        // Saving the same execution again replaces its row instead of adding one.
+        await store.SaveAsync(Run("a", "hero-1", 300, 1));
+        // Completed at the end of the range, so the half-open day range leaves it out.
+        await store.SaveAsync(Run("c", "hero-1", 7, 24));
+
+        // Shards follow the last character of the hero id: '1' (49) goes to 9, '2' (50) to 0.
+        Assert.True(File.Exists(factory.BuildShardPath("9")));
+        Assert.True(File.Exists(factory.BuildShardPath("0")));
+
+        var all = await reader.GetExecutionStatisticsAsync();
+        Assert.Equal(["a", "b", "c"], all.Select(item => item.ExecutionMessageId));
+
+        var daily = await reader.GetDailyHeroStatsAsync(day, day.AddDays(1));
+        var hero1 = Assert.Single(daily, item => item.HeroId == "hero-1");
+        Assert.Equal(1, hero1.ExecutionCount);
+        Assert.Equal(310, hero1.TotalTokens);
+        Assert.Equal(2, daily.Count);
+    }
+
+    [Fact]
+    public async Task Input_messages_round_trip_and_an_unknown_id_is_not_found()
+    {
+        var options = Options.Create(new CalreroInputStorageOptions { DatabasePath = Path.Combine(_root, "input", "input.db") });
+        var store = new SqliteCalreroInputStore(
+            new CalreroInputConnectionFactory(options, new CalreroInputSchemaInitializer(NullLogger<CalreroInputSchemaInitializer>.Instance)),
+            NullLogger<SqliteCalreroInputStore>.Instance);
+        var message = new CalreroInputMessage
+        {
+            Id = Guid.NewGuid(), Content = "hello", SourceContext = "chat",
+            CreatedAtUtc = new DateTime(2026, 3, 1, 8, 30, 0, DateTimeKind.Utc)
+        };
+
+        Assert.Equal(message.Id, await store.InsertAsync(message));
+
+        var read = await store.GetAsync(message.Id);
+        Assert.Equal("hello", read.Content);
+        Assert.Equal("chat", read.SourceContext);
+        Assert.Null(read.ClientTimestampUtc);
+        Assert.Equal(message.CreatedAtUtc, read.CreatedAtUtc);
+        Assert.Equal(DateTimeKind.Utc, read.CreatedAtUtc.Kind);
+
+        await Assert.ThrowsAsync<EntityNotFoundException>(() => store.GetAsync(Guid.NewGuid()));
+    }
+}
