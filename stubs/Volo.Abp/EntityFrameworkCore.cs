@@ -29,6 +29,12 @@ namespace Volo.Abp.EntityFrameworkCore
     public abstract class AbpDbContext<TDbContext>(DbContextOptions<TDbContext> options) : DbContext(options)
         where TDbContext : DbContext
     {
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.SetDatabaseProvider(Database.ProviderName);
+            base.OnModelCreating(modelBuilder);
+        }
+
         public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
         {
             try
@@ -39,6 +45,23 @@ namespace Volo.Abp.EntityFrameworkCore
             {
                 throw new AbpDbConcurrencyException(ex.Message, ex);
             }
+        }
+    }
+
+    /// <summary>The provider the model is built for, kept on the model as ABP does.</summary>
+    public static class AbpModelBuilderExtensions
+    {
+        private const string ModelDatabaseProviderAnnotationKey = "_Abp_DatabaseProvider";
+
+        public static void SetDatabaseProvider(this ModelBuilder modelBuilder, string? providerName)
+        {
+            modelBuilder.Model.SetAnnotation(ModelDatabaseProviderAnnotationKey, providerName);
+        }
+
+        public static bool IsUsingPostgreSql(this ModelBuilder modelBuilder)
+        {
+            return modelBuilder.Model.FindAnnotation(ModelDatabaseProviderAnnotationKey)?.Value is string providerName
+                && providerName.Contains("PostgreSQL", StringComparison.OrdinalIgnoreCase);
         }
     }
 

@@ -1,3 +1,4 @@
+using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.CalreroInputStorage.Infrastructure;
 using CalsaBex.CalreroInputStorage.Options;
 using CalsaBex.CalreroInputStorage.Repositories;
@@ -6,6 +7,8 @@ using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Options;
 using CalsaBex.HeroExecutionStatistics.Repositories;
 using CalsaBex.HeroExecutionStatistics.Routing;
+using CalsaBex.QuavazoStatistics.Infrastructure;
+using CalsaBex.QuavazoStatistics.Repositories;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Volo.Abp.Domain.Entities;
@@ -88,5 +91,29 @@ public class DataTests : IDisposable
         Assert.Equal(DateTimeKind.Utc, read.CreatedAtUtc.Kind);
 
         await Assert.ThrowsAsync<EntityNotFoundException>(() => store.GetAsync(Guid.NewGuid()));
+    }
+
+    [Fact]
+    public async Task Quavazo_snapshots_are_upserted_per_bucket_and_read_by_range_and_latest()
+    {
+        var options = Options.Create(new QuavazoStatisticsOptions { DatabasePath = Path.Combine(_root, "quavazo", "stats.db") });
+        var repository = new SqliteQuavazoStatisticsRepository(new QuavazoStatisticsConnectionFactory(
+            options, new QuavazoStatisticsSchemaInitializer(NullLogger<QuavazoStatisticsSchemaInitializer>.Instance)));
+        var start = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        QuavazoStatisticsSnapshotWriteModel Snapshot(int minute, long balance) => new()
+        {
+            BucketMinuteUtc = start.AddMinutes(minute), PublicBalance = balance, TotalBalance = balance * 2,
+            UpdatedAtUtc = start.AddMinutes(minute), Source = "test"
+        };
+
+        await repository.UpsertSnapshotAsync(Snapshot(0, 10));
+        await repository.UpsertSnapshotAsync(Snapshot(5, 20));
+        await repository.UpsertSnapshotAsync(Snapshot(0, 15));
+
+        var history = await repository.GetPublicHistoryAsync(start, start.AddMinutes(5));
+        Assert.Equal([15L, 20L], history.Select(item => item.Balance));
+        Assert.Equal(20, (await repository.GetLatestPublicHistoryAsync(start.AddMinutes(9))).Balance);
+        Assert.Null(await repository.GetLatestPublicHistoryAsync(start.AddMinutes(-1)));
     }
 }
