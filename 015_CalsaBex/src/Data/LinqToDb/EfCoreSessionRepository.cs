@@ -7,7 +7,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Volo.Abp.Data;
 using Volo.Abp.EntityFrameworkCore;
-using Volo.Abp.EntityFrameworkCore.Linq;
 
 namespace CalsaBex.Data.LinqToDb;
 
