@@ -48,8 +48,8 @@ using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Options;
 using CalsaBex.HistoricalTimeline.Infrastructure;
 using CalsaBex.HistoricalTimeline.Options;
-using PCode.QuavazoStatistics.Infrastructure;
-using PCode.CalreroInputStorage.Options;
+using CalsaBex.QuavazoStatistics.Infrastructure;
+using CalsaBex.CalreroInputStorage.Options;
 using Volo.Abp;
 using Volo.Abp.AspNetCore;
 using Volo.Abp.AspNetCore.ExceptionHandling;
@@ -68,10 +68,10 @@ using Volo.Abp.Modularity;
     typeof(AbpAutofacModule),
     typeof(PCodeApplicationModule),
     typeof(CalsaBexDomainServiceModule),
-    typeof(PCodeDataRelationalModule),
-    typeof(PCodeDataLinqToDbModule),
+    typeof(CalsaBexDataRelationalModule),
+    typeof(CalsaBexDataLinqToDbModule),
     typeof(PCodeDataEntityFrameworkCoreModule),
-    typeof(PCodeDataEFCoreMigrationsModule),
+    typeof(CalsaBexDataEFCoreMigrationsModule),
     typeof(PCodeOrleansWebModule))]
 public class PCodeWebModule : AbpModule
 {
@@ -116,7 +116,7 @@ public class PCodeWebModule : AbpModule
         });
 
         // Configure OpenTelemetry telemetry (metrics, traces, logs exporters)
-        services.AddCalsaBexBackendTelemetry(configuration, "PCode.Web");
+        services.AddPCodeBackendTelemetry(configuration, "PCode.Web");
 
         // Ensure Database.ConnectionStrings.Default + "Path" matches the resolved active data location.
         services.AddSingleton<IPostConfigureOptions<DatabaseOptions>, DatabaseConnectionStringPostConfigurer>();

@@ -7,7 +7,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Volo.Abp.Data;
 using Volo.Abp.EntityFrameworkCore;
-using Volo.Abp.EntityFrameworkCore.Linq;
 
 namespace CalsaBex.Data.LinqToDb;
 
@@ -18,7 +17,7 @@ public class EfCoreSessionRepository
         new(JsonSerializerDefaults.Web);
 
     public EfCoreSessionRepository(
-        IDbContextProvider<PCodeDbContext> dbContextProvider,
+        IDbContextProvider<CalsaBexDbContext> dbContextProvider,
         LinqToDbRelationalRuntimeContextFactory runtimeContextFactory)
         : base(dbContextProvider, runtimeContextFactory)
     {
