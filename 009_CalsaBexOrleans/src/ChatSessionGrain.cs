@@ -7,7 +7,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
-using CalsaBex.Orleans.IGrains.Actors;
 using CalsaBex.Orleans.Models;
 using Volo.Abp;
 using Volo.Abp.Domain.Services;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.DomainServices;
-using CalsaBex.Orleans.IGrains.SessionEvents;
 using CalsaBex.Telemetry;
 using OrleansModel = global::Orleans;
 

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using CalsaBex.ClaudeHelper.Internal;
 using CalsaBex.ClaudeHelper.Types;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Orleans;
 

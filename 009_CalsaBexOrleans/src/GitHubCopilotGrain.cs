@@ -16,7 +16,6 @@ using CalsaBex.DomainServices.Contracts.Sessions;
 using CalsaBex.Models;
 using Volo.Abp;
 using Microsoft.Extensions.DependencyInjection;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Orleans;
 

@@ -1,6 +1,5 @@
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.State;
 
 namespace CalsaBex.Orleans;

@@ -8,7 +8,6 @@ using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains.Grains;
 using Volo.Abp;
 
 namespace CalsaBex.Orleans;

@@ -5,7 +5,6 @@ using Orleans.Concurrency;
 using Orleans.Runtime;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
-using CalsaBex.Orleans.IGrains.Chat;
 using CalsaBex.SignalR;
 using CalsaBex.Telemetry;
 using System.Collections.Concurrent;

@@ -5,7 +5,6 @@ using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Orleans.Runtime;

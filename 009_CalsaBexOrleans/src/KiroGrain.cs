@@ -7,7 +7,6 @@ using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using Volo.Abp;
 
 namespace CalsaBex.Orleans;

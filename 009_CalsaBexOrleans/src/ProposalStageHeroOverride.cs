@@ -5,7 +5,6 @@ using OrleansGrains = Orleans.Grains;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.Services;
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Application.Contracts.Hero;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.Services;
 

@@ -8,8 +8,6 @@ using CalsaBex.Application.HeroExecution;
 using CalsaBex.Application.Services;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
-using CalsaBex.Orleans.IGrains;
-using CalsaBex.Orleans.IGrains.Executors;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Tools;
 using CalsaBex.Application.SessionCommands;

@@ -10,7 +10,6 @@ using CalsaBex.Orleans.Handlers;
 using CalsaBex.Orleans.Interfaces;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.State;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Telemetry;
 using AppMessageDto = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessageDto;
 using AppMessagePageRequest = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessagePageRequest;

@@ -12,7 +12,6 @@ using Orleans.Runtime;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
 using UserQuestionKind = CalsaBex.Models.UserQuestionKind;
-using CalsaBex.Orleans.IGrains;
 using OrleansRuntime = global::Orleans.Runtime;
 using OrleansDependencyInjection = global::Orleans.DependencyInjection;
 using CalsaBex.DomainServices;

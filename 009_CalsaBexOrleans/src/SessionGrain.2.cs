@@ -24,7 +24,6 @@ using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Internal;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Constants;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.Services;
 using CalsaBex.SignalR;

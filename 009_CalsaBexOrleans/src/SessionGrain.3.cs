@@ -14,7 +14,6 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Services;
 using CalsaBex.ClaudeHelper.Services;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.PostStateActions;
 using CalsaBex.Orleans.State;

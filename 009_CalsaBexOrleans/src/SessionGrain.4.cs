@@ -11,7 +11,6 @@ using CalsaBex.ClaudeHelper;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.SignalR;
 

@@ -8,7 +8,6 @@ using CalsaBex.ClaudeHelper;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Orleans;
-using CalsaBex.Orleans.IGrains;
 using DomainModels = CalsaBex.Models;
 using CalsaBex.Telemetry.Observability;
 

@@ -5,7 +5,6 @@ using Orleans.Runtime;
 using CalsaBex.DomainServices;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts;
 using CalsaBex.DomainServices.Contracts;

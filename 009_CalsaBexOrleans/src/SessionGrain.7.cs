@@ -7,7 +7,6 @@ using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts.AppService;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.SignalR;
 using CalsaBex.Telemetry.Aspects;
 using CalsaBex.Application.Contracts.Dto;

@@ -5,7 +5,6 @@ using Orleans.Runtime;
 using CalsaBex.SignalR;
 using CalsaBex.Models;
 using CalsaBex.DomainServices;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Orleans;
 

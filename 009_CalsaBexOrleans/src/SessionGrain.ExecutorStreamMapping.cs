@@ -9,7 +9,6 @@ using Orleans.Runtime;
 using CalsaBex.ClaudeHelper;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using static CalsaBex.Orleans.UsageLimitErrorDetector;
 
 namespace CalsaBex.Orleans;

@@ -5,7 +5,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.Services.Log4net;
 using CalsaBex.Orleans.Services;

@@ -1,6 +1,5 @@
 using Orleans;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
 
 namespace CalsaBex.Orleans;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Orleans;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Orleans;
 

@@ -14,7 +14,6 @@ using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains.Configuration;
 
 namespace CalsaBex.Orleans;
 

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using CalsaBex.SignalR.Hubs;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.DomainServices;

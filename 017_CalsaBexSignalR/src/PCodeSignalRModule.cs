@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using CalsaBex.Orleans.IGrains.Session;
+using CalsaBex.Orleans;
 using CalsaBex.SignalR.Hubs;
 using Volo.Abp.AspNetCore.SignalR;
 using Volo.Abp.Modularity;

@@ -10,7 +10,6 @@ using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
 using CalsaBex.Models.Agent;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.State;
 using Orleans;
 using Volo.Abp;

@@ -7,7 +7,7 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans;
 using CalsaBex.SignalR;
 using TallaTia.Libs.Imaging;
 using CalsaBex.ClaudeHelper;

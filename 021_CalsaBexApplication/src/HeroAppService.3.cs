@@ -4,7 +4,7 @@ using CalsaBex.ClaudeHelper;
 using CalsaBex.Dlc;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
-using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans;
 using CalsaBex.Models;
 using TallaTia.Libs.Providers;
 using Microsoft.Extensions.Configuration;

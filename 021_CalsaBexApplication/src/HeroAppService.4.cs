@@ -9,7 +9,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Orleans;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using Volo.Abp;
 
 namespace CalsaBex.Application;

@@ -34,7 +34,6 @@ using CalsaBex.Models.Message;
 using CalsaBex.ClaudeHelper.Agents.Gitee;
 using CalsaBex.ClaudeHelper.Agents.Glm;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.ClaudeHelper.Skills;
 using CalsaBex.SignalR;
 using Microsoft.Data.Sqlite;

@@ -4,7 +4,6 @@ using Orleans;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Options;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Application;
 

@@ -1,17 +1,12 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using CalsaBex.Orleans.IGrains.Session;
 using CalsaBex.Models;
 using CalsaBex.SignalR.SessionEventFanout;
 using Orleans;
 using CalsaBex.DomainServices;
 using CalsaBex.Models.Session;
-using CalsaBex.Orleans.IGrains;
-using CalsaBex.Orleans.IGrains.Agent;
-using CalsaBex.Orleans.IGrains.Agent.Client;
-using CalsaBex.Orleans.IGrains.Agent.Server;
-using CalsaBex.Orleans.IGrains.ClientApp;
+using CalsaBex.Orleans;
 using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.SignalR.Hubs;

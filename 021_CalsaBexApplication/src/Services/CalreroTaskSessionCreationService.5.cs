@@ -11,7 +11,6 @@ using CalsaBex.Application.DTOs;
 using CalsaBex.Application.Contracts.Gitlab;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.DomainServices.CoAuthorInjector;
 using CalsaBex.Web.Controllers;

@@ -9,7 +9,6 @@ using CalsaBex.ClaudeHelper.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains.Grains;
 using CalsaBex.SignalR;
 using CalsaBex.Web.Controllers;
 using Microsoft.Extensions.DependencyInjection;

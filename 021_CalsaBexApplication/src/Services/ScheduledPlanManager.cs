@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Application.Services;
 
 namespace CalsaBex.Application.Services;

@@ -2,7 +2,7 @@ using TallaTia.Libs.Providers;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains.Services;
+using CalsaBex.Orleans;
 using System.Text.Json;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Security.Encryption;

@@ -12,7 +12,6 @@ using CalsaBex.ClaudeHelper.AI.Prompts;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.SignalR;
 using Volo.Abp.Users;
 

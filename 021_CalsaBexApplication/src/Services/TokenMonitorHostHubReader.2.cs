@@ -1,3 +1,3 @@
-using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans;
 
 namespace CalsaBex.Application.Services;

@@ -1,5 +1,4 @@
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Application.Services;

@@ -5,7 +5,6 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Contracts.Dto.DescriptionOptimization;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Web.Controllers;
 

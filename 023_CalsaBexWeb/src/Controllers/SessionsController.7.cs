@@ -9,7 +9,6 @@ using Volo.Abp.AspNetCore.Mvc;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.GAgents;
 using CalsaBex.ClaudeHelper;

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Orleans;
 using Orleans.Runtime;
-using CalsaBex.Orleans.IGrains.ResourceLock;
 
 namespace CalsaBex.Orleans.Grains.ResourceLock;
 

@@ -1,6 +1,6 @@
 using System.Threading.Channels;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Orleans.IGrains;
+using CalsaBex.Orleans;
 
 namespace CalsaBex.Web.Services;
 

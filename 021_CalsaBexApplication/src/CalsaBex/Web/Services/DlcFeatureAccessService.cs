@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Web.Dlc;
 
 namespace CalsaBex.Web.Services;

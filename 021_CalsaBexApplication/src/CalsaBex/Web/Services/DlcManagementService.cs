@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using CalsaBex.Web.Dlc;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using Microsoft.AspNetCore.SignalR;
 using CalsaBex.SignalR;
 using Microsoft.Extensions.Options;

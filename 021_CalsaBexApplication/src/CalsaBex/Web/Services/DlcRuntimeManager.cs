@@ -3,6 +3,5 @@ using System.Collections.Concurrent;
 using CalsaBex.Dlc;
 using CalsaBex.Web.Dlc;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 
 namespace CalsaBex.Web.Services;

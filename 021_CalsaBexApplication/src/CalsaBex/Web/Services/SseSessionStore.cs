@@ -12,7 +12,6 @@ using PCode.Controllers;
 using PCode.Helper;
 using PCode.Services.Contracts;
 using CalsaBex.Orleans;
-using CalsaBex.Orleans.IGrains;
 using Microsoft.AspNetCore.SignalR;
 using CalsaBex.SignalR;
 using Volo.Abp.DependencyInjection;
