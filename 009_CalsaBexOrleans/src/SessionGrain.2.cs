@@ -14,6 +14,7 @@ using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.DomainServices.Contracts.Models;
 using CalsaBex.DomainServices.Models;
+using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.DomainServices.Claude;
 using CalsaBex.ClaudeHelper.Executor.Decorators;
 using CalsaBex.ClaudeHelper.AI.Streaming;

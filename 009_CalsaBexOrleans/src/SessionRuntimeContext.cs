@@ -4,6 +4,7 @@ using Orleans;
 using CalsaBex.ClaudeHelper.AI.Prompts;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Models;
+using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
 using CalsaBex.Orleans.Models;

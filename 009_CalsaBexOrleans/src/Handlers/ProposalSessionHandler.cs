@@ -1,5 +1,6 @@
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Models;
+using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
 using Microsoft.Extensions.Logging;

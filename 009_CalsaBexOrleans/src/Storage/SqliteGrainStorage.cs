@@ -5,6 +5,8 @@ using LinqToDB;
 using LinqToDB.Data;
 using LinqToDB.DataProvider.SQLite;
 using LinqToDB.Mapping;
+using ColumnAttribute = LinqToDB.Mapping.ColumnAttribute;
+using TableAttribute = LinqToDB.Mapping.TableAttribute;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Orleans;
