@@ -29,6 +29,6 @@ public interface IProjectGitMonitoringPolicy
     /// </summary>
     Task<T> ExecuteSerializedUpdateAsync<T>(
         Func<Task<T>> save,
-        Func<T, (bool Enabled, int IntervalSeconds)> getPreference,
+        Func<T, (bool Enabled, int MaxMonitoredRepositories)> getPreference,
         CancellationToken cancellationToken = default);
 }

@@ -2,7 +2,6 @@ using Orleans;
 using Orleans.Core;
 using Orleans.Runtime;
 using CalsaBex.Orleans.State;
-using CalsaBex.Orleans.Utilities;
 using System.Globalization;
 
 namespace CalsaBex.Orleans;

@@ -22,7 +22,6 @@ using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Contracts;
 using Volo.Abp;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;

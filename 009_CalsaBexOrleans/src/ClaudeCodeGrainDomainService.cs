@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using AutoConstructor;
 using Microsoft.Extensions.Logging;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;

@@ -8,7 +8,6 @@ using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Telemetry;
 using Volo.Abp;
 using IAIProvider = CalsaBex.ClaudeHelper.AI.IAIProvider;
 

@@ -1,4 +1,3 @@
-using AutoConstructor;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.DomainServices;
@@ -6,7 +5,7 @@ using Volo.Abp.Domain.Services;
 
 namespace CalsaBex.Orleans;
 
-[AutoConstruct]
+[AutoConstructor]
 internal partial class HeroRealtimeDashboardGrainDbService : DomainService
 {
     private readonly IHeroBattleReportService _heroBattleReportService;

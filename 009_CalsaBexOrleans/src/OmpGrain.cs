@@ -8,7 +8,6 @@ using Volo.Abp;
 using Orleans;
 using Orleans.Concurrency;
 using Orleans.Runtime;
-using CalsaBex.Orleans.States;
 
 namespace CalsaBex.Orleans;
 

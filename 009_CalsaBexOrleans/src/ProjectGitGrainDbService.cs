@@ -1,4 +1,3 @@
-using AutoConstructor;
 using CalsaBex.DomainServices;
 using Volo.Abp.Domain.Services;
 

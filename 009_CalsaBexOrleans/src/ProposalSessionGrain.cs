@@ -15,10 +15,7 @@ using CalsaBex.ClaudeHelper.Tools;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
-using CalsaBex.Orleans.Notifications;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Sessions.Notifications;
-using CalsaBex.Orleans.Sessions.Runtime;
 using SignalRService = CalsaBex.SignalR.SignalRService;
 using CalsaBex.Telemetry;
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services;
 
 namespace CalsaBex.Orleans;
 

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Configuration;
 using CalsaBex.Application.Contracts.Hero;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services;
 
 namespace CalsaBex.Orleans;
 

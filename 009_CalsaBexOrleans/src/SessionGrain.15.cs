@@ -16,7 +16,6 @@ using OrleansRuntime = global::Orleans.Runtime;
 using OrleansDependencyInjection = global::Orleans.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Time;
 
 // ReSharper disable once CheckNamespace
 namespace CalsaBex.Orleans;

@@ -5,7 +5,6 @@ using Orleans;
 using CalsaBex.Application.DTOs;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Interfaces.Grains;
 using CalsaBex.Orleans.Models;
 using Volo.Abp.Domain.Services;
 using SessionId = CalsaBex.Models.SessionId;

@@ -24,9 +24,7 @@ using CalsaBex.ClaudeHelper.AI.Streaming.Subscribers;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Internal;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Constants;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services;
 using CalsaBex.SignalR;
 using CalsaBex.Telemetry;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,7 +36,6 @@ using System.Text;
 using CalsaBex.Application.DTOs;
 using CalsaBex.ClaudeHelper.Exceptions;
 using CalsaBex.Dlc;
-using CalsaBex.Orleans.Hero;
 
 namespace CalsaBex.Orleans;
 

@@ -1,4 +1,3 @@
-using AutoConstructor;
 using TallaTia.Libs.Core;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;

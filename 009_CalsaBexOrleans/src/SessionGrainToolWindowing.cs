@@ -6,8 +6,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services.Log4net;
-using CalsaBex.Orleans.Services;
 
 namespace CalsaBex.Orleans;
 

@@ -1,6 +1,5 @@
 using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Services;
 using CalsaBex.Orleans.State;
 using Orleans;
 using Volo.Abp.Data;

@@ -1,4 +1,3 @@
-using CalsaBex.Orleans.Services;
 using Orleans;
 using Volo.Abp.Data;
 namespace CalsaBex.Orleans.State;

@@ -31,7 +31,7 @@ internal sealed class GrainStateResetTarget : ISystemResetTarget
 
     public string Name => "grain-state";
 
-    public SystemResetTargetKind Kind => SystemResetTargetKind.DeleteData;
+    public SystemResetTargetKind Kind => SystemResetTargetKind.Grain;
 
     public async Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
     {

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text.Json;
 using LinqToDB;
+using LinqToDB.Async;
 using LinqToDB.Data;
 using LinqToDB.DataProvider.SQLite;
 using LinqToDB.Mapping;
