@@ -1,5 +1,4 @@
 using Orleans;
-using CalsaBex.ClaudeHelper.Models;
 
 namespace CalsaBex.Orleans;
 

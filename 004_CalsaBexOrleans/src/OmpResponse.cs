@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using global::Orleans;
-using CalsaBex.ClaudeHelper.Configuration;
 
 namespace CalsaBex.Orleans;
 

@@ -1,4 +1,3 @@
-using CalsaBex.Application.Contracts.Skill;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 
