@@ -14,14 +14,14 @@ namespace CalsaBex.Orleans
     /// <summary>
     /// Adapter that wraps CLI executor text streaming APIs into Orleans stream grain interface.
     /// </summary>
-    internal static class ExecutorStreamGrainAdapter
+    internal static partial class ExecutorStreamGrainAdapter
     {
         /// <summary>
         /// The interface is listed again on adapters that add AnswerUserQuestionAsync or
         /// SteerAsync, so those public methods map onto the IExecutorStreamGrain members.
         /// </summary>
-        private sealed class CodexExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<CodexResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class CodexExecutorStreamGrainAdapter(ICodexGrain CodexExecutor)
+            : ExecutorStreamGrainAdapterBase<CodexResponse>(CodexExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.Codex;
             protected override string ProviderName => "codex";
@@ -80,8 +80,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class CodebuddyExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<CodebuddyResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class CodebuddyExecutorStreamGrainAdapter(ICodebuddyGrain CodebuddyCliExecutor)
+            : ExecutorStreamGrainAdapterBase<CodebuddyResponse>(CodebuddyCliExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.Codebuddy;
             protected override string ProviderName => AIProviderType.Codebuddy.ToString();
@@ -128,8 +128,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class OpenCodeExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<OpenCodeResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class OpenCodeExecutorStreamGrainAdapter(IOpenCodeGrain OpenCodeExecutor)
+            : ExecutorStreamGrainAdapterBase<OpenCodeResponse>(OpenCodeExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.OpenCode;
             protected override string ProviderName => AIProviderType.OpenCode.ToString();
@@ -184,8 +184,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class GitHubCopilotExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<GitHubCopilotResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class GitHubCopilotExecutorStreamGrainAdapter(IGitHubCopilotGrain GitHubCopilotExecutor)
+            : ExecutorStreamGrainAdapterBase<GitHubCopilotResponse>(GitHubCopilotExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.GitHubCopilot;
             protected override string ProviderName => AIProviderType.GitHubCopilot.ToString();
@@ -240,8 +240,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class HermesExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<HermesResponse>(cancelAsync)
+        private sealed class HermesExecutorStreamGrainAdapter(IHermesGrain HermesExecutor)
+            : ExecutorStreamGrainAdapterBase<HermesResponse>(HermesExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.Hermes;
             protected override string ProviderName => AIProviderType.Hermes.ToString();
@@ -283,8 +283,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class QoderExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<QoderResponse>(cancelAsync)
+        private sealed class QoderExecutorStreamGrainAdapter(IQoderGrain QoderExecutor)
+            : ExecutorStreamGrainAdapterBase<QoderResponse>(QoderExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.Qoder;
             protected override string ProviderName => AIProviderType.Qoder.ToString();
@@ -326,8 +326,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class KiroExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<KiroResponse>(cancelAsync)
+        private sealed class KiroExecutorStreamGrainAdapter(IKiroGrain KiroExecutor)
+            : ExecutorStreamGrainAdapterBase<KiroResponse>(KiroExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.KiroCli;
             protected override string ProviderName => AIProviderType.KiroCli.ToStringValue();
@@ -369,8 +369,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class KimiExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<KimiResponse>(cancelAsync)
+        private sealed class KimiExecutorStreamGrainAdapter(IKimiGrain KimiExecutor)
+            : ExecutorStreamGrainAdapterBase<KimiResponse>(KimiExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.KimiCode;
             protected override string ProviderName => AIProviderType.KimiCode.ToString();
@@ -412,8 +412,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class JunieExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<JunieResponse>(cancelAsync)
+        private sealed class JunieExecutorStreamGrainAdapter(IJunieGrain JunieExecutor)
+            : ExecutorStreamGrainAdapterBase<JunieResponse>(JunieExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.Junie;
             protected override string ProviderName => AIProviderType.Junie.ToString();
@@ -455,8 +455,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class DshExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<DshResponse>(cancelAsync)
+        private sealed class DshExecutorStreamGrainAdapter(IDshGrain DshExecutor)
+            : ExecutorStreamGrainAdapterBase<DshResponse>(DshExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.Dsh;
             protected override string ProviderName => AIProviderType.Dsh.ToString();
@@ -498,8 +498,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class GeminiExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<GeminiResponse>(cancelAsync)
+        private sealed class GeminiExecutorStreamGrainAdapter(IGeminiGrain GeminiExecutor)
+            : ExecutorStreamGrainAdapterBase<GeminiResponse>(GeminiExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.GeminiCli;
             protected override string ProviderName => AIProviderType.GeminiCli.ToString();
@@ -541,8 +541,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class DeepAgentsExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<DeepAgentsResponse>(cancelAsync)
+        private sealed class DeepAgentsExecutorStreamGrainAdapter(IDeepAgentsGrain DeepAgentsExecutor)
+            : ExecutorStreamGrainAdapterBase<DeepAgentsResponse>(DeepAgentsExecutor.CancelAsync)
         {
             protected override AIProviderType ExecutorType => AIProviderType.DeepAgents;
             protected override string ProviderName => AIProviderType.DeepAgents.ToString();
@@ -584,8 +584,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class PiExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<PiResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class PiExecutorStreamGrainAdapter(IPiGrain PiExecutor)
+            : ExecutorStreamGrainAdapterBase<PiResponse>(PiExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.PiCli;
             protected override string ProviderName => AIProviderType.PiCli.ToString();
@@ -640,8 +640,8 @@ namespace CalsaBex.Orleans
             }
         }
 
-        private sealed class OmpExecutorStreamGrainAdapter(Func<Task> cancelAsync)
-            : ExecutorStreamGrainAdapterBase<OmpResponse>(cancelAsync), IExecutorStreamGrain
+        private sealed class OmpExecutorStreamGrainAdapter(IOmpGrain OmpExecutor)
+            : ExecutorStreamGrainAdapterBase<OmpResponse>(OmpExecutor.CancelAsync), IExecutorStreamGrain
         {
             protected override AIProviderType ExecutorType => AIProviderType.OmpCli;
             protected override string ProviderName => AIProviderType.OmpCli.ToString();

@@ -93,7 +93,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
             return;
         }
 
-        await EnterWaitingForReplyAsync(axy.State.SessionId);
+        await EnterWaitingForReplyAsync(_state.State.SessionId);
     }
 
     private async Task ResumeWhenNoQuestionIsPendingAsync(bool noQuestionPending)
@@ -111,7 +111,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         }
 
         // Evaluated again inside the gate, so a second close answer cannot overtake the first.
-        await ResumeFromWaitingForReplyAsync(axy.State.SessionId, () =>
+        await ResumeFromWaitingForReplyAsync(_state.State.SessionId, () =>
         {
             // Any question still open keeps the session waiting; the outer flag alone is not
             // trusted here.
@@ -127,10 +127,10 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
 
     internal async Task InterruptWaitingForReplyAsync(WaitingForReplyInterruptReason reason)
     {
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
         try
         {
-            var status = await axr.RunInUoWAsync(
+            var status = await _serviceProvider.RunInUoWAsync(
                 (SessionGrainDbService dbService) => dbService.FindSessionStatusAsync(sessionId));
             // Only a session whose persisted status is WaitingForReply is interrupted; any other
             // status returns without stopping anything.
@@ -146,7 +146,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
             }
             catch (Exception ex)
             {
-                axq.LogWarning(
+                _logger.LogWarning(
                     ex,
                     "Could not stop the run of waiting session {SessionId} before {Reason}; continuing",
                     sessionId.Value,
@@ -164,7 +164,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         {
             // Every failure is swallowed, so the caller's operation (for example archive) goes on
             // regardless.
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Could not interrupt waiting session {SessionId} before {Reason}; continuing",
                 sessionId.Value,
@@ -174,7 +174,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
 
     private async Task CancelLeftoverPendingQuestionsAsync(SessionId sessionId)
     {
-        var messages = await axr.RunInUoWAsync((SessionGrainDbService dbService) => dbService.GetMessagesAsync(sessionId));
+        var messages = await _serviceProvider.RunInUoWAsync((SessionGrainDbService dbService) => dbService.GetMessagesAsync(sessionId));
         foreach (var message in messages)
         {
             var stored = MessagePayloadMapper.ReadStoredUserQuestion(message);
@@ -220,7 +220,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
                 return false;
             }
 
-            transitioned = await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+            transitioned = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
                 var state = await dbService.FindSessionStateAsync(sessionId);
                 // The decision uses the persisted status, not grain memory, so a transition
@@ -239,7 +239,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         }
         catch (Exception ex)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Failed to change the WaitingForReply state of session {SessionId} while a question changed state",
                 sessionId.Value);

@@ -104,11 +104,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         try
         {
             var session = await GetSessionResponseAsync();
-            await axt.SendSessionUpdatedAsync(sessionId, session);
+            await _messageService.SendSessionUpdatedAsync(sessionId, session);
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to broadcast session updated event for session {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to broadcast session updated event for session {SessionId}", sessionId.Value);
         }
     }
 
@@ -126,7 +126,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // The error travels in a MessageCompleted event with 0 as the second argument.
         var errorEvent = MessageCompletedDto.Create(sessionId, 0);
         errorEvent.Error = error;
-        await axt.SendToSessionAsync(sessionId, errorEvent);
+        await _messageService.SendToSessionAsync(sessionId, errorEvent);
     }
 
     /// <summary>
@@ -185,7 +185,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to resolve the AI language for a session message; using en-US");
+            _logger.LogWarning(ex, "Failed to resolve the AI language for a session message; using en-US");
             return "en-US";
         }
     }
@@ -243,7 +243,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
             if (string.IsNullOrWhiteSpace(sessionId) || string.IsNullOrWhiteSpace(imageId))
             {
-                axq.LogWarning("Skipping image block without valid session/image identifiers for session {SessionId}", userMessage.SessionId.Value);
+                _logger.LogWarning("Skipping image block without valid session/image identifiers for session {SessionId}", userMessage.SessionId.Value);
                 continue;
             }
 
@@ -255,7 +255,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return resolvedItems;
         }
 
-        var resolvedImages = await axr.RunInUoWAsync(async (SessionGrainChatImagesDbService dbService) =>
+        var resolvedImages = await _serviceProvider.RunInUoWAsync(async (SessionGrainChatImagesDbService dbService) =>
         {
             // Lookups run one by one so results stay in the same order as imageLookups, which the
             // loop below relies on.
@@ -276,7 +276,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // so the result can be shorter than the block count.
             if (resolvedImage is null || !File.Exists(resolvedImage.StoragePath))
             {
-                axq.LogWarning(
+                _logger.LogWarning(
                     "Failed to resolve chat image for session {SessionId}: image {ImageId} is missing",
                     lookup.SessionId,
                     lookup.ImageId);
@@ -496,14 +496,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return null;
         }
 
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
 
         var parseResult = MessageParser.TryParseMessage(response.RawJson);
         if (!parseResult.IsSuccess)
         {
             var parseFailure = parseResult.Failure!;
             var parseException = parseFailure.ToException();
-            axq.LogWarning(
+            _logger.LogWarning(
                 parseException,
                 "Claude response parse failed for session {SessionId}. FailureCode={FailureCode}, PayloadPreview={PayloadPreview}",
                 sessionId.Value,
@@ -585,7 +585,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     break;
 
                 default:
-                    axq.LogWarning("Unsupported message type in Claude response for session {SessionId}", sessionId.Value);
+                    _logger.LogWarning("Unsupported message type in Claude response for session {SessionId}", sessionId.Value);
                     break;
             }
 
@@ -599,15 +599,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 // recorded before the user message carrying its tool_result arrives.
                 StampClaudeToolIdentities(sessionMessage, _claudeToolIdentities);
 
-                await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+                await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
                 {
                     await dbService.SaveStructuredMessageAsync(sessionMessage);
                 });
 
                 // Block order advances by the number of blocks just saved, so the next message's
                 // blocks continue the sequence; this runs only after the save succeeds.
-                axy.State.NextBlockOrder += sessionMessage.ContentBlocks.Count;
-                await axy.WriteStateAsync();
+                _state.State.NextBlockOrder += sessionMessage.ContentBlocks.Count;
+                await _state.WriteStateAsync();
 
                 // Tool results arrive inside user messages, so only those can carry result images
                 // to emit.
@@ -623,7 +623,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Any failure while mapping, saving or writing state yields null; the state write may
             // or may not have happened depending on where it failed.
-            axq.LogError(ex, "Error processing Claude response for session {SessionId}", sessionId.Value);
+            _logger.LogError(ex, "Error processing Claude response for session {SessionId}", sessionId.Value);
             return null;
         }
     }
@@ -645,14 +645,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 }
             }
 
-            await axr.RunInUoWAsync(async (IToolResultImageMessageEmitter emitter) =>
+            await _serviceProvider.RunInUoWAsync(async (IToolResultImageMessageEmitter emitter) =>
             {
                 await emitter.EmitAsync(sessionId, toolResultMessage, inputFileNames);
             });
         }
         catch (Exception imageEx)
         {
-            axq.LogWarning(imageEx,
+            _logger.LogWarning(imageEx,
                 "Could not emit image messages for the tool results of session {SessionId}", sessionId.Value);
         }
     }
@@ -681,9 +681,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         string? provider = null,
         IReadOnlyList<SessionMessageImageReference>? imageRefs = null)
     {
-        return await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+        return await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
         {
-            return await dbService.CreateUserMessageAsync(axy.State.SessionId, content, mode, provider, imageRefs: imageRefs);
+            return await dbService.CreateUserMessageAsync(_state.State.SessionId, content, mode, provider, imageRefs: imageRefs);
         });
     }
 
@@ -707,7 +707,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var statsGrain = GrainFactory.GetTokenThroughputStatisticsGrain(DefaultUserId);
             await statsGrain.ReportTokenConsumptionAsync(new TokenConsumptionReport
             {
-                SessionId = axy.State.SessionId.Value,
+                SessionId = _state.State.SessionId.Value,
                 InputTokens = inputTokens,
                 OutputTokens = outputTokens,
                 RegularInputTokens = regularInputTokens,
@@ -717,7 +717,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to report token usage for session {SessionId}", axy.State.SessionId.Value);
+            _logger.LogWarning(ex, "Failed to report token usage for session {SessionId}", _state.State.SessionId.Value);
         }
     }
 
@@ -749,7 +749,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         try
         {
-            var plan = await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+            var plan = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
                 return await dbService.TryBeginConversationTitleOptimizationAsync(session.Id, userMessage);
             });
@@ -766,7 +766,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to schedule conversation title optimization for session {SessionId}", session.Id.Value);
+            _logger.LogWarning(ex, "Failed to schedule conversation title optimization for session {SessionId}", session.Id.Value);
         }
     }
 

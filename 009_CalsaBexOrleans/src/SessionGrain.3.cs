@@ -34,7 +34,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         try
         {
-            var optimizationResult = await axr.GetRequiredService<IGrainFactory>()
+            var optimizationResult = await _serviceProvider.GetRequiredService<IGrainFactory>()
                 .GetAIGrain()
                 .OptimizeConversationTitleAsync(
                     dispatchPlan.CurrentTitle,
@@ -43,7 +43,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     (string?)null);
             // The result is applied in its own unit of work; clients are notified only when the
             // apply step reports that something changed.
-            var applyResult = await axr
+            var applyResult = await _serviceProvider
                 .RunInUoWAsync<SessionGrainDbService, ConversationTitleOptimizationApplyResult>(dbService =>
                     dbService.ApplyConversationTitleOptimizationResultAsync(dispatchPlan.SessionId, optimizationResult));
             if (applyResult.ShouldBroadcast)
@@ -54,13 +54,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         catch (Exception ex)
         {
             // If marking the failure also throws, that exception escapes this handler.
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Conversation title optimization failed for session {SessionId}",
                 dispatchPlan.SessionId.Value);
             // Failure is recorded with the exception message; clients are told only when the
             // session was actually marked failed.
-            var markedFailed = await axr
+            var markedFailed = await _serviceProvider
                 .RunInUoWAsync<SessionGrainDbService, bool>(dbService =>
                     dbService.MarkConversationTitleOptimizationFailedAsync(dispatchPlan.SessionId, ex.Message));
             if (markedFailed)
@@ -76,10 +76,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// </summary>
     private async Task BroadcastSessionUpdatedFromBackgroundAsync(SessionId sessionId)
     {
-        var sessionResponse = await axr.GetRequiredService<IGrainFactory>()
+        var sessionResponse = await _serviceProvider.GetRequiredService<IGrainFactory>()
             .GetSessionGrain(sessionId)
             .GetSessionResponseAsync();
-        await axt.SendSessionUpdatedAsync(sessionId, sessionResponse);
+        await _messageService.SendSessionUpdatedAsync(sessionId, sessionResponse);
     }
 
     /// <summary>
@@ -96,13 +96,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     internal SessionRuntimeContext RuntimeContext => _runtimeContext ??= new SessionRuntimeContext(this);
     internal ChatSessionGrain ChatSessionComponent => _chatSessionComponent ??= new ChatSessionGrain(RuntimeContext);
     internal ProposalSessionGrain ProposalSessionComponent => _proposalSessionComponent ??= new ProposalSessionGrain(RuntimeContext);
-    internal ILogger<SessionGrain> Logger => axq;
-    internal IServiceProvider Services => axr;
-    internal IExecutorGrainFactory ExecutorGrainFactory => axs;
-    internal IMessageService MessageService => axt;
-    internal IPromptProvider PromptProvider => axv;
-    internal IOpenSpecFileService OpenSpecFileService => axw;
-    internal IPersistentState<SessionState> SessionPersistentState => axy;
+    internal ILogger<SessionGrain> Logger => _logger;
+    internal IServiceProvider Services => _serviceProvider;
+    internal IExecutorGrainFactory ExecutorGrainFactory => _executorGrainFactory;
+    internal IMessageService MessageService => _messageService;
+    internal IPromptProvider PromptProvider => _promptProvider;
+    internal IOpenSpecFileService OpenSpecFileService => _openSpecFileService;
+    internal IPersistentState<SessionState> SessionPersistentState => _state;
     internal IGrainFactory OrleansGrainFactory => GrainFactory;
 
     /// <summary>
@@ -125,7 +125,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         CancellationToken cancellationToken = default)
     {
         await EnsureStateInitializedAsync(cancellationToken);
-        var sessionType = await GrainFactory.ResolveSessionTypeAsync(axr, axy.State.SessionId, cancellationToken);
+        var sessionType = await GrainFactory.ResolveSessionTypeAsync(_serviceProvider, _state.State.SessionId, cancellationToken);
         return GetRuntimeComponent(sessionType);
     }
 
@@ -143,15 +143,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         IMonoSpecsService monoSpecsService,
         [PersistentState("session")] IPersistentState<SessionState> state)
     {
-        axq = logger;
-        axr = serviceProvider;
-        axs = executorGrainFactory;
-        axt = messageService;
-        axu = licenseService;
-        axv = promptProvider;
-        axw = openSpecFileService;
-        axx = monoSpecsService;
-        axy = state;
+        _logger = logger;
+        _serviceProvider = serviceProvider;
+        _executorGrainFactory = executorGrainFactory;
+        _messageService = messageService;
+        _licenseService = licenseService;
+        _promptProvider = promptProvider;
+        _openSpecFileService = openSpecFileService;
+        _monoSpecsService = monoSpecsService;
+        _state = state;
     }
 
     internal async Task<bool> IsInteractiveControlEnabledForDispatchAsync(
@@ -159,7 +159,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         CancellationToken cancellationToken)
     {
         // The resolver is optional in the container; without it interactive questions stay off.
-        var interactiveControlResolver = axr.GetService<IAgentCliInteractiveControlResolver>();
+        var interactiveControlResolver = _serviceProvider.GetService<IAgentCliInteractiveControlResolver>();
         if (interactiveControlResolver == null)
         {
             return false;
@@ -173,7 +173,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Failed to read the interactive control setting for executor {ExecutorType}; the run starts with interactive questions off.",
                 executorType);
@@ -212,7 +212,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         // The session's stored chat hero wins; message metadata, then the execution context, are
         // consulted only when no hero is stored.
-        var heroSummary = axy.State.ChatHero;
+        var heroSummary = _state.State.ChatHero;
         if (heroSummary == null)
         {
             var resolvedHeroId = ResolveHeroIdFromPendingMessage(pendingMessage) ?? heroExecutionContext?.HeroId;
@@ -259,10 +259,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             heroSoul: heroSnapshot?.Soul,
             heroSoulPath: heroSnapshot?.SoulPath);
 
-        axq.LogDebug(
+        _logger.LogDebug(
             "Resolved execution system message for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: hasSystemMessage={HasSystemMessage}, hasHeroTraitTag={HasHeroTraitTag}, hasHeroSoulTag={HasHeroSoulTag}, hasLanguageDirective={HasLanguageDirective}",
-            axy.State.SessionId.Value,
-            axy.State.CessionId.Value,
+            _state.State.SessionId.Value,
+            _state.State.CessionId.Value,
             executionRoute.HeroId ?? "(none)",
             executionRoute.StageKeyForLog,
             !string.IsNullOrWhiteSpace(systemMessage),
@@ -280,12 +280,12 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // The system message is sent once per cession: a cession already marked initialized
         // returns null so the executor is not handed the same hero traits and SOUL again within
         // that turn.
-        var currentCessionId = axy.State.CessionId;
+        var currentCessionId = _state.State.CessionId;
         if (SessionSystemMessageDispatchTracker.IsInitialized(currentCessionId))
         {
-            axq.LogInformation(
+            _logger.LogInformation(
                 "Skipping execution system message resolution for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: system-message initialization already completed",
-                axy.State.SessionId.Value,
+                _state.State.SessionId.Value,
                 currentCessionId.Value,
                 executionRoute.HeroId ?? "(none)",
                 executionRoute.StageKeyForLog);
@@ -298,9 +298,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // The returned count is logged next to a capacity of 50; the tracker holds a bounded set
         // of cessions rather than one entry per cession for the grain's lifetime.
         var trackedCessionCount = SessionSystemMessageDispatchTracker.MarkInitialized(currentCessionId);
-        axq.LogDebug(
+        _logger.LogDebug(
             "Recorded execution system message initialization for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: hasSystemMessage={HasSystemMessage}, trackedCessionCount={TrackedCessionCount}, trackerCapacity={TrackerCapacity}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             currentCessionId.Value,
             executionRoute.HeroId ?? "(none)",
             executionRoute.StageKeyForLog,
@@ -317,10 +317,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         if (string.IsNullOrWhiteSpace(heroId))
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Skipping hero Trait resolution for session {SessionId} cession {CessionId}: no hero id provided (stageKey: {StageKey})",
-                axy.State.SessionId.Value,
-                axy.State.CessionId.Value,
+                _state.State.SessionId.Value,
+                _state.State.CessionId.Value,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "none");
 
             return Array.Empty<HeroTraitDto>();
@@ -331,10 +331,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // traits instead of failing the dispatch.
         if (!Guid.TryParse(normalizedHeroId, out var parsedHeroId) || parsedHeroId == Guid.Empty)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Skipping hero Trait resolution for session {SessionId} cession {CessionId}: invalid hero id {HeroId} (stageKey: {StageKey})",
-                axy.State.SessionId.Value,
-                axy.State.CessionId.Value,
+                _state.State.SessionId.Value,
+                _state.State.CessionId.Value,
                 normalizedHeroId,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "none");
 
@@ -343,28 +343,28 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         // Cached snapshots are keyed to the cession they were built in, so a new cession forces a
         // fresh read even for the same hero.
-        var currentCessionId = axy.State.CessionId;
+        var currentCessionId = _state.State.CessionId;
 
         // Try cached snapshot first
         HeroTraitSnapshotState? cachedSnapshot;
         if (stageKey.HasValue)
         {
-            axy.State.StageHeroTraitSnapshotMapByStageKey.TryGetValue(
+            _state.State.StageHeroTraitSnapshotMapByStageKey.TryGetValue(
                 stageKey.Value,
                 out cachedSnapshot);
         }
         else
         {
-            cachedSnapshot = axy.State.ChatHeroTraitSnapshot;
+            cachedSnapshot = _state.State.ChatHeroTraitSnapshot;
         }
 
         // Reuse needs the cached snapshot to match both the trimmed hero id and the current
         // cession; a hero change or a new cession falls through to the repository.
         if (SessionSystemMessageCompiler.ShouldReuseSnapshot(cachedSnapshot, normalizedHeroId, currentCessionId))
         {
-            axq.LogDebug(
+            _logger.LogDebug(
                 "Reusing cached hero Trait snapshot for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: traitCount={TraitCount}",
-                axy.State.SessionId.Value,
+                _state.State.SessionId.Value,
                 currentCessionId.Value,
                 normalizedHeroId,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "chat",
@@ -373,13 +373,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
 
         // Refresh from repository
-        var traitRecords = await axr
+        var traitRecords = await _serviceProvider
             .RunInUoWAsync<SessionGrainDbService, List<HeroTraitDto>>(dbService =>
                 dbService.GetHeroTraitSnapshotAsync(CalsaBex.Models.HeroId.From(parsedHeroId)));
 
-        axq.LogDebug(
+        _logger.LogDebug(
             "Loaded hero Trait snapshot from repository for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: traitCount={TraitCount}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             currentCessionId.Value,
             normalizedHeroId,
             stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "chat",
@@ -396,16 +396,16 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Proposal stages keep one snapshot per stage key, while chat keeps a single snapshot,
             // so stages with different heroes do not evict each other.
-            axy.State.StageHeroTraitSnapshotMapByStageKey[stageKey.Value] = snapshot;
+            _state.State.StageHeroTraitSnapshotMapByStageKey[stageKey.Value] = snapshot;
         }
         else
         {
-            axy.State.ChatHeroTraitSnapshot = snapshot;
+            _state.State.ChatHeroTraitSnapshot = snapshot;
         }
 
         // State is persisted after every refresh so the snapshot survives grain deactivation; a
         // write failure propagates to the caller after the in-memory state has already changed.
-        await axy.WriteStateAsync(token);
+        await _state.WriteStateAsync(token);
 
         return snapshot.Traits;
     }
@@ -417,10 +417,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         if (string.IsNullOrWhiteSpace(heroId))
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Skipping hero SOUL resolution for session {SessionId} cession {CessionId}: no hero id provided (stageKey: {StageKey})",
-                axy.State.SessionId.Value,
-                axy.State.CessionId.Value,
+                _state.State.SessionId.Value,
+                _state.State.CessionId.Value,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "none");
 
             return null;
@@ -431,38 +431,38 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // built without SOUL material.
         if (!Guid.TryParse(normalizedHeroId, out var parsedHeroId) || parsedHeroId == Guid.Empty)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Skipping hero SOUL resolution for session {SessionId} cession {CessionId}: invalid hero id {HeroId} (stageKey: {StageKey})",
-                axy.State.SessionId.Value,
-                axy.State.CessionId.Value,
+                _state.State.SessionId.Value,
+                _state.State.CessionId.Value,
                 normalizedHeroId,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "none");
 
             return null;
         }
 
-        var currentCessionId = axy.State.CessionId;
+        var currentCessionId = _state.State.CessionId;
 
         // Try cached snapshot first
         HeroSoulSnapshotState? cachedSnapshot;
         if (stageKey.HasValue)
         {
-            axy.State.StageHeroSoulSnapshotMapByStageKey.TryGetValue(
+            _state.State.StageHeroSoulSnapshotMapByStageKey.TryGetValue(
                 stageKey.Value,
                 out cachedSnapshot);
         }
         else
         {
-            cachedSnapshot = axy.State.ChatHeroSoulSnapshot;
+            cachedSnapshot = _state.State.ChatHeroSoulSnapshot;
         }
 
         // A cached snapshot whose Soul is empty still counts as a hit, so a hero with no SOUL is
         // not re-queried within the same cession.
         if (SessionSystemMessageCompiler.ShouldReuseSnapshot(cachedSnapshot, normalizedHeroId, currentCessionId))
         {
-            axq.LogDebug(
+            _logger.LogDebug(
                 "Reusing cached hero SOUL snapshot for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: hasSoul={HasSoul}",
-                axy.State.SessionId.Value,
+                _state.State.SessionId.Value,
                 currentCessionId.Value,
                 normalizedHeroId,
                 stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "chat",
@@ -471,13 +471,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
 
         // Refresh from repository
-        var soulSnapshot = await axr
+        var soulSnapshot = await _serviceProvider
             .RunInUoWAsync<SessionGrainDbService, (string? Soul, string? SoulPath)>(dbService =>
                 dbService.GetHeroSoulSnapshotAsync(CalsaBex.Models.HeroId.From(parsedHeroId)));
 
-        axq.LogDebug(
+        _logger.LogDebug(
             "Loaded hero SOUL snapshot from repository for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: hasSoul={HasSoul}, hasSoulPath={HasSoulPath}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             currentCessionId.Value,
             normalizedHeroId,
             stageKey.HasValue ? SessionExecutorSelectionResolver.ToStorageKey(stageKey.Value) : "chat",
@@ -494,14 +494,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         if (stageKey.HasValue)
         {
-            axy.State.StageHeroSoulSnapshotMapByStageKey[stageKey.Value] = snapshot;
+            _state.State.StageHeroSoulSnapshotMapByStageKey[stageKey.Value] = snapshot;
         }
         else
         {
-            axy.State.ChatHeroSoulSnapshot = snapshot;
+            _state.State.ChatHeroSoulSnapshot = snapshot;
         }
 
-        await axy.WriteStateAsync(token);
+        await _state.WriteStateAsync(token);
 
         return snapshot;
     }
@@ -511,7 +511,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Message metadata overrides the session's stored chat hero, so a single message can
         // target a different hero.
         var preferredHeroId = ResolveHeroIdFromPendingMessage(pendingMessage)
-                              ?? axy.State.ChatHero?.HeroId;
+                              ?? _state.State.ChatHero?.HeroId;
 
         if (!string.IsNullOrWhiteSpace(preferredHeroId))
         {
@@ -523,10 +523,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 return (chatHeroContext.Value.Item1, chatHeroContext.Value.Item2, "chat-hero");
             }
 
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Chat hero {HeroId} for session {SessionId} is unavailable. Falling back to the special emergency team.",
                 preferredHeroId,
-                axy.State.SessionId.Value);
+                _state.State.SessionId.Value);
         }
 
         // Chat sessions without a normal execution hero fall back to the special emergency team

@@ -34,15 +34,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // the database lookup.
         if (!Guid.TryParse(normalizedHeroId, out var parsedHeroId) || parsedHeroId == Guid.Empty)
         {
-            axq.LogWarning("Chat hero id {HeroId} is invalid and cannot execute.", normalizedHeroId);
+            _logger.LogWarning("Chat hero id {HeroId} is invalid and cannot execute.", normalizedHeroId);
             return null;
         }
 
-        var hero = await axr.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async dbService =>
+        var hero = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async dbService =>
             await dbService.TryGetExecutableChatHeroAsync(HeroId.From(parsedHeroId)));
         if (hero == null)
         {
-            axq.LogWarning("Chat hero {HeroId} no longer exists or is disabled.", normalizedHeroId);
+            _logger.LogWarning("Chat hero {HeroId} no longer exists or is disabled.", normalizedHeroId);
             return null;
         }
 
@@ -50,7 +50,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // as null so that callers can move on to the next candidate.
         try
         {
-            var resolved = await axr.ResolveHeroProviderAsync(normalizedHeroId, token);
+            var resolved = await _serviceProvider.ResolveHeroProviderAsync(normalizedHeroId, token);
             if (resolved == null)
             {
                 throw new InvalidOperationException($"Hero provider '{normalizedHeroId}' not found.");
@@ -58,7 +58,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Chat hero {HeroId} cannot execute because its provider is unavailable.",
                 normalizedHeroId);
@@ -148,25 +148,25 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         var shouldWriteState = false;
 
-        if (!axy.State.SessionId.HasUsableValue())
+        if (!_state.State.SessionId.HasUsableValue())
         {
-            axy.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
+            _state.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
             shouldWriteState = true;
         }
 
         // Once a CessionId exists, initialization is complete; state is written only when the
         // SessionId was just filled in, which avoids a storage write on every activation.
-        if (axy.State.CessionId.HasUsableValue())
+        if (_state.State.CessionId.HasUsableValue())
         {
             if (shouldWriteState)
             {
-                await axy.WriteStateAsync(cancellationToken);
+                await _state.WriteStateAsync(cancellationToken);
             }
             return;
         }
 
-        var sessionId = axy.State.SessionId;
-        var session = await axr.RunInUoWAsync<SessionGrainDbService, CalsaBex.DomainServices.Session?>(async s =>
+        var sessionId = _state.State.SessionId;
+        var session = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, CalsaBex.DomainServices.Session?>(async s =>
             await s.EnsureSessionInitializedAsync(sessionId));
 
         // When the stored session already carries a CessionId, it is adopted so the grain stays
@@ -174,10 +174,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // metadata.
         if (session?.CessionId is { } cessionId && cessionId.HasUsableValue())
         {
-            axy.State.CessionId = cessionId;
+            _state.State.CessionId = cessionId;
             shouldWriteState = true;
             // An existing ChatHero in grain state takes priority over the metadata binding.
-            if (axy.State.ChatHero is null && GetChatHeroIdFromSessionMetadata(session.Metadata) is { Length: > 0 } heroId)
+            if (_state.State.ChatHero is null && GetChatHeroIdFromSessionMetadata(session.Metadata) is { Length: > 0 } heroId)
             {
                 var resolvedHero = await ResolveChatHeroForCreateAsync(heroId);
                 if (resolvedHero is not null)
@@ -190,13 +190,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // No usable CessionId was found in storage, so a fresh one is minted. That means later
             // activations take the early return above.
-            axy.State.CessionId = CessionId.New();
+            _state.State.CessionId = CessionId.New();
             shouldWriteState = true;
         }
 
         if (shouldWriteState)
         {
-            await axy.WriteStateAsync(cancellationToken);
+            await _state.WriteStateAsync(cancellationToken);
         }
     }
 
@@ -206,25 +206,25 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Each cleanup step has its own try block, so a database failure still lets the
             // concurrency slot be released.
-            await axr.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
+            await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
                 await s.SetSessionActiveAsync(sessionId, false));
 
             await ReportSessionActivityAsync(sessionId);
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to set session inactive during cleanup for session {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to set session inactive during cleanup for session {SessionId}", sessionId.Value);
         }
 
         try
         {
             SessionConcurrencyManager.DeactivateSession(sessionId);
-            axq.LogInformation("Session {SessionId} decremented active count in cleanup", sessionId.Value);
+            _logger.LogInformation("Session {SessionId} decremented active count in cleanup", sessionId.Value);
             await TryReportDailyAchievementConcurrencyAsync(sessionId);
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to decrement active count during cleanup for session {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to decrement active count during cleanup for session {SessionId}", sessionId.Value);
         }
     }
 
@@ -264,7 +264,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Failed to report daily achievement concurrency update for session {SessionId}",
                 sessionId.Value);
@@ -309,7 +309,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             throw new BadHttpRequestException($"Selected hero '{normalizedHeroId}' was not found.", StatusCodes.Status400BadRequest);
         }
 
-        var resolved = await axr.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async repo =>
+        var resolved = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async repo =>
             await repo.GetHeroChatHeroSummaryDtoAsync(heroId));
         return resolved;
     }
@@ -319,16 +319,16 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await base.OnActivateAsync(cancellationToken);
         // This is checked before initialization, because EnsureStateInitializedAsync fills in the
         // SessionId and would hide a first activation.
-        var wasUninitialized = !axy.State.SessionId.HasUsableValue();
+        var wasUninitialized = !_state.State.SessionId.HasUsableValue();
         await EnsureStateInitializedAsync(cancellationToken);
         if (wasUninitialized)
         {
-            axq.LogInformation("Activated SessionGrain for session {SessionId}", axy.State.SessionId.Value);
+            _logger.LogInformation("Activated SessionGrain for session {SessionId}", _state.State.SessionId.Value);
         }
 
-        if (SessionExecutorSelectionResolver.CleanupLegacyExecutorState(axy.State))
+        if (SessionExecutorSelectionResolver.CleanupLegacyExecutorState(_state.State))
         {
-            await axy.WriteStateAsync(cancellationToken);
+            await _state.WriteStateAsync(cancellationToken);
         }
 
         // Re-register the nearest persisted scheduled-message deadline on each activation.
@@ -338,7 +338,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // grains activate.
         var effectiveMaxLimit = await ResolveEffectiveConcurrencyLimitAsync();
         SessionConcurrencyManager.Initialize(effectiveMaxLimit);
-        axq.LogInformation(
+        _logger.LogInformation(
             "Initialized session concurrency limit {MaxLimit} from {Source}",
             effectiveMaxLimit,
             "runtime-snapshot");
@@ -355,7 +355,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         DisposeActiveProcessingCancellation();
         _activeRun = null;
 
-        await GrainResetHelper.ClearAndDeactivateAsync(axy, null, DeactivateOnIdle);
+        await GrainResetHelper.ClearAndDeactivateAsync(_state, null, DeactivateOnIdle);
     }
 
     public override async Task OnDeactivateAsync(
@@ -372,12 +372,12 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Ensure the session is counted as free immediately on grain deactivation.
         try
         {
-            SessionConcurrencyManager.DeactivateSession(axy.State.SessionId);
-            axq.LogInformation("Session {SessionId} decremented active count on grain deactivation", axy.State.SessionId.Value);
+            SessionConcurrencyManager.DeactivateSession(_state.State.SessionId);
+            _logger.LogInformation("Session {SessionId} decremented active count on grain deactivation", _state.State.SessionId.Value);
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to decrement active count for session {SessionId} on deactivation", axy.State.SessionId.Value);
+            _logger.LogWarning(ex, "Failed to decrement active count for session {SessionId} on deactivation", _state.State.SessionId.Value);
         }
 
         await base.OnDeactivateAsync(reason, cancellationToken);
@@ -392,9 +392,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // run, and the old run's scope still ends it.
         if (_activeRun is not null)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Starting a run while another active run is still registered for session {SessionId}",
-                axy.State.SessionId.Value);
+                _state.State.SessionId.Value);
         }
 
         _activeRun = run;
@@ -411,7 +411,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
 
         run.SlotHeld = false;
-        SessionConcurrencyManager.DeactivateSession(axy.State.SessionId);
+        SessionConcurrencyManager.DeactivateSession(_state.State.SessionId);
     }
 
     private void EndActiveRun(ActiveRun run)
@@ -447,11 +447,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         // Grain state is persisted before the database cancel and notifications, so the processing
         // flag is cleared even if later steps throw.
-        axy.State.IsProcessing = false;
-        axy.State.ProcessingStartedAt = null;
-        await axy.WriteStateAsync(CancellationToken.None);
+        _state.State.IsProcessing = false;
+        _state.State.ProcessingStartedAt = null;
+        await _state.WriteStateAsync(CancellationToken.None);
 
-        await axr.RunInUoWAsync<SessionGrainDbService>(async s =>
+        await _serviceProvider.RunInUoWAsync<SessionGrainDbService>(async s =>
         {
             await s.SetSessionStatusAsync(sessionId, session =>
             {
@@ -482,7 +482,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             Target = SignalRDtoBase.GetSessionGroupName(sessionId),
             RunId = run?.RunId
         };
-        await axt.SendToSessionAsync(sessionId, sessionCancelled);
+        await _messageService.SendToSessionAsync(sessionId, sessionCancelled);
 
         // Also send SessionUpdatedDto to trigger UI refresh
         await BroadcastSessionUpdatedAsync(sessionId);
@@ -499,10 +499,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (TimeoutException)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 "Run {RunId} for session {SessionId} did not reach a terminal state within {TimeoutSeconds}s after stop",
                 run.RunId,
-                axy.State.SessionId.Value,
+                _state.State.SessionId.Value,
                 _stopWaitTimeout.TotalSeconds);
             return false;
         }
@@ -514,12 +514,12 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// </summary>
     private async Task<int> ResolveEffectiveConcurrencyLimitAsync()
     {
-        var licenseInfo = await axu.GetLicenseInfoAsync();
+        var licenseInfo = await _licenseService.GetLicenseInfoAsync();
         // A missing license defaults to one session; a negative value from the license is clamped
         // to zero.
         var baseLimit = Math.Max(0, licenseInfo?.MaxConcurrentSessions ?? 1);
 
-        var grainFactory = axr.GetService<IGrainFactory>();
+        var grainFactory = _serviceProvider.GetService<IGrainFactory>();
         if (grainFactory == null)
         {
             return baseLimit;
@@ -562,7 +562,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     // age is measured on the same clock.
                     var age = nowUtc - new DateTimeOffset(lastProgressTicks, TimeSpan.Zero);
 
-                    axq.LogTrace(
+                    _logger.LogTrace(
                         "Session {SessionId} execution heartbeat: executor {ExecutorType}, association {AssociationType}, stageKey {StageKey}, mode {Mode}, heroId {HeroId}, streamedChunks {StreamedChunks}, elapsedSeconds {ElapsedSeconds}, lastProgressAgeSeconds {LastProgressAgeSeconds}",
                         sessionId.Value,
                         executionRoute.ExecutorType,
@@ -581,7 +581,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             }
             catch (Exception ex)
             {
-                axq.LogWarning(ex, "Session {SessionId} execution heartbeat stopped unexpectedly", sessionId.Value);
+                _logger.LogWarning(ex, "Session {SessionId} execution heartbeat stopped unexpectedly", sessionId.Value);
             }
         });
     }
@@ -606,7 +606,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         ProposalStageExecutorKey stageKey,
         string? requestedHeroId)
     {
-        var sessionId = axy.State.SessionId.Value;
+        var sessionId = _state.State.SessionId.Value;
         var scriptKey = HeroScenarioCatalog.GetStageScriptKey(stageKey);
         var scenario = await GrainFactory.GetHeroScenarioConfigurationGrain().GetScenarioAsync(scriptKey);
         var requestedHeroOverride = await ResolveProposalManualHeroOverrideAsync(requestedHeroId);
@@ -622,19 +622,19 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             if (requestedHeroOverride != null)
             {
-                axq.LogInformation(
+                _logger.LogInformation(
                     "Using requested proposal hero {HeroId} for session {SessionId}, stage {StageKey}, script {ScriptKey}.",
                     requestedHeroOverride.HeroId,
-                    axy.State.SessionId.Value,
+                    _state.State.SessionId.Value,
                     resolvedSelection?.StageKey ?? SessionExecutorSelectionResolver.ToStorageKey(stageKey),
                     resolvedSelection?.ScriptKey ?? scriptKey);
             }
             else
             {
-                axq.LogWarning(
+                _logger.LogWarning(
                     "Requested proposal hero {HeroId} is unavailable for session {SessionId}, stage {StageKey}, script {ScriptKey}. Falling back to the persisted stage selection, deterministic random scenario member, or emergency/global fallback.",
                     requestedHeroId,
-                    axy.State.SessionId.Value,
+                    _state.State.SessionId.Value,
                     resolvedSelection?.StageKey ?? SessionExecutorSelectionResolver.ToStorageKey(stageKey),
                     resolvedSelection?.ScriptKey ?? scriptKey);
             }

@@ -67,7 +67,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     private StageHeroSelectionDto? TryGetExistingStageSelection(ProposalStageExecutorKey stageKey)
     {
-        return axy.State.StageHeroSelectionMapByStageKey.TryGetValue(stageKey, out var existingSelection)
+        return _state.State.StageHeroSelectionMapByStageKey.TryGetValue(stageKey, out var existingSelection)
             ? existingSelection
             : null;
     }
@@ -252,7 +252,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return null;
         }
 
-        var hero = await axr.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.GetHeroChatHeroSummaryDtoAsync(requestedHeroId));
+        var hero = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.GetHeroChatHeroSummaryDtoAsync(requestedHeroId));
 
         if (hero == null)
         {
@@ -277,11 +277,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             DomainServices.Session? session = null;
             try
             {
-                session = await axr.RunInUoWAsync((SessionGrainDbService s) => s.SessionGrainGetAsync(sessionId));
+                session = await _serviceProvider.RunInUoWAsync((SessionGrainDbService s) => s.SessionGrainGetAsync(sessionId));
             }
             catch (Exception ex)
             {
-                axq.LogWarning(ex, "Could not read session for activity report {SessionId}", sessionId.Value);
+                _logger.LogWarning(ex, "Could not read session for activity report {SessionId}", sessionId.Value);
             }
 
             if (session is null)
@@ -301,7 +301,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             }
             catch (Exception ex)
             {
-                axq.LogWarning(ex, "Could not read message-bucket pending count for {SessionId}", sessionId.Value);
+                _logger.LogWarning(ex, "Could not read message-bucket pending count for {SessionId}", sessionId.Value);
             }
 
             var aggregate = GrainFactory.GetSessionActivityAggregateGrain();
@@ -317,7 +317,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to report session activity for {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to report session activity for {SessionId}", sessionId.Value);
         }
     }
 
@@ -334,7 +334,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to report session failure for {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to report session failure for {SessionId}", sessionId.Value);
         }
     }
 
@@ -650,7 +650,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         // A tool timeline event, when one is built, is emitted at most once per session, type,
         // tool id and tool name key. Duplicates from repeated lifecycle events are dropped.
-        var toolTimelineEvent = await axr.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(response));
+        var toolTimelineEvent = await _serviceProvider.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(response));
         var normalizedEvent = ExecutorToolEventNormalizer.NormalizeExecutorResponse(response);
         if (toolTimelineEvent is not null)
         {
@@ -741,7 +741,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 ? ExecutorToolLifecycleStatus.Started
                 : ExecutorToolLifecycleStatus.Completed;
 
-            var timelineEvent = await axr.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(new ExecutorResponse
+            var timelineEvent = await _serviceProvider.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(new ExecutorResponse
             {
                 Type = pending.Type == ExecutorResponseType.ToolUse ? ExecutorResponseType.ToolUse : ExecutorResponseType.ToolResult,
                 Provider = providerName,
@@ -804,7 +804,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             role: sessionMessage.MessageRole,
             processException: (exc, _, _, monitorResult, result) =>
             {
-                axq.LogError(exc, "Failed to store or emit executor message");
+                _logger.LogError(exc, "Failed to store or emit executor message");
                 return ValueTask.FromResult(result);
             },
             pipelineUsage: (manager) =>
@@ -813,9 +813,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             },
             processLogic: async manager =>
             {
-                var writeToolWindowMessage = await axr.RunInUoWAsync(
+                var writeToolWindowMessage = await _serviceProvider.RunInUoWAsync(
                     async (SessionGrainDbService repo) => await repo.GetWriteToolWindowMessageAsync());
-                var existingMessages = await axr.RunInUoWAsync(
+                var existingMessages = await _serviceProvider.RunInUoWAsync(
                     async (SessionGrainDbService repo) => await repo.GetMessageContentByMessageIdsAsync([sessionMessage.MessageId]));
                 // An existing stored message with the same id is merged only when writing the tool
                 // window message is enabled. Otherwise the new message replaces it.
@@ -858,7 +858,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                         return false;
                     }
 
-                    var storedSessionId = await axr.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.StartSessionMessageStore(storedMessage));
+                    var storedSessionId = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.StartSessionMessageStore(storedMessage));
                     // Answered or cancelled questions change session state, so activity is
                     // reported after storing.
                     if (IsUserQuestionStateChange(response))
@@ -871,7 +871,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     return true;
                 }
 
-                var storedSessionId2 = await axr.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.StartSessionMessageStore(storedMessage));
+                var storedSessionId2 = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService repo) => await repo.StartSessionMessageStore(storedMessage));
                 manager.UsageEntities.TryAdd(nameof(DomainServices.SessionMessage), storedMessage);
                 manager.UsageEntities.TryAdd("messageId", sessionMessage.MessageId.ToString());
                 manager.UsageEntities.TryAdd("role", sessionMessage.MessageRole.ToString());

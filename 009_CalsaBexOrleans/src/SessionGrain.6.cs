@@ -64,7 +64,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         int contentLength,
         bool sawTextDeltaInCurrentTurn)
     {
-        axq.LogTrace(
+        _logger.LogTrace(
             "CLI result pipeline provider={Provider} stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} contentLength={ContentLength} sawTextDelta={SawTextDelta}",
             providerName,
             stage,
@@ -507,10 +507,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<SessionResponseDto> UpdateSessionAsync(SessionUpdateCommand command)
     {
         await EnsureStateInitializedAsync();
-        var session = await axr.RunInUoWAsync(async (SessionGrainDbService s)
-            => await s.UpdateSessionAsync(axy.State.SessionId, command));
+        var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s)
+            => await s.UpdateSessionAsync(_state.State.SessionId, command));
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Updated session {SessionId} through grain lifecycle command",
             session.Id.Value);
 
@@ -528,26 +528,26 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<SessionResponseDto> AddUserMetadataAsync(IReadOnlyDictionary<string, string> entries)
     {
         await EnsureStateInitializedAsync();
-        await axr.RunInUoWAsync(async (SessionGrainDbService s)
-            => await s.AddUserMetadataAsync(axy.State.SessionId, entries));
+        await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s)
+            => await s.AddUserMetadataAsync(_state.State.SessionId, entries));
         return await GetSessionResponseAsync();
     }
 
     public async Task SetProposalNameAsync(string proposalName)
     {
         await EnsureStateInitializedAsync();
-        await axr.RunInUoWAsync(async (SessionGrainDbService s)
-            => await s.SetProposalNameAsync(axy.State.SessionId, proposalName));
-        axq.LogInformation(
+        await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s)
+            => await s.SetProposalNameAsync(_state.State.SessionId, proposalName));
+        _logger.LogInformation(
             "Updated proposal name for session {SessionId} through grain lifecycle command",
-            axy.State.SessionId.Value);
-        await BroadcastSessionUpdatedAsync(axy.State.SessionId);
+            _state.State.SessionId.Value);
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
     }
 
     public async Task<SessionResponseDto> CompleteAsync()
     {
         await EnsureStateInitializedAsync();
-        var session = await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteSessionAsync(axy.State.SessionId));
+        var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteSessionAsync(_state.State.SessionId));
         await BroadcastSessionUpdatedAsync(session.Id);
         var detail = await GetSessionResponseAsync();
         return detail;
@@ -561,18 +561,18 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // broadcasts for a session that no longer exists.
         await StopNotificationsForRunAsync(resetExecutionTracking: false);
         await InterruptWaitingForReplyAsync(WaitingForReplyInterruptReason.Delete);
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
         await DiscardScheduledMessagesAsync();
         // The session is read before deletion because the deleted event needs its data, which
         // cannot be loaded afterwards.
-        var existing = await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.SessionGrainGetAsync(sessionId));
-        await axr.RunInUoWAsync(async (SessionGrainDbService s)
+        var existing = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.SessionGrainGetAsync(sessionId));
+        await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s)
             => await s.DeleteSessionAsync(sessionId));
         await TryEmitSessionDeletedAsync(existing);
         // The route cache entry is dropped only after the delete succeeded; if the delete throws,
         // routing for the still-existing session stays intact.
         SessionRouteCache.Forget(sessionId);
-        axq.LogInformation(
+        _logger.LogInformation(
             "Deleted session {SessionId} through grain lifecycle command",
             sessionId.Value);
         // The grain deactivates once idle so no stale in-memory state for the deleted session
@@ -583,7 +583,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<bool> IsProposalOptimizedAsync()
     {
         await EnsureStateInitializedAsync();
-        return await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.IsProposalOptimizedAsync(axy.State.SessionId));
+        return await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.IsProposalOptimizedAsync(_state.State.SessionId));
     }
 
     public async Task<SessionStatus> StartManualDescriptionOptimizationAsync()
@@ -591,16 +591,16 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await EnsureStateInitializedAsync();
         // The status before optimization is returned so the caller can pass it back to complete or
         // recover, restoring the session to it.
-        var previousStatus = await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.StartManualDescriptionOptimizationAsync(axy.State.SessionId));
-        await BroadcastSessionUpdatedAsync(axy.State.SessionId);
+        var previousStatus = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.StartManualDescriptionOptimizationAsync(_state.State.SessionId));
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
         return previousStatus;
     }
 
     public async Task<SessionResponseDto> CompleteManualDescriptionOptimizationAsync(string optimizedDescription, SessionStatus previousStatus)
     {
         await EnsureStateInitializedAsync();
-        var session = await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteManualDescriptionOptimizationAsync(axy.State.SessionId, optimizedDescription, previousStatus));
-        await BroadcastSessionUpdatedAsync(axy.State.SessionId);
+        var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteManualDescriptionOptimizationAsync(_state.State.SessionId, optimizedDescription, previousStatus));
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
         var detail = await GetSessionResponseAsync();
         return detail;
     }
@@ -608,8 +608,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task RecoverManualDescriptionOptimizationAsync(SessionStatus previousStatus)
     {
         await EnsureStateInitializedAsync();
-        await axr.RunInUoWAsync(async (SessionGrainDbService s) => await s.RecoverManualDescriptionOptimizationAsync(axy.State.SessionId, previousStatus));
-        await BroadcastSessionUpdatedAsync(axy.State.SessionId);
+        await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.RecoverManualDescriptionOptimizationAsync(_state.State.SessionId, previousStatus));
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
     }
 
     public async Task<bool> InitializeProposalSessionAsync(ProposalSessionInitializationCommand command)
@@ -625,7 +625,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         // Reading the metadata and writing it back share one unit of work, so the upsert is based
         // on the metadata as loaded in that same scope.
-        await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+        await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
         {
             var session = await dbService.SessionGrainGetAsync(command.SessionId);
             var metadata = CalreroTaskDispatchMetadata.Upsert(
@@ -662,7 +662,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception updateException)
         {
-            axq.LogError(
+            _logger.LogError(
                 updateException,
                 "Failed to persist CalreroTask dispatch failure metadata for session {SessionId}",
                 command.SessionId.Value);
@@ -670,7 +670,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         try
         {
-            await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+            await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
                 await dbService.SendInitializationUserMessageAsync(
                     command.SessionId,
@@ -679,7 +679,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception messageException)
         {
-            axq.LogError(
+            _logger.LogError(
                 messageException,
                 "Failed to persist CalreroTask dispatch failure feedback message for session {SessionId}",
                 command.SessionId.Value);
@@ -689,13 +689,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             var feedback = MessageCompletedDto.Create(command.SessionId);
             feedback.Error = "CalreroTask initial dispatch failed: " + exception.Message;
-            await axt.SendToSessionAsync(
+            await _messageService.SendToSessionAsync(
                 command.SessionId,
                 feedback);
         }
         catch (Exception signalException)
         {
-            axq.LogError(
+            _logger.LogError(
                 signalException,
                 "Failed to emit CalreroTask dispatch failure SignalR event for session {SessionId}",
                 command.SessionId.Value);

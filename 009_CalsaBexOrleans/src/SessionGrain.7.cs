@@ -31,13 +31,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         await EnsureStateInitializedAsync();
 
-        var sessionId = axy.State.SessionId;
-        axq.LogInformation("Cancelling current message for session {SessionId}", sessionId.Value);
+        var sessionId = _state.State.SessionId;
+        _logger.LogInformation("Cancelling current message for session {SessionId}", sessionId.Value);
 
         // Cancellation must not drain the pending queue. Pending steer and queue messages survive a stop and execute on recovery.
-        var pendingCount = axy.State.PendingMessages.Count;
+        var pendingCount = _state.State.PendingMessages.Count;
 
-        var session = await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(axr, (SessionGrainDbService s) => s.SessionGrainGetAsync(sessionId));
+        var session = await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(_serviceProvider, (SessionGrainDbService s) => s.SessionGrainGetAsync(sessionId));
         var executorType = await ResolveExecutorTypeForCancellationAsync(session);
         // A null executor type fails the whole cancel with an exception rather than guessing.
         // Nothing has been sent to any executor at this point.
@@ -52,11 +52,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // 没有活跃运行时仍将取消请求下发给执行器，
             // 让执行器有机会清理它自己的运行状态。
-            await axs.CancelExecutorAsync(executorType.Value, axy.State.CessionId);
+            await _executorGrainFactory.CancelExecutorAsync(executorType.Value, _state.State.CessionId);
             // Stop effects run with no run object. The result has no RunId and is always reported
             // as terminal, because there is nothing left to wait on.
             await ApplyStopEffectsAsync(sessionId, run: null);
-            axq.LogInformation(
+            _logger.LogInformation(
                 "Session {SessionId} cancel found no active run via executor {ExecutorType}. Pending messages preserved: {PendingCount}",
                 sessionId.Value,
                 executorType.Value,
@@ -80,7 +80,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             };
         }
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Stop requested for run {RunId} of session {SessionId} via executor {ExecutorType}. Pending messages preserved: {PendingCount}",
             activeRun.RunId,
             sessionId.Value,
@@ -89,7 +89,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         // Dispatch happens only after TryRequestStop succeeds, so a second concurrent cancel on
         // the same run does not send a second executor cancel; it waits on the same run instead.
-        await axs.CancelExecutorAsync(executorType.Value, axy.State.CessionId);
+        await _executorGrainFactory.CancelExecutorAsync(executorType.Value, _state.State.CessionId);
 
         // Stop acceptance alone is not enough: the active loop only applies the stopped state after its queued work reaches SessionGrain.
         var terminal = await WaitForRunTerminalAsync(activeRun);
@@ -111,14 +111,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Resolution order is persisted executor, then for chat sessions the bound ChatHero, then
         // the hero named in metadata, then the current stage's hero selection. The first non-null
         // answer wins, and nothing found is written back to state.
-        if (axy.State.CurrentExecutorType is { } persistedExecutorType)
+        if (_state.State.CurrentExecutorType is { } persistedExecutorType)
         {
             return persistedExecutorType;
         }
 
         if (session.Type == SessionType.Chat)
         {
-            if (axy.State.ChatHero?.ExecutorType is { } chatExecutorType)
+            if (_state.State.ChatHero?.ExecutorType is { } chatExecutorType)
             {
                 return chatExecutorType;
             }
@@ -141,7 +141,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 session.Status,
                 SessionRuntimeState.ResolvePreviousStatusForResponse(session));
         if (executorStage is { } stageKey &&
-            axy.State.StageHeroSelectionMapByStageKey.TryGetValue(stageKey, out var selection))
+            _state.State.StageHeroSelectionMapByStageKey.TryGetValue(stageKey, out var selection))
         {
             return selection.ExecutorType;
         }
@@ -159,9 +159,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Legacy cleanup can mutate state even when the map sync changes nothing. The method
         // therefore returns true if either step changed something, so the caller knows state needs
         // persisting.
-        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(axy.State);
+        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(_state.State);
         var updated = SessionExecutorSelectionResolver.SyncStageExecutorMap(
-            axy.State.StageExecutorMapByStageKey,
+            _state.State.StageExecutorMapByStageKey,
             stage,
             executorType,
             DateTime.UtcNow);
@@ -169,9 +169,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         if (updated)
         {
             var stageName = stage is { } key ? SessionExecutorSelectionResolver.ToStorageKey(key) : "none";
-            axq.LogInformation(
+            _logger.LogInformation(
                 "Updated stage executor map for session {SessionId}, stage '{Stage}', executor: {Executor}",
-                axy.State.SessionId.Value,
+                _state.State.SessionId.Value,
                 stageName,
                 executorType);
             return true;
@@ -182,9 +182,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     internal bool UpdateStageHeroSelectionMap(ProposalStageExecutorKey? stage, StageHeroSelectionDto selection)
     {
-        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(axy.State);
+        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(_state.State);
         var updated = SessionExecutorSelectionResolver.SyncStageHeroSelectionMap(
-            axy.State.StageHeroSelectionMapByStageKey,
+            _state.State.StageHeroSelectionMapByStageKey,
             stage,
             selection);
 
@@ -193,8 +193,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     internal bool UpdateChatHero(ChatHeroSummaryDto chatHero)
     {
-        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(axy.State);
-        var current = axy.State.ChatHero;
+        var changed = SessionExecutorSelectionResolver.CleanupLegacyExecutorState(_state.State);
+        var current = _state.State.ChatHero;
         // Field-by-field comparison means an identical binding, including null to null, is a no-op
         // apart from legacy cleanup, and produces no log line.
         if (current?.HeroId == chatHero?.HeroId &&
@@ -206,10 +206,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return changed;
         }
 
-        axy.State.ChatHero = chatHero;
-        axq.LogInformation(
+        _state.State.ChatHero = chatHero;
+        _logger.LogInformation(
             "Updated chat hero binding for session {SessionId} to {HeroId}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             chatHero?.HeroId ?? "(none)");
         return true;
     }
@@ -226,14 +226,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         await EnsureStateInitializedAsync(cancellationToken);
 
-        var oldCessionId = axy.State.CessionId;
+        var oldCessionId = _state.State.CessionId;
         // The old CessionId is not deleted. It is returned in the transition as the archived
         // context of the previous phase.
         var newCessionId = CessionId.New();
         var phaseName = SessionExecutorSelectionResolver.ToStorageKey(phase);
-        axq.LogInformation(
+        _logger.LogInformation(
             "Rotating proposal phase execution context for container session {SessionId}. Phase {Phase}, executor {ExecutorType}, archived execution CessionId {OldCessionId}, new execution CessionId {NewCessionId}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             phaseName,
             executorType,
             oldCessionId.Value,
@@ -241,25 +241,25 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         // Grain state is written before the database row. If the database update throws, the grain
         // already holds the new CessionId while the stored session still has the old one.
-        axy.State.CessionId = newCessionId;
-        await axy.WriteStateAsync(cancellationToken);
+        _state.State.CessionId = newCessionId;
+        await _state.WriteStateAsync(cancellationToken);
 
         await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(
-            axr,
+            _serviceProvider,
             async (SessionGrainDbService s) =>
             {
-                await s.UpdateCessionIdAsync(axy.State.SessionId, newCessionId);
+                await s.UpdateCessionIdAsync(_state.State.SessionId, newCessionId);
             });
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Persisted proposal phase execution context for container session {SessionId}. Phase {Phase}, executor {ExecutorType}, active execution CessionId {NewCessionId}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             phaseName,
             executorType,
             newCessionId.Value);
 
         return new ProposalPhaseContextTransition(
-            axy.State.SessionId,
+            _state.State.SessionId,
             phase,
             oldCessionId,
             newCessionId,
@@ -274,37 +274,37 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         await EnsureStateInitializedAsync();
 
-        var previousCessionId = axy.State.CessionId;
+        var previousCessionId = _state.State.CessionId;
         // 生成新的 CessionId
         var newCessionId = CessionId.New();
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Updating CessionId for session {SessionId} from {OldCessionId} to {NewCessionId}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             previousCessionId.Value,
             newCessionId.Value);
 
-        axy.State.CessionId = newCessionId;
-        await axy.WriteStateAsync();
+        _state.State.CessionId = newCessionId;
+        await _state.WriteStateAsync();
 
         // 持久化到数据库
-        await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(axr, async (SessionGrainDbService s) =>
+        await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(_serviceProvider, async (SessionGrainDbService s) =>
         {
-            await s.UpdateCessionIdAsync(axy.State.SessionId, newCessionId);
+            await s.UpdateCessionIdAsync(_state.State.SessionId, newCessionId);
         });
 
         // The feedback message goes out in its own unit of work after the CessionId update has
         // committed. A failure here leaves the new CessionId persisted in both places.
-        await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(axr, async (SessionGrainDbService s) =>
+        await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(_serviceProvider, async (SessionGrainDbService s) =>
         {
             await s.SendInitializationUserMessageAsync(
-                axy.State.SessionId,
+                _state.State.SessionId,
                 BuildClearContextFeedbackMessage(previousCessionId, newCessionId));
         });
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Successfully updated CessionId for session {SessionId} to {NewCessionId}",
-            axy.State.SessionId.Value,
+            _state.State.SessionId.Value,
             newCessionId.Value);
 
         return newCessionId;
@@ -324,7 +324,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// that moment, so it must not be touched before state initialisation sets SessionId.
     /// </summary>
     private SessionNotificationChannel NotificationChannel =>
-        _notificationChannel ??= new SessionNotificationChannel(axy.State.SessionId, axt, axq);
+        _notificationChannel ??= new SessionNotificationChannel(_state.State.SessionId, _messageService, _logger);
 
     public async Task<List<SessionNotificationDto>> GetNotificationsAsync()
     {
@@ -338,9 +338,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
 
         return await SessionNotificationChannel.ReadAllAsync(
-            axy.State.SessionId,
+            _state.State.SessionId,
             sources,
-            axq,
+            _logger,
             CancellationToken.None);
     }
 
@@ -364,17 +364,17 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 NotificationChannel,
                 sources,
                 NotificationTickInterval,
-                axy.State.SessionId,
-                axq);
+                _state.State.SessionId,
+                _logger);
             scope.Start();
             _notificationRunScope = scope;
         }
         catch (Exception ex)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 ex,
                 "Failed to start notification ticks for session {SessionId}; the run is unaffected",
-                axy.State.SessionId.Value);
+                _state.State.SessionId.Value);
         }
     }
 
@@ -395,7 +395,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to end notification ticks for session {SessionId}", axy.State.SessionId.Value);
+            _logger.LogWarning(ex, "Failed to end notification ticks for session {SessionId}", _state.State.SessionId.Value);
         }
         finally
         {
@@ -432,13 +432,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         await EnsureStateInitializedAsync();
 
-        var session = await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(axr, (SessionGrainDbService s) =>
-            s.SessionGrainGetAsync(axy.State.SessionId));
+        var session = await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(_serviceProvider, (SessionGrainDbService s) =>
+            s.SessionGrainGetAsync(_state.State.SessionId));
         // Each response refresh records the session's type in the route cache.
         SessionRouteCache.Remember(session.Id, session.Type);
 
         var project = await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(
-            axr,
+            _serviceProvider,
             (SessionGrainDbService s) => s.GetProjectAsync(session.ProjectId));
         if (project is null)
         {
@@ -449,7 +449,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Any canonical executor state is persisted before ChatHero is read, so the response
         // reflects the normalised binding.
         await PersistCanonicalExecutorStateIfNeededAsync();
-        var chatHero = axy.State.ChatHero;
+        var chatHero = _state.State.ChatHero;
         var chatExecutorType = chatHero?.ExecutorType;
         var scheduledSummary = BuildScheduledSummary(session.Status == SessionStatus.Archived);
 
@@ -471,11 +471,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             ProjectName = project.Name,
             ProjectPath = project.Path,
             IsMonoSpecs = false,
-            PendingMessageCount = session.Status == SessionStatus.Archived ? 0 : axy.State.PendingMessages.Count,
+            PendingMessageCount = session.Status == SessionStatus.Archived ? 0 : _state.State.PendingMessages.Count,
             // 归档会话不回传队列。
             QueueMessages = session.Status == SessionStatus.Archived
                 ? null
-                : axy.State.PendingMessages.Select((message, index) => new QueueMessageSummaryDto
+                : _state.State.PendingMessages.Select((message, index) => new QueueMessageSummaryDto
                 {
                     Index = index,
                     Mode = (int)message.Mode,
@@ -488,7 +488,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 }).ToList(),
             ScheduledMessages = session.Status == SessionStatus.Archived
                 ? null
-                : axy.State.ScheduledMessages
+                : _state.State.ScheduledMessages
                     .OrderBy(message => message.DueAtUtc)
                     .ThenBy(message => message.CreatedAt)
                     .Select((message, index) => new QueueMessageSummaryDto
@@ -512,7 +512,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             ChatHero = chatHero,
             ChatExecutorType = chatExecutorType,
             RuntimeModelLabel = ResolveRuntimeModelLabel(session.Type, chatHero, chatExecutorType),
-            ProcessingStartedAt = axy.State.ProcessingStartedAt
+            ProcessingStartedAt = _state.State.ProcessingStartedAt
         };
 
         await GetRuntimeComponent(session.Type).EnrichSessionResponseAsync(session, project, responseDto);
@@ -525,8 +525,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await EnsureStateInitializedAsync();
 
         return await Microsoft.Extensions.DependencyInjection.ServiceProviderExtensions.RunInUoWAsync(
-            axr,
-            (SessionGrainDbService s) => s.GetProposalNameCorrectionSnapshotAsync(axy.State.SessionId));
+            _serviceProvider,
+            (SessionGrainDbService s) => s.GetProposalNameCorrectionSnapshotAsync(_state.State.SessionId));
     }
 
     /// <summary>
@@ -545,14 +545,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // These read-only queries fill SessionId from the grain key instead of running full
         // initialisation. They can report from state without loading from the database, and they
         // never write state.
-        if (!axy.State.SessionId.IsInitialized())
+        if (!_state.State.SessionId.IsInitialized())
         {
-            axy.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
+            _state.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
         }
 
         var items = new List<QueueMessageSummary>();
         var index = 0;
-        foreach (var message in axy.State.PendingMessages)
+        foreach (var message in _state.State.PendingMessages)
         {
             items.Add(new QueueMessageSummary
             {
@@ -567,7 +567,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             });
         }
 
-        var scheduledItems = axy.State.ScheduledMessages
+        var scheduledItems = _state.State.ScheduledMessages
             .OrderBy(message => message.DueAtUtc)
             .ThenBy(message => message.CreatedAt)
             .Select(message => ToScheduledMessageSummary(message))
@@ -575,7 +575,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         return Task.FromResult(new QueueStatusInfo
         {
-            Count = axy.State.PendingMessages.Count,
+            Count = _state.State.PendingMessages.Count,
             Messages = items,
             ScheduledMessages = scheduledItems
         });
@@ -583,46 +583,46 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     public Task<int> GetPendingMessageCountAsync()
     {
-        if (!axy.State.SessionId.IsInitialized())
+        if (!_state.State.SessionId.IsInitialized())
         {
-            axy.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
+            _state.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
         }
 
-        return Task.FromResult(axy.State.PendingMessages.Count);
+        return Task.FromResult(_state.State.PendingMessages.Count);
     }
 
     public Task<bool> GetProcessingStatusAsync()
     {
-        if (!axy.State.SessionId.IsInitialized())
+        if (!_state.State.SessionId.IsInitialized())
         {
-            axy.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
+            _state.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
         }
 
-        return Task.FromResult(axy.State.IsProcessing);
+        return Task.FromResult(_state.State.IsProcessing);
     }
 
     public Task<DateTime?> GetProcessingStartedAtAsync()
     {
-        if (!axy.State.SessionId.IsInitialized())
+        if (!_state.State.SessionId.IsInitialized())
         {
-            axy.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
+            _state.State.SessionId = SessionId.From(this.GetPrimaryKeyString());
         }
 
-        return Task.FromResult(axy.State.ProcessingStartedAt);
+        return Task.FromResult(_state.State.ProcessingStartedAt);
     }
 
     public async Task<bool> CancelPendingMessageAsync(int queueIndex)
     {
         await EnsureStateInitializedAsync();
 
-        var messages = axy.State.PendingMessages.ToList();
+        var messages = _state.State.PendingMessages.ToList();
         // Indices are the ones GetQueueStatusAsync and the session response hand out, starting at
         // 0 in queue order. An out-of-range index, including any index on an empty queue, is
         // logged and returns false without touching state or broadcasting.
         if (queueIndex < 0 || queueIndex >= messages.Count)
         {
-            axq.LogWarning("Invalid queue index {QueueIndex} for session {SessionId}. Queue size: {QueueSize}",
-                queueIndex, axy.State.SessionId.Value, messages.Count);
+            _logger.LogWarning("Invalid queue index {QueueIndex} for session {SessionId}. Queue size: {QueueSize}",
+                queueIndex, _state.State.SessionId.Value, messages.Count);
             return false;
         }
 
@@ -632,22 +632,22 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // PendingMessages is a queue, so removing one entry by index means copying it out,
         // removing from the copy, then clearing and re-enqueueing in the same order. Every other
         // message keeps its relative position; only indices after queueIndex shift down by one.
-        axy.State.PendingMessages.Clear();
+        _state.State.PendingMessages.Clear();
         foreach (var message in messages)
         {
-            axy.State.PendingMessages.Enqueue(message);
+            _state.State.PendingMessages.Enqueue(message);
         }
 
         // State is written before the broadcast, so clients that re-read on the update see the
         // shortened queue.
-        await axy.WriteStateAsync();
+        await _state.WriteStateAsync();
 
-        axq.LogInformation(
+        _logger.LogInformation(
             "Cancelled pending message at index {QueueIndex} for session {SessionId}. Mode: {Mode}, Content: {Content}. Remaining: {Count}",
-            queueIndex, axy.State.SessionId.Value, cancelledMessage.Mode,
-            cancelledMessage.Message, axy.State.PendingMessages.Count);
+            queueIndex, _state.State.SessionId.Value, cancelledMessage.Mode,
+            cancelledMessage.Message, _state.State.PendingMessages.Count);
 
-        await BroadcastSessionUpdatedAsync(axy.State.SessionId);
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
 
         return true;
     }

@@ -30,14 +30,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         await EnsureStateInitializedAsync();
         await PersistCanonicalExecutorStateIfNeededAsync();
-        return SessionExecutorSelectionResolver.NormalizeStageExecutorMap(axy.State.StageExecutorMapByStageKey);
+        return SessionExecutorSelectionResolver.NormalizeStageExecutorMap(_state.State.StageExecutorMapByStageKey);
     }
 
     public async Task<Dictionary<string, StageHeroSelectionDto>> GetAllStageHeroSelectionsAsync()
     {
         await EnsureStateInitializedAsync();
         await PersistCanonicalExecutorStateIfNeededAsync();
-        return SessionExecutorSelectionResolver.NormalizeStageHeroSelectionMap(axy.State.StageHeroSelectionMapByStageKey);
+        return SessionExecutorSelectionResolver.NormalizeStageHeroSelectionMap(_state.State.StageHeroSelectionMapByStageKey);
     }
 
     public async Task<ChatHeroSummaryDto?> GetChatHeroAsync()
@@ -56,10 +56,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// </summary>
     internal async Task PersistCanonicalExecutorStateIfNeededAsync()
     {
-        if (!SessionExecutorSelectionResolver.CleanupLegacyExecutorState(axy.State))
+        if (!SessionExecutorSelectionResolver.CleanupLegacyExecutorState(_state.State))
             return;
 
-        await axy.WriteStateAsync();
+        await _state.WriteStateAsync();
     }
 
     private static string? ResolveRuntimeModelLabel(
@@ -87,26 +87,26 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         var processingToken = CancellationToken.None;
         var callbackStartedAtUtc = DateTimeOffset.UtcNow;
         var processedMessages = 0;
-        var sessionId = axy.State.SessionId;
-        var initialQueueDepth = axy.State.PendingMessages.Count;
+        var sessionId = _state.State.SessionId;
+        var initialQueueDepth = _state.State.PendingMessages.Count;
 
         // IsProcessing is persisted before any message is handled, so a reader of stored state
         // sees the session as busy for the whole drain. The ??= keeps the first start time when a
         // previous tick left it set.
-        if (axy.State.PendingMessages.Count > 0)
+        if (_state.State.PendingMessages.Count > 0)
         {
-            axq.LogDebug(
+            _logger.LogDebug(
                 "Session {SessionId} timer tick started with {QueueDepth} pending messages",
                 sessionId.Value,
                 initialQueueDepth);
-            axy.State.IsProcessing = true;
-            axy.State.ProcessingStartedAt ??= DateTime.UtcNow;
-            await axy.WriteStateAsync(processingToken);
+            _state.State.IsProcessing = true;
+            _state.State.ProcessingStartedAt ??= DateTime.UtcNow;
+            await _state.WriteStateAsync(processingToken);
         }
 
         try
         {
-            while (axy.State.PendingMessages.TryDequeue(out var message))
+            while (_state.State.PendingMessages.TryDequeue(out var message))
             {
                 // Reset for each message. The runtime component sets it through
                 // MarkPendingHeadActivatedAsync once it owns the message. After that, an exception
@@ -116,7 +116,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 if (message.Message == LegacyWorkspaceArchiveMarker)
                 {
                     // Leftover from the removed workspace-archive feature: drop it and continue.
-                    axq.LogWarning(
+                    _logger.LogWarning(
                         "Skipping legacy workspace archive marker for session {SessionId}",
                         sessionId.Value);
                     continue;
@@ -137,7 +137,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 // markers and messages that are not yet due are not counted.
                 processedMessages++;
 
-                axq.LogDebug(
+                _logger.LogDebug(
                     "Processing message for session {SessionId} with mode {Mode}: {Message}",
                     sessionId.Value,
                     message.Mode,
@@ -147,7 +147,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 {
                     // The session row is loaded fresh for every message, so each dispatch uses the
                     // current session type and routes to the matching runtime component.
-                    var session = await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+                    var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
                         await dbService.SessionGrainGetAsync(sessionId));
                     SessionRouteCache.Remember(session.Id, session.Type);
                     var component = GetRuntimeComponent(session.Type);
@@ -170,18 +170,18 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Runs on every exit path, including early return and exceptions, so the session is
             // never left marked as processing.
-            axy.State.IsProcessing = false;
-            axy.State.ProcessingStartedAt = null;
-            await axy.WriteStateAsync(processingToken);
+            _state.State.IsProcessing = false;
+            _state.State.ProcessingStartedAt = null;
+            await _state.WriteStateAsync(processingToken);
 
             if (initialQueueDepth > 0 || processedMessages > 0)
             {
                 var elapsed = DateTimeOffset.UtcNow - callbackStartedAtUtc;
-                axq.LogDebug(
+                _logger.LogDebug(
                     "Session {SessionId} timer tick finished: processed {ProcessedMessages}, remaining {RemainingQueueDepth}, elapsedSeconds {ElapsedSeconds}",
                     sessionId.Value,
                     processedMessages,
-                    axy.State.PendingMessages.Count,
+                    _state.State.PendingMessages.Count,
                     (int)elapsed.TotalSeconds);
             }
         }
@@ -213,9 +213,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 DateTime.UtcNow + delay));
 
             // Persist the re-queued message immediately.
-            await axy.WriteStateAsync(CancellationToken.None);
+            await _state.WriteStateAsync(CancellationToken.None);
 
-            axq.LogWarning(
+            _logger.LogWarning(
                 exception,
                 "Session {SessionId} activation hit lock contention (attempt {Attempt} of {MaxAttempts}); retrying in {DelaySeconds}s",
                 sessionId.Value,
@@ -229,7 +229,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             ? $"Activation failed after {attempts} attempts due to database lock contention: {exception.Message}"
             : $"Activation failed with a non-retryable error: {exception.Message}";
 
-        axq.LogError(
+        _logger.LogError(
             exception,
             "Session {SessionId} message dropped after failed activation: {Reason}",
             sessionId.Value,
@@ -246,7 +246,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         SessionId sessionId,
         AIProviderType executorType)
     {
-        axq.LogWarning(
+        _logger.LogWarning(
             "Session {SessionId} run refused: executor {ExecutorType} is no longer supported",
             sessionId.Value,
             executorType);
@@ -266,7 +266,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     {
         try
         {
-            await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+            await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
                 var session = await dbService.SessionGrainGetAsync(sessionId);
                 // Upsert merges the failure into the existing metadata rather than replacing it,
@@ -286,7 +286,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception dbException)
         {
-            axq.LogError(
+            _logger.LogError(
                 dbException,
                 "Failed to persist pending dispatch failure metadata for session {SessionId}",
                 sessionId.Value);
@@ -297,11 +297,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // Zero new messages plus Error tells the client that this dispatch produced nothing.
             var failedDto = MessageCompletedDto.Create(sessionId, newMessageCount: 0);
             failedDto.Error = reason;
-            await axt.SendToSessionAsync(sessionId, failedDto);
+            await _messageService.SendToSessionAsync(sessionId, failedDto);
         }
         catch (Exception sendException)
         {
-            axq.LogError(
+            _logger.LogError(
                 sendException,
                 "Failed to emit pending dispatch failure event for session {SessionId}",
                 sessionId.Value);
@@ -313,7 +313,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Set before the write so the flag already holds if the write throws. The Callback filter
         // then still treats the message as owned by the runtime.
         _pendingHeadActivated = true;
-        await axy.WriteStateAsync(CancellationToken.None);
+        await _state.WriteStateAsync(CancellationToken.None);
     }
 
     /// <summary>
@@ -322,13 +322,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// </summary>
     private void PushPendingHead(PendingMessage message)
     {
-        var current = axy.State.PendingMessages.ToList();
-        axy.State.PendingMessages.Clear();
-        axy.State.PendingMessages.Enqueue(message);
+        var current = _state.State.PendingMessages.ToList();
+        _state.State.PendingMessages.Clear();
+        _state.State.PendingMessages.Enqueue(message);
 
         foreach (var pending in current)
         {
-            axy.State.PendingMessages.Enqueue(pending);
+            _state.State.PendingMessages.Enqueue(pending);
         }
     }
 
@@ -375,7 +375,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return;
         }
 
-        var loadedHero = await axr.ResolveHeroProviderAsync(resolvedHero.Value.HeroId);
+        var loadedHero = await _serviceProvider.ResolveHeroProviderAsync(resolvedHero.Value.HeroId);
         if (loadedHero?.Provider is not CopilotAIProvider copilotProvider)
         {
             return;
@@ -412,7 +412,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<ScheduledMessageSummary> ScheduleChatMessageAsync(ScheduleChatMessageCommand command)
     {
         await EnsureStateInitializedAsync();
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
         var now = ScheduleClock.GetUtcNow().UtcDateTime;
 
         await _scheduledMessagesLock.WaitAsync();
@@ -426,7 +426,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 ScheduledMessagePolicy.HasImageReferences(command.Metadata),
                 command.DueAtUtc,
                 now,
-                axy.State.ScheduledMessages.Count);
+                _state.State.ScheduledMessages.Count);
             if (violation is not null)
             {
                 throw new Volo.Abp.BusinessException(
@@ -452,15 +452,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // The dispatch hint is registered before the message is added to state. If
             // registration throws, nothing is stored and the caller gets the exception.
             await ScheduledMessageDispatch.RegisterAsync(sessionId, message.DueAtUtc);
-            axy.State.ScheduledMessages.Add(message);
-            await axy.WriteStateAsync();
+            _state.State.ScheduledMessages.Add(message);
+            await _state.WriteStateAsync();
         }
         finally
         {
             _scheduledMessagesLock.Release();
         }
 
-        axq.LogDebug(
+        _logger.LogDebug(
             "Scheduled message {ScheduledMessageId} for session {SessionId} due at {DueAtUtc}",
             message.Id,
             sessionId.Value,
@@ -472,7 +472,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<bool> CancelScheduledMessageAsync(Guid scheduledMessageId)
     {
         await EnsureStateInitializedAsync();
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
 
         await _scheduledMessagesLock.WaitAsync();
         bool removed;
@@ -480,10 +480,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // RemoveAll returns 0 for an unknown or already released id. The call then returns
             // false and writes nothing, so repeated cancels are harmless.
-            removed = axy.State.ScheduledMessages.RemoveAll(message => message.Id == scheduledMessageId) > 0;
+            removed = _state.State.ScheduledMessages.RemoveAll(message => message.Id == scheduledMessageId) > 0;
             if (removed)
             {
-                await axy.WriteStateAsync();
+                await _state.WriteStateAsync();
             }
         }
         finally
@@ -493,14 +493,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         if (!removed)
         {
-            axq.LogDebug(
+            _logger.LogDebug(
                 "Scheduled message {ScheduledMessageId} was not found for session {SessionId}; nothing cancelled",
                 scheduledMessageId,
                 sessionId.Value);
             return false;
         }
 
-        axq.LogDebug(
+        _logger.LogDebug(
             "Cancelled scheduled message {ScheduledMessageId} for session {SessionId}",
             scheduledMessageId,
             sessionId.Value);
@@ -511,7 +511,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     public async Task<DateTime?> ReleaseDueScheduledMessagesAsync()
     {
         await EnsureStateInitializedAsync();
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
         int releasedCount = 0;
 
         await _scheduledMessagesLock.WaitAsync();
@@ -520,7 +520,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var now = ScheduleClock.GetUtcNow().UtcDateTime;
             // Due messages are released oldest due time first, and by creation time when due times
             // are equal, so their queue order matches their schedule.
-            var due = axy.State.ScheduledMessages
+            var due = _state.State.ScheduledMessages
                 .Where(message => message.DueAtUtc <= now)
                 .OrderBy(message => message.DueAtUtc)
                 .ThenBy(message => message.CreatedAt)
@@ -532,7 +532,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 foreach (var message in due)
                 {
                     // Removed before sending so a message that was sent is no longer scheduled.
-                    axy.State.ScheduledMessages.RemoveAll(scheduled => scheduled.Id == message.Id);
+                    _state.State.ScheduledMessages.RemoveAll(scheduled => scheduled.Id == message.Id);
                     try
                     {
                         await component.SendChatMessageAsync(
@@ -543,7 +543,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     }
                     catch (Exception exception)
                     {
-                        axq.LogWarning(
+                        _logger.LogWarning(
                             exception,
                             "Releasing scheduled message {ScheduledMessageId} for session {SessionId} failed; it stays scheduled",
                             message.Id,
@@ -552,13 +552,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                         // storage. The reload replaces all unwritten in-memory changes with the
                         // stored copy. The exception propagates and the remaining due messages
                         // wait for the next release.
-                        axy.State.ScheduledMessages.Add(message);
-                        await axy.ReadStateAsync();
+                        _state.State.ScheduledMessages.Add(message);
+                        await _state.ReadStateAsync();
                         throw;
                     }
 
                     releasedCount++;
-                    axq.LogDebug(
+                    _logger.LogDebug(
                         "Released scheduled message {ScheduledMessageId} for session {SessionId} into the queue",
                         message.Id,
                         sessionId.Value);
@@ -567,9 +567,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
             // Returns the next due time still scheduled, or null when none remain, so the caller
             // can plan the next release.
-            return axy.State.ScheduledMessages.Count == 0
+            return _state.State.ScheduledMessages.Count == 0
                 ? null
-                : axy.State.ScheduledMessages.Min(message => message.DueAtUtc);
+                : _state.State.ScheduledMessages.Min(message => message.DueAtUtc);
         }
         finally
         {
@@ -594,7 +594,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// </summary>
     internal ScheduledMessagesSummary BuildScheduledSummary(bool archived = false)
     {
-        var due = axy.State.ScheduledMessages;
+        var due = _state.State.ScheduledMessages;
         if (archived || due.Count == 0)
         {
             return new ScheduledMessagesSummary { Count = 0, NextDueAtUtc = null };
@@ -615,8 +615,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Only the earliest due time is registered. Once released, the later messages are
             // picked up through the return value of ReleaseDueScheduledMessagesAsync.
-            dueAtUtc = axy.State.ScheduledMessages.Count != 0
-                ? axy.State.ScheduledMessages.Min(message => message.DueAtUtc)
+            dueAtUtc = _state.State.ScheduledMessages.Count != 0
+                ? _state.State.ScheduledMessages.Min(message => message.DueAtUtc)
                 : null;
         }
         finally
@@ -633,14 +633,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // re-registered.
         try
         {
-            await ScheduledMessageDispatch.RegisterAsync(axy.State.SessionId, schedulePlanner);
+            await ScheduledMessageDispatch.RegisterAsync(_state.State.SessionId, schedulePlanner);
         }
         catch (Exception exception)
         {
-            axq.LogWarning(
+            _logger.LogWarning(
                 exception,
                 "Scheduled message hint for session {SessionId} could not be re-registered on activation.",
-                axy.State.SessionId.Value);
+                _state.State.SessionId.Value);
         }
     }
 
@@ -650,17 +650,17 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     internal async Task DiscardScheduledMessagesAsync()
     {
         await EnsureStateInitializedAsync();
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
         var discarded = 0;
 
         await _scheduledMessagesLock.WaitAsync();
         try
         {
-            discarded = axy.State.ScheduledMessages.Count;
+            discarded = _state.State.ScheduledMessages.Count;
             if (discarded > 0)
             {
-                axy.State.ScheduledMessages.Clear();
-                await axy.WriteStateAsync();
+                _state.State.ScheduledMessages.Clear();
+                await _state.WriteStateAsync();
             }
         }
         finally
@@ -674,7 +674,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         if (discarded > 0)
         {
-            axq.LogDebug(
+            _logger.LogDebug(
                 "Discarded {Count} scheduled messages for session {SessionId}",
                 discarded,
                 sessionId.Value);

@@ -43,17 +43,17 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             {
                 // A failure on one question is logged and the loop goes on, so one bad message
                 // does not leave the other questions of the run pending.
-                axq.LogWarning(exception,
+                _logger.LogWarning(exception,
                     "Failed to mark question {QuestionId} of run {RunId} as cancelled for session {SessionId}",
-                    questionId, runId, axy.State.SessionId.Value);
+                    questionId, runId, _state.State.SessionId.Value);
             }
         }
     }
 
     private Task<SessionMessage?> GetQuestionMessageAsync(Guid messageId)
     {
-        var sessionId = axy.State.SessionId;
-        return axr.RunInUoWAsync<SessionGrainDbService, SessionMessage?>(
+        var sessionId = _state.State.SessionId;
+        return _serviceProvider.RunInUoWAsync<SessionGrainDbService, SessionMessage?>(
             async dbService => await dbService.GetStructuredMessageAsync(sessionId, messageId));
     }
 
@@ -74,15 +74,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     private async Task<StoredUserQuestion> PersistAndPublishUserQuestionAsync(Guid messageId,
         StoredUserQuestion stored)
     {
-        var sessionId = axy.State.SessionId;
-        var updated = await axr.RunInUoWAsync<SessionGrainDbService, bool>(
+        var sessionId = _state.State.SessionId;
+        var updated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(
             async dbService => await dbService.UpdateStructuredMessageMetadataAsync(sessionId, messageId,
                 new Dictionary<string, object?> { ["userQuestion"] = stored }));
         // A missing row is only logged. The publish still runs, and then does nothing because the
         // message cannot be read.
         if (!updated)
-            axq.LogWarning("Question message {MessageId} of session {SessionId} was not found when its state changed to {State}",
-                messageId, axy.State.SessionId.Value, stored.State);
+            _logger.LogWarning("Question message {MessageId} of session {SessionId} was not found when its state changed to {State}",
+                messageId, _state.State.SessionId.Value, stored.State);
 
         await PublishUserQuestionMessageAsync(messageId);
         return stored;
@@ -96,7 +96,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         if (message == null) return;
 
         var response = MessagePayloadMapper.ToMessageResponseDto(message);
-        await axt.SendToSessionAsync(response.SessionId, MessageStreamingDto.CreateSingle(response));
+        await _messageService.SendToSessionAsync(response.SessionId, MessageStreamingDto.CreateSingle(response));
     }
 
     public async Task<SessionQuestionAnswerResult> AnswerQuestionAsync(Guid messageId,
@@ -119,7 +119,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var stored = message == null ? null : MessagePayloadMapper.ReadStoredUserQuestion(message);
             // The message must belong to this session and carry the same question id. Otherwise it
             // is reported as not found, so it never tells whether the message exists elsewhere.
-            if (message == null || stored == null || message.SessionId != axy.State.SessionId ||
+            if (message == null || stored == null || message.SessionId != _state.State.SessionId ||
                 !string.Equals(stored.QuestionId, questionId, StringComparison.Ordinal))
                 return AnswerResult("not-found");
 
@@ -244,7 +244,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 var item = items[index];
                 var message = await GetQuestionMessageAsync(item.MessageId);
                 var stored = message == null ? null : MessagePayloadMapper.ReadStoredUserQuestion(message);
-                if (message == null || stored == null || message.SessionId != axy.State.SessionId ||
+                if (message == null || stored == null || message.SessionId != _state.State.SessionId ||
                     !string.Equals(stored.QuestionId, item.QuestionId, StringComparison.Ordinal))
                 {
                     results[index] = BatchItemResult(item, "not-found");
@@ -376,9 +376,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception exception)
         {
-            axq.LogWarning(exception,
+            _logger.LogWarning(exception,
                 "Failed to send the combined answer of {Count} questions of session {SessionId}; they stay unanswered",
-                fallback.Count, axy.State.SessionId.Value);
+                fallback.Count, _state.State.SessionId.Value);
             // When the combined send fails, every fallback item keeps its stored state and reports
             // failed, because none of the answers reached the model.
             foreach (var entry in fallback)
@@ -403,8 +403,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     private Task<bool> IsSessionArchivedAsync()
     {
-        var sessionId = axy.State.SessionId;
-        return axr.RunInUoWAsync<SessionGrainDbService, bool>(
+        var sessionId = _state.State.SessionId;
+        return _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(
             async dbService => await dbService.FindSessionStatusAsync(sessionId) == SessionStatus.Archived);
     }
 
@@ -455,13 +455,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         if (run is not { CancelRequested: false } ||
             !string.Equals(stored.State, "pending", StringComparison.Ordinal) ||
             !string.Equals(stored.RunId, run.RunId, StringComparison.Ordinal) ||
-            this.axy.State.CurrentExecutorType is not { } providerType ||
+            this._state.State.CurrentExecutorType is not { } providerType ||
             !InteractiveUserInputPolicy.SupportsQuestions(providerType)) return false;
 
         try
         {
             var executorGrain =
-                axs.GetExecutorGrain(providerType, this.axy.State.CessionId);
+                _executorGrainFactory.GetExecutorGrain(providerType, this._state.State.CessionId);
             var delivery = await executorGrain.AnswerUserQuestionAsync(stored.QuestionId, answers);
             // Any result other than Delivered, such as a run that already moved on, counts as not
             // delivered and leads to the fallback.
@@ -471,9 +471,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // An executor failure is logged rather than thrown, so the answer can still resume the
             // session through the fallback.
-            axq.LogWarning(exception,
+            _logger.LogWarning(exception,
                 "Failed to deliver the answer of question {QuestionId} to the running executor of session {SessionId}; using the resumed-run fallback",
-                stored.QuestionId, axy.State.SessionId.Value);
+                stored.QuestionId, _state.State.SessionId.Value);
             return false;
         }
     }
