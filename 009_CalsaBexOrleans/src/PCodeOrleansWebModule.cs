@@ -188,6 +188,9 @@ public class PCodeOrleansWebModule : AbpModule
                 // All tasks share stage 20000, so their relative order within that stage is not
                 // set by the stage number.
                 siloBuilder.AddStartupTask<ModelCatalogStartupTask>(stage: 20000);
+                siloBuilder.AddStartupTask<HeroProgressionStartupTask>(stage: 20000);
+                siloBuilder.AddStartupTask<SecondaryProfessionCatalogStartupTask>(stage: 20000);
+                siloBuilder.AddStartupTask<QuavazoGameDriverStartupTask>(stage: 20000);
                 siloBuilder.AddStartupTask<ProjectDataVaultStartupTask>(stage: 20000);
                 siloBuilder.AddStartupTask<MessageBucketStartupActivationTask>(stage: 20000);
                 siloBuilder.AddStartupTask<ProjectGitWarmupStartupTask>(stage: 20000);
