@@ -9,7 +9,7 @@ using Volo.Abp;
 
 namespace CalsaBex.Orleans;
 
-public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain
+public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain, IExecutorStreamGrain
 {
     private readonly ILogger<DeepAgentsGrain> _logger;
     private readonly IServiceProvider _serviceProvider;

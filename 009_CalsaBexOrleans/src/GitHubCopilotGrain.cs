@@ -28,7 +28,7 @@ public partial class GitHubCopilotGrain(
     IServiceProvider serviceProvider,
     IAIProviderFactory aiProviderFactory,
     [global::Orleans.Runtime.PersistentState("github-copilot-interop", null)]
-    IPersistentState<CopilotInteropState> state) : global::Orleans.Grain, IGitHubCopilotGrain
+    IPersistentState<CopilotInteropState> state) : global::Orleans.Grain, IGitHubCopilotGrain, IExecutorStreamGrain
 {
     [LoggerMessage(LogLevel.Information, "Activated GitHubCopilotGrain for cession {CessionId}, session {SessionId}")]
     private partial void LogActivated(string cessionId, string sessionId);

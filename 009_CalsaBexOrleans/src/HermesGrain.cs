@@ -16,7 +16,7 @@ namespace CalsaBex.Orleans;
 /// Grain implementation for Hermes CLI executor.
 /// Coordinates Hermes command execution, lifecycle persistence, and response shaping for Hero and session consumers.
 /// </summary>
-public class HermesGrain : Grain, IHermesGrain
+public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
 {
     ILogger<HermesGrain> _logger;
     IServiceProvider _serviceProvider;

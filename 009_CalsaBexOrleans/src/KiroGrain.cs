@@ -14,7 +14,7 @@ namespace CalsaBex.Orleans;
 /// <summary>
 /// Kiro CLI executor grain.
 /// </summary>
-public class KiroGrain : Grain, IKiroGrain
+public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
 {
     private readonly ILogger<KiroGrain> _logger;
     private readonly IServiceProvider _serviceProvider;

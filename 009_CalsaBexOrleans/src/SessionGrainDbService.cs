@@ -861,7 +861,7 @@ internal partial class SessionGrainDbService : DomainService
     internal async Task<DomainSessionMessage> CreateUserMessageAsync(
         SessionId sessionId,
         string content,
-        MessageMode mode = MessageMode.Normal,
+        MessageMode mode = MessageMode.Readonly,
         string? provider = null,
         Dictionary<string, object?>? metadata = null,
         IReadOnlyList<SessionMessageImageReference>? imageRefs = null)
