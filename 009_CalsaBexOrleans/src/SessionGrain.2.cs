@@ -44,8 +44,6 @@ namespace CalsaBex.Orleans;
 /// </summary>
 internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IExecutorStreamMapper
 {
-    internal sealed record ClaudeToolIdentity(string? Name, string Kind, string? Server, string? InputFileName);
-
     #region Broadcasting Helpers
 
     /// <summary>
