@@ -19,7 +19,6 @@ using CalsaBex.DomainServices.Executor;
 using CalsaBex.DomainServices.SessionCommand;
 using Volo.Abp;
 using Volo.Abp.Domain.Entities;
-using Volo.Abp.Timing;
 using Orleans.Runtime;
 
 namespace CalsaBex.Orleans;

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Orleans.Providers;
 using Orleans.Runtime;
-using Orleans.Streams;
 using Orleans;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Dto;
