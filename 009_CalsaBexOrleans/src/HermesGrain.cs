@@ -8,7 +8,6 @@ using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains.Grains;
 using Volo.Abp;
 
 namespace CalsaBex.Orleans;
@@ -17,7 +16,7 @@ namespace CalsaBex.Orleans;
 /// Grain implementation for Hermes CLI executor.
 /// Coordinates Hermes command execution, lifecycle persistence, and response shaping for Hero and session consumers.
 /// </summary>
-public class HermesGrain : Grain, IHermesGrain
+public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
 {
     ILogger<HermesGrain> _logger;
     IServiceProvider _serviceProvider;

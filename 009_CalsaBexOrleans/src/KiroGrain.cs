@@ -7,7 +7,6 @@ using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using Volo.Abp;
 
 namespace CalsaBex.Orleans;
@@ -15,7 +14,7 @@ namespace CalsaBex.Orleans;
 /// <summary>
 /// Kiro CLI executor grain.
 /// </summary>
-public class KiroGrain : Grain, IKiroGrain
+public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
 {
     private readonly ILogger<KiroGrain> _logger;
     private readonly IServiceProvider _serviceProvider;

@@ -5,9 +5,7 @@ using OrleansGrains = Orleans.Grains;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Models;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services;
 
 namespace CalsaBex.Orleans;
 

@@ -8,8 +8,6 @@ using CalsaBex.Application.HeroExecution;
 using CalsaBex.Application.Services;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
-using CalsaBex.Orleans.IGrains;
-using CalsaBex.Orleans.IGrains.Executors;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Tools;
 using CalsaBex.Application.SessionCommands;
@@ -21,7 +19,6 @@ using CalsaBex.DomainServices.Executor;
 using CalsaBex.DomainServices.SessionCommand;
 using Volo.Abp;
 using Volo.Abp.Domain.Entities;
-using Volo.Abp.Timing;
 using Orleans.Runtime;
 
 namespace CalsaBex.Orleans;

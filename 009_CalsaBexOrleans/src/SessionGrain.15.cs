@@ -12,12 +12,10 @@ using Orleans.Runtime;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
 using UserQuestionKind = CalsaBex.Models.UserQuestionKind;
-using CalsaBex.Orleans.IGrains;
 using OrleansRuntime = global::Orleans.Runtime;
 using OrleansDependencyInjection = global::Orleans.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Time;
 
 // ReSharper disable once CheckNamespace
 namespace CalsaBex.Orleans;

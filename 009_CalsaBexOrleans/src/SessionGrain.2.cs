@@ -4,7 +4,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Orleans.Providers;
 using Orleans.Runtime;
-using Orleans.Streams;
 using Orleans;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Dto;
@@ -14,6 +13,7 @@ using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.DomainServices.Contracts.Models;
 using CalsaBex.DomainServices.Models;
+using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.DomainServices.Claude;
 using CalsaBex.ClaudeHelper.Executor.Decorators;
 using CalsaBex.ClaudeHelper.AI.Streaming;
@@ -23,10 +23,7 @@ using CalsaBex.ClaudeHelper.AI.Streaming.Subscribers;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Internal;
 using CalsaBex.Models;
-using CalsaBex.Orleans.Constants;
-using CalsaBex.Orleans.IGrains;
 using CalsaBex.Orleans.Models;
-using CalsaBex.Orleans.Services;
 using CalsaBex.SignalR;
 using CalsaBex.Telemetry;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,7 +35,6 @@ using System.Text;
 using CalsaBex.Application.DTOs;
 using CalsaBex.ClaudeHelper.Exceptions;
 using CalsaBex.Dlc;
-using CalsaBex.Orleans.Hero;
 
 namespace CalsaBex.Orleans;
 
@@ -47,8 +43,6 @@ namespace CalsaBex.Orleans;
 /// </summary>
 internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IExecutorStreamMapper
 {
-    internal sealed record ClaudeToolIdentity(string? Name, string Kind, string? Server, string? InputFileName);
-
     #region Broadcasting Helpers
 
     /// <summary>
@@ -107,11 +101,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         try
         {
             var session = await GetSessionResponseAsync();
-            await axt.SendSessionUpdatedAsync(sessionId, session);
+            await _messageService.SendSessionUpdatedAsync(sessionId, session);
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to broadcast session updated event for session {SessionId}", sessionId.Value);
+            _logger.LogWarning(ex, "Failed to broadcast session updated event for session {SessionId}", sessionId.Value);
         }
     }
 
@@ -129,7 +123,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // The error travels in a MessageCompleted event with 0 as the second argument.
         var errorEvent = MessageCompletedDto.Create(sessionId, 0);
         errorEvent.Error = error;
-        await axt.SendToSessionAsync(sessionId, errorEvent);
+        await _messageService.SendToSessionAsync(sessionId, errorEvent);
     }
 
     /// <summary>
@@ -188,7 +182,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to resolve the AI language for a session message; using en-US");
+            _logger.LogWarning(ex, "Failed to resolve the AI language for a session message; using en-US");
             return "en-US";
         }
     }
@@ -246,7 +240,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
             if (string.IsNullOrWhiteSpace(sessionId) || string.IsNullOrWhiteSpace(imageId))
             {
-                axq.LogWarning("Skipping image block without valid session/image identifiers for session {SessionId}", userMessage.SessionId.Value);
+                _logger.LogWarning("Skipping image block without valid session/image identifiers for session {SessionId}", userMessage.SessionId.Value);
                 continue;
             }
 
@@ -258,7 +252,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return resolvedItems;
         }
 
-        var resolvedImages = await axr.RunInUoWAsync(async (SessionGrainChatImagesDbService dbService) =>
+        var resolvedImages = await _serviceProvider.RunInUoWAsync(async (SessionGrainChatImagesDbService dbService) =>
         {
             // Lookups run one by one so results stay in the same order as imageLookups, which the
             // loop below relies on.
@@ -279,7 +273,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // so the result can be shorter than the block count.
             if (resolvedImage is null || !File.Exists(resolvedImage.StoragePath))
             {
-                axq.LogWarning(
+                _logger.LogWarning(
                     "Failed to resolve chat image for session {SessionId}: image {ImageId} is missing",
                     lookup.SessionId,
                     lookup.ImageId);
@@ -499,14 +493,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             return null;
         }
 
-        var sessionId = axy.State.SessionId;
+        var sessionId = _state.State.SessionId;
 
         var parseResult = MessageParser.TryParseMessage(response.RawJson);
         if (!parseResult.IsSuccess)
         {
             var parseFailure = parseResult.Failure!;
             var parseException = parseFailure.ToException();
-            axq.LogWarning(
+            _logger.LogWarning(
                 parseException,
                 "Claude response parse failed for session {SessionId}. FailureCode={FailureCode}, PayloadPreview={PayloadPreview}",
                 sessionId.Value,
@@ -588,7 +582,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                     break;
 
                 default:
-                    axq.LogWarning("Unsupported message type in Claude response for session {SessionId}", sessionId.Value);
+                    _logger.LogWarning("Unsupported message type in Claude response for session {SessionId}", sessionId.Value);
                     break;
             }
 
@@ -602,15 +596,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 // recorded before the user message carrying its tool_result arrives.
                 StampClaudeToolIdentities(sessionMessage, _claudeToolIdentities);
 
-                await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+                await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
                 {
                     await dbService.SaveStructuredMessageAsync(sessionMessage);
                 });
 
                 // Block order advances by the number of blocks just saved, so the next message's
                 // blocks continue the sequence; this runs only after the save succeeds.
-                axy.State.NextBlockOrder += sessionMessage.ContentBlocks.Count;
-                await axy.WriteStateAsync();
+                _state.State.NextBlockOrder += sessionMessage.ContentBlocks.Count;
+                await _state.WriteStateAsync();
 
                 // Tool results arrive inside user messages, so only those can carry result images
                 // to emit.
@@ -626,7 +620,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // Any failure while mapping, saving or writing state yields null; the state write may
             // or may not have happened depending on where it failed.
-            axq.LogError(ex, "Error processing Claude response for session {SessionId}", sessionId.Value);
+            _logger.LogError(ex, "Error processing Claude response for session {SessionId}", sessionId.Value);
             return null;
         }
     }
@@ -648,14 +642,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 }
             }
 
-            await axr.RunInUoWAsync(async (IToolResultImageMessageEmitter emitter) =>
+            await _serviceProvider.RunInUoWAsync(async (IToolResultImageMessageEmitter emitter) =>
             {
                 await emitter.EmitAsync(sessionId, toolResultMessage, inputFileNames);
             });
         }
         catch (Exception imageEx)
         {
-            axq.LogWarning(imageEx,
+            _logger.LogWarning(imageEx,
                 "Could not emit image messages for the tool results of session {SessionId}", sessionId.Value);
         }
     }
@@ -684,9 +678,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         string? provider = null,
         IReadOnlyList<SessionMessageImageReference>? imageRefs = null)
     {
-        return await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+        return await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
         {
-            return await dbService.CreateUserMessageAsync(axy.State.SessionId, content, mode, provider, imageRefs: imageRefs);
+            return await dbService.CreateUserMessageAsync(_state.State.SessionId, content, mode, provider, imageRefs: imageRefs);
         });
     }
 
@@ -710,7 +704,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var statsGrain = GrainFactory.GetTokenThroughputStatisticsGrain(DefaultUserId);
             await statsGrain.ReportTokenConsumptionAsync(new TokenConsumptionReport
             {
-                SessionId = axy.State.SessionId.Value,
+                SessionId = _state.State.SessionId.Value,
                 InputTokens = inputTokens,
                 OutputTokens = outputTokens,
                 RegularInputTokens = regularInputTokens,
@@ -720,7 +714,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to report token usage for session {SessionId}", axy.State.SessionId.Value);
+            _logger.LogWarning(ex, "Failed to report token usage for session {SessionId}", _state.State.SessionId.Value);
         }
     }
 
@@ -752,7 +746,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         try
         {
-            var plan = await axr.RunInUoWAsync(async (SessionGrainDbService dbService) =>
+            var plan = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
                 return await dbService.TryBeginConversationTitleOptimizationAsync(session.Id, userMessage);
             });
@@ -769,7 +763,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
         catch (Exception ex)
         {
-            axq.LogWarning(ex, "Failed to schedule conversation title optimization for session {SessionId}", session.Id.Value);
+            _logger.LogWarning(ex, "Failed to schedule conversation title optimization for session {SessionId}", session.Id.Value);
         }
     }
 
