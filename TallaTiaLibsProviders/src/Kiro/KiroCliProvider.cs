@@ -1,0 +1,16 @@
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.Kiro;
+
+/// <summary>
+/// kiro-cli in ACP mode ("kiro-cli acp"), spoken to over stdio.
+/// </summary>
+public sealed class KiroCliProvider : AcpCliProvider<KiroOptions>
+{
+    public const string DefaultExecutable = "kiro-cli";
+
+    public KiroCliProvider(string executablePath = DefaultExecutable)
+        : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath })
+    {
+    }
+}

@@ -1,0 +1,125 @@
+using System.Diagnostics;
+using System.Text;
+
+namespace TallaTia.Libs.Providers.Runtime;
+
+/// <summary>
+/// Starts an agent CLI with redirected standard streams. A bare command name is looked up on the
+/// PATH of the environment the tool will run in, so a tool installed (or stood in) under its own
+/// name is found the way a shell would find it.
+/// </summary>
+public static class CliProcessLauncher
+{
+    public static Process Start(
+        string executablePath,
+        IEnumerable<string> arguments,
+        string? workingDirectory,
+        IReadOnlyDictionary<string, string>? environmentVariables)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(executablePath);
+
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = ResolveExecutable(executablePath.Trim(), environmentVariables),
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            CreateNoWindow = true,
+            StandardOutputEncoding = new UTF8Encoding(false),
+            StandardErrorEncoding = new UTF8Encoding(false),
+            StandardInputEncoding = new UTF8Encoding(false),
+        };
+
+        foreach (var argument in arguments)
+        {
+            startInfo.ArgumentList.Add(argument);
+        }
+
+        if (!string.IsNullOrWhiteSpace(workingDirectory))
+        {
+            startInfo.WorkingDirectory = workingDirectory;
+        }
+
+        if (environmentVariables is not null)
+        {
+            foreach (var (key, value) in environmentVariables)
+            {
+                startInfo.Environment[key] = value;
+            }
+        }
+
+        return Process.Start(startInfo)
+            ?? throw new InvalidOperationException($"Failed to start '{executablePath}'.");
+    }
+
+    /// <summary>
+    /// Kills the tool and everything it started, ignoring a process that already exited.
+    /// </summary>
+    public static async Task StopAsync(Process process, TimeSpan gracePeriod)
+    {
+        try
+        {
+            if (process.HasExited)
+            {
+                return;
+            }
+
+            using var grace = new CancellationTokenSource(gracePeriod);
+            try
+            {
+                await process.WaitForExitAsync(grace.Token).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                process.Kill(entireProcessTree: true);
+                await process.WaitForExitAsync().ConfigureAwait(false);
+            }
+        }
+        catch (InvalidOperationException)
+        {
+            // The process was never started or is already gone.
+        }
+    }
+
+    private static string ResolveExecutable(string executable, IReadOnlyDictionary<string, string>? environmentVariables)
+    {
+        if (Path.IsPathRooted(executable) || executable.Contains(Path.DirectorySeparatorChar) || executable.Contains(Path.AltDirectorySeparatorChar))
+        {
+            return executable;
+        }
+
+        string? path = null;
+        if (environmentVariables is not null)
+        {
+            foreach (var (key, value) in environmentVariables)
+            {
+                if (string.Equals(key, "PATH", OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
+                {
+                    path = value;
+                }
+            }
+        }
+
+        path ??= Environment.GetEnvironmentVariable("PATH");
+        if (string.IsNullOrEmpty(path))
+        {
+            return executable;
+        }
+
+        var extensions = OperatingSystem.IsWindows() ? new[] { string.Empty, ".exe", ".cmd", ".bat" } : new[] { string.Empty };
+        foreach (var directory in path.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
+        {
+            foreach (var extension in extensions)
+            {
+                var candidate = Path.Combine(directory, executable + extension);
+                if (File.Exists(candidate))
+                {
+                    return candidate;
+                }
+            }
+        }
+
+        return executable;
+    }
+}
