@@ -13,7 +13,13 @@ public abstract class AcpDiscriminatedJsonConverter<TBase> : JsonConverter<TBase
 {
     protected abstract string DiscriminatorPropertyName { get; }
 
-    protected abstract Type ResolveType(string? discriminator);
+    protected abstract Type? ResolveType(string? discriminator);
+
+    /// <summary>
+    /// The base record for a discriminator this client does not model (built directly, since
+    /// deserializing the base type would come back to this converter).
+    /// </summary>
+    protected abstract TBase CreateUnknown(string? discriminator);
 
     public override TBase? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
@@ -33,7 +39,7 @@ public abstract class AcpDiscriminatedJsonConverter<TBase> : JsonConverter<TBase
         }
 
         var targetType = ResolveType(discriminator);
-        return (TBase?)root.Deserialize(targetType, options);
+        return targetType is null ? CreateUnknown(discriminator) : (TBase?)root.Deserialize(targetType, options);
     }
 
     public override void Write(Utf8JsonWriter writer, TBase value, JsonSerializerOptions options)

@@ -58,11 +58,13 @@ internal sealed class ContentBlockJsonConverter : AcpDiscriminatedJsonConverter<
 {
     protected override string DiscriminatorPropertyName => "type";
 
-    protected override Type ResolveType(string? discriminator) => discriminator switch
+    protected override Type? ResolveType(string? discriminator) => discriminator switch
     {
         "text" => typeof(TextContentBlock),
         "image" => typeof(ImageContentBlock),
         "resource_link" => typeof(ResourceLinkContentBlock),
-        _ => typeof(ContentBlock)
+        _ => null
     };
+
+    protected override ContentBlock CreateUnknown(string? discriminator) => new() { Type = discriminator ?? string.Empty };
 }

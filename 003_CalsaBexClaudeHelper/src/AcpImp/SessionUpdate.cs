@@ -151,7 +151,7 @@ internal sealed class SessionUpdateJsonConverter : AcpDiscriminatedJsonConverter
 {
     protected override string DiscriminatorPropertyName => "sessionUpdate";
 
-    protected override Type ResolveType(string? discriminator) => discriminator switch
+    protected override Type? ResolveType(string? discriminator) => discriminator switch
     {
         "user_message_chunk" => typeof(UserMessageChunkSessionUpdate),
         "agent_message_chunk" => typeof(AgentMessageChunkSessionUpdate),
@@ -160,6 +160,8 @@ internal sealed class SessionUpdateJsonConverter : AcpDiscriminatedJsonConverter
         "tool_call_update" => typeof(ToolCallUpdateSessionUpdate),
         "prompt_completed" => typeof(PromptCompletedSessionUpdate),
         "prompt_update" => typeof(HermesPromptUpdateSessionUpdate),
-        _ => typeof(SessionUpdate)
+        _ => null
     };
+
+    protected override SessionUpdate CreateUnknown(string? discriminator) => new() { UpdateType = discriminator ?? string.Empty };
 }

@@ -49,11 +49,13 @@ internal sealed class ToolCallContentJsonConverter : AcpDiscriminatedJsonConvert
 {
     protected override string DiscriminatorPropertyName => "type";
 
-    protected override Type ResolveType(string? discriminator) => discriminator switch
+    protected override Type? ResolveType(string? discriminator) => discriminator switch
     {
         "content" => typeof(ContentToolCallContent),
         "diff" => typeof(DiffToolCallContent),
         "terminal" => typeof(TerminalToolCallContent),
-        _ => typeof(ToolCallContent)
+        _ => null
     };
+
+    protected override ToolCallContent CreateUnknown(string? discriminator) => new() { Type = discriminator ?? string.Empty };
 }

@@ -45,9 +45,9 @@ public sealed class ClaudeCodeCliProvider : ICliProvider<ClaudeCodeOptions>
             arguments.AddRange(["--resume", options.SessionId]);
         }
 
-        if (options.PermissionMode != PermissionMode.Default)
+        if (!string.IsNullOrWhiteSpace(options.PermissionMode))
         {
-            arguments.AddRange(["--permission-mode", options.PermissionMode.ToCliValue()]);
+            arguments.AddRange(["--permission-mode", options.PermissionMode]);
         }
 
         if (options.AllowedTools.Count > 0)

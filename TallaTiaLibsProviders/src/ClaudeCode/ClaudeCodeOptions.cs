@@ -18,7 +18,11 @@ public sealed record ClaudeCodeOptions
 
     public string? AppendSystemPrompt { get; init; }
 
-    public PermissionMode PermissionMode { get; init; } = PermissionMode.Default;
+    /// <summary>
+    /// Value of "--permission-mode" (default, acceptEdits, plan, bypassPermissions); left off
+    /// when empty.
+    /// </summary>
+    public string? PermissionMode { get; init; }
 
     public IReadOnlyList<string> AllowedTools { get; init; } = [];
 
@@ -40,26 +44,4 @@ public sealed record ClaudeCodeOptions
     /// Lets the caller add user messages while the run is going.
     /// </summary>
     public ClaudeRunSteering? Steering { get; init; }
-}
-
-/// <summary>
-/// Claude Code's permission modes ("--permission-mode").
-/// </summary>
-public enum PermissionMode
-{
-    Default,
-    AcceptEdits,
-    Plan,
-    BypassPermissions,
-}
-
-public static class PermissionModeExtensions
-{
-    public static string ToCliValue(this PermissionMode mode) => mode switch
-    {
-        PermissionMode.AcceptEdits => "acceptEdits",
-        PermissionMode.Plan => "plan",
-        PermissionMode.BypassPermissions => "bypassPermissions",
-        _ => "default",
-    };
 }

@@ -1,0 +1,187 @@
+using System.Text.Json;
+using CalsaBex.ClaudeHelper.AcpImp;
+using CalsaBex.ClaudeHelper.Messaging;
+using CalsaBex.ClaudeHelper.Types;
+using TallaTia.Libs.Core.Transport;
+using TallaTia.Libs.Providers.ClaudeCode;
+using TallaTia.Libs.Providers.Kiro;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public class ClaudeTests
+{
+    private static readonly string StubDirectory = FindStubDirectory();
+
+    private static string FindStubDirectory()
+    {
+        for (var directory = new DirectoryInfo(AppContext.BaseDirectory); directory is not null; directory = directory.Parent)
+        {
+            var candidate = Path.Combine(directory.FullName, "stubs", "agent-clis");
+            if (Directory.Exists(candidate))
+            {
+                return candidate;
+            }
+        }
+
+        throw new DirectoryNotFoundException("stubs/agent-clis not found above the test output.");
+    }
+
+    private static string Stub(string name) => Path.Combine(StubDirectory, name);
+
+    private static async Task<List<CliMessage>> CollectAsync(IAsyncEnumerable<CliMessage> messages)
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        var collected = new List<CliMessage>();
+        await foreach (var message in messages.WithCancellation(timeout.Token))
+        {
+            collected.Add(message);
+        }
+
+        return collected;
+    }
+
+    [Fact]
+    public async Task Claude_run_streams_assistant_and_result_with_the_requested_usage()
+    {
+        await using var provider = new ClaudeCodeCliProvider();
+        var messages = await CollectAsync(provider.ExecuteAsync(
+            new ClaudeCodeOptions { ExecutablePath = Stub("claude"), Model = "sonnet" },
+            "hello claude [usage input=7 output=3]"));
+
+        var parsed = messages.Select(MessageParser.ParseMessage).ToList();
+        var system = Assert.IsType<SystemMessage>(parsed[0]);
+        Assert.Equal("sonnet", system.Model);
+        var assistant = Assert.IsType<AssistantMessage>(parsed[1]);
+        Assert.Equal("hello claude [usage input=7 output=3]", Assert.IsType<TextContent>(assistant.Message!.Content[0]).Text);
+        Assert.Equal(7, assistant.Message.Usage!.InputTokens);
+        var result = Assert.IsType<ResultMessage>(parsed[^1]);
+        Assert.False(result.IsError);
+        Assert.Equal(system.SessionId, result.SessionId);
+        Assert.Equal("3", result.Usage!["output_tokens"].ToString());
+    }
+
+    [Fact]
+    public async Task Claude_steering_message_is_delivered_and_accepted_within_the_run()
+    {
+        var steering = new ClaudeRunSteering();
+        var outcomes = new List<ClaudeSteerOutcomeEventArgs>();
+        steering.OutcomeObserved += (_, args) => outcomes.Add(args);
+        Assert.Equal(ClaudeSteerResult.NotRunning, await steering.SteerAsync("early", "too soon"));
+
+        await using var provider = new ClaudeCodeCliProvider();
+        var results = new List<string?>();
+        await foreach (var message in provider.ExecuteAsync(new ClaudeCodeOptions { ExecutablePath = Stub("claude"), Steering = steering }, "first"))
+        {
+            if (message.Type == "system")
+            {
+                Assert.Equal(ClaudeSteerResult.Delivered, await steering.SteerAsync("s1", "second"));
+            }
+
+            if (MessageParser.ParseMessage(message) is ResultMessage result)
+            {
+                results.Add(result.Result);
+            }
+        }
+
+        Assert.Equal(["first", "second"], results);
+        var outcome = Assert.Single(outcomes);
+        Assert.Equal(("s1", ClaudeSteerOutcome.Accepted), (outcome.SteerId, outcome.Outcome));
+    }
+
+    [Fact]
+    public async Task Claude_question_goes_to_the_user_input_handler_and_its_answer_back()
+    {
+        ClaudeUserInputRequest? asked = null;
+        await using var provider = new ClaudeCodeCliProvider();
+        var messages = await CollectAsync(provider.ExecuteAsync(
+            new ClaudeCodeOptions
+            {
+                ExecutablePath = Stub("claude"),
+                UserInputHandler = (request, _) =>
+                {
+                    asked = request;
+                    return Task.FromResult(new ClaudeUserInputResponse(new Dictionary<string, IReadOnlyList<string>>
+                    {
+                        [request.Questions[0].Question] = ["blue"],
+                    }));
+                },
+            },
+            "ask: Which colour?"));
+
+        Assert.Equal("Which colour?", asked!.Questions.Single().Question);
+        Assert.Equal("blue", Assert.IsType<ResultMessage>(MessageParser.ParseMessage(messages[^1])).Result);
+    }
+
+    [Fact]
+    public async Task Kiro_acp_run_streams_text_and_completes_with_usage()
+    {
+        await using var provider = new KiroCliProvider();
+        var messages = await CollectAsync(provider.ExecuteAsync(
+            new KiroOptions { ExecutablePath = Stub("kiro-cli"), Model = "claude-sonnet-4" },
+            "plan the change [usage input=11 output=5]"));
+
+        Assert.Equal("session.started", messages[0].Type);
+        var sessionId = messages[0].Content.GetProperty("session_id").GetString();
+        Assert.Equal("plan the change [usage input=11 output=5]", messages.Last(m => m.Type == "assistant").Content.GetProperty("text").GetString());
+        var completed = messages[^1];
+        Assert.Equal("terminal.completed", completed.Type);
+        Assert.Equal(sessionId, completed.Content.GetProperty("session_id").GetString());
+        Assert.Equal("end_turn", completed.Content.GetProperty("stop_reason").GetString());
+        Assert.Equal(11, completed.Content.GetProperty("usage").GetProperty("inputTokens").GetInt32());
+    }
+
+    [Fact]
+    public async Task Kiro_resumes_a_known_session_and_serves_file_reads()
+    {
+        var file = Path.GetTempFileName();
+        await File.WriteAllTextAsync(file, "line one\nline two");
+        try
+        {
+            await using var provider = new KiroCliProvider();
+            var messages = await CollectAsync(provider.ExecuteAsync(
+                new KiroOptions { ExecutablePath = Stub("kiro-cli"), SessionId = "sess_known" },
+                $"read: {file}"));
+
+            Assert.Equal(("session.resumed", "sess_known"), (messages[0].Type, messages[0].Content.GetProperty("session_id").GetString()));
+            Assert.Contains(messages, m => m.Type == "tool_call_update" && m.Content.GetProperty("status").GetString() == "completed");
+            Assert.EndsWith("line one\nline two", messages.Last(m => m.Type == "assistant").Content.GetProperty("text").GetString());
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public async Task Acp_tool_that_cannot_start_ends_the_run_with_an_error_message()
+    {
+        await using var provider = new KiroCliProvider();
+        var messages = await CollectAsync(provider.ExecuteAsync(
+            new KiroOptions { ExecutablePath = Path.Combine(StubDirectory, "missing-tool") },
+            "hello"));
+
+        var error = Assert.Single(messages);
+        Assert.Equal("error", error.Type);
+        Assert.False(string.IsNullOrWhiteSpace(error.Content.GetProperty("error").GetString()));
+        Assert.False((await new KiroCliProvider(Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
+        Assert.True((await new KiroCliProvider(Stub("kiro-cli")).PingAsync()).Success);
+    }
+
+    [Fact]
+    public void Acp_session_updates_read_known_kinds_and_keep_unknown_ones()
+    {
+        var toolCall = JsonSerializer.Deserialize<SessionNotification>(
+            """{"update":{"title":"Switch","kind":"switch_mode","status":"in_progress","toolCallId":"t1","sessionUpdate":"tool_call"},"sessionId":"s"}""")!;
+        var update = Assert.IsType<ToolCallSessionUpdate>(toolCall.Update);
+        Assert.Equal((ToolKind.SwitchMode, ToolCallStatus.InProgress), (update.Kind, update.Status));
+
+        var plan = JsonSerializer.Deserialize<SessionNotification>("""{"sessionId":"s","update":{"sessionUpdate":"plan","entries":[]}}""")!;
+        Assert.Equal(typeof(SessionUpdate), plan.Update.GetType());
+        Assert.Equal("plan", plan.Update.UpdateType);
+
+        var prompt = JsonSerializer.Deserialize<PromptResponse>("""{"stopReason":"max_tokens","content":[{"type":"text","text":"a"},{"type":"audio"}]}""")!;
+        Assert.Equal(StopReason.MaxTokens, prompt.StopReason);
+        Assert.IsType<TextContentBlock>(prompt.Content[0]);
+    }
+}
