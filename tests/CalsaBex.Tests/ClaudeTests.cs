@@ -1,7 +1,12 @@
 using System.Text.Json;
 using CalsaBex.ClaudeHelper.AcpImp;
 using CalsaBex.ClaudeHelper.Messaging;
+using CalsaBex.ClaudeHelper.Prompts;
+using CalsaBex.ClaudeHelper.Prompts.Configuration;
 using CalsaBex.ClaudeHelper.Types;
+using Microsoft.Extensions.Hosting.Internal;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using TallaTia.Libs.Core.Transport;
 using TallaTia.Libs.Providers.ClaudeCode;
 using TallaTia.Libs.Providers.Kiro;
@@ -13,18 +18,20 @@ public class ClaudeTests
 {
     private static readonly string StubDirectory = FindStubDirectory();
 
-    private static string FindStubDirectory()
+    private static string FindStubDirectory() => FindRepositoryPath("stubs", "agent-clis");
+
+    private static string FindRepositoryPath(params string[] parts)
     {
         for (var directory = new DirectoryInfo(AppContext.BaseDirectory); directory is not null; directory = directory.Parent)
         {
-            var candidate = Path.Combine(directory.FullName, "stubs", "agent-clis");
+            var candidate = Path.Combine([directory.FullName, .. parts]);
             if (Directory.Exists(candidate))
             {
                 return candidate;
             }
         }
 
-        throw new DirectoryNotFoundException("stubs/agent-clis not found above the test output.");
+        throw new DirectoryNotFoundException($"{Path.Combine(parts)} not found above the test output.");
     }
 
     private static string Stub(string name) => Path.Combine(StubDirectory, name);
@@ -183,5 +190,24 @@ public class ClaudeTests
         var prompt = JsonSerializer.Deserialize<PromptResponse>("""{"stopReason":"max_tokens","content":[{"type":"text","text":"a"},{"type":"audio"}]}""")!;
         Assert.Equal(StopReason.MaxTokens, prompt.StopReason);
         Assert.IsType<TextContentBlock>(prompt.Content[0]);
+    }
+
+    [Fact]
+    public void Shipped_prompts_load_for_every_scenario_and_render_with_their_parameters()
+    {
+        var root = FindRepositoryPath("003_CalsaBexClaudeHelper", "Resources", "Prompts");
+        var loader = new FilePromptLoaderV2(
+            NullLogger<FilePromptLoaderV2>.Instance,
+            NullLoggerFactory.Instance,
+            Options.Create(new PromptOptions { RootPath = root }),
+            new HostingEnvironment { ContentRootPath = root });
+
+        Assert.True(loader.ValidateAllScenarios().IsValid);
+        var prompt = loader.GetPrompt(PromptScenario.AutoComposeCommit, "fr-FR")!;
+        Assert.Equal("en-US", prompt.Metadata.Locale);
+        Assert.False(prompt.ValidateCompleteness(["fileChanges"]).IsValid);
+        var text = prompt.FillTemplate(new Dictionary<string, object> { ["fileChanges"] = "M src/a.cs", ["projectPath"] = "/repo" });
+        Assert.Contains("/repo", text);
+        Assert.Contains("M src/a.cs", text);
     }
 }
