@@ -9,7 +9,10 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using TallaTia.Libs.Core.Transport;
 using TallaTia.Libs.Providers.ClaudeCode;
+using Microsoft.Extensions.DependencyInjection;
+using TallaTia.Libs.Providers;
 using TallaTia.Libs.Providers.Kiro;
+using TallaTia.Libs.Providers.QoderCli;
 using Xunit;
 
 namespace CalsaBex.Tests;
@@ -51,7 +54,7 @@ public class ClaudeTests
     [Fact]
     public async Task Claude_run_streams_assistant_and_result_with_the_requested_usage()
     {
-        await using var provider = new ClaudeCodeCliProvider();
+        await using var provider = new ClaudeCodeProvider();
         var messages = await CollectAsync(provider.ExecuteAsync(
             new ClaudeCodeOptions { ExecutablePath = Stub("claude"), Model = "sonnet" },
             "hello claude [usage input=7 output=3]"));
@@ -76,7 +79,7 @@ public class ClaudeTests
         steering.OutcomeObserved += (_, args) => outcomes.Add(args);
         Assert.Equal(ClaudeSteerResult.NotRunning, await steering.SteerAsync("early", "too soon"));
 
-        await using var provider = new ClaudeCodeCliProvider();
+        await using var provider = new ClaudeCodeProvider();
         var results = new List<string?>();
         await foreach (var message in provider.ExecuteAsync(new ClaudeCodeOptions { ExecutablePath = Stub("claude"), Steering = steering }, "first"))
         {
@@ -100,7 +103,7 @@ public class ClaudeTests
     public async Task Claude_question_goes_to_the_user_input_handler_and_its_answer_back()
     {
         ClaudeUserInputRequest? asked = null;
-        await using var provider = new ClaudeCodeCliProvider();
+        await using var provider = new ClaudeCodeProvider();
         var messages = await CollectAsync(provider.ExecuteAsync(
             new ClaudeCodeOptions
             {
@@ -123,7 +126,7 @@ public class ClaudeTests
     [Fact]
     public async Task Kiro_acp_run_streams_text_and_completes_with_usage()
     {
-        await using var provider = new KiroCliProvider();
+        await using var provider = new KiroProvider();
         var messages = await CollectAsync(provider.ExecuteAsync(
             new KiroOptions { ExecutablePath = Stub("kiro-cli"), Model = "claude-sonnet-4" },
             "plan the change [usage input=11 output=5]"));
@@ -145,7 +148,7 @@ public class ClaudeTests
         await File.WriteAllTextAsync(file, "line one\nline two");
         try
         {
-            await using var provider = new KiroCliProvider();
+            await using var provider = new KiroProvider();
             var messages = await CollectAsync(provider.ExecuteAsync(
                 new KiroOptions { ExecutablePath = Stub("kiro-cli"), SessionId = "sess_known" },
                 $"read: {file}"));
@@ -161,9 +164,21 @@ public class ClaudeTests
     }
 
     [Fact]
+    public async Task Registered_qodercli_provider_runs_a_prompt_through_its_acp_stand_in()
+    {
+        await using var services = new ServiceCollection().AddTallaTiaLibs().BuildServiceProvider();
+        var provider = services.GetRequiredService<ICliProvider<QoderCliOptions>>();
+
+        var messages = await CollectAsync(provider.ExecuteAsync(new QoderCliOptions { ExecutablePath = Stub("qodercli") }, "review it"));
+
+        Assert.Equal("review it", messages.Last(m => m.Type == "assistant").Content.GetProperty("text").GetString());
+        Assert.Equal("terminal.completed", messages[^1].Type);
+    }
+
+    [Fact]
     public async Task Acp_tool_that_cannot_start_ends_the_run_with_an_error_message()
     {
-        await using var provider = new KiroCliProvider();
+        await using var provider = new KiroProvider();
         var messages = await CollectAsync(provider.ExecuteAsync(
             new KiroOptions { ExecutablePath = Path.Combine(StubDirectory, "missing-tool") },
             "hello"));
@@ -171,8 +186,8 @@ public class ClaudeTests
         var error = Assert.Single(messages);
         Assert.Equal("error", error.Type);
         Assert.False(string.IsNullOrWhiteSpace(error.Content.GetProperty("error").GetString()));
-        Assert.False((await new KiroCliProvider(Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
-        Assert.True((await new KiroCliProvider(Stub("kiro-cli")).PingAsync()).Success);
+        Assert.False((await new KiroProvider(Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
+        Assert.True((await new KiroProvider(Stub("kiro-cli")).PingAsync()).Success);
     }
 
     [Fact]

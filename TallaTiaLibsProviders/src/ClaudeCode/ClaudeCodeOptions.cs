@@ -5,7 +5,7 @@ namespace TallaTia.Libs.Providers.ClaudeCode;
 /// </summary>
 public sealed record ClaudeCodeOptions
 {
-    public string ExecutablePath { get; init; } = ClaudeCodeCliProvider.DefaultExecutable;
+    public string ExecutablePath { get; init; } = ClaudeCodeProvider.DefaultExecutable;
 
     public string? WorkingDirectory { get; init; }
 

@@ -5,11 +5,11 @@ namespace TallaTia.Libs.Providers.Kiro;
 /// <summary>
 /// kiro-cli in ACP mode ("kiro-cli acp"), spoken to over stdio.
 /// </summary>
-public sealed class KiroCliProvider : AcpCliProvider<KiroOptions>
+public sealed class KiroProvider : AcpCliProvider<KiroOptions>
 {
     public const string DefaultExecutable = "kiro-cli";
 
-    public KiroCliProvider(string executablePath = DefaultExecutable)
+    public KiroProvider(string executablePath = DefaultExecutable)
         : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath })
     {
     }

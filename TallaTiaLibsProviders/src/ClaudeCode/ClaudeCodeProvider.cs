@@ -14,13 +14,13 @@ namespace TallaTia.Libs.Providers.ClaudeCode;
 /// <see cref="CliMessage"/> whose Type is the line's "type" ("system", "assistant", "user",
 /// "result"). Each user line gets its own "result"; stdin is closed once every one was answered.
 /// </summary>
-public sealed class ClaudeCodeCliProvider : ICliProvider<ClaudeCodeOptions>
+public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
 {
     public const string DefaultExecutable = "claude";
 
     private readonly string _pingExecutable;
 
-    public ClaudeCodeCliProvider(string pingExecutable = DefaultExecutable)
+    public ClaudeCodeProvider(string pingExecutable = DefaultExecutable)
     {
         _pingExecutable = pingExecutable;
     }

@@ -1,0 +1,32 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using TallaTia.Libs.Providers.ClaudeCode;
+using TallaTia.Libs.Providers.Kiro;
+using TallaTia.Libs.Providers.QoderCli;
+
+namespace TallaTia.Libs.Providers;
+
+public static class TallaTiaLibsServiceCollectionExtensions
+{
+    /// <summary>
+    /// Registers each tool's provider as a singleton under its own type and as the
+    /// <see cref="ICliProvider{TOptions}"/> of its options, so a caller may replace the concrete
+    /// registration and the interface follows.
+    /// </summary>
+    public static IServiceCollection AddTallaTiaLibs(this IServiceCollection services)
+    {
+        ArgumentNullException.ThrowIfNull(services);
+
+        AddProvider<ClaudeCodeProvider, ClaudeCodeOptions>(services);
+        AddProvider<KiroProvider, KiroOptions>(services);
+        AddProvider<QoderCliProvider, QoderCliOptions>(services);
+        return services;
+    }
+
+    private static void AddProvider<TProvider, TOptions>(IServiceCollection services)
+        where TProvider : class, ICliProvider<TOptions>
+    {
+        services.TryAddSingleton<TProvider>();
+        services.TryAddSingleton<ICliProvider<TOptions>>(serviceProvider => serviceProvider.GetRequiredService<TProvider>());
+    }
+}
