@@ -9,5 +9,14 @@ public enum AISteerOutcome
     /// Consumed is 0, so a default-initialized outcome reads as Consumed.
     /// </summary>
     Consumed = 0,
-    NotConsumed = 1
+    NotConsumed = 1,
+    Accepted,
+    Rejected,
+    Cancelled,
+    Delivered,
+    NotAttempted,
+    Failed,
+    Acknowledged,
+    Applied,
+    MergedIntoFollowUpPrompt
 }

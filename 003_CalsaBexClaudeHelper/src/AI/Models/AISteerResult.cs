@@ -9,5 +9,12 @@ public enum AISteerResult
     /// Sent is 0, so a default-initialized result reads as Sent.
     /// </summary>
     Sent = 0,
-    NotSteerable = 1
+    NotSteerable = 1,
+    Accepted,
+    Rejected,
+    Delivered,
+    NotDelivered,
+    NotActive,
+    NotAttempted,
+    Failed
 }
