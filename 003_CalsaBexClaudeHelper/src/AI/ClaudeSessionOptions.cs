@@ -1,5 +1,4 @@
 using System;
-using CalsaBex.ClaudeHelper.Constants;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.Models;
 

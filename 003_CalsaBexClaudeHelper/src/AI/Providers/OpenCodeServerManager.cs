@@ -3,9 +3,6 @@ using System.Net.Http;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using CalsaBex.ClaudeHelper.Constants;
-using CalsaBex.ClaudeHelper.OpenCode;
-using CalsaBex.ClaudeHelper.Telemetry;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
 
