@@ -81,7 +81,7 @@ public class AcpPlatformConfigurationResolver : IAcpPlatformConfigurationResolve
         var options = _options.Value;
         // These matches are case-sensitive and use the canonical names from the alias map; any
         // other name gives null and throws below.
-        var platformConfig = resolvedProviderName switch
+        IAcpPlatformConfiguration? platformConfig = resolvedProviderName switch
         {
             "CodebuddyCli" => options.CodebuddyCli,
             "HermesCli" => options.HermesCli,

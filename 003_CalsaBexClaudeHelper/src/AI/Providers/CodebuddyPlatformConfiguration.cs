@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using CalsaBex.ClaudeHelper.Utils;
-using CalsaBex.ClaudeHelper.Utils.CommandUtil;
+using static CalsaBex.ClaudeHelper.Utils.CommandUtil;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TallaTia.Libs.Providers.Acp;
 using CalsaBex.Models;
-using CalsaBex.ClaudeHelper.AI.Providers.PlatformConfiguration;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
 

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Orleans;
 using CalsaBex.DomainServices.Contracts;
-using CalsaBex.Models.AI.Providers;
 using StreamJsonRpc;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
