@@ -1,6 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using TallaTia.Libs.Providers.ClaudeCode;
+using TallaTia.Libs.Providers.Codebuddy;
+using TallaTia.Libs.Providers.DeepAgents;
+using TallaTia.Libs.Providers.Gemini;
+using TallaTia.Libs.Providers.Junie;
+using TallaTia.Libs.Providers.Kimi;
 using TallaTia.Libs.Providers.Kiro;
 using TallaTia.Libs.Providers.QoderCli;
 
@@ -20,6 +25,11 @@ public static class TallaTiaLibsServiceCollectionExtensions
         AddProvider<ClaudeCodeProvider, ClaudeCodeOptions>(services);
         AddProvider<KiroProvider, KiroOptions>(services);
         AddProvider<QoderCliProvider, QoderCliOptions>(services);
+        AddProvider<KimiProvider, KimiOptions>(services);
+        AddProvider<GeminiProvider, GeminiOptions>(services);
+        AddProvider<JunieProvider, JunieOptions>(services);
+        AddProvider<DeepAgentsProvider, DeepAgentsOptions>(services);
+        AddProvider<CodebuddyProvider, CodebuddyOptions>(services);
         return services;
     }
 

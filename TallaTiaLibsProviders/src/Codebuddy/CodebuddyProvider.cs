@@ -1,0 +1,16 @@
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.Codebuddy;
+
+/// <summary>
+/// codebuddy in ACP mode (the "--acp" flag comes with the platform arguments), spoken to over stdio.
+/// </summary>
+public sealed class CodebuddyProvider : AcpCliProvider<CodebuddyOptions>
+{
+    public const string DefaultExecutable = "codebuddy";
+
+    public CodebuddyProvider(string executablePath = DefaultExecutable)
+        : base("calsabex", [], () => new CodebuddyOptions { ExecutablePath = executablePath, ExtraArguments = ["--acp"] })
+    {
+    }
+}

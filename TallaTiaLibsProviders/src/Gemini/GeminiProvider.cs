@@ -1,0 +1,16 @@
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.Gemini;
+
+/// <summary>
+/// gemini in ACP mode ("gemini --experimental-acp"), spoken to over stdio.
+/// </summary>
+public sealed class GeminiProvider : AcpCliProvider<GeminiOptions>
+{
+    public const string DefaultExecutable = "gemini";
+
+    public GeminiProvider(string executablePath = DefaultExecutable)
+        : base("calsabex", ["--experimental-acp"], () => new GeminiOptions { ExecutablePath = executablePath })
+    {
+    }
+}

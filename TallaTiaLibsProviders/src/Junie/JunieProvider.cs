@@ -1,0 +1,16 @@
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.Junie;
+
+/// <summary>
+/// junie in ACP mode ("junie --acp"), spoken to over stdio.
+/// </summary>
+public sealed class JunieProvider : AcpCliProvider<JunieOptions>
+{
+    public const string DefaultExecutable = "junie";
+
+    public JunieProvider(string executablePath = DefaultExecutable)
+        : base("calsabex", ["--acp"], () => new JunieOptions { ExecutablePath = executablePath })
+    {
+    }
+}
