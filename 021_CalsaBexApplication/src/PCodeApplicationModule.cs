@@ -9,6 +9,7 @@ using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AI.BuiltInSkills;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Configuration;
+using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Options;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -99,6 +100,8 @@ public class PCodeApplicationModule : AbpModule
         // The production overrides run after every Configure call, so they take precedence over
         // values bound from the License section.
         services.PostConfigure<LicenseOptions>(options => options.ApplyProductionOverrides());
+        services.AddHttpClient(LicenseServerClient.HttpClientName);
+        services.AddSingleton<ILicenseService, LicenseServerClient>();
         services.Configure<PromoteRelayOptions>(configuration.GetSection("Promote"));
         services.Configure<SteamOptions>(configuration.GetSection("Steam"));
         services.AddSingleton<IPostConfigureOptions<SteamOptions>, SteamOptionsPostConfigurer>();

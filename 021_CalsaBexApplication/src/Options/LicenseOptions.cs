@@ -13,6 +13,16 @@ public class LicenseOptions
     public SteamDlcLicenseOptions SteamDlc { get; set; } = new();
 
     /// <summary>
+    /// Base address of the licence server. Empty means no server is asked and the free tier applies.
+    /// </summary>
+    public string? ServerUrl { get; set; }
+
+    /// <summary>
+    /// Seconds to wait for the licence server before falling back to the free tier.
+    /// </summary>
+    public int RequestTimeoutSeconds { get; set; } = 10;
+
+    /// <summary>
     /// No-op production override hook.
     /// </summary>
     public void ApplyProductionOverrides()

@@ -1,0 +1,71 @@
+using System.Net;
+using System.Text;
+using CalsaBex.Application.LicenseClients;
+using CalsaBex.Application.Options;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public class AppTests
+{
+    private sealed class AnsweringHandler(string json) : HttpMessageHandler
+    {
+        public int Calls { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Calls++;
+            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
+        }
+    }
+
+    private sealed class HandlerFactory(HttpMessageHandler handler) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(handler, disposeHandler: false);
+    }
+
+    private static LicenseServerClient LicenseClient(string? serverUrl, HttpMessageHandler handler)
+        => new(new HandlerFactory(handler),
+            Options.Create(new LicenseOptions { ServerUrl = serverUrl }),
+            Options.Create(new SessionConcurrencyOptions()),
+            TimeProvider.System,
+            NullLogger<LicenseServerClient>.Instance);
+
+    [Fact]
+    public async Task License_without_server_address_keeps_the_free_tier_and_asks_nobody()
+    {
+        var handler = new AnsweringHandler("""{"valid":true,"maxConcurrentSessions":50}""");
+        var info = await LicenseClient(null, handler).GetLicenseInfoAsync();
+
+        Assert.False(info.HasValidLicense);
+        Assert.Equal(3, info.MaxConcurrentSessions);
+        Assert.Equal("baseline", info.EffectiveConcurrencySource);
+        Assert.Equal(0, handler.Calls);
+    }
+
+    [Theory]
+    [InlineData("""{"valid":false,"maxConcurrentSessions":0,"reason":"no-license"}""", "no-license")]
+    [InlineData("""{"valid":true,"maxConcurrentSessions":50,"expiresAtUtc":"2020-01-01T00:00:00Z"}""", "license-expired")]
+    [InlineData("""{"valid":true,"maxConcurrentSessions":0}""", "license-refused")]
+    public async Task License_refused_expired_or_limitless_answers_keep_the_free_tier(string answer, string reason)
+    {
+        var info = await LicenseClient("http://license.test/", new AnsweringHandler(answer)).GetLicenseInfoAsync();
+
+        Assert.False(info.HasValidLicense);
+        Assert.Equal(3, info.MaxConcurrentSessions);
+        Assert.Equal(reason, info.EffectiveConcurrencyMetadata["reason"]);
+    }
+
+    [Fact]
+    public async Task License_granted_by_the_server_sets_the_limit_and_is_reused()
+    {
+        var handler = new AnsweringHandler("""{"valid":true,"maxConcurrentSessions":12,"expiresAtUtc":"2999-01-01T00:00:00Z"}""");
+        var client = LicenseClient("http://license.test", handler);
+
+        Assert.Equal(12, await client.GetMaxConcurrentSessionsAsync());
+        Assert.True(await client.HasValidLicenseAsync());
+        Assert.Equal(1, handler.Calls);
+    }
+}
