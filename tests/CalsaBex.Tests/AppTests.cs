@@ -2,6 +2,8 @@ using System.Net;
 using System.Text;
 using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Options;
+using CalsaBex.Application.SaveMigration;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Xunit;
@@ -67,5 +69,28 @@ public class AppTests
         Assert.Equal(12, await client.GetMaxConcurrentSessionsAsync());
         Assert.True(await client.HasValidLicenseAsync());
         Assert.Equal(1, handler.Calls);
+    }
+
+    [Fact]
+    public void Legacy_save_migration_moves_old_data_folders_into_the_active_save_once()
+    {
+        var root = Directory.CreateTempSubdirectory("app-save").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "data", "messages"));
+        File.WriteAllText(Path.Combine(root, "data", "messages", "m.db"), "x");
+        Directory.CreateDirectory(Path.Combine(root, "data", "quavazo-statistics"));
+        Directory.CreateDirectory(Path.Combine(root, "data", "cache"));
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(root, "data") })
+            .Build();
+
+        var result = LegacySaveMigrationStartupTask.Run(configuration, null);
+
+        Assert.Equal("save0", result.Layout.ActiveSaveId);
+        Assert.True(File.Exists(Path.Combine(root, "saves", "save0", "data", "messages", "m.db")));
+        Assert.True(Directory.Exists(Path.Combine(root, "saves", "save0", "config", "quavazo-statistics")));
+        Assert.True(Directory.Exists(Path.Combine(root, "data", "cache")));
+        Assert.True(File.Exists(Path.Combine(root, "saves", "save0", "active.json")));
+        Assert.Equal(Path.Combine(root, "saves", "save0", "config", "tallatia.db"), result.Layout.ResolveConfigPath("tallatia.db"));
+        Assert.Same(result, LegacySaveMigrationStartupTask.Run(configuration, null));
     }
 }
