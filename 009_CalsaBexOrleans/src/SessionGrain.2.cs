@@ -30,7 +30,6 @@ using CalsaBex.Orleans.Services;
 using CalsaBex.SignalR;
 using CalsaBex.Telemetry;
 using Microsoft.Extensions.DependencyInjection;
-using CalsaBex.Application.Executor;
 using CalsaBex.Application.Services;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Orleans;
 using Orleans.Runtime;
-using CalsaBex.Application.Configuration;
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Services;
 using CalsaBex.ClaudeHelper.AI;

@@ -3,8 +3,6 @@ using Microsoft.Extensions.Caching.Hybrid;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using CalsaBex.Application.DTOs;
-using CalsaBex.Application.Security;
-using CalsaBex.Application.SignalR.Events;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Microsoft.Extensions.DependencyInjection;

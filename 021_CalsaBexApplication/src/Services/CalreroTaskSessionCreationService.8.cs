@@ -3,7 +3,6 @@ using AutoLoggerMessageGenerator;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.ChatSessions;
 using CalsaBex.Application.Contracts.VaultAssistant;
-using PCode.Domain;
 using CalsaBex.DomainServices;
 using TallaTia.Libs.Skills;
 using CalsaBex.DomainServices.Contracts;

@@ -1,6 +1,5 @@
 #pragma warning disable CS8618
 #nullable disable
-using CalsaBex.Application.Abstractions;
 using CalsaBex.Application.Contracts.Dto;
 using System.Text.Json;
 using System.Threading.Channels;

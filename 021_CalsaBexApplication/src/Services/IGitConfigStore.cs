@@ -1,9 +1,7 @@
 #pragma warning disable CS8618, CS8625
 #nullable disable
 
-using CalsaBex.Application.Abstractions;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Mappers;
 using Microsoft.Extensions.Options;
 
 namespace CalsaBex.Application.Services;

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.Extensions.Options;
-using CalsaBex.Application.Abstractions;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models;
 using Volo.Abp.DependencyInjection;

@@ -1,10 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Modules;
 using CalsaBex.Models;
 using Volo.Abp.Uow;
-using CalsaBex.Application.Repositories;
 
 namespace CalsaBex.Application.Services;
 

@@ -4,8 +4,6 @@ using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Contracts.Sessions;
-using CalsaBex.Application.Extensions;
-using CalsaBex.Application.Services.HeroReferences;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans;

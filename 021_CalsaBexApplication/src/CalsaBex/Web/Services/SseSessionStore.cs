@@ -1,16 +1,10 @@
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Text.Json;
-using PCode.Adapters.Message;
 using CalsaBex.ClaudeHelper;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
 using CalsaBex.Web.Dlc;
-using PCode.Infrastructure.Services;
-using PCode.Infrastructure.Utils;
-using PCode.Controllers;
-using PCode.Helper;
-using PCode.Services.Contracts;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.IGrains;
 using Microsoft.AspNetCore.SignalR;
