@@ -175,6 +175,7 @@ public class PCodeWebModule : AbpModule
             // ahead of the preset catalog activator, because preset materialization requires a
             // hero marked IsDefault.
             services.AddHostedService<HeroAgentCliPresetStartupActivator>();
+            services.AddHostedService<HeroPrimaryProfessionPresetStartupActivator>();
             services.AddHostedService<PresetTaskCatalogStartupActivator>();
         }
 

@@ -176,6 +176,8 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<IVoiceReminderCatalogService, VoiceReminderCatalogService>();
         services.AddSingleton<HeroAgentCliPresetValidator>();
         services.AddSingleton<IHeroAgentCliPresetProvider, HeroAgentCliPresetProvider>();
+        services.AddSingleton<HeroPrimaryProfessionPresetValidator>();
+        services.AddSingleton<IHeroPrimaryProfessionPresetProvider, HeroPrimaryProfessionPresetProvider>();
         services.AddSingleton<IModelCatalogProvider, ModelCatalogProvider>();
         services.AddSingleton<ModelCatalogStartupInitializer>();
         services.AddSingleton<OpenCodeModelCatalogStartupSignal>();
