@@ -2,9 +2,7 @@ using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
-using TallaTia.Libs.Providers;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.ClaudeHelper.Model;
 using CalsaBex.DomainServices.Contracts;
 
 namespace CalsaBex.Application;

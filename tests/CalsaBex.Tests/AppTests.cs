@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using CalsaBex.Application;
 using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Options;
 using CalsaBex.Application.SaveMigration;
@@ -92,5 +93,18 @@ public class AppTests
         Assert.True(File.Exists(Path.Combine(root, "saves", "save0", "active.json")));
         Assert.Equal(Path.Combine(root, "saves", "save0", "config", "tallatia.db"), result.Layout.ResolveConfigPath("tallatia.db"));
         Assert.Same(result, LegacySaveMigrationStartupTask.Run(configuration, null));
+    }
+
+    [Fact]
+    public void Soul_marketplace_builds_every_combination_from_the_embedded_catalog()
+    {
+        var provider = new SoulMarketplaceCatalogProvider();
+
+        Assert.Equal(500, provider.GetAll().Count);
+        var entry = provider.FindById(" SOUL-07-03 ");
+        Assert.NotNull(entry);
+        Assert.Equal("soul-07-03", entry.SoulCatalogId);
+        Assert.Contains(entry.MainCatalogName, entry.Soul);
+        Assert.All(provider.Query(null, entry.StyleType), item => Assert.Equal(entry.StyleType, item.StyleType));
     }
 }
