@@ -123,6 +123,8 @@ public class PCodeApplicationModule : AbpModule
             .Bind(configuration.GetSection("App:QuavazoAutoGrowth"))
             .Validate(options => AreValidAutoGrowthOptions(options, out _), "QuavaZo auto-growth options are invalid.")
             .ValidateOnStart();
+        services.AddOptions<QuavazoGameDriverConfiguration>()
+            .Bind(configuration.GetSection(QuavazoGameDriverConfiguration.SectionName));
         services.AddOptions<HeroBattleReportOptions>()
             .Bind(configuration.GetSection("App:HeroBattleReport"));
         // MaxRangeHours must be at least 1. Zero or a negative value fails validation when the

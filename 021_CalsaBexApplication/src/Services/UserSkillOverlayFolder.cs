@@ -123,7 +123,7 @@ public sealed class UserSkillOverlayFolder(
         var options = new JsonSerializerOptions { WriteIndented = true };
         // The Plugin layout puts its manifest under ".claude-plugin" with a source entry; any
         // other layout writes it at the folder root.
-        if (layout == UserSkillOverlayLayout.Plugin)
+        if (layout == UserSkillOverlayLayout.ClaudePlugin)
         {
             var directory = Path.Combine(stagingPath, ClaudeManifestDirectoryName);
             Directory.CreateDirectory(directory);
