@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Models.Hero;
 using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.Application.Services;

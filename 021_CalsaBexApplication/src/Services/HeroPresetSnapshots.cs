@@ -1,0 +1,8 @@
+using CalsaBex.Application.Contracts.Configuration;
+
+namespace CalsaBex.Application.Services;
+
+/// <summary>
+/// The main profession presets loaded from the preset file, with the file they came from.
+/// </summary>
+public sealed record HeroPrimaryProfessionPresetSnapshot(string FilePath, IReadOnlyList<HeroPrimaryProfessionSettingConfiguration> Items);
