@@ -51,6 +51,15 @@ public sealed class PromoteRelayService : IPromoteRelayService
     private Task? _refreshTask;
     private DateTimeOffset? _lastFailureAt;
 
+    public PromoteRelayService(
+        IOptions<PromoteRelayOptions> options,
+        IHttpClientFactory httpClientFactory,
+        Microsoft.Extensions.Configuration.IConfiguration configuration,
+        ILogger<PromoteRelayService> logger)
+        : this(options.Value, httpClientFactory, PromoteSnapshotStore.ResolveDirectory(configuration), TimeProvider.System, logger)
+    {
+    }
+
     internal PromoteRelayService(
         PromoteRelayOptions options,
         IHttpClientFactory httpClientFactory,
