@@ -4,6 +4,8 @@ using CalsaBex.Application;
 using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Options;
 using CalsaBex.Application.SaveMigration;
+using CalsaBex.Application.Services;
+using Microsoft.Extensions.Hosting.Internal;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -106,5 +108,30 @@ public class AppTests
         Assert.Equal("soul-07-03", entry.SoulCatalogId);
         Assert.Contains(entry.MainCatalogName, entry.Soul);
         Assert.All(provider.Query(null, entry.StyleType), item => Assert.Equal(entry.StyleType, item.StyleType));
+    }
+
+    [Fact]
+    public void Built_in_skill_catalog_lists_skill_folders_with_their_lock_entries()
+    {
+        var root = Directory.CreateTempSubdirectory("app-skills").FullName;
+        foreach (var slug in new[] { "review", "plain", ".hidden" })
+        {
+            Directory.CreateDirectory(Path.Combine(root, slug));
+            File.WriteAllText(Path.Combine(root, slug, "SKILL.md"), "# skill");
+        }
+
+        Directory.CreateDirectory(Path.Combine(root, "not-a-skill"));
+        File.WriteAllText(Path.Combine(root, "built-in-skills.lock.json"),
+            """{"skills":[{"slug":"REVIEW","version":"1.2.0","source":{"type":"git"},"contentHash":"abc"}]}""");
+        var catalog = new BuiltInSkillCatalog(
+            Options.Create(new BuiltInSkillsOptions { Mode = BuiltInSkillsMode.Source, SourceRoot = root }),
+            new HostingEnvironment { ContentRootPath = "/" },
+            NullLogger<BuiltInSkillCatalog>.Instance);
+
+        var skills = catalog.GetSkills();
+
+        Assert.Equal(["plain", "review"], skills.Select(skill => skill.Slug));
+        Assert.Null(skills[0].Version);
+        Assert.Equal(("1.2.0", "git", "abc"), (skills[1].Version, skills[1].SourceType, skills[1].ContentHash));
     }
 }
