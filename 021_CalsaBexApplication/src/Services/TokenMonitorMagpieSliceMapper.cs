@@ -1,5 +1,4 @@
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
-using static CalsaBex.Application.Services.TokenMonitorMagpieSeriesParser;
 
 namespace CalsaBex.Application.Services;
