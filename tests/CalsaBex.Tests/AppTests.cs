@@ -134,4 +134,61 @@ public class AppTests
         Assert.Null(skills[0].Version);
         Assert.Equal(("1.2.0", "git", "abc"), (skills[1].Version, skills[1].SourceType, skills[1].ContentHash));
     }
+
+    private sealed class StoredSteam(SteamConfigurationState state) : ISteamConfigurationStore
+    {
+        public Task<SteamConfigurationState> GetAsync(CancellationToken cancellationToken = default) => Task.FromResult(state);
+
+        public Task<SteamConfigurationState> SaveAsync(SteamConfigurationUpdate update, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    private sealed class ReversingProtector : ISteamCredentialProtector
+    {
+        public string Protect(string apiKey) => new(apiKey.Reverse().ToArray());
+
+        public string Unprotect(string protectedApiKey) => new(protectedApiKey.Reverse().ToArray());
+    }
+
+    private sealed class SteamWebApi(params SteamRemoteAchievement[] achievements) : ISteamWebApiClient
+    {
+        public SteamEffectiveConfiguration? Used { get; private set; }
+
+        public Task<IReadOnlyList<SteamRemoteAchievement>> GetPlayerAchievementsAsync(SteamEffectiveConfiguration configuration, CancellationToken cancellationToken = default)
+        {
+            Used = configuration;
+            return Task.FromResult<IReadOnlyList<SteamRemoteAchievement>>(achievements);
+        }
+    }
+
+    [Fact]
+    public async Task Steam_unlock_is_confirmed_only_for_an_achieved_remote_achievement()
+    {
+        var webApi = new SteamWebApi(new SteamRemoteAchievement("FIRST_RUN", true), new SteamRemoteAchievement("LOCKED", false));
+        var client = new SteamPlatformClient(
+            Options.Create(new SteamOptions { Enabled = true, AppId = 480, SteamUserId = "configured" }),
+            new StoredSteam(new SteamConfigurationState(null, " 7656 ", "yek")),
+            new ReversingProtector(),
+            webApi,
+            NullLogger<SteamPlatformClient>.Instance);
+
+        await client.UnlockAchievementAsync("first_run");
+
+        Assert.Equal(new SteamEffectiveConfiguration(480, "key", "7656"), webApi.Used);
+        var error = await Assert.ThrowsAsync<SteamWebApiException>(() => client.UnlockAchievementAsync("LOCKED"));
+        Assert.Equal(SteamErrorCodes.Unavailable, error.ErrorCode);
+    }
+
+    [Fact]
+    public async Task Steam_without_a_stored_api_key_reports_incomplete_configuration()
+    {
+        var client = new SteamPlatformClient(
+            Options.Create(new SteamOptions { Enabled = true, AppId = 480, SteamUserId = "user" }),
+            new StoredSteam(new SteamConfigurationState(null, null, null)),
+            new ReversingProtector(),
+            new SteamWebApi(),
+            NullLogger<SteamPlatformClient>.Instance);
+
+        var error = await Assert.ThrowsAsync<SteamWebApiException>(() => client.GetPlayerAchievementsAsync());
+        Assert.Equal(SteamErrorCodes.ConfigIncomplete, error.ErrorCode);
+    }
 }
