@@ -191,4 +191,26 @@ public class AppTests
         var error = await Assert.ThrowsAsync<SteamWebApiException>(() => client.GetPlayerAchievementsAsync());
         Assert.Equal(SteamErrorCodes.ConfigIncomplete, error.ErrorCode);
     }
+
+    private static string GalleryTask(string taskId, string packageUrl) => $$$"""
+        {"taskId":"{{{taskId}}}","version":"1.0.0","name":{"en":"Review"},"summary":{"en":"Reviews code"},
+         "category":"quality","tags":["a"," "],"publisher":"p","source":"s",
+         "detailUrl":"/tasks/{{{taskId}}}.json","packageUrl":"{{{packageUrl}}}",
+         "integrity":{"algorithm":"sha256","sha256":"{{{new string('a', 64)}}}"}}
+        """;
+
+    [Fact]
+    public void Community_gallery_index_parses_tasks_and_rejects_foreign_package_urls()
+    {
+        var valid = $$"""{"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":" p ","tasks":[{{GalleryTask("review", "/packages/review.zip")}}]}""";
+
+        Assert.True(CalreroTaskCommunityGalleryProtocol.TryParseIndex(valid, out var index, out _));
+        var entry = Assert.Single(index.Tasks);
+        Assert.Equal(("review", "p", "Review"), (entry.TaskId, index.Publisher, entry.Name["EN"]));
+        Assert.Equal(["a"], entry.Tags);
+
+        var foreign = $$"""{"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":"p","tasks":[{{GalleryTask("review", "https://elsewhere.test/x.zip")}}]}""";
+        Assert.False(CalreroTaskCommunityGalleryProtocol.TryParseIndex(foreign, out _, out var error));
+        Assert.Contains("unexpected package URL", error);
+    }
 }
