@@ -9,6 +9,7 @@ using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AI.BuiltInSkills;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Configuration;
+using CalsaBex.Application.LicenseClients;
 using CalsaBex.Application.Options;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -99,6 +100,8 @@ public class PCodeApplicationModule : AbpModule
         // The production overrides run after every Configure call, so they take precedence over
         // values bound from the License section.
         services.PostConfigure<LicenseOptions>(options => options.ApplyProductionOverrides());
+        services.AddHttpClient(LicenseServerClient.HttpClientName);
+        services.AddSingleton<ILicenseService, LicenseServerClient>();
         services.Configure<PromoteRelayOptions>(configuration.GetSection("Promote"));
         services.Configure<SteamOptions>(configuration.GetSection("Steam"));
         services.AddSingleton<IPostConfigureOptions<SteamOptions>, SteamOptionsPostConfigurer>();
@@ -120,6 +123,8 @@ public class PCodeApplicationModule : AbpModule
             .Bind(configuration.GetSection("App:QuavazoAutoGrowth"))
             .Validate(options => AreValidAutoGrowthOptions(options, out _), "QuavaZo auto-growth options are invalid.")
             .ValidateOnStart();
+        services.AddOptions<QuavazoGameDriverConfiguration>()
+            .Bind(configuration.GetSection(QuavazoGameDriverConfiguration.SectionName));
         services.AddOptions<HeroBattleReportOptions>()
             .Bind(configuration.GetSection("App:HeroBattleReport"));
         // MaxRangeHours must be at least 1. Zero or a negative value fails validation when the
@@ -173,6 +178,8 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<IVoiceReminderCatalogService, VoiceReminderCatalogService>();
         services.AddSingleton<HeroAgentCliPresetValidator>();
         services.AddSingleton<IHeroAgentCliPresetProvider, HeroAgentCliPresetProvider>();
+        services.AddSingleton<HeroPrimaryProfessionPresetValidator>();
+        services.AddSingleton<IHeroPrimaryProfessionPresetProvider, HeroPrimaryProfessionPresetProvider>();
         services.AddSingleton<IModelCatalogProvider, ModelCatalogProvider>();
         services.AddSingleton<ModelCatalogStartupInitializer>();
         services.AddSingleton<OpenCodeModelCatalogStartupSignal>();

@@ -1,0 +1,216 @@
+using System.Net;
+using System.Text;
+using CalsaBex.Application;
+using CalsaBex.Application.LicenseClients;
+using CalsaBex.Application.Options;
+using CalsaBex.Application.SaveMigration;
+using CalsaBex.Application.Services;
+using Microsoft.Extensions.Hosting.Internal;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public class AppTests
+{
+    private sealed class AnsweringHandler(string json) : HttpMessageHandler
+    {
+        public int Calls { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Calls++;
+            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
+        }
+    }
+
+    private sealed class HandlerFactory(HttpMessageHandler handler) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(handler, disposeHandler: false);
+    }
+
+    private static LicenseServerClient LicenseClient(string? serverUrl, HttpMessageHandler handler)
+        => new(new HandlerFactory(handler),
+            Options.Create(new LicenseOptions { ServerUrl = serverUrl }),
+            Options.Create(new SessionConcurrencyOptions()),
+            TimeProvider.System,
+            NullLogger<LicenseServerClient>.Instance);
+
+    [Fact]
+    public async Task License_without_server_address_keeps_the_free_tier_and_asks_nobody()
+    {
+        var handler = new AnsweringHandler("""{"valid":true,"maxConcurrentSessions":50}""");
+        var info = await LicenseClient(null, handler).GetLicenseInfoAsync();
+
+        Assert.False(info.HasValidLicense);
+        Assert.Equal(3, info.MaxConcurrentSessions);
+        Assert.Equal("baseline", info.EffectiveConcurrencySource);
+        Assert.Equal(0, handler.Calls);
+    }
+
+    [Theory]
+    [InlineData("""{"valid":false,"maxConcurrentSessions":0,"reason":"no-license"}""", "no-license")]
+    [InlineData("""{"valid":true,"maxConcurrentSessions":50,"expiresAtUtc":"2020-01-01T00:00:00Z"}""", "license-expired")]
+    [InlineData("""{"valid":true,"maxConcurrentSessions":0}""", "license-refused")]
+    public async Task License_refused_expired_or_limitless_answers_keep_the_free_tier(string answer, string reason)
+    {
+        var info = await LicenseClient("http://license.test/", new AnsweringHandler(answer)).GetLicenseInfoAsync();
+
+        Assert.False(info.HasValidLicense);
+        Assert.Equal(3, info.MaxConcurrentSessions);
+        Assert.Equal(reason, info.EffectiveConcurrencyMetadata["reason"]);
+    }
+
+    [Fact]
+    public async Task License_granted_by_the_server_sets_the_limit_and_is_reused()
+    {
+        var handler = new AnsweringHandler("""{"valid":true,"maxConcurrentSessions":12,"expiresAtUtc":"2999-01-01T00:00:00Z"}""");
+        var client = LicenseClient("http://license.test", handler);
+
+        Assert.Equal(12, await client.GetMaxConcurrentSessionsAsync());
+        Assert.True(await client.HasValidLicenseAsync());
+        Assert.Equal(1, handler.Calls);
+    }
+
+    [Fact]
+    public void Legacy_save_migration_moves_old_data_folders_into_the_active_save_once()
+    {
+        var root = Directory.CreateTempSubdirectory("app-save").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "data", "messages"));
+        File.WriteAllText(Path.Combine(root, "data", "messages", "m.db"), "x");
+        Directory.CreateDirectory(Path.Combine(root, "data", "quavazo-statistics"));
+        Directory.CreateDirectory(Path.Combine(root, "data", "cache"));
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(root, "data") })
+            .Build();
+
+        var result = LegacySaveMigrationStartupTask.Run(configuration, null);
+
+        Assert.Equal("save0", result.Layout.ActiveSaveId);
+        Assert.True(File.Exists(Path.Combine(root, "saves", "save0", "data", "messages", "m.db")));
+        Assert.True(Directory.Exists(Path.Combine(root, "saves", "save0", "config", "quavazo-statistics")));
+        Assert.True(Directory.Exists(Path.Combine(root, "data", "cache")));
+        Assert.True(File.Exists(Path.Combine(root, "saves", "save0", "active.json")));
+        Assert.Equal(Path.Combine(root, "saves", "save0", "config", "tallatia.db"), result.Layout.ResolveConfigPath("tallatia.db"));
+        Assert.Same(result, LegacySaveMigrationStartupTask.Run(configuration, null));
+    }
+
+    [Fact]
+    public void Soul_marketplace_builds_every_combination_from_the_embedded_catalog()
+    {
+        var provider = new SoulMarketplaceCatalogProvider();
+
+        Assert.Equal(500, provider.GetAll().Count);
+        var entry = provider.FindById(" SOUL-07-03 ");
+        Assert.NotNull(entry);
+        Assert.Equal("soul-07-03", entry.SoulCatalogId);
+        Assert.Contains(entry.MainCatalogName, entry.Soul);
+        Assert.All(provider.Query(null, entry.StyleType), item => Assert.Equal(entry.StyleType, item.StyleType));
+    }
+
+    [Fact]
+    public void Built_in_skill_catalog_lists_skill_folders_with_their_lock_entries()
+    {
+        var root = Directory.CreateTempSubdirectory("app-skills").FullName;
+        foreach (var slug in new[] { "review", "plain", ".hidden" })
+        {
+            Directory.CreateDirectory(Path.Combine(root, slug));
+            File.WriteAllText(Path.Combine(root, slug, "SKILL.md"), "# skill");
+        }
+
+        Directory.CreateDirectory(Path.Combine(root, "not-a-skill"));
+        File.WriteAllText(Path.Combine(root, "built-in-skills.lock.json"),
+            """{"skills":[{"slug":"REVIEW","version":"1.2.0","source":{"type":"git"},"contentHash":"abc"}]}""");
+        var catalog = new BuiltInSkillCatalog(
+            Options.Create(new BuiltInSkillsOptions { Mode = BuiltInSkillsMode.Source, SourceRoot = root }),
+            new HostingEnvironment { ContentRootPath = "/" },
+            NullLogger<BuiltInSkillCatalog>.Instance);
+
+        var skills = catalog.GetSkills();
+
+        Assert.Equal(["plain", "review"], skills.Select(skill => skill.Slug));
+        Assert.Null(skills[0].Version);
+        Assert.Equal(("1.2.0", "git", "abc"), (skills[1].Version, skills[1].SourceType, skills[1].ContentHash));
+    }
+
+    private sealed class StoredSteam(SteamConfigurationState state) : ISteamConfigurationStore
+    {
+        public Task<SteamConfigurationState> GetAsync(CancellationToken cancellationToken = default) => Task.FromResult(state);
+
+        public Task<SteamConfigurationState> SaveAsync(SteamConfigurationUpdate update, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    private sealed class ReversingProtector : ISteamCredentialProtector
+    {
+        public string Protect(string apiKey) => new(apiKey.Reverse().ToArray());
+
+        public string Unprotect(string protectedApiKey) => new(protectedApiKey.Reverse().ToArray());
+    }
+
+    private sealed class SteamWebApi(params SteamRemoteAchievement[] achievements) : ISteamWebApiClient
+    {
+        public SteamEffectiveConfiguration? Used { get; private set; }
+
+        public Task<IReadOnlyList<SteamRemoteAchievement>> GetPlayerAchievementsAsync(SteamEffectiveConfiguration configuration, CancellationToken cancellationToken = default)
+        {
+            Used = configuration;
+            return Task.FromResult<IReadOnlyList<SteamRemoteAchievement>>(achievements);
+        }
+    }
+
+    [Fact]
+    public async Task Steam_unlock_is_confirmed_only_for_an_achieved_remote_achievement()
+    {
+        var webApi = new SteamWebApi(new SteamRemoteAchievement("FIRST_RUN", true), new SteamRemoteAchievement("LOCKED", false));
+        var client = new SteamPlatformClient(
+            Options.Create(new SteamOptions { Enabled = true, AppId = 480, SteamUserId = "configured" }),
+            new StoredSteam(new SteamConfigurationState(null, " 7656 ", "yek")),
+            new ReversingProtector(),
+            webApi,
+            NullLogger<SteamPlatformClient>.Instance);
+
+        await client.UnlockAchievementAsync("first_run");
+
+        Assert.Equal(new SteamEffectiveConfiguration(480, "key", "7656"), webApi.Used);
+        var error = await Assert.ThrowsAsync<SteamWebApiException>(() => client.UnlockAchievementAsync("LOCKED"));
+        Assert.Equal(SteamErrorCodes.Unavailable, error.ErrorCode);
+    }
+
+    [Fact]
+    public async Task Steam_without_a_stored_api_key_reports_incomplete_configuration()
+    {
+        var client = new SteamPlatformClient(
+            Options.Create(new SteamOptions { Enabled = true, AppId = 480, SteamUserId = "user" }),
+            new StoredSteam(new SteamConfigurationState(null, null, null)),
+            new ReversingProtector(),
+            new SteamWebApi(),
+            NullLogger<SteamPlatformClient>.Instance);
+
+        var error = await Assert.ThrowsAsync<SteamWebApiException>(() => client.GetPlayerAchievementsAsync());
+        Assert.Equal(SteamErrorCodes.ConfigIncomplete, error.ErrorCode);
+    }
+
+    private static string GalleryTask(string taskId, string packageUrl) => $$$"""
+        {"taskId":"{{{taskId}}}","version":"1.0.0","name":{"en":"Review"},"summary":{"en":"Reviews code"},
+         "category":"quality","tags":["a"," "],"publisher":"p","source":"s",
+         "detailUrl":"/tasks/{{{taskId}}}.json","packageUrl":"{{{packageUrl}}}",
+         "integrity":{"algorithm":"sha256","sha256":"{{{new string('a', 64)}}}"}}
+        """;
+
+    [Fact]
+    public void Community_gallery_index_parses_tasks_and_rejects_foreign_package_urls()
+    {
+        var valid = $$"""{"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":" p ","tasks":[{{GalleryTask("review", "/packages/review.zip")}}]}""";
+
+        Assert.True(CalreroTaskCommunityGalleryProtocol.TryParseIndex(valid, out var index, out _));
+        var entry = Assert.Single(index.Tasks);
+        Assert.Equal(("review", "p", "Review"), (entry.TaskId, index.Publisher, entry.Name["EN"]));
+        Assert.Equal(["a"], entry.Tags);
+
+        var foreign = $$"""{"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":"p","tasks":[{{GalleryTask("review", "https://elsewhere.test/x.zip")}}]}""";
+        Assert.False(CalreroTaskCommunityGalleryProtocol.TryParseIndex(foreign, out _, out var error));
+        Assert.Contains("unexpected package URL", error);
+    }
+}
