@@ -33,7 +33,7 @@ internal static class HermesPromptAggregator
             // Each block is trimmed and blank ones are dropped. For example, ["a ", " ", "b"]
             // becomes "a" and "b" on separate lines.
             var textBlocks = promptResponse.Content
-                .OfType<TextContentBlock>()
+                .OfType<AcpImp.TextContentBlock>()
                 .Select(block => block.Text?.Trim())
                 .Where(value => !string.IsNullOrWhiteSpace(value))
                 .ToArray();
