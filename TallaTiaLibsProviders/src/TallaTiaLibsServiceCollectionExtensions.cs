@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using TallaTia.Libs.Core;
 using TallaTia.Libs.Providers.ClaudeCode;
 using TallaTia.Libs.Providers.Codebuddy;
 using TallaTia.Libs.Providers.DeepAgents;
@@ -22,6 +23,7 @@ public static class TallaTiaLibsServiceCollectionExtensions
     {
         ArgumentNullException.ThrowIfNull(services);
 
+        services.AddTallaTiaCore();
         AddProvider<ClaudeCodeProvider, ClaudeCodeOptions>(services);
         AddProvider<KiroProvider, KiroOptions>(services);
         AddProvider<QoderCliProvider, QoderCliOptions>(services);
