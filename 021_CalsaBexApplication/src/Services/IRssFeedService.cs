@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using TallaTia.Libs.Core.Configuration.Options;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.Contracts.Dto;
 using Volo.Abp.DependencyInjection;
