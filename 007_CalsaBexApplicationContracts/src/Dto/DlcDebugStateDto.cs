@@ -7,7 +7,7 @@ public class DlcDebugStateDto
 {
     [Id(0)] public string DlcId { get; set; } = string.Empty;
     [Id(1)] public bool IsDisabled { get; set; }
-    [Id(2)] public DateTime? UpdatedAtUtc { get; set; }
+    [Id(2)] public string UpdatedAtUtc { get; set; } = string.Empty;
     [Id(3)] public string? Source { get; set; }
     [Id(4)] public string AccessState { get; set; } = string.Empty;
     [Id(5)] public bool IsEnabled { get; set; }

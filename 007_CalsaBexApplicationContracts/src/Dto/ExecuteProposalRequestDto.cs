@@ -1,3 +1,5 @@
+using CalsaBex.Models;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using CalsaBex.Application.MonoSpecs;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
 /// <summary>
@@ -13,4 +16,6 @@ public class MonoSpecsConfigDto
     [Id(3)] public string? RepoDirectoryRaw { get; set; }
     [Id(4)] public string? Version { get; set; }
     [Id(5)] public bool CommitWhenArchive { get; set; }
+    [Id(6)] public List<MonoSpecsRepositoryConfig>? Repositories { get; set; }
+    [Id(7)] public List<MonoSpecsMetadataEntry> Metadata { get; set; } = [];
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -7,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class PresetTaskAgentRequirementDto
 {
     [Id(0)] public string Mode { get; set; } = string.Empty;
-    [Id(1)] public List<AgentPoolAgent> Agents { get; set; } = [];
+    [Id(1)] public List<string> Agents { get; set; } = [];
 }

@@ -11,7 +11,7 @@ public class ProcessingStatusDto
     [Id(1)] public bool IsProcessing { get; set; }
     [Id(2)] public int QueuedMessageCount { get; set; }
     [Id(3)] public DateTime? ProcessingStartedAt { get; set; }
-    [Id(4)] public List<QueueMessageSummaryDto> QueueMessages { get; set; } = [];
+    [Id(4)] public List<QueueMessageSummaryDto>? QueueMessages { get; set; } = [];
     [Id(5)] public int ScheduledMessageCount { get; set; }
     [Id(6)] public List<string> ScheduledMessages { get; set; } = [];
 }

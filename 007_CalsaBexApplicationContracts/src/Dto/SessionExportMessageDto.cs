@@ -14,9 +14,9 @@ public class SessionExportMessageDto
     [Id(4)] public bool IsResultMessage { get; set; }
     [Id(5)] public DateTime Timestamp { get; set; }
     [Id(6)] public DateTime CreationTime { get; set; }
-    [Id(7)] public List<string> ContentBlocks { get; set; } = [];
+    [Id(7)] public List<MessageContentBlock> ContentBlocks { get; set; } = [];
     [Id(8)] public string? Model { get; set; }
     [Id(9)] public string Provider { get; set; } = string.Empty;
     [Id(10)] public string? StructuredMetadataJson { get; set; }
-    [Id(11)] public string HeroSnapshot { get; set; } = string.Empty;
+    [Id(11)] public MessageHeroSnapshotDto? HeroSnapshot { get; set; }
 }

@@ -24,7 +24,7 @@ public class SessionExportSessionDto
     [Id(14)] public string? WorkingDirectory { get; set; }
     [Id(15)] public Dictionary<string, string> Metadata { get; set; } = new();
     [Id(16)] public AIProviderType? ChatExecutorType { get; set; }
-    [Id(17)] public string? ChatHero { get; set; }
+    [Id(17)] public ChatHeroSummaryDto? ChatHero { get; set; }
     [Id(18)] public Dictionary<string, string> StageExecutorMap { get; set; } = new();
-    [Id(19)] public Dictionary<string, string> StageHeroSelectionMap { get; set; } = new();
+    [Id(19)] public Dictionary<string, StageHeroSelectionDto>? StageHeroSelectionMap { get; set; } = new();
 }

@@ -11,7 +11,7 @@ public class SessionSummaryDto
     [Id(2)] public string Status { get; set; } = string.Empty;
     [Id(3)] public bool IsActive { get; set; }
     [Id(4)] public AIProviderType? ChatExecutorType { get; set; }
-    [Id(5)] public ChatHeroSummaryDto ChatHero { get; set; }
+    [Id(5)] public ChatHeroSummaryDto? ChatHero { get; set; }
     [Id(6)] public Dictionary<string, StageExecutorInfoDto> StageExecutorMap { get; set; } = new();
-    [Id(7)] public Dictionary<string, StageHeroSelectionDto> StageHeroSelectionMap { get; set; } = new();
+    [Id(7)] public Dictionary<string, StageHeroSelectionDto>? StageHeroSelectionMap { get; set; } = new();
 }

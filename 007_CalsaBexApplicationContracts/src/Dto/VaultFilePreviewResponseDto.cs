@@ -15,6 +15,6 @@ public class VaultFilePreviewResponseDto
     [Id(7)] public DateTime? LastModifiedUtc { get; set; }
     [Id(8)] public bool PreviewSupported { get; set; }
     [Id(9)] public string Status { get; set; } = string.Empty;
-    [Id(10)] public string? ErrorCode { get; set; }
+    [Id(10)] public string ErrorCode { get; set; } = string.Empty;
     [Id(11)] public string Message { get; set; } = string.Empty;
 }
