@@ -4,6 +4,14 @@ using System.Linq;
 using System.Text.Json;
 using TallaTia.Libs.Core.Tools;
 using CalsaBex.Models;
+using ToolCallEnvelope = CalsaBex.Models.ToolCallEnvelope;
+using ToolCallInput = CalsaBex.Models.ToolCallInput;
+using ToolCallInputFields = CalsaBex.Models.ToolCallInputFields;
+using ToolCallResult = CalsaBex.Models.ToolCallResult;
+using ToolCallStructuredResult = CalsaBex.Models.ToolCallStructuredResult;
+using ToolCallError = CalsaBex.Models.ToolCallError;
+using ToolCallGroup = CalsaBex.Models.ToolCallGroup;
+using ToolCallTimestamps = CalsaBex.Models.ToolCallTimestamps;
 
 namespace CalsaBex.DomainServices;
 

@@ -149,6 +149,58 @@ public class DomainTests
         Assert.Throws<ArgumentException>(() => project.UpdateName(" "));
     }
 
+    [Fact]
+    public void Session_waiting_for_reply_returns_to_its_origin_and_a_cancelled_run_settles_completed()
+    {
+        var session = new Session(SessionId.New(), ProjectId.New(), SessionCode.From(1), "t", SessionType.Proposal);
+        session.SetStatus(SessionStatus.Reviewing);
+
+        session.EnterWaitingForReply();
+        var waitingOrigin = session.TryGetWaitingOrigin(out var origin);
+        session.ResumeFromWaitingForReply();
+        var resumed = session.Status;
+        session.StartNewExecution();
+        session.EnterWaitingForReply();
+        session.Cancel();
+
+        Assert.True(waitingOrigin);
+        Assert.Equal(SessionStatus.Reviewing, origin);
+        Assert.Equal(SessionStatus.Reviewing, resumed);
+        Assert.Equal(SessionStatus.Completed, session.Status);
+        Assert.Null(session.WaitingOriginRaw);
+    }
+
+    [Fact]
+    public void Session_message_keeps_structured_metadata_keys_through_a_snapshot()
+    {
+        var message = new SessionMessage(Guid.NewGuid(), SessionId.New(), MessageType.Assistant, "claude", "m");
+        message.SetStructuredMetadata("parentToolUseId", " tool-1 ");
+        message.SetStructuredMetadata("event", "x");
+
+        var copy = SessionMessageSnapshot.FromSessionMessage(message).ToSessionMessage();
+
+        Assert.Equal("tool-1", MessagePayloadMapper.ReadParentToolUseId(copy));
+        Assert.Equal(2, copy.StructuredMetadata.Count);
+    }
+
+    [Fact]
+    public void Co_author_trailer_is_added_once_and_not_in_none_mode()
+    {
+        var custom = new CoAuthorInjector.CoAuthorPreference("custom", "Jane Doe", "jane@example.org");
+
+        var (message, injected) = new CoAuthorInjector().Inject("fix bug\n\n", custom);
+        var (again, injectedAgain) = new CoAuthorInjector().Inject(message, custom);
+        var (none, noneInjected) = new CoAuthorInjector().Inject("fix bug", new CoAuthorInjector.CoAuthorPreference("none"));
+
+        Assert.True(injected);
+        Assert.Equal("fix bug\n\nCo-Authored-By: Jane Doe <jane@example.org>", message);
+        Assert.False(injectedAgain);
+        Assert.Equal(message, again);
+        Assert.False(noneInjected);
+        Assert.Equal("fix bug", none);
+        Assert.Throws<ArgumentException>(() => new CoAuthorInjector().Inject("x", new CoAuthorInjector.CoAuthorPreference("custom", "Jane", "not-an-email")));
+    }
+
     private sealed class ManualClock(DateTimeOffset now) : TimeProvider
     {
         private DateTimeOffset _now = now;
