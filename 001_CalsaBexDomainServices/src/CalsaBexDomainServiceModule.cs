@@ -37,8 +37,7 @@ public class CalsaBexDomainServiceModule : AbpModule
         // them.
         context.Services.AddTransient<IGitService, GitService>();
 
-        // Workspace and local VS Code launching for sessions
-        context.Services.AddTransient<IWorkspaceService, WorkspaceService>();
+        // Local VS Code launching for sessions
         context.Services.AddTransient<IVsCodeLauncherService, VsCodeLauncherService>();
 
         // Register images domain service

@@ -40,7 +40,7 @@ public sealed class CodeServerInstanceProcessHost(
         var managed = options.Value.ManagedInstances;
         // The executable check runs before any folder or port is touched, so an unsupported setup
         // leaves nothing behind.
-        var resolution = VsCodeServerExecutableSupportResolver.Resolve(managed.ExecutablePath, runner: null);
+        var resolution = VsCodeServerExecutableSupportResolver.Resolve(managed.ExecutablePath, runtimeEnvironment: null);
         if (!resolution.IsSupported || resolution.ResolvedExecutablePath is null)
         {
             throw new BusinessException(

@@ -121,7 +121,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
 
         if (!isValid)
         {
-            throw new UserFriendlyException(errorMessage, LogLevel.Warning);
+            throw new UserFriendlyException(errorMessage, logLevel: LogLevel.Warning);
         }
 
         var imagesRootPath = GetImagesRootPath();
@@ -171,7 +171,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
         var normalizedOwnerId = NormalizeSessionId(ownerId);
         if (!IsDraftOwnerId(normalizedOwnerId))
         {
-            throw new UserFriendlyException("Draft owner ID is invalid.", LogLevel.Warning);
+            throw new UserFriendlyException("Draft owner ID is invalid.", logLevel: LogLevel.Warning);
         }
 
         var ownerDirectory = GetOwnerDirectory(GetImagesRootPath(), normalizedOwnerId);
@@ -305,7 +305,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
         var normalizedTargetSessionId = NormalizeSessionId(targetSessionId);
         if (IsDraftOwnerId(normalizedTargetSessionId))
         {
-            throw new UserFriendlyException("Target session ID must not be a draft owner ID.", LogLevel.Warning);
+            throw new UserFriendlyException("Target session ID must not be a draft owner ID.", logLevel: LogLevel.Warning);
         }
 
         if (imageRefs == null || imageRefs.Count == 0)
@@ -338,14 +338,14 @@ public class ImagesDomainService : DomainService, IImagesDomainService
                 {
                     throw new UserFriendlyException(
                         $"Draft image '{normalizedImageId}' is not accessible.",
-                        LogLevel.Warning);
+                        logLevel: LogLevel.Warning);
                 }
             }
             else if (!string.Equals(sourceSessionId, normalizedTargetSessionId, StringComparison.OrdinalIgnoreCase))
             {
                 throw new UserFriendlyException(
                     $"Image reference '{normalizedImageId}' must belong to the target session or the current draft.",
-                    LogLevel.Warning);
+                    logLevel: LogLevel.Warning);
             }
 
             var preferredResolved = await ResolveImageReferenceAsync(imageRef);
@@ -360,7 +360,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
 
                 throw new UserFriendlyException(
                     $"Image reference '{normalizedImageId}' is invalid.",
-                    LogLevel.Warning);
+                    logLevel: LogLevel.Warning);
             }
 
             if (string.Equals(
@@ -792,7 +792,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
     {
         if (string.IsNullOrWhiteSpace(sessionId))
         {
-            throw new UserFriendlyException("Session ID is required", LogLevel.Warning);
+            throw new UserFriendlyException("Session ID is required", logLevel: LogLevel.Warning);
         }
 
         return NormalizePathSegment(sessionId, "Session ID");
@@ -802,7 +802,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
     {
         if (string.IsNullOrWhiteSpace(imageId))
         {
-            throw new UserFriendlyException("Image ID is required", LogLevel.Warning);
+            throw new UserFriendlyException("Image ID is required", logLevel: LogLevel.Warning);
         }
 
         return NormalizePathSegment(imageId, "Image ID");
@@ -963,7 +963,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
 
         if (hasInvalidCharacters)
         {
-            throw new UserFriendlyException($"{parameterName} is invalid.", LogLevel.Warning);
+            throw new UserFriendlyException($"{parameterName} is invalid.", logLevel: LogLevel.Warning);
         }
 
         return normalized;
@@ -1012,7 +1012,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
         {
             throw new UserFriendlyException(
                 "Draft image owner does not belong to the current user.",
-                LogLevel.Warning);
+                logLevel: LogLevel.Warning);
         }
     }
 

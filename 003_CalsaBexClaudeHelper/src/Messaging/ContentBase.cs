@@ -132,6 +132,9 @@ public class DocumentContent : ContentBase
 
     [JsonPropertyName("source")]
     public DocumentSource? Source { get; set; }
+
+    [JsonPropertyName("title")]
+    public string? Title { get; set; }
 }
 
 public class BashCodeExecutionOutput

@@ -27,6 +27,9 @@ public class ResultMessage : IMessage
     [JsonPropertyName("session_id")]
     public string? SessionId { get; set; }
 
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
     [JsonPropertyName("total_cost_usd")]
     public double? TotalCostUsd { get; set; }
 

@@ -16,6 +16,9 @@ public class SystemMessage : IMessage
     [JsonPropertyName("session_id")]
     public string? SessionId { get; set; }
 
+    [JsonPropertyName("uuid")]
+    public string? Uuid { get; set; }
+
     [JsonPropertyName("model")]
     public string? Model { get; set; }
 

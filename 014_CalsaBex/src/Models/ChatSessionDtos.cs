@@ -82,7 +82,8 @@ public enum SessionType
     /// Explicit values keep Chat and Proposal stable if members are reordered or added.
     /// </summary>
     Chat = 0,
-    Proposal = 1
+    Proposal = 1,
+    OneShot = 2
 }
 
 /// <summary>
@@ -101,7 +102,10 @@ public enum MessageType
 {
     User = 0,
     Assistant = 1,
-    System = 2
+    System = 2,
+    ToolUse = 3,
+    ToolResult = 4,
+    Result = 5
 }
 
 /// <summary>
