@@ -167,7 +167,7 @@ public class GitService : IGitService
         var stageResult = await InvalidateAfterAsync(repositoryPath, () => _git.StageAllAsync(repositoryPath));
         if (!stageResult.Success)
         {
-            if (stageResult.Failure!.Code == GitFailureCode.NotRepository)
+            if (stageResult.Failure!.Code == GitFailureCode.InvalidRepository)
             {
                 _logger.LogWarning("Cannot commit changes: repository path is not a valid Git repository: {Path}", repositoryPath);
             }
@@ -190,7 +190,7 @@ public class GitService : IGitService
         {
             // An empty commit after staging everything is routine, so it is logged at debug level
             // rather than warning.
-            case GitFailureCode.NothingToCommit:
+            case GitFailureCode.NothingStaged:
                 _logger.LogDebug("No changes to commit in repository {Path}", repositoryPath);
                 break;
             case GitFailureCode.IdentityNotConfigured:
@@ -441,7 +441,7 @@ public class GitService : IGitService
 
         // A path that is not a repository is reported as a definite clean "direct" result rather
         // than a stale one, because there is nothing to be dirty.
-        if (result.Failure!.Code == GitFailureCode.NotRepository)
+        if (result.Failure!.Code == GitFailureCode.InvalidRepository)
         {
             return new GitDirtyFlag { HasChanges = false, StatusSource = "direct" };
         }
@@ -626,14 +626,14 @@ public class GitService : IGitService
         // tree. Only the fallback passes through whatever flags the client reported.
         return failure.Code switch
         {
-            GitFailureCode.NotRepository => CreateRebaseFailure(
+            GitFailureCode.InvalidRepository => CreateRebaseFailure(
                 "INVALID_REPOSITORY",
                 InvalidRepositoryMessage),
             GitFailureCode.WorkingTreeDirty => CreateRebaseFailure(
                 "WORKING_TREE_DIRTY",
                 failure.Message,
                 currentBranch: result.CurrentBranch),
-            GitFailureCode.NoUpstreamBranch => CreateRebaseFailure(
+            GitFailureCode.NoUpstream => CreateRebaseFailure(
                 "REMOTE_BRANCH_UNAVAILABLE",
                 failure.Message,
                 currentBranch: result.CurrentBranch,
@@ -698,16 +698,16 @@ public class GitService : IGitService
             result.Success = false;
             result.ErrorMessage = gitResult.Failure!.Code switch
             {
-                GitFailureCode.NotRepository => "Not a valid Git repository",
-                GitFailureCode.NothingToCommit => "No staged changes to commit",
+                GitFailureCode.InvalidRepository => "Not a valid Git repository",
+                GitFailureCode.NothingStaged => "No staged changes to commit",
                 GitFailureCode.IdentityNotConfigured => "Git identity is not configured",
                 _ => gitResult.Failure.Message
             };
 
             // These three outcomes are expected in normal use and already map to a fixed message,
             // so only unexpected failures are logged as warnings.
-            if (gitResult.Failure.Code != GitFailureCode.NotRepository &&
-                gitResult.Failure.Code != GitFailureCode.NothingToCommit &&
+            if (gitResult.Failure.Code != GitFailureCode.InvalidRepository &&
+                gitResult.Failure.Code != GitFailureCode.NothingStaged &&
                 gitResult.Failure.Code != GitFailureCode.IdentityNotConfigured)
             {
                 _logger.LogWarning("Failed to commit in {Path}: {Error}", repositoryPath, gitResult.Failure.Details ?? gitResult.Failure.Message);
@@ -780,21 +780,20 @@ public class GitService : IGitService
     {
         switch (failure.Code)
         {
-            case GitFailureCode.NotRepository:
+            case GitFailureCode.InvalidRepository:
                 _logger.LogWarning("Cannot {Operation}: path is not a valid Git repository: {Path}", operation, repositoryPath);
                 return CreateRemoteSyncFailure(operation, "INVALID_REPOSITORY", InvalidRepositoryMessage);
-            case GitFailureCode.NoUpstreamBranch:
+            case GitFailureCode.NoUpstream:
                 return CreateRemoteSyncFailure(operation, "NO_UPSTREAM", "Current branch has no upstream tracking branch.", failure.Details);
-            case GitFailureCode.FastForwardUnavailable:
+            case GitFailureCode.FastForwardRequired:
                 return CreateRemoteSyncFailure(
                     operation,
                     "FAST_FORWARD_REQUIRED",
                     "Pull requires a merge or rebase because fast-forward only pull could not be completed.",
                     failure.Details);
-            // Rejection, network and authentication failures all map to one REMOTE_REJECTED code.
+            // Rejection and authentication failures map to one REMOTE_REJECTED code.
             // Only Details tells them apart.
             case GitFailureCode.RemoteRejected:
-            case GitFailureCode.NetworkFailure:
             case GitFailureCode.AuthenticationFailed:
                 return CreateRemoteSyncFailure(
                     operation,

@@ -35,11 +35,11 @@ public sealed class VsCodeServerManager
 
         var codeServerSettings = settings.CodeServer;
         // Disabled settings skip validation, so a disabled but misconfigured server still reports
-        // Stopped rather than Invalid.
+        // Disabled rather than Invalid.
         if (!settings.Enabled)
         {
             return new CodeServerRuntimeDescriptor(
-                VsCodeServerRuntimeStatusKind.Stopped,
+                VsCodeServerRuntimeStatusKind.Disabled,
                 "VSCode Server is disabled.",
                 "PCode.VsCodeServer.Disabled",
                 null,
@@ -93,7 +93,7 @@ public sealed class VsCodeServerManager
         snapshot.LastAttemptedAtUtc = DateTimeOffset.UtcNow;
         await _runtimeStatusStore.SetSnapshotAsync(snapshot, cancellationToken);
 
-        if (descriptor.Status == VsCodeServerRuntimeStatusKind.Stopped)
+        if (descriptor.Status == VsCodeServerRuntimeStatusKind.Disabled)
         {
             throw new BusinessException(
                 "PCode.VsCodeServer.Disabled",
@@ -101,7 +101,7 @@ public sealed class VsCodeServerManager
                 logLevel: LogLevel.Warning);
         }
 
-        // Any non-null error code here comes from Validate rejecting the settings. A Ready result
+        // Any non-null error code here comes from Validate rejecting the settings. A Configured result
         // never carries one.
         if (descriptor.ErrorCode is not null)
         {
@@ -234,7 +234,7 @@ public sealed class VsCodeServerManager
         if (string.IsNullOrWhiteSpace(settings.Host))
         {
             return (
-                VsCodeServerRuntimeStatusKind.Degraded,
+                VsCodeServerRuntimeStatusKind.Missing,
                 "VSCode Server host is not configured.",
                 "PCode.VsCodeServer.MissingConfiguration",
                 "Host is missing.");
@@ -275,14 +275,14 @@ public sealed class VsCodeServerManager
         if (authMode != "none" && !settings.HasSecret)
         {
             return (
-                VsCodeServerRuntimeStatusKind.Degraded,
+                VsCodeServerRuntimeStatusKind.Missing,
                 "VSCode Server authentication is enabled but no password or token has been configured.",
                 "PCode.VsCodeServer.MissingConfiguration",
                 "Secret is missing.");
         }
 
         return (
-            VsCodeServerRuntimeStatusKind.Ready,
+            VsCodeServerRuntimeStatusKind.Configured,
             string.Equals(settings.Source, "local-dev-managed", StringComparison.Ordinal)
                 ? "Local dev managed code-server connection is configured."
                 : "External code-server connection is configured.",
