@@ -201,6 +201,21 @@ public class DomainTests
         Assert.Throws<ArgumentException>(() => new CoAuthorInjector().Inject("x", new CoAuthorInjector.CoAuthorPreference("custom", "Jane", "not-an-email")));
     }
 
+    [Fact]
+    public void Image_upload_accepts_supported_images_within_the_size_limit_only()
+    {
+        var images = new ImagesDomainService(
+            new Microsoft.Extensions.Configuration.ConfigurationBuilder().Build(),
+            MsOptions.Create(new ImagesStorageOptions()),
+            null!,
+            NullLogger<ImagesDomainService>.Instance);
+
+        Assert.True(images.ValidateImage("shot.PNG", "image/png", 1024).IsValid);
+        Assert.False(images.ValidateImage("shot.bmp", "image/bmp", 1024).IsValid);
+        Assert.False(images.ValidateImage("shot.exe", "image/png", 1024).IsValid);
+        Assert.False(images.ValidateImage("shot.png", "image/png", 11L * 1024 * 1024).IsValid);
+    }
+
     private sealed class ManualClock(DateTimeOffset now) : TimeProvider
     {
         private DateTimeOffset _now = now;
