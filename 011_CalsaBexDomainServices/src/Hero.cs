@@ -121,7 +121,7 @@ namespace CalsaBex.DomainServices
         {
             if (IsReadOnly)
             {
-                throw new BusinessException("CalsaBex:HeroReadOnly", $"Hero '{Name}' is read-only and cannot be edited.");
+                throw new BusinessException("PCode.Hero.ReadOnly", $"Hero '{Name}' is read-only and cannot be edited.");
             }
         }
 
