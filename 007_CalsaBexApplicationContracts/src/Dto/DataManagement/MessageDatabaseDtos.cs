@@ -47,7 +47,7 @@ public class MessageDatabaseFileQueryRequestDto
     [Id(0)] public string ShardKey { get; set; } = string.Empty;
     [Id(1)] public string FileName { get; set; } = string.Empty;
     [Id(2)] public string ValidationStatus { get; set; } = string.Empty;
-    [Id(3)] public bool SkipCount { get; set; }
+    [Id(3)] public int SkipCount { get; set; }
     [Id(4)] public int MaxResultCount { get; set; }
 }
 

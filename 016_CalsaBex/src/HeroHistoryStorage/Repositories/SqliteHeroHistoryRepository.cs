@@ -195,7 +195,7 @@ public class SqliteHeroHistoryRepository : IHeroHistoryRepository
     {
         try
         {
-            await db.InsertAsync(ToRecord(item), cancellationToken: cancellationToken);
+            await db.InsertAsync(ToRecord(item), token: cancellationToken);
             return 1;
         }
         catch (Exception exception) when (IsUniqueConstraintViolation(exception))
