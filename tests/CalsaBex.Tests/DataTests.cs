@@ -7,6 +7,10 @@ using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Options;
 using CalsaBex.HeroExecutionStatistics.Repositories;
 using CalsaBex.HeroExecutionStatistics.Routing;
+using CalsaBex.HeroHistoryStorage.Infrastructure;
+using CalsaBex.HeroHistoryStorage.Options;
+using CalsaBex.HeroHistoryStorage.Repositories;
+using CalsaBex.HeroHistoryStorage.Routing;
 using CalsaBex.QuavazoStatistics.Infrastructure;
 using CalsaBex.QuavazoStatistics.Repositories;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -115,5 +119,40 @@ public class DataTests : IDisposable
         Assert.Equal([15L, 20L], history.Select(item => item.Balance));
         Assert.Equal(20, (await repository.GetLatestPublicHistoryAsync(start.AddMinutes(9))).Balance);
         Assert.Null(await repository.GetLatestPublicHistoryAsync(start.AddMinutes(-1)));
+    }
+
+    [Fact]
+    public async Task Hero_history_skips_duplicate_dedupe_keys_and_filters_by_event_type()
+    {
+        var options = Options.Create(new HeroHistoryStorageOptions { DirectoryPath = Path.Combine(_root, "history"), UseWalMode = false });
+        var factory = new ShardedHeroHistoryConnectionFactory(
+            options,
+            new ShardedHeroHistorySchemaInitializer(options, NullLogger<ShardedHeroHistorySchemaInitializer>.Instance),
+            NullLogger<ShardedHeroHistoryConnectionFactory>.Instance);
+        var repository = new SqliteHeroHistoryRepository(
+            factory, new HeroHistoryShardResolver(NullLogger<HeroHistoryShardResolver>.Instance), NullLogger<SqliteHeroHistoryRepository>.Instance);
+        var at = new DateTime(2026, 3, 1, 9, 0, 0, DateTimeKind.Utc);
+
+        HeroHistoryEventWriteModel Event(HeroHistoryEventType type, string key, int minute) => new()
+        {
+            HeroId = "hero-1", EventType = type, OccurredAtUtc = at.AddMinutes(minute),
+            SourceCategory = HeroHistorySourceCategories.HeroAction, Summary = key, DedupeKey = key
+        };
+
+        var result = await repository.RecordBatchAsync(
+        [
+            Event(HeroHistoryEventType.ActionStarted, "start", 0),
+            Event(HeroHistoryEventType.ActionCompleted, "done", 1),
+            Event(HeroHistoryEventType.ActionCompleted, "done", 2)
+        ]);
+        Assert.Equal((3, 2, 1), (result.RequestedCount, result.InsertedCount, result.DuplicateCount));
+
+        var page = await repository.QueryAsync(new HeroHistoryQuery
+        {
+            HeroId = "hero-1", EventTypes = [HeroHistoryEventType.ActionCompleted], PageSize = 10
+        });
+        var item = Assert.Single(page.Items);
+        Assert.Equal(HeroHistoryEventType.ActionCompleted, item.EventType);
+        Assert.Equal(at.AddMinutes(1), item.OccurredAtUtc);
     }
 }
