@@ -2,6 +2,8 @@ using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.CalreroInputStorage.Infrastructure;
 using CalsaBex.CalreroInputStorage.Options;
 using CalsaBex.CalreroInputStorage.Repositories;
+using CalsaBex.Data.EntityFrameworkCore;
+using CalsaBex.Data.Relational;
 using CalsaBex.DomainServices;
 using CalsaBex.HeroExecutionStatistics.Infrastructure;
 using CalsaBex.HeroExecutionStatistics.Options;
@@ -13,8 +15,10 @@ using CalsaBex.HeroHistoryStorage.Repositories;
 using CalsaBex.HeroHistoryStorage.Routing;
 using CalsaBex.QuavazoStatistics.Infrastructure;
 using CalsaBex.QuavazoStatistics.Repositories;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using Volo.Abp.Data;
 using Volo.Abp.Domain.Entities;
 using Xunit;
 
@@ -154,5 +158,43 @@ public class DataTests : IDisposable
         var item = Assert.Single(page.Items);
         Assert.Equal(HeroHistoryEventType.ActionCompleted, item.EventType);
         Assert.Equal(at.AddMinutes(1), item.OccurredAtUtc);
+    }
+
+    [Theory]
+    [InlineData(true, true, "migrate,seed")]
+    [InlineData(true, false, "migrate")]
+    [InlineData(false, true, "")]
+    public async Task Database_migration_runs_the_schema_migrator_then_the_seeder_as_configured(bool autoMigrate, bool autoSeed, string expected)
+    {
+        var calls = new List<string>();
+        var service = new DatabaseMigrationService(
+            new DbUpMigrator(NullLogger<DbUpMigrator>.Instance),
+            Options.Create(new DatabaseOptions { AutoMigrateDatabase = autoMigrate, AutoSeedData = autoSeed }),
+            NullLogger<DatabaseMigrationService>.Instance,
+            new ConfigurationBuilder().Build(),
+            new RecordingMigrator(calls),
+            new RecordingSeeder(calls));
+
+        await service.MigrateAsync();
+
+        Assert.Equal(expected, string.Join(",", calls));
+    }
+
+    private sealed class RecordingMigrator(List<string> calls) : IEntityFrameworkCoreCalsaBexDbContextSchemaMigrator
+    {
+        public Task MigrateAsync()
+        {
+            calls.Add("migrate");
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class RecordingSeeder(List<string> calls) : IDataSeeder
+    {
+        public Task SeedAsync(DataSeedContext context)
+        {
+            calls.Add("seed");
+            return Task.CompletedTask;
+        }
     }
 }
