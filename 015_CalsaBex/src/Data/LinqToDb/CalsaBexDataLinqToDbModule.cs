@@ -93,26 +93,22 @@ internal sealed class PrimaryDatabaseResetTarget(
     ILogger<PrimaryDatabaseResetTarget> logger) : ISystemResetTarget
 {
     public string Name => "primary-database";
-    /// <summary>
-    /// Marked CriticalPrimary, so its failure is treated differently from that of secondary
-    /// targets.
-    /// </summary>
-    public SystemResetTargetKind Kind => SystemResetTargetKind.CriticalPrimary;
+    public SystemResetTargetKind Kind => SystemResetTargetKind.Database;
     public async Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
     {
         int deleted;
-        // If the delete fails, the outcome is Throw with zero rows, and the log message reports
+        // If the delete fails, the outcome is Failed with zero rows, and the log message reports
         // that the transaction was rolled back.
         try { deleted = await cleanupService.DeleteAllRelationalDataAsync(cancellationToken); }
         catch (Exception ex)
         {
             logger.LogError(ex, "Primary database reset failed; the transaction was rolled back");
-            return new(SystemResetTargetStatus.Throw, 0, "Primary database delete failed and was rolled back.");
+            return new(SystemResetTargetStatus.Failed, 0, "Primary database delete failed and was rolled back.");
         }
         // A failed vacuum is only logged as a warning, because the rows are already gone and the
         // reset still counts as successful.
         try { await cleanupService.VacuumDatabaseAsync(cancellationToken); }
         catch (Exception ex) { logger.LogWarning(ex, "Vacuum after primary database reset failed; rows were already deleted"); }
-        return new(SystemResetTargetStatus.Success, deleted, "Primary database rows cleared");
+        return new(SystemResetTargetStatus.Succeeded, deleted, "Primary database rows cleared");
     }
 }

@@ -324,18 +324,18 @@ public class EfCoreSessionRepository
 
     /// <summary>
     /// 内存稳定排序：
-    /// 1. 非 Completed / SessionIntegrated 的会话在前，按 Code 降序。
-    /// 2. Completed 和 SessionIntegrated 的会话在后，按 LastActiveAt 降序。
+    /// 1. 非 Completed 的会话在前，按 Code 降序。
+    /// 2. Completed 的会话在后，按 LastActiveAt 降序。
     /// </summary>
     private static List<Session> SortSessionsStable(List<Session> sessions)
     {
-        // Sessions that are neither Completed nor SessionIntegrated come first, ordered by Code
+        // Sessions that are not Completed come first, ordered by Code
         // descending. Finished sessions follow, ordered by LastActiveAt descending, with a missing
         // LastActiveAt sorted as oldest. LINQ ordering is stable, so ties keep the order the rows
         // were read in.
-        var db = sessions.OrderBy(x => x.Status == SessionStatus.Completed || x.Status == SessionStatus.SessionIntegrated).ToList();
-        var o1 = db.Where(x => !(x.Status == SessionStatus.Completed || x.Status == SessionStatus.SessionIntegrated)).OrderByDescending(x => x.Code.Value).ToList();
-        var o2 = db.Where(x => x.Status == SessionStatus.Completed || x.Status == SessionStatus.SessionIntegrated).OrderByDescending(x => x.LastActiveAt.HasValue ? x.LastActiveAt.Value : DateTime.MinValue).ToList();
+        var db = sessions.OrderBy(x => x.Status == SessionStatus.Completed).ToList();
+        var o1 = db.Where(x => !(x.Status == SessionStatus.Completed)).OrderByDescending(x => x.Code.Value).ToList();
+        var o2 = db.Where(x => x.Status == SessionStatus.Completed).OrderByDescending(x => x.LastActiveAt.HasValue ? x.LastActiveAt.Value : DateTime.MinValue).ToList();
         return o1.Concat(o2).ToList();
     }
 

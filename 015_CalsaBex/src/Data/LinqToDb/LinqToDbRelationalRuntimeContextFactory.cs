@@ -3,6 +3,7 @@ using LinqToDB.Data;
 using LinqToDB.DataProvider;
 using LinqToDB.DataProvider.SQLite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using CalsaBex.Data.EntityFrameworkCore;
 using CalsaBex.Data.Relational;
 using System;

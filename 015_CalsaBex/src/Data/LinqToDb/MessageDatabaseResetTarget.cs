@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using CalsaBex.Application.Contracts.Dto.DataManagement;
 using CalsaBex.Application.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.MessageStorage.Infrastructure;
@@ -26,7 +27,7 @@ internal sealed class MessageDatabaseResetTarget : ISystemResetTarget
 
     public string Name => "message-database";
 
-    public SystemResetTargetKind Kind => SystemResetTargetKind.ResetAndRebuild;
+    public SystemResetTargetKind Kind => SystemResetTargetKind.Database;
 
     public async Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
     {
@@ -39,7 +40,7 @@ internal sealed class MessageDatabaseResetTarget : ISystemResetTarget
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                SystemDatabaseFileOperationResult result =
+                MessageDatabaseFileDeleteResultDto result =
                     await _fileOperationService.DeleteFileAsync(shardKey, cancellationToken);
                 if (result.Success)
                     deleted++;
@@ -62,7 +63,7 @@ internal sealed class MessageDatabaseResetTarget : ISystemResetTarget
         }
 
         return new SystemResetTargetOutcome(
-            SystemResetTargetStatus.Completed,
+            SystemResetTargetStatus.Succeeded,
             deleted,
             "Message shard files deleted");
     }

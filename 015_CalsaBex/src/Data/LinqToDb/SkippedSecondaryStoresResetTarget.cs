@@ -33,13 +33,13 @@ internal sealed class SkippedSecondaryStoresResetTarget : ISystemResetTarget
 
     public string Name => "secondary-stores";
 
-    public SystemResetTargetKind Kind => SystemResetTargetKind.ResetAndRebuild;
+    public SystemResetTargetKind Kind => SystemResetTargetKind.Database;
 
     public Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
     {
         string stores = string.Join(", ", SkippedStores.Select(item => item.Store));
         return Task.FromResult(new SystemResetTargetOutcome(
-            SystemResetTargetStatus.SkippedExplicitly,
+            SystemResetTargetStatus.Skipped,
             0,
             $"Stores not reset (no managed reset path): {stores}"));
     }

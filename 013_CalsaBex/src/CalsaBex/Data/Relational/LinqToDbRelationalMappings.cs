@@ -328,7 +328,7 @@ public static class LinqToDbRelationalEntityMapper
         return entity;
     }
 
-    public static Hero ToEntity(HeroRow row)
+    public static Hero ToEntity(this HeroRow row)
     {
         // Enum.Parse throws on an unknown ExecutorType name, so one bad row fails the whole
         // mapping. Matching ignores case: "claude" and "Claude" parse alike.
