@@ -1,5 +1,3 @@
-using CalsaBex.Models.Execution;
-using CalsaBex.Models.Message;
 using Orleans;
 using Orleans.Concurrency;
 using System.Collections.Generic;

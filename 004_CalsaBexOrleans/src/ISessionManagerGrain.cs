@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using CalsaBex.Models.Claude.Models;
-using CalsaBex.Models.Session;
 using Orleans;
 using Orleans.Concurrency;
 using CalsaBex.Application.Contracts.Dto;
