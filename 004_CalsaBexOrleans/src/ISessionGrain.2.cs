@@ -1,13 +1,12 @@
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using CalsaBex.Models.Claude.Models;
-using CalsaBex.Models.Execution;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Orleans;
 using Orleans.Concurrency;
+using ChatHeroSummaryDto = CalsaBex.Models.ChatHeroSummaryDto;
 
 namespace CalsaBex.Orleans;
 
