@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using CalsaBex.ClaudeHelper.Internal;
 using CalsaBex.ClaudeHelper.Types;
 
 namespace CalsaBex.Orleans;

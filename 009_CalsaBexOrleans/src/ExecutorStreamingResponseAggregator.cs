@@ -2,7 +2,6 @@ using System.Text;
 using Microsoft.Extensions.Logging;
 using Orleans;
 using OrleansConcurrency = Orleans.Concurrency;
-using OrleansGrains = Orleans.Grains;
 using CalsaBex.Models;
 
 namespace CalsaBex.Orleans;

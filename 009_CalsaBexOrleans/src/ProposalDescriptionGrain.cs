@@ -3,6 +3,7 @@ using Orleans;
 using Orleans.Runtime;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models;
+using StageHeroSelectionDto = CalsaBex.Models.StageHeroSelectionDto;
 
 namespace CalsaBex.Orleans;
 

@@ -1,7 +1,6 @@
 using Orleans;
 using Microsoft.Extensions.Logging;
 using OrleansConcurrency = Orleans.Concurrency;
-using OrleansGrains = Orleans.Grains;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Models;

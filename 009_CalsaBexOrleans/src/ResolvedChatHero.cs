@@ -1,10 +1,8 @@
 using Orleans;
 using Microsoft.Extensions.Logging;
 using OrleansConcurrency = Orleans.Concurrency;
-using OrleansGrains = Orleans.Grains;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
-using CalsaBex.Application.Contracts.Hero;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
 

@@ -1,6 +1,5 @@
 using Orleans;
 using OrleansConcurrency = Orleans.Concurrency;
-using OrleansGrains = Orleans.Grains;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
