@@ -91,4 +91,19 @@ public sealed class OrleansTests : IDisposable
         Assert.Equal(index, router.ResolveShardIndex("session/42", 100));
         Assert.Throws<ArgumentOutOfRangeException>(() => router.ResolveShardIndex("session/42", 0));
     }
+
+    [Fact]
+    public void Silo_endpoints_default_to_loopback_with_two_distinct_free_ports()
+    {
+        var allocation = new OrleansEndpointAllocator().Allocate(
+            new OrleansPortAllocationOptions(System.Net.IPAddress.Loopback, false, null, null, false, false));
+
+        Assert.Equal(System.Net.IPAddress.Loopback, allocation.SiloListeningIPAddress);
+        Assert.NotEqual(allocation.SiloPort, allocation.GatewayPort);
+        Assert.InRange(allocation.SiloPort, 1, 65535);
+
+        // A silo port configured equal to the gateway port is refused.
+        Assert.Throws<Volo.Abp.AbpException>(() => new OrleansEndpointAllocator().Allocate(
+            new OrleansPortAllocationOptions(System.Net.IPAddress.Loopback, false, allocation.SiloPort, allocation.SiloPort, false, false)));
+    }
 }
