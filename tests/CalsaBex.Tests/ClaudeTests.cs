@@ -1,4 +1,11 @@
+using System.Text;
+using CalsaBex.Models;
 using System.Text.Json;
+using CalsaBex.ClaudeHelper.AI;
+using CalsaBex.ClaudeHelper.AI.Configuration;
+using CalsaBex.ClaudeHelper.AI.Mappers;
+using CalsaBex.ClaudeHelper.AI.Models;
+using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AcpImp;
 using CalsaBex.ClaudeHelper.Messaging;
 using CalsaBex.ClaudeHelper.Prompts;
@@ -186,8 +193,8 @@ public class ClaudeTests
         var error = Assert.Single(messages);
         Assert.Equal("error", error.Type);
         Assert.False(string.IsNullOrWhiteSpace(error.Content.GetProperty("error").GetString()));
-        Assert.False((await new KiroProvider(Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
-        Assert.True((await new KiroProvider(Stub("kiro-cli")).PingAsync()).Success);
+        Assert.False((await new KiroProvider(executablePath: Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
+        Assert.True((await new KiroProvider(executablePath: Stub("kiro-cli")).PingAsync()).Success);
     }
 
     [Fact]
@@ -204,7 +211,7 @@ public class ClaudeTests
 
         var prompt = JsonSerializer.Deserialize<PromptResponse>("""{"stopReason":"max_tokens","content":[{"type":"text","text":"a"},{"type":"audio"}]}""")!;
         Assert.Equal(StopReason.MaxTokens, prompt.StopReason);
-        Assert.IsType<TextContentBlock>(prompt.Content[0]);
+        Assert.IsType<CalsaBex.ClaudeHelper.AcpImp.TextContentBlock>(prompt.Content[0]);
     }
 
     [Fact]
@@ -224,5 +231,79 @@ public class ClaudeTests
         var text = prompt.FillTemplate(new Dictionary<string, object> { ["fileChanges"] = "M src/a.cs", ["projectPath"] = "/repo" });
         Assert.Contains("/repo", text);
         Assert.Contains("M src/a.cs", text);
+    }
+
+    [Fact]
+    public async Task Acp_session_manager_opens_an_agent_session_and_streams_the_turn()
+    {
+        var platform = new PlatformConfigurationOptions
+        {
+            KiroCli = new KiroCliPlatformConfiguration { ExecutablePath = Stub("kiro-cli"), Arguments = "acp", StartupTimeoutMs = 200 },
+        };
+        var resolver = new AcpPlatformConfigurationResolver(Options.Create(platform), NullLogger<AcpPlatformConfigurationResolver>.Instance);
+        await using var manager = new ACPSessionManager(resolver, Options.Create(new ACPSessionManagerOptions()), NullLoggerFactory.Instance);
+
+        var session = await manager.CreateSessionAsync("kiro-cli", Path.GetTempPath());
+        var response = await session.SendPromptAsync("hello over acp");
+
+        Assert.Equal(StopReason.EndTurn, response.StopReason);
+        var mapper = new AcpToAIResponseMapper();
+        var text = new StringBuilder();
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await foreach (var notification in session.ReceiveUpdatesAsync(timeout.Token))
+        {
+            if (mapper.TryConvertToStreamingChunk(notification, out var chunk))
+            {
+                text.Append(chunk!.Content);
+            }
+
+            if (mapper.IsPromptComplete(notification))
+            {
+                break;
+            }
+        }
+
+        Assert.Equal("hello over acp", text.ToString());
+        Assert.Same(session, manager.GetSession(session.SessionId));
+        Assert.True(await manager.TerminateSessionAsync(session.SessionId));
+        Assert.Equal(0, manager.ActiveSessionCount);
+    }
+
+    [Fact]
+    public async Task Claude_provider_streams_the_answer_and_resumes_the_cession_session()
+    {
+        var cessionId = CessionId.New();
+        await using var provider = new ClaudeCodeCliProvider(
+            NullLogger<ClaudeCodeCliProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.ClaudeCodeCli, ExecutablePath = Stub("claude") }),
+            new ClaudeCodeProvider());
+
+        var first = await provider.ExecuteAsync(new AIRequest { Prompt = "first turn [usage input=4 output=2]", CessionId = cessionId });
+        var chunks = new List<AIStreamingChunk>();
+        await foreach (var chunk in provider.StreamAsync(new AIRequest { Prompt = "second turn", CessionId = cessionId }))
+        {
+            chunks.Add(chunk);
+        }
+
+        Assert.Equal("first turn [usage input=4 output=2]", first.Content);
+        Assert.Equal((4, 2), (first.Usage!.PromptTokens, first.Usage.CompletionTokens));
+        var sessionIds = chunks.Select(chunk => chunk.ProviderSessionId).Where(id => id is not null).Distinct().ToList();
+        Assert.Single(sessionIds);
+        Assert.Equal("second turn", chunks.Last(chunk => chunk.IsComplete).Content);
+    }
+
+    [Fact]
+    public async Task Kiro_provider_turns_the_acp_run_into_content_and_a_completion()
+    {
+        var provider = new KiroCliProvider(
+            NullLogger<KiroCliProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.KiroCli, ExecutablePath = Stub("kiro-cli") }),
+            Options.Create(new PlatformConfigurationOptions()),
+            new KiroProvider());
+
+        var response = await provider.ExecuteAsync(new AIRequest { Prompt = "ship it", CessionId = CessionId.New() });
+
+        Assert.Equal(FinishReason.Stop, response.FinishReason);
+        Assert.EndsWith("ship it", response.Content);
     }
 }

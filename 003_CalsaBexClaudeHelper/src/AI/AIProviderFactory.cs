@@ -210,7 +210,7 @@ namespace CalsaBex.ClaudeHelper.AI
                                    !string.IsNullOrEmpty(p.Value.ExecutablePath) ||
                                    p.Value.Type == AIProviderType.ClaudeCodeCli ||
                                    p.Value.Type == AIProviderType.OpenCodeCli ||
-                                   p.Value.Type == AIProviderType.CopilotAI ||
+                                   p.Value.Type == AIProviderType.GitHubCopilot ||
                                    p.Value.Type == AIProviderType.CodebuddyCli ||
                                    p.Value.Type == AIProviderType.CodexCli ||
                                    p.Value.Type == AIProviderType.HermesCli ||
@@ -240,7 +240,7 @@ namespace CalsaBex.ClaudeHelper.AI
                 return providerType switch
                 {
                     AIProviderType.ClaudeCodeCli => ActivatorUtilities.CreateInstance<ClaudeCodeCliProvider>(_serviceProvider, Options.Create(config)),
-                    AIProviderType.CopilotAI => ActivatorUtilities.CreateInstance<CopilotAIProvider>(_serviceProvider, Options.Create(config)),
+                    AIProviderType.GitHubCopilot => ActivatorUtilities.CreateInstance<CopilotAIProvider>(_serviceProvider, Options.Create(config)),
                     AIProviderType.CodebuddyCli => ActivatorUtilities.CreateInstance<CodebuddyCliProvider>(_serviceProvider, Options.Create(config)),
                     AIProviderType.CodexCli => ActivatorUtilities.CreateInstance<CodexCliProvider>(_serviceProvider, Options.Create(config)),
                     AIProviderType.OpenCodeCli => ActivatorUtilities.CreateInstance<OpenCodeCliProvider>(_serviceProvider, Options.Create(config)),

@@ -28,7 +28,7 @@ namespace CalsaBex.ClaudeHelper.AI
         private static readonly Dictionary<string, AIProviderType> _typeMap = new(StringComparer.OrdinalIgnoreCase)
         {
             ["ClaudeCodeCli"]    = AIProviderType.ClaudeCodeCli,
-            ["GitHubCopilot"]    = AIProviderType.CopilotAI,
+            ["GitHubCopilot"]    = AIProviderType.GitHubCopilot,
             ["CodebuddyCli"]    = AIProviderType.CodebuddyCli,
             ["Codebuddy"] = AIProviderType.CodebuddyCli,
             ["codebuddy"] = AIProviderType.CodebuddyCli,
@@ -190,7 +190,7 @@ namespace CalsaBex.ClaudeHelper.AI
         {
             return providerType is AIProviderType.ClaudeCodeCli or
                    AIProviderType.CodexCli or
-                   AIProviderType.CopilotAI or
+                   AIProviderType.GitHubCopilot or
                    AIProviderType.CodebuddyCli or
                    AIProviderType.OpenCodeCli or
                    AIProviderType.HermesCli or
@@ -239,7 +239,7 @@ namespace CalsaBex.ClaudeHelper.AI
             {
                 AIProviderType.ClaudeCodeCli => "ClaudeCodeCli",
                 AIProviderType.OpenCodeCli => "OpenCodeCli",
-                AIProviderType.CopilotAI => "GitHubCopilot",
+                AIProviderType.GitHubCopilot => "GitHubCopilot",
                 AIProviderType.CodebuddyCli => "CodebuddyCli",
                 AIProviderType.CodexCli => "CodexCli",
                 AIProviderType.HermesCli => "HermesCli",

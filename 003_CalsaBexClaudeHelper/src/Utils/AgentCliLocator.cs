@@ -28,21 +28,21 @@ public sealed class AgentCliLocator
     private static readonly IReadOnlyDictionary<AIProviderType, string> ProviderNames =
         new Dictionary<AIProviderType, string>
         {
-            [AIProviderType.ClaudeCode] = ClaudeCodeProviderName,
-            [AIProviderType.Codex] = "Codex",
+            [AIProviderType.ClaudeCodeCli] = ClaudeCodeProviderName,
+            [AIProviderType.CodexCli] = "Codex",
             [AIProviderType.GitHubCopilot] = "Copilot",
-            [AIProviderType.Codebuddy] = "Codebuddy",
-            [AIProviderType.OpenCode] = "OpenCode",
-            [AIProviderType.Hermes] = "Hermes",
-            [AIProviderType.QoderCLI] = QoderProviderName,
-            [AIProviderType.Kiro] = "Kiro",
-            [AIProviderType.Kimi] = "Kimi",
-            [AIProviderType.Gemini] = "Gemini",
-            [AIProviderType.DeepAgents] = "DeepAgents",
-            [AIProviderType.Pi] = "Pi",
-            [AIProviderType.Omp] = "Omp",
-            [AIProviderType.Junie] = "Junie",
-            [AIProviderType.Dsh] = "Dsh",
+            [AIProviderType.CodebuddyCli] = "Codebuddy",
+            [AIProviderType.OpenCodeCli] = "OpenCode",
+            [AIProviderType.HermesCli] = "Hermes",
+            [AIProviderType.QoderCli] = QoderProviderName,
+            [AIProviderType.KiroCli] = "Kiro",
+            [AIProviderType.KimiCli] = "Kimi",
+            [AIProviderType.GeminiCli] = "Gemini",
+            [AIProviderType.DeepAgentsCli] = "DeepAgents",
+            [AIProviderType.PiCli] = "Pi",
+            [AIProviderType.OmpCli] = "Omp",
+            [AIProviderType.JunieCli] = "Junie",
+            [AIProviderType.DshCli] = "Dsh",
         };
 
     /// <summary>

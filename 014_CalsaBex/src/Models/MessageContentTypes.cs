@@ -26,5 +26,6 @@ public enum ErrorType
 {
     RateLimit = 0,
     ServiceTier = 1,
-    Unknown = 2
+    Unknown = 2,
+    InvalidMessage = 3
 }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Transport;
 using TallaTia.Libs.Providers.Runtime;
 
@@ -18,10 +19,12 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
 {
     public const string DefaultExecutable = "claude";
 
+    private readonly IRuntimeEnvironmentResolver? _runtimeEnvironmentResolver;
     private readonly string _pingExecutable;
 
-    public ClaudeCodeProvider(string pingExecutable = DefaultExecutable)
+    public ClaudeCodeProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string pingExecutable = DefaultExecutable)
     {
+        _runtimeEnvironmentResolver = runtimeEnvironmentResolver;
         _pingExecutable = pingExecutable;
     }
 
@@ -86,7 +89,8 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
     {
         ArgumentNullException.ThrowIfNull(options);
 
-        using var process = CliProcessLauncher.Start(options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, options.EnvironmentVariables);
+        var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, options.EnvironmentVariables, cancellationToken).ConfigureAwait(false);
+        using var process = CliProcessLauncher.Start(options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, environment);
         var run = new ClaudeRun(process, options);
         var stderrTask = process.StandardError.ReadToEndAsync(CancellationToken.None);
         options.Steering?.Attach(run.SteerAsync);
@@ -153,7 +157,8 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
     {
         try
         {
-            using var process = CliProcessLauncher.Start(_pingExecutable, ["--version"], null, null);
+            var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, null, cancellationToken).ConfigureAwait(false);
+            using var process = CliProcessLauncher.Start(_pingExecutable, ["--version"], null, environment);
             process.StandardInput.Close();
             var output = await process.StandardOutput.ReadToEndAsync(cancellationToken).ConfigureAwait(false);
             var error = await process.StandardError.ReadToEndAsync(cancellationToken).ConfigureAwait(false);

@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.Codebuddy;
@@ -9,8 +10,8 @@ public sealed class CodebuddyProvider : AcpCliProvider<CodebuddyOptions>
 {
     public const string DefaultExecutable = "codebuddy";
 
-    public CodebuddyProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", [], () => new CodebuddyOptions { ExecutablePath = executablePath, ExtraArguments = ["--acp"] })
+    public CodebuddyProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", [], () => new CodebuddyOptions { ExecutablePath = executablePath, ExtraArguments = ["--acp"] }, runtimeEnvironmentResolver)
     {
     }
 }

@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.DeepAgents;
@@ -9,8 +10,8 @@ public sealed class DeepAgentsProvider : AcpCliProvider<DeepAgentsOptions>
 {
     public const string DefaultExecutable = "deepagents";
 
-    public DeepAgentsProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new DeepAgentsOptions { ExecutablePath = executablePath })
+    public DeepAgentsProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["--acp"], () => new DeepAgentsOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

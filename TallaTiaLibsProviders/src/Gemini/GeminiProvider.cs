@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.Gemini;
@@ -9,8 +10,8 @@ public sealed class GeminiProvider : AcpCliProvider<GeminiOptions>
 {
     public const string DefaultExecutable = "gemini";
 
-    public GeminiProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["--experimental-acp"], () => new GeminiOptions { ExecutablePath = executablePath })
+    public GeminiProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["--experimental-acp"], () => new GeminiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.Junie;
@@ -9,8 +10,8 @@ public sealed class JunieProvider : AcpCliProvider<JunieOptions>
 {
     public const string DefaultExecutable = "junie";
 
-    public JunieProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new JunieOptions { ExecutablePath = executablePath })
+    public JunieProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["--acp"], () => new JunieOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

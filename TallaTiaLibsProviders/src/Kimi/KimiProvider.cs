@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.Kimi;
@@ -9,8 +10,8 @@ public sealed class KimiProvider : AcpCliProvider<KimiOptions>
 {
     public const string DefaultExecutable = "kimi";
 
-    public KimiProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new KimiOptions { ExecutablePath = executablePath })
+    public KimiProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["--acp"], () => new KimiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.Kiro;
@@ -9,8 +10,8 @@ public sealed class KiroProvider : AcpCliProvider<KiroOptions>
 {
     public const string DefaultExecutable = "kiro-cli";
 
-    public KiroProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath })
+    public KiroProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

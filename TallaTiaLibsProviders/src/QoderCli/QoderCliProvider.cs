@@ -1,3 +1,4 @@
+using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
 
 namespace TallaTia.Libs.Providers.QoderCli;
@@ -9,8 +10,8 @@ public sealed class QoderCliProvider : AcpCliProvider<QoderCliOptions>
 {
     public const string DefaultExecutable = "qodercli";
 
-    public QoderCliProvider(string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new QoderCliOptions { ExecutablePath = executablePath })
+    public QoderCliProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["--acp"], () => new QoderCliOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
     {
     }
 }

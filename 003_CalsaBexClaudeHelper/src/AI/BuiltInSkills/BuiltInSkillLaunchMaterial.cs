@@ -37,9 +37,9 @@ public static class BuiltInSkillLaunchSupport
 {
     public static IReadOnlyList<AIProviderType> SupportedProviderTypes { get; } =
     [
-        AIProviderType.ClaudeCode,
-        AIProviderType.CodeX,
-        AIProviderType.OpenCode,
+        AIProviderType.ClaudeCodeCli,
+        AIProviderType.CodexCli,
+        AIProviderType.OpenCodeCli,
         AIProviderType.QoderCli,
         AIProviderType.KimiCli
     ];

@@ -1,4 +1,6 @@
 using CalsaBex.ClaudeHelper.AcpImp;
+using ImageContentBlock = CalsaBex.ClaudeHelper.AcpImp.ImageContentBlock;
+using TextContentBlock = CalsaBex.ClaudeHelper.AcpImp.TextContentBlock;
 using CalsaBex.ClaudeHelper.AI.Models;
 using System.Text;
 using System.IO;

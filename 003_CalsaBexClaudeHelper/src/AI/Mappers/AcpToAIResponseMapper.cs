@@ -1,5 +1,7 @@
 using TallaTia.Libs.Core.Tools;
 using CalsaBex.ClaudeHelper.AcpImp;
+using ImageContentBlock = CalsaBex.ClaudeHelper.AcpImp.ImageContentBlock;
+using TextContentBlock = CalsaBex.ClaudeHelper.AcpImp.TextContentBlock;
 using CalsaBex.ClaudeHelper.AI.Models;
 using System.Text.Json;
 

@@ -36,13 +36,12 @@ public static class ChatImageExecutionContextCodec
     {
         AIProviderType.ClaudeCodeCli,
         AIProviderType.CodexCli,
-        AIProviderType.GitHubCopilotSdk,
-        AIProviderType.CodeBuddySdk,
-        AIProviderType.OpenCodeSdk,
-        AIProviderType.DeepSeekSdk,
-        AIProviderType.HermesAgent,
+        AIProviderType.GitHubCopilot,
+        AIProviderType.CodebuddyCli,
+        AIProviderType.OpenCodeCli,
+        AIProviderType.HermesCli,
         AIProviderType.GeminiCli,
-        AIProviderType.KimiCodeCli,
+        AIProviderType.KimiCli,
     };
 
     public static string AppendToSystemMessage(string? systemMessage, IReadOnlyList<ChatImageExecutionContextItem> items)

@@ -28,5 +28,6 @@ public enum FinishReason
     /// <summary>
     /// Unknown reason (not specified by the provider).
     /// </summary>
-    Unknown
+    Unknown,
+    Error
 }

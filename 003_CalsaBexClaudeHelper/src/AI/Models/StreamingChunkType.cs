@@ -48,5 +48,15 @@ public enum StreamingChunkType
     /// <summary>
     /// Implicitly 8, following UserQuestion 5, AgentWorkSnapshot 6 and SteerOutcome 7.
     /// </summary>
-    Notice
+    Notice,
+
+    /// <summary>
+    /// Older name of <see cref="ContentDelta"/>, still used by the Claude stream adapter.
+    /// </summary>
+    Content = ContentDelta,
+
+    /// <summary>
+    /// Older name of <see cref="ToolCallDelta"/>.
+    /// </summary>
+    ToolCall = ToolCallDelta
 }

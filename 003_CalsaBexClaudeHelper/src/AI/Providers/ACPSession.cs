@@ -1,5 +1,7 @@
 using Microsoft.Extensions.Logging;
 using CalsaBex.ClaudeHelper.AcpImp;
+using ImageContentBlock = CalsaBex.ClaudeHelper.AcpImp.ImageContentBlock;
+using TextContentBlock = CalsaBex.ClaudeHelper.AcpImp.TextContentBlock;
 using CalsaBex.ClaudeHelper.Utils;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -69,6 +71,14 @@ public sealed class ACPSession : IACPSession, IAcpAgentCallback
         Port = port;
         WorkingDirectory = workingDirectory;
         CreatedAt = DateTime.UtcNow;
+    }
+
+    /// <summary>
+    /// A session whose agent process belongs to the transport, not to the session.
+    /// </summary>
+    internal ACPSession(IAcpAgentClient agentClient, string? workingDirectory, ILogger<ACPSession> logger)
+        : this(agentClient, string.Empty, string.Empty, 0, null!, workingDirectory ?? string.Empty, logger)
+    {
     }
 
     internal void SetSessionId(string sessionId)

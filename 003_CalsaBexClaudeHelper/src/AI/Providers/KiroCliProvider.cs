@@ -55,7 +55,7 @@ public sealed class KiroCliProvider : IAIProvider, IVersionedAIProvider
         };
     }
 
-    public string Name => AIProviderType.Kiro.ToStringValue();
+    public string Name => AIProviderType.KiroCli.ToStringValue();
 
     public bool SupportsStreaming => true;
 
@@ -146,7 +146,7 @@ public sealed class KiroCliProvider : IAIProvider, IVersionedAIProvider
         // Discovery reads the current environment, so the scope must be pushed first.
         await using var _ = await AgentCliRuntimeEnvironmentScope.PushIfNeededAsync(_runtimeEnvironmentResolver, cancellationToken);
         var discovery = await _agentCliLocator.DiscoverAsync(
-            AIProviderType.Kiro,
+            AIProviderType.KiroCli,
             ResolveExecutablePath(),
             AgentCliRuntimeEnvironmentScope.CurrentEnvironment,
             cancellationToken);

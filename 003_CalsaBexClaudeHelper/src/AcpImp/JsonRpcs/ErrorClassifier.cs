@@ -36,7 +36,7 @@ public static class ErrorClassifier
         // Check Glm service tier error
         if (IsServiceTierError(normalizedText))
         {
-            return ErrorType.ServiceTierUnknown;
+            return ErrorType.ServiceTier;
         }
 
         return ErrorType.Unknown;
