@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text;
+using TallaTia.Libs.Core.Discovery;
 
 namespace TallaTia.Libs.Providers.Runtime;
 
@@ -10,6 +11,8 @@ namespace TallaTia.Libs.Providers.Runtime;
 /// </summary>
 public static class CliProcessLauncher
 {
+    private static readonly CliExecutableResolver Resolver = new();
+
     public static Process Start(
         string executablePath,
         IEnumerable<string> arguments,
@@ -84,42 +87,7 @@ public static class CliProcessLauncher
 
     private static string ResolveExecutable(string executable, IReadOnlyDictionary<string, string>? environmentVariables)
     {
-        if (Path.IsPathRooted(executable) || executable.Contains(Path.DirectorySeparatorChar) || executable.Contains(Path.AltDirectorySeparatorChar))
-        {
-            return executable;
-        }
-
-        string? path = null;
-        if (environmentVariables is not null)
-        {
-            foreach (var (key, value) in environmentVariables)
-            {
-                if (string.Equals(key, "PATH", OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
-                {
-                    path = value;
-                }
-            }
-        }
-
-        path ??= Environment.GetEnvironmentVariable("PATH");
-        if (string.IsNullOrEmpty(path))
-        {
-            return executable;
-        }
-
-        var extensions = OperatingSystem.IsWindows() ? new[] { string.Empty, ".exe", ".cmd", ".bat" } : new[] { string.Empty };
-        foreach (var directory in path.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
-        {
-            foreach (var extension in extensions)
-            {
-                var candidate = Path.Combine(directory, executable + extension);
-                if (File.Exists(candidate))
-                {
-                    return candidate;
-                }
-            }
-        }
-
-        return executable;
+        var environment = environmentVariables?.ToDictionary(pair => pair.Key, pair => (string?)pair.Value);
+        return Resolver.ResolveExecutablePath(executable, environment) ?? executable;
     }
 }
