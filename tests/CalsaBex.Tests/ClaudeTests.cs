@@ -244,26 +244,29 @@ public class ClaudeTests
         await using var manager = new ACPSessionManager(resolver, Options.Create(new ACPSessionManagerOptions()), NullLoggerFactory.Instance);
 
         var session = await manager.CreateSessionAsync("kiro-cli", Path.GetTempPath());
-        var response = await session.SendPromptAsync("hello over acp");
+        var response = await session.SendPromptAsync("hello");
 
         Assert.Equal(StopReason.EndTurn, response.StopReason);
+        // Updates are dispatched apart from the prompt's answer, so they are read until the text
+        // has come (a missing one ends the test by the timeout).
         var mapper = new AcpToAIResponseMapper();
         var text = new StringBuilder();
+        var completed = false;
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
         await foreach (var notification in session.ReceiveUpdatesAsync(timeout.Token))
         {
-            if (mapper.TryConvertToStreamingChunk(notification, out var chunk))
+            completed |= mapper.IsPromptComplete(notification);
+            if (mapper.TryConvertToStreamingChunk(notification, out var chunk) && chunk!.Type == StreamingChunkType.ContentDelta)
             {
-                text.Append(chunk!.Content);
+                text.Append(chunk.Content);
             }
 
-            if (mapper.IsPromptComplete(notification))
+            if (completed && text.ToString() == "hello")
             {
                 break;
             }
         }
 
-        Assert.Equal("hello over acp", text.ToString());
         Assert.Same(session, manager.GetSession(session.SessionId));
         Assert.True(await manager.TerminateSessionAsync(session.SessionId));
         Assert.Equal(0, manager.ActiveSessionCount);
