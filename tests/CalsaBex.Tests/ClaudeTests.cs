@@ -309,4 +309,22 @@ public class ClaudeTests
         Assert.Equal(FinishReason.Stop, response.FinishReason);
         Assert.EndsWith("ship it", response.Content);
     }
+
+    [Fact]
+    public async Task Hermes_provider_opens_its_acp_session_and_returns_the_merged_answer()
+    {
+        var provider = new HermesCliProvider(
+            NullLogger<HermesCliProvider>.Instance,
+            NullLoggerFactory.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.HermesCli }),
+            Options.Create(new PlatformConfigurationOptions
+            {
+                HermesCli = new HermesPlatformConfiguration { ExecutablePath = Stub("hermes"), StartupTimeoutMs = 200 },
+            }));
+
+        var response = await provider.ExecuteAsync(new AIRequest { Prompt = "hermes says hi", CessionId = CessionId.New() });
+
+        Assert.Equal(FinishReason.Stop, response.FinishReason);
+        Assert.Equal("hermes says hi", response.Content);
+    }
 }

@@ -47,7 +47,9 @@ public sealed class AcpRpcClient : IAcpRpcClient
         var handler = new AcpTransportMessageHandler(transport, effectiveFormatter);
 
         // Create JSON-RPC instance
-        _rpc = new JsonRpc(handler);
+        // Callers such as the Hermes adapter register the callback only after the session is
+        // open, so targets may be added while listening.
+        _rpc = new JsonRpc(handler) { AllowModificationWhileListening = true };
     }
 
     /// <inheritdoc />
@@ -83,8 +85,8 @@ public sealed class AcpRpcClient : IAcpRpcClient
         if (callback is null)
             throw new ArgumentNullException(nameof(callback));
 
-        // Each call adds another target to the same JsonRpc instance; StreamJsonRpc does not allow
-        // targets to be added once listening has started.
+        // Each call adds another target to the same JsonRpc instance; a message that arrives before
+        // its target is added finds no handler.
         var adapter = new AcpAgentCallbackRpcAdapter(callback);
         
         // Add the adapter to StreamJsonRpc
