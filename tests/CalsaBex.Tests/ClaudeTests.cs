@@ -1,4 +1,11 @@
+using System.Text;
+using CalsaBex.Models;
 using System.Text.Json;
+using CalsaBex.ClaudeHelper.AI;
+using CalsaBex.ClaudeHelper.AI.Configuration;
+using CalsaBex.ClaudeHelper.AI.Mappers;
+using CalsaBex.ClaudeHelper.AI.Models;
+using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AcpImp;
 using CalsaBex.ClaudeHelper.Messaging;
 using CalsaBex.ClaudeHelper.Prompts;
@@ -186,8 +193,8 @@ public class ClaudeTests
         var error = Assert.Single(messages);
         Assert.Equal("error", error.Type);
         Assert.False(string.IsNullOrWhiteSpace(error.Content.GetProperty("error").GetString()));
-        Assert.False((await new KiroProvider(Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
-        Assert.True((await new KiroProvider(Stub("kiro-cli")).PingAsync()).Success);
+        Assert.False((await new KiroProvider(executablePath: Path.Combine(StubDirectory, "missing-tool")).PingAsync()).Success);
+        Assert.True((await new KiroProvider(executablePath: Stub("kiro-cli")).PingAsync()).Success);
     }
 
     [Fact]
@@ -204,7 +211,7 @@ public class ClaudeTests
 
         var prompt = JsonSerializer.Deserialize<PromptResponse>("""{"stopReason":"max_tokens","content":[{"type":"text","text":"a"},{"type":"audio"}]}""")!;
         Assert.Equal(StopReason.MaxTokens, prompt.StopReason);
-        Assert.IsType<TextContentBlock>(prompt.Content[0]);
+        Assert.IsType<CalsaBex.ClaudeHelper.AcpImp.TextContentBlock>(prompt.Content[0]);
     }
 
     [Fact]
@@ -224,5 +231,100 @@ public class ClaudeTests
         var text = prompt.FillTemplate(new Dictionary<string, object> { ["fileChanges"] = "M src/a.cs", ["projectPath"] = "/repo" });
         Assert.Contains("/repo", text);
         Assert.Contains("M src/a.cs", text);
+    }
+
+    [Fact]
+    public async Task Acp_session_manager_opens_an_agent_session_and_streams_the_turn()
+    {
+        var platform = new PlatformConfigurationOptions
+        {
+            KiroCli = new KiroCliPlatformConfiguration { ExecutablePath = Stub("kiro-cli"), Arguments = "acp", StartupTimeoutMs = 200 },
+        };
+        var resolver = new AcpPlatformConfigurationResolver(Options.Create(platform), NullLogger<AcpPlatformConfigurationResolver>.Instance);
+        await using var manager = new ACPSessionManager(resolver, Options.Create(new ACPSessionManagerOptions()), NullLoggerFactory.Instance);
+
+        var session = await manager.CreateSessionAsync("kiro-cli", Path.GetTempPath());
+        var response = await session.SendPromptAsync("hello");
+
+        Assert.Equal(StopReason.EndTurn, response.StopReason);
+        // Updates are dispatched apart from the prompt's answer, so they are read until the text
+        // has come (a missing one ends the test by the timeout).
+        var mapper = new AcpToAIResponseMapper();
+        var text = new StringBuilder();
+        var completed = false;
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await foreach (var notification in session.ReceiveUpdatesAsync(timeout.Token))
+        {
+            completed |= mapper.IsPromptComplete(notification);
+            if (mapper.TryConvertToStreamingChunk(notification, out var chunk) && chunk!.Type == StreamingChunkType.ContentDelta)
+            {
+                text.Append(chunk.Content);
+            }
+
+            if (completed && text.ToString() == "hello")
+            {
+                break;
+            }
+        }
+
+        Assert.Same(session, manager.GetSession(session.SessionId));
+        Assert.True(await manager.TerminateSessionAsync(session.SessionId));
+        Assert.Equal(0, manager.ActiveSessionCount);
+    }
+
+    [Fact]
+    public async Task Claude_provider_streams_the_answer_and_resumes_the_cession_session()
+    {
+        var cessionId = CessionId.New();
+        await using var provider = new ClaudeCodeCliProvider(
+            NullLogger<ClaudeCodeCliProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.ClaudeCodeCli, ExecutablePath = Stub("claude") }),
+            new ClaudeCodeProvider());
+
+        var first = await provider.ExecuteAsync(new AIRequest { Prompt = "first turn [usage input=4 output=2]", CessionId = cessionId });
+        var chunks = new List<AIStreamingChunk>();
+        await foreach (var chunk in provider.StreamAsync(new AIRequest { Prompt = "second turn", CessionId = cessionId }))
+        {
+            chunks.Add(chunk);
+        }
+
+        Assert.Equal("first turn [usage input=4 output=2]", first.Content);
+        Assert.Equal((4, 2), (first.Usage!.PromptTokens, first.Usage.CompletionTokens));
+        var sessionIds = chunks.Select(chunk => chunk.ProviderSessionId).Where(id => id is not null).Distinct().ToList();
+        Assert.Single(sessionIds);
+        Assert.Equal("second turn", chunks.Last(chunk => chunk.IsComplete).Content);
+    }
+
+    [Fact]
+    public async Task Kiro_provider_turns_the_acp_run_into_content_and_a_completion()
+    {
+        var provider = new KiroCliProvider(
+            NullLogger<KiroCliProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.KiroCli, ExecutablePath = Stub("kiro-cli") }),
+            Options.Create(new PlatformConfigurationOptions()),
+            new KiroProvider());
+
+        var response = await provider.ExecuteAsync(new AIRequest { Prompt = "ship it", CessionId = CessionId.New() });
+
+        Assert.Equal(FinishReason.Stop, response.FinishReason);
+        Assert.EndsWith("ship it", response.Content);
+    }
+
+    [Fact]
+    public async Task Hermes_provider_opens_its_acp_session_and_returns_the_merged_answer()
+    {
+        var provider = new HermesCliProvider(
+            NullLogger<HermesCliProvider>.Instance,
+            NullLoggerFactory.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.HermesCli }),
+            Options.Create(new PlatformConfigurationOptions
+            {
+                HermesCli = new HermesPlatformConfiguration { ExecutablePath = Stub("hermes"), StartupTimeoutMs = 200 },
+            }));
+
+        var response = await provider.ExecuteAsync(new AIRequest { Prompt = "hermes says hi", CessionId = CessionId.New() });
+
+        Assert.Equal(FinishReason.Stop, response.FinishReason);
+        Assert.Equal("hermes says hi", response.Content);
     }
 }
