@@ -8,7 +8,6 @@ using CalsaBex.Application.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
-using CalsaBex.Models.Agent;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.State;
 using Orleans;

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
-using TallaTia.Libs.Providers.Copilot;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.ClaudeHelper.AI.Configuration;

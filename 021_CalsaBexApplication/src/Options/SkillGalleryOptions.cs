@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TallaTia.Libs.Skills.ClawHub;
 
 namespace CalsaBex.Application.Options;
 

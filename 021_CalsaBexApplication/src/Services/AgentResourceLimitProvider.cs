@@ -43,7 +43,7 @@ public sealed class AgentResourceLimitProvider : ICliResourceLimitProvider, IHos
         int version = Volatile.Read(ref _version);
         try
         {
-            FrontendConfigReadResult result = await _frontendConfigStore.GetAsync(cancellationToken);
+            FrontendConfigStoreResult result = await _frontendConfigStore.GetAsync(cancellationToken);
             CliResourceLimits? limits = ToLimits(result.Snapshot);
             // The read result is stored only if no save or other refresh has bumped the version
             // since the read began. Otherwise the newer cache entry wins, and this caller still

@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using TallaTia.Libs.Providers;
-using TallaTia.Libs.Providers.Configuration;
 using CalsaBex.Models;
 
 namespace CalsaBex.Application.Services;

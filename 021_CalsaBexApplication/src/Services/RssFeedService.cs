@@ -4,7 +4,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.Application.Options;
 
 namespace CalsaBex.Application.Services;

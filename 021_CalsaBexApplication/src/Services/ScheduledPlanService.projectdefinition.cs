@@ -1,6 +1,4 @@
 using System.Text.Json;
-using CalsaBex.Application.Contracts.Dtos;
-using CalsaBex.Application.Contracts.IServices;
 using CalsaBex.Models;
 
 namespace CalsaBex.Application.Services;

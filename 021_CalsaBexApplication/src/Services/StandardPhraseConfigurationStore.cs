@@ -1,7 +1,6 @@
 using System.Text;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
 using Volo.Abp.DependencyInjection;

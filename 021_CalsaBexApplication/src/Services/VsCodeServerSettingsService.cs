@@ -3,7 +3,6 @@ using Microsoft.Extensions.Options;
 using Orleans;
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans;
 using Volo.Abp;

@@ -1,4 +1,3 @@
-using CalsaBex.Application.Contracts.Dlc;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
 using System.Collections.Concurrent;
