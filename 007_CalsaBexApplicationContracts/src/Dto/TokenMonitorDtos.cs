@@ -12,7 +12,8 @@ public enum TokenMonitorUsageSource
     file,
     hostHub,
     magpie,
-    tokscale
+    tokscale,
+    None
 }
 
 [JsonConverter(typeof(JsonStringEnumConverter<TokenMonitorQuotaSource>))]
