@@ -11,7 +11,7 @@ public class FrontendConfigSnapshotDto
     [Id(3)] public string? Theme { get; set; }
     [Id(4)] public string? MobileTheme { get; set; }
     [Id(5)] public FrontendConfigVoiceRecognitionDto VoiceRecognition { get; set; }
-    [Id(6)] public List<string> Notifications { get; set; } = [];
+    [Id(6)] public FrontendConfigNotificationsDto Notifications { get; set; }
     [Id(7)] public FrontendConfigSessionSortingDto SessionSorting { get; set; }
     [Id(8)] public FrontendConfigQuickActionsDto QuickActions { get; set; }
     [Id(9)] public FrontendConfigConfirmDialogDto ConfirmDialog { get; set; }
