@@ -9,8 +9,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1;
 /// Takes no fields of its own; any fields sent by a newer client are kept as unknown fields and
 /// written back unchanged.
 /// </summary>
-[DebuggerDisplay("{ToString(),nq}")]
-public sealed class ListSharedCustomAvatarsRequest : IMessage<ListSharedCustomAvatarsRequest>, IBufferMessage
+public sealed partial class ListSharedCustomAvatarsRequest : IMessage<ListSharedCustomAvatarsRequest>, IBufferMessage
 {
     private static readonly MessageParser<ListSharedCustomAvatarsRequest> _parser = new(() => new ListSharedCustomAvatarsRequest());
 
@@ -122,8 +121,7 @@ public sealed class ListSharedCustomAvatarsRequest : IMessage<ListSharedCustomAv
 /// <summary>
 /// Carries the shared custom avatars as a repeated field 1; an empty list writes no bytes at all.
 /// </summary>
-[DebuggerDisplay("{ToString(),nq}")]
-public sealed class ListSharedCustomAvatarsResponse : IMessage<ListSharedCustomAvatarsResponse>, IBufferMessage
+public sealed partial class ListSharedCustomAvatarsResponse : IMessage<ListSharedCustomAvatarsResponse>, IBufferMessage
 {
     private static readonly MessageParser<ListSharedCustomAvatarsResponse> _parser = new(() => new ListSharedCustomAvatarsResponse());
 
@@ -271,8 +269,7 @@ public sealed class ListSharedCustomAvatarsResponse : IMessage<ListSharedCustomA
 /// <summary>
 /// Names one avatar to delete by its id in field 1.
 /// </summary>
-[DebuggerDisplay("{ToString(),nq}")]
-public sealed class DeleteSharedCustomAvatarRequest : IMessage<DeleteSharedCustomAvatarRequest>, IBufferMessage
+public sealed partial class DeleteSharedCustomAvatarRequest : IMessage<DeleteSharedCustomAvatarRequest>, IBufferMessage
 {
     private static readonly MessageParser<DeleteSharedCustomAvatarRequest> _parser = new(() => new DeleteSharedCustomAvatarRequest());
 
@@ -434,8 +431,7 @@ public sealed class DeleteSharedCustomAvatarRequest : IMessage<DeleteSharedCusto
 /// Same shape and tag as ListSharedCustomAvatarsResponse: the avatars left after the delete in
 /// field 1.
 /// </summary>
-[DebuggerDisplay("{ToString(),nq}")]
-public sealed class DeleteSharedCustomAvatarResponse : IMessage<DeleteSharedCustomAvatarResponse>, IBufferMessage
+public sealed partial class DeleteSharedCustomAvatarResponse : IMessage<DeleteSharedCustomAvatarResponse>, IBufferMessage
 {
     private static readonly MessageParser<DeleteSharedCustomAvatarResponse> _parser = new(() => new DeleteSharedCustomAvatarResponse());
 

@@ -71,7 +71,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     public VsCodeServerRuntimeStatusDto Clone() => new VsCodeServerRuntimeStatusDto(this);
 
     /// <summary>Field number for the "status" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int StatusFieldNumber = 1;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -84,7 +83,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "active_capabilities" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int ActiveCapabilitiesFieldNumber = 2;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -92,7 +90,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     public pbc::RepeatedField<string> ActiveCapabilities => activeCapabilities_;
 
     /// <summary>Field number for the "host" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int HostFieldNumber = 3;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -115,7 +112,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "configured_port" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int ConfiguredPortFieldNumber = 4;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -145,7 +141,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "effective_port" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int EffectivePortFieldNumber = 5;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -169,7 +164,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "base_url" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int BaseUrlFieldNumber = 6;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -190,7 +184,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "auth_mode" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int AuthModeFieldNumber = 7;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -211,7 +204,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "source" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int SourceFieldNumber = 8;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -232,7 +224,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "source_locked" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int SourceLockedFieldNumber = 9;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -243,7 +234,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "has_secret" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int HasSecretFieldNumber = 10;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -256,7 +246,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "secret_source" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int SecretSourceFieldNumber = 11;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -277,7 +266,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "last_attempted_at_utc" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int LastAttemptedAtUtcFieldNumber = 12;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -290,7 +278,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "last_error" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int LastErrorFieldNumber = 13;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -311,7 +298,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Session.V1 {
     }
 
     /// <summary>Field number for the "status_message" field.</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public const int StatusMessageFieldNumber = 14;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
