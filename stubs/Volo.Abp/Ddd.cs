@@ -335,5 +335,7 @@ namespace Volo.Abp.Authorization
             : base(message)
         {
         }
+
+        public string? Code { get; set; }
     }
 }
