@@ -1,7 +1,11 @@
 using System.Reflection;
+using CalsaBex.HttpApi.GrpcContracts.Config.V1;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
+using CalsaBex.Web.GrpcServices;
 using Google.Protobuf;
 using Google.Protobuf.Reflection;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace CalsaBex.Tests;
@@ -40,5 +44,17 @@ public class GrpcTests
         // Map fields add nested entry descriptors that have no class of their own.
         static IEnumerable<MessageDescriptor> Flatten(MessageDescriptor m) =>
             m.GetOptions()?.MapEntry == true ? [] : m.NestedTypes.SelectMany(Flatten).Prepend(m);
+    }
+
+    [Fact]
+    public void Mapper_reads_an_offsetless_timestamp_as_utc_only_when_repairing()
+    {
+        var mapper = new GrpcMessageMapper(Options.Create(new JsonOptions()));
+
+        var message = mapper.ToMessage<OmniRouteModelCatalogStatusDto>(new { lastAttemptedAtUtc = "2024-01-02T03:04:05", isStale = true });
+
+        Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), message.LastAttemptedAtUtc.ToDateTime());
+        Assert.True(message.IsStale);
+        Assert.ThrowsAny<Exception>(() => mapper.ToMessageFromJson<OmniRouteModelCatalogStatusDto>("{\"lastAttemptedAtUtc\":\"2024-01-02T03:04:05\"}"));
     }
 }
