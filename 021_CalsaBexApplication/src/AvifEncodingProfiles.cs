@@ -16,7 +16,7 @@ internal static class AvifEncodingProfiles
 
     /// <summary>
     /// Throws for any size outside HeroAvatarFormat.Sizes. Each size becomes a square of that edge
-    /// with FitCover; 512 has its own quality constant, currently equal to HeroQuality.
+    /// with Cover; 512 has its own quality constant, currently equal to HeroQuality.
     /// </summary>
     internal static AvifConversionOptions ForHeroSize(int size)
     {
@@ -29,15 +29,15 @@ internal static class AvifEncodingProfiles
         {
             Quality = size == 512 ? HeroQuality512 : HeroQuality,
             Speed = 6,
-            ChromaSubsampling = AvifChromaSubsampling.Subsample420,
+            ChromaSubsampling = AvifChromaSubsampling.Yuv420,
             Alpha = AvifAlphaMode.Preserve,
             FlattenColor = FlattenColor,
-            Resize = new AvifResize(AvifResizeMode.FitCover, size, size)
+            Resize = new AvifResize(AvifResizeMode.Cover, size, size)
         };
     }
 
     /// <summary>
-    /// Fits inside a 200x200 box with FitInside, using 4:2:0 chroma.
+    /// Fits inside a 200x200 box with Fit, using 4:2:0 chroma.
     /// </summary>
     internal static AvifConversionOptions ForSessionThumbnail()
     {
@@ -45,10 +45,10 @@ internal static class AvifEncodingProfiles
         {
             Quality = ThumbnailQuality,
             Speed = 6,
-            ChromaSubsampling = AvifChromaSubsampling.Subsample420,
+            ChromaSubsampling = AvifChromaSubsampling.Yuv420,
             Alpha = AvifAlphaMode.Preserve,
             FlattenColor = FlattenColor,
-            Resize = new AvifResize(AvifResizeMode.FitInside, ThumbnailBoxSize, ThumbnailBoxSize)
+            Resize = new AvifResize(AvifResizeMode.Fit, ThumbnailBoxSize, ThumbnailBoxSize)
         };
     }
 
@@ -61,8 +61,8 @@ internal static class AvifEncodingProfiles
         {
             Quality = OriginalQuality,
             Speed = 6,
-            ChromaSubsampling = AvifChromaSubsampling.Subsample444,
-            Alpha = AvifAlphaMode.Lossless,
+            ChromaSubsampling = AvifChromaSubsampling.Yuv444,
+            Alpha = AvifAlphaMode.Preserve,
             Resize = null
         };
     }

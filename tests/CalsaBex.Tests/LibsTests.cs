@@ -6,7 +6,9 @@ using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Process;
 using TallaTia.Libs.Core.Tools;
+using TallaTia.Libs.Skills.ClawHub;
 using TallaTia.Libs.Skills.Discovery;
+using TallaTia.Libs.Skills.OnlineApi;
 using TallaTia.Libs.Git;
 using TallaTia.Libs.Imaging;
 using Xunit;
@@ -132,6 +134,36 @@ public sealed class LibsTests : IDisposable
         Assert.True(result.Succeeded);
         Assert.Equal([("a-plain", false), ("b-ready", true)], result.Skills.Select(skill => (skill.Slug, skill.IsLoadable)));
         Assert.Equal(SkillFolderScanFailure.FolderNotFound, scanner.Scan(Path.Combine(_root, "absent")).Failure);
+    }
+
+    [Fact]
+    public async Task AddTallaTiaSkills_aims_the_gallery_client_at_the_configured_host_and_keeps_the_asked_sources()
+    {
+        Uri? asked = null;
+        var services = new ServiceCollection();
+        services.AddTallaTiaSkills(options => options.BaseAddress = "http://gallery.test/root");
+        services.AddHttpClient<ClawHubClient>().ConfigurePrimaryHttpMessageHandler(() => new Answer(request =>
+        {
+            asked = request.RequestUri;
+            return """{"skills":[{"slug":"pdf","source":"info.sh"},{"slug":"other","source":"elsewhere"},{"slug":"pdf2","source":"skills.ro"}]}""";
+        }));
+        var client = services.BuildServiceProvider().GetRequiredService<ClawHubClient>();
+
+        var skills = await client.SearchAsync(" pdf ", [ClawHubClient.SourceInfoSh, ClawHubClient.SourceSkillsRo], limit: 5);
+
+        Assert.Equal("http://gallery.test/root/api/v1/skills/search?q=pdf&source=info.sh&source=skills.ro&limit=5", asked!.AbsoluteUri);
+        Assert.Equal(["pdf", "pdf2"], skills.Select(skill => skill.Slug));
+        var unset = new ServiceCollection().AddTallaTiaSkills().BuildServiceProvider().GetRequiredService<ClawHubClient>();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => unset.SearchAsync("x"));
+    }
+
+    private sealed class Answer(Func<HttpRequestMessage, string> respond) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK)
+            {
+                Content = new StringContent(respond(request), System.Text.Encoding.UTF8, "application/json"),
+            });
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TallaTia.Libs.Skills.ClawHub;
 
 namespace CalsaBex.Application.Options;
 
