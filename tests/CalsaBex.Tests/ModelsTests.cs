@@ -35,6 +35,21 @@ public class ModelsTests
     }
 
     [Fact]
+    public void SessionRuntimeState_counts_a_session_active_only_while_a_run_moves_it()
+    {
+        var session = new CalsaBex.DomainServices.Session(SessionId.New(), ProjectId.New(), SessionCode.From(1), "t", SessionType.Proposal);
+        Assert.False(SessionRuntimeState.IsActiveForSummary(session));
+
+        session.StartNewExecution();
+        Assert.True(SessionRuntimeState.IsActiveForSummary(session));
+        Assert.Null(SessionRuntimeState.ResolvePreviousStatusForResponse(session));
+
+        session.EnterWaitingForReply();
+        Assert.False(SessionRuntimeState.IsActiveForSummary(session));
+        Assert.Equal(SessionStatus.Executing, SessionRuntimeState.ResolvePreviousStatusForResponse(session));
+    }
+
+    [Fact]
     public void CessionId_accepts_only_guids_and_empty_is_not_usable()
     {
         Assert.True(CessionId.New().HasUsableValue());

@@ -93,6 +93,7 @@ public enum MessageMode
 {
     Readonly = 0,
     Edit = 1,
+    Resolve = 2,
 }
 
 /// <summary>

@@ -1,4 +1,3 @@
-using TallaTia.Libs.Exceptions;
 using Microsoft.Extensions.Caching.Hybrid;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
-using TallaTia.Libs.Core.Abstractions;
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Transport;
 using TallaTia.Libs.Imaging;
