@@ -22,7 +22,6 @@ using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 using YamlDotNet.Core;
 using AspNetCoreJsonElement = System.Text.Json.JsonElement;
-using ProjectModel = CalsaBex.Models.Project;
 
 namespace CalsaBex.Application.Services;
 
