@@ -8,7 +8,6 @@ using Volo.Abp.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts.AppService;
 using CalsaBex.SignalR;
-using CalsaBex.Telemetry.Aspects;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models;
 using Microsoft.Extensions.Logging;
