@@ -1,4 +1,6 @@
-namespace CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Contracts.Dto;
+
+namespace CalsaBex.Application.DTOs;
 
 [GenerateSerializer]
 public class PromptImageRefreshItemDto
