@@ -1,5 +1,4 @@
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.DomainServices;
 using Volo.Abp;
 using Volo.Abp.DependencyInjection;
