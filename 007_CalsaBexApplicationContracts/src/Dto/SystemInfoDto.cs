@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -9,7 +10,7 @@ public class SystemInfoDto
     [Id(1)] public string? DiscordLink { get; set; }
     [Id(2)] public string ServerVersion { get; set; } = string.Empty;
     [Id(3)] public DeploymentInfoDto DeploymentInfo { get; set; }
-    [Id(4)] public string DefaultExecutorType { get; set; } = string.Empty;
+    [Id(4)] public AIProviderType? DefaultExecutorType { get; set; }
     [Id(5)] public string DefaultDocumentSubjectThemeId { get; set; } = string.Empty;
     [Id(6)] public List<DocumentSubjectThemeDto> DocumentSubjectThemes { get; set; } = [];
     [Id(7)] public DocumentSubjectThemeAccessDto DocumentSubjectThemeAccess { get; set; }
