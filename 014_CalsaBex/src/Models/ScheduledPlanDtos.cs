@@ -204,3 +204,18 @@ public sealed class ScheduledPlanDefinitionProblemDto
     public string FilePath { get; set; } = string.Empty;
     public string Message { get; set; } = string.Empty;
 }
+
+/// <summary>
+/// The 400 answer for a plan or range that failed validation: a summary and one entry per offending field.
+/// </summary>
+public sealed class ScheduledPlanValidationProblemDto
+{
+    public string Error { get; set; } = string.Empty;
+    public List<ScheduledPlanValidationErrorDto> Errors { get; set; } = [];
+}
+
+public sealed class ScheduledPlanValidationErrorDto
+{
+    public string Field { get; set; } = string.Empty;
+    public string Message { get; set; } = string.Empty;
+}
