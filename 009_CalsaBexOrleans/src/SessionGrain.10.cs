@@ -9,7 +9,6 @@ using CalsaBex.ClaudeHelper.V2;
 using CalsaBex.ClaudeHelper.V2.Channel;
 using CalsaBex.Models;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts.Services;
 using CalsaBex.Dlc;

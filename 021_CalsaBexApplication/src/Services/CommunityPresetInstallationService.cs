@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using CalsaBex.Application.Contracts.Models;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.ClaudeHelper;
 using CalsaBex.Models;
 

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Environment;
 using Microsoft.Extensions.Options;
