@@ -22,7 +22,6 @@ using CalsaBex.ClaudeHelper.Prompts;
 using CalsaBex.ClaudeHelper.Prompts.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.Models;
-using CalsaBex.Models.Exceptions;
 using CalsaBex.Orleans;
 
 namespace CalsaBex.Orleans;

@@ -27,8 +27,6 @@ using CalsaBex.ClaudeHelper.AI.Providers.Omp;
 using CalsaBex.ClaudeHelper.AI.Providers.Qoder;
 using CalsaBex.ClaudeHelper.OAI;
 using CalsaBex.Models;
-using CalsaBex.Models.AI;
-using CalsaBex.Models.Message;
 using CalsaBex.ClaudeHelper.Agents.Gitee;
 using CalsaBex.ClaudeHelper.Agents.Glm;
 using CalsaBex.Orleans;
