@@ -255,6 +255,30 @@ public sealed class LibsTests : IDisposable
     }
 
     [Fact]
+    public async Task HeroAvatarAvifRenderer_renders_published_sizes_as_square_avifs_and_maps_failures()
+    {
+        using var image = NetVips.Image.Black(80, 40, 3);
+        var source = Path.Combine(_root, "avatar.png");
+        await File.WriteAllBytesAsync(source, image.PngsaveBuffer());
+        var renderer = new CalsaBex.Application.HeroAvatarAvifRenderer(
+            new AvifConverter(new AvifConverterOptions()),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<CalsaBex.Application.HeroAvatarAvifRenderer>.Instance);
+        var output = Path.Combine(_root, CalsaBex.Application.HeroAvatarFormat.BuildSizeFileName(64));
+
+        await renderer.RenderAsync(source, output, 64, CancellationToken.None);
+
+        using var rendered = NetVips.Image.NewFromFile(output);
+        Assert.Equal((64, 64), (rendered.Width, rendered.Height));
+        Assert.Throws<ArgumentOutOfRangeException>(() => CalsaBex.Application.AvifEncodingProfiles.ForHeroSize(100));
+        await File.WriteAllTextAsync(Path.Combine(_root, "bad.png"), "not an image");
+        await Assert.ThrowsAsync<Volo.Abp.UserFriendlyException>(
+            () => renderer.RenderAsync(Path.Combine(_root, "bad.png"), Path.Combine(_root, "bad.avif"), 64, CancellationToken.None));
+        var unavailable = CalsaBex.Application.AvifErrorMapping.ToSessionException(
+            new AvifConversionException(AvifErrorCode.NativeRuntimeUnavailable, "no codec"));
+        Assert.Equal(CalsaBex.DomainServices.SessionBackgroundImageErrorCodes.AvifUnavailable, ((Volo.Abp.BusinessException)unavailable).Code);
+    }
+
+    [Fact]
     public async Task ModelImagePreparer_passes_fitting_images_and_reduces_oversized_ones()
     {
         using var small = NetVips.Image.Black(20, 10, 3);

@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class SessionBackgroundImageListDto
 {
-    [Id(0)] public List<string>? Images { get; set; } = [];
+    [Id(0)] public List<SessionBackgroundImageDto> Images { get; set; } = [];
     [Id(1)] public int TotalCount { get; set; }
     [Id(2)] public int MaxCount { get; set; }
 }
