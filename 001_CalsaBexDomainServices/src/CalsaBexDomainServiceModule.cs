@@ -36,6 +36,7 @@ public class CalsaBexDomainServiceModule : AbpModule
         // AddTallaTiaGit registers the library services first; IGitService is then added on top of
         // them.
         context.Services.AddTransient<IGitService, GitService>();
+        context.Services.AddTransient<IWorkspaceService, WorkspaceService>();
 
         // Local VS Code launching for sessions
         context.Services.AddTransient<IVsCodeLauncherService, VsCodeLauncherService>();

@@ -545,6 +545,34 @@ public class GitService : IGitService
     }
 
     /// <inheritdoc />
+    public async Task<bool> CreateWorktreeAsync(string repositoryPath, string worktreePath, string branchName, string? baseBranch)
+    {
+        var result = await _git.AddWorktreeAsync(repositoryPath, worktreePath, branchName, baseBranch);
+        if (!result.Success)
+        {
+            _logger.LogWarning("Failed to create worktree {WorktreePath} on branch {BranchName} in {Path}: {Error}",
+                worktreePath, branchName, repositoryPath, result.Failure!.Message);
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <inheritdoc />
+    public async Task<bool> DeleteWorktreeAsync(string repositoryPath, string worktreePath)
+    {
+        var result = await _git.RemoveWorktreeAsync(repositoryPath, worktreePath);
+        if (!result.Success)
+        {
+            _logger.LogWarning("Failed to remove worktree {WorktreePath} from {Path}: {Error}",
+                worktreePath, repositoryPath, result.Failure!.Message);
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <inheritdoc />
     public async Task<string?> GetCurrentBranchAsync(string repositoryPath)
     {
         if (string.IsNullOrWhiteSpace(repositoryPath))

@@ -72,6 +72,15 @@ public interface IGitService
     /// </summary>
     Task<int> StageAllAsync(string repositoryPath);
     Task<int> UnstageAllAsync(string repositoryPath);
+
+    /// <summary>
+    /// Returns false rather than throwing when the worktree could not be created.
+    /// </summary>
+    Task<bool> CreateWorktreeAsync(string repositoryPath, string worktreePath, string branchName, string? baseBranch);
+    /// <summary>
+    /// Removes the worktree and keeps its branch; returns false when git refused or failed.
+    /// </summary>
+    Task<bool> DeleteWorktreeAsync(string repositoryPath, string worktreePath);
     Task<string> GetCurrentBranchAsync(string repositoryPath);
 
     /// <summary>

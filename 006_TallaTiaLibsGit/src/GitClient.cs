@@ -460,6 +460,41 @@ public sealed class GitClient : IGitClient
         new() { CurrentBranch = currentBranch, TargetBranch = targetBranch, RemoteBranchAvailable = remoteBranchAvailable, WorkingTreeClean = workingTreeClean, RebaseAborted = rebaseAborted, Failure = failure };
 
     /// <inheritdoc/>
+    public async Task<GitResult> AddWorktreeAsync(string repositoryPath, string worktreePath, string branchName, string? baseBranch = null, CancellationToken cancellationToken = default)
+    {
+        if (!GitRepositoryLayout.IsRepositoryRoot(repositoryPath))
+        {
+            return GitResult.Fail(InvalidRepository(repositoryPath));
+        }
+        if (string.IsNullOrWhiteSpace(worktreePath) || string.IsNullOrWhiteSpace(branchName))
+        {
+            return GitResult.Fail(new GitFailure(GitFailureCode.InvalidArgument, "The worktree path and branch name are required."));
+        }
+        // An existing local branch is checked out as it is; otherwise "-b" creates it from the base.
+        var existing = await RunAsync(repositoryPath, ["rev-parse", "--verify", "--quiet", "refs/heads/" + branchName], CommandKind.Read, cancellationToken).ConfigureAwait(false);
+        List<string> arguments = existing.Succeeded
+            ? ["worktree", "add", "--", worktreePath, branchName]
+            : ["worktree", "add", "-b", branchName, "--", worktreePath];
+        if (!existing.Succeeded && !string.IsNullOrWhiteSpace(baseBranch))
+        {
+            arguments.Add(baseBranch);
+        }
+        var result = await RunAsync(repositoryPath, arguments, CommandKind.Write, cancellationToken).ConfigureAwait(false);
+        return result.Succeeded ? GitResult.Ok() : GitResult.Fail(ToFailure(result, GitFailureCode.CommandFailed, "Failed to add worktree '" + worktreePath + "'."));
+    }
+
+    /// <inheritdoc/>
+    public async Task<GitResult> RemoveWorktreeAsync(string repositoryPath, string worktreePath, CancellationToken cancellationToken = default)
+    {
+        if (!GitRepositoryLayout.IsRepositoryRoot(repositoryPath))
+        {
+            return GitResult.Fail(InvalidRepository(repositoryPath));
+        }
+        var result = await RunAsync(repositoryPath, ["worktree", "remove", "--", worktreePath], CommandKind.Write, cancellationToken).ConfigureAwait(false);
+        return result.Succeeded ? GitResult.Ok() : GitResult.Fail(ToFailure(result, GitFailureCode.CommandFailed, "Failed to remove worktree '" + worktreePath + "'."));
+    }
+
+    /// <inheritdoc/>
     public async Task<GitResult<GitRemoveOutcome>> RemoveRepositoryAsync(string repositoryPath, GitRemoveOptions? options = null, CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrWhiteSpace(repositoryPath))

@@ -122,6 +122,25 @@ public interface IGitClient
         CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// Checks out the branch in a new linked worktree at the given path; a branch that does not
+    /// exist yet is created from the base (or HEAD when no base is given).
+    /// </summary>
+    Task<GitResult> AddWorktreeAsync(
+        string repositoryPath,
+        string worktreePath,
+        string branchName,
+        string? baseBranch = null,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Removes a linked worktree of the repository; its branch is kept.
+    /// </summary>
+    Task<GitResult> RemoveWorktreeAsync(
+        string repositoryPath,
+        string worktreePath,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
     /// Options may be null; the result is a list of path strings.
     /// </summary>
     Task<GitResult<IReadOnlyList<string>>> ScanForRepositoriesAsync(
