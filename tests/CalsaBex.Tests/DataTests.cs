@@ -3,6 +3,7 @@ using CalsaBex.CalreroInputStorage.Infrastructure;
 using CalsaBex.CalreroInputStorage.Options;
 using CalsaBex.CalreroInputStorage.Repositories;
 using CalsaBex.Data.EntityFrameworkCore;
+using CalsaBex.Data.LinqToDb;
 using CalsaBex.Data.Relational;
 using CalsaBex.DomainServices;
 using CalsaBex.HeroExecutionStatistics.Infrastructure;
@@ -14,10 +15,14 @@ using CalsaBex.HeroHistoryStorage.Options;
 using CalsaBex.HeroHistoryStorage.Repositories;
 using CalsaBex.HeroHistoryStorage.Routing;
 using CalsaBex.QuavazoStatistics.Infrastructure;
+using CalsaBex.Models;
 using CalsaBex.QuavazoStatistics.Repositories;
+using CalsaBex.Telemetry;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using Volo.Abp;
 using Volo.Abp.Data;
 using Volo.Abp.Domain.Entities;
 using Xunit;
@@ -35,6 +40,46 @@ public class DataTests : IDisposable
         {
             Directory.Delete(_root, recursive: true);
         }
+    }
+
+    [Fact]
+    public async Task Data_modules_migrate_an_empty_sqlite_file_and_the_project_repository_reads_it_back()
+    {
+        var databasePath = Path.Combine(_root, "main", "calsabex.db");
+        using var application = await StartDataModulesAsync(databasePath);
+        using var scope = application.ServiceProvider.CreateScope();
+        var repository = scope.ServiceProvider.GetRequiredService<IProjectRepository>();
+        var project = new Project(ProjectId.New(), "Demo", Path.Combine(_root, "repo"), "demo");
+        await repository.InsertAsync(project, autoSave: true);
+
+        Assert.True(File.Exists(databasePath));
+        Assert.Equal("Demo", (await repository.GetByNormalizedPathAsync(project.NormalizedPath))?.Name);
+        Assert.Null(await repository.GetByNormalizedNameAsync("OTHER"));
+    }
+
+    /// <summary>
+    /// Starts the data modules (with the domain module below them) on a SQLite file and runs the
+    /// schema migrator, as the host does on first start.
+    /// </summary>
+    internal static async Task<IAbpApplicationWithInternalServiceProvider> StartDataModulesAsync(
+        string databasePath,
+        Action<IServiceCollection>? configureServices = null)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(databasePath)!);
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:Default"] = "Data Source=" + databasePath })
+            .Build();
+        var application = await AbpApplicationFactory.CreateAsync<CalsaBexDataLinqToDbModule>(options =>
+        {
+            options.Services.ReplaceConfiguration(configuration);
+            // The web module adds the backend telemetry that the database interceptor uses.
+            options.Services.AddCalsaBexBackendTelemetry(configuration);
+            configureServices?.Invoke(options.Services);
+        });
+        await application.InitializeAsync();
+        using var scope = application.ServiceProvider.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<IEntityFrameworkCoreCalsaBexDbContextSchemaMigrator>().MigrateAsync();
+        return application;
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using CalsaBex.DomainServices.Contracts.ProposalDescriptionMemory;
 using CalsaBex.DomainServices.Options;
 using CalsaBex.DomainServices.ProposalDescriptionMemory;
 using CalsaBex.Models;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 using MsOptions = Microsoft.Extensions.Options.Options;
@@ -214,6 +215,51 @@ public class DomainTests
         Assert.False(images.ValidateImage("shot.bmp", "image/bmp", 1024).IsValid);
         Assert.False(images.ValidateImage("shot.exe", "image/png", 1024).IsValid);
         Assert.False(images.ValidateImage("shot.png", "image/png", 11L * 1024 * 1024).IsValid);
+    }
+
+    [Fact]
+    public async Task Session_workspace_is_a_worktree_on_its_own_branch_and_deleting_it_keeps_the_branch()
+    {
+        var root = Directory.CreateTempSubdirectory("workspace-").FullName;
+        try
+        {
+            var repository = Path.Combine(root, "repo");
+            Directory.CreateDirectory(repository);
+            Git(repository, "init", "--quiet");
+            Git(repository, "-c", "user.name=Test", "-c", "user.email=test@example.invalid", "commit", "--quiet", "--allow-empty", "-m", "first");
+            using var application = await DataTests.StartDataModulesAsync(
+                Path.Combine(root, "calsabex.db"),
+                services => services.Configure<WorkspaceOptions>(options => options.WorkspaceRoot = Path.Combine(root, "workspaces")));
+            using var scope = application.ServiceProvider.CreateScope();
+            var project = new Project(ProjectId.New(), "Repo", repository, "demo");
+            await scope.ServiceProvider.GetRequiredService<IProjectRepository>().InsertAsync(project, autoSave: true);
+            var session = new Session(SessionId.New(), project.Id, SessionCode.From(1), "t", SessionType.Proposal);
+            var workspaces = scope.ServiceProvider.GetRequiredService<IWorkspaceService>();
+
+            await workspaces.CreateWorkspaceAsync(session, repository);
+            var worktree = session.WorkingDirectory;
+            var created = File.Exists(Path.Combine(worktree!, ".git"));
+            await workspaces.DeleteWorkspaceAsync(session);
+
+            Assert.Equal(Path.Combine(root, "workspaces", session.Id.Value, "worktree"), worktree);
+            Assert.True(created);
+            Assert.False(Directory.Exists(worktree));
+            Assert.True(await scope.ServiceProvider.GetRequiredService<IGitService>().BranchExistsAsync(repository, "workspace/" + session.Id.Value));
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(root, recursive: true);
+        }
+    }
+
+    private static void Git(string workingDirectory, params string[] arguments)
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("git") { WorkingDirectory = workingDirectory, RedirectStandardOutput = true, RedirectStandardError = true };
+        arguments.ToList().ForEach(start.ArgumentList.Add);
+        using var process = System.Diagnostics.Process.Start(start)!;
+        process.WaitForExit();
+        Assert.Equal(0, process.ExitCode);
     }
 
     private sealed class ManualClock(DateTimeOffset now) : TimeProvider
