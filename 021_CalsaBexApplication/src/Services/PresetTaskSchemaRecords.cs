@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using CalsaBex.Application.Contracts.Generated;
 
 namespace CalsaBex.Application.Services;
 

@@ -1,0 +1,6 @@
+namespace CalsaBex.Application.Services;
+
+/// <summary>
+/// One allowed value of a schema parameter, with its localized label.
+/// </summary>
+public sealed record PresetTaskParameterOption(string Value, string Label);
