@@ -213,4 +213,78 @@ public class AppTests
         Assert.False(CalreroTaskCommunityGalleryProtocol.TryParseIndex(foreign, out _, out var error));
         Assert.Contains("unexpected package URL", error);
     }
+
+    [Fact]
+    public async Task Preset_catalog_loads_manifests_disables_broken_ones_and_builds_the_schema()
+    {
+        var root = Directory.CreateTempSubdirectory("app-presets").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "review"));
+        File.WriteAllText(Path.Combine(root, "review", "manifest.json"), """
+            {"id":" review ","title":"Review","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main","layout":"stack",
+              "fields":[{"id":"goal","renderer":"text","label":{"en-US":"Goal","zh-CN":"目标"},"output":"goal"}]}]},
+             "inputBindings":[{"input":"goal","required":true}],
+             "localeBundles":[{"locale":"en-US","strings":{"panel.title":"Review code"}}]}
+            """);
+        Directory.CreateDirectory(Path.Combine(root, "broken"));
+        File.WriteAllText(Path.Combine(root, "broken", "manifest.json"), "{ not json");
+        var provider = new PresetTaskCatalogProvider(
+            Options.Create(new TaskPresetPluginOptions { PresetGroups = [new() { GroupId = "g", DirectoryPath = root, SourceKind = "bundled" }] }),
+            NullLogger<PresetTaskCatalogProvider>.Instance);
+
+        var snapshot = await provider.GetSnapshotAsync();
+
+        var preset = snapshot.Lookup("REVIEW").ActiveDefinition;
+        Assert.NotNull(preset);
+        Assert.Equal(("review", "g", "bundled"), (preset.Id, preset.GroupId, preset.SourceKind));
+        Assert.Equal("Review code", preset.ResolveText("en", preset.Panel.Title, preset.Title));
+        Assert.Equal("Review", preset.ResolveText("en-US", PresetTaskTextValue.FromKey("missing"), preset.Title));
+        Assert.Contains("disabled (invalid)", snapshot.Lookup("broken").BuildUnavailableMessage());
+        Assert.Same(snapshot, await provider.GetSnapshotAsync());
+        var schema = PresetTaskCreationSchemaBuilder.Build(preset, "zh-CN");
+        Assert.Equal("目标", Assert.Single(schema.Parameters).Label);
+        Assert.Equal(["title", "projectId"], schema.Request.RequiredFields);
+    }
+
+    [Fact]
+    public async Task Vault_registry_keeps_entries_in_the_active_save_and_upserts_system_vaults()
+    {
+        var root = Directory.CreateTempSubdirectory("app-vaults").FullName;
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(root, "data") })
+            .Build();
+        var store = new VaultRegistryStore(configuration, TimeProvider.System);
+
+        var created = await store.CreateAsync("Notes", "folder", "/notes");
+        var first = await store.UpsertSystemAsync("system-code", "Code", "code-ref", "/code");
+        var second = await store.UpsertSystemAsync("system-code", "Code", "code-ref", "/code2");
+
+        Assert.True(first.Created);
+        Assert.False(second.Created);
+        Assert.Equal("/code2", (await new VaultLookup(new VaultRegistryStore(configuration, TimeProvider.System)).FindAsync("SYSTEM-CODE"))!.PhysicalPath);
+        Assert.True(await store.DeleteAsync(created.Id));
+        Assert.Single(await store.ListAsync());
+    }
+
+    [Fact]
+    public async Task Skill_install_command_runner_reports_exit_code_output_and_timeout()
+    {
+        var runner = new SkillInstallCommandRunner();
+        var lines = new List<string?>();
+        var environment = new Dictionary<string, string> { ["GREETING"] = "hi" };
+
+        var done = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "sh", ["-c", "echo $GREETING; echo oops >&2; exit 3"], environment, TimeSpan.FromSeconds(10), 100,
+            (progress, _) => { lines.Add(progress.LatestLine); return Task.CompletedTask; }));
+        var slow = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "sh", ["-c", "sleep 5"], environment, TimeSpan.FromMilliseconds(200), 100));
+        var missing = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "/nonexistent/skills", [], environment, TimeSpan.FromSeconds(1), 100));
+
+        Assert.Equal((true, false, 3), (done.Started, done.TimedOut, done.ExitCode));
+        Assert.Contains("hi", done.Diagnostics);
+        Assert.Equal(["hi", "oops"], lines.Order());
+        Assert.True(slow.TimedOut);
+        Assert.False(missing.Started);
+        Assert.NotNull(missing.StartErrorMessage);
+    }
 }

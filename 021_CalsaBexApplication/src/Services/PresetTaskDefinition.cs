@@ -25,9 +25,12 @@ public sealed record PresetTaskDefinition
 {
     public required string Id { get; init; }
 
-    public required string GroupId { get; init; }
+    /// <summary>
+    /// The preset group it was loaded from; set by the catalog, not by the manifest.
+    /// </summary>
+    public string GroupId { get; init; } = string.Empty;
 
-    public required string SourceKind { get; init; }
+    public string SourceKind { get; init; } = string.Empty;
 
     public string Version { get; init; } = string.Empty;
 
