@@ -299,7 +299,7 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<IFrontendConfigTokenMonitorStore>(provider => provider.GetRequiredService<FrontendConfigStore>());
         services.AddSingleton<IFrontendConfigMagpieStore>(provider => provider.GetRequiredService<FrontendConfigStore>());
         // TryAdd lets a policy registered earlier win over the default.
-        services.TryAddSingleton<IProjectGitMonitoringPolicy, DefaultProjectGitMonitoringPolicy>();
+        services.TryAddSingleton<IProjectGitMonitoringPolicy, CalsaBex.Orleans.ProjectGitMonitoringSettings>();
         services.AddTransient<IVaultAppService, VaultAppService>();
         services.AddTransient<IFrontendConfigAppService, FrontendConfigAppService>();
         services.AddTransient<ISkillGalleryAppService, SkillGalleryAppService>();
