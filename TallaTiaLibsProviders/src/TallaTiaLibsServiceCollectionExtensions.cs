@@ -3,11 +3,18 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using TallaTia.Libs.Core;
 using TallaTia.Libs.Providers.ClaudeCode;
 using TallaTia.Libs.Providers.Codebuddy;
+using TallaTia.Libs.Providers.Codex;
+using TallaTia.Libs.Providers.Copilot;
 using TallaTia.Libs.Providers.DeepAgents;
+using TallaTia.Libs.Providers.Dsh;
 using TallaTia.Libs.Providers.Gemini;
+using TallaTia.Libs.Providers.Hermes;
 using TallaTia.Libs.Providers.Junie;
 using TallaTia.Libs.Providers.Kimi;
 using TallaTia.Libs.Providers.Kiro;
+using TallaTia.Libs.Providers.Omp;
+using TallaTia.Libs.Providers.OpenCode;
+using TallaTia.Libs.Providers.Pi;
 using TallaTia.Libs.Providers.QoderCli;
 
 namespace TallaTia.Libs.Providers;
@@ -32,6 +39,14 @@ public static class TallaTiaLibsServiceCollectionExtensions
         AddProvider<JunieProvider, JunieOptions>(services);
         AddProvider<DeepAgentsProvider, DeepAgentsOptions>(services);
         AddProvider<CodebuddyProvider, CodebuddyOptions>(services);
+        AddProvider<CodexProvider, CodexOptions>(services);
+        AddProvider<CopilotProvider, CopilotRunOptions>(services);
+        AddProvider<OpenCodeProvider, OpenCodeOptions>(services);
+        AddProvider<HermesProvider, HermesOptions>(services);
+        AddProvider<PiProvider, PiOptions>(services);
+        AddProvider<OmpProvider, OmpOptions>(services);
+        AddProvider<DshProvider, DshOptions>(services);
+        services.TryAddSingleton<OpenCodeStandaloneServerHost>();
         return services;
     }
 

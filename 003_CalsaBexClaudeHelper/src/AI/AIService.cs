@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging.AutoLoggerMessage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using CalsaBex.ClaudeHelper.AI.Configuration;
-using CalsaBex.AI.Contracts.Providers;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.DomainServices;
 using CalsaBex.Telemetry;
@@ -94,8 +93,8 @@ public class AIService : IAIService
             telemetry?.RecordAiRequest(
                 telemetryContext,
                 stopwatch.Elapsed,
-                tokenUsage: null,
-                status: ex is OperationCanceledException ? "cancelled" : "failure",
+                usage: null,
+                outcome: ex is OperationCanceledException ? "cancelled" : "failure",
                 errorType: CalsaBexTelemetryTagNormalizer.NormalizeErrorType(ex));
             _logger.LogError(ex, "Error executing AI request");
             throw;
@@ -156,8 +155,8 @@ public class AIService : IAIService
                     telemetry?.RecordAiRequest(
                         telemetryContext,
                         stopwatch.Elapsed,
-                        tokenUsage: null,
-                        status: ex is OperationCanceledException ? "cancelled" : "failure",
+                        usage: null,
+                        outcome: ex is OperationCanceledException ? "cancelled" : "failure",
                         errorType: CalsaBexTelemetryTagNormalizer.NormalizeErrorType(ex));
                     throw;
                 }
@@ -179,7 +178,7 @@ public class AIService : IAIService
                     completed = true;
                     completionState = chunk.Type == StreamingChunkType.Error ? "failure" : "success";
                     completionErrorType = chunk.Type == StreamingChunkType.Error
-                        ? CalsaBexTelemetryTagNormalizer.NormalizeErrorType(exception: null, explicitErrorType: chunk.ErrorMessage)
+                        ? CalsaBexTelemetryTagNormalizer.NormalizeErrorType(exception: null, explicitType: chunk.ErrorMessage)
                         : null;
                     completedAtUtc = DateTime.UtcNow;
                 }

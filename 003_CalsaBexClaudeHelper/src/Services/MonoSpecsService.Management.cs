@@ -398,7 +398,7 @@ public partial class MonoSpecsService : IMonoSpecsService
                     Icon = RepositoryIconResolver.Resolve(repoConfig.Icon),
                     IsOptional = repoConfig.Optional,
                     Tags = repoConfig.Tags.ToList(),
-                    CollapseToMore = repoConfig.CollapseToMore,
+                    CollapseToMore = repoConfig.Ui?.CollapseToMore ?? false,
                     Url = NormalizeOptionalString(repoConfig.Url),
                     IsValidGitRepo = false
                 });
@@ -422,7 +422,7 @@ public partial class MonoSpecsService : IMonoSpecsService
             repoInfo.IsOptional = repoConfig.Optional;
             repoInfo.Tags = repoConfig.Tags.ToList();
             repoInfo.Code = NormalizeOptionalString(repoConfig.Code);
-            repoInfo.CollapseToMore = repoConfig.CollapseToMore;
+            repoInfo.CollapseToMore = repoConfig.Ui?.CollapseToMore ?? false;
             repoInfo.Path = relativePath;
             repoInfo.RelativePath = repoConfig.Path;
             // A URL found by the scanner takes priority over the URL written in the config.
@@ -501,7 +501,7 @@ public partial class MonoSpecsService : IMonoSpecsService
             IsOptional = repositoryConfig.Optional,
             Tags = repositoryConfig.Tags.ToList(),
             Url = NormalizeOptionalString(repositoryConfig.Url),
-            CollapseToMore = repositoryConfig.CollapseToMore,
+            CollapseToMore = repositoryConfig.Ui?.CollapseToMore ?? false,
             IsValidGitRepo = false
         };
     }
@@ -660,19 +660,19 @@ public partial class MonoSpecsService : IMonoSpecsService
 
         return issue.Kind switch
         {
-            MonoSpecsMetadataIssueKind.RequiredKey => new MonoSpecsManagementFieldErrorDto
+            MonoSpecsMetadataIssueKind.KeyRequired => new MonoSpecsManagementFieldErrorDto
             {
                 Field = field,
                 Code = "MONOSPECS_METADATA_KEY_REQUIRED",
                 Message = "元数据 key 为必填项。"
             },
-            MonoSpecsMetadataIssueKind.InvalidKeySegments => new MonoSpecsManagementFieldErrorDto
+            MonoSpecsMetadataIssueKind.KeyInvalid => new MonoSpecsManagementFieldErrorDto
             {
                 Field = field,
                 Code = "MONOSPECS_METADATA_KEY_INVALID",
                 Message = "元数据 key 的每一段都不能为空，也不能以 . 开头或结尾。"
             },
-            MonoSpecsMetadataIssueKind.DuplicateKey => new MonoSpecsManagementFieldErrorDto
+            MonoSpecsMetadataIssueKind.KeyDuplicate => new MonoSpecsManagementFieldErrorDto
             {
                 Field = field,
                 Code = "MONOSPECS_METADATA_KEY_DUPLICATE",

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CalsaBex.Models;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
@@ -6,6 +7,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class MonoSpecsDataDto
 {
     [Id(0)] public MonoSpecsConfigDto Config { get; set; }
-    [Id(1)] public List<MonoSpecsManagementRepositoryDto> Repositories { get; set; } = [];
-    [Id(2)] public Dictionary<string, string> Metadata { get; set; } = new();
+    [Id(1)] public List<RepositoryInfoDto> Repositories { get; set; } = [];
+    [Id(2)] public MonoSpecsMetadataDto Metadata { get; set; } = new();
 }

@@ -116,11 +116,11 @@ public static class HeroProviderConfigurationMapper
         new Dictionary<AIProviderType, IReadOnlySet<string>>
         {
             [AIProviderType.GitHubCopilot] = GitHubCopilotAllowedSettingNames,
-            [AIProviderType.Pi] = PiAllowedSettingNames,
-            [AIProviderType.Omp] = OmpAllowedSettingNames,
-            [AIProviderType.DeepAgents] = DeepAgentsAllowedSettingNames,
-            [AIProviderType.Junie] = JunieAllowedSettingNames,
-            [AIProviderType.Dsh] = DshAllowedSettingNames,
+            [AIProviderType.PiCli] = PiAllowedSettingNames,
+            [AIProviderType.OmpCli] = OmpAllowedSettingNames,
+            [AIProviderType.DeepAgentsCli] = DeepAgentsAllowedSettingNames,
+            [AIProviderType.JunieCli] = JunieAllowedSettingNames,
+            [AIProviderType.DshCli] = DshAllowedSettingNames,
         };
 
     /// <summary>
@@ -130,7 +130,7 @@ public static class HeroProviderConfigurationMapper
     private static readonly IReadOnlyDictionary<AIProviderType, IReadOnlySet<string>> ProviderSpecificAllowedKeys =
         new Dictionary<AIProviderType, IReadOnlySet<string>>
         {
-            [AIProviderType.ClaudeCode] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.ClaudeCodeCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -153,7 +153,7 @@ public static class HeroProviderConfigurationMapper
                 "provider.apiEndpoint",
                 "provider.modelMapping"
             },
-            [AIProviderType.Codex] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.CodexCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -162,7 +162,7 @@ public static class HeroProviderConfigurationMapper
                 "provider.apiEndpoint",
                 "provider.modelMapping"
             },
-            [AIProviderType.OpenCode] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.OpenCodeCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -171,7 +171,7 @@ public static class HeroProviderConfigurationMapper
                 "provider.apiEndpoint",
                 "provider.modelMapping"
             },
-            [AIProviderType.Hermes] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.HermesCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -179,16 +179,7 @@ public static class HeroProviderConfigurationMapper
                 "provider.apiEndpoint",
                 "provider.modelMapping"
             },
-            [AIProviderType.GitHubCopilotSdk] = new HashSet<string>(StringComparer.Ordinal)
-            {
-                "provider.model",
-                "provider.workingDirectory",
-                "provider.executablePath",
-                "provider.apiKey",
-                "provider.apiEndpoint",
-                "provider.modelMapping"
-            },
-            [AIProviderType.CodexSdk] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.JunieCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -196,58 +187,26 @@ public static class HeroProviderConfigurationMapper
                 "provider.apiEndpoint",
                 "provider.modelMapping"
             },
-            [AIProviderType.Glm46vSdk] = new HashSet<string>(StringComparer.Ordinal)
-            {
-                "provider.model",
-                "provider.workingDirectory",
-                "provider.executablePath",
-                "provider.apiEndpoint",
-                "provider.modelMapping"
-            },
-            [AIProviderType.MinimaxSdk] = new HashSet<string>(StringComparer.Ordinal)
-            {
-                "provider.model",
-                "provider.workingDirectory",
-                "provider.executablePath",
-                "provider.apiEndpoint",
-                "provider.modelMapping"
-            },
-            [AIProviderType.VolcengineSdk] = new HashSet<string>(StringComparer.Ordinal)
-            {
-                "provider.model",
-                "provider.workingDirectory",
-                "provider.executablePath",
-                "provider.apiEndpoint",
-                "provider.modelMapping"
-            },
-            [AIProviderType.Junie] = new HashSet<string>(StringComparer.Ordinal)
-            {
-                "provider.model",
-                "provider.workingDirectory",
-                "provider.executablePath",
-                "provider.apiEndpoint",
-                "provider.modelMapping"
-            },
-            [AIProviderType.Dsh] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.DshCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
                 "provider.executablePath"
             },
-            [AIProviderType.DeepAgents] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.DeepAgentsCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
                 "provider.permissionMode",
                 "provider.executablePath"
             },
-            [AIProviderType.Pi] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.PiCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
                 "provider.executablePath"
             },
-            [AIProviderType.Omp] = new HashSet<string>(StringComparer.Ordinal)
+            [AIProviderType.OmpCli] = new HashSet<string>(StringComparer.Ordinal)
             {
                 "provider.model",
                 "provider.workingDirectory",
@@ -530,7 +489,7 @@ public static class HeroProviderConfigurationMapper
         // The Junie credential check comes first, so a credential-like key gets the specific
         // message rather than the generic unsupported-key one. For non-settings keys the whole key
         // is examined.
-        if (providerType == AIProviderType.Junie)
+        if (providerType == AIProviderType.JunieCli)
         {
             var junieSettingName = HeroProviderOverrideKeys.TryGetSettingName(key) ?? key;
             if (IsJunieCredentialKey(junieSettingName))
@@ -599,7 +558,7 @@ public static class HeroProviderConfigurationMapper
     {
         // Pi and Omp share one validator. Omp has no sessionDirectory in its allow-list, so that
         // branch applies only to Pi.
-        if (providerType is AIProviderType.Pi or AIProviderType.Omp)
+        if (providerType is AIProviderType.PiCli or AIProviderType.OmpCli)
         {
             return ValidatePiProviderSetting(settingName, rawValue, key);
         }
@@ -609,19 +568,19 @@ public static class HeroProviderConfigurationMapper
             return ValidateGitHubCopilotProviderSetting(settingName, rawValue, key);
         }
 
-        if (providerType == AIProviderType.ClaudeCode)
+        if (providerType == AIProviderType.ClaudeCodeCli)
         {
             return ValidateClaudeCodeProviderSetting(settingName, rawValue, key);
         }
 
-        if (providerType == AIProviderType.Dsh)
+        if (providerType == AIProviderType.DshCli)
         {
             return ValidateDshCliProviderSetting(settingName, rawValue, key);
         }
 
         // Providers with no dedicated validator keep the raw trimmed value, and a null becomes an
         // empty string.
-        if (providerType != AIProviderType.DeepAgents)
+        if (providerType != AIProviderType.DeepAgentsCli)
         {
             return rawValue ?? string.Empty;
         }

@@ -10,7 +10,6 @@ using CalsaBex.ClaudeHelper.Prompts.Configuration;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models.MonoSpecs;
 using TallaTia.Libs.Git;
-using TallaTia.Libs.Providers.GitCloud;
 
 namespace CalsaBex.ClaudeHelper.AI.Prompts
 {

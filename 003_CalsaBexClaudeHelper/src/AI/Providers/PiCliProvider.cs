@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
-using TallaTia.Libs.Core.Abstractions;
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Transport;
 using TallaTia.Libs.Imaging;
@@ -321,7 +320,7 @@ public sealed class PiCliProvider : IAIProvider, IVersionedAIProvider, IAsyncDis
             {
                 observedSessionId = sessionId;
                 debugMetadataContext = debugMetadataContext.WithObservedSession(
-                    sessionId: sessionId,
+                    providerSessionId: sessionId,
                     resumeMode: null);
                 BindSession(effectiveRequest, options, sessionId);
             }
@@ -546,7 +545,7 @@ public sealed class PiCliProvider : IAIProvider, IVersionedAIProvider, IAsyncDis
         var imageDecision = PiImageInputResolver.Decide(
             ResolveOptionalSetting(request, "provider", "Provider"),
             ResolveModel(request),
-            configuredModel: null);
+            agentDirectory: null);
         // When the provider and model are not taken to accept images, all images are listed in the
         // system message as paths and none are attached.
         if (!imageDecision.AcceptsImages)
@@ -670,8 +669,7 @@ public sealed class PiCliProvider : IAIProvider, IVersionedAIProvider, IAsyncDis
                     question.Options
                         .Select(option => new AIUserQuestionOption(option.Label, option.Description))
                         .ToList(),
-                    IncludeOtherOption: true,
-                    AllowFreeText: false))
+                    AllowCustomAnswer: true))
                 .ToList());
 
     private void BindSession(AIRequest request, PiOptions options, string? sessionId)

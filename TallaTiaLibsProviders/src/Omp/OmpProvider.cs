@@ -1,0 +1,17 @@
+using TallaTia.Libs.Core.Environment;
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.Omp;
+
+/// <summary>
+/// omp in ACP mode ("omp acp"), spoken to over stdio.
+/// </summary>
+public sealed class OmpProvider : AcpCliProvider<OmpOptions>
+{
+    public const string DefaultExecutable = "omp";
+
+    public OmpProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["acp"], () => new OmpOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    {
+    }
+}

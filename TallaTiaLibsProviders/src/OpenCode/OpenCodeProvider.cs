@@ -1,0 +1,17 @@
+using TallaTia.Libs.Core.Environment;
+using TallaTia.Libs.Providers.Acp;
+
+namespace TallaTia.Libs.Providers.OpenCode;
+
+/// <summary>
+/// opencode in ACP mode ("opencode acp"), spoken to over stdio.
+/// </summary>
+public sealed class OpenCodeProvider : AcpCliProvider<OpenCodeOptions>
+{
+    public const string DefaultExecutable = "opencode";
+
+    public OpenCodeProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
+        : base("calsabex", ["acp"], () => new OpenCodeOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    {
+    }
+}
