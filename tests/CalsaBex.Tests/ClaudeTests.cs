@@ -20,6 +20,15 @@ using Microsoft.Extensions.DependencyInjection;
 using TallaTia.Libs.Providers;
 using TallaTia.Libs.Providers.Kiro;
 using TallaTia.Libs.Providers.QoderCli;
+using TallaTia.Libs.Providers.Dsh;
+using TallaTia.Libs.Providers.Pi;
+using TallaTia.Libs.Providers.Copilot;
+using CalsaBex.ClaudeHelper;
+using CalsaBex.ClaudeHelper.Configuration;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Hosting;
+using Volo.Abp;
+using Volo.Abp.Modularity;
 using Xunit;
 
 namespace CalsaBex.Tests;
@@ -326,5 +335,108 @@ public class ClaudeTests
 
         Assert.Equal(FinishReason.Stop, response.FinishReason);
         Assert.Equal("hermes says hi", response.Content);
+    }
+
+    private static ServiceProvider BuildClaudeHelperServices(Dictionary<string, string?> settings)
+    {
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
+        services.AddSingleton<IHostEnvironment>(new HostingEnvironment { ContentRootPath = AppContext.BaseDirectory });
+        new PCodeClaudeHelperModule().ConfigureServices(new ServiceConfigurationContext(services));
+        return services.BuildServiceProvider();
+    }
+
+    [Fact]
+    public async Task Module_start_reloads_prompts_and_ends_the_cli_processes_a_previous_host_left()
+    {
+        var stateFile = Path.Combine(Path.GetTempPath(), $"owned-{Guid.NewGuid():N}.json");
+        using var orphan = System.Diagnostics.Process.Start("sleep", "60");
+        await CliOwnedProcessStateFile.WriteAsync(
+            stateFile,
+            [new CliOwnedProcessRecord(orphan.Id, orphan.StartTime.ToUniversalTime(), "sleep", null)],
+            CancellationToken.None);
+        await using var services = BuildClaudeHelperServices(new()
+        {
+            ["AI:CliProcessOwnership:StateFilePath"] = stateFile,
+            ["Prompts:RootPath"] = FindRepositoryPath("003_CalsaBexClaudeHelper", "Resources", "Prompts"),
+        });
+
+        await new PCodeClaudeHelperModule().OnApplicationInitializationAsync(new ApplicationInitializationContext(services));
+
+        Assert.True(orphan.WaitForExit(5000));
+        Assert.Empty(await CliOwnedProcessStateFile.ReadAsync(stateFile, CancellationToken.None));
+        Assert.NotNull(services.GetRequiredService<IPromptLoader>().GetPrompt(PromptScenario.AutoComposeCommit, "en-US"));
+        File.Delete(stateFile);
+    }
+
+    [Fact]
+    public async Task Factory_of_the_module_runs_a_copilot_hero_through_its_acp_stand_in()
+    {
+        await using var services = BuildClaudeHelperServices(new());
+        var factory = services.GetRequiredService<IAIProviderFactory>();
+
+        var provider = await factory.GetProviderAsync(
+            AIProviderType.GitHubCopilot,
+            new ProviderConfiguration { ExecutablePath = Stub("copilot"), Model = "gpt-5" });
+        var response = await provider.ExecuteAsync(new AIRequest { Prompt = "fix the build [usage input=9 output=4]", CessionId = CessionId.New() });
+
+        Assert.IsType<CopilotAIProvider>(provider);
+        Assert.Equal("fix the build [usage input=9 output=4]", response.Content);
+        Assert.Equal((9, 4), (response.Usage!.PromptTokens, response.Usage.CompletionTokens));
+    }
+
+    [Fact]
+    public async Task Pi_provider_asks_the_user_through_the_handler_and_resumes_its_session()
+    {
+        await using var provider = new PiCliProvider(
+            NullLogger<PiCliProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.PiCli, ExecutablePath = Stub("pi") }),
+            new PiProvider());
+        var cessionId = CessionId.New();
+
+        var first = await provider.ExecuteAsync(new AIRequest
+        {
+            Prompt = "ask: Which branch?",
+            CessionId = cessionId,
+            UserInputHandler = (question, _) => Task.FromResult<AIUserQuestionResponse?>(new AIUserQuestionResponse(
+                new Dictionary<string, IReadOnlyList<string>> { [question.Questions[0].Question] = ["main"] })),
+        });
+        var sessionIds = new List<string?>();
+        await foreach (var chunk in provider.StreamAsync(new AIRequest { Prompt = "again [usage input=5 output=1]", CessionId = cessionId }))
+        {
+            sessionIds.Add(chunk.ProviderSessionId);
+        }
+
+        Assert.Equal("ask: Which branch?\nmain", first.Content);
+        Assert.Single(sessionIds.Where(id => id is not null).Distinct());
+    }
+
+    [Fact]
+    public async Task Copilot_fusion_tier_above_the_host_ceiling_is_refused_and_dsh_image_input_follows_the_agent()
+    {
+        CopilotAIProvider Copilot(string tier) => new(
+            NullLogger<CopilotAIProvider>.Instance,
+            Options.Create(new ProviderConfiguration { Type = AIProviderType.GitHubCopilot, Settings = { ["fusionTier"] = tier } }),
+            new CopilotProvider(),
+            Options.Create(new CopilotOptions { FusionTier = CopilotFusionTier.High }));
+        var request = new AIRequest { Prompt = "x", HeroId = "h1", CessionId = null };
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Copilot("max").EnsureFusionRequestCanBeQueuedAsync(request, "send message"));
+        await Copilot("standard").EnsureFusionRequestCanBeQueuedAsync(request, "send message");
+        await Copilot("bogus").EnsureFusionRequestCanBeQueuedAsync(request, "send message");
+
+        var dsh = new DshProvider();
+        var platform = Options.Create(new PlatformConfigurationOptions
+        {
+            DshCli = new DshCliPlatformConfiguration { ImageBlindModels = ["blind-1"], ImageProbeCacheSeconds = 60 },
+        });
+        var resolver = new DshImageInputResolver(dsh.ProbeImageInputAsync, platform, TimeProvider.System);
+        Assert.Equal(DshImageInputStatus.Unsupported, (await resolver.ResolveAsync(new DshOptions { ExecutablePath = Stub("dsh"), Model = "m1" })).Status);
+        var missing = await new DshImageInputResolver(dsh.ProbeImageInputAsync, platform, TimeProvider.System)
+            .ResolveAsync(new DshOptions { ExecutablePath = Path.Combine(StubDirectory, "missing-tool"), Model = "m1" });
+        Assert.Equal(DshImageInputStatus.Unknown, missing.Status);
+        var blind = new DshImageInputResolver((_, _) => throw new InvalidOperationException("not probed"), platform, TimeProvider.System);
+        Assert.Equal(DshImageInputStatus.Unsupported, (await blind.ResolveAsync(new DshOptions { ExecutablePath = "dsh", Model = "BLIND-1" })).Status);
     }
 }
