@@ -1,6 +1,5 @@
 using System.Data.Common;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.Models;
 
 // ReSharper disable InconsistentNaming

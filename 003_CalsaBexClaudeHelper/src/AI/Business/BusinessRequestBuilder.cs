@@ -132,9 +132,7 @@ public class BusinessRequestBuilder
                         businessRequest.GetParameter<string>("description") ?? "",
                         locale,
                         !TryGetHasCustomTitle(businessRequest),
-                        businessRequest.GetParameter<ProposalOptimizationWordCloudContextDto>("word_cloud_context"),
-                        businessRequest.GetParameter<string>("optimization_direction"),
-                        businessRequest.GetParameter<ProposalOptimizationDungeonSettingsDto>("dungeon_settings"))
+                        businessRequest.GetParameter<string>("optimization_direction"))
                     .GetAwaiter()
                     .GetResult();
 
