@@ -1,5 +1,4 @@
 using Orleans;
-using CalsaBex.Models.DlcAccess;
 
 namespace CalsaBex.Orleans;
 

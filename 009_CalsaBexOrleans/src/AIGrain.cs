@@ -16,13 +16,10 @@ using CalsaBex.ClaudeHelper.AI.Mappers;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AI.Prompts;
-using CalsaBex.ClaudeHelper.Codex;
-using CalsaBex.ClaudeHelper.OpenCode;
 using CalsaBex.ClaudeHelper.Prompts;
 using CalsaBex.ClaudeHelper.Prompts.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.Models;
-using CalsaBex.Models.Exceptions;
 using CalsaBex.Orleans;
 
 namespace CalsaBex.Orleans;

@@ -6,7 +6,6 @@ using Orleans;
 using Orleans.Runtime;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
-using CalsaBex.ClaudeHelper.AI.Providers.Codex;
 using CalsaBex.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;

@@ -6,7 +6,6 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Configuration;
-using CalsaBex.Models.Messaging;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
 

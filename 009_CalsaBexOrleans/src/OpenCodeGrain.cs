@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
-using CalsaBex.ClaudeHelper.Options;
-using CalsaBex.ClaudeHelper.Providers.OpenCodeCli.Models;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Telemetry;
 using Volo.Abp;

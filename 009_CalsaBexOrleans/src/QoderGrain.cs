@@ -5,7 +5,6 @@ using Orleans.Runtime;
 using Orleans.Serialization;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Models;
-using CalsaBex.ClaudeHelper.Executor;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.Models;
 using Volo.Abp;

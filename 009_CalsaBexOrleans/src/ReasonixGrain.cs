@@ -1,5 +1,4 @@
 using System.Text;
-using TallaTia.Libs.Core.LargeFields;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Orleans;

@@ -10,18 +10,7 @@ using CalsaBex.Orleans.Handlers;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.State;
 using CalsaBex.Telemetry;
-using AppMessageDto = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessageDto;
-using AppMessagePageRequest = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessagePageRequest;
-using AppMessagePageResult = CalsaBex.Application.Contracts.Dtos.Dtos.Message.MessagePageResult;
-using DomainServicesActiveControlToolCall = CalsaBex.DomainServices.ActiveControlToolCall;
-using DomainServicesLocalToolExecutionInfo = CalsaBex.DomainServices.LocalToolExecutionInfo;
-using AppLocalToolExecutionUpdate = CalsaBex.Application.Contracts.Dtos.LocalToolExecutionUpdate;
 using SessionMessageDto = CalsaBex.DomainServices.SessionMessage;
-using SessionMessageRoutingDto = CalsaBex.Models.SessionMessageRoutingDto;
-using SessionMessageImageDto = CalsaBex.Models.MessageImageDto;
-using SessionQueuedMessageDto = CalsaBex.DomainServices.QueuedSessionMessage;
-using SessionQueuedMessageStatusDto = CalsaBex.DomainServices.QueuedMessageStatus;
-using SessionQueuedMessagesDto = CalsaBex.DomainServices.QueuedSessionMessages;
 
 namespace CalsaBex.Orleans;
 

@@ -7,13 +7,10 @@ using System.Runtime.ExceptionServices;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
-using TallaTia.Libs.Models;
 using Orleans.Runtime;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
-using UserQuestionKind = CalsaBex.Models.UserQuestionKind;
 using OrleansRuntime = global::Orleans.Runtime;
-using OrleansDependencyInjection = global::Orleans.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans.Models;
 

@@ -9,7 +9,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Orleans;
 using DomainModels = CalsaBex.Models;
-using CalsaBex.Telemetry.Observability;
 
 namespace CalsaBex.Orleans;
 

@@ -15,7 +15,6 @@ using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
 using CalsaBex.SignalR;
 using Microsoft.Extensions.DependencyInjection;
-using Volo.Abp.Domain.Entities.Events.Distributed;
 using CalsaBex.Application.Contracts.Localization;
 
 namespace CalsaBex.Orleans;

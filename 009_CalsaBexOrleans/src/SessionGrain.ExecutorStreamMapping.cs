@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
-using TallaTia.Libs.Providers.DataExchange;
 using TallaTia.Libs.Providers.Runtime;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -9,7 +8,6 @@ using Orleans.Runtime;
 using CalsaBex.ClaudeHelper;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
-using static CalsaBex.Orleans.UsageLimitErrorDetector;
 
 namespace CalsaBex.Orleans;
 
