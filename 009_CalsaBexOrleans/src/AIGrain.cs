@@ -16,8 +16,6 @@ using CalsaBex.ClaudeHelper.AI.Mappers;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.ClaudeHelper.AI.Prompts;
-using CalsaBex.ClaudeHelper.Codex;
-using CalsaBex.ClaudeHelper.OpenCode;
 using CalsaBex.ClaudeHelper.Prompts;
 using CalsaBex.ClaudeHelper.Prompts.Models;
 using CalsaBex.ClaudeHelper.Types;

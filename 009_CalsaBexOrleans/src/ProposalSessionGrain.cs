@@ -9,13 +9,10 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Contracts.Localization;
 using CalsaBex.Application.Services;
 using CalsaBex.ClaudeHelper.Prompts;
-using CalsaBex.ClaudeHelper.ToolConfiguration;
-using CalsaBex.ClaudeHelper.Tools;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans.Handlers;
 using CalsaBex.Orleans.Models;
-using SignalRService = CalsaBex.SignalR.SignalRService;
 using CalsaBex.Telemetry;
 
 namespace CalsaBex.Orleans;

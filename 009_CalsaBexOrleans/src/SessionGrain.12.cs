@@ -10,12 +10,7 @@ using CalsaBex.Orleans.Handlers;
 using CalsaBex.Orleans.Models;
 using CalsaBex.Orleans.State;
 using CalsaBex.Telemetry;
-using DomainServicesActiveControlToolCall = CalsaBex.DomainServices.ActiveControlToolCall;
-using DomainServicesLocalToolExecutionInfo = CalsaBex.DomainServices.LocalToolExecutionInfo;
 using SessionMessageDto = CalsaBex.DomainServices.SessionMessage;
-using SessionQueuedMessageDto = CalsaBex.DomainServices.QueuedSessionMessage;
-using SessionQueuedMessageStatusDto = CalsaBex.DomainServices.QueuedMessageStatus;
-using SessionQueuedMessagesDto = CalsaBex.DomainServices.QueuedSessionMessages;
 
 namespace CalsaBex.Orleans;
 

@@ -11,7 +11,6 @@ using Orleans.Runtime;
 using CalsaBex.Dlc;
 using CalsaBex.Models;
 using OrleansRuntime = global::Orleans.Runtime;
-using OrleansDependencyInjection = global::Orleans.DependencyInjection;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans.Models;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.DependencyInjection;
 using CalsaBex.DomainServices;
-using CalsaBex.DomainServices.Contracts.AppService;
 using CalsaBex.SignalR;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Models;
