@@ -69,5 +69,17 @@ namespace CalsaBex.SignalR
         Task SendSessionAgentWorkUpdatedAsync(SessionId sessionId, SessionAgentWorkUpdatedDto update);
 
         Task SendSessionNotificationUpdatedAsync(SessionId sessionId, SessionNotificationDto notification);
+
+        Task SendAdventureRunSnapshotUpdatedAsync(AdventureRunSnapshotDto run);
+
+        Task SendAdventureRunStepUpdatedAsync(AdventureRunSnapshotDto run, AdventureRunStepDto step);
+
+        Task SendAdventureRunCompletedAsync(AdventureRunSnapshotDto run);
+
+        Task SendQuavazoAdventureProbeRequestedAsync(AdventureProbePayloadDto probe);
+
+        Task SendHeroStatusBarHistoryUpdatedAsync(HeroStatusBarHistoryRecord item);
+
+        Task SendOmniRouteStatusSummaryUpdatedAsync(OmniRouteSettingsResponseDto summary);
     }
 }

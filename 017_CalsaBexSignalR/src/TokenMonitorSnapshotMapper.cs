@@ -28,14 +28,14 @@ public static class TokenMonitorSnapshotMapper
             DateKey = snapshot.DateKey,
             TotalTokens = snapshot.TotalTokens,
             CostUsd = snapshot.CostUsd,
-            ReadAtUtc = snapshot.ReadAtUtc,
+            ReadAtUtc = snapshot.ReadAtUtc?.UtcDateTime,
             SnapshotVersion = snapshot.SnapshotVersion,
             Limits = ToLimits(snapshot.Limits),
             Periods = ToPeriods(snapshot.Periods),
             QuotaSource = snapshot.QuotaSource?.ToString(),
             QuotaStatus = snapshot.QuotaStatus?.ToString(),
             QuotaFailureReason = snapshot.QuotaFailureReason?.ToString(),
-            QuotaReadAtUtc = snapshot.QuotaReadAtUtc
+            QuotaReadAtUtc = snapshot.QuotaReadAtUtc?.UtcDateTime
         };
     }
 
@@ -52,7 +52,7 @@ public static class TokenMonitorSnapshotMapper
 
         return new TokenMonitorLimitsSignalRDto
         {
-            UpdatedAtUtc = limits.UpdatedAtUtc,
+            UpdatedAtUtc = limits.UpdatedAtUtc?.UtcDateTime,
             RefreshMs = limits.RefreshMs,
             Providers = limits.Providers.Select(ToProvider).ToList()
         };
@@ -86,7 +86,7 @@ public static class TokenMonitorSnapshotMapper
             Provider = provider.Provider,
             Status = provider.Status,
             PlanLabel = provider.PlanLabel,
-            UpdatedAtUtc = provider.UpdatedAtUtc,
+            UpdatedAtUtc = provider.UpdatedAtUtc?.UtcDateTime,
             Windows = provider.Windows.Select(ToWindow).ToList(),
             BalanceUsd = provider.BalanceUsd,
             ResetCredits = ToResetCredits(provider.ResetCredits)
@@ -109,7 +109,7 @@ public static class TokenMonitorSnapshotMapper
             Limit = window.Limit,
             Remaining = window.Remaining,
             Currency = window.Currency,
-            ResetsAtUtc = window.ResetsAtUtc,
+            ResetsAtUtc = window.ResetsAtUtc?.UtcDateTime,
             WindowMinutes = window.WindowMinutes,
             ResetDescription = window.ResetDescription,
             MeterVisible = window.MeterVisible
@@ -129,9 +129,9 @@ public static class TokenMonitorSnapshotMapper
 
         return new TokenMonitorResetCreditsSignalRDto
         {
-            AvailableCount = credits.AvailableCount,
-            NextExpiresAtUtc = credits.NextExpiresAtUtc,
-            ExpirationsUtc = credits.ExpirationsUtc.ToList()
+            AvailableCount = credits.AvailableCount ?? 0,
+            NextExpiresAtUtc = credits.NextExpiresAtUtc?.UtcDateTime,
+            ExpirationsUtc = credits.ExpirationsUtc.Select(expiration => expiration.UtcDateTime).ToList()
         };
     }
 
@@ -158,7 +158,7 @@ public static class TokenMonitorSnapshotMapper
             TimedDurationMs = period.TimedDurationMs,
             Capabilities = period.Capabilities is null
                 ? null
-                : new TokenMonitorPeriodCapabilitiesSignalRDto
+                : new CalsaBex.Models.TokenMonitorPeriodCapabilitiesSignalRDto
                 {
                     TokenComponents = period.Capabilities.TokenComponents,
                     Throughput = period.Capabilities.Throughput

@@ -12,4 +12,10 @@ public abstract class SignalRReqBase
     [System.ComponentModel.DataAnnotations.Required(AllowEmptyStrings = false)]
     [MessagePack.Key("commandType")]
     public string CommandType { get; protected set; } = string.Empty;
+
+    /// <summary>
+    /// The client's id for this request, echoed in the reply; empty when none was supplied.
+    /// </summary>
+    [MessagePack.Key("requestId")]
+    public string RequestId { get; set; } = string.Empty;
 }

@@ -54,5 +54,11 @@ namespace CalsaBex.SignalR.Hubs
         /// This is the client-side counterpart of IScheduledPlanChangeNotifier.
         /// </summary>
         Task ScheduledPlansChanged(ScheduledPlansChangedDto update);
+        Task AdventureRunSnapshotUpdated(AdventureRunSnapshotUpdatedDto update);
+        Task AdventureRunStepUpdated(AdventureRunStepUpdatedDto update);
+        Task AdventureRunCompleted(AdventureRunCompletedDto update);
+        Task QuavazoAdventureProbeRequested(QuavazoAdventureProbeRequestedDto update);
+        Task HeroStatusBarHistoryUpdated(HeroStatusBarHistoryUpdatedDto update);
+        Task OmniRouteStatusSummaryUpdated(OmniRouteStatusSummaryUpdatedDto update);
     }
 }

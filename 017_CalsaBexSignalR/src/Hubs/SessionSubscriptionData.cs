@@ -2,10 +2,8 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Models;
-using CalsaBex.SignalR.SessionEventFanout;
 using Orleans;
 using CalsaBex.DomainServices;
-using CalsaBex.Models.Session;
 using CalsaBex.Orleans;
 using Volo.Abp.DependencyInjection;
 
