@@ -4,16 +4,6 @@ using System.IO;
 namespace CalsaBex.Web.Startup;
 
 /// <summary>
-/// Enum representing the deployment type of the application
-/// </summary>
-public enum DeploymentType
-{
-    LocalDevelopment,
-    Docker,
-    Unknown
-}
-
-/// <summary>
 /// Utility class for detecting the runtime environment
 /// </summary>
 public static class EnvironmentDetector

@@ -21,9 +21,9 @@ public class AIProviderOptionsPostConfigurer : IPostConfigureOptions<AIProviderO
     {
         // Adds these providers only when absent; an existing entry, even with a different
         // executable path, is left untouched.
-        EnsureProvider(options, AIProviderType.OmniRoute, "omp");
-        EnsureProvider(options, AIProviderType.Junie, "junie");
-        EnsureProvider(options, AIProviderType.DeepShot, "dsh");
+        EnsureProvider(options, AIProviderType.OmpCli, "omp");
+        EnsureProvider(options, AIProviderType.JunieCli, "junie");
+        EnsureProvider(options, AIProviderType.DshCli, "dsh");
 
         foreach (var (providerType, providerConfig) in options.Providers)
         {
@@ -33,13 +33,12 @@ public class AIProviderOptionsPostConfigurer : IPostConfigureOptions<AIProviderO
             switch (providerType)
             {
                 case AIProviderType.GitHubCopilot:
-                case AIProviderType.FrogCode:
                     EnsureSetting(
                         providerConfig.Settings,
                         "TimeoutSeconds",
                         _timeoutPolicy.LongRunningExecutionSeconds);
                     break;
-                case AIProviderType.Hermes:
+                case AIProviderType.HermesCli:
                     EnsureSetting(
                         providerConfig.Settings,
                         "startupTimeoutMs",
