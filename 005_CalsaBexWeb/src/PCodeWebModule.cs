@@ -116,7 +116,7 @@ public class PCodeWebModule : AbpModule
         });
 
         // Configure OpenTelemetry telemetry (metrics, traces, logs exporters)
-        services.AddPCodeBackendTelemetry(configuration, "PCode.Web");
+        services.AddCalsaBexBackendTelemetry(configuration, "PCode.Web");
 
         // Ensure Database.ConnectionStrings.Default + "Path" matches the resolved active data location.
         services.AddSingleton<IPostConfigureOptions<DatabaseOptions>, DatabaseConnectionStringPostConfigurer>();
@@ -228,6 +228,7 @@ public class PCodeWebModule : AbpModule
         services.AddSingleton<StartupBanner>();
         services.AddSingleton<IVersionInfoAppService, VersionInfoService>();
         services.AddSingleton<IEnvironmentInfoAppService, EnvironmentInfoService>();
+        services.AddSingleton<IEnvironmentVariableManifestGeneratorService, EnvironmentVariableManifestGeneratorService>();
 
         // Register system information services
         services.AddTransient<IGitHubCliCommandRunner, GitHubCliCommandRunner>();
@@ -243,6 +244,8 @@ public class PCodeWebModule : AbpModule
         // connection, while each request resolves its own transient handler through the interface.
         services.AddSingleton<IDoubaoSessionManager, DoubaoSessionManager>();
         services.AddSingleton<DoubaoWebSocketHandler>();
+        services.AddSingleton<IDoubaoRecognitionHotwordComposer, DoubaoRecognitionHotwordComposer>();
+        services.Configure<VoiceProxyOptions>(configuration.GetSection(VoiceProxyOptions.SectionName));
 
         // Register session optimization API service
         services.AddTransient<SessionOptimizationService>();
@@ -395,6 +398,26 @@ public class PCodeWebModule : AbpModule
             {
                 await quavazoStatisticsStartupInitializer.InitializeAsync();
                 logger.LogInformation("QuavaZo statistics storage initialized successfully");
+            }
+
+            // The manifest served at /api/Schema/environment-manifest is written from the final
+            // configuration; a failure leaves the endpoint without a fresh file but the host starts.
+            var environmentManifestGenerator = app.ApplicationServices.GetService<IEnvironmentVariableManifestGeneratorService>();
+            if (environmentManifestGenerator is not null)
+            {
+                try
+                {
+                    var manifestResult = await environmentManifestGenerator.GenerateEnvironmentVariableManifestAsync();
+                    logger.LogInformation(
+                        "Environment manifest ready at startup: {Path} ({Count} variables, v{Version})",
+                        manifestResult.OutputPath,
+                        manifestResult.VariableCount,
+                        manifestResult.ManifestVersion);
+                }
+                catch (Exception ex)
+                {
+                    logger.LogError(ex, "Failed to generate the environment variable manifest");
+                }
             }
         }
 

@@ -14,7 +14,6 @@ using CalsaBex.Application.Options;
 using CalsaBex.Application.Services;
 using System.Linq;
 using CalsaBex.Models;
-using AutoConstructor;
 using CalsaBex.Web.Startup;
 
 namespace CalsaBex.Web.Controllers;
@@ -63,7 +62,7 @@ public partial class SystemController : ControllerBase
             DiscordLink = GetDiscordLink(),
             FeedbackEnabled = GetFeedbackEnabled(),
             DeploymentInfo = deploymentInfo,
-            DefaultExecutorType = GetDefaultExecutorType(),
+            DefaultExecutorType = GetDefaultExecutorType()?.ToString(),
             DefaultDocumentSubjectThemeId = documentSubjectThemes.DefaultThemeId,
             DocumentSubjectThemes = documentSubjectThemes.Themes
                 .Where(theme => theme.Enabled)
