@@ -1,4 +1,4 @@
-namespace CalsaBex.Application.Contracts.Dto;
+namespace CalsaBex.Application.Contracts.Dto.ScopeSuggestion;
 
 [GenerateSerializer]
 public class ScopeSuggestionItemDto

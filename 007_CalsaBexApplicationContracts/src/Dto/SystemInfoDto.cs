@@ -9,7 +9,7 @@ public class SystemInfoDto
     [Id(1)] public string? DiscordLink { get; set; }
     [Id(2)] public string ServerVersion { get; set; } = string.Empty;
     [Id(3)] public DeploymentInfoDto DeploymentInfo { get; set; }
-    [Id(4)] public string DefaultExecutorType { get; set; } = string.Empty;
+    [Id(4)] public CalsaBex.Models.AIProviderType? DefaultExecutorType { get; set; }
     [Id(5)] public string DefaultDocumentSubjectThemeId { get; set; } = string.Empty;
     [Id(6)] public List<DocumentSubjectThemeDto> DocumentSubjectThemes { get; set; } = [];
     [Id(7)] public DocumentSubjectThemeAccessDto DocumentSubjectThemeAccess { get; set; }

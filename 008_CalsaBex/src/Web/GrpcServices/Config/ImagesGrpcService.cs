@@ -23,7 +23,7 @@ public sealed class ImagesGrpcService(
     {
         // Anonymous callers are refused for every image call. A null user ID is passed on when no
         // user is resolved.
-        await access.EnsureAccessAsync(request.SessionId, allowAnonymous: false, currentUserId: CurrentUserId(context));
+        await access.EnsureAccessAsync(request.SessionId, allowMissingDraft: false, currentUserId: CurrentUserId(context));
         if (string.IsNullOrWhiteSpace(request.ImageId))
         {
             throw new Volo.Abp.BusinessException("PCode.Images.ImageIdRequired", "Image ID is required");
@@ -39,7 +39,7 @@ public sealed class ImagesGrpcService(
         GetImageInfoRequest request,
         ServerCallContext context)
     {
-        await access.EnsureAccessAsync(request.SessionId, allowAnonymous: false, currentUserId: CurrentUserId(context));
+        await access.EnsureAccessAsync(request.SessionId, allowMissingDraft: false, currentUserId: CurrentUserId(context));
         var info = await images.GetImageInfoAsync(request.SessionId, request.ImageId)
             ?? throw new Volo.Abp.BusinessException("PCode.Images.NotFound", "Image not found.");
         return mapper.ToResponse<GetImageInfoResponse>(info);
@@ -49,7 +49,7 @@ public sealed class ImagesGrpcService(
         GetSessionImagesRequest request,
         ServerCallContext context)
     {
-        await access.EnsureAccessAsync(request.SessionId, allowAnonymous: false, currentUserId: CurrentUserId(context));
+        await access.EnsureAccessAsync(request.SessionId, allowMissingDraft: false, currentUserId: CurrentUserId(context));
         var result = await images.GetSessionImagesAsync(request.SessionId);
         return mapper.ToResponse<GetSessionImagesResponse>(result);
     }
