@@ -8,7 +8,7 @@ using scg = global::System.Collections.Generic;
 namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class HeroModelSettingDto : pb::IMessage<HeroModelSettingDto>
-      , pb::IEquatable<HeroModelSettingDto>
+      , global::System.IEquatable<HeroModelSettingDto>
       , pb::IDeepCloneable<HeroModelSettingDto>
       , pb::IBufferMessage
   {
