@@ -11,6 +11,185 @@ using pbr = global::Google.Protobuf.Reflection;
 using scg = global::System.Collections.Generic;
 namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
+  /// <summary>Holder for reflection information generated from tallatia/platform/v1/system.proto</summary>
+  public static partial class SystemReflection {
+
+    #region Descriptor
+    /// <summary>File descriptor for tallatia/platform/v1/system.proto</summary>
+    public static pbr::FileDescriptor Descriptor {
+      get { return descriptor; }
+    }
+    private static pbr::FileDescriptor descriptor;
+
+    static SystemReflection() {
+      byte[] descriptorData = global::System.Convert.FromBase64String(
+          string.Concat(
+            "CiF0YWxsYXRpYS9wbGF0Zm9ybS92MS9zeXN0ZW0ucHJvdG8SFHRhbGxhdGlh",
+            "LnBsYXRmb3JtLnYxGhxnb29nbGUvcHJvdG9idWYvc3RydWN0LnByb3RvGh9n",
+            "b29nbGUvcHJvdG9idWYvdGltZXN0YW1wLnByb3RvGiJ0YWxsYXRpYS9wbGF0",
+            "Zm9ybS92MS92ZXJzaW9uLnByb3RvIh0KG0dldENvbnRhaW5lclNldHRpbmdz",
+            "UmVxdWVzdCJaChxHZXRDb250YWluZXJTZXR0aW5nc1Jlc3BvbnNlEjoKBnJl",
+            "c3VsdBgBIAEoCzIqLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkNvbnRhaW5lclNl",
+            "dHRpbmdzRHRvIhoKGEdldERlcGxveW1lbnRJbmZvUmVxdWVzdCJUChlHZXRE",
+            "ZXBsb3ltZW50SW5mb1Jlc3BvbnNlEjcKBnJlc3VsdBgBIAEoCzInLnRhbGxh",
+            "dGlhLnBsYXRmb3JtLnYxLkRlcGxveW1lbnRJbmZvRHRvIjAKDkdldFRpcHNS",
+            "ZXF1ZXN0EhMKBmxvY2FsZRgBIAEoCUgAiAEBQgkKB19sb2NhbGUiSAoPR2V0",
+            "VGlwc1Jlc3BvbnNlEjUKBnJlc3VsdBgBIAEoCzIlLnRhbGxhdGlhLnBsYXRm",
+            "b3JtLnYxLlRpcHNSZXNwb25zZUR0byI0ChJHZXRQcm9tb3Rlc1JlcXVlc3QS",
+            "EwoGbG9jYWxlGAEgASgJSACIAQFCCQoHX2xvY2FsZSJQChNHZXRQcm9tb3Rl",
+            "c1Jlc3BvbnNlEjkKBnJlc3VsdBgBIAEoCzIpLnRhbGxhdGlhLnBsYXRmb3Jt",
+            "LnYxLlByb21vdGVzUmVzcG9uc2VEdG8iHgocR2V0SGVyb1N5c3RlbVNldHRp",
+            "bmdzUmVxdWVzdCJcCh1HZXRIZXJvU3lzdGVtU2V0dGluZ3NSZXNwb25zZRI7",
+            "CgZyZXN1bHQYASABKAsyKy50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvU3lz",
+            "dGVtU2V0dGluZ3NEdG8iXQoUQ29udGFpbmVyU2V0dGluZ3NEdG8SEAoIZGF0",
+            "YV9kaXIYASABKAkSEgoKbW91bnRfcGF0aBgCIAEoCRIfChdmaXJzdF9ydW5f",
+            "Y2hlY2tfZW5hYmxlZBgDIAEoCCI5CgtUaXBFbnRyeUR0bxIKCgJpZBgBIAEo",
+            "CRIMCgR0ZXh0GAIgASgJEhAKCGNhdGVnb3J5GAMgASgJIn4KD1RpcHNSZXNw",
+            "b25zZUR0bxIWCg5zY2hlbWFfdmVyc2lvbhgBIAEoCRIOCgZsb2NhbGUYAiAB",
+            "KAkSEgoKdXBkYXRlZF9hdBgDIAEoCRIvCgR0aXBzGAQgAygLMiEudGFsbGF0",
+            "aWEucGxhdGZvcm0udjEuVGlwRW50cnlEdG8iPQoPUHJvbW90ZUltYWdlRHRv",
+            "EgsKA3VybBgBIAEoCRINCgV3aWR0aBgCIAEoBRIOCgZoZWlnaHQYAyABKAUi",
+            "qgEKDlByb21vdGVJdGVtRHRvEgoKAmlkGAEgASgJEg0KBXRpdGxlGAIgASgJ",
+            "EhMKC2Rlc2NyaXB0aW9uGAMgASgJEhYKCWN0YV9sYWJlbBgEIAEoCUgAiAEB",
+            "EgwKBGxpbmsYBSABKAkSNAoFaW1hZ2UYBiABKAsyJS50YWxsYXRpYS5wbGF0",
+            "Zm9ybS52MS5Qcm9tb3RlSW1hZ2VEdG9CDAoKX2N0YV9sYWJlbCJuChNQcm9t",
+            "b3Rlc1Jlc3BvbnNlRHRvEg4KBmxvY2FsZRgBIAEoCRISCgp1cGRhdGVkX2F0",
+            "GAIgASgJEjMKBWl0ZW1zGAMgAygLMiQudGFsbGF0aWEucGxhdGZvcm0udjEu",
+            "UHJvbW90ZUl0ZW1EdG8i7gEKD0FnZW50Q2xpSWNvbkR0bxIRCglhdmF0YXJf",
+            "aWQYASABKAkSMgoOdXBkYXRlZF9hdF91dGMYAiABKAsyGi5nb29nbGUucHJv",
+            "dG9idWYuVGltZXN0YW1wEloKFHByZXZpZXdfdXJsc19ieV9zaXplGAMgAygL",
+            "MjwudGFsbGF0aWEucGxhdGZvcm0udjEuQWdlbnRDbGlJY29uRHRvLlByZXZp",
+            "ZXdVcmxzQnlTaXplRW50cnkaOAoWUHJldmlld1VybHNCeVNpemVFbnRyeRIL",
+            "CgNrZXkYASABKAkSDQoFdmFsdWUYAiABKAk6AjgBIpUGChZIZXJvQWdlbnRD",
+            "bGlTZXR0aW5nRHRvEgoKAmlkGAEgASgJEgwKBG5hbWUYAiABKAkSDgoGZmFt",
+            "aWx5GAMgASgJEhEKBGljb24YBCABKAlIAIgBARIUCgxzb3VyY2VfbGFiZWwY",
+            "BSABKAkSFQoNcHJvdmlkZXJfdHlwZRgGIAEoBRISCgpzb3J0X29yZGVyGAcg",
+            "ASgFEhQKDGlzX3JlYWRfb25seRgIIAEoCBJfChJkZWZhdWx0X3BhcmFtZXRl",
+            "cnMYCSADKAsyQy50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvQWdlbnRDbGlT",
+            "ZXR0aW5nRHRvLkRlZmF1bHRQYXJhbWV0ZXJzRW50cnkSEgoKaXNfZW5hYmxl",
+            "ZBgKIAEoCBIPCgdpc19iZXRhGAsgASgIEhgKEGlzX2NsaV9hdmFpbGFibGUY",
+            "DCABKAgSGAoLY2xpX3ZlcnNpb24YDSABKAlIAYgBARI6CgtjdXN0b21faWNv",
+            "bhgOIAEoCzIlLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkFnZW50Q2xpSWNvbkR0",
+            "bxIaChJzdXBwb3J0ZWRfZmVhdHVyZXMYDyADKAkSKAobYnVpbHRfaW5fc2tp",
+            "bGxzX3JlYXNvbl9jb2RlGBAgASgJSAKIAQESJAoXaW1hZ2VfaW5wdXRfcmVh",
+            "c29uX2NvZGUYESABKAlIA4gBARIkChxtb2RlbF9pbWFnZV9pbnB1dHNfYXZh",
+            "aWxhYmxlGBIgASgIElAKEm1vZGVsX2ltYWdlX2lucHV0cxgTIAMoCzI0LnRh",
+            "bGxhdGlhLnBsYXRmb3JtLnYxLkhlcm9BZ2VudENsaU1vZGVsSW1hZ2VJbnB1",
+            "dER0bxo4ChZEZWZhdWx0UGFyYW1ldGVyc0VudHJ5EgsKA2tleRgBIAEoCRIN",
+            "CgV2YWx1ZRgCIAEoCToCOAFCBwoFX2ljb25CDgoMX2NsaV92ZXJzaW9uQh4K",
+            "HF9idWlsdF9pbl9za2lsbHNfcmVhc29uX2NvZGVCGgoYX2ltYWdlX2lucHV0",
+            "X3JlYXNvbl9jb2RlIn0KHkhlcm9BZ2VudENsaU1vZGVsSW1hZ2VJbnB1dER0",
+            "bxIQCghwcm92aWRlchgBIAEoCRIQCghtb2RlbF9pZBgCIAEoCRINCgVpbnB1",
+            "dBgDIAEoCRIYCgtyZWFzb25fY29kZRgEIAEoCUgAiAEBQg4KDF9yZWFzb25f",
+            "Y29kZSJ/ChtIZXJvTW9kZWxGaWVsZENvbnN0cmFpbnREdG8SCwoDa2V5GAEg",
+            "ASgJEhMKC2lzX3JlcXVpcmVkGAIgASgIEhQKDGlzX3JlYWRfb25seRgDIAEo",
+            "CBIYCgtkZXNjcmlwdGlvbhgEIAEoCUgAiAEBQg4KDF9kZXNjcmlwdGlvbiLR",
+            "BAoTSGVyb01vZGVsU2V0dGluZ0R0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIg",
+            "ASgJEg4KBmZhbWlseRgDIAEoCRIUCgxhZ2VudF9jbGlfaWQYBCABKAkSGAoQ",
+            "YWdlbnRfY2xpX2ZhbWlseRgFIAEoCRIUCgdzdW1tYXJ5GAYgASgJSACIAQES",
+            "EQoEaWNvbhgHIAEoCUgBiAEBEhQKDHNvdXJjZV9sYWJlbBgIIAEoCRISCgpz",
+            "b3J0X29yZGVyGAkgASgFEhYKDnN1cHBvcnRzX2ltYWdlGAogASgIEhQKDGlz",
+            "X3JlYWRfb25seRgLIAEoCBITCgtpc19lZGl0YWJsZRgMIAEoCBIOCgZzb3Vy",
+            "Y2UYDSABKAkSGgoSc291cmNlX3RlbXBsYXRlX2lkGA4gASgJEiMKG2NvbXBh",
+            "dGlibGVfcHJpbWFyeV9mYW1pbGllcxgPIAMoCRJcChJkZWZhdWx0X3BhcmFt",
+            "ZXRlcnMYECADKAsyQC50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvTW9kZWxT",
+            "ZXR0aW5nRHRvLkRlZmF1bHRQYXJhbWV0ZXJzRW50cnkSTAoRZmllbGRfY29u",
+            "c3RyYWludHMYESADKAsyMS50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvTW9k",
+            "ZWxGaWVsZENvbnN0cmFpbnREdG8aOAoWRGVmYXVsdFBhcmFtZXRlcnNFbnRy",
+            "eRILCgNrZXkYASABKAkSDQoFdmFsdWUYAiABKAk6AjgBQgoKCF9zdW1tYXJ5",
+            "QgcKBV9pY29uIoQCChJIZXJvTW9kZWxCcmFuY2hEdG8SFAoMYWdlbnRfY2xp",
+            "X2lkGAEgASgJEhYKDmFnZW50X2NsaV9uYW1lGAIgASgJEhgKEGFnZW50X2Ns",
+            "aV9mYW1pbHkYAyABKAkSRwoUc3lzdGVtX2RlZmF1bHRfaXRlbXMYBCADKAsy",
+            "KS50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvTW9kZWxTZXR0aW5nRHRvEj8K",
+            "DGN1c3RvbV9pdGVtcxgFIAMoCzIpLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkhl",
+            "cm9Nb2RlbFNldHRpbmdEdG8SHAoUbW9kZWxfY2F0YWxvZ19zb3VyY2UYBiAB",
+            "KAkikQEKEUhlcm9Tb3VsUHJlc2V0RHRvEgoKAmlkGAEgASgJEhYKCWxhYmVs",
+            "X2tleRgCIAEoCUgAiAEBEhgKC3N1bW1hcnlfa2V5GAMgASgJSAGIAQESDAoE",
+            "c291bBgEIAEoCRISCgpzb3J0X29yZGVyGAUgASgFQgwKCl9sYWJlbF9rZXlC",
+            "DgoMX3N1bW1hcnlfa2V5InQKEkhlcm9UcmFpdFByZXNldER0bxIKCgJpZBgB",
+            "IAEoCRIMCgRuYW1lGAIgASgJEhQKB3N1bW1hcnkYAyABKAlIAIgBARIOCgZw",
+            "cm9tcHQYBCABKAkSEgoKc29ydF9vcmRlchgFIAEoBUIKCghfc3VtbWFyeSLT",
+            "AQoVTW9kZWxDYXRhbG9nU3RhdHVzRHRvEg4KBnNvdXJjZRgBIAEoCRIPCgd2",
+            "ZXJzaW9uGAIgASgJEjAKDHB1Ymxpc2hlZF9hdBgDIAEoCzIaLmdvb2dsZS5w",
+            "cm90b2J1Zi5UaW1lc3RhbXASLQoJbG9hZGVkX2F0GAQgASgLMhouZ29vZ2xl",
+            "LnByb3RvYnVmLlRpbWVzdGFtcBIQCghpc19zdGFsZRgFIAEoCBIXCgpsYXN0",
+            "X2Vycm9yGAYgASgJSACIAQFCDQoLX2xhc3RfZXJyb3IiYQocT3BlbkNvZGVN",
+            "b2RlbENhdGFsb2dFbnRyeUR0bxITCgtwcm92aWRlcl9pZBgBIAEoCRIQCght",
+            "b2RlbF9pZBgCIAEoCRIaChJxdWFsaWZpZWRfbW9kZWxfaWQYAyABKAki3wIK",
+            "HU9wZW5Db2RlTW9kZWxDYXRhbG9nU3RhdHVzRHRvEkMKB2VudHJpZXMYASAD",
+            "KAsyMi50YWxsYXRpYS5wbGF0Zm9ybS52MS5PcGVuQ29kZU1vZGVsQ2F0YWxv",
+            "Z0VudHJ5RHRvEjUKEWxhc3RfYXR0ZW1wdGVkX2F0GAIgASgLMhouZ29vZ2xl",
+            "LnByb3RvYnVmLlRpbWVzdGFtcBI+ChpsYXN0X3N1Y2Nlc3NmdWxfcmVmcmVz",
+            "aF9hdBgDIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASEAoIaXNf",
+            "c3RhbGUYBCABKAgSDgoGc291cmNlGAUgASgJEhcKCmxhc3RfZXJyb3IYBiAB",
+            "KAlIAIgBARIgChNyZWZyZXNoX2R1cmF0aW9uX21zGAcgASgFSAGIAQFCDQoL",
+            "X2xhc3RfZXJyb3JCFgoUX3JlZnJlc2hfZHVyYXRpb25fbXMiqAUKFUhlcm9T",
+            "eXN0ZW1TZXR0aW5nc0R0bxJACgphZ2VudF9jbGlzGAEgAygLMiwudGFsbGF0",
+            "aWEucGxhdGZvcm0udjEuSGVyb0FnZW50Q2xpU2V0dGluZ0R0bxI5CgZtb2Rl",
+            "bHMYAiADKAsyKS50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvTW9kZWxTZXR0",
+            "aW5nRHRvEkAKDm1vZGVsX2JyYW5jaGVzGAMgAygLMigudGFsbGF0aWEucGxh",
+            "dGZvcm0udjEuSGVyb01vZGVsQnJhbmNoRHRvEmIKFGNvbXBhdGliaWxpdHlf",
+            "bWF0cml4GAQgAygLMkQudGFsbGF0aWEucGxhdGZvcm0udjEuSGVyb1N5c3Rl",
+            "bVNldHRpbmdzRHRvLkNvbXBhdGliaWxpdHlNYXRyaXhFbnRyeRI/Cg10cmFp",
+            "dF9wcmVzZXRzGAUgAygLMigudGFsbGF0aWEucGxhdGZvcm0udjEuSGVyb1Ry",
+            "YWl0UHJlc2V0RHRvEj0KDHNvdWxfcHJlc2V0cxgGIAMoCzInLnRhbGxhdGlh",
+            "LnBsYXRmb3JtLnYxLkhlcm9Tb3VsUHJlc2V0RHRvEkIKDW1vZGVsX2NhdGFs",
+            "b2cYByABKAsyKy50YWxsYXRpYS5wbGF0Zm9ybS52MS5Nb2RlbENhdGFsb2dT",
+            "dGF0dXNEdG8SVAoXb3Blbl9jb2RlX21vZGVsX2NhdGFsb2cYCCABKAsyMy50",
+            "YWxsYXRpYS5wbGF0Zm9ybS52MS5PcGVuQ29kZU1vZGVsQ2F0YWxvZ1N0YXR1",
+            "c0R0bxpSChhDb21wYXRpYmlsaXR5TWF0cml4RW50cnkSCwoDa2V5GAEgASgJ",
+            "EiUKBXZhbHVlGAIgASgLMhYuZ29vZ2xlLnByb3RvYnVmLlZhbHVlOgI4ATLD",
+            "BAoNU3lzdGVtU2VydmljZRJ9ChRHZXRDb250YWluZXJTZXR0aW5ncxIxLnRh",
+            "bGxhdGlhLnBsYXRmb3JtLnYxLkdldENvbnRhaW5lclNldHRpbmdzUmVxdWVz",
+            "dBoyLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkdldENvbnRhaW5lclNldHRpbmdz",
+            "UmVzcG9uc2USdAoRR2V0RGVwbG95bWVudEluZm8SLi50YWxsYXRpYS5wbGF0",
+            "Zm9ybS52MS5HZXREZXBsb3ltZW50SW5mb1JlcXVlc3QaLy50YWxsYXRpYS5w",
+            "bGF0Zm9ybS52MS5HZXREZXBsb3ltZW50SW5mb1Jlc3BvbnNlElYKB0dldFRp",
+            "cHMSJC50YWxsYXRpYS5wbGF0Zm9ybS52MS5HZXRUaXBzUmVxdWVzdBolLnRh",
+            "bGxhdGlhLnBsYXRmb3JtLnYxLkdldFRpcHNSZXNwb25zZRJiCgtHZXRQcm9t",
+            "b3RlcxIoLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkdldFByb21vdGVzUmVxdWVz",
+            "dBopLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkdldFByb21vdGVzUmVzcG9uc2US",
+            "gAEKFUdldEhlcm9TeXN0ZW1TZXR0aW5ncxIyLnRhbGxhdGlhLnBsYXRmb3Jt",
+            "LnYxLkdldEhlcm9TeXN0ZW1TZXR0aW5nc1JlcXVlc3QaMy50YWxsYXRpYS5w",
+            "bGF0Zm9ybS52MS5HZXRIZXJvU3lzdGVtU2V0dGluZ3NSZXNwb25zZUItqgIq",
+            "Q2Fsc2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLlBsYXRmb3JtLlYxYgZw",
+            "cm90bzM="));
+      descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
+          new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VersionReflection.Descriptor, },
+          new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetContainerSettingsRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetContainerSettingsRequest.Parser, null, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetContainerSettingsResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetContainerSettingsResponse.Parser, new[]{ "Result" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetDeploymentInfoRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetDeploymentInfoRequest.Parser, null, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetDeploymentInfoResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetDeploymentInfoResponse.Parser, new[]{ "Result" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetTipsRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetTipsRequest.Parser, new[]{ "Locale" }, new[]{ "Locale" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetTipsResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetTipsResponse.Parser, new[]{ "Result" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetPromotesRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetPromotesRequest.Parser, new[]{ "Locale" }, new[]{ "Locale" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetPromotesResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetPromotesResponse.Parser, new[]{ "Result" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetHeroSystemSettingsRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetHeroSystemSettingsRequest.Parser, null, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetHeroSystemSettingsResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetHeroSystemSettingsResponse.Parser, new[]{ "Result" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.ContainerSettingsDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.ContainerSettingsDto.Parser, new[]{ "DataDir", "MountPath", "FirstRunCheckEnabled" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.TipEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.TipEntryDto.Parser, new[]{ "Id", "Text", "Category" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.TipsResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.TipsResponseDto.Parser, new[]{ "SchemaVersion", "Locale", "UpdatedAt", "Tips" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromoteImageDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromoteImageDto.Parser, new[]{ "Url", "Width", "Height" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromoteItemDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromoteItemDto.Parser, new[]{ "Id", "Title", "Description", "CtaLabel", "Link", "Image" }, new[]{ "CtaLabel" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromotesResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.PromotesResponseDto.Parser, new[]{ "Locale", "UpdatedAt", "Items" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.AgentCliIconDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.AgentCliIconDto.Parser, new[]{ "AvatarId", "UpdatedAtUtc", "PreviewUrlsBySize" }, null, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroAgentCliSettingDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroAgentCliSettingDto.Parser, new[]{ "Id", "Name", "Family", "Icon", "SourceLabel", "ProviderType", "SortOrder", "IsReadOnly", "DefaultParameters", "IsEnabled", "IsBeta", "IsCliAvailable", "CliVersion", "CustomIcon", "SupportedFeatures", "BuiltInSkillsReasonCode", "ImageInputReasonCode", "ModelImageInputsAvailable", "ModelImageInputs" }, new[]{ "Icon", "CliVersion", "BuiltInSkillsReasonCode", "ImageInputReasonCode" }, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroAgentCliModelImageInputDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroAgentCliModelImageInputDto.Parser, new[]{ "Provider", "ModelId", "Input", "ReasonCode" }, new[]{ "ReasonCode" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelFieldConstraintDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelFieldConstraintDto.Parser, new[]{ "Key", "IsRequired", "IsReadOnly", "Description" }, new[]{ "Description" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelSettingDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelSettingDto.Parser, new[]{ "Id", "Name", "Family", "AgentCliId", "AgentCliFamily", "Summary", "Icon", "SourceLabel", "SortOrder", "SupportsImage", "IsReadOnly", "IsEditable", "Source", "SourceTemplateId", "CompatiblePrimaryFamilies", "DefaultParameters", "FieldConstraints" }, new[]{ "Summary", "Icon" }, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelBranchDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroModelBranchDto.Parser, new[]{ "AgentCliId", "AgentCliName", "AgentCliFamily", "SystemDefaultItems", "CustomItems", "ModelCatalogSource" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroSoulPresetDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroSoulPresetDto.Parser, new[]{ "Id", "LabelKey", "SummaryKey", "Soul", "SortOrder" }, new[]{ "LabelKey", "SummaryKey" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroTraitPresetDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroTraitPresetDto.Parser, new[]{ "Id", "Name", "Summary", "Prompt", "SortOrder" }, new[]{ "Summary" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.ModelCatalogStatusDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.ModelCatalogStatusDto.Parser, new[]{ "Source", "Version", "PublishedAt", "LoadedAt", "IsStale", "LastError" }, new[]{ "LastError" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.OpenCodeModelCatalogEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.OpenCodeModelCatalogEntryDto.Parser, new[]{ "ProviderId", "ModelId", "QualifiedModelId" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.OpenCodeModelCatalogStatusDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.OpenCodeModelCatalogStatusDto.Parser, new[]{ "Entries", "LastAttemptedAt", "LastSuccessfulRefreshAt", "IsStale", "Source", "LastError", "RefreshDurationMs" }, new[]{ "LastError", "RefreshDurationMs" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroSystemSettingsDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.HeroSystemSettingsDto.Parser, new[]{ "AgentClis", "Models", "ModelBranches", "CompatibilityMatrix", "TraitPresets", "SoulPresets", "ModelCatalog", "OpenCodeModelCatalog" }, null, null, null, new pbr::GeneratedClrTypeInfo[] { null, })
+          }));
+    }
+    #endregion
+
+  }
   #region Messages
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class GetContainerSettingsRequest : pb::IMessage<GetContainerSettingsRequest>
@@ -5547,6 +5726,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
   }
 
+  /// <summary>
+  /// Field 18 (magpie_capabilities) is a config.v1 Magpie message, which this file cannot name; the
+  /// message class carries it on the wire, the descriptor leaves it out.
+  /// </summary>
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class HeroModelBranchDto : pb::IMessage<HeroModelBranchDto>
