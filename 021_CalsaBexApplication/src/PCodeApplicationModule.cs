@@ -103,6 +103,8 @@ public class PCodeApplicationModule : AbpModule
         services.AddHttpClient(LicenseServerClient.HttpClientName);
         services.AddSingleton<ILicenseService, LicenseServerClient>();
         services.Configure<PromoteRelayOptions>(configuration.GetSection("Promote"));
+        services.Configure<VersionIndexOptions>(configuration.GetSection(VersionIndexOptions.SectionName));
+        services.Configure<RssFeedOptions>(configuration.GetSection(RssFeedOptions.SectionName));
         services.Configure<SteamOptions>(configuration.GetSection("Steam"));
         services.AddSingleton<IPostConfigureOptions<SteamOptions>, SteamOptionsPostConfigurer>();
 
