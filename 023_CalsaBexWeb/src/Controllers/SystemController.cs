@@ -62,7 +62,7 @@ public partial class SystemController : ControllerBase
             DiscordLink = GetDiscordLink(),
             FeedbackEnabled = GetFeedbackEnabled(),
             DeploymentInfo = deploymentInfo,
-            DefaultExecutorType = GetDefaultExecutorType()?.ToString(),
+            DefaultExecutorType = GetDefaultExecutorType(),
             DefaultDocumentSubjectThemeId = documentSubjectThemes.DefaultThemeId,
             DocumentSubjectThemes = documentSubjectThemes.Themes
                 .Where(theme => theme.Enabled)
