@@ -1,7 +1,15 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigAchievementNotificationSettingsDto
+/// <summary>Achievement notifications.</summary>
+public sealed class FrontendConfigAchievementNotificationSettingsDto
 {
-    [Id(0)] public bool ShowDailyProgressNotifications { get; set; }
+    public bool ShowDailyProgressNotifications { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

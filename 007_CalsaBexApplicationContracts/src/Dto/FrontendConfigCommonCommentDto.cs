@@ -1,16 +1,22 @@
-using System;
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigCommonCommentDto
+/// <summary>A reusable review comment; the times are Unix milliseconds.</summary>
+public sealed class FrontendConfigCommonCommentDto
 {
-    [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public string Label { get; set; } = string.Empty;
-    [Id(2)] public string? Content { get; set; }
-    [Id(3)] public string? Icon { get; set; }
-    [Id(4)] public string? Color { get; set; }
-    [Id(5)] public bool IsDefault { get; set; }
-    [Id(6)] public DateTime CreatedAt { get; set; }
-    [Id(7)] public DateTime? UpdatedAt { get; set; }
+    public string Id { get; set; } = string.Empty;
+    public string Label { get; set; } = string.Empty;
+    public string? Content { get; set; }
+    public string? Icon { get; set; }
+    public string? Color { get; set; }
+    public bool IsDefault { get; set; }
+    public long CreatedAt { get; set; }
+    public long UpdatedAt { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

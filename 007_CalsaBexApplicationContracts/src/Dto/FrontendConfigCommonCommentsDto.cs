@@ -1,12 +1,17 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigCommonCommentsDto
+/// <summary>The reusable line and file comments; LastModified is Unix milliseconds.</summary>
+public sealed class FrontendConfigCommonCommentsDto
 {
-    [Id(0)] public List<string> LineComments { get; set; } = [];
-    [Id(1)] public List<string> FileComments { get; set; } = [];
-    [Id(2)] public string LastModified { get; set; } = string.Empty;
-    [Id(3)] public List<string> ExtraProperties { get; set; } = [];
+    public List<FrontendConfigCommonCommentDto> LineComments { get; set; } = [];
+    public List<FrontendConfigCommonCommentDto> FileComments { get; set; } = [];
+    public long LastModified { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,11 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigConfirmDialogDto
+/// <summary>Whether a confirmation is asked, globally and per action type.</summary>
+public sealed class FrontendConfigConfirmDialogDto
 {
-    [Id(0)] public bool GlobalEnabled { get; set; }
-    [Id(1)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
-    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
+    public bool GlobalEnabled { get; set; }
+    public Dictionary<string, bool> Actions { get; set; } = new();
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

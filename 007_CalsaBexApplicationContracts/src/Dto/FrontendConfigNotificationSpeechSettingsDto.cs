@@ -1,12 +1,20 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigNotificationSpeechSettingsDto
+/// <summary>Spoken notifications: the voice and its rate, pitch and volume.</summary>
+public sealed class FrontendConfigNotificationSpeechSettingsDto
 {
-    [Id(0)] public bool Enabled { get; set; }
-    [Id(1)] public string VoiceURI { get; set; } = string.Empty;
-    [Id(2)] public string Rate { get; set; } = string.Empty;
-    [Id(3)] public string Pitch { get; set; } = string.Empty;
-    [Id(4)] public string Volume { get; set; } = string.Empty;
-    [Id(5)] public string Lang { get; set; } = string.Empty;
+    public bool Enabled { get; set; }
+    public string? VoiceURI { get; set; }
+    public double Rate { get; set; } = 1.0;
+    public double Pitch { get; set; } = 1.0;
+    public double Volume { get; set; } = 1.0;
+    public string Lang { get; set; } = "zh-CN";
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

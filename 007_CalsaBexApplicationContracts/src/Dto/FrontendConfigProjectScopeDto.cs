@@ -1,11 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigProjectScopeDto
+/// <summary>Which projects are shown: "all", or "custom" with the selected ids.</summary>
+public sealed class FrontendConfigProjectScopeDto
 {
-    [Id(0)] public int ScopeMode { get; set; }
-    [Id(1)] public List<string> SelectedProjectIds { get; set; } = [];
-    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
+    public string ScopeMode { get; set; } = "all";
+    public List<string> SelectedProjectIds { get; set; } = [];
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,16 +1,22 @@
-using System;
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigQuickActionItemDto
+/// <summary>A quick action: a named command run in a terminal. The timestamps are ISO 8601 text.</summary>
+public sealed class FrontendConfigQuickActionItemDto
 {
-    [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public string Name { get; set; } = string.Empty;
-    [Id(2)] public string? Icon { get; set; }
-    [Id(3)] public string Command { get; set; } = string.Empty;
-    [Id(4)] public string TerminalBehavior { get; set; } = string.Empty;
-    [Id(5)] public int DisplayOrder { get; set; }
-    [Id(6)] public DateTime CreatedAt { get; set; }
-    [Id(7)] public DateTime? UpdatedAt { get; set; }
+    public string Id { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string? Icon { get; set; }
+    public string Command { get; set; } = string.Empty;
+    public string TerminalBehavior { get; set; } = string.Empty;
+    public int DisplayOrder { get; set; }
+    public string? CreatedAt { get; set; }
+    public string? UpdatedAt { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

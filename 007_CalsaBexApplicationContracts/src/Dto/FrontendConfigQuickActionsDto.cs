@@ -1,13 +1,17 @@
-using System;
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigQuickActionsDto
+/// <summary>The quick actions with their list version and ISO 8601 update time.</summary>
+public sealed class FrontendConfigQuickActionsDto
 {
-    [Id(0)] public List<FrontendConfigPostStateActionCatalogActionDto> Actions { get; set; } = [];
-    [Id(1)] public string Version { get; set; } = string.Empty;
-    [Id(2)] public DateTime LastUpdated { get; set; }
-    [Id(3)] public List<string> ExtraProperties { get; set; } = [];
+    public List<FrontendConfigQuickActionItemDto> Actions { get; set; } = [];
+    public int Version { get; set; }
+    public string? LastUpdated { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,13 +1,17 @@
-using System;
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigSessionCreationOrderDto
+/// <summary>The order of the session creation entries, with the list version and ISO 8601 update time.</summary>
+public sealed class FrontendConfigSessionCreationOrderDto
 {
-    [Id(0)] public List<FrontendConfigSessionCreationOrderEntryDto> Entries { get; set; } = [];
-    [Id(1)] public string Version { get; set; } = string.Empty;
-    [Id(2)] public DateTime LastUpdated { get; set; }
-    [Id(3)] public List<string> ExtraProperties { get; set; } = [];
+    public List<FrontendConfigSessionCreationOrderEntryDto> Entries { get; set; } = [];
+    public int Version { get; set; }
+    public string? LastUpdated { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

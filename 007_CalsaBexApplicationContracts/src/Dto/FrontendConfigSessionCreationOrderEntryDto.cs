@@ -1,9 +1,17 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigSessionCreationOrderEntryDto
+/// <summary>One creation entry: the proposal entry or a preset task by id.</summary>
+public sealed class FrontendConfigSessionCreationOrderEntryDto
 {
-    [Id(0)] public string Kind { get; set; } = string.Empty;
-    [Id(1)] public string? Id { get; set; }
-    [Id(2)] public bool Visible { get; set; }
+    public string Kind { get; set; } = string.Empty;
+    public string? Id { get; set; }
+    public bool Visible { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

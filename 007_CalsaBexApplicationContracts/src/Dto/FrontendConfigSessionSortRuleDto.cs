@@ -1,10 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigSessionSortRuleDto
+/// <summary>One session sort key and its direction.</summary>
+public sealed class FrontendConfigSessionSortRuleDto
 {
-    [Id(0)] public List<string> Series { get; set; } = [];
-    [Id(1)] public string Direction { get; set; } = string.Empty;
+    public string Series { get; set; } = string.Empty;
+    public string Direction { get; set; } = string.Empty;
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,11 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigSessionSortingDto
+/// <summary>How the session list is sorted.</summary>
+public sealed class FrontendConfigSessionSortingDto
 {
-    [Id(0)] public string Mode { get; set; } = string.Empty;
-    [Id(1)] public List<FrontendConfigSessionSortRuleDto> SortRules { get; set; } = [];
-    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
+    public string Mode { get; set; } = string.Empty;
+    public List<FrontendConfigSessionSortRuleDto> SortRules { get; set; } = [];
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

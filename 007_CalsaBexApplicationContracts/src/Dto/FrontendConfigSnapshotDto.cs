@@ -2,23 +2,23 @@ using System.Collections.Generic;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigSnapshotDto
+/// <summary>The whole frontend config as the client reads it.</summary>
+public sealed class FrontendConfigSnapshotDto
 {
-    [Id(0)] public FrontendConfigGeneralSettingsDto GeneralSettings { get; set; }
-    [Id(1)] public FrontendConfigProjectScopeDto ProjectScope { get; set; }
-    [Id(2)] public string? UiLanguage { get; set; }
-    [Id(3)] public string? Theme { get; set; }
-    [Id(4)] public string? MobileTheme { get; set; }
-    [Id(5)] public FrontendConfigVoiceRecognitionDto VoiceRecognition { get; set; }
-    [Id(6)] public FrontendConfigNotificationsDto Notifications { get; set; }
-    [Id(7)] public FrontendConfigSessionSortingDto SessionSorting { get; set; }
-    [Id(8)] public FrontendConfigQuickActionsDto QuickActions { get; set; }
-    [Id(9)] public FrontendConfigConfirmDialogDto ConfirmDialog { get; set; }
-    [Id(10)] public FrontendConfigProjectIconConfigDto ProjectIconConfig { get; set; }
-    [Id(11)] public FrontendConfigCommonCommentsDto CommonComments { get; set; }
-    [Id(12)] public FrontendConfigSessionCreationOrderDto? SessionCreationOrder { get; set; }
-    [Id(13)] public FrontendConfigThemeAutoSwitchDto ThemeAutoSwitch { get; set; }
-    [Id(14)] public FrontendConfigTokenMonitorDto TokenMonitor { get; set; }
-    [Id(15)] public FrontendConfigStatusBarScrollDto StatusBarScroll { get; set; }
+    public FrontendConfigGeneralSettingsDto GeneralSettings { get; set; } = new();
+    public FrontendConfigProjectScopeDto ProjectScope { get; set; } = new();
+    public string? UiLanguage { get; set; }
+    public string? Theme { get; set; }
+    public string? MobileTheme { get; set; }
+    public FrontendConfigVoiceRecognitionDto VoiceRecognition { get; set; } = new();
+    public FrontendConfigNotificationsDto Notifications { get; set; } = new();
+    public FrontendConfigSessionSortingDto SessionSorting { get; set; } = new();
+    public FrontendConfigQuickActionsDto QuickActions { get; set; } = new();
+    public FrontendConfigConfirmDialogDto ConfirmDialog { get; set; } = new();
+    public FrontendConfigProjectIconConfigDto ProjectIconConfig { get; set; } = new();
+    public FrontendConfigCommonCommentsDto CommonComments { get; set; } = new();
+    public FrontendConfigSessionCreationOrderDto? SessionCreationOrder { get; set; }
+    public FrontendConfigThemeAutoSwitchDto ThemeAutoSwitch { get; set; } = new();
+    public FrontendConfigTokenMonitorDto? TokenMonitor { get; set; }
+    public FrontendConfigStatusBarScrollDto? StatusBarScroll { get; set; }
 }

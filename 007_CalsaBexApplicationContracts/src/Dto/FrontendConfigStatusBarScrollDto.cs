@@ -1,11 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigStatusBarScrollDto
+/// <summary>The scrolling status bar and the sources it shows.</summary>
+public sealed class FrontendConfigStatusBarScrollDto
 {
-    [Id(0)] public bool Enabled { get; set; }
-    [Id(1)] public FrontendConfigStatusBarScrollSourcesDto Sources { get; set; }
-    [Id(2)] public List<string> ExtraProperties { get; set; } = [];
+    public bool Enabled { get; set; } = true;
+    public FrontendConfigStatusBarScrollSourcesDto? Sources { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,10 +1,16 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigStatusBarScrollSourcesDto
+/// <summary>Which sources the status bar scrolls through.</summary>
+public sealed class FrontendConfigStatusBarScrollSourcesDto
 {
-    [Id(0)] public List<TipEntryDto> Tips { get; set; } = [];
-    [Id(1)] public string? Promote { get; set; }
+    public bool Tips { get; set; } = true;
+    public bool Promote { get; set; } = true;
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

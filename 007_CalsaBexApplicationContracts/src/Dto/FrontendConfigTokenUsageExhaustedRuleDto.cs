@@ -1,9 +1,17 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigTokenUsageExhaustedRuleDto
+/// <summary>Notifies when the token quota is used up.</summary>
+public sealed class FrontendConfigTokenUsageExhaustedRuleDto
 {
-    [Id(0)] public bool Enabled { get; set; }
-    [Id(1)] public FrontendConfigGlobalNotificationChannelsDto Channels { get; set; }
-    [Id(2)] public string SoundKey { get; set; } = string.Empty;
+    public bool Enabled { get; set; }
+    public FrontendConfigGlobalNotificationChannelsDto Channels { get; set; }
+    public string SoundKey { get; set; } = string.Empty;
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

@@ -1,9 +1,17 @@
+using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class FrontendConfigVoiceReminderSelectionRepairDto
+/// <summary>A voice reminder selection that was repaired, with the key before and after.</summary>
+public sealed class FrontendConfigVoiceReminderSelectionRepairDto
 {
-    [Id(0)] public string Status { get; set; } = string.Empty;
-    [Id(1)] public string PreviousSelectionKey { get; set; } = string.Empty;
-    [Id(2)] public string RepairedSelectionKey { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string PreviousSelectionKey { get; set; } = string.Empty;
+    public string RepairedSelectionKey { get; set; } = string.Empty;
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }

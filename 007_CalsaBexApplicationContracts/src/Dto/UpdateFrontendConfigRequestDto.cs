@@ -1,25 +1,30 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
-public class UpdateFrontendConfigRequestDto
+/// <summary>A frontend config update: each group that is present replaces the stored group whole; null groups stay as stored.</summary>
+public sealed class UpdateFrontendConfigRequestDto
 {
-    [Id(0)] public FrontendConfigGeneralSettingsDto GeneralSettings { get; set; }
-    [Id(1)] public FrontendConfigProjectScopeDto ProjectScope { get; set; }
-    [Id(2)] public string UiLanguage { get; set; } = string.Empty;
-    [Id(3)] public string Theme { get; set; } = string.Empty;
-    [Id(4)] public string MobileTheme { get; set; } = string.Empty;
-    [Id(5)] public FrontendConfigVoiceRecognitionDto VoiceRecognition { get; set; }
-    [Id(6)] public List<string> Notifications { get; set; } = [];
-    [Id(7)] public FrontendConfigSessionSortingDto SessionSorting { get; set; }
-    [Id(8)] public FrontendConfigQuickActionsDto QuickActions { get; set; }
-    [Id(9)] public FrontendConfigConfirmDialogDto ConfirmDialog { get; set; }
-    [Id(10)] public FrontendConfigProjectIconConfigDto ProjectIconConfig { get; set; }
-    [Id(11)] public FrontendConfigCommonCommentsDto CommonComments { get; set; }
-    [Id(12)] public FrontendConfigSessionCreationOrderDto? SessionCreationOrder { get; set; }
-    [Id(13)] public FrontendConfigThemeAutoSwitchDto ThemeAutoSwitch { get; set; }
-    [Id(14)] public string TokenMonitor { get; set; } = string.Empty;
-    [Id(15)] public FrontendConfigStatusBarScrollDto StatusBarScroll { get; set; }
-    [Id(16)] public List<string> ExtraProperties { get; set; } = [];
+    public FrontendConfigGeneralSettingsDto? GeneralSettings { get; set; }
+    public FrontendConfigProjectScopeDto? ProjectScope { get; set; }
+    public string? UiLanguage { get; set; }
+    public string? Theme { get; set; }
+    public string? MobileTheme { get; set; }
+    public FrontendConfigVoiceRecognitionDto? VoiceRecognition { get; set; }
+    public FrontendConfigNotificationsDto? Notifications { get; set; }
+    public FrontendConfigSessionSortingDto? SessionSorting { get; set; }
+    public FrontendConfigQuickActionsDto? QuickActions { get; set; }
+    public FrontendConfigConfirmDialogDto? ConfirmDialog { get; set; }
+    public FrontendConfigProjectIconConfigDto? ProjectIconConfig { get; set; }
+    public FrontendConfigCommonCommentsDto? CommonComments { get; set; }
+    public FrontendConfigSessionCreationOrderDto? SessionCreationOrder { get; set; }
+    public FrontendConfigThemeAutoSwitchDto? ThemeAutoSwitch { get; set; }
+    public FrontendConfigTokenMonitorDto? TokenMonitor { get; set; }
+    public FrontendConfigStatusBarScrollDto? StatusBarScroll { get; set; }
+
+    /// <summary>Unknown JSON properties, kept so that an update can reject them.</summary>
+    [JsonExtensionData]
+    public IDictionary<string, JsonElement>? ExtraProperties { get; set; }
 }
