@@ -5,7 +5,6 @@ using CalsaBex.Orleans;
 using CalsaBex.Web.WebSocket;
 using Volo.Abp.AspNetCore.Mvc;
 using Volo.Abp.DependencyInjection;
-using static CalsaBex.Application.Contracts.Proposal.ProposalLimits;
 
 namespace CalsaBex.Web.Controllers;
 
