@@ -3,7 +3,6 @@ using System.Text.Json;
 using CalsaBex.ClaudeHelper.Services;
 using CalsaBex.DomainServices;
 using Microsoft.Extensions.Logging;
-using CalsaBex.Application.Contracts.Services;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
 using Volo.Abp.DependencyInjection;

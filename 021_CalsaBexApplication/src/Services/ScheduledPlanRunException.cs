@@ -5,7 +5,6 @@ using CalsaBex.Models;
 using CalsaBex.Orleans;
 using System.Text.Json;
 using Volo.Abp.DependencyInjection;
-using Volo.Abp.Security.Encryption;
 
 namespace CalsaBex.Application.Services;
 

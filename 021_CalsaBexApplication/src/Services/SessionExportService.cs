@@ -41,11 +41,11 @@ public partial class SessionExportService : ISessionExportService
         SessionId sessionId,
         SessionExportFormat format,
         SessionExportMetadataScope metadataScope = SessionExportMetadataScope.Project
-            | SessionExportMetadataScope.FileSystem
-            | SessionExportMetadataScope.SessionContext
+            | SessionExportMetadataScope.Paths
+            | SessionExportMetadataScope.Prompt
             | SessionExportMetadataScope.Runtime
-            | SessionExportMetadataScope.HeroAssignments
-            | SessionExportMetadataScope.Metadata)
+            | SessionExportMetadataScope.Bindings
+            | SessionExportMetadataScope.ExtensionMetadata)
     {
         // A null return means the session does not exist, and callers receive null instead of an
         // exception.
@@ -81,11 +81,11 @@ public partial class SessionExportService : ISessionExportService
     public async Task<string?> ExportTextAsync(
         SessionId sessionId,
         SessionExportMetadataScope metadataScope = SessionExportMetadataScope.Project
-            | SessionExportMetadataScope.FileSystem
-            | SessionExportMetadataScope.SessionContext
+            | SessionExportMetadataScope.Paths
+            | SessionExportMetadataScope.Prompt
             | SessionExportMetadataScope.Runtime
-            | SessionExportMetadataScope.HeroAssignments
-            | SessionExportMetadataScope.Metadata)
+            | SessionExportMetadataScope.Bindings
+            | SessionExportMetadataScope.ExtensionMetadata)
     {
         var snapshot = await TryGetSessionSnapshotAsync(sessionId);
         if (snapshot == null)
@@ -119,7 +119,7 @@ public partial class SessionExportService : ISessionExportService
         SessionExportMetadataScope metadataScope)
     {
         // The config lookup runs only when Project is selected. It reads snapshot.ProjectPath even
-        // when FileSystem is not selected, so the path itself can stay out of the export while
+        // when Paths is not selected, so the path itself can stay out of the export while
         // still deciding IsMonoSpecs.
         var isMonoSpecs = IncludesScope(metadataScope, SessionExportMetadataScope.Project)
             ? await ResolveProjectMonoSpecsFlagAsync(snapshot.ProjectPath)
@@ -132,8 +132,8 @@ public partial class SessionExportService : ISessionExportService
             {
                 SessionId = snapshot.SessionId,
                 Title = snapshot.Title,
-                Description = IncludesScope(metadataScope, SessionExportMetadataScope.SessionContext) ? snapshot.Description : null,
-                ChiefComplaint = IncludesScope(metadataScope, SessionExportMetadataScope.SessionContext) ? snapshot.ChiefComplaint : null,
+                Description = IncludesScope(metadataScope, SessionExportMetadataScope.Prompt) ? snapshot.Description : null,
+                ChiefComplaint = IncludesScope(metadataScope, SessionExportMetadataScope.Prompt) ? snapshot.ChiefComplaint : null,
                 Code = snapshot.Code,
                 Type = snapshot.Type,
                 Status = snapshot.Status,
@@ -141,15 +141,15 @@ public partial class SessionExportService : ISessionExportService
                 LastActiveAt = IncludesScope(metadataScope, SessionExportMetadataScope.Runtime) ? snapshot.LastActiveAt : null,
                 ProjectId = IncludesScope(metadataScope, SessionExportMetadataScope.Project) ? snapshot.ProjectId : null,
                 ProjectName = IncludesScope(metadataScope, SessionExportMetadataScope.Project) ? snapshot.ProjectName : null,
-                ProjectPath = IncludesScope(metadataScope, SessionExportMetadataScope.FileSystem) ? snapshot.ProjectPath : null,
+                ProjectPath = IncludesScope(metadataScope, SessionExportMetadataScope.Paths) ? snapshot.ProjectPath : null,
                 IsMonoSpecs = isMonoSpecs,
-                ProposalName = IncludesScope(metadataScope, SessionExportMetadataScope.SessionContext) ? snapshot.ProposalName : null,
-                WorkingDirectory = IncludesScope(metadataScope, SessionExportMetadataScope.FileSystem) ? snapshot.WorkingDirectory : null,
-                Metadata = IncludesScope(metadataScope, SessionExportMetadataScope.Metadata) ? snapshot.Metadata : null,
-                ChatExecutorType = IncludesScope(metadataScope, SessionExportMetadataScope.HeroAssignments) ? snapshot.ChatExecutorType : null,
-                ChatHero = IncludesScope(metadataScope, SessionExportMetadataScope.HeroAssignments) ? snapshot.ChatHero : null,
-                StageExecutorMap = IncludesScope(metadataScope, SessionExportMetadataScope.HeroAssignments) ? snapshot.StageExecutorMap : null,
-                StageHeroSelectionMap = IncludesScope(metadataScope, SessionExportMetadataScope.HeroAssignments) ? snapshot.StageHeroSelectionMap : null
+                ProposalName = IncludesScope(metadataScope, SessionExportMetadataScope.Prompt) ? snapshot.ProposalName : null,
+                WorkingDirectory = IncludesScope(metadataScope, SessionExportMetadataScope.Paths) ? snapshot.WorkingDirectory : null,
+                Metadata = IncludesScope(metadataScope, SessionExportMetadataScope.ExtensionMetadata) ? snapshot.Metadata : null,
+                ChatExecutorType = IncludesScope(metadataScope, SessionExportMetadataScope.Bindings) ? snapshot.ChatExecutorType : null,
+                ChatHero = IncludesScope(metadataScope, SessionExportMetadataScope.Bindings) ? snapshot.ChatHero : null,
+                StageExecutorMap = IncludesScope(metadataScope, SessionExportMetadataScope.Bindings) ? snapshot.StageExecutorMap : null,
+                StageHeroSelectionMap = IncludesScope(metadataScope, SessionExportMetadataScope.Bindings) ? snapshot.StageHeroSelectionMap : null
             },
             Messages = messages.Select(message => new SessionExportMessageDto
             {
