@@ -8,7 +8,6 @@ using Volo.Abp.Application.Services;
 
 namespace CalsaBex.Application
 {
-    [AutoConstructor]
     public partial class HeroAppService : ApplicationService, IHeroAppService
     {
         /// <summary>
