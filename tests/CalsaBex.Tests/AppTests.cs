@@ -287,4 +287,36 @@ public class AppTests
         Assert.False(missing.Started);
         Assert.NotNull(missing.StartErrorMessage);
     }
+
+    private sealed class ProcessEnvironment : TallaTia.Libs.Core.Environment.IRuntimeEnvironmentResolver
+    {
+        public Task<IReadOnlyDictionary<string, string>> ResolveAsync(CancellationToken cancellationToken = default)
+            => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string> { ["PATH"] = Environment.GetEnvironmentVariable("PATH") ?? "" });
+    }
+
+    [Fact]
+    public async Task Preset_requirement_check_finds_clis_on_path_and_reports_what_is_missing()
+    {
+        var service = new PresetTaskRequirementCheckService(
+            new ProcessEnvironment(),
+            new TallaTia.Libs.Core.Discovery.CliExecutableResolver(),
+            Options.Create(new PresetTaskRequirementCheckOptions { SkillDirectories = [Directory.CreateTempSubdirectory("app-req").FullName] }));
+        var preset = new PresetTaskDefinition
+        {
+            Id = "p",
+            Requirements =
+            [
+                new("cli", "shell", ["no-such-shell-xyz", "sh"]),
+                new("skills", "review", []),
+                new("agent", "robot", ["robot"])
+            ]
+        };
+
+        var result = await service.CheckAsync(preset);
+
+        Assert.False(result.AllPassed);
+        Assert.Equal([true, false, false], result.Requirements.Select(item => item.Passed));
+        Assert.Equal(["skills-missing", "agent-unknown"], result.Requirements.Skip(1).Select(item => item.Diagnostics.Single().Code));
+        Assert.Equal(CalsaBex.Models.AIProviderType.ClaudeCodeCli, PresetTaskRequirementCheckService.ResolveProviderType("claude-code"));
+    }
 }
