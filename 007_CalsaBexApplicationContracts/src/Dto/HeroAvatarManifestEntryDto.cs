@@ -10,7 +10,7 @@ public class HeroAvatarManifestEntryDto
     [Id(2)] public string DefaultAssetPath { get; set; } = string.Empty;
     [Id(3)] public int DefaultSize { get; set; }
     [Id(4)] public IReadOnlyList<int> AvailableSizes { get; set; }
-    [Id(5)] public Dictionary<string, string> AssetPathsBySize { get; set; } = new();
+    [Id(5)] public Dictionary<int, string> AssetPathsBySize { get; set; } = new();
     [Id(6)] public string StyleKey { get; set; } = string.Empty;
     [Id(7)] public string StyleLabel { get; set; } = string.Empty;
     [Id(8)] public string StyleSummary { get; set; } = string.Empty;
