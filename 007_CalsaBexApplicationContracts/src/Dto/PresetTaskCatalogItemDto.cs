@@ -29,5 +29,6 @@ public class PresetTaskCatalogItemDto
     [Id(21)] public List<PresetTaskRequirementDto> Requirements { get; set; } = [];
     [Id(22)] public PresetTaskPromptStrategySummaryDto PromptStrategy { get; set; }
     [Id(23)] public PresetTaskExecutionDto Execution { get; set; }
-    [Id(24)] public Dictionary<string, string> Scene { get; set; } = new();
+    [Id(24)] public PresetTaskSceneDto? Scene { get; set; }
+    [Id(25)] public string? ServerDecidedHeroId { get; set; }
 }

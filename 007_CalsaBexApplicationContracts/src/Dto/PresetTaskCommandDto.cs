@@ -7,7 +7,7 @@ public class PresetTaskCommandDto
     [Id(1)] public string GroupId { get; set; } = string.Empty;
     [Id(2)] public string Label { get; set; } = string.Empty;
     [Id(3)] public string? Description { get; set; }
-    [Id(4)] public int Skill { get; set; }
+    [Id(4)] public string? Skill { get; set; }
     [Id(5)] public string Url { get; set; } = string.Empty;
     [Id(6)] public string DocsSlug { get; set; } = string.Empty;
     [Id(7)] public string PreludeTemplate { get; set; } = string.Empty;

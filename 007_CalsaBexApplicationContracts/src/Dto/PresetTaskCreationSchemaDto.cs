@@ -11,11 +11,11 @@ public class PresetTaskCreationSchemaDto
     [Id(3)] public string Title { get; set; } = string.Empty;
     [Id(4)] public string? Description { get; set; }
     [Id(5)] public PresetTaskSchemaScopeDto Scope { get; set; }
-    [Id(6)] public List<PresetTaskCommandDto> Commands { get; set; } = [];
+    [Id(6)] public PresetTaskSchemaCommandsDto? Commands { get; set; }
     [Id(7)] public List<PresetTaskSchemaParameterDto> Parameters { get; set; } = [];
     [Id(8)] public List<PresetTaskRequirementDto> Requirements { get; set; } = [];
-    [Id(9)] public List<string>? Scenes { get; set; } = [];
+    [Id(9)] public PresetTaskSchemaScenesDto? Scenes { get; set; }
     [Id(10)] public PresetTaskSchemaRequestDto Request { get; set; }
-    [Id(11)] public string InputSchema { get; set; } = string.Empty;
-    [Id(12)] public string Example { get; set; } = string.Empty;
+    [Id(11)] public System.Text.Json.Nodes.JsonObject InputSchema { get; set; } = new();
+    [Id(12)] public System.Text.Json.Nodes.JsonObject Example { get; set; } = new();
 }

@@ -6,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class PresetTaskPromptVariantSummaryDto
 {
     [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public Dictionary<string, string> Match { get; set; } = new();
+    [Id(1)] public Dictionary<string, List<string>> Match { get; set; } = new();
 }

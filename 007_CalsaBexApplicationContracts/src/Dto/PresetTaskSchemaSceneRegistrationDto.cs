@@ -5,6 +5,6 @@ public class PresetTaskSchemaSceneRegistrationDto
 {
     [Id(0)] public string SceneKey { get; set; } = string.Empty;
     [Id(1)] public string Title { get; set; } = string.Empty;
-    [Id(2)] public PresetTaskSchemaSummaryDto Summary { get; set; }
-    [Id(3)] public string BackgroundImageSlot { get; set; } = string.Empty;
+    [Id(2)] public string Summary { get; set; } = string.Empty;
+    [Id(3)] public int BackgroundImageSlot { get; set; }
 }
