@@ -319,4 +319,37 @@ public class AppTests
         Assert.Equal(["skills-missing", "agent-unknown"], result.Requirements.Skip(1).Select(item => item.Diagnostics.Single().Code));
         Assert.Equal(CalsaBex.Models.AIProviderType.ClaudeCodeCli, PresetTaskRequirementCheckService.ResolveProviderType("claude-code"));
     }
+
+    [Fact]
+    public async Task Voice_reminder_catalog_offers_valid_plugins_and_keeps_back_broken_or_too_new_ones()
+    {
+        var root = Directory.CreateTempSubdirectory("app-voices").FullName;
+        void Plugin(string folder, string json, bool withAsset)
+        {
+            Directory.CreateDirectory(Path.Combine(root, folder, "assets"));
+            File.WriteAllText(Path.Combine(root, folder, "manifest.json"), json);
+            if (withAsset) File.WriteAllText(Path.Combine(root, folder, "assets", "a.mp3"), "x");
+        }
+
+        const string voice = """[{"voiceId":"v","selectionKey":"k","assetFile":"a.mp3"}]""";
+        Plugin("good", $$"""{"pluginId":"good","displayName":"Good","version":"1.0.0","voices":{{voice}}}""", true);
+        Plugin("newer", $$"""{"pluginId":"newer","displayName":"Newer","version":"1.0.0","minApiVersion":"9.0.0","voices":{{voice}}}""", true);
+        Plugin("noasset", $$"""{"pluginId":"noasset","displayName":"No asset","version":"1.0.0","voices":{{voice}}}""", false);
+        var options = Options.Create(new VoiceReminderPluginOptions
+        {
+            BundledPluginsDirectoryPath = root, PluginsDirectoryPath = Path.Combine(root, "none"), CurrentApiVersion = "2.0.0", EnableInMemoryCache = false
+        });
+        var loader = new VoiceReminderPluginLoader(
+            new BundledVoiceReminderPluginProvider(options, NullLogger<BundledVoiceReminderPluginProvider>.Instance),
+            new FilesystemVoiceReminderPluginProvider(options, NullLogger<FilesystemVoiceReminderPluginProvider>.Instance),
+            new VoiceReminderPluginManifestValidator(options),
+            NullLogger<VoiceReminderPluginLoader>.Instance);
+        var service = new VoiceReminderCatalogService(loader, new Microsoft.Extensions.Caching.Memory.MemoryCache(Options.Create(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions())), options, NullLogger<VoiceReminderCatalogService>.Instance);
+
+        var catalog = await service.GetCatalogAsync();
+
+        Assert.Equal("good", Assert.Single(catalog.Plugins).PluginId);
+        Assert.Equal(["disabled-incompatible", "disabled-manifest-error"], catalog.DisabledPlugins.OrderBy(plugin => plugin.PluginId).Select(plugin => plugin.Status));
+        Assert.Equal("k", Assert.Single(catalog.Voices).SelectionKey);
+    }
 }
