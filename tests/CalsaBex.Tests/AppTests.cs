@@ -352,4 +352,29 @@ public class AppTests
         Assert.Equal(["disabled-incompatible", "disabled-manifest-error"], catalog.DisabledPlugins.OrderBy(plugin => plugin.PluginId).Select(plugin => plugin.Status));
         Assert.Equal("k", Assert.Single(catalog.Voices).SelectionKey);
     }
+
+    private sealed class QuavazoHistory(params CalsaBex.DomainServices.QuavazoPublicHistoryRecord[] records) : CalsaBex.DomainServices.IQuavazoStatisticsRepository
+    {
+        public Task UpsertSnapshotAsync(CalsaBex.DomainServices.QuavazoStatisticsSnapshotWriteModel snapshot, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<IReadOnlyList<CalsaBex.DomainServices.QuavazoPublicHistoryRecord>> GetPublicHistoryAsync(DateTime startBucketUtc, DateTime endBucketUtc, CancellationToken cancellationToken = default)
+            => Task.FromResult<IReadOnlyList<CalsaBex.DomainServices.QuavazoPublicHistoryRecord>>(records.Where(r => r.BucketMinuteUtc >= startBucketUtc && r.BucketMinuteUtc <= endBucketUtc).ToList());
+
+        public Task<CalsaBex.DomainServices.QuavazoPublicHistoryRecord> GetLatestPublicHistoryAsync(DateTime atOrBeforeBucketUtc, CancellationToken cancellationToken = default)
+            => Task.FromResult(records.Where(r => r.BucketMinuteUtc <= atOrBeforeBucketUtc).MaxBy(r => r.BucketMinuteUtc)!);
+    }
+
+    [Fact]
+    public async Task Quavazo_range_series_carries_the_balance_before_the_range_and_across_gaps()
+    {
+        var t0 = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+        CalsaBex.DomainServices.QuavazoPublicHistoryRecord At(int minute, long balance) => new() { BucketMinuteUtc = t0.AddMinutes(minute), Balance = balance, UpdatedAtUtc = t0.AddMinutes(minute) };
+        var repository = new QuavazoHistory(At(-5, 100), At(2, 130), At(4, 90));
+
+        var data = await QuavazoStatisticsRangeReportBuilder.BuildAsync(repository, t0, t0.AddMinutes(10), fillGapsForwardFromLatestBefore: true);
+
+        Assert.Equal([100L, 100, 130, 130, 90], data.PublicSeries.Select(point => point.Balance));
+        Assert.Equal([true, true, false, true, false], data.PublicSeries.Select(point => point.IsFilled));
+        Assert.Equal((90L, -10L), (data.Summary.CurrentPublicBalance, data.Summary.NetChange));
+    }
 }
