@@ -158,21 +158,21 @@ public static class GrainFactoryExtensions
         // NotSupportedException.
         return executorType switch
         {
-            AIProviderType.ClaudeCode => grainFactory.GetClaudeCodeGrain(cessionId),
-            AIProviderType.Codex => grainFactory.GetCodexGrain(cessionId),
-            AIProviderType.Codebuddy => grainFactory.GetCodebuddyGrain(cessionId),
-            AIProviderType.OpenCode => grainFactory.GetOpenCodeGrain(cessionId),
+            AIProviderType.ClaudeCodeCli => grainFactory.GetClaudeCodeGrain(cessionId),
+            AIProviderType.CodexCli => grainFactory.GetCodexGrain(cessionId),
+            AIProviderType.CodebuddyCli => grainFactory.GetCodebuddyGrain(cessionId),
+            AIProviderType.OpenCodeCli => grainFactory.GetOpenCodeGrain(cessionId),
             AIProviderType.GitHubCopilot => grainFactory.GetGitHubCopilotGrain(cessionId),
-            AIProviderType.Hermes => grainFactory.GetGrain<IHermesGrain>(cessionId.Value),
-            AIProviderType.Qoder => grainFactory.GetQoderGrain(cessionId),
-            AIProviderType.Kiro => grainFactory.GetKiroGrain(cessionId),
-            AIProviderType.Kimi => grainFactory.GetKimiGrain(cessionId),
-            AIProviderType.Gemini => grainFactory.GetGeminiGrain(cessionId),
-            AIProviderType.Junie => grainFactory.GetJunieGrain(cessionId),
-            AIProviderType.Dsh => grainFactory.GetDshGrain(cessionId),
-            AIProviderType.DeepAgents => grainFactory.GetDeepAgentsGrain(cessionId),
-            AIProviderType.Pi => grainFactory.GetPiGrain(cessionId),
-            AIProviderType.Omp => grainFactory.GetOmpGrain(cessionId),
+            AIProviderType.HermesCli => grainFactory.GetGrain<IHermesGrain>(cessionId.Value),
+            AIProviderType.QoderCli => grainFactory.GetQoderGrain(cessionId),
+            AIProviderType.KiroCli => grainFactory.GetKiroGrain(cessionId),
+            AIProviderType.KimiCli => grainFactory.GetKimiGrain(cessionId),
+            AIProviderType.GeminiCli => grainFactory.GetGeminiGrain(cessionId),
+            AIProviderType.JunieCli => grainFactory.GetJunieGrain(cessionId),
+            AIProviderType.DshCli => grainFactory.GetDshGrain(cessionId),
+            AIProviderType.DeepAgentsCli => grainFactory.GetDeepAgentsGrain(cessionId),
+            AIProviderType.PiCli => grainFactory.GetPiGrain(cessionId),
+            AIProviderType.OmpCli => grainFactory.GetOmpGrain(cessionId),
             _ => throw new NotSupportedException($"Executor grain routing is not configured for provider '{executorType}'.")
         };
     }

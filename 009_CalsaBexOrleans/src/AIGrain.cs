@@ -893,7 +893,7 @@ public partial class AIGrain : Grain, IAIGrain
             // normalize to "pong".
             if (!hasModelContext)
             {
-                var provider = await _aiProviderFactory.GetProviderAsync(CalsaBex.Models.AIProviderType.ClaudeCode);
+                var provider = await _aiProviderFactory.GetProviderAsync(CalsaBex.Models.AIProviderType.ClaudeCodeCli);
                 if (provider is null)
                 {
                     stopwatch.Stop();

@@ -13,7 +13,7 @@ internal sealed class AchievementReportArchiveGrain(
 {
     public Task ResetStateAsync()
     {
-        return GrainResetHelper.ClearAndDeactivateAsync(state, deactivate: DeactivateOnIdle);
+        return GrainResetHelper.ClearAndDeactivateAsync(state, null, DeactivateOnIdle);
     }
 
     public Task<AchievementReportArchiveSnapshot> GetSnapshotAsync()

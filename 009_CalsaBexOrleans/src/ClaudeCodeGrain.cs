@@ -17,6 +17,7 @@ using Microsoft.Extensions.Logging;
 using Orleans;
 using Orleans.Runtime;
 using CalsaBex.ClaudeHelper.AI;
+using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;
@@ -234,9 +235,9 @@ public class ClaudeCodeGrain(
 
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ClaudeResponse = response,
-                ProviderName = AIProviderType.ClaudeCode.ToString(),
+                ProviderName = AIProviderType.ClaudeCodeCli.ToString(),
                 ModelName = "claude-code-cli",
                 DebugPlatform = "claude-code"
             };
@@ -277,9 +278,9 @@ public class ClaudeCodeGrain(
 
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ClaudeResponse = response,
-                ProviderName = AIProviderType.ClaudeCode.ToString(),
+                ProviderName = AIProviderType.ClaudeCodeCli.ToString(),
                 ModelName = "claude-code-cli",
                 DebugPlatform = "claude-code"
             };
@@ -307,18 +308,18 @@ public class ClaudeCodeGrain(
             {
                 configuration = new ProviderConfiguration
                 {
-                    Type = AIProviderType.ClaudeCode
+                    Type = AIProviderType.ClaudeCodeCli
                 };
-                provider = await aiProviderFactory.GetProviderAsync(AIProviderType.ClaudeCode);
+                provider = await aiProviderFactory.GetProviderAsync(AIProviderType.ClaudeCodeCli);
             }
         }
         else
         {
             configuration = new ProviderConfiguration
             {
-                Type = AIProviderType.ClaudeCode
+                Type = AIProviderType.ClaudeCodeCli
             };
-            provider = await aiProviderFactory.GetProviderAsync(AIProviderType.ClaudeCode);
+            provider = await aiProviderFactory.GetProviderAsync(AIProviderType.ClaudeCodeCli);
         }
 
         // Only stream-capable providers can be used here. A hero set up with any other provider
@@ -702,7 +703,7 @@ public class ClaudeCodeGrain(
         {
             logger.LogWarning(
                 "Skipping executor hero statistics because execution correlation is missing. Provider={Provider}, HeroId={HeroId}",
-                AIProviderType.ClaudeCode,
+                AIProviderType.ClaudeCodeCli,
                 heroId);
             return;
         }
@@ -720,7 +721,7 @@ public class ClaudeCodeGrain(
         {
             logger.LogWarning(
                 "Skipping executor hero statistics because the stream ended without a terminal chunk. Provider={Provider}, ExecutionMessageId={ExecutionMessageId}, HeroId={HeroId}",
-                AIProviderType.ClaudeCode,
+                AIProviderType.ClaudeCodeCli,
                 normalizedExecutionMessageId,
                 heroId);
             return;
@@ -741,7 +742,7 @@ public class ClaudeCodeGrain(
             OutputTokens = usage.CompletionTokens,
             CacheOutputTokens = usage.CachedCompletionTokens,
             TotalDurationMs = Math.Max(0, totalDurationMs),
-            Provider = AIProviderType.ClaudeCode.ToString(),
+            Provider = AIProviderType.ClaudeCodeCli.ToString(),
             Model = string.IsNullOrWhiteSpace(model) ? null : model,
             CreatedAtUtc = createdAt,
             CompletedAtUtc = completedAt
@@ -771,7 +772,7 @@ public class ClaudeCodeGrain(
             logger.LogWarning(
                 statisticsException,
                 "Failed to persist executor hero statistics. Provider={Provider}, ExecutionMessageId={ExecutionMessageId}, HeroId={HeroId}",
-                AIProviderType.ClaudeCode,
+                AIProviderType.ClaudeCodeCli,
                 normalizedExecutionMessageId,
                 normalizedHeroId);
         }

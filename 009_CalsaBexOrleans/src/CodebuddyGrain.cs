@@ -128,7 +128,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
             // whichever provider the hero resolved to.
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.CodebuddyCli.ToString(),
                 ModelName = "codebuddy-cli",
@@ -155,7 +155,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.CodebuddyCli.ToString(),
                 ModelName = "codebuddy-cli",
@@ -258,7 +258,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
                     assembledText.Append(visibleText);
                 }
 
-                if (processedChunk.Type == StreamingChunkType.Complete && processedChunk.IsComplete)
+                if (processedChunk.Type == StreamingChunkType.Metadata && processedChunk.IsComplete)
                 {
                     completionObserved = true;
                 }
@@ -546,7 +546,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
 
             return ExecutorResponseDebugMetadataMapper.Apply(new CodebuddyResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
@@ -606,7 +606,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         // Completion is recognised on a Complete chunk and also on a Text chunk flagged
         // IsComplete. SendAsync sets completionObserved only for the Complete type, so a Text-only
         // completion does not extend the transcript.
-        if (chunk.IsComplete && chunk.Type is StreamingChunkType.Complete or StreamingChunkType.Text)
+        if (chunk.IsComplete && chunk.Type is StreamingChunkType.Metadata or StreamingChunkType.Text)
         {
             var completedText = _completionTextBuffer.ToString();
             logger.LogInformation(

@@ -176,7 +176,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = "codex",
                 ModelName = "codex-cli",
@@ -203,7 +203,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = "codex",
                 ModelName = "codex-cli",
@@ -555,7 +555,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.TextDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
@@ -563,7 +563,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                 "generation", sessionId, "content_delta", "text_delta", chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new CodexResponse
             {
-                Type = ExecutorResponseType.ContentDelta,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
@@ -617,7 +617,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
 
             return ExecutorResponseDebugMetadataMapper.Apply(new CodexResponse
             {
-                Type = ExecutorResponseType.Completed,
+                Type = ExecutorResponseType.Completion,
                 Content = shouldIncludeContent ? content : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

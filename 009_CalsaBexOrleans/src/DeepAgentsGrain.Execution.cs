@@ -65,7 +65,7 @@ public partial class DeepAgentsGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.DeepAgentsCli.ToString(),
                 ModelName = "deepagents-cli",
@@ -86,7 +86,7 @@ public partial class DeepAgentsGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.DeepAgentsCli.ToString(),
                 ModelName = "deepagents-cli",

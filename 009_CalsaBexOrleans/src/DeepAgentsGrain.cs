@@ -199,7 +199,7 @@ public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain, 
 
             return ExecutorResponseDebugMetadataMapper.Apply(new DeepAgentsResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content,
                 ResponseSegmentId = responseSegmentId,
                 StartsResponseSegment = chunk.StartsResponseSegment
@@ -207,7 +207,7 @@ public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain, 
         }
 
         // Whitespace-only reasoning is not emitted.
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new DeepAgentsResponse
             {
@@ -256,13 +256,13 @@ public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain, 
 
         // A Complete chunk is handled only when IsComplete is also set. Otherwise it falls through
         // and returns null.
-        if (chunk is { Type: StreamingChunkType.Complete, IsComplete: true })
+        if (chunk is { Type: StreamingChunkType.Metadata, IsComplete: true })
         {
             var responseSegmentId = RememberResponseSegment(chunk.ResponseSegmentId);
             var content = ResolveCompletionContent(responseSegmentId, chunk.Content);
             return ExecutorResponseDebugMetadataMapper.Apply(new DeepAgentsResponse
             {
-                Type = ExecutorResponseType.Complete,
+                Type = ExecutorResponseType.Completion,
                 Content = content,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

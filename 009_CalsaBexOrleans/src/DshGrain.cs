@@ -122,7 +122,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
             // path uses the same labels.
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.DshCli.ToString(),
                 ModelName = "dsh-cli",
@@ -149,7 +149,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.DshCli.ToString(),
                 ModelName = "dsh-cli",

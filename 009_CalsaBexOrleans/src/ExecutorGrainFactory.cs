@@ -68,21 +68,21 @@ internal sealed class ExecutorGrainFactory : IExecutorGrainFactory
         // to one grain per provider interface.
         return executorType switch
         {
-            AIProviderType.ClaudeCode => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IClaudeCodeGrain>(cessionId.Value)),
-            AIProviderType.Codex => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<ICodexGrain>(cessionId.Value)),
-            AIProviderType.CodeBuddy => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<ICodebuddyGrain>(cessionId.Value)),
+            AIProviderType.ClaudeCodeCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IClaudeCodeGrain>(cessionId.Value)),
+            AIProviderType.CodexCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<ICodexGrain>(cessionId.Value)),
+            AIProviderType.CodebuddyCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<ICodebuddyGrain>(cessionId.Value)),
             AIProviderType.GitHubCopilot => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IGitHubCopilotGrain>(cessionId.Value)),
-            AIProviderType.OpenCode => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IOpenCodeGrain>(cessionId.Value)),
-            AIProviderType.Hermes => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IHermesGrain>(cessionId.Value)),
-            AIProviderType.Qoder => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IQoderGrain>(cessionId.Value)),
-            AIProviderType.Kiro => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IKiroGrain>(cessionId.Value)),
-            AIProviderType.Kimi => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IKimiGrain>(cessionId.Value)),
-            AIProviderType.Gemini => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IGeminiGrain>(cessionId.Value)),
-            AIProviderType.Junie => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IJunieGrain>(cessionId.Value)),
-            AIProviderType.DSH => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IDshGrain>(cessionId.Value)),
-            AIProviderType.DeepAgents => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IDeepAgentsGrain>(cessionId.Value)),
-            AIProviderType.Pi => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IPiGrain>(cessionId.Value)),
-            AIProviderType.Omp => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IOmpGrain>(cessionId.Value)),
+            AIProviderType.OpenCodeCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IOpenCodeGrain>(cessionId.Value)),
+            AIProviderType.HermesCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IHermesGrain>(cessionId.Value)),
+            AIProviderType.QoderCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IQoderGrain>(cessionId.Value)),
+            AIProviderType.KiroCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IKiroGrain>(cessionId.Value)),
+            AIProviderType.KimiCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IKimiGrain>(cessionId.Value)),
+            AIProviderType.GeminiCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IGeminiGrain>(cessionId.Value)),
+            AIProviderType.JunieCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IJunieGrain>(cessionId.Value)),
+            AIProviderType.DshCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IDshGrain>(cessionId.Value)),
+            AIProviderType.DeepAgentsCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IDeepAgentsGrain>(cessionId.Value)),
+            AIProviderType.PiCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IPiGrain>(cessionId.Value)),
+            AIProviderType.OmpCli => ExecutorStreamGrainAdapter.From(_grainFactory.GetGrain<IOmpGrain>(cessionId.Value)),
             _ => throw new NotSupportedException($"Executor grain routing is not configured for provider '{executorType}'.")
         };
     }
@@ -101,21 +101,21 @@ internal sealed class ExecutorGrainFactory : IExecutorGrainFactory
         // ToStringValue would support it.
         return executorType switch
         {
-            AIProviderType.ClaudeCode => AIProviderType.ClaudeCode.ToStringValue(),
-            AIProviderType.Codex => AIProviderType.Codex.ToStringValue(),
+            AIProviderType.ClaudeCodeCli => AIProviderType.ClaudeCodeCli.ToStringValue(),
+            AIProviderType.CodexCli => AIProviderType.CodexCli.ToStringValue(),
             AIProviderType.GitHubCopilot => AIProviderType.GitHubCopilot.ToStringValue(),
-            AIProviderType.CodeBuddy => AIProviderType.CodeBuddy.ToStringValue(),
-            AIProviderType.OpenCode => AIProviderType.OpenCode.ToStringValue(),
-            AIProviderType.Hermes => AIProviderType.Hermes.ToStringValue(),
-            AIProviderType.Qoder => AIProviderType.Qoder.ToStringValue(),
-            AIProviderType.Kiro => AIProviderType.Kiro.ToStringValue(),
-            AIProviderType.Kimi => AIProviderType.Kimi.ToStringValue(),
-            AIProviderType.Gemini => AIProviderType.Gemini.ToStringValue(),
-            AIProviderType.Junie => AIProviderType.Junie.ToStringValue(),
-            AIProviderType.DSH => AIProviderType.DSH.ToStringValue(),
-            AIProviderType.DeepAgents => AIProviderType.DeepAgents.ToStringValue(),
-            AIProviderType.Pi => AIProviderType.Pi.ToStringValue(),
-            AIProviderType.Omp => AIProviderType.Omp.ToStringValue(),
+            AIProviderType.CodebuddyCli => AIProviderType.CodebuddyCli.ToStringValue(),
+            AIProviderType.OpenCodeCli => AIProviderType.OpenCodeCli.ToStringValue(),
+            AIProviderType.HermesCli => AIProviderType.HermesCli.ToStringValue(),
+            AIProviderType.QoderCli => AIProviderType.QoderCli.ToStringValue(),
+            AIProviderType.KiroCli => AIProviderType.KiroCli.ToStringValue(),
+            AIProviderType.KimiCli => AIProviderType.KimiCli.ToStringValue(),
+            AIProviderType.GeminiCli => AIProviderType.GeminiCli.ToStringValue(),
+            AIProviderType.JunieCli => AIProviderType.JunieCli.ToStringValue(),
+            AIProviderType.DshCli => AIProviderType.DshCli.ToStringValue(),
+            AIProviderType.DeepAgentsCli => AIProviderType.DeepAgentsCli.ToStringValue(),
+            AIProviderType.PiCli => AIProviderType.PiCli.ToStringValue(),
+            AIProviderType.OmpCli => AIProviderType.OmpCli.ToStringValue(),
             _ => throw new NotSupportedException($"Structured provider metadata routing is not configured for provider '{executorType}'.")
         };
     }
@@ -159,11 +159,11 @@ internal sealed class ExecutorGrainFactory : IExecutorGrainFactory
                 interactiveUserInput,
                 token);
 
-            // Only Message and Edit modes are routed. Any other mode throws when the enumeration
+            // Only Readonly and Edit modes are routed. Any other mode throws when the enumeration
             // starts, after request settings have already been built.
             IAsyncEnumerable<ExecutorStreamEnvelope> executorStream = pendingMessage.Mode switch
             {
-                MessageMode.Message => executorGrain.ExecuteStreamAsync(pendingMessage.Message, heroId, token, mappingMessageId, systemMessage, requestSettings),
+                MessageMode.Readonly => executorGrain.ExecuteStreamAsync(pendingMessage.Message, heroId, token, mappingMessageId, systemMessage, requestSettings),
                 MessageMode.Edit => executorGrain.RunEditAsync(pendingMessage.Message, heroId, token, mappingMessageId, systemMessage, requestSettings),
                 _ => throw new NotSupportedException($"Message mode {pendingMessage.Mode} is not supported")
             };

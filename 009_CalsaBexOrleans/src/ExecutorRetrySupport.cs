@@ -145,9 +145,9 @@ internal static class ExecutorRetrySupport
         // The provider-specific fallbacks apply only when no generic pattern matched.
         switch (executorType)
         {
-            case AIProviderType.Codex when lowered.Contains("unexpected status"):
+            case AIProviderType.CodexCli when lowered.Contains("unexpected status"):
                 return new ExecutorRetryFailureDecision(true, "service_unavailable", normalizedDiagnostic);
-            case AIProviderType.CodeBuddy when lowered.Contains("communication error"):
+            case AIProviderType.CodebuddyCli when lowered.Contains("communication error"):
                 return new ExecutorRetryFailureDecision(true, "transport_disconnect", normalizedDiagnostic);
             default:
                 return new ExecutorRetryFailureDecision(false, "terminal_failure", normalizedDiagnostic);
@@ -195,9 +195,9 @@ internal static class ExecutorRetrySupport
 
         return state switch
         {
-            ExecutorRetryState.Attempting when isChinese =>
+            ExecutorRetryState.Retrying when isChinese =>
                 $"正在重试... {attempt}/{snapshot.MaxRetries}（{reasonText}，{retrySeconds}s 后开始下一次尝试）",
-            ExecutorRetryState.Attempting =>
+            ExecutorRetryState.Retrying =>
                 $"Retrying... {attempt}/{snapshot.MaxRetries} ({reasonText}; next attempt in {retrySeconds}s).",
             ExecutorRetryState.Recovered when isChinese =>
                 $"重试恢复成功 {attempt}/{snapshot.MaxRetries}（{reasonText}）。",

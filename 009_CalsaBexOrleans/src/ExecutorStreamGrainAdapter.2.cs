@@ -23,7 +23,7 @@ namespace CalsaBex.Orleans
         private sealed class CodexExecutorStreamGrainAdapter(ICodexGrain CodexExecutor)
             : ExecutorStreamGrainAdapterBase<CodexResponse>(CodexExecutor.CancelAsync), IExecutorStreamGrain
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Codex;
+            protected override AIProviderType ExecutorType => AIProviderType.CodexCli;
             protected override string ProviderName => "codex";
             protected override string ModelName => "codex-cli";
             protected override string DebugPlatform => "openai";
@@ -83,8 +83,8 @@ namespace CalsaBex.Orleans
         private sealed class CodebuddyExecutorStreamGrainAdapter(ICodebuddyGrain CodebuddyCliExecutor)
             : ExecutorStreamGrainAdapterBase<CodebuddyResponse>(CodebuddyCliExecutor.CancelAsync), IExecutorStreamGrain
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Codebuddy;
-            protected override string ProviderName => AIProviderType.Codebuddy.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.CodebuddyCli;
+            protected override string ProviderName => AIProviderType.CodebuddyCli.ToString();
             protected override string ModelName => "codebuddy-cli";
             protected override string DebugPlatform => "codebuddy";
 
@@ -131,8 +131,8 @@ namespace CalsaBex.Orleans
         private sealed class OpenCodeExecutorStreamGrainAdapter(IOpenCodeGrain OpenCodeExecutor)
             : ExecutorStreamGrainAdapterBase<OpenCodeResponse>(OpenCodeExecutor.CancelAsync), IExecutorStreamGrain
         {
-            protected override AIProviderType ExecutorType => AIProviderType.OpenCode;
-            protected override string ProviderName => AIProviderType.OpenCode.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.OpenCodeCli;
+            protected override string ProviderName => AIProviderType.OpenCodeCli.ToString();
             protected override string ModelName => "opencode-cli";
             protected override string DebugPlatform => "opencode";
 
@@ -243,8 +243,8 @@ namespace CalsaBex.Orleans
         private sealed class HermesExecutorStreamGrainAdapter(IHermesGrain HermesExecutor)
             : ExecutorStreamGrainAdapterBase<HermesResponse>(HermesExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Hermes;
-            protected override string ProviderName => AIProviderType.Hermes.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.HermesCli;
+            protected override string ProviderName => AIProviderType.HermesCli.ToString();
             protected override string ModelName => "hermes-cli";
             protected override string DebugPlatform => "hermes";
 
@@ -286,8 +286,8 @@ namespace CalsaBex.Orleans
         private sealed class QoderExecutorStreamGrainAdapter(IQoderGrain QoderExecutor)
             : ExecutorStreamGrainAdapterBase<QoderResponse>(QoderExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Qoder;
-            protected override string ProviderName => AIProviderType.Qoder.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.QoderCli;
+            protected override string ProviderName => AIProviderType.QoderCli.ToString();
             protected override string ModelName => "qoder-cli";
             protected override string DebugPlatform => "qoder";
 
@@ -415,8 +415,8 @@ namespace CalsaBex.Orleans
         private sealed class JunieExecutorStreamGrainAdapter(IJunieGrain JunieExecutor)
             : ExecutorStreamGrainAdapterBase<JunieResponse>(JunieExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Junie;
-            protected override string ProviderName => AIProviderType.Junie.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.JunieCli;
+            protected override string ProviderName => AIProviderType.JunieCli.ToString();
             protected override string ModelName => "junie-cli";
             protected override string DebugPlatform => "junie";
 
@@ -458,8 +458,8 @@ namespace CalsaBex.Orleans
         private sealed class DshExecutorStreamGrainAdapter(IDshGrain DshExecutor)
             : ExecutorStreamGrainAdapterBase<DshResponse>(DshExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.Dsh;
-            protected override string ProviderName => AIProviderType.Dsh.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.DshCli;
+            protected override string ProviderName => AIProviderType.DshCli.ToString();
             protected override string ModelName => "dsh-cli";
             protected override string DebugPlatform => "dsh";
 
@@ -544,8 +544,8 @@ namespace CalsaBex.Orleans
         private sealed class DeepAgentsExecutorStreamGrainAdapter(IDeepAgentsGrain DeepAgentsExecutor)
             : ExecutorStreamGrainAdapterBase<DeepAgentsResponse>(DeepAgentsExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.DeepAgents;
-            protected override string ProviderName => AIProviderType.DeepAgents.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.DeepAgentsCli;
+            protected override string ProviderName => AIProviderType.DeepAgentsCli.ToString();
             protected override string ModelName => "deepagents-cli";
             protected override string DebugPlatform => "deepagents";
 
@@ -990,7 +990,7 @@ namespace CalsaBex.Orleans
             {
                 return new ExecutorStreamEnvelope
                 {
-                    Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                    Kind = ExecutorStreamEnvelopeKind.Executor,
                     ExecutorResponse = response,
                     ProviderName = ProviderName,
                     ModelName = ModelName,

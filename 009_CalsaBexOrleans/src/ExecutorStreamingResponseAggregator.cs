@@ -43,7 +43,7 @@ internal sealed class ExecutorStreamingResponseAggregator
         // A top-level Completed or Error ends the turn, so every subagent's buffered output is
         // emitted before it.
         if (string.IsNullOrWhiteSpace(response.ParentToolUseId) &&
-            response.Type is ExecutorResponseType.Completed or ExecutorResponseType.Error)
+            response.Type is ExecutorResponseType.Completion or ExecutorResponseType.Error)
         {
             foreach (var subagentAggregator in _subagentAggregators.Values)
             {
@@ -53,8 +53,8 @@ internal sealed class ExecutorStreamingResponseAggregator
                 }
             }
         }
-        else if (response.Type == ExecutorResponseType.ToolUpdate &&
-                 response.LifecycleStatus is ExecutorToolLifecycleStatus.Completed or ExecutorToolLifecycleStatus.Error &&
+        else if (response.Type == ExecutorResponseType.ToolCall &&
+                 response.LifecycleStatus is ExecutorToolLifecycleStatus.Completed or ExecutorToolLifecycleStatus.Failed &&
                  !string.IsNullOrWhiteSpace(response.ToolCallId) &&
                  _subagentAggregators.TryGetValue(response.ToolCallId, out var toolSubagentAggregator))
         {

@@ -26,7 +26,7 @@ public sealed class ExecutorToolLifecycleTracker
         {
             AIToolCallLifecycleStatus.Completed => ExecutorToolLifecycleStatus.Completed,
             AIToolCallLifecycleStatus.Failed => ExecutorToolLifecycleStatus.Failed,
-            _ => ExecutorToolLifecycleStatus.Started
+            _ => ExecutorToolLifecycleStatus.Running
         };
     }
 
@@ -52,7 +52,7 @@ public sealed class ExecutorToolLifecycleTracker
                 return false;
             }
 
-            return nextStatus is ExecutorToolLifecycleStatus.Started
+            return nextStatus is ExecutorToolLifecycleStatus.Running
                 or ExecutorToolLifecycleStatus.Completed
                 or ExecutorToolLifecycleStatus.Failed;
         }
@@ -64,7 +64,7 @@ public sealed class ExecutorToolLifecycleTracker
             return false;
         }
 
-        return currentStatus == ExecutorToolLifecycleStatus.Started;
+        return currentStatus == ExecutorToolLifecycleStatus.Running;
     }
 
     public void Update(string? toolCallId, ExecutorToolLifecycleStatus status)

@@ -130,7 +130,7 @@ namespace CalsaBex.Orleans
                 {
                     yield return new ExecutorStreamEnvelope
                     {
-                        Kind = ExecutorStreamEnvelopeKind.Response,
+                        Kind = ExecutorStreamEnvelopeKind.Executor,
                         ExecutorResponse = typedEnumerator.Current,
                         ProviderName = AIProviderType.GeminiCli.ToString(),
                         ModelName = "gemini-cli",
@@ -163,7 +163,7 @@ namespace CalsaBex.Orleans
                 {
                     yield return new ExecutorStreamEnvelope
                     {
-                        Kind = ExecutorStreamEnvelopeKind.Response,
+                        Kind = ExecutorStreamEnvelopeKind.Executor,
                         ExecutorResponse = typedEnumerator.Current,
                         ProviderName = AIProviderType.GeminiCli.ToString(),
                         ModelName = "gemini-cli",
@@ -390,7 +390,7 @@ namespace CalsaBex.Orleans
                     chunk.Content.Length);
                 return ExecutorResponseDebugMetadataMapper.Apply(new GeminiResponse
                 {
-                    Type = ExecutorResponseType.ContentDelta,
+                    Type = ExecutorResponseType.Text,
                     Content = chunk.Content
                 }, chunk);
             }
@@ -399,7 +399,7 @@ namespace CalsaBex.Orleans
             {
                 return ExecutorResponseDebugMetadataMapper.Apply(new GeminiResponse
                 {
-                    Type = ExecutorResponseType.ThinkingDelta,
+                    Type = ExecutorResponseType.Thinking,
                     Content = chunk.ThinkingContent
                 }, chunk);
             }
@@ -439,7 +439,7 @@ namespace CalsaBex.Orleans
 
             // Only a completion flagged IsComplete ends the turn. Other completion chunks fall
             // through and return null.
-            if (chunk.Type == StreamingChunkType.Completion && chunk.IsComplete)
+            if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
             {
                 var bufferedText = _completionTextBuffer.ToString();
                 // Text already streamed as deltas is not repeated in the completion. Content is

@@ -187,7 +187,7 @@ public partial class GitHubCopilotGrain(
             // executor stream.
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.GithubCopilot.ToString(),
                 ModelName = "github-copilot-cli",
@@ -214,7 +214,7 @@ public partial class GitHubCopilotGrain(
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.GithubCopilot.ToString(),
                 ModelName = "github-copilot-cli",
@@ -392,12 +392,12 @@ public partial class GitHubCopilotGrain(
             LogResultPipeline("generation", sessionLogValue, "content_delta", "text_delta", chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new GitHubCopilotResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrEmpty(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrEmpty(chunk.ThinkingContent))
         {
             LogThinkingMapped(sessionLogValue, chunk.ThinkingContent.Length);
 
@@ -447,7 +447,7 @@ public partial class GitHubCopilotGrain(
             return ExecutorResponseDebugMetadataMapper.Apply(response, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Completion && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var resultContent = _completionTextBuffer.ToString();
             LogResultPipeline("generation", sessionLogValue, "completion", "success", resultContent.Length);

@@ -143,7 +143,7 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.HermesCli.ToString(),
                 ModelName = "hermes-cli",
@@ -168,7 +168,7 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.HermesCli.ToString(),
                 ModelName = "hermes-cli",
@@ -390,7 +390,7 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
 
             return ExecutorResponseDebugMetadataMapper.Apply(new HermesResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
@@ -453,7 +453,7 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
         }
 
         // Both the type and the IsComplete flag must agree before the turn is treated as finished.
-        if (chunk.Type == StreamingChunkType.Complete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var finalContent = _completionTextBuffer.ToString();
             _logger.LogDebug(
@@ -466,7 +466,7 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
 
             var response = new HermesResponse
             {
-                Type = ExecutorResponseType.Completed,
+                Type = ExecutorResponseType.Completion,
                 Content = _sawTextDeltaInCurrentTurn ? null : finalContent,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

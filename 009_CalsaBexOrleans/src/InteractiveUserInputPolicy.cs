@@ -11,12 +11,12 @@ internal static class InteractiveUserInputPolicy
     internal static bool SupportsQuestions(AIProviderType executorType)
     {
         return executorType is
-            AIProviderType.ClaudeCode or
+            AIProviderType.ClaudeCodeCli or
             AIProviderType.CodexSdk or
-            AIProviderType.Copilot or
+            AIProviderType.GitHubCopilot or
             AIProviderType.DeterministicAcceptance or
-            AIProviderType.CodeBuddy or
-            AIProviderType.OpenCode;
+            AIProviderType.CodebuddyCli or
+            AIProviderType.OpenCodeCli;
     }
 
     internal static bool IsAllowed(

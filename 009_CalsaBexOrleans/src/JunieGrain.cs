@@ -113,7 +113,7 @@ public class JunieGrain(
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.JunieCli.ToString(),
                 ModelName = "junie-cli",
@@ -140,7 +140,7 @@ public class JunieGrain(
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.JunieCli.ToString(),
                 ModelName = "junie-cli",
@@ -367,7 +367,7 @@ public class JunieGrain(
 
         // Whitespace-only text deltas are dropped entirely. They are not buffered and do not set
         // the text flag, so a turn made only of whitespace counts as having no text.
-        if (chunk.Type == StreamingChunkType.TextDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
@@ -442,7 +442,7 @@ public class JunieGrain(
         // Complete requires both the chunk type and IsComplete. It resets the per-turn text buffer
         // and flag, so text from one turn never leaks into the next turn's Complete or Error
         // content.
-        if (chunk.Type == StreamingChunkType.Complete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var textSnapshot = _completionTextBuffer.ToString();
             var suppressText = !_sawTextDeltaInCurrentTurn;
@@ -451,7 +451,7 @@ public class JunieGrain(
 
             return ExecutorResponseDebugMetadataMapper.Apply(new JunieResponse
             {
-                Type = ExecutorResponseType.Complete,
+                Type = ExecutorResponseType.Completion,
                 Content = suppressText ? textSnapshot : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

@@ -137,7 +137,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.KimiCli.ToString(),
                 ModelName = "kimi-cli",
@@ -158,7 +158,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.KimiCli.ToString(),
                 ModelName = "kimi-cli",
@@ -375,12 +375,12 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new KimiResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content,
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new KimiResponse
             {
@@ -422,7 +422,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Complete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var content = _completionTextBuffer.ToString();
             // A provider that streamed content deltas has already sent the text chunk by chunk, so
@@ -434,7 +434,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
 
             return ExecutorResponseDebugMetadataMapper.Apply(new KimiResponse
             {
-                Type = ExecutorResponseType.Complete,
+                Type = ExecutorResponseType.Completion,
                 Content = shouldEmitContent ? content : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

@@ -124,7 +124,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             {
                 Kind = ExecutorStreamEnvelopeKind.Stream,
                 ExecutorResponse = item,
-                ProviderName = AIProviderType.Kiro.ToStringValue(),
+                ProviderName = AIProviderType.KiroCli.ToStringValue(),
                 ModelName = "kiro-cli",
                 DebugPlatform = "kiro"
             };
@@ -154,7 +154,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             {
                 Kind = ExecutorStreamEnvelopeKind.Stream,
                 ExecutorResponse = item,
-                ProviderName = AIProviderType.Kiro.ToStringValue(),
+                ProviderName = AIProviderType.KiroCli.ToStringValue(),
                 ModelName = "kiro-cli",
                 DebugPlatform = "kiro"
             };
@@ -172,7 +172,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
         await EnsureStateInitializedAsync(token);
         var provider = await ResolveKiroProviderAsync(heroId, token);
         var startedAt = DateTime.UtcNow;
-        var statisticsTracker = new ExecutorStatisticsTracker(request, AIProviderType.Kiro.ToStringValue(), _serviceProvider, _logger);
+        var statisticsTracker = new ExecutorStatisticsTracker(request, AIProviderType.KiroCli.ToStringValue(), _serviceProvider, _logger);
         // Tool lifecycle, text buffer and delta flag are per-run fields on the grain. They are
         // reset here so that nothing carries over from an earlier run.
         _toolLifecycle.Reset();
@@ -278,7 +278,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             }
         }
 
-        var fallback = await _aiProviderFactory.GetProviderAsync(AIProviderType.Kiro);
+        var fallback = await _aiProviderFactory.GetProviderAsync(AIProviderType.KiroCli);
         if (fallback is not null)
         {
             return fallback;
@@ -324,7 +324,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
 
         // Whitespace-only text deltas are neither buffered nor forwarded, and they do not set the
         // delta flag.
-        if (chunk.Type == StreamingChunkType.TextDelta &&
+        if (chunk.Type == StreamingChunkType.ContentDelta &&
             !string.IsNullOrWhiteSpace(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
@@ -338,7 +338,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new KiroResponse
             {
-                Type = ExecutorResponseType.ContentDelta,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
@@ -387,7 +387,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             return ExecutorResponseDebugMetadataMapper.Apply(toolResponse, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Complete &&
+        if (chunk.Type == StreamingChunkType.Metadata &&
             chunk.IsComplete)
         {
             var completionText = _completionTextBuffer.ToString();

@@ -55,10 +55,10 @@ internal sealed class MessageBucketStartupActivationTask : IStartupTask
         }
 
         // Archived sessions are counted for the logs but never activated.
-        var archivedSkippedCount = sessions.Count(session => session.Status == Models.SessionStatus.Archived);
+        var archivedSkippedCount = sessions.Count(session => session.Status == CalsaBex.Models.SessionStatus.Archived);
         // Distinct keeps a session listed twice from being activated twice.
         var sessionIds = sessions
-            .Where(session => session.Status != Models.SessionStatus.Archived)
+            .Where(session => session.Status != CalsaBex.Models.SessionStatus.Archived)
             .Select(session => session.Id)
             .Distinct()
             .ToList();
@@ -108,7 +108,7 @@ internal sealed class MessageBucketStartupActivationTask : IStartupTask
     /// <summary>
     /// Catches every exception, since nothing awaits the returned task.
     /// </summary>
-    private async Task EnsureActivatedAsync(Models.SessionId sessionId, CancellationToken cancellationToken)
+    private async Task EnsureActivatedAsync(CalsaBex.Models.SessionId sessionId, CancellationToken cancellationToken)
     {
         try
         {

@@ -140,7 +140,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.OmpCli.ToString(),
                 ModelName = "omp-cli",
@@ -161,7 +161,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Response,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.OmpCli.ToString(),
                 ModelName = "omp-cli",
@@ -504,7 +504,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
         var durationMs = (int)Math.Max(0, elapsed.TotalMilliseconds);
         var sessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        if (chunk.Type == StreamingChunkType.TextDelta && !string.IsNullOrEmpty(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
@@ -519,12 +519,12 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
 
             return ExecutorResponseDebugMetadataMapper.Apply(new OmpResponse
                 {
-                    Type = ExecutorResponseType.Content,
+                    Type = ExecutorResponseType.Text,
                     Content = chunk.Content,
                 }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrEmpty(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrEmpty(chunk.ThinkingContent))
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new OmpResponse
             {
@@ -578,7 +578,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
             return ExecutorResponseDebugMetadataMapper.Apply(response, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Completion && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var completeText = _completionTextBuffer.ToString();
             // Set only when no text delta arrived this turn, so Done carries the buffered text

@@ -179,7 +179,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         var provider = await ResolveOpenCodeProviderAsync(heroId, token);
 
         var startedAt = DateTime.UtcNow;
-        var statisticsTracker = new Services.ExecutorStatisticsTracker(
+        var statisticsTracker = new ExecutorStatisticsTracker(
             request,
             AIProviderType.OpenCodeCli.ToString(),
             _serviceProvider,
@@ -454,7 +454,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
         {
             return ApplyDebugContext(new OpenCodeResponse
             {
@@ -502,7 +502,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             return ApplyDebugContext(response, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Completion && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var bufferedText = _completionTextBuffer.ToString();
             // A Completion carries the buffered text only when no text delta was seen this turn.
@@ -581,14 +581,14 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         return compact.Length <= 256 ? compact : $"{compact[..253]}...";
     }
 
-    private static Services.ExecutorToolPayload? MapPayload(AIToolPayload? payload)
+    private static ExecutorToolPayload? MapPayload(AIToolPayload? payload)
     {
         if (payload is null)
         {
             return null;
         }
 
-        return new Services.ExecutorToolPayload
+        return new ExecutorToolPayload
         {
             Content = payload.Content ?? string.Empty,
             Preview = payload.Preview ?? string.Empty,

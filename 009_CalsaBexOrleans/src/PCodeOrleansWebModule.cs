@@ -142,7 +142,7 @@ public class PCodeOrleansWebModule : AbpModule
             .AddOptions<SiloGrainWarmupOptions>()
             .Bind(configuration.GetSection("Orleans:StartupWarmup"));
         AddResourceLockOptions(context.Services, configuration);
-        context.Services.AddPCodeGrainTelemetry();
+        context.Services.AddCalsaBexGrainTelemetry();
 
         context.Services.AddSingleton<ProposalOptimizationArtifactStore>();
         context.Services.AddSingleton(new ScheduledPlanSchedulerOptions());
@@ -230,7 +230,7 @@ public class PCodeOrleansWebModule : AbpModule
                     services.AddSingleton<IProjectGitWatcherRegistry, ProjectGitWatcherRegistry>();
                     services.AddSingleton<ProjectScheduledPlanWatcherRegistry>();
                     // The filter is resolved from the container, so the telemetry filter
-                    // registered by AddPCodeGrainTelemetry is the instance used for incoming
+                    // registered by AddCalsaBexGrainTelemetry is the instance used for incoming
                     // calls.
                     services.AddSingleton<IIncomingGrainCallFilter>(sp => sp.GetRequiredService<GrainTelemetryFilter>());
 

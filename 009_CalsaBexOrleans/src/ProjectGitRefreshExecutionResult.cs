@@ -20,11 +20,11 @@ internal sealed record ProjectGitRefreshExecutionResult(
     internal static ProjectGitRefreshExecutionResult PreservedStale(
         ProjectGitSnapshot snapshot,
         string failureMessage)
-        => new(ProjectGitCacheOutcome.PreservedStale, snapshot, failureMessage);
+        => new(ProjectGitCacheOutcome.PreservedStaleSnapshot, snapshot, failureMessage);
 
     /// <summary>
     /// There is nothing to serve, so the snapshot is null.
     /// </summary>
     internal static ProjectGitRefreshExecutionResult Failed(string failureMessage)
-        => new(ProjectGitCacheOutcome.Failed, null, failureMessage);
+        => new(ProjectGitCacheOutcome.RefreshFailed, null, failureMessage);
 }

@@ -1418,7 +1418,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         return longest;
     }
 
-    internal static Notifications.AchievementEventRequest BuildReviewSubmissionAchievementEvent(
+    internal static AchievementEventRequest BuildReviewSubmissionAchievementEvent(
         CalsaBex.DomainServices.Session session,
         AnnotationSubmissionDto annotations)
     {
@@ -1433,7 +1433,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
             file.BlockAnnotations.Any(block => !string.IsNullOrWhiteSpace(block.AnnotationText))
             || !string.IsNullOrWhiteSpace(file.FileAnnotation)) ?? 0;
 
-        return new Notifications.AchievementEventRequest
+        return new AchievementEventRequest
         {
             SourceAction = "review.submitted",
             OccurredAtUtc = occurredAtUtc,

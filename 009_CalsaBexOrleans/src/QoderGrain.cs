@@ -117,7 +117,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.QoderCli.ToString(),
                 ModelName = "qoder-cli",
@@ -147,7 +147,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExecutorResponse,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = AIProviderType.QoderCli.ToString(),
                 ModelName = "qoder-cli",
@@ -369,7 +369,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new QoderResponse
             {
-                Type = ExecutorResponseType.Content,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
@@ -415,7 +415,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.MessageComplete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var completedContent = _completionTextBuffer.ToString();
             // When text already streamed as deltas, End carries null so the caller does not get
@@ -427,7 +427,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
             _sawTextDeltaInCurrentTurn = false;
             return ExecutorResponseDebugMetadataMapper.Apply(new QoderResponse
             {
-                Type = ExecutorResponseType.End,
+                Type = ExecutorResponseType.Completion,
                 Content = shouldEmitContent ? completedContent : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

@@ -438,7 +438,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new ReasonixResponse
             {
-                Type = ExecutorResponseType.ContentDelta,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content,
             }, chunk);
         }
@@ -447,7 +447,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new ReasonixResponse
             {
-                Type = ExecutorResponseType.ThinkingDelta,
+                Type = ExecutorResponseType.Thinking,
                 Content = chunk.ThinkingContent,
             }, chunk);
         }
@@ -491,7 +491,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Complete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var deltaText = _completionTextBuffer.ToString();
             // Completion repeats the buffered text only when no text delta was streamed this turn;

@@ -37,7 +37,7 @@ internal sealed class RecentChangedRepoGrain : Grain, IRecentChangedRepoGrain
 
     public Task ResetStateAsync()
     {
-        return GrainResetHelper.ClearAndDeactivateAsync(_state, deactivate: DeactivateOnIdle);
+        return GrainResetHelper.ClearAndDeactivateAsync(_state, null, DeactivateOnIdle);
     }
 
     public async Task RecordAsync(RecentChangedRepoEntry change)

@@ -375,13 +375,13 @@ namespace CalsaBex.Orleans
         /// </summary>
         private static bool IsSupportedExecutorType(AIProviderType? executorType)
         {
-            return executorType is AIProviderType.ClaudeCode or
+            return executorType is AIProviderType.ClaudeCodeCli or
                 AIProviderType.CodexCli or
                 AIProviderType.GitHubCopilot or
-                AIProviderType.Hermes or
-                AIProviderType.CodeBuddy or
+                AIProviderType.HermesCli or
+                AIProviderType.CodebuddyCli or
                 AIProviderType.OpencodeCli or
-                AIProviderType.Kimi or
+                AIProviderType.KimiCli or
                 AIProviderType.IFlowCli or
                 AIProviderType.QoderCli or
                 AIProviderType.HeroCli or

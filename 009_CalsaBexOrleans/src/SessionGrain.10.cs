@@ -292,9 +292,9 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
     private sealed class SessionSteerRecord
     {
         /// <summary>
-        /// Queue is the default mode until a record is given another one.
+        /// Readonly is the default mode until a record is given another one.
         /// </summary>
-        public MessageMode Mode { get; set; } = MessageMode.Queue;
+        public MessageMode Mode { get; set; } = MessageMode.Readonly;
         public string? Content { get; set; }
         public Guid? MessageId { get; set; }
         public SessionSteerOutcome? Outcome { get; set; }
@@ -329,8 +329,8 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         {
             RunId = runId;
             _cancellationTokenSource = cancellationTokenSource;
-            // Every run starts in Queue mode; callers override Mode after construction.
-            Mode = MessageMode.Queue;
+            // Every run starts in Readonly mode; callers override Mode after construction.
+            Mode = MessageMode.Readonly;
             Terminal = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         }
 

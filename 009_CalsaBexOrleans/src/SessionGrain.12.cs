@@ -65,7 +65,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
     {
         // Outcome is set before anything is persisted, so the state write below stores the record
         // already marked as handled and queued.
-        record.Outcome = SessionSteerOutcome.QueuedAtBoundary;
+        record.Outcome = SessionSteerOutcome.Queued;
         record.OutcomeHandled = true;
 
         // The steer's message id is carried in metadata only when the record has one; otherwise no
@@ -76,7 +76,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
 
         var editedMessage = CalsaBex.Orleans.Models.PendingMessage.EditWithAssociation(
             record.Content,
-            CalsaBex.Models.MessageAssociationType.Edit,
+            CalsaBex.Models.MessageAssociationType.None,
             extraMetadata: extraMetadata);
         editedMessage.Mode = record.Mode;
         // The queued message is flagged as interactive user input, since it came from the user's

@@ -53,7 +53,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 break;
             }
 
-            if (response.Type == ExecutorResponseType.SteerResponse)
+            if (response.Type == ExecutorResponseType.SteerOutcome)
             {
                 // Cancellation is checked only before the side-effecting handlers, so a cancelled
                 // token stops them from running.

@@ -34,7 +34,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         var pendingMessage = pendingMessages[queueIndex];
         if (!SessionSteerEligibility.CanSteer(pendingMessage))
-            return SessionSteerOutcome.NotEligible;
+            return SessionSteerOutcome.NotSteerable;
 
         var activeRun = _activeRun;
         // Returns Queued without touching the queue or saving state.
@@ -72,8 +72,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         if (await TryDeliverSteerAsync(activeRun.ExecutorType!.Value, steerId, pendingMessage.Message))
         {
             // ??= keeps any outcome already set on the record during delivery and only otherwise
-            // uses Accepted.
-            var outcome = steerRecord.Outcome ??= SessionSteerOutcome.Accepted;
+            // uses Steered.
+            var outcome = steerRecord.Outcome ??= SessionSteerOutcome.Steered;
             await BroadcastSessionUpdatedAsync(_state.State.SessionId);
             return outcome;
         }

@@ -15,7 +15,7 @@ using CalsaBex.DomainServices.Models;
 using ValidationResult = CalsaBex.DomainServices.Models.ValidationResult;
 using CalsaBex.DomainServices.Claude;
 using CalsaBex.ClaudeHelper.Types;
-using CalsaBex.ClaudeHelper.Internal;
+
 using CalsaBex.Models;
 using CalsaBex.Orleans.Models;
 using CalsaBex.SignalR;

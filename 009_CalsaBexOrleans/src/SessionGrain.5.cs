@@ -737,7 +737,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // A pending ToolUse becomes a started event. Anything else becomes a completed tool
             // result, carrying output text instead of input JSON. Missing input defaults to "{}".
             var lifecycleStatus = pending.Type == ExecutorResponseType.ToolUse
-                ? ExecutorToolLifecycleStatus.Started
+                ? ExecutorToolLifecycleStatus.Running
                 : ExecutorToolLifecycleStatus.Completed;
 
             var timelineEvent = await _serviceProvider.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(new ExecutorResponse

@@ -369,7 +369,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         var resolvedHero = await ResolveChatHeroExecutionContextAsync(pendingMessage);
         // Only Copilot heroes have a fusion request limit. Every other executor, or an unresolved
         // hero, passes without a check.
-        if (resolvedHero is not { ExecutorType: AIProviderType.Copilot })
+        if (resolvedHero is not { ExecutorType: AIProviderType.GitHubCopilot })
         {
             return;
         }

@@ -37,11 +37,11 @@ internal partial class SessionGrain
         ArgumentException.ThrowIfNullOrWhiteSpace(content);
         ArgumentException.ThrowIfNullOrWhiteSpace(steerId);
 
-        // A repeated steer id returns the stored outcome tagged AlreadyApplied, so nothing is
+        // A repeated steer id returns the stored outcome, else Steered, so nothing is
         // created or sent twice for it.
         if (_steerRecords.TryGetValue(steerId, out var recorded))
         {
-            return recorded.ToResult(SessionSteerOutcome.AlreadyApplied);
+            return recorded.ToResult(SessionSteerOutcome.Steered);
         }
 
         // The boundary is the last message queued right now.
@@ -65,12 +65,11 @@ internal partial class SessionGrain
                 _state.State.SessionId.Value);
 
             // No run can take the text, so it is sent as an ordinary next message.
-            await SendInteractiveChatMessageAsync(content, MessageMode.Ask);
+            await SendInteractiveChatMessageAsync(content, MessageMode.Readonly);
             return record.ToResult(SessionSteerOutcome.Queued);
         }
 
-        // Content and mode are set only on the steer path; FallbackSteerToQueueAsync does nothing
-        // for a record without content, which covers the already queued case above.
+        // Content and mode are set only on the steer path.
         record.Content = content;
         record.Mode = run.Mode;
 
@@ -83,54 +82,13 @@ internal partial class SessionGrain
         {
             // The executor's response may already have settled the outcome; otherwise the
             // confirmed delivery counts.
-            record.Outcome ??= SessionSteerOutcome.Delivered;
-            return record.ToResult(SessionSteerOutcome.Delivered);
+            record.Outcome ??= SessionSteerOutcome.Steered;
+            return record.ToResult(SessionSteerOutcome.Steered);
         }
 
         // Nothing was confirmed, so the text keeps a place behind the work already in flight.
         await FallbackSteerToQueueAsync(record);
         return record.ToResult(SessionSteerOutcome.Queued);
-    }
-
-    /// <summary>
-    /// Takes a message that is still waiting in the queue and hands it to the run in flight
-    /// instead of waiting until that run has finished.
-    /// </summary>
-    public async Task<SessionSteerOutcome> SteerQueuedMessageAsync(int queueIndex, string? executionMessageId)
-    {
-        if (!CanTakeSteerNow(_activeRun))
-        {
-            return SessionSteerOutcome.Queued;
-        }
-
-        // A snapshot of the queue; the index and execution message id are checked against it so a
-        // stale request from the client leaves the queue untouched.
-        var messages = _state.State.PendingMessages.ToList();
-        if (queueIndex < 0
-            || queueIndex >= messages.Count
-            || !string.Equals(messages[queueIndex].ExecutionMessageId, executionMessageId, StringComparison.Ordinal))
-        {
-            _logger.LogDebug(
-                "Queued message {QueueIndex} of session {SessionId} no longer matches; it keeps its place",
-                queueIndex,
-                _state.State.SessionId.Value);
-            return SessionSteerOutcome.Queued;
-        }
-
-        // Indices below RunDeliveredQueueIndex have already been handed to the run, so only
-        // entries at or past it are removed from the queue before steering.
-        if (queueIndex >= _state.State.RunDeliveredQueueIndex)
-        {
-            await RemoveQueueEntryAsync(queueIndex);
-        }
-
-        var content = messages[queueIndex].Message;
-
-        // The synthetic steer id is built from the queue index, so a later steer of a different
-        // message at the same index resolves to the outcome already recorded for the first one.
-        return await SteerRunAsync(content, $"queued-{queueIndex}") is var result
-            ? result.Outcome
-            : SessionSteerOutcome.Queued;
     }
 
     /// <summary>
@@ -179,7 +137,7 @@ internal partial class SessionGrain
 
         if (outcome.Outcome == SteerOutcome.Delivered)
         {
-            record.Outcome ??= SessionSteerOutcome.Delivered;
+            record.Outcome ??= SessionSteerOutcome.Steered;
 
             await SetSteerStateAsync(record, "delivered");
 
@@ -231,7 +189,7 @@ internal partial class SessionGrain
         return run is
         {
             CancelRequested: false,
-            ExecutorType: <= AIProviderType.OpenCode or AIProviderType.Codex or AIProviderType.Hero
+            ExecutorType: <= AIProviderType.OpenCodeCli or AIProviderType.CodexCli or AIProviderType.Hero
         };
     }
 
@@ -278,7 +236,7 @@ internal partial class SessionGrain
         // Steers marked Delivered that the executor never confirmed before the run ended are
         // queued again, in the order they were taken, so each insert sees the ones before it.
         var unresolved = _steerRecords.Values
-            .Where(record => record.Outcome == SessionSteerOutcome.Delivered && !record.OutcomeHandled)
+            .Where(record => record.Outcome == SessionSteerOutcome.Steered && !record.OutcomeHandled)
             .OrderBy(record => record.QueueOrder)
             .ToList();
 
@@ -286,78 +244,6 @@ internal partial class SessionGrain
         {
             await FallbackSteerToQueueAsync(record);
         }
-    }
-
-    private Task FallbackSteerToQueueAsync(SessionSteerRecord record)
-    {
-        // The outcome is set to Queued even when nothing is inserted, so later executor reports
-        // for this record are ignored.
-        record.Outcome = SessionSteerOutcome.Queued;
-
-        // Without content or any message there is nothing to queue, and QueuedFallbackComplete
-        // stops a second insert for the same steer.
-        if (record.Content == null
-            || (record.MessageId == null && record.PendingMessage == null)
-            || record.QueuedFallbackComplete)
-        {
-            return Task.CompletedTask;
-        }
-
-        // Reusing the record's PendingMessage keeps one queue entry per steer across repeated
-        // fallbacks.
-        var pending = record.PendingMessage
-                      ?? new PendingMessage(record.Content, record.Mode ?? MessageMode.Ask);
-        InsertSteerAtQueueBoundary(pending, record);
-        record.PendingMessage = pending;
-
-        // Without a stored message the entry is only queued in memory; nothing is persisted.
-        return record.MessageId is not { } messageId
-            ? Task.CompletedTask
-            : PersistSteerFallbackAsync(record, pending, messageId);
-    }
-
-    private async Task PersistSteerFallbackAsync(
-        SessionSteerRecord record,
-        PendingMessage pending,
-        Guid messageId)
-    {
-        var sessionId = _state.State.SessionId;
-        var persisted = await _services.RunInUoWAsync<SessionGrainDbService, bool>(async dbService =>
-        {
-            var message = await dbService.GetStructuredMessageAsync(sessionId, messageId);
-            if (message != null)
-            {
-                // A boundary without a parsable execution message id gives null, which is passed
-                // on as the boundary for the provider request.
-                var boundaryMessageId = Guid.TryParse(
-                        record.QueueBoundaryMessage?.ExecutionMessageId,
-                        out var boundaryId)
-                    ? boundaryId
-                    : (Guid?)null;
-                await dbService.MoveProviderRequestToQueueBoundaryAsync(
-                    sessionId,
-                    messageId,
-                    boundaryMessageId);
-            }
-
-            return await dbService.UpdateStructuredMessageMetadataAsync(sessionId, messageId, new Dictionary<string, object?>
-            {
-                ["steer"] = null,
-                ["streamingStatus"] = message is not { Content.Length: > 0 }
-                    ? MessageStreamingStatuses.Connecting
-                    : null
-            });
-        });
-        // State is written only after the database update succeeded; otherwise
-        // QueuedFallbackComplete stays false and a later fallback can try again.
-        if (persisted)
-        {
-            PersistUserQuestions();
-            await WritePendingListAsync();
-            await FlushAsync();
-        }
-
-        record.QueuedFallbackComplete = persisted;
     }
 
     private void InsertSteerAtQueueBoundary(PendingMessage pending, SessionSteerRecord record)
@@ -716,7 +602,7 @@ internal partial class SessionGrain
         // so an expiry for it is later ignored as unknown.
         var run = _activeRun;
         stored.RunId = run?.RunId;
-        stored.Mode = run?.Mode ?? MessageMode.Ask;
+        stored.Mode = run?.Mode ?? MessageMode.Readonly;
 
         MessagePayloadMapper.ApplyUserQuestion(message, stored);
 

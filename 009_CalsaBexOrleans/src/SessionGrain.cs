@@ -126,7 +126,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
                 // For proposals the binding is per stage, so the stage is derived from the current
                 // or, for a stopped session, previous status.
                 currentStageKey = SessionExecutorSelectionResolver.ResolveStageKey(
-                    MessageAssociationType.Session,
+                    MessageAssociationType.None,
                     session.Type,
                     session.Status,
                     SessionRuntimeState.ResolvePreviousStatusForResponse(session));
@@ -245,7 +245,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         internal static MessageMode ResolveHeroContinuationMode(
             SessionType type, SessionStatus status, ProposalStageExecutorKey? stage, MessageMode? priorMode)
             => priorMode == MessageMode.Readonly && (type != SessionType.Proposal || (stage == ProposalStageExecutorKey.Plan && status == SessionStatus.Planning))
-                ? MessageMode.Readonly : MessageMode.Full;
+                ? MessageMode.Readonly : MessageMode.Edit;
 
         internal const string ImageOnlyExecutionPrompt = "Please look at the attached image(s) and respond.";
         internal static string BuildHeroContinuationPrompt(

@@ -699,7 +699,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
         _initializationTask = null;
         _checkpointInProgress = false;
 
-        await GrainResetHelper.ClearAndDeactivateAsync(_state, deactivateAction: DeactivateOnIdle);
+        await GrainResetHelper.ClearAndDeactivateAsync(_state, null, DeactivateOnIdle);
     }
 
     private Task OnCheckpointTimerAsync(CancellationToken cancellationToken)

@@ -15,7 +15,7 @@ internal static class SessionSteerEligibility
     public static bool CanSteer(PendingMessage message)
     {
         return message.InteractiveUserInput &&
-               message.AssociationType == MessageAssociationType.Session &&
+               message.AssociationType == MessageAssociationType.None &&
                message.ExecutionMessageId != null &&
                !string.IsNullOrWhiteSpace(message.Message) &&
                !HasAttachments(message.Metadata);

@@ -69,7 +69,7 @@ internal class SystemConfigurationGrain : Grain, ISystemConfigurationGrain, IRes
         AIProviderType.OpenCodeCli,
         AIProviderType.HermesCli,
         AIProviderType.QoderCli,
-        AIProviderType.kiro_cli,
+        AIProviderType.KiroCli,
         AIProviderType.KimiCli,
         AIProviderType.GeminiCli,
         AIProviderType.DeepAgentsCli,
@@ -284,7 +284,7 @@ internal class SystemConfigurationGrain : Grain, ISystemConfigurationGrain, IRes
     {
         return new OpenCodeRuntimeStatusSnapshot
         {
-            Status = OpenCodeRuntimeStatusKind.Stopped
+            Status = OpenCodeRuntimeStatusKind.Skipped
         };
     }
 
@@ -326,7 +326,7 @@ internal class SystemConfigurationGrain : Grain, ISystemConfigurationGrain, IRes
     {
         return new VsCodeServerRuntimeSnapshot
         {
-            Status = VsCodeServerRuntimeStatusKind.Unconfigured,
+            Status = VsCodeServerRuntimeStatusKind.Missing,
             StatusMessage = "VSCode Server is not configured yet."
         };
     }

@@ -78,11 +78,11 @@ internal sealed class UserQuestionBroker : IDisposable
         // expired, so each question resolves at most once.
         if (!_entries.TryGetValue(questionId, out var entry) || !entry.TryAnswer())
         {
-            return UserQuestionDeliveryResult.UnknownOrExpired;
+            return UserQuestionDeliveryResult.NotPending;
         }
 
         entry.Source.TrySetResult(answers);
-        return UserQuestionDeliveryResult.Answered;
+        return UserQuestionDeliveryResult.Delivered;
     }
 
     public IReadOnlyList<ExecutorUserQuestion> DrainStateChanges()

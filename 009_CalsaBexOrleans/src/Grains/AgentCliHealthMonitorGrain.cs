@@ -128,7 +128,7 @@ public sealed class AgentCliHealthMonitorGrain(
         snapshot.IsProbeRunning = _runningProbe is { IsCompleted: false } || snapshot.IsProbeRunning;
         // Unknown means never checked, so it is never stale; anything else is stale once its last
         // check is two minutes old, four probe intervals.
-        snapshot.IsStale = snapshot.Status != HealthStatus.Unknown &&
+        snapshot.IsStale = snapshot.Status != HealthStatus.Checking &&
                            DateTime.UtcNow - snapshot.LastCheckTime >= StaleThreshold;
         return snapshot;
     }

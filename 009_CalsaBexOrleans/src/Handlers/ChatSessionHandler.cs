@@ -64,7 +64,7 @@ internal class ChatSessionHandler : ISessionHandler
             {
                 session.StartNewExecution();
             }
-            else if (session.Status == SessionStatus.Drafting || session.Status == SessionStatus.HumanReview)
+            else if (session.Status == SessionStatus.Drafting || session.Status == SessionStatus.Reviewing)
             {
                 session.SetExecuting();
             }

@@ -89,7 +89,7 @@ public record struct PendingMessage
         {
             Message = message,
             Mode = MessageMode.Readonly,
-            AssociationType = MessageAssociationType.Ordinary,
+            AssociationType = MessageAssociationType.None,
             QueuedAt = DateTime.UtcNow,
             ExecutionMessageId = Guid.NewGuid().ToString("N")
         };
@@ -108,7 +108,7 @@ public record struct PendingMessage
         {
             Message = message,
             Mode = MessageMode.Edit,
-            AssociationType = MessageAssociationType.Ordinary,
+            AssociationType = MessageAssociationType.None,
             QueuedAt = DateTime.UtcNow,
             ExecutionMessageId = Guid.NewGuid().ToString("N")
         };

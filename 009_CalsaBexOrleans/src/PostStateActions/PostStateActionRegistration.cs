@@ -141,7 +141,7 @@ internal sealed class PostStateActionDispatcher : IPostStateActionPublisher
 
             // Actions only run after a completed run, or a run without a
             // recorded outcome.
-            if (stateEvent.Outcome != RunOutcome.Completed && stateEvent.Outcome != RunOutcome.None)
+            if (stateEvent.Outcome != RunOutcome.Succeeded && stateEvent.Outcome != RunOutcome.None)
             {
                 LogEvaluation(stateEvent, runKey, rule, kind, PostStateActionOutcome.Skipped,
                     $"run outcome is {stateEvent.Outcome}");

@@ -14,12 +14,12 @@ internal sealed class ArchivePostStateAction : IPostStateAction
     public bool Terminal => true;
 
     /// <summary>
-    /// Only sessions that ended Completed or Failed are archived; any other status skips the
-    /// action.
+    /// Only sessions that ended Completed or ExecutionCompleted are archived; any other status
+    /// skips the action.
     /// </summary>
     public bool CanRun(PostStateActionContext context)
     {
-        return context.Event.Status is SessionStatus.Completed or SessionStatus.Failed;
+        return context.Event.Status is SessionStatus.Completed or SessionStatus.ExecutionCompleted;
     }
 
     public Task<PostStateActionResult> ExecuteAsync(PostStateActionContext context)
