@@ -3,20 +3,6 @@ namespace CalsaBex.Orleans;
 using global::Orleans;
 
 /// <summary>
-/// 资源锁状态 Grain。
-/// </summary>
-public interface IResourceLockGrain : IGrainWithStringKey
-{
-    Task<ResourceLockOperationResult> TryAcquireAsync(ResourceLockAcquireRequest request, CancellationToken cancellationToken);
-
-    Task<ResourceLockOperationResult> HeartbeatAsync(ResourceLockHeartbeatRequest request, CancellationToken cancellationToken);
-
-    Task<ResourceLockOperationResult> ReleaseAsync(ResourceLockReleaseRequest request, CancellationToken cancellationToken);
-
-    Task<ResourceLockSnapshot> GetSnapshotAsync();
-}
-
-/// <summary>
 /// Helpers that route lock lookups through the grain factory.
 /// </summary>
 public static class ResourceLockGrainFactoryExtensions

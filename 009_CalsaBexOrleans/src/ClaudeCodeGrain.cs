@@ -80,7 +80,7 @@ public class ClaudeCodeGrain(
         ArgumentException.ThrowIfNullOrWhiteSpace(questionId);
         ArgumentNullException.ThrowIfNull(answers);
 
-        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NoPendingQuestion;
+        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NotPending;
 
         logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
@@ -114,7 +114,7 @@ public class ClaudeCodeGrain(
                 "Steer {SteerId} for cession {CessionId} found no active run",
                 steerId,
                 state.State.CessionId.Value);
-            return SteerDeliveryResult.Rejected;
+            return SteerDeliveryResult.NotRunning;
         }
 
         var result = await steering.SteerAsync(steerId, text);
@@ -125,7 +125,7 @@ public class ClaudeCodeGrain(
             result);
         return result == CalsaBex.ClaudeHelper.AI.Models.AISteerResult.Accepted
             ? SteerDeliveryResult.Accepted
-            : SteerDeliveryResult.Rejected;
+            : SteerDeliveryResult.NotRunning;
     }
 
     Task<SteerDeliveryResult> IExecutorStreamGrain.SteerAsync(string steerId, string text, CancellationToken cancellationToken)
@@ -486,8 +486,8 @@ public class ClaudeCodeGrain(
                     {
                         SteerId = steerOutcomeMessage.SteerId,
                         Outcome = steerOutcomeMessage.Outcome == AISteerOutcome.MergedIntoFollowUpPrompt
-                            ? CalsaBex.Orleans.SteerOutcome.MergedIntoFollowUpPrompt
-                            : CalsaBex.Orleans.SteerOutcome.Unsupported
+                            ? CalsaBex.Orleans.SteerOutcome.Consumed
+                            : CalsaBex.Orleans.SteerOutcome.NotConsumed
                     }
                 };
                 continue;

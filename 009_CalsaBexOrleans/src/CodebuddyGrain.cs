@@ -64,14 +64,14 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         var steering = _steering;
         if (steering is null)
         {
-            return SteerDeliveryResult.NotActive;
+            return SteerDeliveryResult.NotRunning;
         }
 
         var result = await steering.SteerAsync(steerId, text, cancellationToken);
         // Any steer result other than Accepted is reported to the caller as NotActive.
         return result == AISteerResult.Accepted
             ? SteerDeliveryResult.Accepted
-            : SteerDeliveryResult.NotActive;
+            : SteerDeliveryResult.NotRunning;
     }
 
     public IAsyncEnumerable<CodebuddyResponse> ExecuteCommandStreamAsync(
@@ -217,7 +217,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
                 // run, even if this run is cancelled or fails later.
                 await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, _cancellationTokenSource.Token);
 
-                if (chunk.Type == StreamingChunkType.SteerResult)
+                if (chunk.Type == StreamingChunkType.SteerOutcome)
                 {
                     if (string.IsNullOrEmpty(chunk.SteerId) ||
                         chunk.SteerOutcome is not { } steerOutcome)
@@ -229,13 +229,13 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
 
                     yield return new CodebuddyResponse
                     {
-                        Type = ExecutorResponseType.SteerResult,
+                        Type = ExecutorResponseType.SteerOutcome,
                         Steer = new ExecutorSteerOutcome
                         {
                             SteerId = chunk.SteerId!,
                             Outcome = steerOutcome == AISteerOutcome.Accepted
-                                ? SteerOutcome.Accepted
-                                : SteerOutcome.NoActiveTurn
+                                ? SteerOutcome.Consumed
+                                : SteerOutcome.NotConsumed
                         },
                         EventTimestampUtc = chunk.EventTimestampUtc
                     };
@@ -244,7 +244,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
 
                 var processedChunk = chunk;
                 // Empty text chunks bypass the filter and are passed on unchanged.
-                if (chunk.Type == StreamingChunkType.Text && !string.IsNullOrEmpty(chunk.Content))
+                if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
                 {
                     var visibleText = replayFilter.Filter(chunk.Content);
                     // A null result means the whole chunk was replayed text, so nothing from it is
@@ -532,7 +532,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         var durationMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionDiagnostic = state.State.SessionId?.Value ?? "(none)";
 
-        if (chunk.Type == StreamingChunkType.Text && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
@@ -551,7 +551,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Status && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.Metadata && !string.IsNullOrWhiteSpace(chunk.Content))
         {
             logger.LogInformation(
                 "Codebuddy result pipeline stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} contentLength={ContentLength}",
@@ -569,7 +569,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ToolUse && chunk.ToolCallDelta is not null)
+        if (chunk.Type == StreamingChunkType.ToolCall && chunk.ToolCallDelta is not null)
         {
             var toolCallId = chunk.ToolCallDelta.Id;
             var lifecycleStatus = _toolLifecycle.ResolveStatus(chunk.ToolCallDelta.Status);
@@ -589,7 +589,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
 
             return ExecutorResponseDebugMetadataMapper.Apply(new CodebuddyResponse
             {
-                Type = ExecutorResponseType.ToolUse,
+                Type = ExecutorResponseType.ToolCall,
                 ToolCallId = toolCallId,
                 ToolName = chunk.ToolCallDelta.Name,
                 ToolArguments = chunk.ToolCallDelta.Arguments,
@@ -606,7 +606,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         // Completion is recognised on a Complete chunk and also on a Text chunk flagged
         // IsComplete. SendAsync sets completionObserved only for the Complete type, so a Text-only
         // completion does not extend the transcript.
-        if (chunk.IsComplete && chunk.Type is StreamingChunkType.Metadata or StreamingChunkType.Text)
+        if (chunk.IsComplete && chunk.Type is StreamingChunkType.Metadata or StreamingChunkType.ContentDelta)
         {
             var completedText = _completionTextBuffer.ToString();
             logger.LogInformation(

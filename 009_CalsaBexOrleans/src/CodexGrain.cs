@@ -102,12 +102,12 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
         var steering = _steering;
         if (steering is null)
         {
-            return SteerDeliveryResult.Unsupported;
+            return SteerDeliveryResult.NotSupported;
         }
 
         var outcome = await steering.SteerAsync(steerId, text, cancellationToken);
         // Any outcome other than Accepted is reported as Unsupported.
-        return outcome == AISteerResult.Accepted ? SteerDeliveryResult.Accepted : SteerDeliveryResult.Unsupported;
+        return outcome == AISteerResult.Accepted ? SteerDeliveryResult.Accepted : SteerDeliveryResult.NotSupported;
     }
 
     public IAsyncEnumerable<CodexResponse> ExecuteCommandStreamAsync(
@@ -308,7 +308,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                             Steer = new ExecutorSteerOutcome
                             {
                                 SteerId = steerId,
-                                Outcome = outcome == AISteerOutcome.Accepted ? SteerOutcome.Accepted : SteerOutcome.Skipped
+                                Outcome = outcome == AISteerOutcome.Accepted ? SteerOutcome.Consumed : SteerOutcome.NotConsumed
                             },
                             EventTimestampUtc = chunk.EventTimestampUtc
                         };
@@ -317,13 +317,13 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                     continue;
                 }
 
-                if (chunk.Type == StreamingChunkType.AgentWorkState)
+                if (chunk.Type == StreamingChunkType.AgentWorkSnapshot)
                 {
                     if (chunk.AgentWorkSnapshot is { } snapshot)
                     {
                         yield return new CodexResponse
                         {
-                            Type = ExecutorResponseType.AgentWork,
+                            Type = ExecutorResponseType.AgentWorkSnapshot,
                             AgentWorkSnapshot = ExecutorAgentWorkSnapshotMapper.FromLibs(snapshot, "codex"),
                             EventTimestampUtc = chunk.EventTimestampUtc
                         };
@@ -548,7 +548,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                 chunk.RetryStatus.Summary.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new CodexResponse
             {
-                Type = ExecutorResponseType.Retry,
+                Type = ExecutorResponseType.Status,
                 Content = chunk.RetryStatus.Summary,
                 RetryStatus = MapRetryStatus(chunk.RetryStatus),
                 EventTimestampUtc = chunk.EventTimestampUtc
@@ -587,7 +587,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
 
             var dto = new CodexResponse
             {
-                Type = ExecutorResponseType.ToolProgress,
+                Type = ExecutorResponseType.ToolCall,
                 ToolCallId = toolCallId,
                 ToolName = chunk.ToolCallDelta.Name,
                 ToolArguments = chunk.ToolCallDelta.Arguments,
@@ -602,7 +602,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             return ExecutorResponseDebugMetadataMapper.Apply(dto, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.CompletionSummary && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var content = _completionTextBuffer.ToString();
             _logger.LogDebug("Codex result pipeline stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} contentLength={ContentLength}",
@@ -626,7 +626,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ErrorMessage)
+        if (chunk.Type == StreamingChunkType.Error)
         {
             var errorMessage = chunk.ErrorMessage ?? string.Empty;
             _logger.LogDebug("Codex result pipeline stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} contentLength={ContentLength} sawTextDelta={SawTextDelta}",
@@ -656,10 +656,9 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
         {
             State = retryStatus.State switch
             {
-                AIRetryState.WillRetry => ExecutorRetryState.WillRetry,
                 AIRetryState.Retrying => ExecutorRetryState.Retrying,
                 AIRetryState.Exhausted => ExecutorRetryState.Exhausted,
-                _ => ExecutorRetryState.WillRetry
+                _ => ExecutorRetryState.Retrying
             },
             Summary = retryStatus.Summary,
             Attempt = retryStatus.Attempt,
@@ -708,7 +707,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
         ArgumentException.ThrowIfNullOrWhiteSpace(questionId);
         ArgumentNullException.ThrowIfNull(answers);
         // With no active broker, for example between runs, every answer is Rejected.
-        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.Rejected;
+        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NotPending;
         _logger.LogDebug(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
             questionId,
@@ -764,7 +763,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
     {
         return new CodexResponse
         {
-            Type = ExecutorResponseType.UserQuestion,
+            Type = ExecutorResponseType.Question,
             UserQuestion = question
         };
     }

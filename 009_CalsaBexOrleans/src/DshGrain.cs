@@ -378,12 +378,12 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new DshResponse
             {
-                Type = ExecutorResponseType.TextDelta,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ThinkingContent && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new DshResponse
             {
@@ -392,7 +392,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ToolUse && chunk.ToolCallDelta is not null)
+        if (chunk.Type == StreamingChunkType.ToolCall && chunk.ToolCallDelta is not null)
         {
             var toolCallId = chunk.ToolCallDelta.Id;
             var status = _toolLifecycle.ResolveStatus(chunk.ToolCallDelta.Status);
@@ -429,7 +429,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ContentBlock && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Content && chunk.IsComplete)
         {
             var bufferedCompletionText = _completionTextBuffer.ToString();
             // A completion carries the buffered text only when no text delta was seen this turn;

@@ -372,8 +372,8 @@ namespace CalsaBex.Orleans
         private sealed class KimiExecutorStreamGrainAdapter(IKimiGrain KimiExecutor)
             : ExecutorStreamGrainAdapterBase<KimiResponse>(KimiExecutor.CancelAsync)
         {
-            protected override AIProviderType ExecutorType => AIProviderType.KimiCode;
-            protected override string ProviderName => AIProviderType.KimiCode.ToString();
+            protected override AIProviderType ExecutorType => AIProviderType.KimiCli;
+            protected override string ProviderName => AIProviderType.KimiCli.ToString();
             protected override string ModelName => "kimi-cli";
             protected override string DebugPlatform => "kimi";
 
@@ -979,7 +979,7 @@ namespace CalsaBex.Orleans
 
                 return new TResponse
                 {
-                    Type = ExecutorResponseType.SystemStatus,
+                    Type = ExecutorResponseType.Status,
                     Content = retryStatus.Summary,
                     RetryStatus = retryStatus,
                     EventTimestampUtc = DateTime.UtcNow

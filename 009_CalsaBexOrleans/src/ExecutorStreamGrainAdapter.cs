@@ -15,8 +15,8 @@ internal static partial class ExecutorStreamGrainAdapter
         // them.
         return new ExecutorStreamEnvelope
         {
-            Kind = ExecutorStreamEnvelopeKind.ExtractedResponse,
-            ProviderName = CalsaBex.Models.AIProviderType.Claude.ToString(),
+            Kind = ExecutorStreamEnvelopeKind.Executor,
+            ProviderName = CalsaBex.Models.AIProviderType.ClaudeCodeCli.ToString(),
             ModelName = "claude-code-cli",
             DebugPlatform = "claude-code",
             ExecutionMessageId = executionMessageId,
@@ -37,14 +37,14 @@ internal static partial class ExecutorStreamGrainAdapter
     {
         return new ExecutorStreamEnvelope
         {
-            Kind = ExecutorStreamEnvelopeKind.ExtractedResponse,
-            ProviderName = CalsaBex.Models.AIProviderType.Claude.ToString(),
+            Kind = ExecutorStreamEnvelopeKind.Executor,
+            ProviderName = CalsaBex.Models.AIProviderType.ClaudeCodeCli.ToString(),
             ModelName = "claude-code-cli",
             DebugPlatform = "claude-code",
             ExecutionMessageId = executionMessageId,
             ExecutorResponse = new ExecutorResponse
             {
-                Type = ExecutorResponseType.UserQuestion,
+                Type = ExecutorResponseType.Question,
                 UserQuestion = question,
                 EventTimestampUtc = DateTime.UtcNow
             }
@@ -184,7 +184,7 @@ internal static partial class ExecutorStreamGrainAdapter
         {
             // The retry policy is resolved once per call from the request settings and shared by
             // every attempt of this run.
-            var snapshot = ExecutorRetrySupport.ResolveExecutionSnapshot(requestSettings, CalsaBex.Models.AIProviderType.Claude);
+            var snapshot = ExecutorRetrySupport.ResolveExecutionSnapshot(requestSettings, CalsaBex.Models.AIProviderType.ClaudeCodeCli);
             await foreach (var envelope in StreamWithRetryAsync(
                 attemptToken => grain.ExecuteCommandStreamAsync(
                     message,
@@ -211,7 +211,7 @@ internal static partial class ExecutorStreamGrainAdapter
         {
             // Edits use the same retry wrapper as command runs; only the grain method called per
             // attempt differs.
-            var snapshot = ExecutorRetrySupport.ResolveExecutionSnapshot(requestSettings, CalsaBex.Models.AIProviderType.Claude);
+            var snapshot = ExecutorRetrySupport.ResolveExecutionSnapshot(requestSettings, CalsaBex.Models.AIProviderType.ClaudeCodeCli);
             await foreach (var envelope in StreamWithRetryAsync(
                 attemptToken => grain.RunEditAsync(
                     message,
@@ -317,7 +317,7 @@ internal static partial class ExecutorStreamGrainAdapter
                     // Exception failures and error results share one classification path; the
                     // diagnostic is the exception message or the trimmed result text.
                     var decision = ExecutorRetrySupport.ClassifyTerminalFailure(
-                        CalsaBex.Models.AIProviderType.Claude,
+                        CalsaBex.Models.AIProviderType.ClaudeCodeCli,
                         failureDiagnostic,
                         false);
 
@@ -335,7 +335,7 @@ internal static partial class ExecutorStreamGrainAdapter
                         // reason and the delay in milliseconds while the delay is still running.
                         yield return CreateStatusEnvelope(
                             snapshot,
-                            ExecutorRetryState.Scheduled,
+                            ExecutorRetryState.Retrying,
                             retryAttempt,
                             decision.Reason,
                             decision.Diagnostic,
@@ -427,9 +427,9 @@ internal static partial class ExecutorStreamGrainAdapter
             // downstream parsing.
             return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.RawProvider,
+                Kind = ExecutorStreamEnvelopeKind.Claude,
                 ClaudeResponse = response,
-                ProviderName = CalsaBex.Models.AIProviderType.Claude.ToString(),
+                ProviderName = CalsaBex.Models.AIProviderType.ClaudeCodeCli.ToString(),
                 ModelName = "claude-code-cli",
                 DebugPlatform = "claude-code",
                 ExecutionMessageId = executionMessageId
@@ -450,14 +450,14 @@ internal static partial class ExecutorStreamGrainAdapter
             var retryStatus = ExecutorRetrySupport.CreateRetryStatus(snapshot, state, attempt, reason, diagnostic, delayMilliseconds);
             return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExtractedResponse,
-                ProviderName = CalsaBex.Models.AIProviderType.Claude.ToString(),
+                Kind = ExecutorStreamEnvelopeKind.Executor,
+                ProviderName = CalsaBex.Models.AIProviderType.ClaudeCodeCli.ToString(),
                 ModelName = "claude-code-cli",
                 DebugPlatform = "claude-code",
                 ExecutionMessageId = executionMessageId,
                 ExecutorResponse = new ExecutorResponse
                 {
-                    Type = ExecutorResponseType.RetryStatus,
+                    Type = ExecutorResponseType.Status,
                     Content = retryStatus.Summary,
                     RetryStatus = retryStatus,
                     EventTimestampUtc = DateTime.UtcNow
@@ -472,8 +472,8 @@ internal static partial class ExecutorStreamGrainAdapter
             var now = DateTime.UtcNow;
             return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.ExtractedResponse,
-                ProviderName = CalsaBex.Models.AIProviderType.Claude.ToString(),
+                Kind = ExecutorStreamEnvelopeKind.Executor,
+                ProviderName = CalsaBex.Models.AIProviderType.ClaudeCodeCli.ToString(),
                 ModelName = "claude-code-cli",
                 DebugPlatform = "claude-code",
                 ExecutionMessageId = executionMessageId,

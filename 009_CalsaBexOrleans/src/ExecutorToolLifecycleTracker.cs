@@ -45,7 +45,7 @@ public sealed class ExecutorToolLifecycleTracker
 
         // Refresh lets a running call repeat Started, but nothing is applied after it reaches
         // Completed or Failed.
-        if (_repeatedRunningPolicy == ExecutorToolRepeatedRunningPolicy.Refresh)
+        if (_repeatedRunningPolicy == ExecutorToolRepeatedRunningPolicy.Accept)
         {
             if (currentStatus is ExecutorToolLifecycleStatus.Completed or ExecutorToolLifecycleStatus.Failed)
             {

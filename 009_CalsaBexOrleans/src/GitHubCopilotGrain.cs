@@ -109,12 +109,12 @@ public partial class GitHubCopilotGrain(
         {
             var result = await steering.SteerAsync(steerId, text, cancellationToken);
             // Any result other than accepted is reported to the caller as stale.
-            return result == AiSteerResult.Accepted ? SteerDeliveryResult.Accepted : SteerDeliveryResult.Stale;
+            return result == AiSteerResult.Accepted ? SteerDeliveryResult.Accepted : SteerDeliveryResult.NotRunning;
         }
 
         // Without a steering object, unsupported means a run is active on a provider without
         // steering; stale means no run is active.
-        return _activeRunWithoutSteering ? SteerDeliveryResult.Unsupported : SteerDeliveryResult.Stale;
+        return _activeRunWithoutSteering ? SteerDeliveryResult.NotSupported : SteerDeliveryResult.NotRunning;
     }
 
     /// <summary>
@@ -189,7 +189,7 @@ public partial class GitHubCopilotGrain(
             {
                 Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
-                ProviderName = AIProviderType.GithubCopilot.ToString(),
+                ProviderName = AIProviderType.GitHubCopilot.ToString(),
                 ModelName = "github-copilot-cli",
                 DebugPlatform = "github-copilot"
             };
@@ -216,7 +216,7 @@ public partial class GitHubCopilotGrain(
             {
                 Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
-                ProviderName = AIProviderType.GithubCopilot.ToString(),
+                ProviderName = AIProviderType.GitHubCopilot.ToString(),
                 ModelName = "github-copilot-cli",
                 DebugPlatform = "github-copilot"
             };
@@ -241,7 +241,7 @@ public partial class GitHubCopilotGrain(
             }
         }
 
-        var provider = await aiProviderFactory.GetProviderAsync(AIProviderType.GithubCopilot);
+        var provider = await aiProviderFactory.GetProviderAsync(AIProviderType.GitHubCopilot);
         if (provider is not null)
         {
             return provider;
@@ -373,7 +373,7 @@ public partial class GitHubCopilotGrain(
                 chunk.RetryStatus.Summary.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new GitHubCopilotResponse
             {
-                Type = ExecutorResponseType.RetryStatus,
+                Type = ExecutorResponseType.Status,
                 Content = chunk.RetryStatus.Summary,
                 RetryStatus = MapRetryStatus(chunk.RetryStatus),
                 EventTimestampUtc = chunk.EventTimestampUtc
@@ -463,7 +463,7 @@ public partial class GitHubCopilotGrain(
 
             return ExecutorResponseDebugMetadataMapper.Apply(new GitHubCopilotResponse
             {
-                Type = ExecutorResponseType.Result,
+                Type = ExecutorResponseType.Completion,
                 Content = emitCompletionBuffer ? resultContent : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,
@@ -500,10 +500,9 @@ public partial class GitHubCopilotGrain(
     {
         State = retryStatus.State switch
         {
-            AIRetryState.Waiting => ExecutorRetryState.Waiting,
             AIRetryState.Retrying => ExecutorRetryState.Retrying,
-            AIRetryState.Stopped => ExecutorRetryState.Stopped,
-            _ => ExecutorRetryState.Waiting
+            AIRetryState.Exhausted => ExecutorRetryState.Exhausted,
+            _ => ExecutorRetryState.Retrying
         },
         Summary = retryStatus.Summary,
         Attempt = retryStatus.Attempt,
@@ -555,7 +554,7 @@ public partial class GitHubCopilotGrain(
         // With no active broker the question is reported as already answered, which also covers
         // answers that arrive after the run ended.
         var result = _userQuestionBroker?.TryAnswer(questionId, answers)
-                     ?? UserQuestionDeliveryResult.AlreadyAnswered;
+                     ?? UserQuestionDeliveryResult.NotPending;
         LogAnswer(questionId, state.State.CessionId.Value, result);
         return Task.FromResult(result);
     }
@@ -591,7 +590,7 @@ public partial class GitHubCopilotGrain(
 
     private static GitHubCopilotResponse CreateUserQuestionResponse(ExecutorUserQuestion question) => new()
     {
-        Type = ExecutorResponseType.UserQuestion,
+        Type = ExecutorResponseType.Question,
         UserQuestion = question
     };
 
@@ -631,7 +630,7 @@ public partial class GitHubCopilotGrain(
         var startedAt = DateTime.UtcNow;
         var statisticsTracker = new ExecutorStatisticsTracker(
             request,
-            AIProviderType.GithubCopilot.ToString(),
+            AIProviderType.GitHubCopilot.ToString(),
             serviceProvider,
             logger);
 
@@ -703,7 +702,7 @@ public partial class GitHubCopilotGrain(
                             SteerId = chunk.SteerId,
                             Outcome = steerOutcome == AiSteerOutcome.Consumed
                                 ? SteerOutcome.Consumed
-                                : SteerOutcome.Discarded
+                                : SteerOutcome.NotConsumed
                         },
                         EventTimestampUtc = chunk.EventTimestampUtc
                     };

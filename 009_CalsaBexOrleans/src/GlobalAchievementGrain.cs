@@ -77,7 +77,7 @@ internal sealed class GlobalAchievementGrain : Grain, IGlobalAchievementGrain
     {
         return GrainResetHelper.ClearAndDeactivateAsync(
             _state,
-            beforeClear: null,
+            null,
             DeactivateOnIdle);
     }
 

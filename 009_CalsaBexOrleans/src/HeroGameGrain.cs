@@ -90,7 +90,7 @@ internal sealed class HeroGameGrain(ILogger<HeroGameGrain> logger, IGrainFactory
             CompletedAtUtc = occurredAtUtc,
             GrantedExperience = consumedPowerM,
             GrantedRawExperience = consumedPowerM * HeroProgressionCalculator.RawExperiencePerStoredExperienceM,
-            SourceType = HeroProgressionSourceType.HeroGame,
+            SourceType = HeroProgressionSourceType.QuavazoGameDriver,
             SourceIdentity = normalizedProbeId,
             ConsumedPowerM = consumedPowerM
         };

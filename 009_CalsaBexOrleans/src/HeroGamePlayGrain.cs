@@ -544,7 +544,7 @@ namespace CalsaBex.Orleans
                         ExecutionMessageId = run.RunId,
                         CompletedAtUtc = completedAtUtc,
                         GrantedExperience = outcome.RequestedXpDelta != 0 ? outcome.RequestedXpDelta : outcome.XpDelta,
-                        SourceType = HeroProgressionSourceType.Adventure,
+                        SourceType = HeroProgressionSourceType.QuavazoAdventure,
                         SourceIdentity = run.RunId,
                         ConsumedPowerM = run.CostPowerM,
                         AdventureRunId = run.RunId,

@@ -122,7 +122,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             var item = response.Current;
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Stream,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = item,
                 ProviderName = AIProviderType.KiroCli.ToStringValue(),
                 ModelName = "kiro-cli",
@@ -152,7 +152,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             var item = response.Current;
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Stream,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = item,
                 ProviderName = AIProviderType.KiroCli.ToStringValue(),
                 ModelName = "kiro-cli",
@@ -401,7 +401,7 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
             _sawTextDeltaInCurrentTurn = false;
             return ExecutorResponseDebugMetadataMapper.Apply(new KiroResponse
             {
-                Type = ExecutorResponseType.MessageComplete,
+                Type = ExecutorResponseType.Completion,
                 Content = shouldFallbackToCompletionContent ? completionText : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

@@ -73,7 +73,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
 
         // If no interactive run is active the broker is null and the answer is rejected as
         // GrainNotActive, not thrown.
-        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.GrainNotActive;
+        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NotPending;
         _logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
             questionId,
@@ -96,14 +96,14 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
         var run = _steering;
         if (run is null)
         {
-            return SteerDeliveryResult.GrainNotActive;
+            return SteerDeliveryResult.NotRunning;
         }
 
         var result = await run.SteerAsync(steerId, text, cancellationToken);
         // Any steer result other than Delivered is reported to the caller as GrainNotActive.
         return result == AISteerResult.Delivered
-            ? SteerDeliveryResult.Delivered
-            : SteerDeliveryResult.GrainNotActive;
+            ? SteerDeliveryResult.Accepted
+            : SteerDeliveryResult.NotRunning;
     }
 
     public IAsyncEnumerable<OmpResponse> ExecuteCommandStreamAsync(string command, string? heroId = null, string? executionMessageId = null, string? systemMessage = null, Dictionary<string, string>? requestSettings = null, CancellationToken token = default)
@@ -237,7 +237,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                         {
                             yield return new OmpResponse
                             {
-                                Type = ExecutorResponseType.UserQuestionStateChanged,
+                                Type = ExecutorResponseType.Question,
                                 UserQuestion = question,
                             };
                         }
@@ -253,13 +253,13 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                     {
                         yield return new OmpResponse
                         {
-                            Type = ExecutorResponseType.SteerStateChanged,
+                            Type = ExecutorResponseType.SteerOutcome,
                             Steer = new ExecutorSteerOutcome
                             {
                                 SteerId = chunk.SteerId,
                                 Outcome = steerOutcome == AISteerOutcome.Delivered
-                                    ? Models.SteerOutcome.Delivered
-                                    : Models.SteerOutcome.Folded,
+                                    ? CalsaBex.Orleans.SteerOutcome.Consumed
+                                    : CalsaBex.Orleans.SteerOutcome.NotConsumed,
                             },
                             EventTimestampUtc = chunk.EventTimestampUtc,
                         };
@@ -278,7 +278,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                         userQuestionBroker.MarkAsked(mappedQuestion.QuestionId);
                         yield return new OmpResponse
                         {
-                            Type = ExecutorResponseType.UserQuestionStateChanged,
+                            Type = ExecutorResponseType.Question,
                             UserQuestion = mappedQuestion,
                         };
                         continue;
@@ -311,7 +311,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                     {
                         yield return new OmpResponse
                         {
-                            Type = ExecutorResponseType.UserQuestionStateChanged,
+                            Type = ExecutorResponseType.Question,
                             UserQuestion = question,
                         };
                     }
@@ -590,7 +590,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
 
             return ExecutorResponseDebugMetadataMapper.Apply(new OmpResponse
             {
-                Type = ExecutorResponseType.Done,
+                Type = ExecutorResponseType.Completion,
                 Content = hasBufferedText ? completeText : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,

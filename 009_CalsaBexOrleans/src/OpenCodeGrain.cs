@@ -68,12 +68,12 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         // Reads the field once into a local, so a run ending concurrently cannot null it between
         // the check and the call.
         var steering = _steering;
-        if (steering is null) return SteerDeliveryResult.NoActiveRun;
+        if (steering is null) return SteerDeliveryResult.NotRunning;
         var result = await steering.SteerAsync(steerId, text, cancellationToken);
         // Any result other than Accepted is reported to callers as NoActiveRun.
         return result == AISteerResult.Accepted
             ? SteerDeliveryResult.Accepted
-            : SteerDeliveryResult.NoActiveRun;
+            : SteerDeliveryResult.NotRunning;
     }
 
     /// <inheritdoc />
@@ -246,7 +246,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                     continue;
                 }
 
-                if (chunk.Type == StreamingChunkType.SteerApplied)
+                if (chunk.Type == StreamingChunkType.SteerOutcome)
                 {
                     var steerId = chunk.SteerId;
                     // A steer result without an id or outcome cannot be matched to a request and
@@ -254,13 +254,13 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                     if (string.IsNullOrEmpty(steerId) || chunk.SteerOutcome is not { } outcome) continue;
                     var applied = new OpenCodeResponse
                     {
-                        Type = ExecutorResponseType.SteerApplied,
+                        Type = ExecutorResponseType.SteerOutcome,
                         Steer = new ExecutorSteerOutcome
                         {
                             SteerId = steerId,
                             Outcome = outcome == AISteerOutcome.Applied
-                                ? SteerOutcome.Applied
-                                : SteerOutcome.Rejected
+                                ? SteerOutcome.Consumed
+                                : SteerOutcome.NotConsumed
                         },
                         EventTimestampUtc = chunk.EventTimestampUtc
                     };
@@ -449,7 +449,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ApplyDebugContext(new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Progress,
+                Type = ExecutorResponseType.Status,
                 Content = chunk.Content,
             }, chunk);
         }
@@ -483,7 +483,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
 
             var response = new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Tool,
+                Type = ExecutorResponseType.ToolCall,
                 ToolCallId = toolCallId,
                 ToolName = chunk.ToolCallDelta.Name,
                 ToolArguments = chunk.ToolCallDelta.Arguments,
@@ -530,7 +530,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             var errorMessage = chunk.ErrorMessage ?? string.Empty;
             return ApplyDebugContext(new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Failed,
+                Type = ExecutorResponseType.Error,
                 Content = _sawTextDeltaInCurrentTurn ? _completionTextBuffer.ToString() : null,
                 ErrorMessage = errorMessage,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
@@ -611,7 +611,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         ArgumentNullException.ThrowIfNull(answers);
 
         var result = _userQuestionBroker?.TryAnswer(questionId, answers)
-            ?? UserQuestionDeliveryResult.Inactive;
+            ?? UserQuestionDeliveryResult.NotPending;
 
         _logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
@@ -678,7 +678,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
     private static OpenCodeResponse CreateUserQuestionResponse(ExecutorUserQuestion question)
         => new()
         {
-            Type = ExecutorResponseType.UserQuestion,
+            Type = ExecutorResponseType.Question,
             UserQuestion = question
         };
 

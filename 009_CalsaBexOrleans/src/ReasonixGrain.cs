@@ -80,7 +80,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         ArgumentNullException.ThrowIfNull(answers);
 
         // With no active interactive turn the answer is refused with TurnNotActive, not thrown.
-        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.TurnNotActive;
+        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NotPending;
         _logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
             questionId,
@@ -153,7 +153,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Chunk,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = CalsaBex.Models.AIProviderType.ReasonixCli.ToString(),
                 ModelName = "reasonix-cli",
@@ -174,7 +174,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Chunk,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = CalsaBex.Models.AIProviderType.ReasonixCli.ToString(),
                 ModelName = "reasonix-cli",
@@ -231,7 +231,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                     {
                         yield return new ReasonixResponse
                         {
-                            Type = ExecutorResponseType.QuestionStateChanged,
+                            Type = ExecutorResponseType.Question,
                             UserQuestion = pendingQuestion,
                         };
                     }
@@ -241,14 +241,14 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 // statistics or chunk mapping; MarkAsked records it so its later state changes are
                 // tracked.
                 if (questionBroker is not null &&
-                    chunk.Type == StreamingChunkType.UserInputRequest &&
+                    chunk.Type == StreamingChunkType.UserQuestion &&
                     chunk.UserQuestion is not null)
                 {
                     var question = ExecutorUserQuestionMapper.FromAi(chunk.UserQuestion);
                     questionBroker.MarkAsked(question.QuestionId);
                     yield return new ReasonixResponse
                     {
-                        Type = ExecutorResponseType.QuestionStateChanged,
+                        Type = ExecutorResponseType.Question,
                         UserQuestion = question,
                     };
                     continue;
@@ -279,7 +279,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 {
                     yield return new ReasonixResponse
                     {
-                        Type = ExecutorResponseType.QuestionStateChanged,
+                        Type = ExecutorResponseType.Question,
                         UserQuestion = pendingQuestion,
                     };
                 }

@@ -380,7 +380,7 @@ namespace CalsaBex.Orleans
                 AIProviderType.GitHubCopilot or
                 AIProviderType.HermesCli or
                 AIProviderType.CodebuddyCli or
-                AIProviderType.OpencodeCli or
+                AIProviderType.OpenCodeCli or
                 AIProviderType.KimiCli or
                 AIProviderType.IFlowCli or
                 AIProviderType.QoderCli or

@@ -76,7 +76,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
                 return null;
             }
 
-            if (response.Type == ExecutorResponseType.UserQuestion)
+            if (response.Type == ExecutorResponseType.Question)
             {
                 // The pending question is stamped before persistence, so the stored message
                 // already carries that state.
@@ -234,7 +234,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
                 continue;
             }
 
-            if (envelope.ExecutorResponse.Type == ExecutorResponseType.SteerResult)
+            if (envelope.ExecutorResponse.Type == ExecutorResponseType.SteerOutcome)
             {
                 await TryHandleSteerResponseAsync(envelope.ExecutorResponse);
                 continue;

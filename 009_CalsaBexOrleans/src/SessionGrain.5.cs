@@ -427,11 +427,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // The flag records whether text streamed in the current turn. A terminal result or a
             // successful non-turn-result completion starts a new turn. The flag is later used to
             // decide whether an empty completion counts as an error.
-            if (response.Type == ExecutorResponseType.TextDelta)
+            if (response.Type == ExecutorResponseType.Text)
             {
                 sawTextDeltaInCurrentTurn = true;
             }
-            else if (response.Type == ExecutorResponseType.Result)
+            else if (response.Type == ExecutorResponseType.Completion)
             {
                 if (IsTerminalResult(response))
                 {
@@ -467,7 +467,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // The tracker is switched to the response's parent tool before boundaries are
             // observed. Text deltas are not boundaries.
             toolWindowTracker = toolWindowTracker.ForSource(aggregatedResponse.ParentToolUseId);
-            if (aggregatedResponse.Type != ExecutorResponseType.TextDelta)
+            if (aggregatedResponse.Type != ExecutorResponseType.Text)
             {
                 toolWindowTracker.ObserveBoundary(aggregatedResponse);
             }
@@ -548,11 +548,11 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         await foreach (var response in responseStream.WithCancellation(token))
         {
-            if (response.Type == ExecutorResponseType.TextDelta)
+            if (response.Type == ExecutorResponseType.Text)
             {
                 sawTextDeltaInCurrentTurn = true;
             }
-            else if (response.Type == ExecutorResponseType.Result && IsTerminalResult(response))
+            else if (response.Type == ExecutorResponseType.Completion && IsTerminalResult(response))
             {
                 sawTextDeltaInCurrentTurn = false;
             }
@@ -579,7 +579,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             }
 
             toolWindowTracker = toolWindowTracker.ForSource(aggregatedResponse.ParentToolUseId);
-            if (aggregatedResponse.Type != ExecutorResponseType.TextDelta)
+            if (aggregatedResponse.Type != ExecutorResponseType.Text)
             {
                 toolWindowTracker.ObserveBoundary(aggregatedResponse);
             }
@@ -717,7 +717,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             executionMessageId);
         // Tool use and tool result wrappers are withheld because tool activity is shown through
         // the timeline messages above.
-        if (wrappedMessage is not null && response.Type != ExecutorResponseType.ToolUse && response.Type != ExecutorResponseType.ToolResult)
+        if (wrappedMessage is not null && response.Type != ExecutorResponseType.ToolCall && response.Type != ExecutorResponseType.ToolResult)
         {
             yield return wrappedMessage;
         }
@@ -736,17 +736,17 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // A pending ToolUse becomes a started event. Anything else becomes a completed tool
             // result, carrying output text instead of input JSON. Missing input defaults to "{}".
-            var lifecycleStatus = pending.Type == ExecutorResponseType.ToolUse
+            var lifecycleStatus = pending.Type == ExecutorResponseType.ToolCall
                 ? ExecutorToolLifecycleStatus.Running
                 : ExecutorToolLifecycleStatus.Completed;
 
             var timelineEvent = await _serviceProvider.RunInUoWAsync((SessionGrainDbService repo) => repo.BuildExecutorToolTimelineEventAsync(new ExecutorResponse
             {
-                Type = pending.Type == ExecutorResponseType.ToolUse ? ExecutorResponseType.ToolUse : ExecutorResponseType.ToolResult,
+                Type = pending.Type == ExecutorResponseType.ToolCall ? ExecutorResponseType.ToolCall : ExecutorResponseType.ToolResult,
                 Provider = providerName,
                 Model = modelName,
                 SessionId = pending.SessionId,
-                Content = pending.Type == ExecutorResponseType.ToolUse ? pending.InputJson ?? "{}" : pending.OutputText,
+                Content = pending.Type == ExecutorResponseType.ToolCall ? pending.InputJson ?? "{}" : pending.OutputText,
                 ToolId = pending.ToolId,
                 ToolName = pending.ToolName,
                 LifecycleStatus = lifecycleStatus
@@ -841,7 +841,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 {
                     // A result ends the run, so the start time is cleared before activity is
                     // reported.
-                    if (response.Type == ExecutorResponseType.Result)
+                    if (response.Type == ExecutorResponseType.Completion)
                     {
                         _runStartedAt = null;
                     }
@@ -906,9 +906,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // errors. Questions need at least one item.
         var message = response.Type switch
         {
-            ExecutorResponseType.TextDelta when !string.IsNullOrEmpty(response.Content) =>
+            ExecutorResponseType.Text when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorTextMessage(sessionId, response, providerName, modelName),
-            ExecutorResponseType.Result when !string.IsNullOrEmpty(response.Content) =>
+            ExecutorResponseType.Completion when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorStatusMessage(sessionId, response, providerName, modelName),
             ExecutorResponseType.Reasoning when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorThinkingMessage(sessionId, response, providerName, modelName),
@@ -923,7 +923,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 BuildExecutorResultMessage(sessionId, response, ShouldTreatEmptyCompletionAsError(response, sawTextDeltaInCurrentTurn), providerName, modelName),
             ExecutorResponseType.Error =>
                 BuildExecutorResultMessage(sessionId, response, true, providerName, modelName),
-            ExecutorResponseType.UserQuestion when response.UserQuestion is { Questions.Count: > 0 } =>
+            ExecutorResponseType.Question when response.UserQuestion is { Questions.Count: > 0 } =>
                 BuildExecutorQuestionMessage(sessionId, response, providerName, modelName),
             _ => null
         };
@@ -960,7 +960,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
     private static bool IsUserQuestionStateChange(ExecutorResponse response)
     {
-        if (response.Type != ExecutorResponseType.UserQuestion)
+        if (response.Type != ExecutorResponseType.Question)
         {
             return false;
         }

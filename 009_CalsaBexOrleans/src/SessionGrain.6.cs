@@ -98,7 +98,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 ExecutorToolLifecycleStatus.Failed    => "failed",
                 _                                         => "unknown"
             },
-            ExecutorResponseType.TextDelta    => "text_delta",
+            ExecutorResponseType.Text    => "text_delta",
             ExecutorResponseType.Status       => response.RetryStatus?.State.ToString().ToLowerInvariant() ?? "status",
             ExecutorResponseType.Thinking     => "thinking",
             ExecutorResponseType.Success      => "success",

@@ -134,7 +134,7 @@ internal partial class SessionGrain
             }
 
             // turn 结束时重置聚合器
-            if (aggregatedResponse.Type is ExecutorResponseType.Result or ExecutorResponseType.MessageComplete
+            if (aggregatedResponse.Type is ExecutorResponseType.Completion or ExecutorResponseType.Completion
                 && string.IsNullOrWhiteSpace(aggregatedResponse.ParentToolUseId))
             {
                 // The reset runs after the yield, so the outbound message for the closing response

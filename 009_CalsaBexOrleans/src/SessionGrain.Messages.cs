@@ -218,7 +218,7 @@ internal partial class SessionGrain
         try
         {
             var executor = _executorGrainFactory.GetExecutorGrain(executorType, _state.State.CessionId);
-            return await executor.SteerAsync(steerId, content) == SteerDeliveryResult.Delivered;
+            return await executor.SteerAsync(steerId, content) == SteerDeliveryResult.Accepted;
         }
         catch (Exception ex)
         {

@@ -180,7 +180,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
             return new ProposalImportEntryResult
             {
                 ProposalName = item.ProposalName,
-                Status = ProposalImportEntryStatus.Created,
+                Status = ProposalImportEntryStatus.Imported,
                 Session = created
             };
         }

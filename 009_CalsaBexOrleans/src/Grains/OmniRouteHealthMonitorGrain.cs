@@ -148,7 +148,7 @@ public sealed class OmniRouteHealthMonitorGrain(
         var snapshot = _latestSnapshot is null
             ? new OmniRouteHealthSnapshotDto
             {
-                Status = HealthStatus.Degraded,
+                Status = HealthStatus.Unhealthy,
                 LastCheckTime = DateTime.UtcNow,
                 Runtime = new OmniRouteRuntimeStatusDto { Status = "starting" },
                 ModelCatalog = new OmniRouteModelCatalogStatusDto { IsStale = true },
@@ -160,7 +160,7 @@ public sealed class OmniRouteHealthMonitorGrain(
         snapshot.IsProbeRunning = _runningProbe is { IsCompleted: false } || snapshot.IsProbeRunning;
         // Staleness is computed at read time: a non-Degraded snapshot whose LastCheckTime is at
         // least two minutes old is reported stale, e.g. checked 2m05s ago means stale.
-        snapshot.IsStale = snapshot.Status != HealthStatus.Degraded && DateTime.UtcNow - snapshot.LastCheckTime >= StaleThreshold;
+        snapshot.IsStale = snapshot.Status != HealthStatus.Unhealthy && DateTime.UtcNow - snapshot.LastCheckTime >= StaleThreshold;
         return snapshot;
     }
 
