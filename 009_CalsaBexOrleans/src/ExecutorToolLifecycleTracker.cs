@@ -26,7 +26,7 @@ public sealed class ExecutorToolLifecycleTracker
         {
             AIToolCallLifecycleStatus.Completed => ExecutorToolLifecycleStatus.Completed,
             AIToolCallLifecycleStatus.Failed => ExecutorToolLifecycleStatus.Failed,
-            _ => ExecutorToolLifecycleStatus.Started
+            _ => ExecutorToolLifecycleStatus.Running
         };
     }
 
@@ -45,14 +45,14 @@ public sealed class ExecutorToolLifecycleTracker
 
         // Refresh lets a running call repeat Started, but nothing is applied after it reaches
         // Completed or Failed.
-        if (_repeatedRunningPolicy == ExecutorToolRepeatedRunningPolicy.Refresh)
+        if (_repeatedRunningPolicy == ExecutorToolRepeatedRunningPolicy.Accept)
         {
             if (currentStatus is ExecutorToolLifecycleStatus.Completed or ExecutorToolLifecycleStatus.Failed)
             {
                 return false;
             }
 
-            return nextStatus is ExecutorToolLifecycleStatus.Started
+            return nextStatus is ExecutorToolLifecycleStatus.Running
                 or ExecutorToolLifecycleStatus.Completed
                 or ExecutorToolLifecycleStatus.Failed;
         }
@@ -64,7 +64,7 @@ public sealed class ExecutorToolLifecycleTracker
             return false;
         }
 
-        return currentStatus == ExecutorToolLifecycleStatus.Started;
+        return currentStatus == ExecutorToolLifecycleStatus.Running;
     }
 
     public void Update(string? toolCallId, ExecutorToolLifecycleStatus status)

@@ -68,12 +68,12 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         // Reads the field once into a local, so a run ending concurrently cannot null it between
         // the check and the call.
         var steering = _steering;
-        if (steering is null) return SteerDeliveryResult.NoActiveRun;
+        if (steering is null) return SteerDeliveryResult.NotRunning;
         var result = await steering.SteerAsync(steerId, text, cancellationToken);
         // Any result other than Accepted is reported to callers as NoActiveRun.
         return result == AISteerResult.Accepted
             ? SteerDeliveryResult.Accepted
-            : SteerDeliveryResult.NoActiveRun;
+            : SteerDeliveryResult.NotRunning;
     }
 
     /// <inheritdoc />
@@ -179,7 +179,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         var provider = await ResolveOpenCodeProviderAsync(heroId, token);
 
         var startedAt = DateTime.UtcNow;
-        var statisticsTracker = new Services.ExecutorStatisticsTracker(
+        var statisticsTracker = new ExecutorStatisticsTracker(
             request,
             AIProviderType.OpenCodeCli.ToString(),
             _serviceProvider,
@@ -246,7 +246,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                     continue;
                 }
 
-                if (chunk.Type == StreamingChunkType.SteerApplied)
+                if (chunk.Type == StreamingChunkType.SteerOutcome)
                 {
                     var steerId = chunk.SteerId;
                     // A steer result without an id or outcome cannot be matched to a request and
@@ -254,13 +254,13 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                     if (string.IsNullOrEmpty(steerId) || chunk.SteerOutcome is not { } outcome) continue;
                     var applied = new OpenCodeResponse
                     {
-                        Type = ExecutorResponseType.SteerApplied,
+                        Type = ExecutorResponseType.SteerOutcome,
                         Steer = new ExecutorSteerOutcome
                         {
                             SteerId = steerId,
                             Outcome = outcome == AISteerOutcome.Applied
-                                ? SteerOutcome.Applied
-                                : SteerOutcome.Rejected
+                                ? SteerOutcome.Consumed
+                                : SteerOutcome.NotConsumed
                         },
                         EventTimestampUtc = chunk.EventTimestampUtc
                     };
@@ -449,12 +449,12 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ApplyDebugContext(new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Progress,
+                Type = ExecutorResponseType.Status,
                 Content = chunk.Content,
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Thinking && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
+        if (chunk.Type == StreamingChunkType.ThinkingDelta && !string.IsNullOrWhiteSpace(chunk.ThinkingContent))
         {
             return ApplyDebugContext(new OpenCodeResponse
             {
@@ -483,7 +483,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
 
             var response = new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Tool,
+                Type = ExecutorResponseType.ToolCall,
                 ToolCallId = toolCallId,
                 ToolName = chunk.ToolCallDelta.Name,
                 ToolArguments = chunk.ToolCallDelta.Arguments,
@@ -502,7 +502,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             return ApplyDebugContext(response, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Completion && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var bufferedText = _completionTextBuffer.ToString();
             // A Completion carries the buffered text only when no text delta was seen this turn.
@@ -530,7 +530,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             var errorMessage = chunk.ErrorMessage ?? string.Empty;
             return ApplyDebugContext(new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Failed,
+                Type = ExecutorResponseType.Error,
                 Content = _sawTextDeltaInCurrentTurn ? _completionTextBuffer.ToString() : null,
                 ErrorMessage = errorMessage,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
@@ -581,14 +581,14 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         return compact.Length <= 256 ? compact : $"{compact[..253]}...";
     }
 
-    private static Services.ExecutorToolPayload? MapPayload(AIToolPayload? payload)
+    private static ExecutorToolPayload? MapPayload(AIToolPayload? payload)
     {
         if (payload is null)
         {
             return null;
         }
 
-        return new Services.ExecutorToolPayload
+        return new ExecutorToolPayload
         {
             Content = payload.Content ?? string.Empty,
             Preview = payload.Preview ?? string.Empty,
@@ -611,7 +611,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         ArgumentNullException.ThrowIfNull(answers);
 
         var result = _userQuestionBroker?.TryAnswer(questionId, answers)
-            ?? UserQuestionDeliveryResult.Inactive;
+            ?? UserQuestionDeliveryResult.NotPending;
 
         _logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
@@ -678,7 +678,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
     private static OpenCodeResponse CreateUserQuestionResponse(ExecutorUserQuestion question)
         => new()
         {
-            Type = ExecutorResponseType.UserQuestion,
+            Type = ExecutorResponseType.Question,
             UserQuestion = question
         };
 

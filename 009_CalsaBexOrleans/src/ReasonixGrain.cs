@@ -80,7 +80,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         ArgumentNullException.ThrowIfNull(answers);
 
         // With no active interactive turn the answer is refused with TurnNotActive, not thrown.
-        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.TurnNotActive;
+        var result = _userQuestionBroker?.TryAnswer(questionId, answers) ?? UserQuestionDeliveryResult.NotPending;
         _logger.LogInformation(
             "Answer for interactive question {QuestionId} of cession {CessionId}: {Result}",
             questionId,
@@ -153,7 +153,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Chunk,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = CalsaBex.Models.AIProviderType.ReasonixCli.ToString(),
                 ModelName = "reasonix-cli",
@@ -174,7 +174,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             yield return new ExecutorStreamEnvelope
             {
-                Kind = ExecutorStreamEnvelopeKind.Chunk,
+                Kind = ExecutorStreamEnvelopeKind.Executor,
                 ExecutorResponse = response,
                 ProviderName = CalsaBex.Models.AIProviderType.ReasonixCli.ToString(),
                 ModelName = "reasonix-cli",
@@ -231,7 +231,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                     {
                         yield return new ReasonixResponse
                         {
-                            Type = ExecutorResponseType.QuestionStateChanged,
+                            Type = ExecutorResponseType.Question,
                             UserQuestion = pendingQuestion,
                         };
                     }
@@ -241,14 +241,14 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 // statistics or chunk mapping; MarkAsked records it so its later state changes are
                 // tracked.
                 if (questionBroker is not null &&
-                    chunk.Type == StreamingChunkType.UserInputRequest &&
+                    chunk.Type == StreamingChunkType.UserQuestion &&
                     chunk.UserQuestion is not null)
                 {
                     var question = ExecutorUserQuestionMapper.FromAi(chunk.UserQuestion);
                     questionBroker.MarkAsked(question.QuestionId);
                     yield return new ReasonixResponse
                     {
-                        Type = ExecutorResponseType.QuestionStateChanged,
+                        Type = ExecutorResponseType.Question,
                         UserQuestion = question,
                     };
                     continue;
@@ -279,7 +279,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 {
                     yield return new ReasonixResponse
                     {
-                        Type = ExecutorResponseType.QuestionStateChanged,
+                        Type = ExecutorResponseType.Question,
                         UserQuestion = pendingQuestion,
                     };
                 }
@@ -438,7 +438,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ExecutorResponseDebugMetadataMapper.Apply(new ReasonixResponse
             {
-                Type = ExecutorResponseType.ContentDelta,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content,
             }, chunk);
         }
@@ -447,7 +447,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         {
             return ExecutorResponseDebugMetadataMapper.Apply(new ReasonixResponse
             {
-                Type = ExecutorResponseType.ThinkingDelta,
+                Type = ExecutorResponseType.Thinking,
                 Content = chunk.ThinkingContent,
             }, chunk);
         }
@@ -491,7 +491,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Complete && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var deltaText = _completionTextBuffer.ToString();
             // Completion repeats the buffered text only when no text delta was streamed this turn;
