@@ -1,6 +1,5 @@
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
-using CalsaBex.Web.Models;
 using CalsaBex.DomainServices;
 using Volo.Abp;
 

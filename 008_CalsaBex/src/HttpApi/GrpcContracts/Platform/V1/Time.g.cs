@@ -28,17 +28,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             "bGF0Zm9ybS52MRocZ29vZ2xlL3Byb3RvYnVmL3N0cnVjdC5wcm90bxofZ29v",
             "Z2xlL3Byb3RvYnVmL3RpbWVzdGFtcC5wcm90byIWChRHZXRTZXJ2ZXJUaW1l",
             "UmVxdWVzdCJMChVHZXRTZXJ2ZXJUaW1lUmVzcG9uc2USMwoGcmVzdWx0GAEg",
-            "ASgLMiMudGFsbGF0aWEucGxhdGZvcm0udjEuU2VydmVyVGltZUR0byKQAgoN",
+            "ASgLMiMudGFsbGF0aWEucGxhdGZvcm0udjEuU2VydmVyVGltZUR0byL0AQoN",
             "U2VydmVyVGltZUR0bxIyCg5zZXJ2ZXJfbm93X3V0YxgBIAEoCzIaLmdvb2ds",
             "ZS5wcm90b2J1Zi5UaW1lc3RhbXASFAoMdGltZV96b25lX2lkGAIgASgJEhoK",
-            "EnV0Y19vZmZzZXRfbWludXRlcxgDIAEoBRIuCgpsb2NhbF9kYXRlGAQgASgL",
-            "MhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBIxCg1kYXlfc3RhcnRfdXRj",
-            "GAUgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBI2ChJuZXh0X2Rh",
-            "eV9zdGFydF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1w",
-            "MncKC1RpbWVTZXJ2aWNlEmgKDUdldFNlcnZlclRpbWUSKi50YWxsYXRpYS5w",
-            "bGF0Zm9ybS52MS5HZXRTZXJ2ZXJUaW1lUmVxdWVzdBorLnRhbGxhdGlhLnBs",
-            "YXRmb3JtLnYxLkdldFNlcnZlclRpbWVSZXNwb25zZUItqgIqQ2Fsc2FCZXgu",
-            "SHR0cEFwaS5HcnBjQ29udHJhY3RzLlBsYXRmb3JtLlYxYgZwcm90bzM="));
+            "EnV0Y19vZmZzZXRfbWludXRlcxgDIAEoBRISCgpsb2NhbF9kYXRlGAQgASgJ",
+            "EjEKDWRheV9zdGFydF91dGMYBSABKAsyGi5nb29nbGUucHJvdG9idWYuVGlt",
+            "ZXN0YW1wEjYKEm5leHRfZGF5X3N0YXJ0X3V0YxgGIAEoCzIaLmdvb2dsZS5w",
+            "cm90b2J1Zi5UaW1lc3RhbXAydwoLVGltZVNlcnZpY2USaAoNR2V0U2VydmVy",
+            "VGltZRIqLnRhbGxhdGlhLnBsYXRmb3JtLnYxLkdldFNlcnZlclRpbWVSZXF1",
+            "ZXN0GisudGFsbGF0aWEucGxhdGZvcm0udjEuR2V0U2VydmVyVGltZVJlc3Bv",
+            "bnNlQi2qAipDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuUGxhdGZv",
+            "cm0uVjFiBnByb3RvMw=="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -457,7 +457,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       serverNowUtc_ = other.serverNowUtc_ != null ? other.serverNowUtc_.Clone() : null;
       timeZoneId_ = other.timeZoneId_;
       utcOffsetMinutes_ = other.utcOffsetMinutes_;
-      localDate_ = other.localDate_ != null ? other.localDate_.Clone() : null;
+      localDate_ = other.localDate_;
       dayStartUtc_ = other.dayStartUtc_ != null ? other.dayStartUtc_.Clone() : null;
       nextDayStartUtc_ = other.nextDayStartUtc_ != null ? other.nextDayStartUtc_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
@@ -507,13 +507,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
     /// <summary>Field number for the "local_date" field.</summary>
     public const int LocalDateFieldNumber = 4;
-    private global::Google.Protobuf.WellKnownTypes.Timestamp localDate_;
+    private string localDate_ = "";
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public global::Google.Protobuf.WellKnownTypes.Timestamp LocalDate {
+    public string LocalDate {
       get { return localDate_; }
       set {
-        localDate_ = value;
+        localDate_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
     }
 
@@ -559,7 +559,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (!object.Equals(ServerNowUtc, other.ServerNowUtc)) return false;
       if (TimeZoneId != other.TimeZoneId) return false;
       if (UtcOffsetMinutes != other.UtcOffsetMinutes) return false;
-      if (!object.Equals(LocalDate, other.LocalDate)) return false;
+      if (LocalDate != other.LocalDate) return false;
       if (!object.Equals(DayStartUtc, other.DayStartUtc)) return false;
       if (!object.Equals(NextDayStartUtc, other.NextDayStartUtc)) return false;
       return Equals(_unknownFields, other._unknownFields);
@@ -572,7 +572,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (serverNowUtc_ != null) hash ^= ServerNowUtc.GetHashCode();
       if (TimeZoneId.Length != 0) hash ^= TimeZoneId.GetHashCode();
       if (UtcOffsetMinutes != 0) hash ^= UtcOffsetMinutes.GetHashCode();
-      if (localDate_ != null) hash ^= LocalDate.GetHashCode();
+      if (LocalDate.Length != 0) hash ^= LocalDate.GetHashCode();
       if (dayStartUtc_ != null) hash ^= DayStartUtc.GetHashCode();
       if (nextDayStartUtc_ != null) hash ^= NextDayStartUtc.GetHashCode();
       if (_unknownFields != null) {
@@ -605,9 +605,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(24);
         output.WriteInt32(UtcOffsetMinutes);
       }
-      if (localDate_ != null) {
+      if (LocalDate.Length != 0) {
         output.WriteRawTag(34);
-        output.WriteMessage(LocalDate);
+        output.WriteString(LocalDate);
       }
       if (dayStartUtc_ != null) {
         output.WriteRawTag(42);
@@ -639,9 +639,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(24);
         output.WriteInt32(UtcOffsetMinutes);
       }
-      if (localDate_ != null) {
+      if (LocalDate.Length != 0) {
         output.WriteRawTag(34);
-        output.WriteMessage(LocalDate);
+        output.WriteString(LocalDate);
       }
       if (dayStartUtc_ != null) {
         output.WriteRawTag(42);
@@ -670,8 +670,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (UtcOffsetMinutes != 0) {
         size += 1 + pb::CodedOutputStream.ComputeInt32Size(UtcOffsetMinutes);
       }
-      if (localDate_ != null) {
-        size += 1 + pb::CodedOutputStream.ComputeMessageSize(LocalDate);
+      if (LocalDate.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(LocalDate);
       }
       if (dayStartUtc_ != null) {
         size += 1 + pb::CodedOutputStream.ComputeMessageSize(DayStartUtc);
@@ -703,11 +703,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (other.UtcOffsetMinutes != 0) {
         UtcOffsetMinutes = other.UtcOffsetMinutes;
       }
-      if (other.localDate_ != null) {
-        if (localDate_ == null) {
-          LocalDate = new global::Google.Protobuf.WellKnownTypes.Timestamp();
-        }
-        LocalDate.MergeFrom(other.LocalDate);
+      if (other.LocalDate.Length != 0) {
+        LocalDate = other.LocalDate;
       }
       if (other.dayStartUtc_ != null) {
         if (dayStartUtc_ == null) {
@@ -756,10 +753,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             break;
           }
           case 34: {
-            if (localDate_ == null) {
-              LocalDate = new global::Google.Protobuf.WellKnownTypes.Timestamp();
-            }
-            input.ReadMessage(LocalDate);
+            LocalDate = input.ReadString();
             break;
           }
           case 42: {
@@ -811,10 +805,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             break;
           }
           case 34: {
-            if (localDate_ == null) {
-              LocalDate = new global::Google.Protobuf.WellKnownTypes.Timestamp();
-            }
-            input.ReadMessage(LocalDate);
+            LocalDate = input.ReadString();
             break;
           }
           case 42: {

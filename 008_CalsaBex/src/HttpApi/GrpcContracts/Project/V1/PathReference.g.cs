@@ -33,22 +33,32 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             "ZUR0byKfAQoiUGF0aFJlZmVyZW5jZUNhbmRpZGF0ZXNSZXNwb25zZUR0bxI0",
             "ChBnZW5lcmF0ZWRfYXRfdXRjGAEgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRp",
             "bWVzdGFtcBJDCgZncm91cHMYAiADKAsyMy50YWxsYXRpYS5wcm9qZWN0LnYx",
-            "LlBhdGhSZWZlcmVuY2VDYW5kaWRhdGVHcm91cER0byJuCh5QYXRoUmVmZXJl",
-            "bmNlQ2FuZGlkYXRlR3JvdXBEdG8SCwoDa2V5GAEgASgJEg0KBWxhYmVsGAIg",
-            "ASgJEhIKCmNhbmRpZGF0ZXMYAyABKAkSEgoFZXJyb3IYBCABKAlIAIgBAUII",
-            "CgZfZXJyb3IypgEKFFBhdGhSZWZlcmVuY2VTZXJ2aWNlEo0BChpHZXRQYXRo",
-            "UmVmZXJlbmNlQ2FuZGlkYXRlcxI2LnRhbGxhdGlhLnByb2plY3QudjEuR2V0",
-            "UGF0aFJlZmVyZW5jZUNhbmRpZGF0ZXNSZXF1ZXN0GjcudGFsbGF0aWEucHJv",
-            "amVjdC52MS5HZXRQYXRoUmVmZXJlbmNlQ2FuZGlkYXRlc1Jlc3BvbnNlQiyq",
-            "AilDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuUHJvamVjdC5WMWIG",
-            "cHJvdG8z"));
+            "LlBhdGhSZWZlcmVuY2VDYW5kaWRhdGVHcm91cER0byKeAQoeUGF0aFJlZmVy",
+            "ZW5jZUNhbmRpZGF0ZUdyb3VwRHRvEgsKA2tleRgBIAEoCRINCgVsYWJlbBgC",
+            "IAEoCRJCCgpjYW5kaWRhdGVzGAMgAygLMi4udGFsbGF0aWEucHJvamVjdC52",
+            "MS5QYXRoUmVmZXJlbmNlQ2FuZGlkYXRlRHRvEhIKBWVycm9yGAQgASgJSACI",
+            "AQFCCAoGX2Vycm9yIt0CChlQYXRoUmVmZXJlbmNlQ2FuZGlkYXRlRHRvEgoK",
+            "AmlkGAEgASgJEg4KBnNvdXJjZRgCIAEoCRIRCgllbnRpdHlfaWQYAyABKAkS",
+            "FwoKcHJvamVjdF9pZBgEIAEoCUgAiAEBEhUKDWRpc3BsYXlfdmFsdWUYBSAB",
+            "KAkSFQoNcGh5c2ljYWxfcGF0aBgGIAEoCRIQCghzdWJ0aXRsZRgHIAEoCRIY",
+            "CgtkZXNjcmlwdGlvbhgIIAEoCUgBiAEBEk4KCG1ldGFkYXRhGAkgAygLMjwu",
+            "dGFsbGF0aWEucHJvamVjdC52MS5QYXRoUmVmZXJlbmNlQ2FuZGlkYXRlRHRv",
+            "Lk1ldGFkYXRhRW50cnkaLwoNTWV0YWRhdGFFbnRyeRILCgNrZXkYASABKAkS",
+            "DQoFdmFsdWUYAiABKAk6AjgBQg0KC19wcm9qZWN0X2lkQg4KDF9kZXNjcmlw",
+            "dGlvbjKmAQoUUGF0aFJlZmVyZW5jZVNlcnZpY2USjQEKGkdldFBhdGhSZWZl",
+            "cmVuY2VDYW5kaWRhdGVzEjYudGFsbGF0aWEucHJvamVjdC52MS5HZXRQYXRo",
+            "UmVmZXJlbmNlQ2FuZGlkYXRlc1JlcXVlc3QaNy50YWxsYXRpYS5wcm9qZWN0",
+            "LnYxLkdldFBhdGhSZWZlcmVuY2VDYW5kaWRhdGVzUmVzcG9uc2VCLKoCKUNh",
+            "bHNhQmV4Lkh0dHBBcGkuR3JwY0NvbnRyYWN0cy5Qcm9qZWN0LlYxYgZwcm90",
+            "bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GetPathReferenceCandidatesRequest), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GetPathReferenceCandidatesRequest.Parser, null, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GetPathReferenceCandidatesResponse), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GetPathReferenceCandidatesResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidatesResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidatesResponseDto.Parser, new[]{ "GeneratedAtUtc", "Groups" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateGroupDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateGroupDto.Parser, new[]{ "Key", "Label", "Candidates", "Error" }, new[]{ "Error" }, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateGroupDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateGroupDto.Parser, new[]{ "Key", "Label", "Candidates", "Error" }, new[]{ "Error" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto.Parser, new[]{ "Id", "Source", "EntityId", "ProjectId", "DisplayValue", "PhysicalPath", "Subtitle", "Description", "Metadata" }, new[]{ "ProjectId", "Description" }, null, null, new pbr::GeneratedClrTypeInfo[] { null, })
           }));
     }
     #endregion
@@ -693,7 +703,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     public PathReferenceCandidateGroupDto(PathReferenceCandidateGroupDto other) : this() {
       key_ = other.key_;
       label_ = other.label_;
-      candidates_ = other.candidates_;
+      candidates_ = other.candidates_.Clone();
       error_ = other.error_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
@@ -730,14 +740,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "candidates" field.</summary>
     public const int CandidatesFieldNumber = 3;
-    private string candidates_ = "";
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto> _repeated_candidates_codec
+        = pb::FieldCodec.ForMessage(26, global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto> candidates_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string Candidates {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceCandidateDto> Candidates {
       get { return candidates_; }
-      set {
-        candidates_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
-      }
     }
 
     /// <summary>Field number for the "error" field.</summary>
@@ -783,7 +792,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       }
       if (Key != other.Key) return false;
       if (Label != other.Label) return false;
-      if (Candidates != other.Candidates) return false;
+      if(!candidates_.Equals(other.candidates_)) return false;
       if (Error != other.Error) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
@@ -794,7 +803,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       int hash = 1;
       if (Key.Length != 0) hash ^= Key.GetHashCode();
       if (Label.Length != 0) hash ^= Label.GetHashCode();
-      if (Candidates.Length != 0) hash ^= Candidates.GetHashCode();
+      hash ^= candidates_.GetHashCode();
       if (HasError) hash ^= Error.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
@@ -822,10 +831,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteRawTag(18);
         output.WriteString(Label);
       }
-      if (Candidates.Length != 0) {
-        output.WriteRawTag(26);
-        output.WriteString(Candidates);
-      }
+      candidates_.WriteTo(output, _repeated_candidates_codec);
       if (HasError) {
         output.WriteRawTag(34);
         output.WriteString(Error);
@@ -848,10 +854,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteRawTag(18);
         output.WriteString(Label);
       }
-      if (Candidates.Length != 0) {
-        output.WriteRawTag(26);
-        output.WriteString(Candidates);
-      }
+      candidates_.WriteTo(ref output, _repeated_candidates_codec);
       if (HasError) {
         output.WriteRawTag(34);
         output.WriteString(Error);
@@ -872,9 +875,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (Label.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(Label);
       }
-      if (Candidates.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(Candidates);
-      }
+      size += candidates_.CalculateSize(_repeated_candidates_codec);
       if (HasError) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(Error);
       }
@@ -896,9 +897,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (other.Label.Length != 0) {
         Label = other.Label;
       }
-      if (other.Candidates.Length != 0) {
-        Candidates = other.Candidates;
-      }
+      candidates_.Add(other.candidates_);
       if (other.HasError) {
         Error = other.Error;
       }
@@ -930,7 +929,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 26: {
-            Candidates = input.ReadString();
+            candidates_.AddEntriesFrom(input, _repeated_candidates_codec);
             break;
           }
           case 34: {
@@ -965,11 +964,522 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 26: {
-            Candidates = input.ReadString();
+            candidates_.AddEntriesFrom(ref input, _repeated_candidates_codec);
             break;
           }
           case 34: {
             Error = input.ReadString();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class PathReferenceCandidateDto : pb::IMessage<PathReferenceCandidateDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<PathReferenceCandidateDto> _parser = new pb::MessageParser<PathReferenceCandidateDto>(() => new PathReferenceCandidateDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<PathReferenceCandidateDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.PathReferenceReflection.Descriptor.MessageTypes[4]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public PathReferenceCandidateDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public PathReferenceCandidateDto(PathReferenceCandidateDto other) : this() {
+      id_ = other.id_;
+      source_ = other.source_;
+      entityId_ = other.entityId_;
+      projectId_ = other.projectId_;
+      displayValue_ = other.displayValue_;
+      physicalPath_ = other.physicalPath_;
+      subtitle_ = other.subtitle_;
+      description_ = other.description_;
+      metadata_ = other.metadata_.Clone();
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public PathReferenceCandidateDto Clone() {
+      return new PathReferenceCandidateDto(this);
+    }
+
+    /// <summary>Field number for the "id" field.</summary>
+    public const int IdFieldNumber = 1;
+    private string id_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Id {
+      get { return id_; }
+      set {
+        id_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "source" field.</summary>
+    public const int SourceFieldNumber = 2;
+    private string source_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Source {
+      get { return source_; }
+      set {
+        source_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "entity_id" field.</summary>
+    public const int EntityIdFieldNumber = 3;
+    private string entityId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string EntityId {
+      get { return entityId_; }
+      set {
+        entityId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "project_id" field.</summary>
+    public const int ProjectIdFieldNumber = 4;
+    private readonly static string ProjectIdDefaultValue = "";
+
+    private string projectId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string ProjectId {
+      get { return projectId_ ?? ProjectIdDefaultValue; }
+      set {
+        projectId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "project_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasProjectId {
+      get { return projectId_ != null; }
+    }
+    /// <summary>Clears the value of the "project_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearProjectId() {
+      projectId_ = null;
+    }
+
+    /// <summary>Field number for the "display_value" field.</summary>
+    public const int DisplayValueFieldNumber = 5;
+    private string displayValue_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string DisplayValue {
+      get { return displayValue_; }
+      set {
+        displayValue_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "physical_path" field.</summary>
+    public const int PhysicalPathFieldNumber = 6;
+    private string physicalPath_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string PhysicalPath {
+      get { return physicalPath_; }
+      set {
+        physicalPath_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "subtitle" field.</summary>
+    public const int SubtitleFieldNumber = 7;
+    private string subtitle_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Subtitle {
+      get { return subtitle_; }
+      set {
+        subtitle_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "description" field.</summary>
+    public const int DescriptionFieldNumber = 8;
+    private readonly static string DescriptionDefaultValue = "";
+
+    private string description_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Description {
+      get { return description_ ?? DescriptionDefaultValue; }
+      set {
+        description_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "description" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasDescription {
+      get { return description_ != null; }
+    }
+    /// <summary>Clears the value of the "description" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearDescription() {
+      description_ = null;
+    }
+
+    /// <summary>Field number for the "metadata" field.</summary>
+    public const int MetadataFieldNumber = 9;
+    private static readonly pbc::MapField<string, string>.Codec _map_metadata_codec
+        = new pbc::MapField<string, string>.Codec(pb::FieldCodec.ForString(10, ""), pb::FieldCodec.ForString(18, ""), 74);
+    private readonly pbc::MapField<string, string> metadata_ = new pbc::MapField<string, string>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::MapField<string, string> Metadata {
+      get { return metadata_; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as PathReferenceCandidateDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(PathReferenceCandidateDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (Id != other.Id) return false;
+      if (Source != other.Source) return false;
+      if (EntityId != other.EntityId) return false;
+      if (ProjectId != other.ProjectId) return false;
+      if (DisplayValue != other.DisplayValue) return false;
+      if (PhysicalPath != other.PhysicalPath) return false;
+      if (Subtitle != other.Subtitle) return false;
+      if (Description != other.Description) return false;
+      if (!Metadata.Equals(other.Metadata)) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (Id.Length != 0) hash ^= Id.GetHashCode();
+      if (Source.Length != 0) hash ^= Source.GetHashCode();
+      if (EntityId.Length != 0) hash ^= EntityId.GetHashCode();
+      if (HasProjectId) hash ^= ProjectId.GetHashCode();
+      if (DisplayValue.Length != 0) hash ^= DisplayValue.GetHashCode();
+      if (PhysicalPath.Length != 0) hash ^= PhysicalPath.GetHashCode();
+      if (Subtitle.Length != 0) hash ^= Subtitle.GetHashCode();
+      if (HasDescription) hash ^= Description.GetHashCode();
+      hash ^= Metadata.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Source.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Source);
+      }
+      if (EntityId.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(EntityId);
+      }
+      if (HasProjectId) {
+        output.WriteRawTag(34);
+        output.WriteString(ProjectId);
+      }
+      if (DisplayValue.Length != 0) {
+        output.WriteRawTag(42);
+        output.WriteString(DisplayValue);
+      }
+      if (PhysicalPath.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(PhysicalPath);
+      }
+      if (Subtitle.Length != 0) {
+        output.WriteRawTag(58);
+        output.WriteString(Subtitle);
+      }
+      if (HasDescription) {
+        output.WriteRawTag(66);
+        output.WriteString(Description);
+      }
+      metadata_.WriteTo(output, _map_metadata_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Source.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Source);
+      }
+      if (EntityId.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(EntityId);
+      }
+      if (HasProjectId) {
+        output.WriteRawTag(34);
+        output.WriteString(ProjectId);
+      }
+      if (DisplayValue.Length != 0) {
+        output.WriteRawTag(42);
+        output.WriteString(DisplayValue);
+      }
+      if (PhysicalPath.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(PhysicalPath);
+      }
+      if (Subtitle.Length != 0) {
+        output.WriteRawTag(58);
+        output.WriteString(Subtitle);
+      }
+      if (HasDescription) {
+        output.WriteRawTag(66);
+        output.WriteString(Description);
+      }
+      metadata_.WriteTo(ref output, _map_metadata_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (Id.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Id);
+      }
+      if (Source.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Source);
+      }
+      if (EntityId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(EntityId);
+      }
+      if (HasProjectId) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ProjectId);
+      }
+      if (DisplayValue.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(DisplayValue);
+      }
+      if (PhysicalPath.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(PhysicalPath);
+      }
+      if (Subtitle.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Subtitle);
+      }
+      if (HasDescription) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Description);
+      }
+      size += metadata_.CalculateSize(_map_metadata_codec);
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(PathReferenceCandidateDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.Id.Length != 0) {
+        Id = other.Id;
+      }
+      if (other.Source.Length != 0) {
+        Source = other.Source;
+      }
+      if (other.EntityId.Length != 0) {
+        EntityId = other.EntityId;
+      }
+      if (other.HasProjectId) {
+        ProjectId = other.ProjectId;
+      }
+      if (other.DisplayValue.Length != 0) {
+        DisplayValue = other.DisplayValue;
+      }
+      if (other.PhysicalPath.Length != 0) {
+        PhysicalPath = other.PhysicalPath;
+      }
+      if (other.Subtitle.Length != 0) {
+        Subtitle = other.Subtitle;
+      }
+      if (other.HasDescription) {
+        Description = other.Description;
+      }
+      metadata_.MergeFrom(other.metadata_);
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Source = input.ReadString();
+            break;
+          }
+          case 26: {
+            EntityId = input.ReadString();
+            break;
+          }
+          case 34: {
+            ProjectId = input.ReadString();
+            break;
+          }
+          case 42: {
+            DisplayValue = input.ReadString();
+            break;
+          }
+          case 50: {
+            PhysicalPath = input.ReadString();
+            break;
+          }
+          case 58: {
+            Subtitle = input.ReadString();
+            break;
+          }
+          case 66: {
+            Description = input.ReadString();
+            break;
+          }
+          case 74: {
+            metadata_.AddEntriesFrom(input, _map_metadata_codec);
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Source = input.ReadString();
+            break;
+          }
+          case 26: {
+            EntityId = input.ReadString();
+            break;
+          }
+          case 34: {
+            ProjectId = input.ReadString();
+            break;
+          }
+          case 42: {
+            DisplayValue = input.ReadString();
+            break;
+          }
+          case 50: {
+            PhysicalPath = input.ReadString();
+            break;
+          }
+          case 58: {
+            Subtitle = input.ReadString();
+            break;
+          }
+          case 66: {
+            Description = input.ReadString();
+            break;
+          }
+          case 74: {
+            metadata_.AddEntriesFrom(ref input, _map_metadata_codec);
             break;
           }
         }
