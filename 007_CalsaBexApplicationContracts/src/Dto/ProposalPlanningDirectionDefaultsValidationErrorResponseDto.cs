@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class ProposalPlanningDirectionDefaultsValidationErrorResponseDto
 {
-    [Id(0)] public ProposalPlanningDirectionDefaultsValidationErrorDto Error { get; set; }
-    [Id(1)] public List<string> Errors { get; set; } = [];
+    [Id(0)] public string Error { get; set; } = string.Empty;
+    [Id(1)] public List<ProposalPlanningDirectionDefaultsValidationErrorDto> Errors { get; set; } = [];
 }
