@@ -17,11 +17,13 @@ public sealed class SessionMessagingGrpcService : global::CalsaBex.HttpApi.GrpcC
 {
     private readonly GrpcMessageMapper _mapper;
     private readonly ISessionMessagingAppService _messaging;
+    private readonly global::CalsaBex.SignalR.Hubs.ISubscriptionDomainService _subscriptions;
 
-    public SessionMessagingGrpcService(GrpcMessageMapper mapper, ISessionMessagingAppService messaging)
+    public SessionMessagingGrpcService(GrpcMessageMapper mapper, ISessionMessagingAppService messaging, global::CalsaBex.SignalR.Hubs.ISubscriptionDomainService subscriptions)
     {
         _mapper = mapper;
         _messaging = messaging;
+        _subscriptions = subscriptions;
     }
 
     public override async global::System.Threading.Tasks.Task<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.GetSessionMessagesResponse> GetSessionMessages(global::CalsaBex.HttpApi.GrpcContracts.Session.V1.GetSessionMessagesRequest request, global::Grpc.Core.ServerCallContext context)
@@ -121,6 +123,40 @@ public sealed class SessionMessagingGrpcService : global::CalsaBex.HttpApi.GrpcC
         var result = await this._messaging.SubmitAnnotations(ParseGuid(request.SessionId, "session_id"), this.Body<AnnotationSubmissionDto>(request.Body));
         return mapper.ToResponse<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.SubmitSessionAnnotationsResponse>(result);
     }
+
+    /// <summary>
+    /// Answers go the way the hub sends them: through the subscription domain service to the
+    /// session grain, which resolves the pending question.
+    /// </summary>
+    public override async global::System.Threading.Tasks.Task<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionResponse> AnswerSessionQuestion(global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionRequest request, global::Grpc.Core.ServerCallContext context)
+    {
+        var result = await this._subscriptions.AnswerSessionQuestionAsync(new global::CalsaBex.Models.AnswerSessionQuestionRequest
+        {
+            SessionId = global::CalsaBex.Models.SessionId.New(ParseGuid(request.SessionId, "session_id")),
+            MessageId = ParseGuid(request.MessageId, "message_id"),
+            QuestionId = Require(request.QuestionId, "question_id is required."),
+            Answers = this.Answers(request.Answers)
+        });
+        return this._mapper.ToResponse<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionResponse>(result);
+    }
+
+    public override async global::System.Threading.Tasks.Task<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsResponse> AnswerSessionQuestions(global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsRequest request, global::Grpc.Core.ServerCallContext context)
+    {
+        var result = await this._subscriptions.AnswerSessionQuestionsAsync(new global::CalsaBex.Models.AnswerSessionQuestionsRequest
+        {
+            SessionId = global::CalsaBex.Models.SessionId.New(ParseGuid(request.SessionId, "session_id")),
+            Items = request.Items.Select(item => new global::CalsaBex.Models.AnswerSessionQuestionItem
+            {
+                MessageId = ParseGuid(item.MessageId, "message_id"),
+                QuestionId = Require(item.QuestionId, "question_id is required."),
+                Answers = this.Answers(item.Answers)
+            }).ToList()
+        });
+        return this._mapper.ToResponse<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsResponse>(result);
+    }
+
+    private global::System.Collections.Generic.List<global::CalsaBex.Models.MessageUserQuestionAnswerDto> Answers(global::System.Collections.Generic.IEnumerable<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.MessageUserQuestionAnswerDto> answers)
+        => answers.Select(answer => this._mapper.ToDto<global::CalsaBex.Models.MessageUserQuestionAnswerDto>(answer)).ToList();
 
     /// <summary>
     /// Throws a BusinessException with code PCode.Config.RequestBodyRequired when the message body
