@@ -1,7 +1,15 @@
 using System.Reflection;
+using CalsaBex.Application.Contracts;
+using GitHubAuthStatusResponse = CalsaBex.Application.Contracts.Dto.GitHubAuthStatusResponse;
+using GitHubAuthTokenResponse = CalsaBex.Application.Contracts.Dto.GitHubAuthTokenResponse;
+using CalsaBex.HttpApi.GrpcContracts.Community.V1;
 using CalsaBex.HttpApi.GrpcContracts.Config.V1;
+using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using CalsaBex.Web.GrpcServices;
+using CalsaBex.Web.GrpcServices.Community;
+using CalsaBex.Web.GrpcServices.Platform;
+using CalsaBex.Web.Services;
 using Google.Protobuf;
 using Google.Protobuf.Reflection;
 using Microsoft.AspNetCore.Mvc;
@@ -56,5 +64,67 @@ public class GrpcTests
         Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), message.LastAttemptedAtUtc.ToDateTime());
         Assert.True(message.IsStale);
         Assert.ThrowsAny<Exception>(() => mapper.ToMessageFromJson<OmniRouteModelCatalogStatusDto>("{\"lastAttemptedAtUtc\":\"2024-01-02T03:04:05\"}"));
+    }
+
+    [Fact]
+    public async Task Server_time_is_served_with_the_local_day_of_the_server_zone()
+    {
+        var zone = TimeZoneInfo.CreateCustomTimeZone("UTC+02", TimeSpan.FromHours(2), "UTC+02", "UTC+02");
+        var service = new TimeGrpcService(
+            new ServerTimeAppService(new FixedTimeProvider(new DateTimeOffset(2024, 3, 10, 23, 30, 0, TimeSpan.Zero), zone)),
+            new GrpcMessageMapper(Options.Create(new JsonOptions())));
+
+        var time = (await service.GetServerTime(new GetServerTimeRequest(), null!)).Result;
+
+        Assert.Equal(new DateTime(2024, 3, 10, 23, 30, 0, DateTimeKind.Utc), time.ServerNowUtc.ToDateTime());
+        Assert.Equal("2024-03-11", time.LocalDate);
+        Assert.Equal(120, time.UtcOffsetMinutes);
+        Assert.Equal(new DateTime(2024, 3, 10, 22, 0, 0, DateTimeKind.Utc), time.DayStartUtc.ToDateTime());
+    }
+
+    [Fact]
+    public async Task GitHub_token_call_reports_the_login_state_without_the_session_token()
+    {
+        var service = new GitHubAuthGrpcService(
+            new GitHubAuthAppService(new SignedInGitHubCli()),
+            new GrpcMessageMapper(Options.Create(new JsonOptions())));
+
+        var token = (await service.GetGitHubAuthToken(new GetGitHubAuthTokenRequest(), new CallContext())).Result;
+
+        Assert.True(token.Success);
+        Assert.True(token.IsAuthenticated);
+        Assert.Equal(string.Empty, token.AccessToken);
+    }
+
+    private sealed class CallContext : Grpc.Core.ServerCallContext
+    {
+        protected override string MethodCore => "test";
+        protected override string HostCore => "localhost";
+        protected override string PeerCore => "test";
+        protected override DateTime DeadlineCore => DateTime.MaxValue;
+        protected override Grpc.Core.Metadata RequestHeadersCore { get; } = [];
+        protected override CancellationToken CancellationTokenCore => CancellationToken.None;
+        protected override Grpc.Core.Metadata ResponseTrailersCore { get; } = [];
+        protected override Grpc.Core.Status StatusCore { get; set; }
+        protected override Grpc.Core.WriteOptions? WriteOptionsCore { get; set; }
+        protected override Grpc.Core.AuthContext AuthContextCore => new(null, []);
+        protected override Grpc.Core.ContextPropagationToken CreatePropagationTokenCore(Grpc.Core.ContextPropagationOptions? options) => throw new NotSupportedException();
+        protected override Task WriteResponseHeadersAsyncCore(Grpc.Core.Metadata responseHeaders) => Task.CompletedTask;
+    }
+
+    private sealed class FixedTimeProvider(DateTimeOffset now, TimeZoneInfo zone) : TimeProvider
+    {
+        public override DateTimeOffset GetUtcNow() => now;
+
+        public override TimeZoneInfo LocalTimeZone => zone;
+    }
+
+    private sealed class SignedInGitHubCli : IGitHubCliAuthService
+    {
+        public Task<GitHubAuthStatusResponse> GetStatusAsync(CancellationToken cancellationToken = default)
+            => Task.FromResult(new GitHubAuthStatusResponse());
+
+        public Task<GitHubAuthTokenResponse> GetSessionTokenAsync(CancellationToken cancellationToken = default)
+            => Task.FromResult(new GitHubAuthTokenResponse { Success = true, IsAuthenticated = true, AccessToken = "gho_secret", TokenType = "bearer" });
     }
 }
