@@ -19,16 +19,13 @@ public sealed class QuavazoAutoGrowthOptions
     public long DailyCap { get; set; } = 100_000_000L;
 
     /// <summary>
-    /// Online minutes at which a milestone reward is granted.
+    /// Online minutes at which a milestone reward is granted. The schedule comes from the settings
+    /// only: the configuration binder appends bound items to a list that already has some.
     /// </summary>
-    public List<int>? MilestoneMinutes { get; set; } = [1, 2, 5, 10, 20, 30, 45, 60, 90, 120, 180, 240, 300];
+    public List<int>? MilestoneMinutes { get; set; }
 
     /// <summary>
     /// The reward of each milestone, paired with <see cref="MilestoneMinutes"/> by index.
     /// </summary>
-    public List<long>? MilestoneRewardAmounts { get; set; } =
-    [
-        1_000_000L, 2_000_000L, 3_000_000L, 4_000_000L, 5_000_000L, 5_000_000L, 6_000_000L, 7_000_000L, 8_000_000L,
-        9_000_000L, 15_000_000L, 17_000_000L, 18_000_000L
-    ];
+    public List<long>? MilestoneRewardAmounts { get; set; }
 }
