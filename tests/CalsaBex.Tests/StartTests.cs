@@ -3,6 +3,7 @@ using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.Grains.ResourceLock;
+using CalsaBex.Web.Configuration;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 using Xunit;
@@ -31,6 +32,10 @@ public class StartTests
         AssertValid(new PlatformConfigurationOptionsValidator(policyOptions).Validate(
             null, Bind<PlatformConfigurationOptions>(configuration, "AI:PlatformConfigurations")));
         AssertValid(new ResourceLockOptionsValidator().Validate(null, Bind<ResourceLockOptions>(configuration, "ResourceLocks")));
+        AssertValid(new CopilotOptionsValidator(policyOptions).Validate(
+            null, Bind<CopilotOptions>(configuration, "AI:Providers:Providers:GitHubCopilot")));
+        AssertValid(new DocumentSubjectThemesConfigurationValidator().Validate(
+            null, Bind<DocumentSubjectThemesConfiguration>(configuration, "App:DocumentSubjectThemes")));
 
         var vsCodeServer = Bind<VsCodeServerOptions>(configuration, "VsCodeServer");
         var errors = new List<ValidationResult>();
