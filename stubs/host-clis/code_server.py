@@ -4,7 +4,7 @@
 # It takes the same options the program passes (--host, --port, --user-data-dir or
 # --server-data-dir, --auth, --connection-token / --without-connection-token,
 # --server-base-path, the positional folder) and serves on that address:
-#   GET <base>/healthz          {"status": "alive", "lastHeartbeat": <unix ms of the last editor request>}
+#   GET <base>/healthz, /healthz {"status": "alive", "lastHeartbeat": <unix ms of the last editor request>}
 #   GET <base>/                 an HTML listing of the opened folder (?folder=PATH picks another)
 #   GET <base>/files/<path>     a file of the opened folder, as text
 #   POST <base>/login           password mode: form field "password" against $PASSWORD
@@ -79,7 +79,8 @@ def run(tool, args):
             url = urllib.parse.urlsplit(self.path)
             base = options["base"].rstrip("/")
             if base and not (url.path == base or url.path.startswith(base + "/")):
-                return None, None
+                # The health probe is answered at the root too, whatever the base path.
+                return ("/healthz", {}) if url.path == "/healthz" else (None, None)
             return url.path[len(base):] or "/", urllib.parse.parse_qs(url.query)
 
         def authorised(self, query):
