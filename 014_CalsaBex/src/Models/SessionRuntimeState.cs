@@ -23,7 +23,7 @@ public static class SessionRuntimeState
     /// </summary>
     public static bool IsActiveForSummary(bool isActive, SessionStatus status) => isActive && IsTransient(status);
 
-    public static bool IsActiveForSummary(Session session) => IsActiveForSummary(session.IsActive, session.Status);
+    public static bool IsActiveForSummary(this Session session) => IsActiveForSummary(session.IsActive, session.Status);
 
     /// <summary>The status a waiting session returns to; null when the session is not waiting or none is stored.</summary>
     public static SessionStatus? ResolvePreviousStatusForResponse(Session session)
