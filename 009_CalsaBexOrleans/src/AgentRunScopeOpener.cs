@@ -23,7 +23,7 @@ internal static class AgentRunScopeOpener
             return new AgentRunContext(
                 SessionId: null,
                 ProjectId: null,
-                RepositoryId: null,
+                ProjectPath: null,
                 ProjectName: null,
                 WorkingDirectory: NormalizeDirectory(workingDirectory));
         }
@@ -45,7 +45,7 @@ internal static class AgentRunScopeOpener
             return new AgentRunContext(
                 SessionId: session.Value,
                 ProjectId: null,
-                RepositoryId: null,
+                ProjectPath: null,
                 ProjectName: null,
                 WorkingDirectory: NormalizeDirectory(workingDirectory));
         }

@@ -189,7 +189,7 @@ internal sealed class ExecutorStatisticsTracker
                     await grainFactory.GetGlobalCounterGrain().IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
                         "tokenInputTotal",
                         statistic.InputTokens,
-                        causationId: "token-input:" + executionMessageId,
+                        dedupeKey: "token-input:" + executionMessageId,
                         occurredAtUtc: _completedAtUtc));
                 }
 
@@ -198,7 +198,7 @@ internal sealed class ExecutorStatisticsTracker
                     await grainFactory.GetGlobalCounterGrain().IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
                         "tokenCachedInputTotal",
                         statistic.CacheInputTokens,
-                        causationId: "token-cached-input:" + executionMessageId,
+                        dedupeKey: "token-cached-input:" + executionMessageId,
                         occurredAtUtc: _completedAtUtc));
                 }
 
@@ -207,7 +207,7 @@ internal sealed class ExecutorStatisticsTracker
                     await grainFactory.GetGlobalCounterGrain().IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
                         "tokenOutputTotal",
                         statistic.OutputTokens,
-                        causationId: "token-output:" + executionMessageId,
+                        dedupeKey: "token-output:" + executionMessageId,
                         occurredAtUtc: _completedAtUtc));
                 }
 
@@ -216,7 +216,7 @@ internal sealed class ExecutorStatisticsTracker
                     await grainFactory.GetGlobalCounterGrain().IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
                         "tokenCachedOutputTotal",
                         statistic.CacheOutputTokens,
-                        causationId: "token-cached-output:" + executionMessageId,
+                        dedupeKey: "token-cached-output:" + executionMessageId,
                         occurredAtUtc: _completedAtUtc));
                 }
 
@@ -245,8 +245,8 @@ internal sealed class ExecutorStatisticsTracker
                     },
                     _completedAtUtc,
                     projectId: NormalizeCorrelationField(_request.ProjectId),
-                    sourceRole: "executor-statistics",
-                    executionMessageId: executionMessageId));
+                    source: "executor-statistics",
+                    correlationId: executionMessageId));
             }
         }
         catch (Exception ex)
@@ -292,12 +292,11 @@ internal sealed class ExecutorStatisticsTracker
     private AITelemetryContext CreateTelemetryContext()
     {
         return new AITelemetryContext(
-            providerName: _providerName,
-            model: _request.Model,
-            operationName: _request.OperationName ?? "executor_stream",
-            projectId: _request.ProjectId,
-            sessionId: null,
-            hero: _request.UserId);
+            Provider: _providerName,
+            Model: _request.Model,
+            Operation: _request.OperationName ?? "executor_stream",
+            ProjectId: _request.ProjectId,
+            UserId: _request.UserId);
     }
 
     private TokenTelemetryUsage CreateTelemetryUsage()

@@ -882,7 +882,7 @@ namespace CalsaBex.Orleans
                     var decision = ExecutorRetrySupport.ClassifyTerminalFailure(
                         ExecutorType,
                         terminalDiagnostic!,
-                        wasCancellationRequested: false);
+                        isCancellation: false);
 
                     // Retrying is allowed only if the snapshot enables it, the failure is
                     // classified as retryable, and the budget is not used up. publishedRetryCount

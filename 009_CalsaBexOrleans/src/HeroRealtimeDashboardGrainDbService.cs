@@ -19,7 +19,7 @@ internal partial class HeroRealtimeDashboardGrainDbService : DomainService
     {
         // The report date comes from the local day boundary, so "today" follows local midnight
         // rather than UTC.
-        var localDayBoundary = Models.LocalDayBoundary.FromTimeProvider(_timeProvider);
+        var localDayBoundary = CalsaBex.Models.LocalDayBoundary.FromTimeProvider(_timeProvider);
         var localNow = localDayBoundary.GetLocalDate(_timeProvider.GetUtcNow().UtcDateTime);
         var reportTask = _heroBattleReportService.GetDailyHeroBattleReportAsync(
             localNow,

@@ -12,7 +12,7 @@ internal static class InteractiveUserInputPolicy
     {
         return executorType is
             AIProviderType.ClaudeCodeCli or
-            AIProviderType.CodexSdk or
+            AIProviderType.CodexCli or
             AIProviderType.GitHubCopilot or
             AIProviderType.DeterministicAcceptance or
             AIProviderType.CodebuddyCli or

@@ -29,7 +29,7 @@ internal sealed class SessionGrainActionHost(SessionGrain owner) : ISessionActio
         }
         // Only chat sessions can be archived here; other types are skipped with their type named
         // in the reason.
-        if (snapshot.Session.Type != SessionType.CHAT)
+        if (snapshot.Session.Type != SessionType.Chat)
         {
             return PostStateActionResult.Skipped($"archive is not available for {snapshot.Session.Type} sessions");
         }

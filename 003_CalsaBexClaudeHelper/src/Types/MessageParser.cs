@@ -44,4 +44,50 @@ public static class MessageParser
 
         return message;
     }
+
+    /// <summary>
+    /// Parses one raw stream-json line without throwing: a line that is not a JSON object with a
+    /// non-empty "type", or that does not deserialize, comes back as a failure with its code.
+    /// </summary>
+    public static MessageParseResult TryParseMessage(string rawJson)
+    {
+        JsonDocument document;
+        try
+        {
+            document = JsonDocument.Parse(rawJson);
+        }
+        catch (JsonException exception)
+        {
+            return MessageParseResult.Failed(new MessageParseFailure("invalid_json", rawJson, exception.Message));
+        }
+
+        using (document)
+        {
+            var root = document.RootElement;
+            if (root.ValueKind != JsonValueKind.Object)
+            {
+                return MessageParseResult.Failed(new MessageParseFailure("top_level_non_object", rawJson, null));
+            }
+
+            if (!root.TryGetProperty("type", out var typeElement) || typeElement.ValueKind != JsonValueKind.String)
+            {
+                return MessageParseResult.Failed(new MessageParseFailure("missing_type", rawJson, null));
+            }
+
+            var type = typeElement.GetString();
+            if (string.IsNullOrWhiteSpace(type))
+            {
+                return MessageParseResult.Failed(new MessageParseFailure("empty_type", rawJson, null));
+            }
+
+            try
+            {
+                return MessageParseResult.Succeeded(ParseMessage(type, root));
+            }
+            catch (MessageParseException exception)
+            {
+                return MessageParseResult.Failed(new MessageParseFailure("invalid_message", rawJson, exception.Message));
+            }
+        }
+    }
 }
