@@ -103,6 +103,8 @@ public class PCodeApplicationModule : AbpModule
         services.AddHttpClient(LicenseServerClient.HttpClientName);
         services.AddSingleton<ILicenseService, LicenseServerClient>();
         services.Configure<PromoteRelayOptions>(configuration.GetSection("Promote"));
+        services.Configure<VersionIndexOptions>(configuration.GetSection(VersionIndexOptions.SectionName));
+        services.Configure<RssFeedOptions>(configuration.GetSection(RssFeedOptions.SectionName));
         services.Configure<SteamOptions>(configuration.GetSection("Steam"));
         services.AddSingleton<IPostConfigureOptions<SteamOptions>, SteamOptionsPostConfigurer>();
 
@@ -299,7 +301,7 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<IFrontendConfigTokenMonitorStore>(provider => provider.GetRequiredService<FrontendConfigStore>());
         services.AddSingleton<IFrontendConfigMagpieStore>(provider => provider.GetRequiredService<FrontendConfigStore>());
         // TryAdd lets a policy registered earlier win over the default.
-        services.TryAddSingleton<IProjectGitMonitoringPolicy, DefaultProjectGitMonitoringPolicy>();
+        services.TryAddSingleton<IProjectGitMonitoringPolicy, CalsaBex.Orleans.ProjectGitMonitoringSettings>();
         services.AddTransient<IVaultAppService, VaultAppService>();
         services.AddTransient<IFrontendConfigAppService, FrontendConfigAppService>();
         services.AddTransient<ISkillGalleryAppService, SkillGalleryAppService>();

@@ -213,4 +213,168 @@ public class AppTests
         Assert.False(CalreroTaskCommunityGalleryProtocol.TryParseIndex(foreign, out _, out var error));
         Assert.Contains("unexpected package URL", error);
     }
+
+    [Fact]
+    public async Task Preset_catalog_loads_manifests_disables_broken_ones_and_builds_the_schema()
+    {
+        var root = Directory.CreateTempSubdirectory("app-presets").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "review"));
+        File.WriteAllText(Path.Combine(root, "review", "manifest.json"), """
+            {"id":" review ","title":"Review","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main","layout":"stack",
+              "fields":[{"id":"goal","renderer":"text","label":{"en-US":"Goal","zh-CN":"目标"},"output":"goal"}]}]},
+             "inputBindings":[{"input":"goal","required":true}],
+             "localeBundles":[{"locale":"en-US","strings":{"panel.title":"Review code"}}]}
+            """);
+        Directory.CreateDirectory(Path.Combine(root, "broken"));
+        File.WriteAllText(Path.Combine(root, "broken", "manifest.json"), "{ not json");
+        var provider = new PresetTaskCatalogProvider(
+            Options.Create(new TaskPresetPluginOptions { PresetGroups = [new() { GroupId = "g", DirectoryPath = root, SourceKind = "bundled" }] }),
+            NullLogger<PresetTaskCatalogProvider>.Instance);
+
+        var snapshot = await provider.GetSnapshotAsync();
+
+        var preset = snapshot.Lookup("REVIEW").ActiveDefinition;
+        Assert.NotNull(preset);
+        Assert.Equal(("review", "g", "bundled"), (preset.Id, preset.GroupId, preset.SourceKind));
+        Assert.Equal("Review code", preset.ResolveText("en", preset.Panel.Title, preset.Title));
+        Assert.Equal("Review", preset.ResolveText("en-US", PresetTaskTextValue.FromKey("missing"), preset.Title));
+        Assert.Contains("disabled (invalid)", snapshot.Lookup("broken").BuildUnavailableMessage());
+        Assert.Same(snapshot, await provider.GetSnapshotAsync());
+        var schema = PresetTaskCreationSchemaBuilder.Build(preset, "zh-CN");
+        Assert.Equal("目标", Assert.Single(schema.Parameters).Label);
+        Assert.Equal(["title", "projectId"], schema.Request.RequiredFields);
+    }
+
+    [Fact]
+    public async Task Vault_registry_keeps_entries_in_the_active_save_and_upserts_system_vaults()
+    {
+        var root = Directory.CreateTempSubdirectory("app-vaults").FullName;
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(root, "data") })
+            .Build();
+        var store = new VaultRegistryStore(configuration, TimeProvider.System);
+
+        var created = await store.CreateAsync("Notes", "folder", "/notes");
+        var first = await store.UpsertSystemAsync("system-code", "Code", "code-ref", "/code");
+        var second = await store.UpsertSystemAsync("system-code", "Code", "code-ref", "/code2");
+
+        Assert.True(first.Created);
+        Assert.False(second.Created);
+        Assert.Equal("/code2", (await new VaultLookup(new VaultRegistryStore(configuration, TimeProvider.System)).FindAsync("SYSTEM-CODE"))!.PhysicalPath);
+        Assert.True(await store.DeleteAsync(created.Id));
+        Assert.Single(await store.ListAsync());
+    }
+
+    [Fact]
+    public async Task Skill_install_command_runner_reports_exit_code_output_and_timeout()
+    {
+        var runner = new SkillInstallCommandRunner();
+        var lines = new List<string?>();
+        var environment = new Dictionary<string, string> { ["GREETING"] = "hi" };
+
+        var done = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "sh", ["-c", "echo $GREETING; echo oops >&2; exit 3"], environment, TimeSpan.FromSeconds(10), 100,
+            (progress, _) => { lines.Add(progress.LatestLine); return Task.CompletedTask; }));
+        var slow = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "sh", ["-c", "sleep 5"], environment, TimeSpan.FromMilliseconds(200), 100));
+        var missing = await runner.ExecuteAsync(new SkillInstallCommandExecutionRequest(
+            "/nonexistent/skills", [], environment, TimeSpan.FromSeconds(1), 100));
+
+        Assert.Equal((true, false, 3), (done.Started, done.TimedOut, done.ExitCode));
+        Assert.Contains("hi", done.Diagnostics);
+        Assert.Equal(["hi", "oops"], lines.Order());
+        Assert.True(slow.TimedOut);
+        Assert.False(missing.Started);
+        Assert.NotNull(missing.StartErrorMessage);
+    }
+
+    private sealed class ProcessEnvironment : TallaTia.Libs.Core.Environment.IRuntimeEnvironmentResolver
+    {
+        public Task<IReadOnlyDictionary<string, string>> ResolveAsync(CancellationToken cancellationToken = default)
+            => Task.FromResult<IReadOnlyDictionary<string, string>>(new Dictionary<string, string> { ["PATH"] = Environment.GetEnvironmentVariable("PATH") ?? "" });
+    }
+
+    [Fact]
+    public async Task Preset_requirement_check_finds_clis_on_path_and_reports_what_is_missing()
+    {
+        var service = new PresetTaskRequirementCheckService(
+            new ProcessEnvironment(),
+            new TallaTia.Libs.Core.Discovery.CliExecutableResolver(),
+            Options.Create(new PresetTaskRequirementCheckOptions { SkillDirectories = [Directory.CreateTempSubdirectory("app-req").FullName] }));
+        var preset = new PresetTaskDefinition
+        {
+            Id = "p",
+            Requirements =
+            [
+                new("cli", "shell", ["no-such-shell-xyz", "sh"]),
+                new("skills", "review", []),
+                new("agent", "robot", ["robot"])
+            ]
+        };
+
+        var result = await service.CheckAsync(preset);
+
+        Assert.False(result.AllPassed);
+        Assert.Equal([true, false, false], result.Requirements.Select(item => item.Passed));
+        Assert.Equal(["skills-missing", "agent-unknown"], result.Requirements.Skip(1).Select(item => item.Diagnostics.Single().Code));
+        Assert.Equal(CalsaBex.Models.AIProviderType.ClaudeCodeCli, PresetTaskRequirementCheckService.ResolveProviderType("claude-code"));
+    }
+
+    [Fact]
+    public async Task Voice_reminder_catalog_offers_valid_plugins_and_keeps_back_broken_or_too_new_ones()
+    {
+        var root = Directory.CreateTempSubdirectory("app-voices").FullName;
+        void Plugin(string folder, string json, bool withAsset)
+        {
+            Directory.CreateDirectory(Path.Combine(root, folder, "assets"));
+            File.WriteAllText(Path.Combine(root, folder, "manifest.json"), json);
+            if (withAsset) File.WriteAllText(Path.Combine(root, folder, "assets", "a.mp3"), "x");
+        }
+
+        const string voice = """[{"voiceId":"v","selectionKey":"k","assetFile":"a.mp3"}]""";
+        Plugin("good", $$"""{"pluginId":"good","displayName":"Good","version":"1.0.0","voices":{{voice}}}""", true);
+        Plugin("newer", $$"""{"pluginId":"newer","displayName":"Newer","version":"1.0.0","minApiVersion":"9.0.0","voices":{{voice}}}""", true);
+        Plugin("noasset", $$"""{"pluginId":"noasset","displayName":"No asset","version":"1.0.0","voices":{{voice}}}""", false);
+        var options = Options.Create(new VoiceReminderPluginOptions
+        {
+            BundledPluginsDirectoryPath = root, PluginsDirectoryPath = Path.Combine(root, "none"), CurrentApiVersion = "2.0.0", EnableInMemoryCache = false
+        });
+        var loader = new VoiceReminderPluginLoader(
+            new BundledVoiceReminderPluginProvider(options, NullLogger<BundledVoiceReminderPluginProvider>.Instance),
+            new FilesystemVoiceReminderPluginProvider(options, NullLogger<FilesystemVoiceReminderPluginProvider>.Instance),
+            new VoiceReminderPluginManifestValidator(options),
+            NullLogger<VoiceReminderPluginLoader>.Instance);
+        var service = new VoiceReminderCatalogService(loader, new Microsoft.Extensions.Caching.Memory.MemoryCache(Options.Create(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions())), options, NullLogger<VoiceReminderCatalogService>.Instance);
+
+        var catalog = await service.GetCatalogAsync();
+
+        Assert.Equal("good", Assert.Single(catalog.Plugins).PluginId);
+        Assert.Equal(["disabled-incompatible", "disabled-manifest-error"], catalog.DisabledPlugins.OrderBy(plugin => plugin.PluginId).Select(plugin => plugin.Status));
+        Assert.Equal("k", Assert.Single(catalog.Voices).SelectionKey);
+    }
+
+    private sealed class QuavazoHistory(params CalsaBex.DomainServices.QuavazoPublicHistoryRecord[] records) : CalsaBex.DomainServices.IQuavazoStatisticsRepository
+    {
+        public Task UpsertSnapshotAsync(CalsaBex.DomainServices.QuavazoStatisticsSnapshotWriteModel snapshot, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<IReadOnlyList<CalsaBex.DomainServices.QuavazoPublicHistoryRecord>> GetPublicHistoryAsync(DateTime startBucketUtc, DateTime endBucketUtc, CancellationToken cancellationToken = default)
+            => Task.FromResult<IReadOnlyList<CalsaBex.DomainServices.QuavazoPublicHistoryRecord>>(records.Where(r => r.BucketMinuteUtc >= startBucketUtc && r.BucketMinuteUtc <= endBucketUtc).ToList());
+
+        public Task<CalsaBex.DomainServices.QuavazoPublicHistoryRecord> GetLatestPublicHistoryAsync(DateTime atOrBeforeBucketUtc, CancellationToken cancellationToken = default)
+            => Task.FromResult(records.Where(r => r.BucketMinuteUtc <= atOrBeforeBucketUtc).MaxBy(r => r.BucketMinuteUtc)!);
+    }
+
+    [Fact]
+    public async Task Quavazo_range_series_carries_the_balance_before_the_range_and_across_gaps()
+    {
+        var t0 = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+        CalsaBex.DomainServices.QuavazoPublicHistoryRecord At(int minute, long balance) => new() { BucketMinuteUtc = t0.AddMinutes(minute), Balance = balance, UpdatedAtUtc = t0.AddMinutes(minute) };
+        var repository = new QuavazoHistory(At(-5, 100), At(2, 130), At(4, 90));
+
+        var data = await QuavazoStatisticsRangeReportBuilder.BuildAsync(repository, t0, t0.AddMinutes(10), fillGapsForwardFromLatestBefore: true);
+
+        Assert.Equal([100L, 100, 130, 130, 90], data.PublicSeries.Select(point => point.Balance));
+        Assert.Equal([true, true, false, true, false], data.PublicSeries.Select(point => point.IsFilled));
+        Assert.Equal((90L, -10L), (data.Summary.CurrentPublicBalance, data.Summary.NetChange));
+    }
 }

@@ -6,7 +6,9 @@ using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Core.Discovery;
 using TallaTia.Libs.Core.Process;
 using TallaTia.Libs.Core.Tools;
+using TallaTia.Libs.Skills.ClawHub;
 using TallaTia.Libs.Skills.Discovery;
+using TallaTia.Libs.Skills.OnlineApi;
 using TallaTia.Libs.Git;
 using TallaTia.Libs.Imaging;
 using Xunit;
@@ -135,6 +137,36 @@ public sealed class LibsTests : IDisposable
     }
 
     [Fact]
+    public async Task AddTallaTiaSkills_aims_the_gallery_client_at_the_configured_host_and_keeps_the_asked_sources()
+    {
+        Uri? asked = null;
+        var services = new ServiceCollection();
+        services.AddTallaTiaSkills(options => options.BaseAddress = "http://gallery.test/root");
+        services.AddHttpClient<ClawHubClient>().ConfigurePrimaryHttpMessageHandler(() => new Answer(request =>
+        {
+            asked = request.RequestUri;
+            return """{"skills":[{"slug":"pdf","source":"info.sh"},{"slug":"other","source":"elsewhere"},{"slug":"pdf2","source":"skills.ro"}]}""";
+        }));
+        var client = services.BuildServiceProvider().GetRequiredService<ClawHubClient>();
+
+        var skills = await client.SearchAsync(" pdf ", [ClawHubClient.SourceInfoSh, ClawHubClient.SourceSkillsRo], limit: 5);
+
+        Assert.Equal("http://gallery.test/root/api/v1/skills/search?q=pdf&source=info.sh&source=skills.ro&limit=5", asked!.AbsoluteUri);
+        Assert.Equal(["pdf", "pdf2"], skills.Select(skill => skill.Slug));
+        var unset = new ServiceCollection().AddTallaTiaSkills().BuildServiceProvider().GetRequiredService<ClawHubClient>();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => unset.SearchAsync("x"));
+    }
+
+    private sealed class Answer(Func<HttpRequestMessage, string> respond) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK)
+            {
+                Content = new StringContent(respond(request), System.Text.Encoding.UTF8, "application/json"),
+            });
+    }
+
+    [Fact]
     public void ToolKindClassifier_prefers_mcp_names_then_the_reported_kind_then_the_tool_name_then_the_input()
     {
         Assert.Equal(new ToolKindResolution("mcp", "github"), ToolKindClassifier.Resolve("read", "mcp__github__list_issues", null));
@@ -220,6 +252,30 @@ public sealed class LibsTests : IDisposable
         Assert.Equal(AvifErrorCode.DestinationExists, await CodeOf(() => large.ConvertFileAsync(source, existing)));
         Assert.Equal([1], await File.ReadAllBytesAsync(existing));
         Assert.False(File.Exists(Path.Combine(_root, "out.avif")));
+    }
+
+    [Fact]
+    public async Task HeroAvatarAvifRenderer_renders_published_sizes_as_square_avifs_and_maps_failures()
+    {
+        using var image = NetVips.Image.Black(80, 40, 3);
+        var source = Path.Combine(_root, "avatar.png");
+        await File.WriteAllBytesAsync(source, image.PngsaveBuffer());
+        var renderer = new CalsaBex.Application.HeroAvatarAvifRenderer(
+            new AvifConverter(new AvifConverterOptions()),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<CalsaBex.Application.HeroAvatarAvifRenderer>.Instance);
+        var output = Path.Combine(_root, CalsaBex.Application.HeroAvatarFormat.BuildSizeFileName(64));
+
+        await renderer.RenderAsync(source, output, 64, CancellationToken.None);
+
+        using var rendered = NetVips.Image.NewFromFile(output);
+        Assert.Equal((64, 64), (rendered.Width, rendered.Height));
+        Assert.Throws<ArgumentOutOfRangeException>(() => CalsaBex.Application.AvifEncodingProfiles.ForHeroSize(100));
+        await File.WriteAllTextAsync(Path.Combine(_root, "bad.png"), "not an image");
+        await Assert.ThrowsAsync<Volo.Abp.UserFriendlyException>(
+            () => renderer.RenderAsync(Path.Combine(_root, "bad.png"), Path.Combine(_root, "bad.avif"), 64, CancellationToken.None));
+        var unavailable = CalsaBex.Application.AvifErrorMapping.ToSessionException(
+            new AvifConversionException(AvifErrorCode.NativeRuntimeUnavailable, "no codec"));
+        Assert.Equal(CalsaBex.DomainServices.SessionBackgroundImageErrorCodes.AvifUnavailable, ((Volo.Abp.BusinessException)unavailable).Code);
     }
 
     [Fact]

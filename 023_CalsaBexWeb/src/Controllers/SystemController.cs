@@ -14,7 +14,6 @@ using CalsaBex.Application.Options;
 using CalsaBex.Application.Services;
 using System.Linq;
 using CalsaBex.Models;
-using AutoConstructor;
 using CalsaBex.Web.Startup;
 
 namespace CalsaBex.Web.Controllers;
