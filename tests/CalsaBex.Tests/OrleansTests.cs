@@ -106,4 +106,29 @@ public sealed class OrleansTests : IDisposable
         Assert.Throws<Volo.Abp.AbpException>(() => new OrleansEndpointAllocator().Allocate(
             new OrleansPortAllocationOptions(System.Net.IPAddress.Loopback, false, allocation.SiloPort, allocation.SiloPort, false, false)));
     }
+
+    [Fact]
+    public void A_user_question_takes_one_answer_and_only_once_it_was_asked()
+    {
+        using var broker = new UserQuestionBroker(CancellationToken.None);
+        var answers = new List<ExecutorUserQuestionAnswer>();
+
+        Assert.Equal(UserQuestionDeliveryResult.NotPending, broker.TryAnswer("q1", answers));
+        broker.MarkAsked("q1");
+        Assert.Equal(UserQuestionDeliveryResult.Delivered, broker.TryAnswer("q1", answers));
+        Assert.Equal(UserQuestionDeliveryResult.NotPending, broker.TryAnswer("q1", answers));
+    }
+
+    [Fact]
+    public void Claude_stream_lines_parse_to_messages_or_to_a_failure_code()
+    {
+        var result = CalsaBex.ClaudeHelper.Types.MessageParser.TryParseMessage(
+            "{\"type\":\"result\",\"is_error\":true,\"result\":\"boom\"}");
+        Assert.True(result.IsSuccess);
+        Assert.True(Assert.IsType<CalsaBex.ClaudeHelper.Types.ResultMessage>(result.Message).IsError);
+
+        Assert.Equal("invalid_json", CalsaBex.ClaudeHelper.Types.MessageParser.TryParseMessage("{").Failure!.FailureCode);
+        Assert.Equal("top_level_non_object", CalsaBex.ClaudeHelper.Types.MessageParser.TryParseMessage("[1]").Failure!.FailureCode);
+        Assert.Equal("missing_type", CalsaBex.ClaudeHelper.Types.MessageParser.TryParseMessage("{}").Failure!.FailureCode);
+    }
 }
