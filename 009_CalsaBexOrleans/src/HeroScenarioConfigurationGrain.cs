@@ -35,7 +35,7 @@ internal sealed class HeroScenarioConfigurationGrain : Grain, IHeroScenarioConfi
 
     public Task ResetStateAsync()
     {
-        return GrainResetHelper.ClearAndDeactivateAsync(_state, deactivateOnIdle: DeactivateOnIdle);
+        return GrainResetHelper.ClearAndDeactivateAsync(_state, null, DeactivateOnIdle);
     }
 
     public override async Task OnActivateAsync(CancellationToken cancellationToken)

@@ -281,7 +281,7 @@ public class PCodeOrleansWebModule : AbpModule
         // TryAddEnumerable adds the validator only once even if this method is called more than
         // once.
         services.TryAddEnumerable(
-            ServiceDescriptor.Singleton<IValidateOptions<ResourceLockOptions>, ResourceLock.ResourceLockOptionsValidator>());
+            ServiceDescriptor.Singleton<IValidateOptions<ResourceLockOptions>, Grains.ResourceLock.ResourceLockOptionsValidator>());
     }
 
     internal static OrleansTimeoutPolicy BuildTimeoutPolicy(IConfiguration configuration)

@@ -552,9 +552,8 @@ public class SessionActivityAggregateGrain : Grain, ISessionActivityAggregateGra
             return Category.Queued;
         }
 
-        // Completed, Failed and Cancelled sessions all count as awaiting input, as well as
-        // WaitingForUser.
-        if (status is SessionStatus.Completed or SessionStatus.Failed or SessionStatus.Cancelled or SessionStatus.WaitingForUser)
+        // Completed sessions count as awaiting input, as well as WaitingForReply.
+        if (status is SessionStatus.Completed or SessionStatus.WaitingForReply)
         {
             return Category.AwaitingInput;
         }

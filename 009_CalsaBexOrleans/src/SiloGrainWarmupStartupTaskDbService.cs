@@ -24,7 +24,6 @@ internal partial class SiloGrainWarmupStartupTaskDbService : DomainService
     {
         var sessions = await _sessionRepository.GetListAsync();
         return sessions
-            .Where(session => session.Status != SessionStatus.Deleted)
             .Where(session => !SessionRuntimeState.IsActiveForSummary(session))
             .OrderByDescending(session => session.LastMessageAt ?? session.LastModificationTime ?? DateTime.MinValue)
             .Take(limit)
