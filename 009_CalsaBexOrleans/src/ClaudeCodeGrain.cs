@@ -19,6 +19,7 @@ using Orleans.Runtime;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.ClaudeHelper.AI.Models;
+using CalsaBex.ClaudeHelper.Messaging;
 using CalsaBex.ClaudeHelper.Types;
 using CalsaBex.ClaudeHelper.Utils;
 using CalsaBex.DomainServices;
