@@ -6,6 +6,11 @@ using Grpc.Core;
 using CalsaBex.HttpApi;
 
 using Microsoft.AspNetCore.Http;
+using PostMessageRequest = CalsaBex.Application.Contracts.Sessions.PostMessageRequest;
+using AnnotationSubmissionDto = CalsaBex.Application.Contracts.Dto.AnnotationSubmissionDto;
+using MessageListResponseDto = CalsaBex.Application.Contracts.Dto.MessageListResponseDto;
+using SessionSteerRequestDto = CalsaBex.Application.Contracts.Dto.SessionSteerRequestDto;
+using QueuedMessageSteerRequestDto = CalsaBex.Application.Contracts.Dto.QueuedMessageSteerRequestDto;
 namespace CalsaBex.Web.GrpcServices.Session;
 
 /// <summary>

@@ -7,6 +7,11 @@ using CalsaBex.Application.Contracts.Sessions;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Volo.Abp;
+using CreateChatSessionRequest = CalsaBex.Application.Contracts.Sessions.CreateChatSessionRequest;
+using CreateSessionRequest = CalsaBex.Application.Contracts.Sessions.CreateSessionRequest;
+using UpdateSessionRequest = CalsaBex.Application.Contracts.Sessions.UpdateSessionRequest;
+using SwitchStoppedSessionAgentRequest = CalsaBex.Application.Contracts.Sessions.SwitchStoppedSessionAgentRequest;
+using CreateCalreroTaskSessionRequest = CalsaBex.Application.Contracts.Sessions.CreateCalreroTaskSessionRequest;
 
 namespace CalsaBex.Web.GrpcServices.Session;
 

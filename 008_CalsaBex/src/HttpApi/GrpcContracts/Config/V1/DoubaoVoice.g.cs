@@ -26,33 +26,33 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           string.Concat(
             "CiV0YWxsYXRpYS9jb25maWcvdjEvZG91YmFvX3ZvaWNlLnByb3RvEhJ0YWxs",
             "YXRpYS5jb25maWcudjEaHGdvb2dsZS9wcm90b2J1Zi9zdHJ1Y3QucHJvdG8a",
-            "H2dvb2dsZS9wcm90b2J1Zi90aW1lc3RhbXAucHJvdG8iUAobVGVzdERvdWJh",
-            "b0Nvbm5lY3Rpb25SZXF1ZXN0EjEKBGJvZHkYASABKAsyIy50YWxsYXRpYS5j",
-            "b25maWcudjEuQ2xpZW50Q29uZmlnRHRvIl4KHFRlc3REb3ViYW9Db25uZWN0",
-            "aW9uUmVzcG9uc2USPgoGcmVzdWx0GAEgASgLMi4udGFsbGF0aWEuY29uZmln",
-            "LnYxLkRvdWJhb0Nvbm5lY3Rpb25UZXN0UmVzdWx0Ij4KGkRvdWJhb0Nvbm5l",
-            "Y3Rpb25UZXN0UmVzdWx0Eg8KB3N1Y2Nlc3MYASABKAgSDwoHbWVzc2FnZRgC",
-            "IAEoCSKQAwoPQ2xpZW50Q29uZmlnRHRvEg4KBmFwcF9pZBgBIAEoCRIUCgxh",
-            "Y2Nlc3NfdG9rZW4YAiABKAkSEwoLcmVzb3VyY2VfaWQYAyABKAkSEwoLc2Ft",
-            "cGxlX3JhdGUYBCABKAUSEAoIY2hhbm5lbHMYBSABKAUSFwoPYml0c19wZXJf",
-            "c2FtcGxlGAYgASgFEhoKEmVuYWJsZV9wdW5jdHVhdGlvbhgHIAEoCBIZCgxj",
-            "b250ZXh0X3RleHQYCCABKAlIAIgBARIeChFib29zdGluZ190YWJsZV9pZBgJ",
-            "IAEoCUgBiAEBEhkKDGNvbWJpbmVfbW9kZRgKIAEoCEgCiAEBEhwKD3RpbWVv",
-            "dXRfc2Vjb25kcxgLIAEoBUgDiAEBEhcKCnByb2plY3RfaWQYDCABKAlIBIgB",
-            "AUIPCg1fY29udGV4dF90ZXh0QhQKEl9ib29zdGluZ190YWJsZV9pZEIPCg1f",
-            "Y29tYmluZV9tb2RlQhIKEF90aW1lb3V0X3NlY29uZHNCDQoLX3Byb2plY3Rf",
-            "aWQyjwEKEkRvdWJhb1ZvaWNlU2VydmljZRJ5ChRUZXN0RG91YmFvQ29ubmVj",
-            "dGlvbhIvLnRhbGxhdGlhLmNvbmZpZy52MS5UZXN0RG91YmFvQ29ubmVjdGlv",
-            "blJlcXVlc3QaMC50YWxsYXRpYS5jb25maWcudjEuVGVzdERvdWJhb0Nvbm5l",
-            "Y3Rpb25SZXNwb25zZUIrqgIoQ2Fsc2FCZXguSHR0cEFwaS5HcnBjQ29udHJh",
-            "Y3RzLkNvbmZpZy5WMWIGcHJvdG8z"));
+            "H2dvb2dsZS9wcm90b2J1Zi90aW1lc3RhbXAucHJvdG8iTQobVGVzdERvdWJh",
+            "b0Nvbm5lY3Rpb25SZXF1ZXN0Ei4KBGJvZHkYASABKAsyIC50YWxsYXRpYS5j",
+            "b25maWcudjEuQ2xpZW50Q29uZmlnIl4KHFRlc3REb3ViYW9Db25uZWN0aW9u",
+            "UmVzcG9uc2USPgoGcmVzdWx0GAEgASgLMi4udGFsbGF0aWEuY29uZmlnLnYx",
+            "LkRvdWJhb0Nvbm5lY3Rpb25UZXN0UmVzdWx0Ij4KGkRvdWJhb0Nvbm5lY3Rp",
+            "b25UZXN0UmVzdWx0Eg8KB3N1Y2Nlc3MYASABKAgSDwoHbWVzc2FnZRgCIAEo",
+            "CSKNAwoMQ2xpZW50Q29uZmlnEg4KBmFwcF9pZBgBIAEoCRIUCgxhY2Nlc3Nf",
+            "dG9rZW4YAiABKAkSEwoLcmVzb3VyY2VfaWQYAyABKAkSEwoLc2FtcGxlX3Jh",
+            "dGUYBCABKAUSEAoIY2hhbm5lbHMYBSABKAUSFwoPYml0c19wZXJfc2FtcGxl",
+            "GAYgASgFEhoKEmVuYWJsZV9wdW5jdHVhdGlvbhgHIAEoCBIZCgxjb250ZXh0",
+            "X3RleHQYCCABKAlIAIgBARIeChFib29zdGluZ190YWJsZV9pZBgJIAEoCUgB",
+            "iAEBEhkKDGNvbWJpbmVfbW9kZRgKIAEoCEgCiAEBEhwKD3RpbWVvdXRfc2Vj",
+            "b25kcxgLIAEoBUgDiAEBEhcKCnByb2plY3RfaWQYDCABKAlIBIgBAUIPCg1f",
+            "Y29udGV4dF90ZXh0QhQKEl9ib29zdGluZ190YWJsZV9pZEIPCg1fY29tYmlu",
+            "ZV9tb2RlQhIKEF90aW1lb3V0X3NlY29uZHNCDQoLX3Byb2plY3RfaWQyjwEK",
+            "EkRvdWJhb1ZvaWNlU2VydmljZRJ5ChRUZXN0RG91YmFvQ29ubmVjdGlvbhIv",
+            "LnRhbGxhdGlhLmNvbmZpZy52MS5UZXN0RG91YmFvQ29ubmVjdGlvblJlcXVl",
+            "c3QaMC50YWxsYXRpYS5jb25maWcudjEuVGVzdERvdWJhb0Nvbm5lY3Rpb25S",
+            "ZXNwb25zZUIrqgIoQ2Fsc2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLkNv",
+            "bmZpZy5WMWIGcHJvdG8z"));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.TestDoubaoConnectionRequest), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.TestDoubaoConnectionRequest.Parser, new[]{ "Body" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.TestDoubaoConnectionResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.TestDoubaoConnectionResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DoubaoConnectionTestResult), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DoubaoConnectionTestResult.Parser, new[]{ "Success", "Message" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto.Parser, new[]{ "AppId", "AccessToken", "ResourceId", "SampleRate", "Channels", "BitsPerSample", "EnablePunctuation", "ContextText", "BoostingTableId", "CombineMode", "TimeoutSeconds", "ProjectId" }, new[]{ "ContextText", "BoostingTableId", "CombineMode", "TimeoutSeconds", "ProjectId" }, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig.Parser, new[]{ "AppId", "AccessToken", "ResourceId", "SampleRate", "Channels", "BitsPerSample", "EnablePunctuation", "ContextText", "BoostingTableId", "CombineMode", "TimeoutSeconds", "ProjectId" }, new[]{ "ContextText", "BoostingTableId", "CombineMode", "TimeoutSeconds", "ProjectId" }, null, null, null)
           }));
     }
     #endregion
@@ -106,10 +106,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     /// <summary>Field number for the "body" field.</summary>
     public const int BodyFieldNumber = 1;
-    private global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto body_;
+    private global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig body_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto Body {
+    public global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig Body {
       get { return body_; }
       set {
         body_ = value;
@@ -203,7 +203,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       }
       if (other.body_ != null) {
         if (body_ == null) {
-          Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto();
+          Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig();
         }
         Body.MergeFrom(other.Body);
       }
@@ -228,7 +228,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             break;
           case 10: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig();
             }
             input.ReadMessage(Body);
             break;
@@ -254,7 +254,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             break;
           case 10: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfigDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ClientConfig();
             }
             input.ReadMessage(Body);
             break;
@@ -709,17 +709,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class ClientConfigDto : pb::IMessage<ClientConfigDto>
+  public sealed partial class ClientConfig : pb::IMessage<ClientConfig>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
   #endif
   {
-    private static readonly pb::MessageParser<ClientConfigDto> _parser = new pb::MessageParser<ClientConfigDto>(() => new ClientConfigDto());
+    private static readonly pb::MessageParser<ClientConfig> _parser = new pb::MessageParser<ClientConfig>(() => new ClientConfig());
     private pb::UnknownFieldSet _unknownFields;
     private int _hasBits0;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public static pb::MessageParser<ClientConfigDto> Parser { get { return _parser; } }
+    public static pb::MessageParser<ClientConfig> Parser { get { return _parser; } }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -735,7 +735,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public ClientConfigDto() {
+    public ClientConfig() {
       OnConstruction();
     }
 
@@ -743,7 +743,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public ClientConfigDto(ClientConfigDto other) : this() {
+    public ClientConfig(ClientConfig other) : this() {
       _hasBits0 = other._hasBits0;
       appId_ = other.appId_;
       accessToken_ = other.accessToken_;
@@ -762,8 +762,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public ClientConfigDto Clone() {
-      return new ClientConfigDto(this);
+    public ClientConfig Clone() {
+      return new ClientConfig(this);
     }
 
     /// <summary>Field number for the "app_id" field.</summary>
@@ -985,12 +985,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
-      return Equals(other as ClientConfigDto);
+      return Equals(other as ClientConfig);
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool Equals(ClientConfigDto other) {
+    public bool Equals(ClientConfig other) {
       if (ReferenceEquals(other, null)) {
         return false;
       }
@@ -1206,7 +1206,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public void MergeFrom(ClientConfigDto other) {
+    public void MergeFrom(ClientConfig other) {
       if (other == null) {
         return;
       }

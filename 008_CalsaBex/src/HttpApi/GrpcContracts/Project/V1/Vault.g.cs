@@ -29,104 +29,107 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             "bGUvcHJvdG9idWYvdGltZXN0YW1wLnByb3RvIhMKEUxpc3RWYXVsdHNSZXF1",
             "ZXN0IlQKEkxpc3RWYXVsdHNSZXNwb25zZRI+CgZyZXN1bHQYASABKAsyLi50",
             "YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRMaXN0UmVzcG9uc2VEdG8i",
-            "TgoSQ3JlYXRlVmF1bHRSZXF1ZXN0EjgKBGJvZHkYASABKAsyKi50YWxsYXRp",
-            "YS5wcm9qZWN0LnYxLkNyZWF0ZVZhdWx0UmVxdWVzdER0byJNChNDcmVhdGVW",
-            "YXVsdFJlc3BvbnNlEjYKBnJlc3VsdBgBIAEoCzImLnRhbGxhdGlhLnByb2pl",
-            "Y3QudjEuVmF1bHRWYXVsdEl0ZW1EdG8iWgoSVXBkYXRlVmF1bHRSZXF1ZXN0",
-            "EgoKAmlkGAEgASgJEjgKBGJvZHkYAiABKAsyKi50YWxsYXRpYS5wcm9qZWN0",
-            "LnYxLlVwZGF0ZVZhdWx0UmVxdWVzdER0byJNChNVcGRhdGVWYXVsdFJlc3Bv",
-            "bnNlEjYKBnJlc3VsdBgBIAEoCzImLnRhbGxhdGlhLnByb2plY3QudjEuVmF1",
-            "bHRWYXVsdEl0ZW1EdG8iPAoSRGVsZXRlVmF1bHRSZXF1ZXN0EgoKAmlkGAEg",
-            "ASgJEhoKEmRlbGV0ZV9sb2NhbF9maWxlcxgCIAEoCCJSChNEZWxldGVWYXVs",
-            "dFJlc3BvbnNlEjsKBnJlc3VsdBgBIAEoCzIrLnRhbGxhdGlhLnByb2plY3Qu",
-            "djEuRGVsZXRlVmF1bHRSZXNwb25zZUR0byI+ChRHZXRWYXVsdEZpbGVzUmVx",
-            "dWVzdBIKCgJpZBgBIAEoCRIRCgRwYXRoGAIgASgJSACIAQFCBwoFX3BhdGgi",
-            "VgoVR2V0VmF1bHRGaWxlc1Jlc3BvbnNlEj0KBnJlc3VsdBgBIAEoCzItLnRh",
-            "bGxhdGlhLnByb2plY3QudjEuVmF1bHRGaWxlTGlzdFJlc3BvbnNlRHRvIjYK",
-            "GkdldFZhdWx0RmlsZVByZXZpZXdSZXF1ZXN0EgoKAmlkGAEgASgJEgwKBHBh",
-            "dGgYAiABKAkiXwobR2V0VmF1bHRGaWxlUHJldmlld1Jlc3BvbnNlEkAKBnJl",
-            "c3VsdBgBIAEoCzIwLnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRGaWxlUHJl",
-            "dmlld1Jlc3BvbnNlRHRvIo4BChxPcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXF1",
-            "ZXN0EgoKAmlkGAEgASgJEhEKBHBhdGgYAiABKAlIAIgBARInChpjdXJyZW50",
-            "X2ludGVyZmFjZV9sYW5ndWFnZRgDIAEoCUgBiAEBQgcKBV9wYXRoQh0KG19j",
-            "dXJyZW50X2ludGVyZmFjZV9sYW5ndWFnZSJoCh1PcGVuVmF1bHRJbkNvZGVT",
-            "ZXJ2ZXJSZXNwb25zZRJHCgZyZXN1bHQYASABKAsyNy50YWxsYXRpYS5wcm9q",
-            "ZWN0LnYxLlZhdWx0VnNDb2RlU2VydmVyTGF1bmNoUmVzcG9uc2VEdG8iiAEK",
-            "GVZhdWx0VmF1bHRMaXN0UmVzcG9uc2VEdG8SNAoQZ2VuZXJhdGVkX2F0X3V0",
-            "YxgBIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASNQoFaXRlbXMY",
-            "AiADKAsyJi50YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRJdGVtRHRv",
-            "IvgCChFWYXVsdFZhdWx0SXRlbUR0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIg",
-            "ASgJEgwKBHR5cGUYAyABKAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEoCRIyCg5j",
-            "cmVhdGVkX2F0X3V0YxgFIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3Rh",
-            "bXASMgoOdXBkYXRlZF9hdF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYu",
-            "VGltZXN0YW1wElQKFWJvb3RzdHJhcF9kaWFnbm9zdGljcxgHIAMoCzI1LnRh",
-            "bGxhdGlhLnByb2plY3QudjEuVmF1bHRWYXVsdEJvb3RzdHJhcERpYWdub3N0",
-            "aWNEdG8SQQoFc2NvcGUYCCABKAsyMi50YWxsYXRpYS5wcm9qZWN0LnYxLkZy",
-            "b250ZW5kQ29uZmlnUHJvamVjdFNjb3BlRHRvEhIKCnByb2plY3RfaWQYCSAB",
-            "KAkSDwoHZ2l0X3VybBgKIAEoCSJbChVDcmVhdGVWYXVsdFJlcXVlc3REdG8S",
-            "FQoNcGh5c2ljYWxfcGF0aBgBIAEoCRIMCgRuYW1lGAIgASgJEgwKBHR5cGUY",
-            "AyABKAkSDwoHZ2l0X3VybBgEIAEoCSJbChVVcGRhdGVWYXVsdFJlcXVlc3RE",
-            "dG8SDAoEbmFtZRgBIAEoCRIMCgR0eXBlGAIgASgJEg8KB2dpdF91cmwYAyAB",
-            "KAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEoCSKdAQoWRGVsZXRlVmF1bHRSZXNw",
-            "b25zZUR0bxIKCgJpZBgBIAEoCRIPCgdkZWxldGVkGAIgASgIEiQKHGRlbGV0",
-            "ZV9sb2NhbF9maWxlc19yZXF1ZXN0ZWQYAyABKAgSIwobbG9jYWxfZmlsZXNf",
-            "ZGVsZXRpb25fc3RhdHVzGAQgASgJEhsKE2xvY2FsX2ZpbGVzX2RlbGV0ZWQY",
-            "BSABKAgilAMKG1ZhdWx0RmlsZVByZXZpZXdSZXNwb25zZUR0bxIQCgh2YXVs",
-            "dF9pZBgBIAEoCRISCgp2YXVsdF9uYW1lGAIgASgJEhUKDXBoeXNpY2FsX3Bh",
-            "dGgYAyABKAkSFQoNcmVsYXRpdmVfcGF0aBgEIAEoCRIRCglmaWxlX25hbWUY",
-            "BSABKAkSEQoJZXh0ZW5zaW9uGAYgASgJEhIKCnNpemVfYnl0ZXMYByABKAMS",
-            "NQoRbGFzdF9tb2RpZmllZF91dGMYCCABKAsyGi5nb29nbGUucHJvdG9idWYu",
-            "VGltZXN0YW1wEg4KBnN0YXR1cxgJIAEoCRIXCgplcnJvcl9jb2RlGAogASgJ",
-            "SACIAQESFAoHbWVzc2FnZRgLIAEoCUgBiAEBEhkKEXByZXZpZXdfc3VwcG9y",
-            "dGVkGAwgASgIEhkKEWNvbnRlbnRfdHJ1bmNhdGVkGA0gASgIEhQKB2NvbnRl",
-            "bnQYDiABKAlIAogBAUINCgtfZXJyb3JfY29kZUIKCghfbWVzc2FnZUIKCghf",
-            "Y29udGVudCLzAQoYVmF1bHRGaWxlTGlzdFJlc3BvbnNlRHRvEhAKCHZhdWx0",
-            "X2lkGAEgASgJEhIKCnZhdWx0X25hbWUYAiABKAkSFQoNcGh5c2ljYWxfcGF0",
-            "aBgDIAEoCRIOCgZzdGF0dXMYBCABKAkSFAoMaXNfdHJ1bmNhdGVkGAUgASgI",
-            "EhgKEHRvdGFsX2ZpbGVfY291bnQYBiABKAUSNQoFaXRlbXMYByADKAsyJi50",
-            "YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRJdGVtRHRvEhIKCmVycm9y",
-            "X2NvZGUYCCABKAkSDwoHbWVzc2FnZRgJIAEoCSKmAgoiVmF1bHRWc0NvZGVT",
-            "ZXJ2ZXJMYXVuY2hSZXNwb25zZUR0bxISCgpsYXVuY2hfdXJsGAEgASgJEh0K",
-            "EGNvbm5lY3Rpb25fdG9rZW4YAiABKAlIAIgBARIRCglvcGVuX21vZGUYAyAB",
-            "KAkSRwoHcnVudGltZRgEIAEoCzI2LnRhbGxhdGlhLnByb2plY3QudjEuVmF1",
-            "bHRWc0NvZGVTZXJ2ZXJSdW50aW1lU3RhdHVzRHRvEhgKC2luc3RhbmNlX2lk",
-            "GAUgASgJSAGIAQESMgoOZXhwaXJlc19hdF91dGMYBiABKAsyGi5nb29nbGUu",
-            "cHJvdG9idWYuVGltZXN0YW1wQhMKEV9jb25uZWN0aW9uX3Rva2VuQg4KDF9p",
-            "bnN0YW5jZV9pZCJqCiBWYXVsdFZhdWx0Qm9vdHN0cmFwRGlhZ25vc3RpY0R0",
-            "bxIQCghzZXZlcml0eRgBIAEoCRIMCgRjb2RlGAIgASgJEg8KB21lc3NhZ2UY",
-            "AyABKAkSFQoNcmVsYXRpdmVfcGF0aBgEIAEoCSJrCh1Gcm9udGVuZENvbmZp",
-            "Z1Byb2plY3RTY29wZUR0bxISCgpzY29wZV9tb2RlGAEgASgFEhwKFHNlbGVj",
-            "dGVkX3Byb2plY3RfaWRzGAIgAygJEhgKEGV4dHJhX3Byb3BlcnRpZXMYAyAD",
-            "KAki8wMKIVZhdWx0VnNDb2RlU2VydmVyUnVudGltZVN0YXR1c0R0bxIOCgZz",
-            "dGF0dXMYASABKAkSGwoTYWN0aXZlX2NhcGFiaWxpdGllcxgCIAMoCRIRCgRo",
-            "b3N0GAMgASgJSACIAQESFwoPY29uZmlndXJlZF9wb3J0GAQgASgFEhYKDmVm",
-            "ZmVjdGl2ZV9wb3J0GAUgASgFEhUKCGJhc2VfdXJsGAYgASgJSAGIAQESFgoJ",
-            "YXV0aF9tb2RlGAcgASgJSAKIAQESEwoGc291cmNlGAggASgJSAOIAQESFQoN",
-            "c291cmNlX2xvY2tlZBgJIAEoCBISCgpoYXNfc2VjcmV0GAogASgIEhoKDXNl",
-            "Y3JldF9zb3VyY2UYCyABKAlIBIgBARI5ChVsYXN0X2F0dGVtcHRlZF9hdF91",
-            "dGMYDCABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEhcKCmxhc3Rf",
-            "ZXJyb3IYDSABKAlIBYgBARIbCg5zdGF0dXNfbWVzc2FnZRgOIAEoCUgGiAEB",
-            "QgcKBV9ob3N0QgsKCV9iYXNlX3VybEIMCgpfYXV0aF9tb2RlQgkKB19zb3Vy",
-            "Y2VCEAoOX3NlY3JldF9zb3VyY2VCDQoLX2xhc3RfZXJyb3JCEQoPX3N0YXR1",
-            "c19tZXNzYWdlMvUFCgxWYXVsdFNlcnZpY2USXQoKTGlzdFZhdWx0cxImLnRh",
-            "bGxhdGlhLnByb2plY3QudjEuTGlzdFZhdWx0c1JlcXVlc3QaJy50YWxsYXRp",
-            "YS5wcm9qZWN0LnYxLkxpc3RWYXVsdHNSZXNwb25zZRJgCgtDcmVhdGVWYXVs",
-            "dBInLnRhbGxhdGlhLnByb2plY3QudjEuQ3JlYXRlVmF1bHRSZXF1ZXN0Gigu",
-            "dGFsbGF0aWEucHJvamVjdC52MS5DcmVhdGVWYXVsdFJlc3BvbnNlEmAKC1Vw",
-            "ZGF0ZVZhdWx0EicudGFsbGF0aWEucHJvamVjdC52MS5VcGRhdGVWYXVsdFJl",
-            "cXVlc3QaKC50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0ZVZhdWx0UmVzcG9u",
-            "c2USYAoLRGVsZXRlVmF1bHQSJy50YWxsYXRpYS5wcm9qZWN0LnYxLkRlbGV0",
-            "ZVZhdWx0UmVxdWVzdBooLnRhbGxhdGlhLnByb2plY3QudjEuRGVsZXRlVmF1",
-            "bHRSZXNwb25zZRJmCg1HZXRWYXVsdEZpbGVzEikudGFsbGF0aWEucHJvamVj",
-            "dC52MS5HZXRWYXVsdEZpbGVzUmVxdWVzdBoqLnRhbGxhdGlhLnByb2plY3Qu",
-            "djEuR2V0VmF1bHRGaWxlc1Jlc3BvbnNlEngKE0dldFZhdWx0RmlsZVByZXZp",
-            "ZXcSLy50YWxsYXRpYS5wcm9qZWN0LnYxLkdldFZhdWx0RmlsZVByZXZpZXdS",
-            "ZXF1ZXN0GjAudGFsbGF0aWEucHJvamVjdC52MS5HZXRWYXVsdEZpbGVQcmV2",
-            "aWV3UmVzcG9uc2USfgoVT3BlblZhdWx0SW5Db2RlU2VydmVyEjEudGFsbGF0",
-            "aWEucHJvamVjdC52MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXF1ZXN0GjIu",
-            "dGFsbGF0aWEucHJvamVjdC52MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXNw",
-            "b25zZUIsqgIpQ2Fsc2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLlByb2pl",
-            "Y3QuVjFiBnByb3RvMw=="));
+            "SAoSQ3JlYXRlVmF1bHRSZXF1ZXN0EjIKBGJvZHkYASABKAsyJC50YWxsYXRp",
+            "YS5wcm9qZWN0LnYxLkNyZWF0ZVZhdWx0Qm9keSJNChNDcmVhdGVWYXVsdFJl",
+            "c3BvbnNlEjYKBnJlc3VsdBgBIAEoCzImLnRhbGxhdGlhLnByb2plY3QudjEu",
+            "VmF1bHRWYXVsdEl0ZW1EdG8iVAoSVXBkYXRlVmF1bHRSZXF1ZXN0EgoKAmlk",
+            "GAEgASgJEjIKBGJvZHkYAiABKAsyJC50YWxsYXRpYS5wcm9qZWN0LnYxLlVw",
+            "ZGF0ZVZhdWx0Qm9keSJNChNVcGRhdGVWYXVsdFJlc3BvbnNlEjYKBnJlc3Vs",
+            "dBgBIAEoCzImLnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRWYXVsdEl0ZW1E",
+            "dG8iPAoSRGVsZXRlVmF1bHRSZXF1ZXN0EgoKAmlkGAEgASgJEhoKEmRlbGV0",
+            "ZV9sb2NhbF9maWxlcxgCIAEoCCJSChNEZWxldGVWYXVsdFJlc3BvbnNlEjsK",
+            "BnJlc3VsdBgBIAEoCzIrLnRhbGxhdGlhLnByb2plY3QudjEuRGVsZXRlVmF1",
+            "bHRSZXNwb25zZUR0byI+ChRHZXRWYXVsdEZpbGVzUmVxdWVzdBIKCgJpZBgB",
+            "IAEoCRIRCgRwYXRoGAIgASgJSACIAQFCBwoFX3BhdGgiVgoVR2V0VmF1bHRG",
+            "aWxlc1Jlc3BvbnNlEj0KBnJlc3VsdBgBIAEoCzItLnRhbGxhdGlhLnByb2pl",
+            "Y3QudjEuVmF1bHRGaWxlTGlzdFJlc3BvbnNlRHRvIjYKGkdldFZhdWx0Rmls",
+            "ZVByZXZpZXdSZXF1ZXN0EgoKAmlkGAEgASgJEgwKBHBhdGgYAiABKAkiXwob",
+            "R2V0VmF1bHRGaWxlUHJldmlld1Jlc3BvbnNlEkAKBnJlc3VsdBgBIAEoCzIw",
+            "LnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRGaWxlUHJldmlld1Jlc3BvbnNl",
+            "RHRvIo4BChxPcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXF1ZXN0EgoKAmlkGAEg",
+            "ASgJEhEKBHBhdGgYAiABKAlIAIgBARInChpjdXJyZW50X2ludGVyZmFjZV9s",
+            "YW5ndWFnZRgDIAEoCUgBiAEBQgcKBV9wYXRoQh0KG19jdXJyZW50X2ludGVy",
+            "ZmFjZV9sYW5ndWFnZSJoCh1PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXNwb25z",
+            "ZRJHCgZyZXN1bHQYASABKAsyNy50YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0",
+            "VnNDb2RlU2VydmVyTGF1bmNoUmVzcG9uc2VEdG8iiAEKGVZhdWx0VmF1bHRM",
+            "aXN0UmVzcG9uc2VEdG8SNAoQZ2VuZXJhdGVkX2F0X3V0YxgBIAEoCzIaLmdv",
+            "b2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASNQoFaXRlbXMYAiADKAsyJi50YWxs",
+            "YXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRJdGVtRHRvIvgCChFWYXVsdFZh",
+            "dWx0SXRlbUR0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIgASgJEgwKBHR5cGUY",
+            "AyABKAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEoCRIyCg5jcmVhdGVkX2F0X3V0",
+            "YxgFIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASMgoOdXBkYXRl",
+            "ZF9hdF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wElQK",
+            "FWJvb3RzdHJhcF9kaWFnbm9zdGljcxgHIAMoCzI1LnRhbGxhdGlhLnByb2pl",
+            "Y3QudjEuVmF1bHRWYXVsdEJvb3RzdHJhcERpYWdub3N0aWNEdG8SQQoFc2Nv",
+            "cGUYCCABKAsyMi50YWxsYXRpYS5wcm9qZWN0LnYxLkZyb250ZW5kQ29uZmln",
+            "UHJvamVjdFNjb3BlRHRvEhIKCnByb2plY3RfaWQYCSABKAkSDwoHZ2l0X3Vy",
+            "bBgKIAEoCSJVCg9DcmVhdGVWYXVsdEJvZHkSFQoNcGh5c2ljYWxfcGF0aBgB",
+            "IAEoCRIMCgRuYW1lGAIgASgJEgwKBHR5cGUYAyABKAkSDwoHZ2l0X3VybBgE",
+            "IAEoCSJVCg9VcGRhdGVWYXVsdEJvZHkSDAoEbmFtZRgBIAEoCRIMCgR0eXBl",
+            "GAIgASgJEg8KB2dpdF91cmwYAyABKAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEo",
+            "CSKdAQoWRGVsZXRlVmF1bHRSZXNwb25zZUR0bxIKCgJpZBgBIAEoCRIPCgdk",
+            "ZWxldGVkGAIgASgIEiQKHGRlbGV0ZV9sb2NhbF9maWxlc19yZXF1ZXN0ZWQY",
+            "AyABKAgSIwobbG9jYWxfZmlsZXNfZGVsZXRpb25fc3RhdHVzGAQgASgJEhsK",
+            "E2xvY2FsX2ZpbGVzX2RlbGV0ZWQYBSABKAgilAMKG1ZhdWx0RmlsZVByZXZp",
+            "ZXdSZXNwb25zZUR0bxIQCgh2YXVsdF9pZBgBIAEoCRISCgp2YXVsdF9uYW1l",
+            "GAIgASgJEhUKDXBoeXNpY2FsX3BhdGgYAyABKAkSFQoNcmVsYXRpdmVfcGF0",
+            "aBgEIAEoCRIRCglmaWxlX25hbWUYBSABKAkSEQoJZXh0ZW5zaW9uGAYgASgJ",
+            "EhIKCnNpemVfYnl0ZXMYByABKAMSNQoRbGFzdF9tb2RpZmllZF91dGMYCCAB",
+            "KAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEg4KBnN0YXR1cxgJIAEo",
+            "CRIXCgplcnJvcl9jb2RlGAogASgJSACIAQESFAoHbWVzc2FnZRgLIAEoCUgB",
+            "iAEBEhkKEXByZXZpZXdfc3VwcG9ydGVkGAwgASgIEhkKEWNvbnRlbnRfdHJ1",
+            "bmNhdGVkGA0gASgIEhQKB2NvbnRlbnQYDiABKAlIAogBAUINCgtfZXJyb3Jf",
+            "Y29kZUIKCghfbWVzc2FnZUIKCghfY29udGVudCLzAQoYVmF1bHRGaWxlTGlz",
+            "dFJlc3BvbnNlRHRvEhAKCHZhdWx0X2lkGAEgASgJEhIKCnZhdWx0X25hbWUY",
+            "AiABKAkSFQoNcGh5c2ljYWxfcGF0aBgDIAEoCRIOCgZzdGF0dXMYBCABKAkS",
+            "FAoMaXNfdHJ1bmNhdGVkGAUgASgIEhgKEHRvdGFsX2ZpbGVfY291bnQYBiAB",
+            "KAUSNQoFaXRlbXMYByADKAsyJi50YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0",
+            "VmF1bHRJdGVtRHRvEhIKCmVycm9yX2NvZGUYCCABKAkSDwoHbWVzc2FnZRgJ",
+            "IAEoCSKmAgoiVmF1bHRWc0NvZGVTZXJ2ZXJMYXVuY2hSZXNwb25zZUR0bxIS",
+            "CgpsYXVuY2hfdXJsGAEgASgJEh0KEGNvbm5lY3Rpb25fdG9rZW4YAiABKAlI",
+            "AIgBARIRCglvcGVuX21vZGUYAyABKAkSRwoHcnVudGltZRgEIAEoCzI2LnRh",
+            "bGxhdGlhLnByb2plY3QudjEuVmF1bHRWc0NvZGVTZXJ2ZXJSdW50aW1lU3Rh",
+            "dHVzRHRvEhgKC2luc3RhbmNlX2lkGAUgASgJSAGIAQESMgoOZXhwaXJlc19h",
+            "dF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wQhMKEV9j",
+            "b25uZWN0aW9uX3Rva2VuQg4KDF9pbnN0YW5jZV9pZCJqCiBWYXVsdFZhdWx0",
+            "Qm9vdHN0cmFwRGlhZ25vc3RpY0R0bxIQCghzZXZlcml0eRgBIAEoCRIMCgRj",
+            "b2RlGAIgASgJEg8KB21lc3NhZ2UYAyABKAkSFQoNcmVsYXRpdmVfcGF0aBgE",
+            "IAEoCSKEAgodRnJvbnRlbmRDb25maWdQcm9qZWN0U2NvcGVEdG8SEgoKc2Nv",
+            "cGVfbW9kZRgBIAEoCRIcChRzZWxlY3RlZF9wcm9qZWN0X2lkcxgCIAMoCRJh",
+            "ChBleHRyYV9wcm9wZXJ0aWVzGAMgAygLMkcudGFsbGF0aWEucHJvamVjdC52",
+            "MS5Gcm9udGVuZENvbmZpZ1Byb2plY3RTY29wZUR0by5FeHRyYVByb3BlcnRp",
+            "ZXNFbnRyeRpOChRFeHRyYVByb3BlcnRpZXNFbnRyeRILCgNrZXkYASABKAkS",
+            "JQoFdmFsdWUYAiABKAsyFi5nb29nbGUucHJvdG9idWYuVmFsdWU6AjgBIvMD",
+            "CiFWYXVsdFZzQ29kZVNlcnZlclJ1bnRpbWVTdGF0dXNEdG8SDgoGc3RhdHVz",
+            "GAEgASgJEhsKE2FjdGl2ZV9jYXBhYmlsaXRpZXMYAiADKAkSEQoEaG9zdBgD",
+            "IAEoCUgAiAEBEhcKD2NvbmZpZ3VyZWRfcG9ydBgEIAEoBRIWCg5lZmZlY3Rp",
+            "dmVfcG9ydBgFIAEoBRIVCghiYXNlX3VybBgGIAEoCUgBiAEBEhYKCWF1dGhf",
+            "bW9kZRgHIAEoCUgCiAEBEhMKBnNvdXJjZRgIIAEoCUgDiAEBEhUKDXNvdXJj",
+            "ZV9sb2NrZWQYCSABKAgSEgoKaGFzX3NlY3JldBgKIAEoCBIaCg1zZWNyZXRf",
+            "c291cmNlGAsgASgJSASIAQESOQoVbGFzdF9hdHRlbXB0ZWRfYXRfdXRjGAwg",
+            "ASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBIXCgpsYXN0X2Vycm9y",
+            "GA0gASgJSAWIAQESGwoOc3RhdHVzX21lc3NhZ2UYDiABKAlIBogBAUIHCgVf",
+            "aG9zdEILCglfYmFzZV91cmxCDAoKX2F1dGhfbW9kZUIJCgdfc291cmNlQhAK",
+            "Dl9zZWNyZXRfc291cmNlQg0KC19sYXN0X2Vycm9yQhEKD19zdGF0dXNfbWVz",
+            "c2FnZTL1BQoMVmF1bHRTZXJ2aWNlEl0KCkxpc3RWYXVsdHMSJi50YWxsYXRp",
+            "YS5wcm9qZWN0LnYxLkxpc3RWYXVsdHNSZXF1ZXN0GicudGFsbGF0aWEucHJv",
+            "amVjdC52MS5MaXN0VmF1bHRzUmVzcG9uc2USYAoLQ3JlYXRlVmF1bHQSJy50",
+            "YWxsYXRpYS5wcm9qZWN0LnYxLkNyZWF0ZVZhdWx0UmVxdWVzdBooLnRhbGxh",
+            "dGlhLnByb2plY3QudjEuQ3JlYXRlVmF1bHRSZXNwb25zZRJgCgtVcGRhdGVW",
+            "YXVsdBInLnRhbGxhdGlhLnByb2plY3QudjEuVXBkYXRlVmF1bHRSZXF1ZXN0",
+            "GigudGFsbGF0aWEucHJvamVjdC52MS5VcGRhdGVWYXVsdFJlc3BvbnNlEmAK",
+            "C0RlbGV0ZVZhdWx0EicudGFsbGF0aWEucHJvamVjdC52MS5EZWxldGVWYXVs",
+            "dFJlcXVlc3QaKC50YWxsYXRpYS5wcm9qZWN0LnYxLkRlbGV0ZVZhdWx0UmVz",
+            "cG9uc2USZgoNR2V0VmF1bHRGaWxlcxIpLnRhbGxhdGlhLnByb2plY3QudjEu",
+            "R2V0VmF1bHRGaWxlc1JlcXVlc3QaKi50YWxsYXRpYS5wcm9qZWN0LnYxLkdl",
+            "dFZhdWx0RmlsZXNSZXNwb25zZRJ4ChNHZXRWYXVsdEZpbGVQcmV2aWV3Ei8u",
+            "dGFsbGF0aWEucHJvamVjdC52MS5HZXRWYXVsdEZpbGVQcmV2aWV3UmVxdWVz",
+            "dBowLnRhbGxhdGlhLnByb2plY3QudjEuR2V0VmF1bHRGaWxlUHJldmlld1Jl",
+            "c3BvbnNlEn4KFU9wZW5WYXVsdEluQ29kZVNlcnZlchIxLnRhbGxhdGlhLnBy",
+            "b2plY3QudjEuT3BlblZhdWx0SW5Db2RlU2VydmVyUmVxdWVzdBoyLnRhbGxh",
+            "dGlhLnByb2plY3QudjEuT3BlblZhdWx0SW5Db2RlU2VydmVyUmVzcG9uc2VC",
+            "LKoCKUNhbHNhQmV4Lkh0dHBBcGkuR3JwY0NvbnRyYWN0cy5Qcm9qZWN0LlYx",
+            "YgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -146,14 +149,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.OpenVaultInCodeServerResponse), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.OpenVaultInCodeServerResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultListResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultListResponseDto.Parser, new[]{ "GeneratedAtUtc", "Items" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto.Parser, new[]{ "Id", "Name", "Type", "PhysicalPath", "CreatedAtUtc", "UpdatedAtUtc", "BootstrapDiagnostics", "Scope", "ProjectId", "GitUrl" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto.Parser, new[]{ "PhysicalPath", "Name", "Type", "GitUrl" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto.Parser, new[]{ "Name", "Type", "GitUrl", "PhysicalPath" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody.Parser, new[]{ "PhysicalPath", "Name", "Type", "GitUrl" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody.Parser, new[]{ "Name", "Type", "GitUrl", "PhysicalPath" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.DeleteVaultResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.DeleteVaultResponseDto.Parser, new[]{ "Id", "Deleted", "DeleteLocalFilesRequested", "LocalFilesDeletionStatus", "LocalFilesDeleted" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFilePreviewResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFilePreviewResponseDto.Parser, new[]{ "VaultId", "VaultName", "PhysicalPath", "RelativePath", "FileName", "Extension", "SizeBytes", "LastModifiedUtc", "Status", "ErrorCode", "Message", "PreviewSupported", "ContentTruncated", "Content" }, new[]{ "ErrorCode", "Message", "Content" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFileListResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFileListResponseDto.Parser, new[]{ "VaultId", "VaultName", "PhysicalPath", "Status", "IsTruncated", "TotalFileCount", "Items", "ErrorCode", "Message" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerLaunchResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerLaunchResponseDto.Parser, new[]{ "LaunchUrl", "ConnectionToken", "OpenMode", "Runtime", "InstanceId", "ExpiresAtUtc" }, new[]{ "ConnectionToken", "InstanceId" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultBootstrapDiagnosticDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultBootstrapDiagnosticDto.Parser, new[]{ "Severity", "Code", "Message", "RelativePath" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto.Parser, new[]{ "ScopeMode", "SelectedProjectIds", "ExtraProperties" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto.Parser, new[]{ "ScopeMode", "SelectedProjectIds", "ExtraProperties" }, null, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerRuntimeStatusDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerRuntimeStatusDto.Parser, new[]{ "Status", "ActiveCapabilities", "Host", "ConfiguredPort", "EffectivePort", "BaseUrl", "AuthMode", "Source", "SourceLocked", "HasSecret", "SecretSource", "LastAttemptedAtUtc", "LastError", "StatusMessage" }, new[]{ "Host", "BaseUrl", "AuthMode", "Source", "SecretSource", "LastError", "StatusMessage" }, null, null, null)
           }));
     }
@@ -576,10 +579,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "body" field.</summary>
     public const int BodyFieldNumber = 1;
-    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto body_;
+    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody body_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto Body {
+    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody Body {
       get { return body_; }
       set {
         body_ = value;
@@ -673,7 +676,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       }
       if (other.body_ != null) {
         if (body_ == null) {
-          Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto();
+          Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody();
         }
         Body.MergeFrom(other.Body);
       }
@@ -698,7 +701,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           case 10: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody();
             }
             input.ReadMessage(Body);
             break;
@@ -724,7 +727,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           case 10: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultRequestDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateVaultBody();
             }
             input.ReadMessage(Body);
             break;
@@ -1003,10 +1006,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "body" field.</summary>
     public const int BodyFieldNumber = 2;
-    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto body_;
+    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody body_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto Body {
+    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody Body {
       get { return body_; }
       set {
         body_ = value;
@@ -1116,7 +1119,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       }
       if (other.body_ != null) {
         if (body_ == null) {
-          Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto();
+          Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody();
         }
         Body.MergeFrom(other.Body);
       }
@@ -1145,7 +1148,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
           }
           case 18: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody();
             }
             input.ReadMessage(Body);
             break;
@@ -1175,7 +1178,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
           }
           case 18: {
             if (body_ == null) {
-              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultRequestDto();
+              Body = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.UpdateVaultBody();
             }
             input.ReadMessage(Body);
             break;
@@ -4022,16 +4025,16 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class CreateVaultRequestDto : pb::IMessage<CreateVaultRequestDto>
+  public sealed partial class CreateVaultBody : pb::IMessage<CreateVaultBody>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
   #endif
   {
-    private static readonly pb::MessageParser<CreateVaultRequestDto> _parser = new pb::MessageParser<CreateVaultRequestDto>(() => new CreateVaultRequestDto());
+    private static readonly pb::MessageParser<CreateVaultBody> _parser = new pb::MessageParser<CreateVaultBody>(() => new CreateVaultBody());
     private pb::UnknownFieldSet _unknownFields;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public static pb::MessageParser<CreateVaultRequestDto> Parser { get { return _parser; } }
+    public static pb::MessageParser<CreateVaultBody> Parser { get { return _parser; } }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -4047,7 +4050,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public CreateVaultRequestDto() {
+    public CreateVaultBody() {
       OnConstruction();
     }
 
@@ -4055,7 +4058,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public CreateVaultRequestDto(CreateVaultRequestDto other) : this() {
+    public CreateVaultBody(CreateVaultBody other) : this() {
       physicalPath_ = other.physicalPath_;
       name_ = other.name_;
       type_ = other.type_;
@@ -4065,8 +4068,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public CreateVaultRequestDto Clone() {
-      return new CreateVaultRequestDto(this);
+    public CreateVaultBody Clone() {
+      return new CreateVaultBody(this);
     }
 
     /// <summary>Field number for the "physical_path" field.</summary>
@@ -4120,12 +4123,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
-      return Equals(other as CreateVaultRequestDto);
+      return Equals(other as CreateVaultBody);
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool Equals(CreateVaultRequestDto other) {
+    public bool Equals(CreateVaultBody other) {
       if (ReferenceEquals(other, null)) {
         return false;
       }
@@ -4237,7 +4240,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public void MergeFrom(CreateVaultRequestDto other) {
+    public void MergeFrom(CreateVaultBody other) {
       if (other == null) {
         return;
       }
@@ -4331,16 +4334,16 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
-  public sealed partial class UpdateVaultRequestDto : pb::IMessage<UpdateVaultRequestDto>
+  public sealed partial class UpdateVaultBody : pb::IMessage<UpdateVaultBody>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
   #endif
   {
-    private static readonly pb::MessageParser<UpdateVaultRequestDto> _parser = new pb::MessageParser<UpdateVaultRequestDto>(() => new UpdateVaultRequestDto());
+    private static readonly pb::MessageParser<UpdateVaultBody> _parser = new pb::MessageParser<UpdateVaultBody>(() => new UpdateVaultBody());
     private pb::UnknownFieldSet _unknownFields;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public static pb::MessageParser<UpdateVaultRequestDto> Parser { get { return _parser; } }
+    public static pb::MessageParser<UpdateVaultBody> Parser { get { return _parser; } }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
@@ -4356,7 +4359,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public UpdateVaultRequestDto() {
+    public UpdateVaultBody() {
       OnConstruction();
     }
 
@@ -4364,7 +4367,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public UpdateVaultRequestDto(UpdateVaultRequestDto other) : this() {
+    public UpdateVaultBody(UpdateVaultBody other) : this() {
       name_ = other.name_;
       type_ = other.type_;
       gitUrl_ = other.gitUrl_;
@@ -4374,8 +4377,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public UpdateVaultRequestDto Clone() {
-      return new UpdateVaultRequestDto(this);
+    public UpdateVaultBody Clone() {
+      return new UpdateVaultBody(this);
     }
 
     /// <summary>Field number for the "name" field.</summary>
@@ -4429,12 +4432,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
-      return Equals(other as UpdateVaultRequestDto);
+      return Equals(other as UpdateVaultBody);
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool Equals(UpdateVaultRequestDto other) {
+    public bool Equals(UpdateVaultBody other) {
       if (ReferenceEquals(other, null)) {
         return false;
       }
@@ -4546,7 +4549,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public void MergeFrom(UpdateVaultRequestDto other) {
+    public void MergeFrom(UpdateVaultBody other) {
       if (other == null) {
         return;
       }
@@ -6256,13 +6259,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "scope_mode" field.</summary>
     public const int ScopeModeFieldNumber = 1;
-    private int scopeMode_;
+    private string scopeMode_ = "";
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public int ScopeMode {
+    public string ScopeMode {
       get { return scopeMode_; }
       set {
-        scopeMode_ = value;
+        scopeMode_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
     }
 
@@ -6279,12 +6282,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "extra_properties" field.</summary>
     public const int ExtraPropertiesFieldNumber = 3;
-    private static readonly pb::FieldCodec<string> _repeated_extraProperties_codec
-        = pb::FieldCodec.ForString(26);
-    private readonly pbc::RepeatedField<string> extraProperties_ = new pbc::RepeatedField<string>();
+    private static readonly pbc::MapField<string, global::Google.Protobuf.WellKnownTypes.Value>.Codec _map_extraProperties_codec
+        = new pbc::MapField<string, global::Google.Protobuf.WellKnownTypes.Value>.Codec(pb::FieldCodec.ForString(10, ""), pb::FieldCodec.ForMessage(18, global::Google.Protobuf.WellKnownTypes.Value.Parser), 26);
+    private readonly pbc::MapField<string, global::Google.Protobuf.WellKnownTypes.Value> extraProperties_ = new pbc::MapField<string, global::Google.Protobuf.WellKnownTypes.Value>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> ExtraProperties {
+    public pbc::MapField<string, global::Google.Protobuf.WellKnownTypes.Value> ExtraProperties {
       get { return extraProperties_; }
     }
 
@@ -6305,7 +6308,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       }
       if (ScopeMode != other.ScopeMode) return false;
       if(!selectedProjectIds_.Equals(other.selectedProjectIds_)) return false;
-      if(!extraProperties_.Equals(other.extraProperties_)) return false;
+      if (!ExtraProperties.Equals(other.ExtraProperties)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -6313,9 +6316,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
-      if (ScopeMode != 0) hash ^= ScopeMode.GetHashCode();
+      if (ScopeMode.Length != 0) hash ^= ScopeMode.GetHashCode();
       hash ^= selectedProjectIds_.GetHashCode();
-      hash ^= extraProperties_.GetHashCode();
+      hash ^= ExtraProperties.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -6334,12 +6337,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
-      if (ScopeMode != 0) {
-        output.WriteRawTag(8);
-        output.WriteInt32(ScopeMode);
+      if (ScopeMode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(ScopeMode);
       }
       selectedProjectIds_.WriteTo(output, _repeated_selectedProjectIds_codec);
-      extraProperties_.WriteTo(output, _repeated_extraProperties_codec);
+      extraProperties_.WriteTo(output, _map_extraProperties_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -6350,12 +6353,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
-      if (ScopeMode != 0) {
-        output.WriteRawTag(8);
-        output.WriteInt32(ScopeMode);
+      if (ScopeMode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(ScopeMode);
       }
       selectedProjectIds_.WriteTo(ref output, _repeated_selectedProjectIds_codec);
-      extraProperties_.WriteTo(ref output, _repeated_extraProperties_codec);
+      extraProperties_.WriteTo(ref output, _map_extraProperties_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -6366,11 +6369,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
-      if (ScopeMode != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeInt32Size(ScopeMode);
+      if (ScopeMode.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ScopeMode);
       }
       size += selectedProjectIds_.CalculateSize(_repeated_selectedProjectIds_codec);
-      size += extraProperties_.CalculateSize(_repeated_extraProperties_codec);
+      size += extraProperties_.CalculateSize(_map_extraProperties_codec);
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -6383,11 +6386,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (other == null) {
         return;
       }
-      if (other.ScopeMode != 0) {
+      if (other.ScopeMode.Length != 0) {
         ScopeMode = other.ScopeMode;
       }
       selectedProjectIds_.Add(other.selectedProjectIds_);
-      extraProperties_.Add(other.extraProperties_);
+      extraProperties_.MergeFrom(other.extraProperties_);
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
 
@@ -6407,8 +6410,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
-          case 8: {
-            ScopeMode = input.ReadInt32();
+          case 10: {
+            ScopeMode = input.ReadString();
             break;
           }
           case 18: {
@@ -6416,7 +6419,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 26: {
-            extraProperties_.AddEntriesFrom(input, _repeated_extraProperties_codec);
+            extraProperties_.AddEntriesFrom(input, _map_extraProperties_codec);
             break;
           }
         }
@@ -6438,8 +6441,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
-          case 8: {
-            ScopeMode = input.ReadInt32();
+          case 10: {
+            ScopeMode = input.ReadString();
             break;
           }
           case 18: {
@@ -6447,7 +6450,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 26: {
-            extraProperties_.AddEntriesFrom(ref input, _repeated_extraProperties_codec);
+            extraProperties_.AddEntriesFrom(ref input, _map_extraProperties_codec);
             break;
           }
         }
