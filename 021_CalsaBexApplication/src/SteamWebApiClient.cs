@@ -13,7 +13,7 @@ namespace CalsaBex.Application;
 /// </summary>
 public sealed class SteamWebApiClient : ISteamWebApiClient
 {
-    private const string PlayerAchievementsPath = "https://api.steampowered.com/ISteamUserStats/GetPlayerAchievements/v1/";
+    private const string PlayerAchievementsPath = "ISteamUserStats/GetPlayerAchievements/v1/";
 
     private readonly HttpClient _httpClient;
     private readonly IOptions<SteamOptions> _options;
@@ -31,7 +31,7 @@ public sealed class SteamWebApiClient : ISteamWebApiClient
         CancellationToken cancellationToken = default)
     {
         var options = _options.Value;
-        var url = $"{PlayerAchievementsPath}?appid={configuration.AppId}&key={Uri.EscapeDataString(configuration.ApiKey)}&steamid={Uri.EscapeDataString(configuration.SteamUserId)}";
+        var url = $"{options.WebApiBaseUrl.TrimEnd('/')}/{PlayerAchievementsPath}?appid={configuration.AppId}&key={Uri.EscapeDataString(configuration.ApiKey)}&steamid={Uri.EscapeDataString(configuration.SteamUserId)}";
         var attempts = Math.Max(0, options.RetryCount) + 1;
         for (var attempt = 1; ; attempt++)
         {

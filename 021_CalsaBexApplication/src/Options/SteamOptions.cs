@@ -65,6 +65,11 @@ public sealed class SteamOptions
     public int RateLimitRetryDelayMilliseconds { get; set; } = 1000;
 
     /// <summary>
+    /// Gets or sets the base address of the Steam Web API that the achievement sync reads.
+    /// </summary>
+    public string WebApiBaseUrl { get; set; } = "https://api.steampowered.com";
+
+    /// <summary>
     /// Attempts to normalize a trimmed configuration value to a boolean.
     /// </summary>
     /// <param name="value">The raw configuration value.</param>
