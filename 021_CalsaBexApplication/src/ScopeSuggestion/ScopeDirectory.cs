@@ -256,7 +256,7 @@ public sealed class ScopeDirectoryBuilder : ITransientDependency
                 return false;
             }
 
-            var cost = ScopeHintCardResolver.CardTextLength(candidate);
+            var cost = ScopeHintCardResolver.CardTextLength([candidate]);
             // A card costing exactly the remaining characters fits and leaves zero; a later
             // empty-text card could still fit while entries remain.
             if (cost > _characters)

@@ -83,12 +83,12 @@ namespace CalsaBex.Application.Services
             // executor returns null and is never gated.
             return executorType switch
             {
-                AIProviderType.ClaudeCode => "claude",
-                AIProviderType.Pi => "pi",
-                AIProviderType.Omp => "omp",
-                AIProviderType.Codex => "codex",
-                AIProviderType.Opencode => "opencode",
-                AIProviderType.Copilot => "copilot",
+                AIProviderType.ClaudeCodeCli => "claude",
+                AIProviderType.PiCli => "pi",
+                AIProviderType.OmpCli => "omp",
+                AIProviderType.CodexCli => "codex",
+                AIProviderType.OpenCodeCli => "opencode",
+                AIProviderType.GitHubCopilot => "copilot",
                 _ => null
             };
         }

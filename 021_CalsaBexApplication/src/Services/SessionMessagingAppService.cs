@@ -234,7 +234,7 @@ public sealed class SessionMessagingAppService : ISessionMessagingAppService
     /// <summary>
     /// Cancel an active session by ID.
     /// </summary>
-    public async Task<CancelSessionResponseDto> CancelSession(Guid sessionId)
+    public async Task<CalsaBex.Application.Contracts.Sessions.CancelSessionResponseDto> CancelSession(Guid sessionId)
     {
         // Convert Guid to SessionId
         var sessionIdValue = SessionId.New(sessionId);
@@ -250,7 +250,7 @@ public sealed class SessionMessagingAppService : ISessionMessagingAppService
             var sessionGrain = _grainFactory.GetSessionGrain(sessionIdValue);
             var cancelResult = await sessionGrain.CancelSessionAsync();
 
-            return new CancelSessionResponseDto
+            return new CalsaBex.Application.Contracts.Sessions.CancelSessionResponseDto
             {
                 SessionId = sessionId.ToString(),
                 Status = "Cancelled",
