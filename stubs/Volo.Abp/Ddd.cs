@@ -339,3 +339,21 @@ namespace Volo.Abp.Authorization
         public string? Code { get; set; }
     }
 }
+
+namespace Volo.Abp.Domain.Repositories
+{
+    using Volo.Abp.Domain.Entities;
+
+    /// <summary>The predicate form of FirstOrDefaultAsync that ABP's repository extensions give.</summary>
+    public static class RepositoryAsyncExtensions
+    {
+        public static async Task<TEntity?> FirstOrDefaultAsync<TEntity, TKey>(
+            this IRepository<TEntity, TKey> repository,
+            Expression<Func<TEntity, bool>> predicate,
+            CancellationToken cancellationToken = default)
+            where TEntity : class, IEntity<TKey>
+        {
+            return (await repository.GetQueryableAsync()).Where(predicate).FirstOrDefault();
+        }
+    }
+}
