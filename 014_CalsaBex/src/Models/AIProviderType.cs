@@ -91,5 +91,10 @@ public enum AIProviderType
     /// <summary>
     /// Dsh CLI（原生 dsh CLI）
     /// </summary>
-    DshCli
+    DshCli,
+
+    /// <summary>
+    /// OmniRoute（OmniRoute 路由服务）
+    /// </summary>
+    OmniRoute
 }
