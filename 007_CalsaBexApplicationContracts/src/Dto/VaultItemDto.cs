@@ -11,10 +11,10 @@ public class VaultItemDto
     [Id(1)] public string Name { get; set; } = string.Empty;
     [Id(2)] public string Type { get; set; } = string.Empty;
     [Id(3)] public string PhysicalPath { get; set; } = string.Empty;
-    [Id(4)] public DateTime CreatedAtUtc { get; set; }
-    [Id(5)] public DateTime? UpdatedAtUtc { get; set; }
+    [Id(4)] public DateTimeOffset CreatedAtUtc { get; set; }
+    [Id(5)] public DateTimeOffset? UpdatedAtUtc { get; set; }
     [Id(6)] public List<VaultBootstrapDiagnosticDto> BootstrapDiagnostics { get; set; } = [];
-    [Id(7)] public FrontendConfigProjectScopeDto Scope { get; set; }
-    [Id(8)] public string ProjectId { get; set; } = string.Empty;
+    [Id(7)] public string Scope { get; set; } = string.Empty;
+    [Id(8)] public Guid? ProjectId { get; set; }
     [Id(9)] public string GitUrl { get; set; } = string.Empty;
 }
