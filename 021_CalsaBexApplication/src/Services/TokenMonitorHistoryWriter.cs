@@ -71,7 +71,7 @@ public sealed class TokenMonitorHistoryWriter
     private async Task WriteAsync(TokenMonitorHistorySampleRecord candidate, CancellationToken cancellationToken)
     {
         var contributions = Array.Empty<TokenMonitorHourlyContribution>();
-        if (candidate.Status == Contracts.Dto.TokenMonitorUsageStatus.Ok)
+        if (candidate.Status == Contracts.Dto.TokenMonitorUsageStatus.ok)
         {
             // The local offset is taken at the sample's own time, so hourly buckets follow
             // daylight-saving changes.
@@ -85,7 +85,7 @@ public sealed class TokenMonitorHistoryWriter
         // The cached baselines move only after the insert succeeds; if it throws, the next
         // decision still uses the old baseline.
         _lastWritten = candidate;
-        if (candidate.Status == Contracts.Dto.TokenMonitorUsageStatus.Ok) _lastOk = candidate;
+        if (candidate.Status == Contracts.Dto.TokenMonitorUsageStatus.ok) _lastOk = candidate;
     }
 
     private async Task EnsureLoadedAsync(CancellationToken cancellationToken)
