@@ -200,6 +200,7 @@ public class PCodeWebModule : AbpModule
         // 配置訊息存储選項
         services.Configure<MessageStorageOptions>(configuration.GetSection("MessageStorage"));
         services.AddSingleton<IPostConfigureOptions<MessageStorageOptions>, MessageStorageOptionsPostConfigurer>();
+        services.AddSingleton<IPostConfigureOptions<ProposalDescriptionMemoryOptions>, ProposalDescriptionMemoryOptionsPostConfigurer>();
 
         // 配置英雄執行統計給定能力與 shard 存儲路徑
         services.Configure<HeroExecutionStatisticsOptions>(configuration.GetSection("HeroExecutionStatistics"));
