@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Text;
 using CalsaBex.Application;
 using CalsaBex.Application.LicenseClients;
@@ -376,5 +377,45 @@ public class AppTests
         Assert.Equal([100L, 100, 130, 130, 90], data.PublicSeries.Select(point => point.Balance));
         Assert.Equal([true, true, false, true, false], data.PublicSeries.Select(point => point.IsFilled));
         Assert.Equal((90L, -10L), (data.Summary.CurrentPublicBalance, data.Summary.NetChange));
+    }
+}
+
+public class SessionRuntimeStartupResetTests
+{
+    [Fact]
+    public async Task A_session_left_executing_is_settled_and_a_resting_one_is_left_alone()
+    {
+        var executing = new CalsaBex.DomainServices.Session(CalsaBex.Models.SessionId.New(), CalsaBex.Models.ProjectId.New(), CalsaBex.Models.SessionCode.From(1), "t", CalsaBex.Models.SessionType.Chat);
+        executing.SetExecuting();
+        var resting = new CalsaBex.DomainServices.Session(CalsaBex.Models.SessionId.New(), CalsaBex.Models.ProjectId.New(), CalsaBex.Models.SessionCode.From(2), "t", CalsaBex.Models.SessionType.Chat);
+        resting.MarkAsCompleted();
+        resting.SetIsActive(false);
+        var repository = DispatchProxy.Create<CalsaBex.DomainServices.ISessionRepository, SessionRepositoryFake>();
+        ((SessionRepositoryFake)(object)repository).Sessions.AddRange([executing, resting]);
+
+        var result = await new SessionRuntimeStartupResetInitializer(repository, NullLogger<SessionRuntimeStartupResetInitializer>.Instance).InitializeAsync();
+
+        Assert.Equal((1, 1), (result.CandidateCount, result.NormalizedCount));
+        Assert.Equal((CalsaBex.Models.SessionStatus.Completed, false), (executing.Status, executing.IsActive));
+        Assert.Equal([executing], ((SessionRepositoryFake)(object)repository).Updated);
+    }
+
+    public class SessionRepositoryFake : DispatchProxy
+    {
+        public List<CalsaBex.DomainServices.Session> Sessions { get; } = [];
+        public List<CalsaBex.DomainServices.Session> Updated { get; } = [];
+
+        protected override object? Invoke(System.Reflection.MethodInfo? targetMethod, object?[]? args) => targetMethod!.Name switch
+        {
+            "GetListAsync" => Task.FromResult(Sessions.ToList()),
+            "UpdateAsync" => Task.FromResult(Record((CalsaBex.DomainServices.Session)args![0]!)),
+            _ => throw new NotSupportedException(targetMethod.Name)
+        };
+
+        private CalsaBex.DomainServices.Session Record(CalsaBex.DomainServices.Session session)
+        {
+            Updated.Add(session);
+            return session;
+        }
     }
 }
