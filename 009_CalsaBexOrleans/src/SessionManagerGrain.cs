@@ -150,7 +150,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
 
         // Imports do not go through PersistWithRetryAsync. A failure is reported as a Failed
         // entry, and the code allocated for it is not reused.
-        var allocation = await AllocateNextSessionCodeAsync(projectId, SessionType.Requirement);
+        var allocation = await AllocateNextSessionCodeAsync(projectId, SessionType.Proposal);
         try
         {
             var created = await RunScopedDbServiceAsync(dbService => dbService.CreateImportedProposalSessionAsync(projectId, item, allocation.AllocatedCode));
@@ -435,22 +435,22 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
 
                 await _grainFactory.GetHistoricalTimelineGrain().RecordAsync(
                     SystemHistoryFactory.CreateTimelineEvent(
-                        historyType: "session",
-                        historyId: createdSession.SessionId.Value,
-                        eventName: "session.created",
-                        idempotencyKey: $"session-created:{createdSession.SessionId.Value}",
+                        entityType: "session",
+                        entityId: createdSession.SessionId.Value.ToString(),
+                        code: "session.created",
+                        dedupeKey: $"session-created:{createdSession.SessionId.Value}",
                         metadata: timelineMetadata,
-                        originatedAtUtc: DateTime.UtcNow,
-                        scopeKey: createdSession.ProjectId.Value.ToString("D"),
-                        sessionId: createdSession.SessionId.Value,
-                        sourceGrain: "session-manager"));
+                        occurredAtUtc: DateTime.UtcNow,
+                        projectId: createdSession.ProjectId.Value.ToString("D"),
+                        sessionId: createdSession.SessionId.Value.ToString(),
+                        source: "session-manager"));
 
                 await _grainFactory.GetGlobalCounterGrain().IncrementAsync(
                     SystemHistoryFactory.CreateCounterMutation(
-                        counterName: "sessionCreatedCount",
+                        metric: "sessionCreatedCount",
                         delta: 1,
-                        idempotencyKey: $"session-created:{createdSession.SessionId.Value}",
-                        originatedAtUtc: DateTime.UtcNow));
+                        dedupeKey: $"session-created:{createdSession.SessionId.Value}",
+                        occurredAtUtc: DateTime.UtcNow));
             }
             catch (Exception ex)
             {
