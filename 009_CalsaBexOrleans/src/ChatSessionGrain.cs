@@ -99,7 +99,7 @@ internal sealed class ChatSessionGrain(SessionRuntimeContext context) : ISession
         var heroExecutionContext = await _context.ResolveChatHeroExecutionContextAsync(pendingMessage, token);
         if (heroExecutionContext == null)
         {
-            var completionMessage = MessageCompletedDto.Create(session.Id);
+            var completionMessage = MessageCompletedDto.Create(session.Id, 0);
             completionMessage.Error = "no-executable-hero";
             await _context.MessageService.SendToSessionAsync(session.Id, completionMessage);
             return null;
@@ -111,7 +111,7 @@ internal sealed class ChatSessionGrain(SessionRuntimeContext context) : ISession
 
         // The third route slot is always null for chat because no dependency is resolved.
         return new SessionExecutionRoute(
-            heroExecutionContext.Value.ProviderType,
+            heroExecutionContext.Value.ExecutorType,
             heroExecutionContext.Value.Model,
             null,
             heroExecutionContext.Value.Item1,

@@ -14,7 +14,6 @@ internal static class InteractiveUserInputPolicy
             AIProviderType.ClaudeCodeCli or
             AIProviderType.CodexCli or
             AIProviderType.GitHubCopilot or
-            AIProviderType.DeterministicAcceptance or
             AIProviderType.CodebuddyCli or
             AIProviderType.OpenCodeCli;
     }

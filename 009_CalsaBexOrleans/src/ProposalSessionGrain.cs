@@ -97,11 +97,11 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         {
             MessageMode.Readonly => PendingMessage.ReadonlyWithAssociation(
                 content,
-                MessageAssociationType.General,
+                MessageAssociationType.None,
                 metadata: metadata),
             MessageMode.Edit => PendingMessage.EditWithAssociation(
                 content,
-                MessageAssociationType.General,
+                MessageAssociationType.None,
                 metadata: metadata),
             _ => throw new ArgumentException($"Invalid message mode: {mode}")
         };
@@ -227,7 +227,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
                 }
                 else
                 {
-                    await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Initializing });
+                    await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Init });
 
                     // The "optimizing" notice is sent only on the first attempt, so retries do not
                     // post it again.
@@ -286,7 +286,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
                             command.SessionId,
                             completionMessage);
 
-                        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Pending });
+                        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Drafting });
                         success = true;
                     }
                     else
@@ -316,7 +316,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
 
                         // The status goes back to Pending on every failure path, so the session
                         // never stays stuck in Initializing.
-                        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Pending });
+                        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Drafting });
                         success = false;
                     }
                 }
@@ -348,7 +348,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
                     sendErrorResponse = true;
                 }
 
-                await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Pending });
+                await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Drafting });
                 success = false;
             }
         }
@@ -447,7 +447,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
 
         _context.State.PendingMessages.Enqueue(PendingMessage.EditWithAssociation(
             generatePrompt,
-            MessageAssociationType.ProposalCreation,
+            MessageAssociationType.ProposalGeneration,
             CreateGenerateOptionsSnapshot(
                 operationOptions,
                 ProposalPlanningDirections.Normalize(operationOptions.PlanningDirections)),
@@ -468,7 +468,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         await _context.WriteStateAsync();
         // The status changes after the state write, so a queued message is never missing when the
         // new status is seen.
-        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Proposalling });
+        await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Openspecing });
     }
 
     public async Task ExecuteProposalAsync(SessionId sessionId, ExecuteProposalOperationOptions? options = null)

@@ -23,13 +23,13 @@ namespace CalsaBex.Orleans
         {
             switch (associationType)
             {
-                case MessageAssociationType.ExecuteDrafting:
+                case MessageAssociationType.ProposalGeneration:
                     stageKey = ProposalStageExecutorKey.Generate;
                     return true;
-                case MessageAssociationType.ProposalExecute:
+                case MessageAssociationType.ProposalExecution:
                     stageKey = ProposalStageExecutorKey.Execute;
                     return true;
-                case MessageAssociationType.Archived:
+                case MessageAssociationType.ProposalArchive:
                     stageKey = ProposalStageExecutorKey.Archive;
                     return true;
                 default:
@@ -109,12 +109,10 @@ namespace CalsaBex.Orleans
             // status instead; every other association type fixes the stage directly.
             return associationType switch
             {
-                MessageAssociationType.ExecuteDrafting => ProposalStageExecutorKey.Generate,
-                MessageAssociationType.ExecuteNormal => ProposalStageExecutorKey.Generate,
-                MessageAssociationType.Analysis => ProposalStageExecutorKey.Generate,
-                MessageAssociationType.ProposalExecute => ProposalStageExecutorKey.Execute,
-                MessageAssociationType.Archived => ProposalStageExecutorKey.Archive,
-                MessageAssociationType.General => ResolveStageKeyFromStatus(sessionStatus, waitingOrigin),
+                MessageAssociationType.ProposalGeneration => ProposalStageExecutorKey.Generate,
+                MessageAssociationType.ProposalExecution => ProposalStageExecutorKey.Execute,
+                MessageAssociationType.ProposalArchive => ProposalStageExecutorKey.Archive,
+                MessageAssociationType.None => ResolveStageKeyFromStatus(sessionStatus, waitingOrigin),
                 _ => null,
             };
         }
@@ -349,7 +347,7 @@ namespace CalsaBex.Orleans
         {
             // A Waiting status resolves through the status it was waiting from; with no origin
             // given it is treated as Executing, so a bare Waiting maps to the Execute stage.
-            var statusForStageResolution = status == SessionStatus.Waiting
+            var statusForStageResolution = status == SessionStatus.WaitingForReply
                 ? waitingOrigin ?? SessionStatus.Executing
                 : status;
 
@@ -384,11 +382,7 @@ namespace CalsaBex.Orleans
                 AIProviderType.KimiCli or
                 AIProviderType.IFlowCli or
                 AIProviderType.QoderCli or
-                AIProviderType.HeroCli or
                 AIProviderType.GeminiCli or
-                AIProviderType.CursorCli or
-                AIProviderType.AmpCli or
-                AIProviderType.AuggieCli or
                 AIProviderType.KiroCli;
         }
     }

@@ -47,7 +47,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
             // Only responses that produced a message are logged, at the "outbound" stage.
             LogExecutorPipelineStage(
                 "outbound",
-                State.State.SessionId,
+                _state.State.SessionId,
                 providerName,
                 response.Type,
                 ExtractExecutorSubtype(response, message),
@@ -77,21 +77,21 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         var editedMessage = CalsaBex.Orleans.Models.PendingMessage.EditWithAssociation(
             record.Content,
             CalsaBex.Models.MessageAssociationType.None,
-            extraMetadata: extraMetadata);
-        editedMessage.Mode = record.Mode;
+            metadata: extraMetadata);
+        editedMessage = editedMessage with { Mode = record.Mode };
         // The queued message is flagged as interactive user input, since it came from the user's
         // steer.
-        editedMessage.InteractiveUserInput = true;
+        editedMessage = editedMessage with { InteractiveUserInput = true };
 
         InsertSteerAtQueueBoundary(editedMessage, record);
         // State is written before the steer state and the broadcast, so listeners that reload the
         // session see the inserted message.
-        await State.WriteStateAsync();
+        await _state.WriteStateAsync();
         await SetSteerStateAsync(record, "queued");
-        await BroadcastSessionUpdatedAsync(State.State.SessionId);
+        await BroadcastSessionUpdatedAsync(_state.State.SessionId);
 
         _logger.LogInformation(
             "Steered message of session {SessionId} is queued as the next message",
-            State.State.SessionId.Value);
+            _state.State.SessionId.Value);
     }
 }

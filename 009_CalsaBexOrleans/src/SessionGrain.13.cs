@@ -23,8 +23,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     /// streaming, then state reconciliation. The finally block always runs the run-end cleanup, and
     /// the session is force-released there unless a success or stop path already deactivated it.
     /// </summary>
-    private async Task HandlePendingMessageCoreAsync(
-        ISessionMessageHandler handler,
+    internal async Task HandlePendingMessageCoreAsync(
+        Handlers.ISessionHandler handler,
         Session session,
         PendingMessage pendingMessage,
         PendingMessage currentPendingMessage,
@@ -51,7 +51,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             // A continuation is authorized against the proposal stage it was settled in; if a
             // CodeCession has moved to another status since then, the run is refused.
-            if (session.Type == SessionType.CodeCession &&
+            if (session.Type == SessionType.Proposal &&
                 session.Status != continuation.SettledStatus)
             {
                 throw new BusinessException(
@@ -92,7 +92,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 "hero-continuation",
                 continuation.StageKey,
                 continuation.HeroId,
-                session.Type != SessionType.Conversation
+                session.Type != SessionType.Chat
                     ? MessagePayloadMapper.CreateStageHeroSnapshot(
                         BuildStoppedProposalStageSelection(
                             continuation.StageKey!.Value,
@@ -377,7 +377,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var updatedSession = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, Session>(dbSvc => dbSvc.GetSessionAsync(sessionId));
 
             // 提案续接的运行不发送生命周期广播
-            var isHeroContinuationRun = session.Type == SessionType.CodeCession &&
+            var isHeroContinuationRun = session.Type == SessionType.Proposal &&
                 currentPendingMessage.Continuation is not null;
             // Proposal continuation runs in a CodeCession skip the lifecycle completion and the
             // post-state publish.

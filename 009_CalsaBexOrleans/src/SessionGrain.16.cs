@@ -81,7 +81,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         var restoredMessages = pendingMessages.ToList();
         var restoredMessage = pendingMessage;
         // The re-queued entry carries the id of the steer message already created.
-        restoredMessage.Metadata = WithPersistedMessageId(pendingMessage.Metadata, steerMessage.Id);
+        restoredMessage = restoredMessage with { Metadata = WithPersistedMessageId(pendingMessage.Metadata, steerMessage.Id) };
         // Clamped so the insert stays within the list's bounds; otherwise the entry returns to its
         // old index.
         restoredMessages.Insert(Math.Min(queueIndex, restoredMessages.Count), restoredMessage);
@@ -103,7 +103,7 @@ internal sealed record ConversationTitleOptimizationDispatchPlan(
     string FirstUserMessage);
 
 internal readonly record struct ConversationTitleOptimizationApplyResult(
-    bool ShouldBroadcast,
+    bool PersistedWithoutChanges,
     bool Applied);
 
 internal sealed class ClaudeResponseParseFailureException : Exception

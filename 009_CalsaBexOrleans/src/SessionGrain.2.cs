@@ -207,14 +207,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     internal static PendingMessage WithImageOnlyExecutionPrompt(PendingMessage pendingMessage, int resolvedImageCount)
     {
         // Only a message with no text and at least one resolved image gets the placeholder prompt;
-        // otherwise it is returned as is. The passed instance is changed in place.
+        // otherwise it is returned as is.
         if (resolvedImageCount <= 0 || !string.IsNullOrWhiteSpace(pendingMessage.Message))
         {
             return pendingMessage;
         }
 
-        pendingMessage.Message = ImageOnlyExecutionPrompt;
-        return pendingMessage;
+        return pendingMessage with { Message = ImageOnlyExecutionPrompt };
     }
 
     private async Task<IReadOnlyList<ChatImageExecutionContextItem>> BuildExecutionImageContextsAsync(
@@ -732,7 +731,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
     private async Task TryScheduleConversationTitleOptimizationAsync(Session session, CalsaBex.DomainServices.SessionMessage userMessage)
     {
         // Only conversation sessions get title optimization.
-        if (session.Type != SessionType.Conversation)
+        if (session.Type != SessionType.Chat)
         {
             return;
         }

@@ -46,7 +46,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var applyResult = await _serviceProvider
                 .RunInUoWAsync<SessionGrainDbService, ConversationTitleOptimizationApplyResult>(dbService =>
                     dbService.ApplyConversationTitleOptimizationResultAsync(dispatchPlan.SessionId, optimizationResult));
-            if (applyResult.ShouldBroadcast)
+            if (applyResult.PersistedWithoutChanges)
             {
                 await BroadcastSessionUpdatedFromBackgroundAsync(dispatchPlan.SessionId);
             }

@@ -134,7 +134,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // map.
         ProposalStageExecutorKey? executorStage =
             SessionExecutorSelectionResolver.ResolveStageKey(
-                MessageAssociationType.Normal,
+                MessageAssociationType.None,
                 session.Type,
                 session.Status,
                 SessionRuntimeState.ResolvePreviousStatusForResponse(session));

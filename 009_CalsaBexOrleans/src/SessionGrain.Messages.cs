@@ -135,7 +135,7 @@ internal partial class SessionGrain
 
         record.OutcomeHandled = true;
 
-        if (outcome.Outcome == SteerOutcome.Delivered)
+        if (outcome.Outcome == SteerOutcome.Consumed)
         {
             record.Outcome ??= SessionSteerOutcome.Steered;
 
@@ -189,7 +189,7 @@ internal partial class SessionGrain
         return run is
         {
             CancelRequested: false,
-            ExecutorType: <= AIProviderType.OpenCodeCli or AIProviderType.CodexCli or AIProviderType.Hero
+            ExecutorType: <= AIProviderType.OpenCodeCli or AIProviderType.CodexCli
         };
     }
 
@@ -361,7 +361,7 @@ internal partial class SessionGrain
 
         switch (pendingMessage.AssociationType)
         {
-            case MessageAssociationType.ChangeProposal:
+            case MessageAssociationType.ProposalGeneration:
                 await TryRecordTimelineAndCounterAsync(
                     SystemHistoryFactory.CreateTimelineEvent(
                         entityType: "proposal",
@@ -388,7 +388,7 @@ internal partial class SessionGrain
                         dedupKey: "proposal-generated:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
                         occurredAt: null));
                 break;
-            case MessageAssociationType.WorkspaceExecution:
+            case MessageAssociationType.ProposalExecution:
                 await TryRecordTimelineAndCounterAsync(
                     SystemHistoryFactory.CreateTimelineEvent(
                         entityType: "proposal",
@@ -415,7 +415,7 @@ internal partial class SessionGrain
                         dedupKey: "proposal-executed:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
                         occurredAt: null));
                 break;
-            case MessageAssociationType.ArchiveExecution:
+            case MessageAssociationType.ProposalArchive:
                 // Resolved before recording, so a failure here gives an invalid identity in the
                 // payload instead of dropping the event.
                 var repositoryIdentity = await ResolveArchiveRepositoryIdentityAsync(session);

@@ -244,7 +244,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         /// </summary>
         internal static MessageMode ResolveHeroContinuationMode(
             SessionType type, SessionStatus status, ProposalStageExecutorKey? stage, MessageMode? priorMode)
-            => priorMode == MessageMode.Readonly && (type != SessionType.Proposal || (stage == ProposalStageExecutorKey.Plan && status == SessionStatus.Planning))
+            => priorMode == MessageMode.Readonly && (type != SessionType.Proposal || (stage == ProposalStageExecutorKey.Generate && status == SessionStatus.Drafting))
                 ? MessageMode.Readonly : MessageMode.Edit;
 
         internal const string ImageOnlyExecutionPrompt = "Please look at the attached image(s) and respond.";

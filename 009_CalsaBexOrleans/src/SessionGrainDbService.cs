@@ -47,7 +47,7 @@ internal partial class SessionGrainDbService : DomainService
         var botSession = await SessionGrainGetAsync(sessionId);
         // Only bot sessions take part in title optimization. Other session types and ineligible
         // metadata return null before anything is written.
-        if (botSession.Type != SessionType.Bot)
+        if (botSession.Type != SessionType.Chat)
         {
             return null;
         }
@@ -711,7 +711,7 @@ internal partial class SessionGrainDbService : DomainService
         var session = await _sessionRepository.FindAsync(sessionId);
         // Recovery only acts while the session is still optimizing its description. A session that
         // is missing or already moved on returns null without a write.
-        if (session == null || session.Status != SessionStatus.OptimizingDescription)
+        if (session == null || session.Status != SessionStatus.Optimizing)
         {
             return null;
         }

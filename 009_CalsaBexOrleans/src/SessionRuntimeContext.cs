@@ -126,10 +126,10 @@ internal sealed class SessionRuntimeContext(SessionGrain owner) {
     internal Task HandlePendingMessageAsync(
         Session session,
         PendingMessage pendingMessage,
-        PendingMessage currentPendingMessage,
+        PendingMessage? currentPendingMessage,
         ISessionHandler handler,
         CancellationToken cancellationToken) =>
-        owner.HandlePendingMessageCoreAsync(session, pendingMessage, currentPendingMessage, handler, cancellationToken);
+        owner.HandlePendingMessageCoreAsync(handler, session, pendingMessage, currentPendingMessage ?? pendingMessage, cancellationToken);
 
     /// <summary>
     /// Each call opens its own unit of work through the grain's service provider, so work done in

@@ -104,10 +104,9 @@ internal class ProposalSessionHandler : ISessionHandler
                 }
                 break;
 
-            case MessageAssociationType.Suggestion:
-            case MessageAssociationType.OpenSpecProposal:
-                // Skip state transition if already in OpenspecSubmitted state
-                if (session.Status == SessionStatus.OpenspecSubmitted)
+            case MessageAssociationType.ProposalGeneration:
+                // Skip state transition if already in Openspecing state
+                if (session.Status == SessionStatus.Openspecing)
                 {
                     break;
                 }
@@ -116,8 +115,8 @@ internal class ProposalSessionHandler : ISessionHandler
                 break;
 
             case MessageAssociationType.ProposalExecution:
-                // Skip state transition if already in Approved state
-                if (session.Status == SessionStatus.Approved)
+                // Skip state transition if already in Executing state
+                if (session.Status == SessionStatus.Executing)
                 {
                     break;
                 }
@@ -125,7 +124,7 @@ internal class ProposalSessionHandler : ISessionHandler
                 hasStateChanged = true;
                 break;
 
-            case MessageAssociationType.ArchiveReview:
+            case MessageAssociationType.ProposalArchive:
                 // Skip state transition if already in Archiving state
                 if (session.Status == SessionStatus.Archiving)
                 {
@@ -197,10 +196,9 @@ internal class ProposalSessionHandler : ISessionHandler
                 }
                 break;
 
-            case MessageAssociationType.Suggestion:
-            case MessageAssociationType.OpenSpecProposal:
+            case MessageAssociationType.ProposalGeneration:
                 // The Openspec stage is completed before validation, so a failed validation still
-                // leaves the session out of OpenspecSubmitted; failure is reported only through
+                // leaves the session out of Openspecing; failure is reported only through
                 // the callback and the return value.
                 session.CompleteOpenspec();
 
@@ -231,7 +229,7 @@ internal class ProposalSessionHandler : ISessionHandler
                 session.SetExecutionCompleted();
                 break;
 
-            case MessageAssociationType.ArchiveReview:
+            case MessageAssociationType.ProposalArchive:
                 session.Archived();
                 // The Git refresh and the achievement run only after Archived is set, and each
                 // catches its own exceptions so neither can undo the archive.
@@ -274,14 +272,11 @@ internal class ProposalSessionHandler : ISessionHandler
             }
 
             var grainFactory = _serviceProvider.GetRequiredService<IGrainFactory>();
-            // clientPaused is set because this refresh is server-driven after archiving and not a
-            // client request.
             var result = await grainFactory.GetProjectGitGrain(session.ProjectId).RefreshAsync(
                 null,
-                clientPaused: true,
                 reason: "proposal_archive_completed");
 
-            if (result.Outcome == ProjectGitCacheOutcome.Error)
+            if (result.Outcome == ProjectGitCacheOutcome.RefreshFailed)
             {
                 _logger.LogWarning(
                     "Proposal archive completed for session {SessionId}, but project Git refresh failed. ProjectId={ProjectId} Failure={FailureMessage}",
@@ -293,7 +288,7 @@ internal class ProposalSessionHandler : ISessionHandler
 
             // A stale snapshot is logged as a warning, separate from the error case, and is not
             // retried here.
-            if (result.Outcome == ProjectGitCacheOutcome.StaleServed)
+            if (result.Outcome == ProjectGitCacheOutcome.PreservedStaleSnapshot)
             {
                 _logger.LogWarning(
                     "Proposal archive completed for session {SessionId}; project Git refresh preserved a stale snapshot. ProjectId={ProjectId} Failure={FailureMessage}",

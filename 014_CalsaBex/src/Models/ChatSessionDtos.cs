@@ -70,7 +70,28 @@ public enum SessionStatus
     /// <summary>
     /// 等待回复 - 会话等待用户输入
     /// </summary>
-    WaitingForReply = 10
+    WaitingForReply = 10,
+
+    /// <summary>Closed - the session is closed; its executor stage resolves to Archive.</summary>
+    Closed = 11,
+
+    /// <summary>Analysis - requirement analysis; its executor stage resolves to Generate.</summary>
+    Analysis = 12,
+
+    /// <summary>IssueCreation - an issue is being created; its executor stage resolves to Generate.</summary>
+    IssueCreation = 13,
+
+    /// <summary>PRCreation - a pull request is being created; its executor stage resolves to Generate.</summary>
+    PRCreation = 14,
+
+    /// <summary>PushOnly - changes are only pushed; its executor stage resolves to Generate.</summary>
+    PushOnly = 15,
+
+    /// <summary>CloneRepository - the repository is being cloned; its executor stage resolves to Generate.</summary>
+    CloneRepository = 16,
+
+    /// <summary>ImplementationExecute - the implementation runs; its executor stage resolves to Execute.</summary>
+    ImplementationExecute = 17
 }
 
 /// <summary>
@@ -135,5 +156,10 @@ public enum MessageAssociationType
     /// <summary>
     /// Message 非固定持久数据，emsp 中只存在一条记录
     /// </summary>
-    ProposalGenerationStart = 5
+    ProposalGenerationStart = 5,
+
+    /// <summary>
+    /// An internal operation message (e.g. a generated exercise); it never declares interactive user input.
+    /// </summary>
+    GeneralExecution = 6
 }
