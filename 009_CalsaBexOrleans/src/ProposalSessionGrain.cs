@@ -253,8 +253,8 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
                         string.IsNullOrWhiteSpace(command.CorrelationId)
                             ? Guid.NewGuid().ToString("N")
                             : command.CorrelationId.Trim(),
-                        PersistenceMode: "initialization",
-                        BundleRequest: new ProposalOptimizationBundleRequestDto
+                        Source: "initialization",
+                        Request: new ProposalOptimizationBundleRequestDto
                         {
                             Title = command.Title,
                             Description = command.ChiefComplaint,
@@ -394,7 +394,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         var operationOptions = CopyGenerateProposalOptions(options);
 
         var stageSelection = await _context.ResolveProposalStageSelectionAsync(
-            ProposalStageExecutorKeys.Proposal,
+            ProposalStageExecutorKey.Generate,
             operationOptions.HeroId);
         if (stageSelection is null)
         {
@@ -436,10 +436,11 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         var omitNonInteractiveHints = await ShouldOmitNonInteractiveHintsAsync(resolvedExecutorType);
         // The prompt is chosen per executor: some agent CLIs need the non-interactive hints
         // omitted.
-        var generatePrompt = await _context.PromptProvider.GetOpenspecV1ProposalGeneratePromptAsync(
+        var generatePrompt = await _context.PromptProvider.GetOpenspecV1NewWithNamePromptAsync(
+            string.IsNullOrWhiteSpace(session.ProposalName) ? session.Title : session.ProposalName,
             session.Title,
             locale,
-            omitNonInteractiveHints) ?? throw new InvalidOperationException("The OpenSpec v1 proposal generation prompt template was not found.");
+            omitNonInteractiveHints: omitNonInteractiveHints) ?? throw new InvalidOperationException("The OpenSpec v1 proposal generation prompt template was not found.");
 
         var proposalMetadata = await AppendProviderErrorAutoRetryMetadataAsync(
             CreateProposalHeroMetadata(stageSelection),
@@ -450,7 +451,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
             MessageAssociationType.ProposalGeneration,
             CreateGenerateOptionsSnapshot(
                 operationOptions,
-                ProposalPlanningDirections.Normalize(operationOptions.PlanningDirections)),
+                ProposalPlanningDirections.Normalize(operationOptions.EnableExploreMode, operationOptions.PlanningDirections)),
             proposalMetadata));
 
         _context.Logger.LogInformation(
@@ -462,8 +463,8 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
 
         // The stage maps are updated only after the message is queued, and are persisted in the
         // same write.
-        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKeys.Proposal, stageSelection);
-        _context.UpdateStageExecutorMap(ProposalStageExecutorKeys.Proposal, resolvedExecutorType);
+        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKey.Generate, stageSelection);
+        _context.UpdateStageExecutorMap(ProposalStageExecutorKey.Generate, resolvedExecutorType);
 
         await _context.WriteStateAsync();
         // The status changes after the state write, so a queued message is never missing when the
@@ -477,7 +478,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         var operationOptions = CopyExecuteProposalOptions(options);
 
         var stageSelection = await _context.ResolveProposalStageSelectionAsync(
-            ProposalStageExecutorKeys.Execution,
+            ProposalStageExecutorKey.Execute,
             operationOptions.HeroId);
         if (stageSelection is null)
         {
@@ -539,8 +540,8 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
             locale,
             resolvedExecutorType);
 
-        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKeys.Execution, stageSelection);
-        _context.UpdateStageExecutorMap(ProposalStageExecutorKeys.Execution, resolvedExecutorType);
+        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKey.Execute, stageSelection);
+        _context.UpdateStageExecutorMap(ProposalStageExecutorKey.Execute, resolvedExecutorType);
 
         await _context.WriteStateAsync();
         await _context.UpdateSessionAsync(new SessionUpdateCommand { Status = SessionStatus.Openspecing });
@@ -642,7 +643,7 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
         var operationOptions = CopyArchiveProposalOptions(options);
 
         var stageSelection = await _context.ResolveProposalStageSelectionAsync(
-            ProposalStageExecutorKeys.Archive,
+            ProposalStageExecutorKey.Archive,
             operationOptions.HeroId);
         if (stageSelection is null)
         {
@@ -730,8 +731,8 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
             projectPath ?? "none",
             resolvedExecutorType);
 
-        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKeys.Archive, stageSelection);
-        _context.UpdateStageExecutorMap(ProposalStageExecutorKeys.Archive, resolvedExecutorType);
+        _context.UpdateStageHeroSelectionMap(ProposalStageExecutorKey.Archive, stageSelection);
+        _context.UpdateStageExecutorMap(ProposalStageExecutorKey.Archive, resolvedExecutorType);
 
         await _context.WriteStateAsync();
         // Skip remaining scheduled retries so archive cannot be blocked behind an older retry cycle.
@@ -955,9 +956,9 @@ internal sealed class ProposalSessionGrain : ISessionRuntimeComponent
             var resolution = await resolverFactory().ResolveAsync(project, targetRepositoryScope.AccessType);
             switch (resolution.Status)
             {
-                case SelectAllRepositoryResolutionStatus.ProjectNotFound:
+                case SelectAllRepositoryResolutionStatus.ProjectMissing:
                     return new ProposalRepositoryScopeStep(null, $"Project '{projectId.Value}' does not exist.", false);
-                case SelectAllRepositoryResolutionStatus.Fallback:
+                case SelectAllRepositoryResolutionStatus.QueryFailed:
                     logger.LogWarning(
                         "Select-all repository scope for session {SessionId} fell back to the saved repositories: {FailureMessage}",
                         sessionId.Value,

@@ -170,7 +170,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
 
     private async Task CancelLeftoverPendingQuestionsAsync(SessionId sessionId)
     {
-        var messages = await _serviceProvider.RunInUoWAsync((SessionGrainDbService dbService) => dbService.GetMessagesAsync(sessionId));
+        var messages = await _serviceProvider.RunInUoWAsync((SessionGrainDbService dbService) => dbService.GetStructuredSessionMessagesAsync(sessionId));
         foreach (var message in messages)
         {
             var stored = MessagePayloadMapper.ReadStoredUserQuestion(message);
@@ -218,18 +218,16 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
 
             transitioned = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
             {
-                var state = await dbService.FindSessionStateAsync(sessionId);
+                var session = await dbService.SessionGrainGetAsync(sessionId);
                 // The decision uses the persisted status, not grain memory, so a transition
                 // already applied by another path turns this call into a no-op.
-                if (!acceptsStatus(state.CurrentStatus))
+                if (!acceptsStatus(session.Status))
                 {
                     // No state change, so nothing to broadcast.
                     return false;
                 }
 
-                var session = new DomainSession(state);
-                transition(session);
-                await dbService.SaveSessionAsync(session.State);
+                await dbService.SetSessionStatusAsync(sessionId, transition);
                 return true;
             });
         }

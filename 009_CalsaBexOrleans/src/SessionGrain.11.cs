@@ -20,8 +20,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 {
     private async Task<PendingMessage> BuildHeroContinuationAsync(
         Session session,
-        ProposalStageExecutorKey? stage,
         ResolvedChatHero target,
+        ProposalStageExecutorKey? stage,
         string? previousAgentName)
     {
         var locale = await ResolveUserMessageLocaleAsync();

@@ -16,7 +16,7 @@ namespace CalsaBex.Orleans;
 
 internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IResettableGrain, IExecutorStreamMapper
 {
-    private async System.Collections.Generic.IAsyncEnumerable<CalsaBex.DomainServices.SessionMessage> ProcessExecutorStreamingAsync(
+    private async System.Collections.Generic.IAsyncEnumerable<CalsaBex.DomainServices.SessionMessage> FlushPendingExecutorMessagesAsync(
         ExecutorStreamingResponseAggregator aggregator,
         string? providerName,
         string? modelName,
@@ -30,13 +30,12 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         {
             var message = await ProcessExecutorResponseAsync(
                 response,
-                aggregator.SawTextDeltaInCurrentTurn,
                 providerName,
                 modelName,
-                debugPlatform,
                 heroSnapshot,
                 executionMessageId,
-                toolWindowTracker);
+                toolWindowTracker,
+                aggregator.SawTextDeltaInCurrentTurn);
             // Responses that map to no session message are skipped and are neither logged nor
             // yielded.
             if (message is null)

@@ -68,7 +68,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // The hero must still resolve to the same executor type it was authorized with; a hero
             // that now maps to a different executor is treated as unavailable.
             if (continuationTarget is null ||
-                continuationTarget.Value.executorType != continuation.ExecutorType)
+                continuationTarget.Value.ExecutorType != continuation.ExecutorType)
             {
                 throw new BusinessException(
                     SwitchTargetUnavailableCode,
@@ -77,7 +77,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // A second lookup inside a unit of work loads the full hero record needed for the
             // snapshot; it can still come back null, so it is checked separately.
             var continuationHero = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero>(dbSvc =>
-                dbSvc.GetExecutableChatHeroAsync(continuation.HeroId));
+                dbSvc.GetHeroChatHeroSummaryDtoAsync(continuation.HeroId));
             if (continuationHero is null)
             {
                 throw new BusinessException(
@@ -130,7 +130,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 userLocale,
                 activationResult.CurrentActiveCount,
                 activationResult.MaxLimit);
-            await _signalRService.SendToSessionAsync(sessionId, completedDto);
+            await _messageService.SendToSessionAsync(sessionId, completedDto);
             return; // 直接返回，不激活
         }
 
@@ -216,7 +216,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // is rethrown. The slot and the active flag are not released in this catch; this
             // happens before the try/finally below.
             var sessionUpdated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(dbSvc =>
-                dbSvc.SetSessionProcessingAsync(sessionId, true));
+                dbSvc.SetSessionActiveAsync(sessionId, true));
 
             // 只要更新成功就应该推送,因为前端可能没有订阅 SystemStateChanged
             // 通过向当前 Session 广播 SessionUpdated,确保前端能收到状态变更通知
@@ -235,7 +235,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var dto = MessageCompletedDto.Create(sessionId, 0, executionRoute.ExecutorType);
             dto.RunId = run.RunId;
             dto.Error = $"Failed to start execution: {ex.Message}";
-            await _signalRService.SendToSessionAsync(sessionId, dto);
+            await _messageService.SendToSessionAsync(sessionId, dto);
             throw;
         }
 
@@ -248,7 +248,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // is accessed only through Interlocked and Volatile.
         var streamedChunks = 0;
         var executionError = (string?)null;
-        var exectrace = ServiceProviderServiceExtensions.GetService<PCodeAIAgentTelemetry>(_serviceProvider);
+        var exectrace = ServiceProviderServiceExtensions.GetService<CalsaBexAIAgentTelemetry>(_serviceProvider);
         var agentName = executionRoute.ExecutorType.ToString();
         var operationName = $"{session.Type}.{pendingMessage.AssociationType}";
         var projectId = session.ProjectId.Value.ToString();
@@ -257,7 +257,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             operationName,
             projectId,
             null);
-        // Telemetry is optional. With no PCodeAIAgentTelemetry registered, every exectrace call is
+        // Telemetry is optional. With no CalsaBexAIAgentTelemetry registered, every exectrace call is
         // skipped.
         using var agentActivity = exectrace?.StartAgentExecutionActivity(agentTelemetryContext);
         exectrace?.RecordAgentStarted(agentTelemetryContext);
@@ -315,7 +315,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 supportsInteractiveUserInput);
             // A message that carries only images has its prompt adjusted according to the image
             // context count.
-            var messageStream = CreateExecutorSessionMessageStream(
+            var messageStream = _executorGrainFactory.CreateExecutorSessionMessageStream(
                 executorGrain,
                 executionRoute.ExecutorType,
                 WithImageOnlyExecutionPrompt(pendingMessage, imageExecutionContexts.Count),
@@ -323,6 +323,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
                 executionRoute.HeroSnapshot,
                 writableSystemMessage,
                 effectiveToken,
+                this,
                 allowInteractiveUserInput);
             _logger.LogInformation(
                 "Session {SessionId} executing message with executor {ExecutorType} and execution CessionId {CessionId} (association: {AssociationType}, stageKey: {StageKey}, selectionSource: {SelectionSource}, heroId: {HeroId})",
@@ -373,8 +374,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             await _state.WriteStateAsync(effectiveToken);
 
             // 处理结束时释放会话(IsProcessing = false)
-            var isReleased = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(dbSvc => dbSvc.SetSessionProcessingAsync(sessionId, false));
-            var updatedSession = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, Session>(dbSvc => dbSvc.GetSessionAsync(sessionId));
+            var isReleased = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(dbSvc => dbSvc.SetSessionActiveAsync(sessionId, false));
+            var updatedSession = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, Session>(dbSvc => dbSvc.SessionGrainGetAsync(sessionId));
 
             // 提案续接的运行不发送生命周期广播
             var isHeroContinuationRun = session.Type == SessionType.Proposal &&
@@ -414,7 +415,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var completedDto = MessageCompletedDto.Create(sessionId, totalChunks, executionRoute.ExecutorType);
             completedDto.RunId = run.RunId;
             completedDto.Error = executionError;
-            await _signalRService.SendToSessionAsync(sessionId, completedDto);
+            await _messageService.SendToSessionAsync(sessionId, completedDto);
 
             // 广播会话游标更新，让会话列表徽标与会话内一样实时刷新
             await BroadcastSessionUpdatedAsync(sessionId);
@@ -457,7 +458,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var dto = MessageCompletedDto.Create(sessionId, totalChunks, executionRoute.ExecutorType);
             dto.RunId = run.RunId;
             dto.Error = parseEx.UserMessage;
-            await _signalRService.SendToSessionAsync(sessionId, dto);
+            await _messageService.SendToSessionAsync(sessionId, dto);
 
             agentStopwatch.Stop();
             exectrace?.RecordAgentOutcome(
@@ -485,7 +486,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var dto = MessageCompletedDto.Create(sessionId, totalChunks, executionRoute.ExecutorType);
             dto.RunId = run.RunId;
             dto.IsCancelled = true;
-            await _signalRService.SendToSessionAsync(sessionId, dto);
+            await _messageService.SendToSessionAsync(sessionId, dto);
 
             agentStopwatch.Stop();
             exectrace?.RecordAgentOutcome(
@@ -515,14 +516,14 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             var dto = MessageCompletedDto.Create(sessionId, totalChunks, executionRoute.ExecutorType);
             dto.RunId = run.RunId;
             dto.Error = $"Failed to process execution: {ex.Message}";
-            await _signalRService.SendToSessionAsync(sessionId, dto);
+            await _messageService.SendToSessionAsync(sessionId, dto);
 
             agentStopwatch.Stop();
             exectrace?.RecordAgentOutcome(
                 agentTelemetryContext,
                 agentStopwatch.Elapsed,
                 "failure",
-                PCodeTelemetryTagNormalizer.NormalizeErrorType(ex));
+                CalsaBexTelemetryTagNormalizer.NormalizeErrorType(ex));
 
             _runStartedAt = null;
 

@@ -39,15 +39,15 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
         {
             var State = _state.State;
             if (response.Type == ExecutorResponseType.ToolCall
-                && response.LifecycleStatus is ExecutorToolLifecycleStatus.Success or ExecutorToolLifecycleStatus.Failed)
+                && response.LifecycleStatus is ExecutorToolLifecycleStatus.Completed or ExecutorToolLifecycleStatus.Failed)
             {
                 // Telemetry is optional. It is recorded only for tool calls that have finished,
                 // either succeeded or failed, so each call is counted once.
-                var telemetry = ServiceProviderServiceExtensions.GetService<CalsaBex.Telemetry.PCodeAIAgentTelemetry>(_serviceProvider);
+                var telemetry = ServiceProviderServiceExtensions.GetService<CalsaBex.Telemetry.CalsaBexAIAgentTelemetry>(_serviceProvider);
                 if (telemetry != null)
                 {
                     var actorType = State.CurrentExecutorType?.ToString() ?? providerName;
-                    telemetry.RecordToolOutcome(new CalsaBex.Telemetry.AgentTelemetryContext(actorType, OperationType: "tool-call"), response.ToolName ?? "tool_call", response.LifecycleStatus == ExecutorToolLifecycleStatus.Success ? "success" : "failure");
+                    telemetry.RecordToolOutcome(new CalsaBex.Telemetry.AgentTelemetryContext(actorType, Operation: "tool-call"), response.ToolName ?? "tool_call", response.LifecycleStatus == ExecutorToolLifecycleStatus.Completed ? "success" : "failure");
                 }
             }
             // A missing timestamp is only logged. The message time stays unset instead of being
@@ -109,7 +109,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
             // Persist message via DBService within a UnitOfWork
             await ServiceProviderExtensions.RunInUoWAsync<SessionGrainDbService>(_serviceProvider, async dbService =>
             {
-                await dbService.AddOrUpdateMessageAsync(sessionId, sessionMessage);
+                await dbService.SaveStructuredMessageAsync(sessionMessage);
             });
 
             LogExecutorPipelineStage(
@@ -204,7 +204,7 @@ internal partial class SessionGrain : global::Orleans.Grain, ISessionGrain, IRes
                 ? currentExecutionMessageId
                 : envelope.ExecutionMessageId;
 
-            if (envelope.Kind == ExecutorStreamEnvelopeKind.Event)
+            if (envelope.Kind == ExecutorStreamEnvelopeKind.Claude)
             {
                 // A steering result arriving as a Claude event is consumed and never becomes a
                 // chat message; other Claude events fall through to normal processing.

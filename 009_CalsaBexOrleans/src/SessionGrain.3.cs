@@ -254,10 +254,10 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // The answer language is always passed as null here, so the language-directive flag in the
         // log below is expected to be false for messages built on this path.
         var systemMessage = SessionSystemMessageCompiler.BuildSystemMessage(
-            answerLanguage: null,
-            heroTraits: heroTraits,
-            heroSoul: heroSnapshot?.Soul,
-            heroSoulPath: heroSnapshot?.SoulPath);
+            existingSystemMessage: null,
+            traits: heroTraits,
+            soul: heroSnapshot?.Soul,
+            soulPath: heroSnapshot?.SoulPath);
 
         _logger.LogDebug(
             "Resolved execution system message for session {SessionId} cession {CessionId} hero {HeroId} stageKey {StageKey}: hasSystemMessage={HasSystemMessage}, hasHeroTraitTag={HasHeroTraitTag}, hasHeroSoulTag={HasHeroSoulTag}, hasLanguageDirective={HasLanguageDirective}",
@@ -506,7 +506,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         return snapshot;
     }
 
-    internal async Task<(string HeroId, AIProviderType Executor, string ResolutionSource)?> ResolveChatHeroExecutionContextAsync(PendingMessage pendingMessage, CancellationToken token)
+    internal async Task<(string HeroId, AIProviderType ExecutorType, string ResolutionSource)?> ResolveChatHeroExecutionContextAsync(PendingMessage pendingMessage, CancellationToken token)
     {
         // Message metadata overrides the session's stored chat hero, so a single message can
         // target a different hero.

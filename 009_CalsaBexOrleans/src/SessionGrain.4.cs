@@ -132,6 +132,26 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         return heroIds;
     }
 
+    /// <summary>
+    /// Adds a trimmed, non-blank hero id once, leaving out the excluded hero.
+    /// </summary>
+    private static void AddSpecialEmergencyTeamHeroId(
+        List<string> heroIds,
+        HashSet<string> seen,
+        string? heroId,
+        string? excludedHeroId)
+    {
+        var normalized = heroId?.Trim();
+        if (string.IsNullOrEmpty(normalized)
+            || string.Equals(normalized, excludedHeroId?.Trim(), StringComparison.OrdinalIgnoreCase)
+            || !seen.Add(normalized))
+        {
+            return;
+        }
+
+        heroIds.Add(normalized);
+    }
+
     internal static void ShuffleSpecialEmergencyTeamHeroIds(IList<string> heroIds, Random random)
     {
         // Fisher-Yates shuffle: each slot from the end swaps with a random slot at or before it,

@@ -91,9 +91,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         return response.Type switch
         {
-            ExecutorResponseType.ToolLifecycle => response.LifecycleStatus switch
+            ExecutorResponseType.ToolCall => response.LifecycleStatus switch
             {
-                ExecutorToolLifecycleStatus.Pending    => AgentWorkActiveStatusRunning,
+                ExecutorToolLifecycleStatus.Running    => AgentWorkActiveStatusRunning,
                 ExecutorToolLifecycleStatus.Completed => "completed",
                 ExecutorToolLifecycleStatus.Failed    => "failed",
                 _                                         => "unknown"
@@ -101,7 +101,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             ExecutorResponseType.Text    => "text_delta",
             ExecutorResponseType.Status       => response.RetryStatus?.State.ToString().ToLowerInvariant() ?? "status",
             ExecutorResponseType.Thinking     => "thinking",
-            ExecutorResponseType.Success      => "success",
+            ExecutorResponseType.Completion   => "success",
             ExecutorResponseType.Error         => "error",
             _                                       => "unknown"
         };
@@ -559,7 +559,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // Teardown order matters: notifications and any pending reply wait are stopped and
         // scheduled messages discarded before the row is deleted, so nothing writes to or
         // broadcasts for a session that no longer exists.
-        await StopNotificationsForRunAsync(resetExecutionTracking: false);
+        await StopNotificationsForRunAsync(publishFinalRead: false);
         await InterruptWaitingForReplyAsync(WaitingForReplyInterruptReason.Delete);
         var sessionId = _state.State.SessionId;
         await DiscardScheduledMessagesAsync();
@@ -628,7 +628,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService dbService) =>
         {
             var session = await dbService.SessionGrainGetAsync(command.SessionId);
-            var metadata = CalreroTaskDispatchMetadata.Upsert(
+            var metadata = AutoTaskDispatchMetadata.Upsert(
                 session.Metadata,
                 status,
                 command.PromptId,
@@ -687,7 +687,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         try
         {
-            var feedback = MessageCompletedDto.Create(command.SessionId);
+            var feedback = MessageCompletedDto.Create(command.SessionId, 0);
             feedback.Error = "CalreroTask initial dispatch failed: " + exception.Message;
             await _messageService.SendToSessionAsync(
                 command.SessionId,

@@ -294,7 +294,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         try
         {
             // Zero new messages plus Error tells the client that this dispatch produced nothing.
-            var failedDto = MessageCompletedDto.Create(sessionId, newMessageCount: 0);
+            var failedDto = MessageCompletedDto.Create(sessionId, 0);
             failedDto.Error = reason;
             await _messageService.SendToSessionAsync(sessionId, failedDto);
         }
@@ -353,7 +353,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             await EnsureChatFusionRequestCanBeQueuedAsync(content, mode, metadata);
         }
 
-        await component.SendChatMessageAsync(content, mode, metadata, isInteractiveUiMessage: true);
+        await component.SendChatMessageAsync(content, mode, metadata, interactiveUserInput: true);
     }
 
     private async Task EnsureChatFusionRequestCanBeQueuedAsync(
@@ -366,7 +366,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         var pendingMessage = mode == MessageMode.Edit
             ? PendingMessage.EditWithAssociation(content, MessageAssociationType.None, metadata: metadata)
             : PendingMessage.ReadonlyWithAssociation(content, MessageAssociationType.None, metadata: metadata);
-        var resolvedHero = await ResolveChatHeroExecutionContextAsync(pendingMessage);
+        var resolvedHero = await ResolveChatHeroExecutionContextAsync(pendingMessage, CancellationToken.None);
         // Only Copilot heroes have a fusion request limit. Every other executor, or an unresolved
         // hero, passes without a check.
         if (resolvedHero is not { ExecutorType: AIProviderType.GitHubCopilot })

@@ -38,7 +38,7 @@ internal partial class SessionGrain
     {
         // Wrapping the core enumerator lets this public entry carry the cancellation attribute
         // while disposal of the inner enumerator is still guaranteed when the caller stops early.
-        await using var enumerator = MapExecutorResponsesCoreAsync(
+        await using var enumerator = TransformStreamAsync(
                 responseStream, providerName, modelName, debugPlatform,
                 heroSnapshot, executionMessageId, token)
             .GetAsyncEnumerator();
@@ -85,13 +85,13 @@ internal partial class SessionGrain
     /// </summary>
     private async IAsyncEnumerable<SessionMessage> MapExecutorResponseBatchAsync(
         ExecutorResponse response,
-        ExecutorStreamingResponseAggregator aggregator,
-        HashSet<string> emittedToolEventKeys,
         string providerName,
         string? modelName,
         string? debugPlatform,
         MessageHeroSnapshotDto? heroSnapshot,
         string? executionMessageId,
+        ExecutorStreamingResponseAggregator aggregator,
+        HashSet<string> emittedToolEventKeys,
         ExecutorToolWindowTracker toolWindowTracker)
     {
         // The Copilot source-tracking flag only counts when the provider name matches
@@ -103,7 +103,7 @@ internal partial class SessionGrain
         foreach (var aggregatedResponse in aggregator.Push(response, copilotSourceTracked))
         {
             // 检查工具事件去重键
-            if (aggregatedResponse.Type == ExecutorResponseType.ToolEvent)
+            if (aggregatedResponse.Type == ExecutorResponseType.ToolCall)
             {
                 var dedupKey = BuildExecutorToolEventKey(aggregatedResponse);
                 // HashSet.Add returns false when the key is already present, so a tool event whose
@@ -118,9 +118,9 @@ internal partial class SessionGrain
 
             var sessionMessage = await ProcessExecutorResponseAsync(
                 aggregatedResponse,
-                aggregator.SawTextDeltaInCurrentTurn,
-                providerName, modelName, debugPlatform, heroSnapshot, executionMessageId,
-                toolWindowTracker);
+                providerName, modelName, heroSnapshot, executionMessageId,
+                toolWindowTracker,
+                aggregator.SawTextDeltaInCurrentTurn);
 
             if (sessionMessage != null)
             {

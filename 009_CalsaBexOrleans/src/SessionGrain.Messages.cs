@@ -161,7 +161,7 @@ internal partial class SessionGrain
             && Guid.TryParse(id, out var messageId))
         {
             var sessionId = _state.State.SessionId;
-            var existing = await _services.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage?>(
+            var existing = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage?>(
                 async dbService => await dbService.GetStructuredMessageAsync(sessionId, messageId));
             if (existing != null)
             {
@@ -201,7 +201,7 @@ internal partial class SessionGrain
         var sessionId = _state.State.SessionId;
         var provider = _executorGrainFactory.ResolveProviderName(executorType);
 
-        return await _services.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage>(async dbService =>
+        return await _serviceProvider.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage>(async dbService =>
             await dbService.CreateUserMessageAsync(
                 sessionId,
                 content,
@@ -300,7 +300,7 @@ internal partial class SessionGrain
         }
 
         var sessionId = _state.State.SessionId;
-        var updated = await _services.RunInUoWAsync<SessionGrainDbService, bool>(
+        var updated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(
             async dbService => await dbService.UpdateStructuredMessageMetadataAsync(
                 sessionId,
                 messageId.Value,
@@ -317,13 +317,13 @@ internal partial class SessionGrain
                 steerState);
         }
 
-        var message = await _services.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage?>(
+        var message = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, DomainServices.SessionMessage?>(
             async dbService => await dbService.GetStructuredMessageAsync(sessionId, messageId.Value));
         if (message != null)
         {
             await _messageService.SendToSessionAsync(
                 sessionId,
-                MessageStreamingDto.CreateSingle(message.ToMessageResponseDto()));
+                MessageStreamingDto.CreateSingle(MessagePayloadMapper.ToMessageResponseDto(message)));
         }
     }
 
@@ -367,8 +367,8 @@ internal partial class SessionGrain
                         entityType: "proposal",
                         entityId: ResolveProposalEntityId(session),
                         code: "proposal.generated",
-                        dedupKey: "proposal-generated:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        payload: new
+                        dedupeKey: "proposal-generated:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        metadata: new
                         {
                             proposalName = session.ProposalName,
                             sessionCode = session.Code.Value,
@@ -378,15 +378,15 @@ internal partial class SessionGrain
                             assistantMessageId = pendingMessage.ExecutionMessageId,
                             heroId = ResolvePendingHeroId(pendingMessage)
                         },
-                        occurredAt: DateTime.UtcNow,
+                        occurredAtUtc: DateTime.UtcNow,
                         projectId: session.ProjectId.Value.ToString(),
                         sessionId: session.Id.Value,
                         source: "session-runtime"),
                     SystemHistoryFactory.CreateCounterMutation(
-                        key: "proposalGeneratedCount",
+                        metric: "proposalGeneratedCount",
                         delta: 1,
-                        dedupKey: "proposal-generated:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        occurredAt: null));
+                        dedupeKey: "proposal-generated:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        occurredAtUtc: null));
                 break;
             case MessageAssociationType.ProposalExecution:
                 await TryRecordTimelineAndCounterAsync(
@@ -394,8 +394,8 @@ internal partial class SessionGrain
                         entityType: "proposal",
                         entityId: ResolveProposalEntityId(session),
                         code: "proposal.executed",
-                        dedupKey: "proposal-executed:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        payload: new
+                        dedupeKey: "proposal-executed:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        metadata: new
                         {
                             proposalName = session.ProposalName,
                             sessionCode = session.Code.Value,
@@ -405,15 +405,15 @@ internal partial class SessionGrain
                             assistantMessageId = pendingMessage.ExecutionMessageId,
                             heroId = ResolvePendingHeroId(pendingMessage)
                         },
-                        occurredAt: DateTime.UtcNow,
+                        occurredAtUtc: DateTime.UtcNow,
                         projectId: session.ProjectId.Value.ToString(),
                         sessionId: session.Id.Value,
                         source: "session-runtime"),
                     SystemHistoryFactory.CreateCounterMutation(
-                        key: "proposalExecutedCount",
+                        metric: "proposalExecutedCount",
                         delta: 1,
-                        dedupKey: "proposal-executed:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        occurredAt: null));
+                        dedupeKey: "proposal-executed:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        occurredAtUtc: null));
                 break;
             case MessageAssociationType.ProposalArchive:
                 // Resolved before recording, so a failure here gives an invalid identity in the
@@ -424,8 +424,8 @@ internal partial class SessionGrain
                         entityType: "proposal",
                         entityId: ResolveProposalEntityId(session),
                         code: "proposal.archived",
-                        dedupKey: "proposal-archived:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        payload: new
+                        dedupeKey: "proposal-archived:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        metadata: new
                         {
                             proposalName = session.ProposalName,
                             sessionCode = session.Code.Value,
@@ -438,23 +438,23 @@ internal partial class SessionGrain
                             assistantMessageId = pendingMessage.ExecutionMessageId,
                             heroId = ResolvePendingHeroId(pendingMessage)
                         },
-                        occurredAt: DateTime.UtcNow,
+                        occurredAtUtc: DateTime.UtcNow,
                         projectId: session.ProjectId.Value.ToString(),
                         sessionId: session.Id.Value,
                         source: "session-runtime"),
                     SystemHistoryFactory.CreateCounterMutation(
-                        key: "proposalArchivedCount",
+                        metric: "proposalArchivedCount",
                         delta: 1,
-                        dedupKey: "proposal-archived:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
-                        occurredAt: null));
+                        dedupeKey: "proposal-archived:" + (pendingMessage.ExecutionMessageId ?? session.Id.Value),
+                        occurredAtUtc: null));
                 // Archiving also records a session level event, deduplicated once per session.
                 await TryRecordTimelineAndCounterAsync(
                     SystemHistoryFactory.CreateTimelineEvent(
                         entityType: "session",
                         entityId: session.Id.Value,
                         code: "session.archived",
-                        dedupKey: "session-archived:" + session.Id.Value,
-                        payload: new
+                        dedupeKey: "session-archived:" + session.Id.Value,
+                        metadata: new
                         {
                             sessionCode = session.Code.Value,
                             sessionTitle = session.Title,
@@ -463,15 +463,15 @@ internal partial class SessionGrain
                             proposalName = session.ProposalName,
                             workingDirectory = session.WorkingDirectory
                         },
-                        occurredAt: DateTime.UtcNow,
+                        occurredAtUtc: DateTime.UtcNow,
                         projectId: session.ProjectId.Value.ToString(),
                         sessionId: session.Id.Value,
                         source: "session-runtime"),
                     SystemHistoryFactory.CreateCounterMutation(
-                        key: "sessionArchivedCount",
+                        metric: "sessionArchivedCount",
                         delta: 1,
-                        dedupKey: "session-archived:" + session.Id.Value,
-                        occurredAt: null));
+                        dedupeKey: "session-archived:" + session.Id.Value,
+                        occurredAtUtc: null));
                 break;
         }
     }
@@ -483,8 +483,8 @@ internal partial class SessionGrain
                 entityType: "session",
                 entityId: session.Id.Value,
                 code: "session.deleted",
-                dedupKey: "session-deleted:" + session.Id.Value,
-                payload: new
+                dedupeKey: "session-deleted:" + session.Id.Value,
+                metadata: new
                 {
                     sessionCode = session.Code.Value,
                     sessionTitle = session.Title,
@@ -493,15 +493,15 @@ internal partial class SessionGrain
                     proposalName = session.ProposalName,
                     workingDirectory = session.WorkingDirectory
                 },
-                occurredAt: DateTime.UtcNow,
+                occurredAtUtc: DateTime.UtcNow,
                 projectId: session.ProjectId.Value.ToString(),
                 sessionId: session.Id.Value,
                 source: "session-grain"),
             SystemHistoryFactory.CreateCounterMutation(
-                key: "sessionDeletedCount",
+                metric: "sessionDeletedCount",
                 delta: 1,
-                dedupKey: "session-deleted:" + session.Id.Value,
-                occurredAt: null));
+                dedupeKey: "session-deleted:" + session.Id.Value,
+                occurredAtUtc: null));
     }
 
     private async Task TryRecordTimelineAndCounterAsync(
@@ -555,7 +555,7 @@ internal partial class SessionGrain
     {
         try
         {
-            var project = await _services.RunInUoWAsync<SessionGrainDbService, DomainServices.Project?>(
+            var project = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, DomainServices.Project?>(
                 async dbService => await dbService.GetProjectAsync(session.ProjectId));
 
             return await MonoSpecAchievementRepositoryResolver.ResolveArchiveIdentityAsync(
