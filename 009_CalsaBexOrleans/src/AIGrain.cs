@@ -282,7 +282,7 @@ public partial class AIGrain : Grain, IAIGrain
             return new ScopeSuggestionResultDto
             {
                 Truncated = truncated,
-                Failure = ScopeSuggestionFailureKind.AiFailed
+                Failure = ScopeSuggestionFailureKind.ProviderUnavailable
             };
         }
 
@@ -294,7 +294,7 @@ public partial class AIGrain : Grain, IAIGrain
             return new ScopeSuggestionResultDto
             {
                 Truncated = truncated,
-                Failure = ScopeSuggestionFailureKind.Unparseable
+                Failure = ScopeSuggestionFailureKind.InvalidResponse
             };
         }
 

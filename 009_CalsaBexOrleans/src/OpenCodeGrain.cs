@@ -142,7 +142,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         string? systemMessage,
         Dictionary<string, string>? requestSettings)
         => ExecuteCommandStreamAsync(message, heroId, executionMessageId, systemMessage, requestSettings, token)
-            .WrapAsExecutorEnvelopeAsync();
+            .WrapAsExecutorEnvelopeAsync(AIProviderType.OpenCodeCli.ToString(), "opencode-cli", "opencode");
 
     IAsyncEnumerable<ExecutorStreamEnvelope> IExecutorStreamGrain.RunEditAsync(
         string message,
@@ -152,7 +152,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         string? systemMessage,
         Dictionary<string, string>? requestSettings)
         => RunEditAsync(message, heroId, executionMessageId, systemMessage, requestSettings, token)
-            .WrapAsExecutorEnvelopeAsync();
+            .WrapAsExecutorEnvelopeAsync(AIProviderType.OpenCodeCli.ToString(), "opencode-cli", "opencode");
 
     /// <summary>
     /// Streams one provider run as executor responses. Per-run state (tool lifecycle, completion
@@ -238,7 +238,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                     var snapshotResponse = new OpenCodeResponse
                     {
                         Type = ExecutorResponseType.AgentWorkSnapshot,
-                        AgentWorkSnapshot = CalsaBex.DomainServices.ExecutorAgentWorkSnapshotMapper.FromLibs(snapshot,
+                        AgentWorkSnapshot = ExecutorAgentWorkSnapshotMapper.FromLibs(snapshot,
                             "opencode"),
                         EventTimestampUtc = chunk.EventTimestampUtc
                     };
