@@ -14,7 +14,7 @@ namespace CalsaBex.Orleans
 
         /// <summary>
         /// Narrower than ResolveStageKey: only the association types that mark entry into a major
-        /// phase map here, so ExecuteNormal, Analysis and General return false even though they
+        /// phase map here, so None (a plain message) returns false even though it may
         /// belong to a stage.
         /// </summary>
         internal static bool TryResolveProposalMajorPhaseEntry(
@@ -105,7 +105,7 @@ namespace CalsaBex.Orleans
                 return null;
             }
 
-            // General messages carry no stage of their own, so the stage comes from the session
+            // Plain messages (None) carry no stage of their own, so the stage comes from the session
             // status instead; every other association type fixes the stage directly.
             return associationType switch
             {
@@ -345,8 +345,8 @@ namespace CalsaBex.Orleans
             SessionStatus status,
             SessionStatus? waitingOrigin)
         {
-            // A Waiting status resolves through the status it was waiting from; with no origin
-            // given it is treated as Executing, so a bare Waiting maps to the Execute stage.
+            // A WaitingForReply status resolves through the status it was waiting from; with no origin
+            // given it is treated as Executing, so a bare WaitingForReply maps to the Execute stage.
             var statusForStageResolution = status == SessionStatus.WaitingForReply
                 ? waitingOrigin ?? SessionStatus.Executing
                 : status;

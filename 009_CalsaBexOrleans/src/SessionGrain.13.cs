@@ -50,7 +50,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         if (continuation is not null)
         {
             // A continuation is authorized against the proposal stage it was settled in; if a
-            // CodeCession has moved to another status since then, the run is refused.
+            // proposal session has moved to another status since then, the run is refused.
             if (session.Type == SessionType.Proposal &&
                 session.Status != continuation.SettledStatus)
             {
@@ -380,7 +380,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // 提案续接的运行不发送生命周期广播
             var isHeroContinuationRun = session.Type == SessionType.Proposal &&
                 currentPendingMessage.Continuation is not null;
-            // Proposal continuation runs in a CodeCession skip the lifecycle completion and the
+            // Proposal continuation runs skip the lifecycle completion and the
             // post-state publish.
             if (!isHeroContinuationRun)
             {
