@@ -272,6 +272,12 @@ public static class GrainFactoryExtensions
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static IQuavazoGrain GetQuavazoGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<IQuavazoGrain>("quavazo");
 
+    /// <summary>
+    /// One game driver runs the probe rounds for every hero.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static IGameDriverGrain GetGameDriverGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<IGameDriverGrain>("quavazo-game-driver");
+
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static IDailyAchievementGrain GetDailyAchievementGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<IDailyAchievementGrain>("daily-achievement");
 

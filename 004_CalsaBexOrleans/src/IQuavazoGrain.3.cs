@@ -49,4 +49,16 @@ public interface IQuavazoGrain : IGrainWithStringKey, IResettableGrain
     /// </summary>
     [Alias("GetSnapshotForUserAsync")]
     Task<QuavazoSnapshot> GetSnapshotForUserAsync(string userId);
+
+    /// <summary>
+    /// Pays the draws of one game round from the public pool, once per round id.
+    /// </summary>
+    [Alias("TryApplyRoundSettlementAsync")]
+    Task<QuavazoRoundSettlementResult> TryApplyRoundSettlementAsync(QuavazoRoundSettlementRequest request);
+
+    /// <summary>
+    /// Charges a Hero's bound balance for one probe, once per probe id.
+    /// </summary>
+    [Alias("TryConsumeHeroBoundPowerAsync")]
+    Task<QuavazoConsumeResult> TryConsumeHeroBoundPowerAsync(string heroId, string probeId, long amount, DateTime occurredAtUtc);
 }

@@ -105,4 +105,11 @@ public interface ISystemConfigurationGrain : IGrainWithStringKey, IResettableGra
 
     [Alias("SetDlcDisableOverrideAsync")]
     Task SetDlcDisableOverrideAsync(DlcDisableOverrideSnapshot snapshot);
+
+    [Alias("GetQuavazoGameDriverDebugSettingsAsync")]
+    [AlwaysInterleave]
+    Task<QuavazoGameDriverDebugSettingsSnapshot> GetQuavazoGameDriverDebugSettingsAsync();
+
+    [Alias("SetQuavazoGameDriverDebugSettingsAsync")]
+    Task SetQuavazoGameDriverDebugSettingsAsync(QuavazoGameDriverDebugSettingsSnapshot snapshot);
 }

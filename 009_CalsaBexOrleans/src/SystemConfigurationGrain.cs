@@ -496,6 +496,35 @@ internal class SystemConfigurationGrain : Grain, ISystemConfigurationGrain, IRes
         return Task.FromResult(CloneChatProfileSnapshot(_state.State.ChatProfile ?? new ChatProfileState()));
     }
 
+    public async Task SetQuavazoGameDriverDebugSettingsAsync(QuavazoGameDriverDebugSettingsSnapshot snapshot)
+    {
+        ArgumentNullException.ThrowIfNull(snapshot);
+
+        _state.State.QuavazoGameDriverDebugSettings = CloneQuavazoGameDriverDebugSettingsSnapshot(snapshot);
+        await _state.WriteStateAsync();
+
+        _logger.LogInformation(
+            "Quavazo game driver debug settings updated: ProbeIntervalSecondsOverride={ProbeIntervalSecondsOverride}, UpdatedAt={UpdatedAt}",
+            snapshot.ProbeIntervalSecondsOverride,
+            snapshot.UpdatedAtUtc);
+    }
+
+    public Task<QuavazoGameDriverDebugSettingsSnapshot> GetQuavazoGameDriverDebugSettingsAsync()
+    {
+        return Task.FromResult(CloneQuavazoGameDriverDebugSettingsSnapshot(
+            _state.State.QuavazoGameDriverDebugSettings ?? new QuavazoGameDriverDebugSettingsSnapshot()));
+    }
+
+    private static QuavazoGameDriverDebugSettingsSnapshot CloneQuavazoGameDriverDebugSettingsSnapshot(
+        QuavazoGameDriverDebugSettingsSnapshot snapshot)
+    {
+        return new QuavazoGameDriverDebugSettingsSnapshot
+        {
+            ProbeIntervalSecondsOverride = snapshot.ProbeIntervalSecondsOverride,
+            UpdatedAtUtc = snapshot.UpdatedAtUtc
+        };
+    }
+
     public Task<IReadOnlyDictionary<string, DlcProgramOptionSnapshot>> GetDlcProgramOptionsAsync()
     {
         return Task.FromResult<IReadOnlyDictionary<string, DlcProgramOptionSnapshot>>(

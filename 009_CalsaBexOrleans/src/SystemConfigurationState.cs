@@ -52,4 +52,7 @@ public class SystemConfigurationState
     /// </summary>
     [Id(17)]
     public Dictionary<string, AgentCliIconOverrideSnapshot> AgentCliIcons { get; set; } = new Dictionary<string, AgentCliIconOverrideSnapshot>(StringComparer.OrdinalIgnoreCase);
+
+    [Id(18)]
+    public QuavazoGameDriverDebugSettingsSnapshot QuavazoGameDriverDebugSettings { get; set; }
 }

@@ -11,7 +11,9 @@ public enum HeroHistoryEventType
     LevelUp,
     HeroCreated,
     PrimaryProfessionChanged,
-    SecondaryProfessionChanged
+    SecondaryProfessionChanged,
+    AdventureCompleted,
+    AdventureFailed
 }
 
 /// <summary>

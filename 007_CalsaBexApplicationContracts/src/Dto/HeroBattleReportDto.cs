@@ -18,5 +18,5 @@ public class HeroBattleReportDto
     [Id(9)] public HeroBattleReportComparisonDto Comparison { get; set; }
     [Id(10)] public List<HeroBattleReportExecutorDto> Executors { get; set; } = [];
     [Id(11)] public List<ProjectDto> Projects { get; set; } = [];
-    [Id(12)] public List<string> Heroes { get; set; } = [];
+    [Id(12)] public List<HeroBattleReportHeroDto> Heroes { get; set; } = [];
 }

@@ -47,6 +47,15 @@ public sealed class QuavazoState
     public QuavazoDailyConsumptionLedger DailyConsumptionLedger { get; set; } = new();
 
     /// <summary>
+    /// Applied draw count of every settled round, so a resumed settlement gets the same answer.
+    /// </summary>
+    [Id(12)]
+    public Dictionary<string, int> SettledRoundDrawCounts { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+
+    [Id(13)]
+    public HashSet<string> ProcessedHeroPowerProbeIds { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>
     /// Values are clamped before being exposed, so a negative stored balance is reported as zero.
     /// </summary>
     public QuavazoSnapshot ToSnapshot(QuavazoViewerAutoGrowthStatus? viewerAutoGrowth = null)

@@ -11,5 +11,6 @@ public enum ResourceLockEventKind
     Enqueued = 3,
     Lost = 4,
     Released = 5,
-    Requisitioned = 6
+    Requisitioned = 6,
+    QueueExpired = 7
 }

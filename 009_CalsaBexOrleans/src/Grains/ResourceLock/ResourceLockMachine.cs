@@ -272,7 +272,7 @@ public static class ResourceLockMachine
             state.Waiters.RemoveAt(waiterIndex);
             // The deadline entry is dropped with the waiter so the map only tracks queued owners.
             context.WaiterDeadlines.Remove(ownerId);
-            turn.RecordOutcome(ownerId, ResourceLockOutcomeReason.Released, now);
+            turn.RecordOutcome(ownerId, ResourceLockOutcomeReason.Released, now, null);
             // Leaving the queue is recorded in the event log as a release.
             turn.MarkStructural(new ResourceLockEvent(ResourceLockEventKind.Released, ownerId, now));
             var result = ToRelease(turn.Describe(ownerId), released: true);
@@ -544,10 +544,10 @@ public static class ResourceLockMachine
                     // MaxHoldReached wins whenever the hold cap is at or before the lease, so a
                     // lease clamped to the cap (MaxHoldExpiresAt 12:10, lease also 12:10) reports
                     // the cap rather than a lost lease; otherwise an unconfirmed handover ends as
-                    // ClaimNotConfirmed.
+                    // ClaimExpired.
                     var reason = lost.MaxHoldExpiresAt <= lost.LeaseExpiresAt
                         ? ResourceLockOutcomeReason.MaxHoldReached
-                        : lost.Claimed ? ResourceLockOutcomeReason.LeaseLost : ResourceLockOutcomeReason.ClaimNotConfirmed;
+                        : lost.Claimed ? ResourceLockOutcomeReason.LeaseExpired : ResourceLockOutcomeReason.ClaimExpired;
                     State.Holder = null;
                     RecordOutcome(lost.OwnerId, reason, at, lost.Epoch);
                     MarkStructural(new ResourceLockEvent(ResourceLockEventKind.Lost, lost.OwnerId, at, lost.Epoch, reason));
@@ -560,8 +560,8 @@ public static class ResourceLockMachine
                 {
                     State.Waiters.Remove(firstWaiter!);
                     _context.WaiterDeadlines.Remove(firstWaiter!.OwnerId);
-                    RecordOutcome(firstWaiter.OwnerId, ResourceLockOutcomeReason.QueueExpired, firstDeadline, null);
-                    MarkStructural(new ResourceLockEvent(ResourceLockEventKind.QueueExpired, firstWaiter.OwnerId, firstDeadline, null, ResourceLockOutcomeReason.QueueExpired));
+                    RecordOutcome(firstWaiter.OwnerId, ResourceLockOutcomeReason.WaiterExpired, firstDeadline, null);
+                    MarkStructural(new ResourceLockEvent(ResourceLockEventKind.QueueExpired, firstWaiter.OwnerId, firstDeadline, null, ResourceLockOutcomeReason.WaiterExpired));
                 }
             }
         }
@@ -730,7 +730,7 @@ public static class ResourceLockMachine
             {
                 LockId = _context.LockId,
                 OwnerId = ownerId ?? string.Empty,
-                Status = ResourceLockOwnerStatus.Absent,
+                Status = ResourceLockOwnerStatus.None,
                 CurrentEpoch = State.Epoch,
                 QueueLength = State.Waiters.Count,
                 Holder = ToHolderView(State.Holder),
@@ -745,7 +745,7 @@ public static class ResourceLockMachine
             if (State.Holder is { } holder && holder.OwnerId == ownerId)
             {
                 TimeSpan heartbeat = EffectiveHeartbeat(holder.LeaseSeconds);
-                result.Status = ResourceLockOwnerStatus.Holder;
+                result.Status = ResourceLockOwnerStatus.Holding;
                 result.Epoch = holder.Epoch;
                 result.LeaseExpiresAt = holder.LeaseExpiresAt;
                 result.MaxHoldExpiresAt = holder.MaxHoldExpiresAt;
@@ -767,7 +767,7 @@ public static class ResourceLockMachine
                 DateTime queueDeadline = _context.WaiterDeadlines.TryGetValue(ownerId, out var deadline)
                     ? deadline
                     : _now + _options.WaiterTtl;
-                result.Status = ResourceLockOwnerStatus.Waiting;
+                result.Status = ResourceLockOwnerStatus.Queued;
                 result.Position = position;
                 result.CheckInLatestAt = queueDeadline;
                 result.CheckInEarliestAt = Min(_now + _options.SuggestedPollInterval, queueDeadline);
@@ -796,10 +796,10 @@ public static class ResourceLockMachine
                         result.RequisitionedAt = remembered.At;
                         break;
                     case ResourceLockOutcomeReason.Released:
-                        result.Status = ResourceLockOwnerStatus.Absent;
+                        result.Status = ResourceLockOwnerStatus.None;
                         break;
                     default:
-                        result.Status = ResourceLockOwnerStatus.Lost;
+                        result.Status = ResourceLockOwnerStatus.Expired;
                         break;
                 }
             }
