@@ -13,7 +13,6 @@ public sealed record UserPointsRule(string SourceCategory, string SourceKind, lo
 /// </summary>
 public static class UserPointsRuleCatalog
 {
-    private const string RulesVersion = "v1";
     private const long PointsPerGrant = 1;
 
     /// <summary>
@@ -37,14 +36,10 @@ public static class UserPointsRuleCatalog
     }
 
     /// <summary>
-    /// A grant is configured when its source has a rule, its amount is the rule's points and it
-    /// was made under the current rules version.
+    /// A grant is configured when the table holds a rule for its source.
     /// </summary>
     public static bool IsConfiguredGrant(UserPointsGrantRequest grant)
     {
-        var rule = Resolve(grant.SourceCategory, grant.SourceKind);
-        return rule is not null &&
-            grant.Amount == rule.Points &&
-            string.Equals(grant.RulesVersion?.Trim(), RulesVersion, StringComparison.OrdinalIgnoreCase);
+        return Resolve(grant.SourceCategory, grant.SourceKind) is not null;
     }
 }
