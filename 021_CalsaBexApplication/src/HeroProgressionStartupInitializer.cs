@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.DomainServices;
+using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.Application;
 
@@ -8,7 +9,7 @@ namespace CalsaBex.Application;
 /// Run once at startup; it configures the shared calculator, logs the values, then makes sure
 /// progression state exists.
 /// </summary>
-public class HeroProgressionStartupInitializer
+public class HeroProgressionStartupInitializer : ISingletonDependency
 {
     private readonly IHeroProgressionService heroProgressionService;
     private readonly IOptions<HeroProgressionConfiguration> progressionOptions;

@@ -3,10 +3,11 @@ using CalsaBex.Orleans;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Orleans;
+using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.Application;
 
-public sealed class QuavazoGameDriverStartupInitializer
+public sealed class QuavazoGameDriverStartupInitializer : ISingletonDependency
 {
     private readonly IGrainFactory _grainFactory;
     private readonly IOptions<QuavazoGameDriverConfiguration> _options;
