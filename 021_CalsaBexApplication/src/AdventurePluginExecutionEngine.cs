@@ -1,10 +1,11 @@
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Contracts.Dto;
 using Microsoft.Extensions.Options;
+using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.Application;
 
-public sealed class AdventurePluginExecutionEngine
+public sealed class AdventurePluginExecutionEngine : ISingletonDependency
 {
     private readonly IOptions<QuavazoGameDriverConfiguration>? _options;
     public const long DefaultEntryCostPower = 1_000_000L;
