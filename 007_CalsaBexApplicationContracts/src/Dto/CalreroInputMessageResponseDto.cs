@@ -3,5 +3,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class CalreroInputMessageResponseDto
 {
-    [Id(0)] public string Id { get; set; } = string.Empty;
+    [Id(0)] public Guid Id { get; set; }
 }

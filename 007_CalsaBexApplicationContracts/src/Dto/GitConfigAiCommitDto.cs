@@ -7,5 +7,5 @@ public class GitConfigAiCommitDto
     [Id(1)] public string DefaultPush { get; set; } = string.Empty;
     [Id(2)] public string DefaultPullRebaseBeforePush { get; set; } = string.Empty;
     [Id(3)] public string DefaultSignedOffBy { get; set; } = string.Empty;
-    [Id(4)] public string DefaultCoAuthoredBy { get; set; } = string.Empty;
+    [Id(4)] public GitConfigCoAuthoredByDto? DefaultCoAuthoredBy { get; set; }
 }

@@ -9,5 +9,5 @@ public class ProjectStandardWordSourceDto
     [Id(1)] public string RelativePath { get; set; } = string.Empty;
     [Id(2)] public string FullPath { get; set; } = string.Empty;
     [Id(3)] public bool Exists { get; set; }
-    [Id(4)] public DateTime? LastModifiedAt { get; set; }
+    [Id(4)] public DateTimeOffset? LastModifiedAt { get; set; }
 }

@@ -8,7 +8,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ProjectStandardWordsResponseDto
 {
     [Id(0)] public string SchemaVersion { get; set; } = string.Empty;
-    [Id(1)] public string ProjectId { get; set; } = string.Empty;
+    [Id(1)] public Guid ProjectId { get; set; }
     [Id(2)] public string ProjectRoot { get; set; } = string.Empty;
     [Id(3)] public DateTimeOffset LoadedAt { get; set; }
     [Id(4)] public bool FromCache { get; set; }

@@ -10,6 +10,6 @@ public class ProjectStandardWordsSourceVersionDto
     [Id(2)] public string RelativePath { get; set; } = string.Empty;
     [Id(3)] public string FullPath { get; set; } = string.Empty;
     [Id(4)] public bool Exists { get; set; }
-    [Id(5)] public DateTime? LastModifiedAt { get; set; }
+    [Id(5)] public DateTimeOffset? LastModifiedAt { get; set; }
     [Id(6)] public string Signature { get; set; } = string.Empty;
 }

@@ -4,4 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ProjectTextFileListDto
 {
     [Id(0)] public string Path { get; set; } = string.Empty;
+    [Id(1)] public List<ProjectTextFileEntryDto> Entries { get; set; } = [];
 }

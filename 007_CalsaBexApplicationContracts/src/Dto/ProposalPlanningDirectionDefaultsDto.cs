@@ -6,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class ProposalPlanningDirectionDefaultsDto
 {
     [Id(0)] public string SchemaVersion { get; set; } = string.Empty;
-    [Id(1)] public List<string> AgentClis { get; set; } = [];
+    [Id(1)] public List<ProposalPlanningDirectionAgentCliDefaultsDto> AgentClis { get; set; } = [];
 }

@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class ReplaceProjectPromptCollectionsRequestDto
 {
-    [Id(0)] public List<string> Collections { get; set; } = [];
+    [Id(0)] public List<ProjectPromptCollectionDto> Collections { get; set; } = [];
     [Id(1)] public string ExpectedIndexHash { get; set; } = string.Empty;
 }

@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class SaveProjectStandardWordsManagementRequestDto
 {
-    [Id(0)] public string SourceVersion { get; set; } = string.Empty;
-    [Id(1)] public List<string> Groups { get; set; } = [];
+    [Id(0)] public ProjectStandardWordsSourceVersionDto? SourceVersion { get; set; }
+    [Id(1)] public List<ProjectStandardWordsEditableGroupDto> Groups { get; set; } = [];
     [Id(2)] public string SchemaVersion { get; set; } = string.Empty;
 }

@@ -9,5 +9,5 @@ public class StandardPhraseCustomGroupDto
     [Id(1)] public string Name { get; set; } = string.Empty;
     [Id(2)] public bool Enabled { get; set; }
     [Id(3)] public int Order { get; set; }
-    [Id(4)] public List<string> Phrases { get; set; } = [];
+    [Id(4)] public List<StandardPhraseEntryDto> Phrases { get; set; } = [];
 }

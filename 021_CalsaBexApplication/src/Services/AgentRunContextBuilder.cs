@@ -34,7 +34,7 @@ public sealed class AgentRunContextBuilder : IAgentRunContextBuilder, ITransient
     }
 
     public async Task<AgentRunContext> BuildAsync(
-        SessionId? sessionId,
+        SessionId sessionId,
         string? workingDirectory,
         CancellationToken cancellationToken = default)
     {

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using CalsaBex.ClaudeHelper.Prompts;
 using CalsaBex.ClaudeHelper.Prompts.Models;
 using CalsaBex.Application.DTOs;
+using ValidationResult = CalsaBex.Application.DTOs.ValidationResult;
 
 namespace CalsaBex.Application.Services;
 

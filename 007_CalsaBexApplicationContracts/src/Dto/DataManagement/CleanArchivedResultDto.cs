@@ -6,6 +6,7 @@ namespace CalsaBex.Application.Contracts.Dto.DataManagement;
 /// </summary>
 public class CleanArchivedResultDto
 {
+    public bool Success { get; set; }
     public int DeletedSessionCount { get; set; }
     public int DeletedMessageCount { get; set; }
     public string? Error { get; set; }

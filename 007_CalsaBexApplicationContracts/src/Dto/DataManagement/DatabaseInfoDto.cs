@@ -7,6 +7,15 @@ namespace CalsaBex.Application.Contracts.Dto.DataManagement;
 public class DatabaseInfoDto
 {
     public PathInfo Runtime { get; set; } = new();
+    public string ActiveSaveId { get; set; } = "";
+    public string SavesRootPath { get; set; } = "";
+    public string SystemDataRootPath { get; set; } = "";
+    public string DatabasePath { get; set; } = "";
+    public string ActiveSaveConfigRootPath { get; set; } = "";
+    public string DatabaseType { get; set; } = "";
+    public long SizeBytes { get; set; }
+    public string FormattedSize { get; set; } = "";
+    public int ArchivedSessionCount { get; set; }
     public sealed class PathInfo
     {
         public string Path { get; set; } = "";
