@@ -4,6 +4,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class UpdateVsCodeServerSettingsDto
 {
     [Id(0)] public string? Language { get; set; }
-    [Id(1)] public string CodeServer { get; set; } = string.Empty;
+    [Id(1)] public UpdateVsCodeServerImplementationSettingsDto CodeServer { get; set; } = new();
     [Id(2)] public bool Enabled { get; set; }
 }

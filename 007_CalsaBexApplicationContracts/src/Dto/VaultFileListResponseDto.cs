@@ -11,7 +11,7 @@ public class VaultFileListResponseDto
     [Id(3)] public string Status { get; set; } = string.Empty;
     [Id(4)] public bool IsTruncated { get; set; }
     [Id(5)] public int TotalFileCount { get; set; }
-    [Id(6)] public List<VaultItemDto> Items { get; set; } = [];
+    [Id(6)] public List<VaultFileEntryDto> Items { get; set; } = [];
     [Id(7)] public string ErrorCode { get; set; } = string.Empty;
     [Id(8)] public string Message { get; set; } = string.Empty;
 }

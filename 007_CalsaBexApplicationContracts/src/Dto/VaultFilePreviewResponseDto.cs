@@ -3,7 +3,7 @@ using System;
 namespace CalsaBex.Application.Contracts.Dto;
 
 [GenerateSerializer]
-public class VaultFilePreviewResponseDto
+public record VaultFilePreviewResponseDto
 {
     [Id(0)] public string VaultId { get; set; } = string.Empty;
     [Id(1)] public string VaultName { get; set; } = string.Empty;
@@ -17,4 +17,5 @@ public class VaultFilePreviewResponseDto
     [Id(9)] public string Status { get; set; } = string.Empty;
     [Id(10)] public string ErrorCode { get; set; } = string.Empty;
     [Id(11)] public string Message { get; set; } = string.Empty;
+    [Id(12)] public string? Content { get; set; }
 }

@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class VsCodeServerSettingsResponseDto
 {
     [Id(0)] public VsCodeServerSettingsDto Settings { get; set; }
-    [Id(1)] public string Runtime { get; set; } = string.Empty;
+    [Id(1)] public VsCodeServerRuntimeStatusDto Runtime { get; set; } = new();
 }

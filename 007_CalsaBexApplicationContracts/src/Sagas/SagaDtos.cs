@@ -25,5 +25,5 @@ public sealed record SagaOverviewEntryDto(
     SagaOverviewCountsDto Counts,
     string? GoalExcerpt,
     bool GoalTruncated,
-    string? ErrorKind,
+    string? ErrorKind = null,
     string? ControlSessionId = null);

@@ -191,8 +191,8 @@ public sealed class ResourceLockAppService : IResourceLockAppService
         // when the status says so, and as 'None' in every other case.
         var previousStatus = result.ReleasedRole switch
         {
-            ResourceLockReleasedRole.Holding => "Holding",
-            ResourceLockReleasedRole.Queued => "Queued",
+            ResourceLockReleasedRole.Holder => "Holding",
+            ResourceLockReleasedRole.Waiter => "Queued",
             _ => result.Status.Status == ResourceLockOwnerStatus.Requisitioned
                 ? "Requisitioned"
                 : "None"

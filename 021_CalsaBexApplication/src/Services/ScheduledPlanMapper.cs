@@ -20,7 +20,7 @@ public static class ScheduledPlanMapper
         ScheduledPlanSaveRequest request,
         string id,
         DateTimeOffset now,
-        ScheduledPlan? existing)
+        ScheduledPlan? existing = null)
     {
         // The schedule is built first because the kept exceptions are filtered against the new
         // schedule, not the stored one.

@@ -279,7 +279,7 @@ public sealed class VsCodeServerSettingsService
             HasSecret = runtimeSnapshot.HasSecret || descriptor.HasSecret,
             SecretSource = runtimeSnapshot.SecretSource ?? descriptor.SecretSource,
             LastAttemptedAtUtc = runtimeSnapshot.LastAttemptedAtUtc,
-            LastError = descriptor.Status == VsCodeServerRuntimeStatusKind.Ready
+            LastError = descriptor.Status == VsCodeServerRuntimeStatusKind.Configured
                 ? null
                 : runtimeSnapshot.LastError ?? descriptor.LastError,
             StatusMessage = descriptor.StatusMessage
