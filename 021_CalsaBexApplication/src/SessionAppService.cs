@@ -656,7 +656,7 @@ public class SessionAppService(
         var snapshot = await RequireSessionSnapshotAsync(sessionId);
         var fullPath = ResolveChatLocalPathForOpen(snapshot, path, enforceAllowedRoots: false);
         HostPathKind? kind = Directory.Exists(fullPath)
-            ? HostPathKind.Directory
+            ? HostPathKind.Folder
             : File.Exists(fullPath)
                 ? HostPathKind.File
                 : null;

@@ -70,7 +70,57 @@ public enum SessionStatus
     /// <summary>
     /// 等待回复 - 会话等待用户输入
     /// </summary>
-    WaitingForReply = 10
+    WaitingForReply = 10,
+
+    /// <summary>
+    /// Closed - the session was closed and no longer takes work
+    /// </summary>
+    Closed = 11,
+
+    /// <summary>
+    /// Deleted - the session was removed from the lists
+    /// </summary>
+    Deleted = 12,
+
+    /// <summary>
+    /// Backlog - parked; its previous status tells where it stood
+    /// </summary>
+    Backlog = 13,
+
+    /// <summary>
+    /// Reverting - the changes of an execution are being rolled back
+    /// </summary>
+    Reverting = 14,
+
+    /// <summary>
+    /// New - a proposal that has not started
+    /// </summary>
+    New = 15,
+
+    /// <summary>
+    /// OpenSpec - the proposal spec is being written
+    /// </summary>
+    OpenSpec = 16,
+
+    /// <summary>
+    /// Active - the proposal is being worked on
+    /// </summary>
+    Active = 17,
+
+    /// <summary>
+    /// InProgress - the proposal is being generated
+    /// </summary>
+    InProgress = 18,
+
+    /// <summary>
+    /// Review - the proposal waits for review
+    /// </summary>
+    Review = 19,
+
+    /// <summary>
+    /// Implementing - the proposal tasks are being carried out
+    /// </summary>
+    Implementing = 20
 }
 
 /// <summary>

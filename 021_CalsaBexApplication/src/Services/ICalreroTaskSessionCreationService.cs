@@ -13,8 +13,8 @@ namespace CalsaBex.Application.Services
         /// </summary>
         Task<CalreroTaskSessionCreationResult> CreateAsync(
             CreateCalreroTaskSessionRequest request,
-            Guid? ownerUserId,
-            SessionOrigin origin,
+            Guid? ownerUserId = null,
+            SessionOrigin? origin = null,
             CancellationToken cancellationToken = default,
             CalreroTaskPreDispatchGate? preDispatchGate = null);
     }

@@ -12,8 +12,8 @@ namespace CalsaBex.Application.Services
         /// </summary>
         Task<SessionResponseDto> CreateAsync(
             CreateSessionRequest request,
-            Guid? ownerUserId,
-            SessionOrigin origin,
+            Guid? ownerUserId = null,
+            SessionOrigin? origin = null,
             CancellationToken cancellationToken = default,
             SessionClientOrigin? clientOrigin = null,
             bool startPlanningAfterOptimization = false);

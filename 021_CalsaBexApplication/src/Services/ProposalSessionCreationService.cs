@@ -58,13 +58,13 @@ public sealed class ProposalSessionCreationService : IProposalSessionCreationSer
     {
         return type?.ToLowerInvariant() == "proposal"
             ? CalsaBex.Models.SessionType.Proposal
-            : CalsaBex.Models.SessionType.Development;
+            : CalsaBex.Models.SessionType.Chat;
     }
 
     public async Task<SessionResponseDto> CreateAsync(
         CreateSessionRequest request,
-        Guid? ownerUserId,
-        SessionOrigin origin,
+        Guid? ownerUserId = null,
+        SessionOrigin? origin = null,
         CancellationToken cancellationToken = default,
         SessionClientOrigin? clientOrigin = null,
         bool startPlanningAfterOptimization = false)
@@ -228,7 +228,7 @@ public sealed class ProposalSessionCreationService : IProposalSessionCreationSer
         {
             var metadataObj = SessionCreationSupport.ParseMetadataObject(itemMetadata);
             metadataObj[TargetProjectsMetadataKey] = System.Text.Json.JsonSerializer.SerializeToNode(
-                validTargetProjects.Select(project => project.ToMetadata(includeHints: false)).ToList());
+                validTargetProjects.Select(project => project.ToMetadata(repositoryScopeFallback: false)).ToList());
             itemMetadata = metadataObj.ToJsonString();
             _logger.LogInformation(
                 "Successfully prepared {Count} target projects in metadata for proposal create request in project {ProjectId}",
@@ -402,7 +402,7 @@ public sealed class ProposalSessionCreationService : IProposalSessionCreationSer
                     initializeAsync,
                     generateAsync,
                     readCurrentSetting,
-                    wait: wait => Task.Delay(wait),
+                    delay: wait => Task.Delay(wait),
                     logger: _logger);
                 await automation.RunAsync(command, startPlanningAfterOptimization);
             }

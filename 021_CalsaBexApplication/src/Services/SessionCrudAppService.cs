@@ -655,7 +655,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Failed to delete session {SessionId}", sessionId);
-            throw ApiFailure.Create(statusCode: 500, new ErrorDto { Error = "Failed to delete session" });
+            throw ApiFailure.Create(status: 500, new ErrorDto { Error = "Failed to delete session" });
         }
     }
 
