@@ -33,5 +33,16 @@ namespace CalsaBex.DomainServices
         /// <param name="excludeId">需要排除的英雄标识。</param>
         /// <returns>已存在时返回 true，否则返回 false。</returns>
         Task<bool> ExistsByNameAsync(string normalizedName, HeroId? excludeId = null);
+
+        Task<List<HeroProgressionSnapshot>> GetProgressionSnapshotsAsync(CancellationToken cancellationToken = default);
+
+        Task<List<HeroProgressionSnapshot>> GetProgressionSnapshotsAsync(
+            IEnumerable<HeroId> heroIds,
+            CancellationToken cancellationToken = default);
+
+        Task<bool> UpdateProgressionAsync(
+            HeroId heroId,
+            HeroProgressionWriteModel writeModel,
+            CancellationToken cancellationToken = default);
     }
 }

@@ -234,7 +234,7 @@ public class HeroProgressionPersistenceService : IHeroProgressionPersistenceServ
             yield return new HeroHistoryEventWriteModel
             {
                 HeroId = heroId,
-                EventType = HeroHistoryEventType.Experience,
+                EventType = HeroHistoryEventType.ExperienceGained,
                 OccurredAtUtc = occurredAtUtc.AddTicks(1),
                 SourceCategory = sourceCategory,
                 SourceId = sourceId,

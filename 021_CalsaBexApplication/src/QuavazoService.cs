@@ -43,9 +43,9 @@ public sealed class QuavazoService : IQuavazoService
         // for the same run is not counted twice.
         await _grainFactory.GetGlobalCounterGrain().IncrementAsync(
             SystemHistoryFactory.CreateCounterMutation(
-                statTypeKey: "tokenTotal",
+                metric: "tokenTotal",
                 delta: normalizedTokenCount,
-                idempotencyKey: "token-total:" + normalizedExecutionMessageId,
-                completedAtUtc: effectiveCompletedAtUtc));
+                dedupeKey: "token-total:" + normalizedExecutionMessageId,
+                occurredAtUtc: effectiveCompletedAtUtc));
     }
 }

@@ -6,12 +6,12 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class HeroBattleReportComparisonDto
 {
     [Id(0)] public bool HasPreviousDay { get; set; }
-    [Id(1)] public DateTime? PreviousDate { get; set; }
-    [Id(2)] public int ActiveHeroCount { get; set; }
-    [Id(3)] public int ExecutionCount { get; set; }
-    [Id(4)] public int ToolCallCount { get; set; }
-    [Id(5)] public long? TotalTokens { get; set; }
-    [Id(6)] public long SessionCreatedCount { get; set; }
-    [Id(7)] public int ProposalCount { get; set; }
-    [Id(8)] public string QuavazoNetChange { get; set; } = string.Empty;
+    [Id(1)] public string? PreviousDate { get; set; }
+    [Id(2)] public HeroBattleReportComparisonMetricDto ActiveHeroCount { get; set; } = new();
+    [Id(3)] public HeroBattleReportComparisonMetricDto ExecutionCount { get; set; } = new();
+    [Id(4)] public HeroBattleReportComparisonMetricDto ToolCallCount { get; set; } = new();
+    [Id(5)] public HeroBattleReportComparisonMetricDto TotalTokens { get; set; } = new();
+    [Id(6)] public HeroBattleReportComparisonMetricDto SessionCreatedCount { get; set; } = new();
+    [Id(7)] public HeroBattleReportComparisonMetricDto ProposalCount { get; set; } = new();
+    [Id(8)] public HeroBattleReportComparisonMetricDto QuavazoNetChange { get; set; } = new();
 }

@@ -3,6 +3,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class HeroBattleReportComparisonMetricDto
 {
-    [Id(0)] public string Previous { get; set; } = string.Empty;
+    [Id(0)] public long Previous { get; set; }
     [Id(1)] public long Delta { get; set; }
 }

@@ -12,11 +12,11 @@ public class HeroBattleReportDto
     [Id(3)] public DateTime? CoveredStartUtc { get; set; }
     [Id(4)] public DateTime? CoveredEndUtc { get; set; }
     [Id(5)] public HeroBattleReportSummaryDto Summary { get; set; }
-    [Id(6)] public List<HeroBattleReportLatestUnlockedAchievementDto> Achievements { get; set; } = [];
+    [Id(6)] public HeroBattleReportAchievementSummaryDto Achievements { get; set; } = new();
     [Id(7)] public HeroBattleReportQuavazoDto Quavazo { get; set; }
     [Id(8)] public HeroBattleReportActivitySummaryDto ActivitySummary { get; set; }
     [Id(9)] public HeroBattleReportComparisonDto Comparison { get; set; }
     [Id(10)] public List<HeroBattleReportExecutorDto> Executors { get; set; } = [];
-    [Id(11)] public List<ProjectDto> Projects { get; set; } = [];
-    [Id(12)] public List<string> Heroes { get; set; } = [];
+    [Id(11)] public HeroBattleReportProjectsDto Projects { get; set; } = new();
+    [Id(12)] public List<HeroBattleReportHeroDto> Heroes { get; set; } = [];
 }

@@ -10,7 +10,7 @@ public class HeroBattleReportHeroDto
     [Id(1)] public int BattleScore { get; set; }
     [Id(2)] public int ExecutionCount { get; set; }
     [Id(3)] public int ToolCallCount { get; set; }
-    [Id(4)] public long? TotalTokens { get; set; }
+    [Id(4)] public long TotalTokens { get; set; }
     [Id(5)] public long TotalDurationMs { get; set; }
     [Id(6)] public string HeroId { get; set; } = string.Empty;
     [Id(7)] public string HeroName { get; set; } = string.Empty;
@@ -20,10 +20,10 @@ public class HeroBattleReportHeroDto
     [Id(11)] public string Grade { get; set; } = string.Empty;
     [Id(12)] public string? Model { get; set; }
     [Id(13)] public string? Description { get; set; }
-    [Id(14)] public int InputTokens { get; set; }
-    [Id(15)] public int CacheInputTokens { get; set; }
-    [Id(16)] public int OutputTokens { get; set; }
-    [Id(17)] public int CacheOutputTokens { get; set; }
+    [Id(14)] public long InputTokens { get; set; }
+    [Id(15)] public long CacheInputTokens { get; set; }
+    [Id(16)] public long OutputTokens { get; set; }
+    [Id(17)] public long CacheOutputTokens { get; set; }
     [Id(18)] public DateTime? LastCompletedAtUtc { get; set; }
     [Id(19)] public int CurrentLevel { get; set; }
     [Id(20)] public long TotalExperience { get; set; }

@@ -15,7 +15,7 @@ public class HeroBattleReportMvpDto
     [Id(7)] public string Grade { get; set; } = string.Empty;
     [Id(8)] public int ExecutionCount { get; set; }
     [Id(9)] public int ToolCallCount { get; set; }
-    [Id(10)] public long? TotalTokens { get; set; }
+    [Id(10)] public long TotalTokens { get; set; }
     [Id(11)] public long TotalDurationMs { get; set; }
     [Id(12)] public int CurrentLevel { get; set; }
     [Id(13)] public long TotalExperience { get; set; }

@@ -9,5 +9,5 @@ public class HeroBattleReportProjectsDto
     [Id(1)] public int ActiveProjectCount { get; set; }
     [Id(2)] public int NewProjectCount { get; set; }
     [Id(3)] public List<HeroBattleReportProjectActivityDto> TopProjects { get; set; } = [];
-    [Id(4)] public string? Profile { get; set; }
+    [Id(4)] public HeroBattleReportProjectProfileDto? Profile { get; set; }
 }

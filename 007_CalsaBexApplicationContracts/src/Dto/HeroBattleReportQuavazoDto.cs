@@ -11,9 +11,9 @@ public class HeroBattleReportQuavazoDto
     [Id(2)] public int BucketMinutes { get; set; }
     [Id(3)] public bool HasFilledGaps { get; set; }
     [Id(4)] public bool HasRecordedHistory { get; set; }
-    [Id(5)] public int CurrentPublicBalance { get; set; }
-    [Id(6)] public int CurrentTotalBalance { get; set; }
-    [Id(7)] public int CurrentAccumulatedTotalBalance { get; set; }
+    [Id(5)] public long CurrentPublicBalance { get; set; }
+    [Id(6)] public long CurrentTotalBalance { get; set; }
+    [Id(7)] public long CurrentAccumulatedTotalBalance { get; set; }
     [Id(8)] public long NetChange { get; set; }
     [Id(9)] public DateTime? LastUpdatedAtUtc { get; set; }
     [Id(10)] public List<HeroBattleReportQuavazoPointDto> PublicSeries { get; set; } = [];

@@ -98,4 +98,20 @@ public class HeroDto
     public DateTime CreationTime { get; set; }
 
     public DateTime? LastModificationTime { get; set; }
+
+    public int CurrentLevel { get; set; }
+
+    public long TotalExperience { get; set; }
+
+    public long CurrentLevelStartExperience { get; set; }
+
+    public long NextLevelExperience { get; set; }
+
+    public double ExperienceProgressPercent { get; set; }
+
+    public long RemainingExperienceToNextLevel { get; set; }
+
+    public long LastExperienceGain { get; set; }
+
+    public DateTime? LastExperienceGainAtUtc { get; set; }
 }

@@ -12,6 +12,6 @@ public class SteamSyncResultDto
     [Id(4)] public List<SteamAchievementSyncItemDto> Items { get; set; } = [];
     [Id(5)] public int Skipped { get; set; }
     [Id(6)] public int Attempted { get; set; }
-    [Id(7)] public bool Succeeded { get; set; }
+    [Id(7)] public int Succeeded { get; set; }
     [Id(8)] public int Failed { get; set; }
 }

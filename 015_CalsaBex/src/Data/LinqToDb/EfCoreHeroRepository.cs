@@ -1,3 +1,4 @@
+using LinqToDB;
 using LinqToDB.Async;
 using CalsaBex.Data.EntityFrameworkCore;
 using CalsaBex.DomainServices;
@@ -76,5 +77,79 @@ public class EfCoreHeroRepository
 
             return heroes.Any(hero => excludedId == null || hero.Id != excludedId.Value);
         });
+    }
+    public Task<List<HeroProgressionSnapshot>> GetProgressionSnapshotsAsync(CancellationToken cancellationToken = default)
+    {
+        return WithRuntimeContextAsync(async context => (await context.Table<HeroRow>()
+            .Where(hero => !hero.IsBuiltIn)
+            .ToListAsync(cancellationToken))
+            .Select(ToProgressionSnapshot)
+            .ToList(), cancellationToken);
+    }
+
+    public Task<List<HeroProgressionSnapshot>> GetProgressionSnapshotsAsync(
+        IEnumerable<HeroId> heroIds,
+        CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(heroIds);
+
+        // Duplicate ids are dropped; an empty set returns without a database round trip.
+        var heroIdList = heroIds.Select(id => id.Value).Distinct().ToList();
+        if (heroIdList.Count == 0)
+        {
+            return Task.FromResult(new List<HeroProgressionSnapshot>());
+        }
+
+        return WithRuntimeContextAsync(async context => (await context.Table<HeroRow>()
+            .Where(hero => !hero.IsBuiltIn && heroIdList.Contains(hero.Id))
+            .ToListAsync(cancellationToken))
+            .Select(ToProgressionSnapshot)
+            .ToList(), cancellationToken);
+    }
+
+    public Task<bool> UpdateProgressionAsync(
+        HeroId heroId,
+        HeroProgressionWriteModel writeModel,
+        CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(writeModel);
+
+        // Level is held to 1..1000 and experience floored at zero; the next-level threshold is
+        // never below the current level's start.
+        var totalExperience = Math.Max(0L, writeModel.TotalExperience);
+        var currentLevel = Math.Clamp(writeModel.CurrentLevel, 1, 1000);
+        var currentLevelStartExperience = Math.Max(0L, writeModel.CurrentLevelStartExperience);
+        var nextLevelExperience = Math.Max(currentLevelStartExperience, writeModel.NextLevelExperience);
+        var lastExperienceGainAtUtc = writeModel.LastExperienceGainAtUtc?.ToUniversalTime();
+        var id = heroId.Value;
+
+        return WithRuntimeContextAsync(async context =>
+        {
+            // Built-in heroes are never updated; an unknown id or a built-in hero returns false.
+            var affectedRows = await context.Table<HeroRow>()
+                .Where(hero => hero.Id == id && !hero.IsBuiltIn)
+                .Set(hero => hero.TotalExperience, totalExperience)
+                .Set(hero => hero.CurrentLevel, currentLevel)
+                .Set(hero => hero.CurrentLevelStartExperience, currentLevelStartExperience)
+                .Set(hero => hero.NextLevelExperience, nextLevelExperience)
+                .Set(hero => hero.LastExperienceGain, writeModel.LastExperienceGain)
+                .Set(hero => hero.LastExperienceGainAtUtc, lastExperienceGainAtUtc)
+                .UpdateAsync(cancellationToken);
+            return affectedRows > 0;
+        }, cancellationToken);
+    }
+
+    private static HeroProgressionSnapshot ToProgressionSnapshot(HeroRow hero)
+    {
+        return new HeroProgressionSnapshot
+        {
+            HeroId = HeroId.From(hero.Id),
+            TotalExperience = hero.TotalExperience,
+            CurrentLevel = hero.CurrentLevel,
+            CurrentLevelStartExperience = hero.CurrentLevelStartExperience,
+            NextLevelExperience = hero.NextLevelExperience,
+            LastExperienceGain = hero.LastExperienceGain,
+            LastExperienceGainAtUtc = hero.LastExperienceGainAtUtc
+        };
     }
 }
