@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class HistoricalTimelineQueryResponseDto
 {
-    [Id(0)] public List<string> Items { get; set; } = [];
-    [Id(1)] public string Pagination { get; set; } = string.Empty;
+    [Id(0)] public List<HistoricalTimelineEventDto> Items { get; set; } = [];
+    [Id(1)] public HistoricalTimelinePaginationDto Pagination { get; set; } = new();
 }

@@ -5,5 +5,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class HistoricalTimelineSamplesResponseDto
 {
-    [Id(0)] public List<string> Items { get; set; } = [];
+    [Id(0)] public List<HistoricalTimelineEventSampleDto> Items { get; set; } = [];
 }

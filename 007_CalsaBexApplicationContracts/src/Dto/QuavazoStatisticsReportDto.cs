@@ -6,7 +6,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class QuavazoStatisticsReportDto
 {
     [Id(0)] public string Range { get; set; } = string.Empty;
-    [Id(1)] public string Metadata { get; set; } = string.Empty;
-    [Id(2)] public string Summary { get; set; } = string.Empty;
-    [Id(3)] public List<string> PublicSeries { get; set; } = [];
+    [Id(1)] public QuavazoStatisticsMetadataDto Metadata { get; set; } = new();
+    [Id(2)] public QuavazoStatisticsSummaryDto Summary { get; set; } = new();
+    [Id(3)] public List<QuavazoPublicHistoryPointDto> PublicSeries { get; set; } = [];
 }
