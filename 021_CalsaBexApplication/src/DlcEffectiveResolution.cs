@@ -7,130 +7,144 @@ using CalsaBex.Orleans;
 namespace CalsaBex.Application;
 
 /// <summary>
-/// Combines the host's DLC catalog with the add-on settings. The host decides what is installed,
-/// verified and enabled; a setting can only switch an enabled add-on off, never on.
+/// Combines the host's DLC catalog with the program options (the per-add-on disable switch) into
+/// the effective state. A program option can only switch an add-on off: the effective flags are
+/// never higher than the host's own install, grant and load state.
 /// </summary>
 internal static class DlcEffectiveResolution
 {
+    private const string NotInstalledStatus = "NotInstalled";
+
     public static DlcEffectiveCatalogSnapshot ResolveCatalogSnapshot(
         DlcCatalogSnapshot hostSnapshot,
         IReadOnlyDictionary<string, DlcProgramOptionSnapshot> programOptionsByDlcId,
         DateTimeOffset resolvedAtUtc)
     {
-        // Settings are keyed by canonical id, so an add-on known under both spellings has one entry.
-        var programOptions = new Dictionary<string, DlcProgramOptionSnapshot>(StringComparer.OrdinalIgnoreCase);
+        var options = new Dictionary<string, DlcProgramOptionSnapshot>(StringComparer.OrdinalIgnoreCase);
         foreach (var (dlcId, option) in programOptionsByDlcId)
         {
-            programOptions[DlcIdCanonicalizer.NormalizeCanonical(dlcId, option.DlcId)] = option;
+            options[DlcIdCanonicalizer.NormalizeCanonical(dlcId, option.DlcId)] = option;
         }
 
-        var entries = hostSnapshot.Entries
-            .Select(entry => DlcIdCanonicalizer.NormalizeCanonical(ResolveHostDlcId(entry)))
-            .Concat(programOptions.Keys)
+        var dlcIds = hostSnapshot.Entries
+            .Select(ResolveHostEntryId)
+            .Concat(options.Keys)
             .Where(dlcId => dlcId.Length > 0)
             .Distinct(StringComparer.OrdinalIgnoreCase)
-            .OrderBy(dlcId => dlcId, StringComparer.OrdinalIgnoreCase)
-            .Select(dlcId => ResolveEntry(
-                hostSnapshot,
-                dlcId,
-                programOptions.GetValueOrDefault(dlcId),
-                resolvedAtUtc))
             .ToList();
 
         return new DlcEffectiveCatalogSnapshot
         {
             HostSnapshot = hostSnapshot,
-            ProgramOptionsByDlcId = programOptions,
-            Entries = entries,
+            ProgramOptionsByDlcId = options,
+            Entries = dlcIds
+                .Select(dlcId => ResolveEntry(
+                    hostSnapshot,
+                    dlcId,
+                    options.GetValueOrDefault(dlcId),
+                    resolvedAtUtc))
+                .ToList(),
             ResolvedAtUtc = resolvedAtUtc
         };
     }
 
     public static DlcEffectiveCatalogEntry ResolveEntry(
         DlcCatalogSnapshot hostSnapshot,
-        string requestedDlcId,
+        string dlcId,
         DlcProgramOptionSnapshot? programOption,
         DateTimeOffset resolvedAtUtc)
     {
-        var dlcId = DlcIdCanonicalizer.NormalizeCanonical(requestedDlcId);
-        var matchingHostEntries = hostSnapshot.Entries
-            .Where(entry => string.Equals(
-                DlcIdCanonicalizer.NormalizeCanonical(ResolveHostDlcId(entry)),
-                dlcId,
-                StringComparison.Ordinal))
+        var canonicalDlcId = DlcIdCanonicalizer.NormalizeCanonical(dlcId);
+        var matchingEntries = hostSnapshot.Entries
+            .Where(entry => string.Equals(ResolveHostEntryId(entry), canonicalDlcId, StringComparison.Ordinal))
             .ToList();
-        // Of several packages for one add-on, the enabled one speaks for it.
-        var hostEntry = matchingHostEntries
-            .OrderByDescending(entry => entry.IsEnabled)
-            .ThenByDescending(entry => entry.VerifiedGrant is not null)
-            .FirstOrDefault();
+        // An enabled candidate wins over failed or disabled copies of the same add-on.
+        var hostEntry = matchingEntries.FirstOrDefault(entry => entry.IsEnabled) ?? matchingEntries.FirstOrDefault();
 
         var hostIsInstalled = hostEntry is not null;
-        var hostIsEnabled = hostEntry?.IsEnabled == true;
+        var hostIsEnabled = hostEntry?.IsEnabled ?? false;
         var hostIsVerified = hostEntry?.VerifiedGrant is not null;
-        // The catalog enables a package only after its grant checks passed.
-        var hostIsActive = hostIsEnabled && hostEntry!.LifecycleState == DlcLifecycleState.Enabled;
-        var disableOverrideApplied = programOption?.IsDisabled == true;
+        var hostIsActive = hostIsInstalled &&
+                           hostIsEnabled &&
+                           hostIsVerified &&
+                           hostEntry!.Status == DlcLoadStatus.Enabled;
+        var hostStatus = hostEntry?.Status.ToString();
+        var hostLifecycleState = hostEntry?.LifecycleState.ToString();
+
+        var option = programOption ?? new DlcProgramOptionSnapshot { DlcId = canonicalDlcId };
+        var programOptionApplied = programOption is not null &&
+                                   (programOption.IsDisabled ||
+                                    programOption.UpdatedAtUtc is not null ||
+                                    !string.IsNullOrWhiteSpace(programOption.Source));
+        var disableOverrideApplied = option.IsDisabled;
+
         var isEnabled = hostIsEnabled && !disableOverrideApplied;
+        var isActive = hostIsActive && !disableOverrideApplied;
+        var status = !hostIsInstalled
+            ? NotInstalledStatus
+            : disableOverrideApplied
+                ? DlcLoadStatus.Disabled.ToString()
+                : hostStatus!;
+        var lifecycleState = !hostIsInstalled
+            ? NotInstalledStatus
+            : disableOverrideApplied
+                ? DlcLifecycleState.Disabled.ToString()
+                : hostLifecycleState!;
+        var failureReason = !hostIsInstalled
+            ? $"DLC '{canonicalDlcId}' is not installed."
+            : disableOverrideApplied
+                ? $"DLC '{canonicalDlcId}' is disabled by program option{(string.IsNullOrWhiteSpace(option.Source) ? string.Empty : $" ({option.Source})")}."
+                : hostEntry!.FailureReason;
 
         return new DlcEffectiveCatalogEntry
         {
-            DlcId = dlcId,
-            MatchedDlcId = hostEntry is null ? null : ResolveHostDlcId(hostEntry),
-            DisplayName = ResolveDisplayName(hostEntry, dlcId),
+            DlcId = canonicalDlcId,
+            MatchedDlcId = hostEntry is null ? null : ResolveHostEntryId(hostEntry),
+            DisplayName = ResolveDisplayName(hostEntry, canonicalDlcId),
             IsInstalled = hostIsInstalled,
             IsEnabled = isEnabled,
             IsVerified = hostIsVerified,
-            IsActive = hostIsActive && !disableOverrideApplied,
-            Status = hostEntry is null
-                ? "NotInstalled"
-                : disableOverrideApplied && hostIsEnabled
-                    ? DlcLoadStatus.Disabled.ToString()
-                    : hostEntry.Status.ToString(),
-            LifecycleState = hostEntry is null
-                ? "NotInstalled"
-                : disableOverrideApplied && hostIsEnabled
-                    ? DlcLifecycleState.Disabled.ToString()
-                    : hostEntry.LifecycleState.ToString(),
-            FailureReason = hostEntry is null
-                ? $"DLC '{dlcId}' is not installed."
-                : disableOverrideApplied && hostIsEnabled
-                    ? $"DLC '{dlcId}' is turned off in the program options."
-                    : hostEntry.FailureReason,
+            IsActive = isActive,
+            Status = status,
+            LifecycleState = lifecycleState,
+            FailureReason = failureReason,
             HostIsInstalled = hostIsInstalled,
             HostIsEnabled = hostIsEnabled,
             HostIsVerified = hostIsVerified,
             HostIsActive = hostIsActive,
-            HostStatus = hostEntry?.Status.ToString(),
-            HostLifecycleState = hostEntry?.LifecycleState.ToString(),
+            HostStatus = hostStatus,
+            HostLifecycleState = hostLifecycleState,
             HostFailureReason = hostEntry?.FailureReason,
-            ProgramOptionApplied = programOption is not null,
-            ProgramOptionSource = programOption?.Source,
-            ProgramOptionUpdatedAtUtc = programOption?.UpdatedAtUtc,
+            ProgramOptionApplied = programOptionApplied,
+            ProgramOptionSource = programOptionApplied ? option.Source : null,
+            ProgramOptionUpdatedAtUtc = programOptionApplied ? option.UpdatedAtUtc : null,
             DisableOverrideApplied = disableOverrideApplied,
-            DisableOverrideSource = disableOverrideApplied ? programOption!.Source : null,
-            DisableOverrideUpdatedAtUtc = disableOverrideApplied ? programOption!.UpdatedAtUtc : null,
+            DisableOverrideSource = disableOverrideApplied ? option.Source : null,
+            DisableOverrideUpdatedAtUtc = disableOverrideApplied ? option.UpdatedAtUtc : null,
             HostEntry = hostEntry,
-            MatchingHostEntries = matchingHostEntries,
-            ProgramOption = programOption ?? new DlcProgramOptionSnapshot { DlcId = dlcId }
+            MatchingHostEntries = matchingEntries,
+            ProgramOption = option
         };
     }
 
-    private static string ResolveHostDlcId(DlcCatalogEntry entry)
+    /// <summary>
+    /// The loaded descriptor's id first, then the manifest's, then the folder name.
+    /// </summary>
+    private static string ResolveHostEntryId(DlcCatalogEntry entry)
     {
-        return entry.Descriptor?.DlcId is { Length: > 0 } descriptorId
-            ? descriptorId
-            : entry.Manifest?.DlcId is { Length: > 0 } manifestId
-                ? manifestId
-                : entry.CandidateName;
+        return DlcIdCanonicalizer.NormalizeCanonical(
+            entry.Descriptor?.DlcId,
+            DlcIdCanonicalizer.NormalizeCanonical(entry.Manifest?.DlcId, entry.CandidateName));
     }
 
-    private static string ResolveDisplayName(DlcCatalogEntry? hostEntry, string dlcId)
+    private static string ResolveDisplayName(DlcCatalogEntry? hostEntry, string canonicalDlcId)
     {
-        return hostEntry?.Descriptor?.DisplayName is { Length: > 0 } descriptorName
-            ? descriptorName
-            : hostEntry?.Manifest?.DisplayName is { Length: > 0 } manifestName
-                ? manifestName
-                : dlcId;
+        var displayName = hostEntry?.Descriptor?.DisplayName;
+        if (string.IsNullOrWhiteSpace(displayName))
+        {
+            displayName = hostEntry?.Manifest?.DisplayName;
+        }
+
+        return string.IsNullOrWhiteSpace(displayName) ? canonicalDlcId : displayName.Trim();
     }
 }

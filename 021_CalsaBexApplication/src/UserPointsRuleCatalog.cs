@@ -3,43 +3,61 @@ using CalsaBex.Orleans;
 namespace CalsaBex.Application;
 
 /// <summary>
-/// One rule of the points table: the source a grant comes from and the points it is worth.
-/// </summary>
-public sealed record UserPointsRule(string SourceCategory, string SourceKind, long Points);
-
-/// <summary>
-/// The "v1" points table. Every supported daily action, daily goal and global achievement kind
-/// earns one point per grant; a source outside these catalogs earns nothing.
+/// The points rules of version v1 (UserPointsRules.CurrentVersion): which source categories and
+/// kinds earn user points, and how many a grant is worth. A kind the category does not know earns
+/// nothing.
 /// </summary>
 public static class UserPointsRuleCatalog
 {
-    private const long PointsPerGrant = 1;
+    private static readonly IReadOnlyDictionary<string, long> PointsByCategory =
+        new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase)
+        {
+            [UserPointsSourceCategories.DailyActivity] = 1,
+            [UserPointsSourceCategories.DailyCompletion] = 5,
+            [UserPointsSourceCategories.GlobalAchievement] = 20
+        };
 
-    /// <summary>
-    /// Returns the rule for a source, with the kind in its canonical spelling, or null when the
-    /// category or kind is unknown.
-    /// </summary>
     public static UserPointsRule? Resolve(string? sourceCategory, string? sourceKind)
     {
-        var category = sourceCategory?.Trim().ToLowerInvariant();
-        var kind = category switch
+        var category = sourceCategory?.Trim();
+        var kind = sourceKind?.Trim();
+        if (string.IsNullOrEmpty(category) ||
+            string.IsNullOrEmpty(kind) ||
+            !PointsByCategory.TryGetValue(category, out var points))
         {
-            "daily-activity" => AchievementEventActions.IsSupported(sourceKind)
-                ? AchievementEventActions.Normalize(sourceKind)
+            return null;
+        }
+
+        var canonicalKind = category.ToLowerInvariant() switch
+        {
+            UserPointsSourceCategories.DailyActivity => AchievementEventActions.IsSupported(kind)
+                ? AchievementEventActions.Normalize(kind)
                 : null,
-            "daily-completion" => DailyAchievementKinds.Normalize(sourceKind),
-            "global-achievement" => GlobalAchievementKinds.Normalize(sourceKind),
+            UserPointsSourceCategories.DailyCompletion => DailyAchievementCatalog.TryGet(kind, out var definition)
+                ? definition.CanonicalKey
+                : null,
+            UserPointsSourceCategories.GlobalAchievement => GlobalAchievementKinds.Normalize(kind),
             _ => null
         };
 
-        return kind is null ? null : new UserPointsRule(category!, kind, PointsPerGrant);
+        return canonicalKind is null
+            ? null
+            : new UserPointsRule(category.ToLowerInvariant(), canonicalKind, points);
     }
 
     /// <summary>
-    /// A grant is configured when the table holds a rule for its source.
+    /// A grant is configured when a rule of the current version covers its category and kind and
+    /// its amount is the rule's points.
     /// </summary>
     public static bool IsConfiguredGrant(UserPointsGrantRequest grant)
     {
-        return Resolve(grant.SourceCategory, grant.SourceKind) is not null;
+        if (grant is null ||
+            !string.Equals(grant.RulesVersion?.Trim(), UserPointsRules.CurrentVersion, StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        var rule = Resolve(grant.SourceCategory, grant.SourceKind);
+        return rule is not null && rule.Points == grant.Amount;
     }
 }
