@@ -1,12 +1,11 @@
 namespace CalsaBex.Application.Contracts.Dto.DataManagement;
 
 /// <summary>
-/// Result of purging archived sessions; the counts report what was removed and Error carries a
-/// failure message instead of an exception.
+/// Result of purging archived sessions: whether it ran and how many sessions were removed.
 /// </summary>
+[GenerateSerializer]
 public class CleanArchivedResultDto
 {
-    public int DeletedSessionCount { get; set; }
-    public int DeletedMessageCount { get; set; }
-    public string? Error { get; set; }
+    [Id(0)] public bool Success { get; set; }
+    [Id(1)] public int DeletedSessionCount { get; set; }
 }
