@@ -1,0 +1,161 @@
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Contracts.Dto.DataManagement;
+using CalsaBex.Application.Services;
+using CalsaBex.DomainServices;
+using CalsaBex.Orleans;
+using CalsaBex.Web.Dlc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
+using Volo.Abp;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public class SystemManagementTests
+{
+    private sealed class Target(string name, SystemResetTargetKind kind, Func<Task<SystemResetTargetOutcome>> reset, List<string> calls) : ISystemResetTarget
+    {
+        public string Name => name;
+        public SystemResetTargetKind Kind => kind;
+        public Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
+        {
+            calls.Add(name);
+            return reset();
+        }
+    }
+
+    /// <summary>Only the frontend config folder is served; the store needs nothing else here.</summary>
+    private sealed class ConfigFolderVaults(string root) : ISystemManagedVaultService
+    {
+        public string GetFrontendConfigDirectoryPhysicalPath() => Path.Combine(root, "frontend-config");
+        public Task<FrontendConfigDirectoryInfo> EnsureFrontendConfigDirectoryAsync(CancellationToken cancellationToken = default)
+        {
+            var directory = Directory.CreateDirectory(GetFrontendConfigDirectoryPhysicalPath()).FullName;
+            return Task.FromResult(new FrontendConfigDirectoryInfo(directory, Path.Combine(directory, "config.yaml")));
+        }
+        public string GetProjectDataVaultPhysicalPath() => Path.Combine(root, "project-data");
+        public string GetPersonalDataVaultPhysicalPath() => throw new NotSupportedException();
+        public Task<VaultRegistryEntry> EnsureProjectDataVaultAsync(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<VaultRegistryEntry> EnsurePersonalDataVaultAsync(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public bool IsSystemManagedVaultId(string id) => throw new NotSupportedException();
+        public Task<VaultRegistryEntry> EnsureSystemManagedVaultAsync(string id, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<IReadOnlyList<VaultRegistryEntry>> EnsureBootstrapSystemManagedVaultsAsync(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<IReadOnlyList<VaultRegistryEntry>> EnsureAllSystemManagedVaultsAsync(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public string GetScheduledPlansDirectoryPhysicalPath() => throw new NotSupportedException();
+        public Task<ScheduledPlansDirectoryInfo> EnsureScheduledPlansDirectoryAsync(CancellationToken cancellationToken = default) => throw new NotSupportedException();
+    }
+
+    private sealed class InactiveDlc : IDlcFeatureAccessService
+    {
+        public Task<DlcAccessStateSnapshot> GetAccessStateAsync(string dlcId, CancellationToken cancellationToken = default)
+            => Task.FromResult(new DlcAccessStateSnapshot { DlcId = dlcId, IsActive = false });
+        public async Task<DlcFeatureGuardResult> GuardFeatureAsync(string dlcId, string featureKey, CancellationToken cancellationToken = default)
+            => new(featureKey, await GetAccessStateAsync(dlcId, cancellationToken));
+    }
+
+    private static FrontendConfigStore Store() => new(
+        new ConfigurationBuilder().Build(),
+        new ConfigFolderVaults(Directory.CreateTempSubdirectory().FullName),
+        NullLogger<FrontendConfigStore>.Instance);
+
+    [Fact]
+    public async Task SystemReset_clears_grain_state_before_databases_and_reports_a_failing_target()
+    {
+        var calls = new List<string>();
+        var service = new SystemResetAppService(
+            [
+                new Target("primary", SystemResetTargetKind.Database, () => throw new IOException("locked"), calls),
+                new Target("grains", SystemResetTargetKind.Grain, () => Task.FromResult(new SystemResetTargetOutcome(SystemResetTargetStatus.Succeeded, 4, "done")), calls)
+            ],
+            NullLogger<SystemResetAppService>.Instance);
+
+        var result = await service.ResetAsync(new SystemResetRequestDto { Confirmation = "RESET" });
+
+        Assert.Equal(["grains", "primary"], calls);
+        Assert.False(result.Success);
+        Assert.True(result.RestartRecommended);
+        Assert.Equal(("Failed", "locked"), (result.Targets[1].Status, result.Targets[1].Message));
+    }
+
+    [Fact]
+    public async Task SystemReset_needs_the_confirmation_word_and_runs_one_at_a_time()
+    {
+        var release = new TaskCompletionSource<SystemResetTargetOutcome>();
+        var calls = new List<string>();
+        var service = new SystemResetAppService(
+            [new Target("grains", SystemResetTargetKind.Grain, () => release.Task, calls)],
+            NullLogger<SystemResetAppService>.Instance);
+
+        await Assert.ThrowsAsync<ArgumentException>(() => service.ResetAsync(new SystemResetRequestDto { Confirmation = "reset" }));
+        var running = service.ResetAsync(new SystemResetRequestDto { Confirmation = "RESET" });
+        await Assert.ThrowsAsync<SystemResetInProgressException>(() => service.ResetAsync(new SystemResetRequestDto { Confirmation = "RESET" }));
+        release.SetResult(new SystemResetTargetOutcome(SystemResetTargetStatus.Skipped, 0, null));
+
+        Assert.True((await running).Success);
+        Assert.Single(calls);
+    }
+
+    [Fact]
+    public async Task SaveManagement_lists_saves_and_moves_the_active_marker()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(root, "data") })
+            .Build();
+        SaveLayoutResolver.EnsureInitialized(configuration);
+        Directory.CreateDirectory(Path.Combine(root, "saves", "save1", "config"));
+        Directory.CreateDirectory(Path.Combine(root, "saves", "notes"));
+        var service = new SaveManagementAppService(configuration, NullLogger<SaveManagementAppService>.Instance);
+
+        var catalog = await service.GetSaveCatalogAsync();
+        Assert.Equal("save0", catalog.ActiveSaveId);
+        Assert.Equal(
+            [("notes", "Blocked", false), ("save0", "Ready", true), ("save1", "Uninitialized", false)],
+            catalog.Saves.Select(save => (save.SaveId, save.State, save.IsActive)));
+        await Assert.ThrowsAsync<UserFriendlyException>(() => service.ActivateSaveAsync(new ActivateSaveRequestDto { SaveId = "notes" }));
+
+        var result = await service.ActivateSaveAsync(new ActivateSaveRequestDto { SaveId = "save1" });
+
+        Assert.True(result.Changed && result.RestartRequired && result.ReinitializeRecommended);
+        Assert.Equal("save1", SaveLayoutResolver.Resolve(configuration).ActiveSaveId);
+    }
+
+    [Fact]
+    public async Task Deleting_the_selected_background_clears_only_that_selection()
+    {
+        var store = Store();
+        await store.UpdateAsync(new UpdateFrontendConfigRequestDto
+        {
+            GeneralSettings = new FrontendConfigGeneralSettingsDto { SelectedBackgroundImageId = "img-1", BackgroundDisplayRatio = 70 }
+        });
+        var selection = new FrontendConfigBackgroundSelectionStore(store);
+
+        await selection.ResetSelectedBackgroundImageAsync("img-2");
+        Assert.Equal("img-1", (await store.GetAsync()).Snapshot!.GeneralSettings.SelectedBackgroundImageId);
+
+        await selection.ResetSelectedBackgroundImageAsync("img-1");
+        var general = (await store.GetAsync()).Snapshot!.GeneralSettings;
+        Assert.Null(general.SelectedBackgroundImageId);
+        Assert.Equal(70, general.BackgroundDisplayRatio);
+    }
+
+    [Fact]
+    public async Task FrontendConfig_update_keeps_the_stored_logo_while_the_addon_is_inactive()
+    {
+        var store = Store();
+        var service = new FrontendConfigAppService(store, null!, new InactiveDlc(), NullLogger<FrontendConfigAppService>.Instance);
+
+        var response = await service.UpdateAsync(new UpdateFrontendConfigRequestDto
+        {
+            GeneralSettings = new FrontendConfigGeneralSettingsDto
+            {
+                Branding = new FrontendConfigBrandingDto { LogoImageUrl = "hagiimag://profile-x/logo", ApplicationTitle = "Team" }
+            }
+        });
+
+        Assert.Null(response.Snapshot.GeneralSettings.Branding.LogoImageUrl);
+        Assert.Equal("Team", response.Snapshot.GeneralSettings.Branding.ApplicationTitle);
+        Assert.Equal("PartiallyApplied", response.UpdateDiagnostics!.Status);
+        Assert.Equal("generalSettings.branding.logoImageUrl", Assert.Single(response.UpdateDiagnostics.BlockedFields).Path);
+    }
+}
