@@ -2,6 +2,8 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Contracts.Dto.DataManagement;
 using CalsaBex.Application.Services;
 using CalsaBex.DomainServices;
+using CalsaBex.Models;
+using Microsoft.Extensions.DependencyInjection;
 using CalsaBex.Orleans;
 using CalsaBex.Web.Dlc;
 using Microsoft.Extensions.Configuration;
@@ -157,5 +159,41 @@ public class SystemManagementTests
         Assert.Equal("Team", response.Snapshot.GeneralSettings.Branding.ApplicationTitle);
         Assert.Equal("PartiallyApplied", response.UpdateDiagnostics!.Status);
         Assert.Equal("generalSettings.branding.logoImageUrl", Assert.Single(response.UpdateDiagnostics.BlockedFields).Path);
+    }
+
+    [Fact]
+    public async Task Import_adds_missing_projects_and_sessions_once_and_export_reads_them_back()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        using var application = await DataTests.StartDataModulesAsync(Path.Combine(root, "calsabex.db"));
+        using var scope = application.ServiceProvider.CreateScope();
+        var service = new DataManagementService(
+            scope.ServiceProvider.GetRequiredService<IProjectRepository>(),
+            scope.ServiceProvider.GetRequiredService<ISessionRepository>(),
+            NullLogger<DataManagementService>.Instance);
+        var projectId = Guid.NewGuid();
+        var data = new ExportDataDto
+        {
+            Version = "1.0",
+            Projects = [new ExportProjectDto { Id = projectId, Name = "Demo", Path = Path.Combine(root, "repo") }],
+            Sessions =
+            [
+                new ExportSessionDto { Id = Guid.NewGuid().ToString("D"), ProjectId = projectId, Code = 7, Title = "First", Type = "Proposal", Status = "Archived" },
+                new ExportSessionDto { Id = Guid.NewGuid().ToString("D"), ProjectId = Guid.NewGuid(), Title = "Orphan", Type = "Chat", Status = "Init" }
+            ]
+        };
+
+        var validation = await service.ValidateImportDataAsync(data);
+        var first = await service.ApplyImportDataAsync(data, new ImportOptionsDto { RequireValidation = false });
+        var second = await service.ApplyImportDataAsync(data, new ImportOptionsDto { RequireValidation = false });
+        var export = await service.GenerateExportDataAsync();
+
+        Assert.Contains(data.Sessions[1].Id, Assert.Single(validation.Errors));
+        Assert.False(validation.IsValid || first.Success);
+        Assert.Equal((1, 1), (first.ProjectsCreated, first.SessionsCreated));
+        Assert.Equal((0, 1, 0, 1), (second.ProjectsCreated, second.ProjectsSkipped, second.SessionsCreated, second.SessionsSkipped));
+        var session = Assert.Single(export.Sessions);
+        Assert.Equal((1, "Archived", "Demo"), (session.Code, session.Status, Assert.Single(export.Projects).Name));
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
     }
 }
