@@ -12,5 +12,9 @@ public enum HeroAgentCliInstallStatus
     PrerequisiteMissing = 3,
     AlreadyInstalled = 4,
     Unsupported = 5,
-    Busy = 6
+    Busy = 6,
+    /// <summary>An install has started and is still running; only stream events carry it.</summary>
+    Running = 7,
+    /// <summary>The request itself was refused (for example a name that cannot be a folder).</summary>
+    InvalidRequest = 8
 }

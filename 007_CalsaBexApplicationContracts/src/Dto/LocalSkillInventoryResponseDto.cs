@@ -7,5 +7,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class LocalSkillInventoryResponseDto
 {
     [Id(0)] public DateTime GeneratedAtUtc { get; set; }
-    [Id(1)] public List<LocalCalreroTaskListItemDto> Items { get; set; } = [];
+    [Id(1)] public List<LocalSkillItemDto> Items { get; set; } = [];
 }

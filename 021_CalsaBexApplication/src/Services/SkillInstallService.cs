@@ -200,12 +200,12 @@ internal sealed class SkillInstallService : ISkillInstallService
         // semaphore per distinct key stays for the life of the process.
         var installLock = InstallLocks.GetOrAdd(installLockKey, static _ => new SemaphoreSlim(1, 1));
         // A zero timeout makes this a non-blocking try: a second request for the same key is
-        // answered at once with AlreadyInstalling instead of queueing behind the running install.
+        // answered at once with Busy instead of queueing behind the running install.
         if (!await installLock.WaitAsync(0, cancellationToken))
         {
             var alreadyRunning = CreateResult(
                 request,
-                HeroAgentCliInstallStatus.AlreadyInstalling,
+                HeroAgentCliInstallStatus.Busy,
                 "A managed install for this skill is already running.",
                 "Concurrent skill install request rejected.");
             await EmitTerminalAsync(alreadyRunning, onEventAsync, cancellationToken);
@@ -254,7 +254,7 @@ internal sealed class SkillInstallService : ISkillInstallService
                     "started",
                     CreateResult(
                         request,
-                        HeroAgentCliInstallStatus.AlreadyInstalling,
+                        HeroAgentCliInstallStatus.Busy,
                         "Starting the managed install command. Live progress will appear here as output arrives.",
                         "Managed skill install started."),
                     latestLine: null),
@@ -277,7 +277,7 @@ internal sealed class SkillInstallService : ISkillInstallService
                                 "progress",
                                 CreateResult(
                                     request,
-                                    HeroAgentCliInstallStatus.AlreadyInstalling,
+                                    HeroAgentCliInstallStatus.Busy,
                                     progress.IsError
                                         ? "The installer reported an issue. Live diagnostics are updating below."
                                         : "The installer is still running. Live progress is updating below.",
@@ -303,7 +303,7 @@ internal sealed class SkillInstallService : ISkillInstallService
                 }
                 else if (execution.ExitCode == 0)
                 {
-                    result = CreateResult(request, HeroAgentCliInstallStatus.Installed, "Skill installation completed successfully.", execution.Diagnostics);
+                    result = CreateResult(request, HeroAgentCliInstallStatus.Succeeded, "Skill installation completed successfully.", execution.Diagnostics);
                 }
                 else
                 {
@@ -324,7 +324,7 @@ internal sealed class SkillInstallService : ISkillInstallService
 
             // Metadata is written only after a success. Its failures are logged and never change
             // the result the caller sees.
-            if (result.Status == HeroAgentCliInstallStatus.Installed || result.Status == HeroAgentCliInstallStatus.AlreadyInstalled)
+            if (result.Status == HeroAgentCliInstallStatus.Succeeded || result.Status == HeroAgentCliInstallStatus.AlreadyInstalled)
             {
                 await TryPersistManagedInstallMetadataAsync(request, cancellationToken);
             }
@@ -354,7 +354,7 @@ internal sealed class SkillInstallService : ISkillInstallService
         {
             return CreateResult(
                 request,
-                HeroAgentCliInstallStatus.MissingPrerequisite,
+                HeroAgentCliInstallStatus.PrerequisiteMissing,
                 "Skills CLI must be installed and reachable on PATH before this skill can be installed.",
                 $"Executable 'skills' was not found in the resolved runtime environment.");
         }
