@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class CalreroTaskSourceListResponseDto
 {
-    [Id(0)] public List<string> Items { get; set; } = [];
+    [Id(0)] public List<CalreroTaskSourceDto> Items { get; set; } = [];
     [Id(1)] public List<CalreroTaskSourceDiagnosticDto> Diagnostics { get; set; } = [];
 }

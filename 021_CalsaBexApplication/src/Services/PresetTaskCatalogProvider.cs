@@ -31,10 +31,16 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
     private readonly SemaphoreSlim _gate = new(1, 1);
     private PresetTaskCatalogSnapshot? _snapshot;
 
-    public PresetTaskCatalogProvider(IOptions<TaskPresetPluginOptions> options, ILogger<PresetTaskCatalogProvider> logger)
+    private readonly ICalreroTaskSourceRegistry? _sourceRegistry;
+
+    public PresetTaskCatalogProvider(
+        IOptions<TaskPresetPluginOptions> options,
+        ILogger<PresetTaskCatalogProvider> logger,
+        ICalreroTaskSourceRegistry? sourceRegistry = null)
     {
         _options = options;
         _logger = logger;
+        _sourceRegistry = sourceRegistry;
     }
 
     public IReadOnlyList<PresetTaskEffectiveGroup> GetEffectiveGroups()
@@ -46,7 +52,27 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
                 group.SourceKind,
                 group.Optional,
                 group.IncludeInCatalog))
+            .Concat(GetEnabledSourceGroups())
             .ToList();
+
+    /// <summary>The enabled user sources, in the user's order, after the configured groups.</summary>
+    private IEnumerable<PresetTaskEffectiveGroup> GetEnabledSourceGroups()
+    {
+        if (_sourceRegistry is null)
+        {
+            return [];
+        }
+
+        var records = _sourceRegistry.List().Where(record => record.Enabled).ToDictionary(record => record.Id, StringComparer.Ordinal);
+        return _sourceRegistry.GetSourceOrder()
+            .Where(records.ContainsKey)
+            .Select(id => new PresetTaskEffectiveGroup(
+                CalreroTaskSourceConstants.BuildGroupId(id),
+                records[id].Path,
+                CalreroTaskSourceConstants.SourceKind,
+                Optional: false,
+                IncludeInCatalog: true));
+    }
 
     public async Task<PresetTaskCatalogSnapshot> GetSnapshotAsync(CancellationToken cancellationToken = default)
     {
@@ -71,6 +97,59 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
         {
             _gate.Release();
         }
+    }
+
+    public async Task<PresetTaskCatalogRefreshResult> RefreshAsync(CancellationToken cancellationToken = default)
+    {
+        await _gate.WaitAsync(cancellationToken);
+        try
+        {
+            _snapshot = null;
+        }
+        finally
+        {
+            _gate.Release();
+        }
+
+        try
+        {
+            var snapshot = await GetSnapshotAsync(cancellationToken);
+            return new PresetTaskCatalogRefreshResult(true, snapshot, snapshot.DisabledItems.SelectMany(item => item.Diagnostics).ToList());
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
+        {
+            _logger.LogWarning(exception, "The task preset catalog could not be refreshed.");
+            return new PresetTaskCatalogRefreshResult(false, null, [new PresetTaskPluginDiagnostic("catalog-refresh-failed", exception.Message, null)]);
+        }
+    }
+
+    public static PresetTaskPackageValidationResult ValidatePackageDirectory(string packageDirectory, string groupId, string sourceKind)
+    {
+        var manifestPath = Path.Combine(packageDirectory, ManifestFileName);
+        if (!File.Exists(manifestPath))
+        {
+            return PresetTaskPackageValidationResult.Invalid(new PresetTaskPluginDiagnostic("preset-manifest-missing", "The package has no manifest.json.", packageDirectory));
+        }
+
+        PresetTaskDefinition? definition;
+        try
+        {
+            definition = JsonSerializer.Deserialize<PresetTaskDefinition>(File.ReadAllText(manifestPath), ManifestJsonOptions);
+        }
+        catch (Exception exception) when (exception is JsonException or IOException or UnauthorizedAccessException or NotSupportedException)
+        {
+            return PresetTaskPackageValidationResult.Invalid(new PresetTaskPluginDiagnostic("preset-manifest-invalid", exception.Message, manifestPath));
+        }
+
+        if (definition is null || string.IsNullOrWhiteSpace(definition.Id))
+        {
+            return PresetTaskPackageValidationResult.Invalid(new PresetTaskPluginDiagnostic("preset-id-missing", "The manifest names no preset id.", manifestPath));
+        }
+
+        return new PresetTaskPackageValidationResult(
+            true,
+            definition with { Id = definition.Id.Trim(), GroupId = groupId, SourceKind = sourceKind, PluginRootPath = packageDirectory },
+            []);
     }
 
     private PresetTaskCatalogSnapshot Load(
@@ -224,4 +303,25 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
             writer.WriteEndObject();
         }
     }
+}
+
+/// <summary>
+/// Catalog operations the management views call through <see cref="IPresetTaskCatalogProvider"/>: a provider that keeps
+/// no snapshot has nothing to drop on refresh, and a package folder is checked the same way for every provider.
+/// </summary>
+public static class PresetTaskCatalogProviderExtensions
+{
+    public static async Task<PresetTaskCatalogRefreshResult> RefreshAsync(this IPresetTaskCatalogProvider provider, CancellationToken cancellationToken = default)
+    {
+        if (provider is PresetTaskCatalogProvider caching)
+        {
+            return await caching.RefreshAsync(cancellationToken);
+        }
+
+        var snapshot = await provider.GetSnapshotAsync(cancellationToken);
+        return new PresetTaskCatalogRefreshResult(true, snapshot, snapshot.DisabledItems.SelectMany(item => item.Diagnostics).ToList());
+    }
+
+    public static PresetTaskPackageValidationResult ValidatePackageDirectory(this IPresetTaskCatalogProvider provider, string packageDirectory, string groupId, string sourceKind)
+        => PresetTaskCatalogProvider.ValidatePackageDirectory(packageDirectory, groupId, sourceKind);
 }
