@@ -80,8 +80,8 @@ internal static class OpenCodeModelCatalogProjection
                     QualifiedModelId = entry.QualifiedModelId
                 })
                 .ToList(),
-            LastAttemptedAt = snapshot.LastAttemptedAt,
-            LastSuccessfulRefreshAt = snapshot.LastSuccessfulRefreshAt,
+            LastAttemptedAt = snapshot.LastAttemptedAt?.UtcDateTime,
+            LastSuccessfulRefreshAt = snapshot.LastSuccessfulRefreshAt?.UtcDateTime,
             IsStale = snapshot.IsStale,
             Source = snapshot.Source,
             LastError = snapshot.LastError,

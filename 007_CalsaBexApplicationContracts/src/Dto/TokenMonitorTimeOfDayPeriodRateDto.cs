@@ -3,7 +3,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class TokenMonitorTimeOfDayPeriodRateDto
 {
-    [Id(0)] public TokenMonitorTimeOfDayPeriodDto Period { get; set; }
+    [Id(0)] public string Period { get; set; } = string.Empty;
     [Id(1)] public int ActiveHours { get; set; }
-    [Id(2)] public string? AverageRatePercentPerHour { get; set; }
+    [Id(2)] public double? AverageRatePercentPerHour { get; set; }
 }

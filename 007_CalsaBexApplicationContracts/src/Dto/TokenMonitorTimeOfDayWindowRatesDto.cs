@@ -7,6 +7,6 @@ public class TokenMonitorTimeOfDayWindowRatesDto
 {
     [Id(0)] public string Provider { get; set; } = string.Empty;
     [Id(1)] public string Kind { get; set; } = string.Empty;
-    [Id(2)] public string? CurrentRatePercentPerHour { get; set; }
+    [Id(2)] public double? CurrentRatePercentPerHour { get; set; }
     [Id(3)] public List<TokenMonitorTimeOfDayPeriodRateDto> PeriodRates { get; set; } = [];
 }

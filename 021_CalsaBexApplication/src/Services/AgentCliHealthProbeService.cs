@@ -122,7 +122,7 @@ public class AgentCliHealthProbeService
                 CliId = cliId.Trim(),
                 DisplayName = cliId.Trim(),
                 DisplayOrder = int.MaxValue,
-                Status = HealthStatus.Unknown,
+                Status = HealthStatus.Checking,
                 LastCheckTime = DateTime.UtcNow,
                 ValidationMode = "connectivity",
                 IsProbeRunning = true
@@ -135,7 +135,7 @@ public class AgentCliHealthProbeService
             DisplayName = descriptor.DisplayName,
             ProviderType = descriptor.ProviderType,
             DisplayOrder = descriptor.DisplayOrder,
-            Status = HealthStatus.Unknown,
+            Status = HealthStatus.Checking,
             LastCheckTime = DateTime.UtcNow,
             ValidationMode = "connectivity",
             ResolvedExecutablePath = null,

@@ -22,13 +22,13 @@ public static class MagpieAgentMapping
 {
     private static readonly IReadOnlyList<MagpieAgentIdentity> Identities =
     [
-        new("claude-code", "claude", AIProviderType.ClaudeCode, null),
-        new("codex", "codex", AIProviderType.Codex, null),
+        new("claude-code", "claude", AIProviderType.ClaudeCodeCli, null),
+        new("codex", "codex", AIProviderType.CodexCli, null),
         new("copilot", "copilot", AIProviderType.GitHubCopilot, null),
-        new("opencode", "opencode", AIProviderType.OpenCode, null),
-        new("gemini", "gemini", AIProviderType.Gemini, null),
-        new("pi", "pi", AIProviderType.Pi, null),
-        new("omp", "omp", AIProviderType.OhMyPi, "magpie/"),
+        new("opencode", "opencode", AIProviderType.OpenCodeCli, null),
+        new("gemini", "gemini", AIProviderType.GeminiCli, null),
+        new("pi", "pi", AIProviderType.PiCli, null),
+        new("omp", "omp", AIProviderType.OmpCli, "magpie/"),
     ];
 
     /// <summary>

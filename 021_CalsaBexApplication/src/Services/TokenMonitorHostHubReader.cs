@@ -79,7 +79,7 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
         CancellationToken cancellationToken = default)
     {
         var result = await ReadStatsAsync(connection, cancellationToken).ConfigureAwait(false);
-        if (result.Usage.Status != TokenMonitorUsageStatus.Ok)
+        if (result.Usage.Status != TokenMonitorUsageStatus.ok)
         {
             return result.Usage;
         }
@@ -97,10 +97,10 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
         CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(connection);
-        var address = connection.Probe.Snapshot.TokenMonitor.ObservedHostHub?.Address;
+        var address = connection.Address;
         if (string.IsNullOrWhiteSpace(address))
         {
-            return Failed(TokenMonitorFailureReason.HostHubUnreachable, "address");
+            return Failed(TokenMonitorFailureReason.unreachable, "address");
         }
 
         var client = _httpClientFactory.CreateClient(HttpClientName);
@@ -108,7 +108,7 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
         // internal constructor's value applies to each request.
         client.Timeout = _requestTimeout;
         client.DefaultRequestHeaders.TryAddWithoutValidation(TokenMonitorHostHubQuotaReader.ManagementKeyHeader,
-            connection.Probe.TransportSecret);
+            connection.Secret);
 
         // A separate timeout source also covers reading and parsing the body, which the client's
         // Timeout stops guarding once the headers arrive under ResponseHeadersRead.
@@ -136,7 +136,7 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
 
             if (response is not { IsSuccessStatusCode: true })
             {
-                return Failed(TokenMonitorFailureReason.HostHubInvalidResponse,
+                return Failed(TokenMonitorFailureReason.invalidResponse,
                     "http-" + ((int)response.StatusCode).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
 
@@ -144,7 +144,7 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
             // still enforces the cap for bodies that omit or misstate the length.
             if (response.Content.Headers.ContentLength is { } advertised && advertised > _maxResponseBytes)
             {
-                return Failed(TokenMonitorFailureReason.HostHubInvalidResponse, "oversized");
+                return Failed(TokenMonitorFailureReason.invalidResponse, "oversized");
             }
 
             await using var body = await response.Content.ReadAsStreamAsync(requestToken).ConfigureAwait(false);
@@ -152,17 +152,17 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
                 .ConfigureAwait(false);
             if (figures is null)
             {
-                return Failed(TokenMonitorFailureReason.HostHubInvalidResponse, "invalid");
+                return Failed(TokenMonitorFailureReason.invalidResponse, "invalid");
             }
 
             // The date key is the UTC date at the moment of reading, not a date taken from the
             // body.
             var observedAt = _timeProvider.GetUtcNow();
             var usage = new TokenMonitorUsageReadResult(
-                Status: TokenMonitorUsageStatus.Ok,
+                Status: TokenMonitorUsageStatus.ok,
                 TotalTokens: figures.TotalTokens,
                 CostUsd: figures.CostUsd,
-                Source: TokenMonitorUsageSource.HostHub,
+                Source: TokenMonitorUsageSource.hostHub,
                 Periods: figures.Periods,
                 DateKey: observedAt.ToString(DateKeyFormat, System.Globalization.CultureInfo.InvariantCulture));
             // A response listing no devices is treated as invalid for both usage and quota, yet
@@ -170,38 +170,38 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
             if (!figures.HasDevice)
             {
                 return new TokenMonitorHostHubStatsResult(
-                    usage with { Status = TokenMonitorUsageStatus.Failed, TotalTokens = null, CostUsd = null,
-                        Source = TokenMonitorUsageSource.Unknown, Failure = TokenMonitorFailureReason.HostHubInvalidResponse },
-                    new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.Failed, TokenMonitorQuotaSource.HostHub,
-                        TokenMonitorFailureReason.HostHubInvalidResponse));
+                    usage with { Status = TokenMonitorUsageStatus.readFailed, TotalTokens = null, CostUsd = null,
+                        Source = TokenMonitorUsageSource.None, FailureReason = TokenMonitorFailureReason.invalidResponse },
+                    new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.readFailed, TokenMonitorQuotaSource.hostHub,
+                        TokenMonitorFailureReason.invalidResponse));
             }
 
             // The quota is omitted (not failed) when its limits fail to read.
             var quota = figures.Limits is null
-                ? new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.Unknown, TokenMonitorQuotaSource.Unknown)
-                : new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.Ok, TokenMonitorQuotaSource.HostHub,
+                ? new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.unconfigured, TokenMonitorQuotaSource.hostHub)
+                : new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.ok, TokenMonitorQuotaSource.hostHub,
                     Limits: figures.Limits);
             return new TokenMonitorHostHubStatsResult(usage, quota);
         }
         catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested)
         {
-            return Failed(TokenMonitorFailureReason.HostHubTimeout, "timeout");
+            return Failed(TokenMonitorFailureReason.timedOut, "timeout");
         }
         catch (HttpRequestException exception)
         {
-            return Failed(TokenMonitorFailureReason.HostHubUnreachable, "unreachable", exception);
+            return Failed(TokenMonitorFailureReason.unreachable, "unreachable", exception);
         }
         catch (InvalidStatsBodyException exception)
         {
-            return Failed(TokenMonitorFailureReason.HostHubInvalidResponse, "invalid", exception);
+            return Failed(TokenMonitorFailureReason.invalidResponse, "invalid", exception);
         }
         catch (JsonException exception)
         {
-            return Failed(TokenMonitorFailureReason.HostHubInvalidResponse, "invalid", exception);
+            return Failed(TokenMonitorFailureReason.invalidResponse, "invalid", exception);
         }
         catch (InvalidOperationException exception)
         {
-            return Failed(TokenMonitorFailureReason.HostHubInvalidResponse, "invalid", exception);
+            return Failed(TokenMonitorFailureReason.invalidResponse, "invalid", exception);
         }
     }
 
@@ -221,9 +221,9 @@ public sealed class TokenMonitorHostHubReader : ITokenMonitorHostHubReader
         }
 
         return new TokenMonitorHostHubStatsResult(
-            new TokenMonitorUsageReadResult(TokenMonitorUsageStatus.Failed, Source: TokenMonitorUsageSource.Unknown,
-                Failure: reason),
-            new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.Failed, TokenMonitorQuotaSource.HostHub, reason));
+            new TokenMonitorUsageReadResult(TokenMonitorUsageStatus.readFailed, Source: TokenMonitorUsageSource.None,
+                FailureReason: reason),
+            new TokenMonitorQuotaReadResult(TokenMonitorUsageStatus.readFailed, TokenMonitorQuotaSource.hostHub, reason));
     }
 
     private async Task<StatsFigures?> ParseBodyAsync(Stream body, ICollection<string> contentEncoding,

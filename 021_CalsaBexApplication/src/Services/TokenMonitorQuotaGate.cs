@@ -5,7 +5,7 @@ namespace CalsaBex.Application.Services;
 public static partial class TokenMonitorQuotaGate
 {
     /// <summary>
-    /// Snapshots without quota provenance accept only available data from the ccs source. With
+    /// Snapshots without quota provenance accept only ok data from the host hub, the usage source that carries limits. With
     /// provenance, only available quota from the two named quota sources counts. Everything else is
     /// rejected, including stale and failed data.
     /// </summary>
@@ -18,13 +18,19 @@ public static partial class TokenMonitorQuotaGate
 
         if (!HasQuotaProvenance(snapshot))
         {
-            return snapshot.Status == TokenMonitorUsageStatus.available &&
-                   snapshot.Source == TokenMonitorUsageSource.ccs;
+            return snapshot.Status == TokenMonitorUsageStatus.ok &&
+                   snapshot.Source == TokenMonitorUsageSource.hostHub;
         }
 
-        return snapshot.QuotaStatus == TokenMonitorUsageStatus.available &&
+        return snapshot.QuotaStatus == TokenMonitorUsageStatus.ok &&
                snapshot.QuotaSource is
-                   TokenMonitorQuotaSource.codexRateLimits or
-                   TokenMonitorQuotaSource.claudeCodeOAuthApi;
+                   TokenMonitorQuotaSource.hostHub or
+                   TokenMonitorQuotaSource.magpie;
     }
+
+    /// <summary>
+    /// A snapshot carries quota provenance once a separate quota read has been attempted.
+    /// </summary>
+    private static bool HasQuotaProvenance(TokenMonitorUsageSnapshotDto snapshot) =>
+        snapshot.QuotaSource is not null || snapshot.QuotaStatus is not null;
 }

@@ -19,8 +19,8 @@ public static class TokenMonitorSourceResolver
         if (!settings.Enabled)
         {
             return new TokenMonitorResolvedSources(
-                new TokenMonitorUsageChoice(null, TokenMonitorUsageStatus.Disabled),
-                new TokenMonitorQuotaChoice(null, TokenMonitorUsageStatus.Disabled));
+                new TokenMonitorUsageChoice(null, TokenMonitorUsageStatus.disabled),
+                new TokenMonitorQuotaChoice(null, TokenMonitorUsageStatus.disabled));
         }
 
         return new TokenMonitorResolvedSources(
@@ -38,15 +38,15 @@ public static class TokenMonitorSourceResolver
         return settings.UsageSelection switch
         {
             TokenMonitorUsageSelection.tokscale => tokscaleAvailable
-                ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.Tokscale, null)
-                : new TokenMonitorUsageChoice(TokenMonitorUsageSource.Tokscale, TokenMonitorUsageStatus.Unavailable),
+                ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.tokscale, null)
+                : new TokenMonitorUsageChoice(TokenMonitorUsageSource.tokscale, TokenMonitorUsageStatus.notInstalled),
             TokenMonitorUsageSelection.magpie => ExplicitMagpie(settings),
             TokenMonitorUsageSelection.hostHub => ExplicitHostHub(settings),
-            _ when tokscaleAvailable => new TokenMonitorUsageChoice(TokenMonitorUsageSource.Tokscale, null),
+            _ when tokscaleAvailable => new TokenMonitorUsageChoice(TokenMonitorUsageSource.tokscale, null),
             _ when settings.MagpieGateway is not null
-                => new TokenMonitorUsageChoice(TokenMonitorUsageSource.Gateway, null),
+                => new TokenMonitorUsageChoice(TokenMonitorUsageSource.magpie, null),
             _ when settings.HostHub is not null
-                => new TokenMonitorUsageChoice(TokenMonitorUsageSource.Client, null),
+                => new TokenMonitorUsageChoice(TokenMonitorUsageSource.hostHub, null),
             _ => new TokenMonitorUsageChoice(TokenMonitorUsageSource.None, null)
         };
     }
@@ -54,15 +54,15 @@ public static class TokenMonitorSourceResolver
     private static TokenMonitorUsageChoice ExplicitMagpie(TokenMonitorRuntimeSettings settings)
     {
         return settings.MagpieGateway is null
-            ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.Gateway, TokenMonitorUsageStatus.NotConfigured)
-            : new TokenMonitorUsageChoice(TokenMonitorUsageSource.Gateway, null);
+            ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.magpie, TokenMonitorUsageStatus.unconfigured)
+            : new TokenMonitorUsageChoice(TokenMonitorUsageSource.magpie, null);
     }
 
     private static TokenMonitorUsageChoice ExplicitHostHub(TokenMonitorRuntimeSettings settings)
     {
         return settings.HostHub is null
-            ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.Client, TokenMonitorUsageStatus.NotConfigured)
-            : new TokenMonitorUsageChoice(TokenMonitorUsageSource.Client, null);
+            ? new TokenMonitorUsageChoice(TokenMonitorUsageSource.hostHub, TokenMonitorUsageStatus.unconfigured)
+            : new TokenMonitorUsageChoice(TokenMonitorUsageSource.hostHub, null);
     }
 
     private static TokenMonitorQuotaChoice ResolveQuota(TokenMonitorRuntimeSettings settings)
@@ -72,16 +72,16 @@ public static class TokenMonitorSourceResolver
         return settings.QuotaSelection switch
         {
             TokenMonitorQuotaSelection.magpie => settings.MagpieGateway is null
-                ? new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Gateway, TokenMonitorUsageStatus.NotConfigured)
-                : new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Gateway, null),
+                ? new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.magpie, TokenMonitorUsageStatus.unconfigured)
+                : new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.magpie, null),
             TokenMonitorQuotaSelection.hostHub => settings.HostHub is null
-                ? new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Client, TokenMonitorUsageStatus.NotConfigured)
-                : new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Client, null),
+                ? new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.hostHub, TokenMonitorUsageStatus.unconfigured)
+                : new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.hostHub, null),
             _ when settings.MagpieGateway is not null
-                => new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Gateway, null),
+                => new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.magpie, null),
             _ when settings.HostHub is not null
-                => new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.Client, null),
-            _ => new TokenMonitorQuotaChoice(null, TokenMonitorUsageStatus.NotConfigured)
+                => new TokenMonitorQuotaChoice(TokenMonitorQuotaSource.hostHub, null),
+            _ => new TokenMonitorQuotaChoice(null, TokenMonitorUsageStatus.unconfigured)
         };
     }
 }

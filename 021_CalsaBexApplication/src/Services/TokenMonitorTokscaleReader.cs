@@ -69,8 +69,8 @@ public sealed class TokenMonitorTokscaleReader : ITokenMonitorTokscaleReader
         // from a broken run.
         if (executablePath is null)
             return new TokenMonitorUsageReadResult(
-                TokenMonitorUsageStatus.Unavailable, null, null, null,
-                TokenMonitorUsageSource.Tokscale, null, null, null);
+                TokenMonitorUsageStatus.notInstalled, null, null, null,
+                TokenMonitorUsageSource.tokscale, null, null, null);
 
         // Invariant culture keeps the date in the yyyy-MM-dd form regardless of the user's locale,
         // e.g. 2024-03-05.
@@ -100,14 +100,14 @@ public sealed class TokenMonitorTokscaleReader : ITokenMonitorTokscaleReader
                 }
 
                 _logger.LogWarning("Tokscale run finished with a nonzero exit code.");
-                return Failed(TokenMonitorFailureReason.NonZeroExit);
+                return Failed(TokenMonitorFailureReason.processFailed);
             case TokscaleProcessOutcome.TimedOut:
-                return Failed(TokenMonitorFailureReason.Timeout);
+                return Failed(TokenMonitorFailureReason.timedOut);
             case TokscaleProcessOutcome.OutputTooLarge:
-                return Failed(TokenMonitorFailureReason.OutputTooLarge);
+                return Failed(TokenMonitorFailureReason.processFailed);
             // StartFailed and any other outcome fall through to NonZeroExit.
             default:
-                return Failed(TokenMonitorFailureReason.NonZeroExit);
+                return Failed(TokenMonitorFailureReason.processFailed);
         }
     }
 
@@ -119,6 +119,6 @@ public sealed class TokenMonitorTokscaleReader : ITokenMonitorTokscaleReader
 
     private static TokenMonitorUsageReadResult Failed(TokenMonitorFailureReason reason) =>
         new TokenMonitorUsageReadResult(
-            TokenMonitorUsageStatus.Failed, null, null, null,
-            TokenMonitorUsageSource.Tokscale, reason, null, null);
+            TokenMonitorUsageStatus.readFailed, null, null, null,
+            TokenMonitorUsageSource.tokscale, reason, null, null);
 }

@@ -192,12 +192,12 @@ public static class TokenMonitorTokscaleReportParser
     }
 
     private static TokenMonitorUsageReadResult Invalid() =>
-        new(TokenMonitorUsageStatus.error,
+        new(TokenMonitorUsageStatus.readFailed,
             null,
             null,
             null,
             TokenMonitorUsageSource.tokscale,
-            TokenMonitorFailureReason.tokscale_output_invalid,
+            TokenMonitorFailureReason.invalidResponse,
             null,
             null);
 }

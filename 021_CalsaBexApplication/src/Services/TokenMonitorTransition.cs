@@ -35,17 +35,17 @@ public sealed record TokenMonitorRequestPlan(
         // A non-null PresetStatus means a preset owns the slot, so no in-process collector is
         // requested for it regardless of Source.
         var requestMagpieUsage = sources.Usage.PresetStatus is null
-            && sources.Usage.Source == TokenMonitorUsageSource.Magpie;
+            && sources.Usage.Source == TokenMonitorUsageSource.magpie;
         var requestMagpieQuotas = sources.Quota.PresetStatus is null
-            && sources.Quota.Source == TokenMonitorQuotaSource.Magpie;
+            && sources.Quota.Source == TokenMonitorQuotaSource.magpie;
         var requestHostHubUsage = sources.Usage.PresetStatus is null
-            && sources.Usage.Source == TokenMonitorUsageSource.HostHub;
+            && sources.Usage.Source == TokenMonitorUsageSource.hostHub;
         var requestHostHubQuotas = sources.Quota.PresetStatus is null
-            && sources.Quota.Source == TokenMonitorQuotaSource.HostHub;
+            && sources.Quota.Source == TokenMonitorQuotaSource.hostHub;
         var requestTokscale = sources.Usage.PresetStatus is null
-            && sources.Usage.Source == TokenMonitorUsageSource.Tokscale;
+            && sources.Usage.Source == TokenMonitorUsageSource.tokscale;
         var requestLegacy = sources.Usage.PresetStatus is null
-            && sources.Usage.Source == TokenMonitorUsageSource.Jsonl;
+            && sources.Usage.Source == TokenMonitorUsageSource.file;
 
         // Host hub usage and quotas share one collector, so either request turns on HostHubStats.
         return new TokenMonitorRequestPlan(

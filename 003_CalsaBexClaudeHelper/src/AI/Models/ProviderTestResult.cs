@@ -14,5 +14,17 @@ namespace CalsaBex.ClaudeHelper.AI.Models
         public string? ErrorMessage { get; init; }
 
         public DateTimeOffset Timestamp { get; init; } = DateTimeOffset.UtcNow;
+
+        public string? ValidationMode { get; init; }
+
+        public string? CheckedModel { get; init; }
+
+        public bool? ValidationPassed { get; init; }
+
+        public string? ExpectedResponse { get; init; }
+
+        public string? ActualResponse { get; init; }
+
+        public string? NormalizedResponse { get; init; }
     }
 }
