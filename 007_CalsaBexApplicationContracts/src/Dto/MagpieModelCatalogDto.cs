@@ -21,7 +21,7 @@ public class MagpieModelCatalogDto
     [Id(12)] public string? LastFailureDescription { get; set; }
     [Id(13)] public int? RefreshDurationMs { get; set; }
     [Id(14)] public string CliInstallState { get; set; } = string.Empty;
-    [Id(15)] public string ReadyToLaunch { get; set; } = string.Empty;
+    [Id(15)] public bool ReadyToLaunch { get; set; }
     [Id(16)] public string CatalogSource { get; set; } = string.Empty;
     [Id(17)] public string UpstreamEnablement { get; set; } = string.Empty;
     [Id(18)] public string SelectionState { get; set; } = string.Empty;

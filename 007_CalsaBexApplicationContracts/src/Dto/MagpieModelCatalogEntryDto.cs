@@ -14,4 +14,5 @@ public class MagpieModelCatalogEntryDto
     [Id(6)] public List<string> ReasoningLevels { get; set; } = [];
     [Id(7)] public bool Listed { get; set; }
     [Id(8)] public bool RequestVerified { get; set; }
+    [Id(9)] public string Reasoning { get; set; } = string.Empty;
 }
