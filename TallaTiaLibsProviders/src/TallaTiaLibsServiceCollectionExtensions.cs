@@ -47,6 +47,7 @@ public static class TallaTiaLibsServiceCollectionExtensions
         AddProvider<OmpProvider, OmpOptions>(services);
         AddProvider<DshProvider, DshOptions>(services);
         services.TryAddSingleton<OpenCodeStandaloneServerHost>();
+        services.TryAddSingleton<IOpenCodeStandaloneServerClient, OpenCodeStandaloneServerClient>();
         return services;
     }
 

@@ -25,7 +25,12 @@ public sealed class OpenCodeStandaloneServerHost : IAsyncDisposable
     /// <summary>
     /// Returns the server's address, starting the server first when it is not running.
     /// </summary>
-    public async Task<Uri> EnsureStartedAsync(string executablePath, TimeSpan startupTimeout, CancellationToken cancellationToken = default)
+    public async Task<Uri> EnsureStartedAsync(
+        string executablePath,
+        TimeSpan startupTimeout,
+        CancellationToken cancellationToken = default,
+        IReadOnlyDictionary<string, string>? environmentVariables = null,
+        string? workingDirectory = null)
     {
         await _gate.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
@@ -36,8 +41,8 @@ public sealed class OpenCodeStandaloneServerHost : IAsyncDisposable
             }
 
             var port = FreeLoopbackPort();
-            var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, null, cancellationToken).ConfigureAwait(false);
-            var process = CliProcessLauncher.Start(executablePath, ["serve", "--hostname", "127.0.0.1", "--port", port.ToString()], null, environment);
+            var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, environmentVariables, cancellationToken).ConfigureAwait(false);
+            var process = CliProcessLauncher.Start(executablePath, ["serve", "--hostname", "127.0.0.1", "--port", port.ToString()], workingDirectory, environment);
             var deadline = DateTime.UtcNow + startupTimeout;
             while (!await AcceptsConnectionsAsync(port, cancellationToken).ConfigureAwait(false))
             {
@@ -53,6 +58,28 @@ public sealed class OpenCodeStandaloneServerHost : IAsyncDisposable
             _process = process;
             _baseAddress = new Uri($"http://127.0.0.1:{port}/");
             return _baseAddress;
+        }
+        finally
+        {
+            _gate.Release();
+        }
+    }
+
+    /// <summary>
+    /// Stops the running server, if any; the next <see cref="EnsureStartedAsync"/> starts a new one.
+    /// </summary>
+    public async Task StopAsync()
+    {
+        await _gate.WaitAsync().ConfigureAwait(false);
+        try
+        {
+            if (_process is { } process)
+            {
+                await CliProcessLauncher.StopAsync(process, TimeSpan.FromSeconds(5)).ConfigureAwait(false);
+                process.Dispose();
+                _process = null;
+                _baseAddress = null;
+            }
         }
         finally
         {
