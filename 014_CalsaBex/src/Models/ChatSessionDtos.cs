@@ -70,7 +70,17 @@ public enum SessionStatus
     /// <summary>
     /// 等待回复 - 会话等待用户输入
     /// </summary>
-    WaitingForReply = 10
+    WaitingForReply = 10,
+
+    /// <summary>
+    /// Proposal optimized - a valid optimization result is stored; the proposal may be executed
+    /// </summary>
+    ProposalOptimized = 11,
+
+    /// <summary>
+    /// Optimization failed - the last description optimization ended without a valid result
+    /// </summary>
+    OptimizationFailed = 12
 }
 
 /// <summary>

@@ -3,6 +3,8 @@ using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.HttpApi.GrpcContracts.Community.V1;
 using Volo.Abp;
+using ScheduledPlanSaveRequest = CalsaBex.Models.ScheduledPlanSaveRequest;
+using ScheduledPlanOccurrenceEditRequest = CalsaBex.Models.ScheduledPlanOccurrenceEditRequest;
 
 namespace CalsaBex.Web.GrpcServices.Community;
 

@@ -142,6 +142,18 @@ public sealed class GitGrpcHelper
         return _git.RebaseBatchAsync(resolved.ProjectId, resolved.RepositoryPaths);
     }
 
+    public Task<bool> StageFileAsync(Guid? projectId, string? repositoryPath, string filePath) =>
+        FileOperationAsync(projectId, repositoryPath, filePath, _git.StageFileAsync, _git.StageFileByPathAsync);
+
+    public Task<bool> UnstageFileAsync(Guid? projectId, string? repositoryPath, string filePath) =>
+        FileOperationAsync(projectId, repositoryPath, filePath, _git.UnstageFileAsync, _git.UnstageFileByPathAsync);
+
+    public Task<int> StageAllAsync(Guid? projectId, string? repositoryPath) =>
+        AllOperationAsync(projectId, repositoryPath, _git.StageAllAsync, _git.StageAllByPathAsync);
+
+    public Task<int> UnstageAllAsync(Guid? projectId, string? repositoryPath) =>
+        AllOperationAsync(projectId, repositoryPath, _git.UnstageAllAsync, _git.UnstageAllByPathAsync);
+
     /// <summary>
     /// Shared by every mutating operation; null and Guid.Empty both fail with the same
     /// invalid-request code.

@@ -1,5 +1,5 @@
 namespace CalsaBex.Web.GrpcServices.Project;
-using Volo.Abp; using Grpc.Core; using Google.Protobuf; using CalsaBex.HttpApi.GrpcContracts.Project.V1; using CalsaBex.Application; using CalsaBex.Application.Contracts; using CalsaBex.DomainServices.Contracts;
+using Volo.Abp; using Grpc.Core; using Google.Protobuf; using CalsaBex.HttpApi.GrpcContracts.Project.V1; using CalsaBex.Application; using CalsaBex.Application.Contracts; using CalsaBex.DomainServices.Contracts; using GitCommitRequestDto = CalsaBex.DomainServices.Contracts.GitCommitRequestDto; using GitBatchOperationRequestDto = CalsaBex.DomainServices.Contracts.GitBatchOperationRequestDto;
 /// <summary>
 /// Runs Git work on a project or repository; most calls take an optional project_id and an optional
 /// repository path, and the batch calls take a body instead.

@@ -6,6 +6,8 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.HttpApi.GrpcContracts.Common.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using Volo.Abp;
+using SaveProjectPromptRequestDto = CalsaBex.Application.Contracts.Dto.SaveProjectPromptRequestDto;
+using ReplaceProjectPromptCollectionsRequestDto = CalsaBex.Application.Contracts.Dto.ReplaceProjectPromptCollectionsRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Project;
 

@@ -3,6 +3,7 @@ using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using Grpc.Core;
 using Google.Protobuf;
 using CalsaBex.Application.DTOs;
+using PromptImageRefreshRequest = CalsaBex.Application.DTOs.PromptImageRefreshRequest;
 
 namespace CalsaBex.Web.GrpcServices.Project;
 

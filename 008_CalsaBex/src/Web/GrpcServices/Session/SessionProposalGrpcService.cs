@@ -7,6 +7,10 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Grpc.Core;
 using CalsaBex.HttpApi;
+using OptimizeProposalRequest = CalsaBex.Application.Contracts.Sessions.OptimizeProposalRequest;
+using GenerateProposalRequestDto = CalsaBex.Application.Contracts.Dto.GenerateProposalRequestDto;
+using ArchiveSessionRequestDto = CalsaBex.Application.Contracts.Dto.ArchiveSessionRequestDto;
+using ExecuteProposalRequestDto = CalsaBex.Application.Contracts.Dto.ExecuteProposalRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Session;
 

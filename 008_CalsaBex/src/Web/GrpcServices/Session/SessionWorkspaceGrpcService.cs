@@ -5,6 +5,7 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Grpc.Core;
 using CalsaBex.HttpApi;
+using CorrectProposalNameRequestDto = CalsaBex.Application.Contracts.Dto.CorrectProposalNameRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Session;
 

@@ -30,7 +30,7 @@ public partial class SessionOptimizationService : DomainService
         // else changes.
         var command = new SessionUpdateCommand
         {
-            Status = SessionStatus.Optimized
+            Status = SessionStatus.ProposalOptimized
         };
         await _grainFactory.GetSessionGrain(sessionId).UpdateSessionAsync(command);
     }
@@ -56,10 +56,10 @@ public partial class SessionOptimizationService : DomainService
     /// </summary>
     public bool CanStartManualDescriptionOptimization(SessionStatus status)
     {
-        // Only Draft, Optimized and OptimizationFailed may start a manual optimization; every
-        // other status is refused.
-        return status is SessionStatus.Draft
-            or SessionStatus.Optimized
+        // Only Drafting, ProposalOptimized and OptimizationFailed may start a manual optimization;
+        // every other status is refused.
+        return status is SessionStatus.Drafting
+            or SessionStatus.ProposalOptimized
             or SessionStatus.OptimizationFailed;
     }
 
