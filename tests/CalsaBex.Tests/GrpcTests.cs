@@ -112,6 +112,49 @@ public class GrpcTests
         protected override Task WriteResponseHeadersAsyncCore(Grpc.Core.Metadata responseHeaders) => Task.CompletedTask;
     }
 
+    [Fact]
+    public async Task Agent_template_type_index_comes_from_the_index_filtered_to_the_readers_languages()
+    {
+        var requested = new List<string>();
+        var proxy = TemplateProxy(request =>
+        {
+            requested.Add(request.RequestUri!.AbsolutePath);
+            return request.RequestUri.AbsolutePath.EndsWith("/index.json", StringComparison.Ordinal)
+                ? """{"templateType":"coder","templates":[{"id":"a","language":"en"},{"id":"b","language":"ja-JP"},{"id":"c","language":"ko-KR"}]}"""
+                : null;
+        });
+        var templates = new AgentTemplateAppService(proxy);
+
+        var index = (await templates.GetTypeIndexAsync("coder", "ja", CancellationToken.None)).Payload;
+
+        Assert.Equal(["/templates/agents/coder/index.json"], requested);
+        Assert.Equal(["a", "b"], index.Templates!.Select(t => t.Id));
+        Assert.Equal(3, index.LanguageScope!.TotalCount);
+        var missing = await Assert.ThrowsAsync<Volo.Abp.BusinessException>(() => templates.GetTemplateDetailAsync("coder", "gone.json", CancellationToken.None));
+        Assert.Equal("agent_template_not_found", missing.Code);
+        var escaping = await Assert.ThrowsAsync<Volo.Abp.BusinessException>(() => templates.GetTemplateDetailAsync("..", "x.json", CancellationToken.None));
+        Assert.Equal("agent_template_invalid_path", escaping.Code);
+        Assert.Equal(2, requested.Count);
+    }
+
+    private static IndexTemplateProxy TemplateProxy(Func<HttpRequestMessage, string?> answer)
+        => new(new AnswerFactory(answer),
+            Microsoft.Extensions.Configuration.MemoryConfigurationBuilderExtensions.AddInMemoryCollection(new Microsoft.Extensions.Configuration.ConfigurationBuilder(), new Dictionary<string, string?> { ["TemplateIndex:BaseUrl"] = "http://index.test/templates" }).Build(),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<IndexTemplateProxy>.Instance);
+
+    private sealed class AnswerFactory(Func<HttpRequestMessage, string?> answer) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(new Handler(answer));
+
+        private sealed class Handler(Func<HttpRequestMessage, string?> answer) : HttpMessageHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+                => Task.FromResult(answer(request) is { } json
+                    ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(json) }
+                    : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
+        }
+    }
+
     private sealed class FixedTimeProvider(DateTimeOffset now, TimeZoneInfo zone) : TimeProvider
     {
         public override DateTimeOffset GetUtcNow() => now;
