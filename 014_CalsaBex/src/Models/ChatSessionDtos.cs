@@ -138,7 +138,17 @@ public enum SessionStatus
     CloneRepository = 25,
 
     /// <summary>ImplementationExecute - the implementation runs; its executor stage resolves to Execute.</summary>
-    ImplementationExecute = 26
+    ImplementationExecute = 26,
+
+    /// <summary>
+    /// Proposal optimized - a valid optimization result is stored; the proposal may be executed
+    /// </summary>
+    ProposalOptimized = 27,
+
+    /// <summary>
+    /// Optimization failed - the last description optimization ended without a valid result
+    /// </summary>
+    OptimizationFailed = 28
 }
 
 /// <summary>
