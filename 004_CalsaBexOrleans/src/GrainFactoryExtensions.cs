@@ -341,12 +341,6 @@ public static class GrainFactoryExtensions
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static IGlobalCounterGrain GetGlobalCounterGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<IGlobalCounterGrain>("default");
 
-    /// <summary>
-    /// Gets the singleton <see cref="IGameDriverGrain"/> instance.
-    /// </summary>
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static IGameDriverGrain GetGameDriverGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<IGameDriverGrain>("default");
-
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static ISessionActivityAggregateGrain GetSessionActivityAggregateGrain(this IGrainFactory grainFactory) => grainFactory.GetGrain<ISessionActivityAggregateGrain>("session-activity-aggregate");
 

@@ -213,5 +213,10 @@ public enum MessageAssociationType
     /// <summary>
     /// Message 非固定持久数据，emsp 中只存在一条记录
     /// </summary>
-    ProposalGenerationStart = 5
+    ProposalGenerationStart = 5,
+
+    /// <summary>
+    /// An internal operation message (e.g. a generated exercise); it never declares interactive user input.
+    /// </summary>
+    GeneralExecution = 6
 }
