@@ -99,7 +99,8 @@ internal static class DlcEffectiveResolution
         return new DlcEffectiveCatalogEntry
         {
             DlcId = canonicalDlcId,
-            MatchedDlcId = hostEntry is null ? null : ResolveHostEntryId(hostEntry),
+            // The host entry's own id, which can differ from the canonical DlcId in its spelling.
+            MatchedDlcId = hostEntry is null ? null : hostEntry.Descriptor?.DlcId ?? hostEntry.Manifest?.DlcId ?? hostEntry.CandidateName,
             DisplayName = ResolveDisplayName(hostEntry, canonicalDlcId),
             IsInstalled = hostIsInstalled,
             IsEnabled = isEnabled,

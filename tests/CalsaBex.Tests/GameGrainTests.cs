@@ -92,6 +92,10 @@ public sealed class GameGrainTests
             DirectoryPath = "/dlc/turbo",
             Descriptor = new DlcDescriptor { DlcId = "pcode.turbo-engine", DisplayName = "Turbo" },
             IsEnabled = enabled,
+            // The host enables a package only after its grant verified.
+            VerifiedGrant = enabled
+                ? new VerifiedDlcGrant { Descriptor = new DlcDescriptor { DlcId = "pcode.turbo-engine" }, Envelope = new DlcGrantEnvelope(), VerifiedAtUtc = DateTime.UtcNow }
+                : null,
             Status = status,
             LifecycleState = lifecycle
         };
