@@ -15,10 +15,6 @@ namespace CalsaBex.ClaudeHelper.AI.Models
 
         public DateTimeOffset Timestamp { get; init; } = DateTimeOffset.UtcNow;
 
-        /// <summary>
-        /// How the probe judged the provider ("connectivity" or a reply check); null when the
-        /// provider reports no validation details.
-        /// </summary>
         public string? ValidationMode { get; init; }
 
         public string? CheckedModel { get; init; }
