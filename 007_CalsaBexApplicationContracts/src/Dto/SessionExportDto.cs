@@ -29,7 +29,7 @@ public enum SessionExportMetadataScope
 [GenerateSerializer]
 public class SessionExportDto
 {
-    [Id(0)] public DateTime? ExportedAt { get; set; }
+    [Id(0)] public DateTime ExportedAt { get; set; }
     [Id(1)] public SessionExportSessionDto Session { get; set; }
     [Id(2)] public List<SessionExportMessageDto> Messages { get; set; } = [];
 }

@@ -7,10 +7,10 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class SessionExportMessageDto
 {
-    [Id(0)] public string Id { get; set; } = string.Empty;
-    [Id(1)] public string SessionId { get; set; } = string.Empty;
-    [Id(2)] public string Type { get; set; } = string.Empty;
-    [Id(3)] public string Mode { get; set; } = string.Empty;
+    [Id(0)] public Guid Id { get; set; }
+    [Id(1)] public SessionId SessionId { get; set; }
+    [Id(2)] public MessageType Type { get; set; }
+    [Id(3)] public MessageMode Mode { get; set; }
     [Id(4)] public bool IsResultMessage { get; set; }
     [Id(5)] public DateTime Timestamp { get; set; }
     [Id(6)] public DateTime CreationTime { get; set; }

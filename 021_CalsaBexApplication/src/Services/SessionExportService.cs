@@ -363,7 +363,7 @@ public partial class SessionExportService : ISessionExportService
         builder.AppendLine("# Conversation");
 
         var orderedMessages = messages
-            .Where(message => message.Type is MessageType.User or MessageType.Agent)
+            .Where(message => message.Type is MessageType.User or MessageType.Assistant)
             .OrderBy(message => message.Timestamp)
             .ThenBy(message => message.CreationTime)
             .ToList();
@@ -604,7 +604,7 @@ public partial class SessionExportService : ISessionExportService
 
         // A hero name is appended only for Agent messages that carry a non-blank hero name in
         // their snapshot.
-        if (message.Type == MessageType.Agent && !string.IsNullOrWhiteSpace(message.HeroSnapshot?.HeroName))
+        if (message.Type == MessageType.Assistant && !string.IsNullOrWhiteSpace(message.HeroSnapshot?.HeroName))
         {
             return $"{speaker} ({message.HeroSnapshot.HeroName})";
         }
