@@ -301,11 +301,11 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 		{
 			var grain = _grainFactory.GetHistoricalTimelineGrain();
 			await grain.RecordAsync(SystemHistoryFactory.CreateTimelineEvent(
-				ownerType: "project",
-				ownerId: project.Id.Value.ToString("D"),
-				eventType: "project.created",
-				eventSourceId: $"project-created:{project.Id.Value:D}",
-				dto: new
+				entityType: "project",
+				entityId: project.Id.Value.ToString("D"),
+				code: "project.created",
+				dedupeKey: $"project-created:{project.Id.Value:D}",
+				metadata: new
 				{
 					project.Name,
 					project.Path,
@@ -313,14 +313,14 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 					CreatedByUserId = CurrentUser.Id?.ToString()
 				},
 				occurredAtUtc: project.CreationTime,
-				subjectId: project.Id.Value.ToString("D"),
-				producer: "project-app-service"));
+				projectId: project.Id.Value.ToString("D"),
+				source: "project-app-service"));
 
 			var counterGrain = _grainFactory.GetGlobalCounterGrain();
 			await counterGrain.IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
-				counterId: "projectCreatedCount",
+				metric: "projectCreatedCount",
 				delta: 1,
-				sourceDedupeKey: $"project-created:{project.Id.Value:D}",
+				dedupeKey: $"project-created:{project.Id.Value:D}",
 				occurredAtUtc: project.CreationTime));
 		}
 		catch (Exception ex)
@@ -570,7 +570,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				return new PathValidationResponseDto
 				{
 					IsValid = false,
-					Status = PathValidationStatus.NotFound,
+					Status = PathValidationStatus.PathNotFound,
 					Message = "Path cannot be empty"
 				};
 			}
@@ -584,7 +584,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				return new PathValidationResponseDto
 				{
 					IsValid = false,
-					Status = PathValidationStatus.NotFound,
+					Status = PathValidationStatus.PathNotFound,
 					Message = "The specified path does not exist"
 				};
 			}
@@ -596,7 +596,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				return new PathValidationResponseDto
 				{
 					IsValid = false,
-					Status = PathValidationStatus.FileSelected,
+					Status = PathValidationStatus.NotADirectory,
 					Message = "The specified path is not a directory",
 					PathType = "File"
 				};
@@ -611,7 +611,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 					var emptyDirectoryResponse = new PathValidationResponseDto
 					{
 						IsValid = true,
-						Status = PathValidationStatus.EmptyDirectoryWarning,
+						Status = PathValidationStatus.EmptyDirectory,
 						Message = "The directory is empty. Please confirm you have selected the correct path."
 					};
 					await PopulateMonoSpecsValidationInfoAsync(emptyDirectoryResponse, path);
@@ -633,7 +633,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				var duplicateResponse = new PathValidationResponseDto
 				{
 					IsValid = true,
-					Status = PathValidationStatus.AlreadyRegistered,
+					Status = PathValidationStatus.DuplicatePath,
 					Message = $"This path is already registered as project '{existingProject.Name}'"
 				};
 				await PopulateMonoSpecsValidationInfoAsync(duplicateResponse, path);
@@ -656,7 +656,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 			return new PathValidationResponseDto
 			{
 				IsValid = false,
-				Status = PathValidationStatus.NotFound,
+				Status = PathValidationStatus.PathNotFound,
 				Message = "The path format is invalid or contains unsupported characters"
 			};
 		}
@@ -667,7 +667,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 			return new PathValidationResponseDto
 			{
 				IsValid = false,
-				Status = PathValidationStatus.NotFound,
+				Status = PathValidationStatus.PathNotFound,
 				Message = "An error occurred while validating the path"
 			};
 		}
@@ -786,7 +786,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				request.MaxDepth,
 				request.ExcludeHidden,
 				request.ExcludePatterns,
-				maxResults: 1000);
+				maxFoldersPerLevel: 1000);
 
 			// Build response with MonoSpecs detection
 			var repositories = new List<GitRepoDto>();
@@ -2025,9 +2025,9 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 
 			// Refusals the caller can act on become a conflict; any other failure is an unexpected
 			// server error.
-			if (result.FailureCode is GitFailureCode.PathNotFound or
-				GitFailureCode.NotGitRepo or
-				GitFailureCode.RemoveSafetyRefused)
+			if (result.FailureCode is GitFailureCode.InvalidRepository or
+				GitFailureCode.WorkingTreeDirty or
+				GitFailureCode.UnpushedCommits)
 			{
 				throw new BusinessException(
 					"PCode.Project.MonoSpecsRepositoryConflict",
