@@ -6,10 +6,10 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class MessageListResponseDto
 {
-    [Id(0)] public string SessionId { get; set; } = string.Empty;
+    [Id(0)] public SessionId SessionId { get; set; }
     [Id(1)] public int Page { get; set; }
     [Id(2)] public int PageSize { get; set; }
     [Id(3)] public int TotalCount { get; set; }
     [Id(4)] public int TotalPages { get; set; }
-    [Id(5)] public List<string> Messages { get; set; } = [];
+    [Id(5)] public List<MessageResponseDto> Messages { get; set; } = [];
 }

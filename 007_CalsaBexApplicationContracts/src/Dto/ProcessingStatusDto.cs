@@ -13,5 +13,5 @@ public class ProcessingStatusDto
     [Id(3)] public DateTime? ProcessingStartedAt { get; set; }
     [Id(4)] public List<QueueMessageSummaryDto>? QueueMessages { get; set; } = [];
     [Id(5)] public int ScheduledMessageCount { get; set; }
-    [Id(6)] public List<string> ScheduledMessages { get; set; } = [];
+    [Id(6)] public List<QueueMessageSummaryDto> ScheduledMessages { get; set; } = [];
 }

@@ -4,5 +4,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class SessionSteerResponseDto
 {
     [Id(0)] public string Outcome { get; set; } = string.Empty;
-    [Id(1)] public string MessageId { get; set; } = string.Empty;
+    [Id(1)] public Guid? MessageId { get; set; }
 }

@@ -23,6 +23,42 @@ public interface IPlanPreflightRunner
 /// </summary>
 public sealed class PlanPreflightContext
 {
+    public PlanPreflightContext()
+    {
+    }
+
+    /// <summary>
+    /// The session the preflight gates, where it runs, and the plan and trigger that started it;
+    /// the plan id is the selected plan.
+    /// </summary>
+    public PlanPreflightContext(
+        string sessionId,
+        string workingDirectory,
+        string projectId,
+        string projectPath,
+        string planId,
+        string planName,
+        string trigger)
+    {
+        SessionId = sessionId;
+        WorkingDirectory = workingDirectory ?? string.Empty;
+        ProjectId = projectId;
+        ProjectPath = projectPath;
+        SelectedPlanId = planId;
+        PlanName = planName;
+        Trigger = trigger;
+    }
+
+    public string SessionId { get; init; }
+
+    public string ProjectId { get; init; }
+
+    public string ProjectPath { get; init; }
+
+    public string PlanName { get; init; }
+
+    public string Trigger { get; init; }
+
     /// <summary>
     /// Empty rather than null when not set.
     /// </summary>

@@ -334,7 +334,7 @@ public sealed class ScheduledPlanStore : IScheduledPlanStore, ISingletonDependen
                                 // the trigger was first seen and takes the newer window.
                                 plan.PendingQuotaTrigger = plan.PendingQuotaTrigger is { } existing
                                     ? existing with { WindowResetAtUtc = resetAt }
-                                    : new PendingQuotaTrigger(TimeConditionFiredAt: now, WindowResetAtUtc: resetAt);
+                                    : new PendingQuotaTrigger(RaisedAtUtc: now, WindowResetAtUtc: resetAt);
                                 // Only a newly created record changes the project's pending state;
                                 // updating an existing record's window does not.
                                 if (pendingBefore is null && plan.PendingQuotaTrigger is not null)
