@@ -120,7 +120,35 @@ public enum SessionStatus
     /// <summary>
     /// Implementing - the proposal tasks are being carried out
     /// </summary>
-    Implementing = 20
+    Implementing = 20,
+
+    /// <summary>Analysis - requirement analysis; its executor stage resolves to Generate.</summary>
+    Analysis = 21,
+
+    /// <summary>IssueCreation - an issue is being created; its executor stage resolves to Generate.</summary>
+    IssueCreation = 22,
+
+    /// <summary>PRCreation - a pull request is being created; its executor stage resolves to Generate.</summary>
+    PRCreation = 23,
+
+    /// <summary>PushOnly - changes are only pushed; its executor stage resolves to Generate.</summary>
+    PushOnly = 24,
+
+    /// <summary>CloneRepository - the repository is being cloned; its executor stage resolves to Generate.</summary>
+    CloneRepository = 25,
+
+    /// <summary>ImplementationExecute - the implementation runs; its executor stage resolves to Execute.</summary>
+    ImplementationExecute = 26,
+
+    /// <summary>
+    /// Proposal optimized - a valid optimization result is stored; the proposal may be executed
+    /// </summary>
+    ProposalOptimized = 27,
+
+    /// <summary>
+    /// Optimization failed - the last description optimization ended without a valid result
+    /// </summary>
+    OptimizationFailed = 28
 }
 
 /// <summary>
@@ -195,5 +223,10 @@ public enum MessageAssociationType
     /// <summary>
     /// Message 非固定持久数据，emsp 中只存在一条记录
     /// </summary>
-    ProposalGenerationStart = 5
+    ProposalGenerationStart = 5,
+
+    /// <summary>
+    /// An internal operation message (e.g. a generated exercise); it never declares interactive user input.
+    /// </summary>
+    GeneralExecution = 6
 }
