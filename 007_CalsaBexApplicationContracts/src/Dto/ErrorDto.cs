@@ -8,4 +8,5 @@ public class ErrorDto
 {
     [Id(0)] public string Error { get; set; } = string.Empty;
     [Id(1)] public string? ErrorCode { get; set; }
+    [Id(2)] public string? CorrelationId { get; set; }
 }

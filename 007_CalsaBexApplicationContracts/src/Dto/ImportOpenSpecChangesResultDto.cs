@@ -5,5 +5,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class ImportOpenSpecChangesResultDto
 {
-    [Id(0)] public List<string> Results { get; set; } = [];
+    [Id(0)] public List<ImportOpenSpecChangeEntryDto> Results { get; set; } = [];
 }

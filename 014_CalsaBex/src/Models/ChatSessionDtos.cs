@@ -148,7 +148,17 @@ public enum SessionStatus
     /// <summary>
     /// Optimization failed - the last description optimization ended without a valid result
     /// </summary>
-    OptimizationFailed = 28
+    OptimizationFailed = 28,
+
+    /// <summary>
+    /// InitializationCompleted - the proposal session is set up and waits for its next step
+    /// </summary>
+    InitializationCompleted = 29,
+
+    /// <summary>
+    /// ExecutionFailed - the proposal execution ended with an error
+    /// </summary>
+    ExecutionFailed = 30
 }
 
 /// <summary>

@@ -164,9 +164,9 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
                         entityId: string.IsNullOrWhiteSpace(response.Summary.AppliedProposalName)
                             ? sessionIdValue.Value
                             : response.Summary.AppliedProposalName,
-                        action: "proposal.optimized",
+                        code: "proposal.optimized",
                         dedupeKey: $"proposal-optimized:{sessionIdValue.Value}:{correlationIdValue}",
-                        payload: new
+                        metadata: new
                         {
                             proposalName = response.Summary.AppliedProposalName,
                             title = response.Summary.AppliedTitle,
@@ -179,16 +179,15 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
                         projectId: session.ProjectId.Value.ToString("D"),
                         sessionId: sessionIdValue.Value,
                         source: "sessions-controller",
-                        agentInstanceId: null,
+                        actorId: null,
                         correlationId: correlationIdValue,
-                        hero: null,
                         occurredAtUtc: DateTime.UtcNow));
 
                     // The timeline event and the counter share one dedupe key built from session
                     // and correlation id, so a retried request with the same correlation id does
                     // not count twice.
                     await _grainFactory.GetGlobalCounterGrain().IncrementAsync(SystemHistoryFactory.CreateCounterMutation(
-                        metricKey: "proposalOptimizedCount",
+                        metric: "proposalOptimizedCount",
                         delta: 1,
                         dedupeKey: $"proposal-optimized:{sessionIdValue.Value}:{correlationIdValue}",
                         occurredAtUtc: DateTime.UtcNow));
@@ -432,7 +431,7 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
         // client can show why they cannot be imported.
         var candidates = allNames
             .Select(name => (Name: name, Importability: OpenSpecChangeClassifier.Classify(name, linkedNames)))
-            .Where(candidate => candidate.Importability != OpenSpecChangeImportability.AlreadyLinked)
+            .Where(candidate => candidate.Importability != OpenSpecChangeImportability.Linked)
             .ToList();
 
         // Writing by index keeps entries in directory order even though reads finish out of order.
@@ -543,7 +542,7 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
                 continue;
             }
 
-            if (importability == OpenSpecChangeImportability.AlreadyLinked)
+            if (importability == OpenSpecChangeImportability.Linked)
             {
                 results[index] = Outcome(name, "ALREADY_LINKED",
                     AlreadyLinkedMessage);
