@@ -148,7 +148,17 @@ public enum SessionStatus
     /// <summary>
     /// Optimization failed - the last description optimization ended without a valid result
     /// </summary>
-    OptimizationFailed = 28
+    OptimizationFailed = 28,
+
+    /// <summary>
+    /// InitializationCompleted - the proposal session is set up and waits for its next step
+    /// </summary>
+    InitializationCompleted = 29,
+
+    /// <summary>
+    /// ExecutionFailed - the proposal execution ended with an error
+    /// </summary>
+    ExecutionFailed = 30
 }
 
 /// <summary>
@@ -172,6 +182,16 @@ public enum MessageMode
     Readonly = 0,
     Edit = 1,
     Resolve = 2,
+
+    /// <summary>
+    /// Queue - the message waits until the current run ends
+    /// </summary>
+    Queue = 3,
+
+    /// <summary>
+    /// Interrupt - the message is delivered into the current run
+    /// </summary>
+    Interrupt = 4,
 }
 
 /// <summary>
