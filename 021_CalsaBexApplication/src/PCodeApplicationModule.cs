@@ -166,6 +166,8 @@ public class PCodeApplicationModule : AbpModule
         services.AddTransient<IQuavazoStatisticsReportService, QuavazoStatisticsReportService>();
         services.AddTransient<CalreroInputAppService>();
         services.AddSingleton<CalsaBex.DomainServices.IQuavazoService, QuavazoService>();
+        services.AddSingleton<QuavazoGameDriverStartupInitializer>();
+        services.AddTransient<IHeroProgressionPersistenceService, HeroProgressionPersistenceService>();
         services.AddSingleton<HeroAvatarPluginManifestValidator>();
         services.AddSingleton<BundledHeroAvatarPluginProvider>();
         services.AddSingleton<FilesystemHeroAvatarPluginProvider>();
