@@ -18,10 +18,10 @@ namespace CalsaBex.Orleans;
 
 internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IExecutorStreamMapper
 {
-    private async Task<PendingMessage> BuildHeroContinuationPendingMessageAsync(
+    private async Task<PendingMessage> BuildHeroContinuationAsync(
         Session session,
-        ProposalStageExecutorKey? stage,
         ResolvedChatHero target,
+        ProposalStageExecutorKey? stage,
         string? previousAgentName)
     {
         var locale = await ResolveUserMessageLocaleAsync();
@@ -84,213 +84,13 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         var pendingMessage = mode == MessageMode.Edit
             ? PendingMessage.Edit(prompt)
             : PendingMessage.Readonly(prompt);
-        pendingMessage.Continuation = continuation;
+        pendingMessage = pendingMessage with { Continuation = continuation };
         return pendingMessage;
-    }
-
-    private async IAsyncEnumerable<SessionMessage> MapExecutorMessagesAsync(
-        IExecutorStreamGrain? executorGrain,
-        AIProviderType executorType,
-        PendingMessage pendingMessage,
-        string? heroId,
-        MessageHeroSnapshotDto? heroSnapshot,
-        string? systemMessage,
-        [EnumeratorCancellation] CancellationToken token,
-        bool interactiveUserInput = false)
-    {
-        await foreach (var sessionMessage in _sessionExecutionManager.CreateExecutorSessionMessageStream(
-                           executorGrain, executorType, pendingMessage, heroId, heroSnapshot, systemMessage,
-                           token, this, interactiveUserInput)
-                       .WithCancellation(token))
-            yield return sessionMessage;
-    }
-
-    private async Task HandlePendingMessageCoreAsync(
-        ISessionHandler handler,
-        PendingMessage pendingMessage)
-    {
-        var sessionId = GetStreamKey();
-        var streamedChunks = 0;
-        string? executionError = null;
-        var heartbeatState = new SessionExecutionHeartbeatState();
-
-        try
-        {
-            // If the session cannot be marked active, nothing runs; the finally block still
-            // settles or clears the flag.
-            if (!await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
-                    await s.SetSessionActiveAsync(sessionId, true)))
-            {
-                return;
-            }
-
-            if (!await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
-            {
-                var session = await s.SessionGrainGetAsync(sessionId);
-                return await handler.HandleStatusTransitionAsync(
-                    session,
-                    pendingMessage);
-            }))
-            {
-                // The active flag set above is cleared right away when the handler rejects the
-                // status transition, so a refused message leaves the session inactive.
-                await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
-                    await s.SetSessionActiveAsync(sessionId, false));
-                return;
-            }
-
-            await PublishDomainEventAsync(
-                DomainEvents.PendingMessageActivated.Create(sessionId, pendingMessage),
-                sessionId);
-
-            await _sessionExecutionManager.ExecuteStreamingAsync(
-                this,
-                handler,
-                pendingMessage,
-                async sessionMessage =>
-                {
-                    // Interlocked is used because the chunk count and heartbeat ticks are also
-                    // read outside this callback, by the completion callback and the heartbeat
-                    // state.
-                    Interlocked.Increment(ref streamedChunks);
-                    Interlocked.Exchange(ref heartbeatState.LastProgressUtcTicks, DateTimeOffset.UtcNow.UtcTicks);
-                    _logger.LogTrace("Received mapped session message for session {SessionId}", sessionId.Value);
-
-                    var blockError = sessionMessage.ContentBlocks
-                        .OfType<ResultContentBlock>()
-                        .FirstOrDefault(block => block.IsError);
-
-                    if (blockError is not null && !string.IsNullOrWhiteSpace(blockError.Result))
-                    {
-                        // Only the first non-blank error result is kept; later error blocks in the
-                        // same run are ignored.
-                        executionError ??= blockError.Result;
-                    }
-
-                    var dto = MessagePayloadMapper.ToMessageResponseDto(sessionMessage);
-
-                    await _signalRService.SendToSessionAsync(
-                        dto.SessionId,
-                        MessageStreamingDto.CreateSingle(dto));
-
-                    // This runs after the message is sent to the browser, so the session enters
-                    // waiting-for-reply only once the question has been published.
-                    await EnterWaitingForReplyAfterQuestionPublishedAsync(sessionMessage);
-                },
-                async (currentPendingMessage, trafficEnvelope) =>
-                {
-                    // The count is read once, before the unit of work, so the handler sees one
-                    // consistent total.
-                    var totalChunks = Volatile.Read(ref streamedChunks);
-                    return await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async s =>
-                    {
-                        var session = await s.SessionGrainGetAsync(sessionId);
-                        return await handler.OnMessageCompletedAsync(
-                            session,
-                            currentPendingMessage,
-                            totalChunks);
-                    });
-                },
-                heartbeatState);
-
-            var terminalSession = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, Session>(async s =>
-                await s.SessionGrainGetAsync(sessionId));
-            await AutomationEventPublisher.PublishSessionTerminalSignalAsync(
-                _serviceProvider,
-                terminalSession);
-        }
-        catch (InvalidOperationException ex) when (ex.Message.Contains("not valid", StringComparison.OrdinalIgnoreCase))
-        {
-            LogSessionRuntimeLifecycleAbandoned(ex);
-        }
-        catch (SessionToolPromptApplicationException ex)
-        {
-            _logger.LogWarning(ex, "Session prompt {PhaseTemplateKey} did not apply to session {SessionId}", ex.PhaseTemplateKey, sessionId.Value);
-            // ??= keeps an error already reported by a streamed result block, so the log reports
-            // the first failure.
-            executionError ??= ex.Message;
-        }
-        catch (Exception ex)
-        {
-            // The fault is remembered before rethrowing so the finally block below can see it and
-            // settle the session as an infrastructure termination.
-            RememberSessionRuntimeFault(ex);
-            throw;
-        }
-        finally
-        {
-            // The stored fault is looked up only when a runtime fault was signalled, which keeps
-            // the normal exit free of that extra read.
-            var storedError = sessionRuntimeFaultSignal == null
-                ? null
-                : await TryRecordStoredRuntimeFaultAsync(sessionId);
-            // A fault recorded in storage takes precedence over the in-memory signal; either one
-            // means the run ended for infrastructure reasons rather than normally.
-            var infrastructureTermination = storedError ?? sessionRuntimeFaultSignal;
-            var inactiveSettled = false;
-            // Normal inactivity settlement is tried only when no fault was seen. If settlement
-            // fails or a fault exists, the active flag is cleared directly so the session never
-            // stays marked active.
-            if (infrastructureTermination == null &&
-                await RequestInactivitySettlementAsync(sessionId, RuntimeSettlementKind.Normal))
-            {
-                inactiveSettled = true;
-            }
-            else
-            {
-                await ClearActiveFlagWithRetryAsync(sessionId);
-            }
-
-            // Re-evaluation runs whenever normal settlement did not complete, including after a
-            // fault, so the session can be picked up again instead of stalling.
-            if (!inactiveSettled || infrastructureTermination != null)
-            {
-                await ReEvaluateSessionAfterActivationAsync();
-            }
-
-            _logger.LogInformation(
-                "Session msg loop exited [SessionId={SessionId}, Chunks={Chunks}, Outcome={Outcome}, ActiveFlagCleared={InactiveSettled}]",
-                sessionId.Value,
-                streamedChunks,
-                string.IsNullOrWhiteSpace(executionError) ? "success" : "failed",
-                inactiveSettled);
-        }
     }
 
     private async Task<List<SessionMessage>> GetStructuredSessionMessagesAsync(SessionId sessionId)
     {
         return await _serviceProvider.RunInUoWAsync<SessionGrainDbService, List<SessionMessage>>(dbService =>
             dbService.GetStructuredSessionMessagesAsync(sessionId));
-    }
-
-    private async Task<bool> TransitionWaitingForReplyAsync(
-        SessionId sessionId,
-        Func<SessionStatus, bool> acceptsStatus,
-        Action<Session> transition)
-    {
-        return await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async dbService =>
-        {
-            var session = await dbService.SessionGrainGetAsync(sessionId);
-            // When the current status is not accepted, the session is left untouched and false is
-            // returned, so the caller can tell the transition did not happen.
-            if (!acceptsStatus(session.Status))
-            {
-                return false;
-            }
-
-            // A waiting session without a readable origin is only logged. The transition still
-            // applies, and the fallback status takes effect.
-            if (session.Status == SessionStatus.WaitingForReply &&
-                !session.TryGetWaitingOrigin(out _))
-            {
-                _logger.LogInformation(
-                    "Session {SessionId} is waiting without a usable origin (stored value {RawOrigin}); the fallback status applies",
-                    sessionId.Value,
-                    session.WaitingOriginRaw ?? "<none>");
-            }
-
-            await dbService.SetSessionStatusAsync(sessionId, transition);
-            return true;
-        });
     }
 }

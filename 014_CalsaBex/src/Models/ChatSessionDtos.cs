@@ -70,7 +70,85 @@ public enum SessionStatus
     /// <summary>
     /// 等待回复 - 会话等待用户输入
     /// </summary>
-    WaitingForReply = 10
+    WaitingForReply = 10,
+
+    /// <summary>
+    /// Closed - the session was closed and no longer takes work
+    /// </summary>
+    Closed = 11,
+
+    /// <summary>
+    /// Deleted - the session was removed from the lists
+    /// </summary>
+    Deleted = 12,
+
+    /// <summary>
+    /// Backlog - parked; its previous status tells where it stood
+    /// </summary>
+    Backlog = 13,
+
+    /// <summary>
+    /// Reverting - the changes of an execution are being rolled back
+    /// </summary>
+    Reverting = 14,
+
+    /// <summary>
+    /// New - a proposal that has not started
+    /// </summary>
+    New = 15,
+
+    /// <summary>
+    /// OpenSpec - the proposal spec is being written
+    /// </summary>
+    OpenSpec = 16,
+
+    /// <summary>
+    /// Active - the proposal is being worked on
+    /// </summary>
+    Active = 17,
+
+    /// <summary>
+    /// InProgress - the proposal is being generated
+    /// </summary>
+    InProgress = 18,
+
+    /// <summary>
+    /// Review - the proposal waits for review
+    /// </summary>
+    Review = 19,
+
+    /// <summary>
+    /// Implementing - the proposal tasks are being carried out
+    /// </summary>
+    Implementing = 20,
+
+    /// <summary>Analysis - requirement analysis; its executor stage resolves to Generate.</summary>
+    Analysis = 21,
+
+    /// <summary>IssueCreation - an issue is being created; its executor stage resolves to Generate.</summary>
+    IssueCreation = 22,
+
+    /// <summary>PRCreation - a pull request is being created; its executor stage resolves to Generate.</summary>
+    PRCreation = 23,
+
+    /// <summary>PushOnly - changes are only pushed; its executor stage resolves to Generate.</summary>
+    PushOnly = 24,
+
+    /// <summary>CloneRepository - the repository is being cloned; its executor stage resolves to Generate.</summary>
+    CloneRepository = 25,
+
+    /// <summary>ImplementationExecute - the implementation runs; its executor stage resolves to Execute.</summary>
+    ImplementationExecute = 26,
+
+    /// <summary>
+    /// Proposal optimized - a valid optimization result is stored; the proposal may be executed
+    /// </summary>
+    ProposalOptimized = 27,
+
+    /// <summary>
+    /// Optimization failed - the last description optimization ended without a valid result
+    /// </summary>
+    OptimizationFailed = 28
 }
 
 /// <summary>
@@ -135,5 +213,10 @@ public enum MessageAssociationType
     /// <summary>
     /// Message 非固定持久数据，emsp 中只存在一条记录
     /// </summary>
-    ProposalGenerationStart = 5
+    ProposalGenerationStart = 5,
+
+    /// <summary>
+    /// An internal operation message (e.g. a generated exercise); it never declares interactive user input.
+    /// </summary>
+    GeneralExecution = 6
 }
