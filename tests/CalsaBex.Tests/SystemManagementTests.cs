@@ -3,7 +3,12 @@ using CalsaBex.Application.Contracts.Dto.DataManagement;
 using CalsaBex.Application.Services;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
+using ResetSystemRequest = CalsaBex.HttpApi.GrpcContracts.Config.V1.ResetSystemRequest;
+using CalsaBex.Web.GrpcServices;
+using CalsaBex.Web.GrpcServices.Config;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using CalsaBex.Orleans;
 using CalsaBex.Web.Dlc;
 using Microsoft.Extensions.Configuration;
@@ -53,6 +58,22 @@ public class SystemManagementTests
             => Task.FromResult(new DlcAccessStateSnapshot { DlcId = dlcId, IsActive = false });
         public async Task<DlcFeatureGuardResult> GuardFeatureAsync(string dlcId, string featureKey, CancellationToken cancellationToken = default)
             => new(featureKey, await GetAccessStateAsync(dlcId, cancellationToken));
+    }
+
+    private sealed class CallContext : Grpc.Core.ServerCallContext
+    {
+        protected override string MethodCore => "test";
+        protected override string HostCore => "localhost";
+        protected override string PeerCore => "test";
+        protected override DateTime DeadlineCore => DateTime.MaxValue;
+        protected override Grpc.Core.Metadata RequestHeadersCore { get; } = [];
+        protected override CancellationToken CancellationTokenCore => CancellationToken.None;
+        protected override Grpc.Core.Metadata ResponseTrailersCore { get; } = [];
+        protected override Grpc.Core.Status StatusCore { get; set; }
+        protected override Grpc.Core.WriteOptions? WriteOptionsCore { get; set; }
+        protected override Grpc.Core.AuthContext AuthContextCore => new(null, []);
+        protected override Grpc.Core.ContextPropagationToken CreatePropagationTokenCore(Grpc.Core.ContextPropagationOptions? options) => throw new NotSupportedException();
+        protected override Task WriteResponseHeadersAsyncCore(Grpc.Core.Metadata responseHeaders) => Task.CompletedTask;
     }
 
     private static FrontendConfigStore Store() => new(
@@ -195,5 +216,28 @@ public class SystemManagementTests
         var session = Assert.Single(export.Sessions);
         Assert.Equal((1, "Archived", "Demo"), (session.Code, session.Status, Assert.Single(export.Projects).Name));
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+    }
+
+    [Fact]
+    public async Task Reset_over_grpc_carries_the_confirmation_in_and_each_target_result_out()
+    {
+        var calls = new List<string>();
+        var grpc = new AppManagementGrpcService(
+            null!,
+            null!,
+            null!,
+            new SystemResetAppService(
+                [new Target("grains", SystemResetTargetKind.Grain, () => Task.FromResult(new SystemResetTargetOutcome(SystemResetTargetStatus.Succeeded, 3, "done")), calls)],
+                NullLogger<SystemResetAppService>.Instance),
+            null!,
+            new GrpcMessageMapper(Options.Create(new JsonOptions())));
+
+        var response = await grpc.ResetSystem(
+            new ResetSystemRequest { Body = new CalsaBex.HttpApi.GrpcContracts.Config.V1.SystemResetRequestDto { Confirmation = "RESET" } },
+            new CallContext());
+
+        var target = Assert.Single(response.Result.Targets);
+        Assert.Equal(("grains", "Grain", "Succeeded", 3, "done"), (target.Name, target.Kind, target.Status, target.Count, target.Message));
+        Assert.True(response.Result.Success && response.Result.RestartRecommended);
     }
 }
