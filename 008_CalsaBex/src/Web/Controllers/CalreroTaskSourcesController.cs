@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
+using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 
 namespace CalsaBex.Web.Controllers;
@@ -199,7 +200,7 @@ public sealed class CalreroTaskSourcesController : ControllerBase
             SourceKind = "folder",
             Enabled = record.Enabled,
             Removable = true,
-            Status = record.Enabled ? CalreroTaskSourceStatus.Valid.ToString() : CalreroTaskSourceStatus.Disabled.ToString(),
+            Status = record.Enabled ? CalreroTaskSourceStatus.Loaded.ToString() : CalreroTaskSourceStatus.Disabled.ToString(),
             TaskCount = 0,
             Diagnostics = []
         };

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
+using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 
 namespace CalsaBex.Web.Controllers;

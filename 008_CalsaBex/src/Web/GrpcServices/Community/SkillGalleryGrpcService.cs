@@ -2,6 +2,10 @@ using Grpc.Core;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.HttpApi.GrpcContracts.Community.V1;
+using SetBuiltInSkillAvailabilityRequestDto = CalsaBex.Application.Contracts.Dto.SetBuiltInSkillAvailabilityRequestDto;
+using AddUserSkillBaseRequestDto = CalsaBex.Application.Contracts.Dto.AddUserSkillBaseRequestDto;
+using SetUserSkillBaseExcludedFoldersRequestDto = CalsaBex.Application.Contracts.Dto.SetUserSkillBaseExcludedFoldersRequestDto;
+using SetUserSkillEnabledRequestDto = CalsaBex.Application.Contracts.Dto.SetUserSkillEnabledRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Community;
 
