@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using System.Net;
+using System.Security.Cryptography;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Options;
 using CalsaBex.Application.Services;
@@ -159,5 +161,45 @@ public class AppSkillsTests
         Assert.True(CalreroTaskSourceConstants.TryParseSourceIdFromGroupId(triage!.GroupId, out var sourceId) && sourceId == added.Source.Id);
         Assert.Null((await catalog.GetSnapshotAsync()).FindById("triage"));
         Assert.Equal(CalreroTaskSourceStatus.Disabled, (await service.ListSourcesAsync()).Sources.Single(source => source.Removable).Status);
+    }
+
+    private sealed class GalleryHandler(Dictionary<string, byte[]> files) : HttpMessageHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, disposeHandler: false);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => Task.FromResult(files.TryGetValue(request.RequestUri!.AbsolutePath, out var body)
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(body) }
+                : new HttpResponseMessage(HttpStatusCode.NotFound));
+    }
+
+    [Fact]
+    public async Task Community_gallery_task_installs_when_its_package_matches_the_published_hash()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var catalog = Catalog(root);
+        var presets = new CommunityPresetInstallationService(
+            new CommunityPresetInstallationStore(catalog), new CommunityPresetArchiveValidator(), catalog, NullLogger<CommunityPresetInstallationService>.Instance);
+        var package = Zip(("manifest.json", """{"id":"review","version":"1.0.0","displayName":"Review"}"""));
+        string Index(byte[] published) => $$$"""
+            {"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":"p","tasks":[{"taskId":"review","version":"1.0.0",
+             "name":{"en":"Review"},"summary":{"en":"Reviews"},"category":"quality","publisher":"p","source":"s",
+             "detailUrl":"/tasks/review.json","packageUrl":"/packages/review.zip",
+             "integrity":{"algorithm":"sha256","sha256":"{{{Convert.ToHexString(SHA256.HashData(published)).ToLowerInvariant()}}}"}}]}
+            """;
+        CalreroTaskCommunityGalleryService Gallery(byte[] published) => new(
+            new GalleryHandler(new() { ["/index.json"] = System.Text.Encoding.UTF8.GetBytes(Index(published)), ["/packages/review.zip"] = package }),
+            Options.Create(new CalreroTaskCommunityGalleryOptions { BaseUrl = "https://gallery.test" }),
+            presets,
+            NullLogger<CalreroTaskCommunityGalleryService>.Instance);
+
+        var tampered = await Gallery([1, 2, 3]).InstallAsync("review");
+        var installed = await Gallery(package).InstallAsync("review");
+        var index = await Gallery(package).GetIndexAsync();
+
+        Assert.Equal(CommunityGalleryFailureReason.IntegrityFailure, tampered.Reason);
+        Assert.True(installed.Succeeded, installed.Error);
+        Assert.Equal(("review", "1.0.0"), (installed.Installation!.PresetId, installed.InstallationState.InstalledVersion));
+        Assert.True(index.InstallationStates["review"].Installed);
     }
 }

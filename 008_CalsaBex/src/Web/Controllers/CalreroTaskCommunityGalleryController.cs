@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using static CalsaBex.Application.Services.CommunityGalleryFailureReason;
 using static CalsaBex.Application.Services.CommunityGalleryInstallationState;
@@ -197,12 +198,12 @@ public sealed class CalreroTaskCommunityGalleryController : ControllerBase
     internal static int ToStatusCode(CommunityGalleryFailureReason reason) =>
         reason switch
         {
-            NotCompatible => StatusCodes.Status400BadRequest,
-            TaskNotFound => StatusCodes.Status404NotFound,
-            ConflictingInstallation => StatusCodes.Status409Conflict,
-            FetchFailed => StatusCodes.Status502BadGateway,
-            VerificationFailed => StatusCodes.Status502BadGateway,
-            Timeout => StatusCodes.Status504GatewayTimeout,
+            InvalidRequest => StatusCodes.Status400BadRequest,
+            CommunityGalleryFailureReason.NotFound => StatusCodes.Status404NotFound,
+            CommunityGalleryFailureReason.Conflict => StatusCodes.Status409Conflict,
+            UpstreamUnavailable => StatusCodes.Status502BadGateway,
+            IntegrityFailure => StatusCodes.Status502BadGateway,
+            UpstreamTimeout => StatusCodes.Status504GatewayTimeout,
             _ => StatusCodes.Status400BadRequest,
         };
 
