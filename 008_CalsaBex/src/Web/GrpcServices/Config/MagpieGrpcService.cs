@@ -42,7 +42,7 @@ public sealed class MagpieGrpcService : MagpieService.MagpieServiceBase
     {
         // A missing body fails before the mapper runs, and unknown fields are rejected rather than
         // silently dropped, so a client typo surfaces as an error instead of a partial save.
-        var body = _mapper.ToDtoRejectingUnknownFields<SaveMagpieServiceConfigurationDto>(request.Body ??
+        var body = _mapper.ToDtoRejectingUnknownFields<CalsaBex.Application.Contracts.Dto.SaveMagpieServiceConfigurationDto>(request.Body ??
                                                                                           throw new BusinessException("PCode.Config.RequestBodyRequired", "Request body is required."));
         // Validation failures from the settings service come back as UserFriendlyException;
         // rewrapping them as the Http400 business code keeps the message but reports them as a bad
