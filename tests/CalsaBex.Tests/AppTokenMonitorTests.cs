@@ -139,6 +139,32 @@ public class AppTokenMonitorTests
     }
 
     [Fact]
+    public void Quota_alerts_warn_past_the_threshold_report_exhaustion_once_and_reset_when_usage_falls()
+    {
+        var tracker = new TokenMonitorQuotaAlertTracker();
+        var now = DateTimeOffset.UtcNow;
+        TokenMonitorUsageSnapshotDto At(double used) => new()
+        {
+            Status = TokenMonitorUsageStatus.ok,
+            Source = TokenMonitorUsageSource.hostHub,
+            Limits = new TokenMonitorLimitsDto
+            {
+                Providers = [new TokenMonitorLimitProviderDto
+                {
+                    Provider = "claude", Status = "ok",
+                    Windows = [new TokenMonitorLimitWindowDto { Kind = "five_hour", UsedPercent = used, RemainingPercent = 100 - used }]
+                }]
+            }
+        };
+
+        Assert.Empty(tracker.Evaluate(At(50), 80, now));
+        Assert.Equal(TokenUsageAlertKind.warning, Assert.Single(tracker.Evaluate(At(85), 80, now)).Kind);
+        Assert.Equal(TokenUsageAlertKind.exhausted, Assert.Single(tracker.Evaluate(At(100), 80, now)).Kind);
+        Assert.Empty(tracker.Evaluate(At(100), 80, now));
+        Assert.Equal(TokenUsageAlertKind.reset, Assert.Single(tracker.Evaluate(At(10), 80, now)).Kind);
+    }
+
+    [Fact]
     public async Task Magpie_catalog_fetch_lists_the_gateway_models_and_reports_a_refused_key()
     {
         var fetcher = new MagpieCatalogFetcher(new Factory(new Answering(request =>

@@ -1,6 +1,8 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Models;
+using CalsaBex.SignalR;
 
 namespace CalsaBex.Application.Services;
 
@@ -8,7 +10,8 @@ namespace CalsaBex.Application.Services;
 /// Background poll of token usage and quota. Each round resolves the sources from the runtime
 /// settings (frontend config, re-read after every save or pushed through ApplyAsync), reads them,
 /// publishes the result as Latest and hands it to the history recorder. The version grows only
-/// when a status or a value changed.
+/// when a status or a value changed; a changed snapshot is pushed to the clients, and quota edges
+/// that the notification rules allow are pushed as alerts.
 /// </summary>
 public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorUsageMonitor
 {
@@ -16,6 +19,9 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
 
     private readonly IFrontendConfigTokenMonitorStore _settingsStore;
     private readonly IFrontendConfigStore? _configStore;
+    private readonly IMessageService? _messageService;
+    private readonly INotificationRuleReader? _notificationRules;
+    private readonly TokenMonitorQuotaAlertTracker _alertTracker = new();
     private readonly TokenMonitorTokscaleLocator _tokscaleLocator;
     private readonly ITokenMonitorTokscaleReader _tokscaleReader;
     private readonly ITokenMonitorMagpieReader _magpieReader;
@@ -43,7 +49,9 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
         ITokenMonitorHistoryRecorder historyRecorder,
         TimeProvider timeProvider,
         ILogger<TokenMonitorUsageMonitor> logger,
-        IFrontendConfigStore? configStore = null)
+        IFrontendConfigStore? configStore = null,
+        IMessageService? messageService = null,
+        INotificationRuleReader? notificationRules = null)
     {
         _settingsStore = settingsStore;
         _tokscaleLocator = tokscaleLocator;
@@ -55,6 +63,8 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
         _timeProvider = timeProvider;
         _logger = logger;
         _configStore = configStore;
+        _messageService = messageService;
+        _notificationRules = notificationRules;
         if (_configStore is not null)
         {
             // A save only clears the cached settings and wakes the loop; the read happens there.
@@ -117,7 +127,7 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
                 && await _tokscaleLocator.ResolveAsync(cancellationToken).ConfigureAwait(false) is not null;
             var sources = TokenMonitorSourceResolver.Resolve(settings, tokscaleAvailable);
             var snapshot = await ReadSnapshotAsync(settings, sources, cancellationToken).ConfigureAwait(false);
-            Publish(snapshot);
+            await PublishAsync(snapshot, cancellationToken).ConfigureAwait(false);
         }
         finally
         {
@@ -195,7 +205,7 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
         };
     }
 
-    private void Publish(TokenMonitorUsageSnapshotDto snapshot)
+    private async Task PublishAsync(TokenMonitorUsageSnapshotDto snapshot, CancellationToken cancellationToken)
     {
         var previous = Latest;
         var changed = TokenMonitorSnapshotFingerprint.TransitionChanged(previous, snapshot)
@@ -205,6 +215,38 @@ public sealed class TokenMonitorUsageMonitor : BackgroundService, ITokenMonitorU
         if (snapshot.Status != TokenMonitorUsageStatus.disabled)
         {
             _historyRecorder.Enqueue(snapshot);
+        }
+
+        try
+        {
+            if (changed && _messageService is not null)
+            {
+                await _messageService.SendTokenMonitorUsageUpdatedAsync(snapshot).ConfigureAwait(false);
+            }
+
+            if (_notificationRules is null)
+            {
+                return;
+            }
+
+            var rules = await _notificationRules.GetTokenUsageAlertRulesAsync(cancellationToken).ConfigureAwait(false);
+            // The tracker sees every snapshot so its baselines stay current; only allowed edges go out.
+            foreach (var transition in _alertTracker.Evaluate(snapshot, rules.WarningThresholdPercent, _timeProvider.GetUtcNow()))
+            {
+                if (rules.Allows(transition.Kind) && _messageService is not null)
+                {
+                    await _messageService.SendTokenUsageAlertAsync(new TokenUsageAlertRaisedDto
+                    {
+                        Kind = transition.Kind.ToString(),
+                        Provider = transition.Provider,
+                        WindowKind = transition.WindowKind
+                    }).ConfigureAwait(false);
+                }
+            }
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            _logger.LogWarning(ex, "Token monitor update could not be pushed to the clients.");
         }
     }
 
