@@ -1,14 +1,16 @@
 using CalsaBex.Application.Contracts.Dto;
+using Volo.Abp;
 
 namespace CalsaBex.Application.Services;
 
 /// <summary>
-/// Raised when a standard words save carries error diagnostics; nothing has been written.
+/// Carries the error diagnostics of a rejected standard words save, so callers can show them all
+/// at once.
 /// </summary>
-public sealed class ProjectStandardWordsManagementValidationException : Exception
+public sealed class ProjectStandardWordsManagementValidationException : UserFriendlyException
 {
     public ProjectStandardWordsManagementValidationException(IReadOnlyList<ProjectStandardWordsDiagnosticDto> diagnostics)
-        : base($"Standard words are invalid: {string.Join("; ", diagnostics.Where(diagnostic => string.Equals(diagnostic.Severity, "error", StringComparison.OrdinalIgnoreCase)).Select(diagnostic => diagnostic.Message))}")
+        : base("Project standard words are invalid.")
     {
         Diagnostics = diagnostics;
     }

@@ -1,15 +1,16 @@
 using CalsaBex.Application.Contracts.Dto;
+using Volo.Abp;
 
 namespace CalsaBex.Application.Services;
 
 /// <summary>
-/// Carries every field error found while normalizing a standard phrase configuration, so callers
-/// can report them all at once.
+/// Carries every field error found in a standard phrase configuration, so callers can show them
+/// all at once.
 /// </summary>
-public sealed class StandardPhraseValidationException : Exception
+public sealed class StandardPhraseValidationException : UserFriendlyException
 {
     public StandardPhraseValidationException(IReadOnlyList<StandardPhraseValidationErrorDto> errors)
-        : base($"Standard phrase configuration is invalid: {string.Join("; ", errors.Select(error => $"{error.Field}: {error.Message}"))}")
+        : base("Standard phrase configuration is invalid.")
     {
         Errors = errors;
     }
