@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class TokenMonitorHistoryPageDto
 {
-    [Id(0)] public List<string> Samples { get; set; } = [];
-    [Id(1)] public string NextPageToken { get; set; } = string.Empty;
+    [Id(0)] public List<TokenMonitorHistorySampleDto> Samples { get; set; } = [];
+    [Id(1)] public string? NextPageToken { get; set; }
 }

@@ -3,6 +3,7 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using CalsaBex.HttpApi.GrpcContracts.Config.V1;
 using Volo.Abp;
+using SaveMagpieServiceConfigurationDto = CalsaBex.Application.Contracts.Dto.SaveMagpieServiceConfigurationDto;
 
 namespace CalsaBex.Web.GrpcServices.Config;
 

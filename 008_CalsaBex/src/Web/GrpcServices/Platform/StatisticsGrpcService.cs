@@ -5,6 +5,8 @@ using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
+using TokenMonitorHistoryPageDto = CalsaBex.Application.Contracts.Dto.TokenMonitorHistoryPageDto;
+using TokenMonitorTimeOfDayRatesDto = CalsaBex.Application.Contracts.Dto.TokenMonitorTimeOfDayRatesDto;
 
 namespace CalsaBex.Web.GrpcServices.Platform;
 
@@ -191,8 +193,8 @@ public sealed class StatisticsGrpcService(
         {
             EntityType = request.HasEntityType ? request.EntityType : null,
             EntityId = request.HasEntityId ? request.EntityId : null,
-            ProjectId = ParseGuid(request.HasProjectId ? request.ProjectId : null, "projectId"),
-            SessionId = ParseGuid(request.HasSessionId ? request.SessionId : null, "sessionId"),
+            ProjectId = ParseGuid(request.HasProjectId ? request.ProjectId : null, "projectId")?.ToString(),
+            SessionId = ParseGuid(request.HasSessionId ? request.SessionId : null, "sessionId")?.ToString(),
             RangeStartUtc = request.RangeStartUtc?.ToDateTime(),
             RangeEndUtc = request.RangeEndUtc?.ToDateTime(),
             Cursor = request.HasCursor ? request.Cursor : null,

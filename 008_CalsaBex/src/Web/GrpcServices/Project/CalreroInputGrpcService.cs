@@ -2,6 +2,7 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using Grpc.Core;
 using Google.Protobuf;
+using CalreroInputMessageRequestDto = CalsaBex.Application.Contracts.Dto.CalreroInputMessageRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Project;
 
