@@ -7,5 +7,10 @@ public enum HealthStatus
 {
     Healthy = 0,
     Unhealthy = 1,
-    Checking = 2
+    Checking = 2,
+
+    /// <summary>
+    /// Reachable but not fully working, or still being probed.
+    /// </summary>
+    Degraded = 3
 }

@@ -10,7 +10,7 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class HealthStatusDto
 {
     [Id(0)] public HealthStatus Status { get; set; }
-    [Id(1)] public long ResponseTimeMs { get; set; }
+    [Id(1)] public long? ResponseTimeMs { get; set; }
     [Id(2)] public DateTime LastCheckTime { get; set; }
     [Id(3)] public string? Error { get; set; }
     [Id(4)] public string? Version { get; set; }

@@ -174,11 +174,11 @@ public partial class HealthController : ControllerBase
         AgentCliMonitoringDescriptor descriptor,
         CancellationToken cancellationToken = default)
     {
-        // Only the ClaudeCode and Provider strategies are supported. Any other strategy throws
+        // Only the Grain (Claude Code) and Provider strategies are supported. Any other strategy throws
         // ArgumentOutOfRangeException.
         return descriptor.Strategy switch
         {
-            AgentCliMonitoringStrategy.ClaudeCode => CheckClaudeCodeHealthAsync(model: null, cancellationToken),
+            AgentCliMonitoringStrategy.Grain => CheckClaudeCodeHealthAsync(model: null, cancellationToken),
             AgentCliMonitoringStrategy.Provider => CheckProviderHealthAsync(descriptor, cancellationToken),
             _ => throw new ArgumentOutOfRangeException(nameof(descriptor))
         };
@@ -193,7 +193,7 @@ public partial class HealthController : ControllerBase
         // provider through a direct ping/pong prompt.
         return descriptor.Strategy switch
         {
-            AgentCliMonitoringStrategy.ClaudeCode => CheckClaudeCodeHealthAsync(model, cancellationToken),
+            AgentCliMonitoringStrategy.Grain => CheckClaudeCodeHealthAsync(model, cancellationToken),
             AgentCliMonitoringStrategy.Provider => CheckProviderModelHealthAsync(descriptor, model, cancellationToken),
             _ => throw new ArgumentOutOfRangeException(nameof(descriptor))
         };
