@@ -137,6 +137,28 @@ public class GrpcTests
         Assert.Equal(2, requested.Count);
     }
 
+    [Fact]
+    public async Task Docs_preset_index_is_proxied_with_its_cache_headers()
+    {
+        var requested = new List<string>();
+        var docs = new CalsaBex.Application.Services.DocsPresetAppService(
+            new AnswerFactory(request =>
+            {
+                requested.Add(request.RequestUri!.AbsolutePath);
+                return "{}";
+            }),
+            Microsoft.Extensions.Configuration.MemoryConfigurationBuilderExtensions.AddInMemoryCollection(new Microsoft.Extensions.Configuration.ConfigurationBuilder(), new Dictionary<string, string?> { ["DocsPresets:BaseUrl"] = "http://index.test/docs-presets/" }).Build(),
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<CalsaBex.Application.Services.DocsPresetAppService>.Instance);
+
+        var index = await docs.GetIndexAsync(CancellationToken.None);
+
+        Assert.Equal(["/docs-presets/index.json"], requested);
+        Assert.Equal(["\"v1\""], index.CacheHeaders["ETag"]);
+        var escaping = await Assert.ThrowsAsync<Volo.Abp.BusinessException>(() => docs.GetProviderPresetAsync("..", "x.json", CancellationToken.None));
+        Assert.Equal("PCode.Grpc.Http400", escaping.Code);
+        Assert.Single(requested);
+    }
+
     private static IndexTemplateProxy TemplateProxy(Func<HttpRequestMessage, string?> answer)
         => new(new AnswerFactory(answer),
             Microsoft.Extensions.Configuration.MemoryConfigurationBuilderExtensions.AddInMemoryCollection(new Microsoft.Extensions.Configuration.ConfigurationBuilder(), new Dictionary<string, string?> { ["TemplateIndex:BaseUrl"] = "http://index.test/templates" }).Build(),
@@ -150,7 +172,7 @@ public class GrpcTests
         {
             protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
                 => Task.FromResult(answer(request) is { } json
-                    ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(json) }
+                    ? new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(json), Headers = { ETag = new System.Net.Http.Headers.EntityTagHeaderValue("\"v1\"") } }
                     : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
         }
     }
