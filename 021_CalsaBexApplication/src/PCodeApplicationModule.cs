@@ -166,6 +166,9 @@ public class PCodeApplicationModule : AbpModule
         services.AddTransient<IQuavazoStatisticsReportService, QuavazoStatisticsReportService>();
         services.AddTransient<CalreroInputAppService>();
         services.AddSingleton<CalsaBex.DomainServices.IQuavazoService, QuavazoService>();
+        services.AddTransient<CalsaBex.DomainServices.IHeroProgressionService, HeroProgressionService>();
+        services.AddTransient<CalsaBex.DomainServices.IHeroHistoryService, HeroHistoryService>();
+        services.AddTransient<IRssFeedService, RssFeedService>();
         services.AddSingleton<QuavazoGameDriverStartupInitializer>();
         services.AddTransient<IHeroProgressionPersistenceService, HeroProgressionPersistenceService>();
         services.AddSingleton<HeroAvatarPluginManifestValidator>();

@@ -135,7 +135,8 @@ public sealed class TipsCacheGrain : Grain, ITipsCacheGrain
     /// </summary>
     private async Task<TipsResponseDto?> FetchTipsFromIndexAsync(string locale)
     {
-        var url = $"https://tips-index.example/tips-{locale}.json";
+        var baseUrl = _configuration["Tips:IndexBaseUrl"] ?? "https://tips-index.example/";
+        var url = $"{baseUrl.TrimEnd('/')}/tips-{locale}.json";
 
         var client = _httpClientFactory.CreateClient();
         try
