@@ -3,11 +3,10 @@ using CalsaBex.Orleans;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Orleans;
-using Volo.Abp.DependencyInjection;
 
 namespace CalsaBex.Application;
 
-public sealed class QuavazoGameDriverStartupInitializer : ISingletonDependency
+public sealed class QuavazoGameDriverStartupInitializer
 {
     private readonly IGrainFactory _grainFactory;
     private readonly IOptions<QuavazoGameDriverConfiguration> _options;
