@@ -169,6 +169,9 @@ public class PCodeApplicationModule : AbpModule
         services.AddTransient<CalsaBex.DomainServices.IHeroProgressionService, HeroProgressionService>();
         services.AddTransient<CalsaBex.DomainServices.IHeroHistoryService, HeroHistoryService>();
         services.AddTransient<IRssFeedService, RssFeedService>();
+        services.AddTransient<ITipsAppService, TipsAppService>();
+        services.AddTransient<IDataAggregationAppService, DataAggregationAppService>();
+        services.AddSingleton<IGitDefaultIdentityDetector, GitDefaultIdentityDetector>();
         services.AddSingleton<QuavazoGameDriverStartupInitializer>();
         services.AddTransient<IHeroProgressionPersistenceService, HeroProgressionPersistenceService>();
         services.AddSingleton<HeroAvatarPluginManifestValidator>();
