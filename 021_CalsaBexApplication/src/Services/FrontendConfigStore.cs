@@ -37,12 +37,12 @@ public sealed class FrontendConfigStore(
         .WithTypeConverter(new FrontendConfigOptionalBooleanYamlConverter())
         .Build();
     /// <summary>
-    /// Default values are omitted on write, so false, zero and null members never appear in the
-    /// file.
+    /// Null members are omitted on write; false and zero are written, because a setting whose
+    /// default is true (or non-zero) would otherwise read back as its default.
     /// </summary>
     private static readonly ISerializer YamlSerializer = new SerializerBuilder()
         .WithNamingConvention(CamelCaseNamingConvention.Instance)
-        .ConfigureDefaultValuesHandling(DefaultValuesHandling.OmitDefaults)
+        .ConfigureDefaultValuesHandling(DefaultValuesHandling.OmitNull)
         .Build();
 
     private static readonly string[] SupportedAgentCliInteractiveControlKeys = ["claude", "pi", "omp", "reasonix", "codex", "opencode", "copilot"];
