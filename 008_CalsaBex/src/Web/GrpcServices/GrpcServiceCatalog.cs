@@ -99,7 +99,6 @@ public static class GrpcServiceCatalog
         services.AddTransient<ISessionProposalAppService, SessionProposalAppService>();
         services.AddTransient<ISessionChatAppService, SessionChatAppService>();
         services.AddTransient<ISessionAgentSwitchAppService, SessionAgentSwitchAppService>();
-        services.AddTransient<ISessionCalreroTaskAppService, SessionCalreroTaskAppService>();
         services.AddTransient<ISessionValidationAppService, SessionValidationAppService>();
         services.AddTransient<ISessionWorkspaceAppService, SessionWorkspaceAppService>();
         services.AddTransient<ISessionScopeAppService, SessionScopeAppService>();
@@ -124,7 +123,6 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<TimeGrpcService>();
         grpc.MapGrpcService<VersionGrpcService>();
         grpc.MapGrpcService<VersionInfoGrpcService>();
-        grpc.MapGrpcService<DiagnosticsGrpcService>();
         grpc.MapGrpcService<StatisticsGrpcService>();
         grpc.MapGrpcService<NotificationGrpcService>();
         grpc.MapGrpcService<SteamGrpcService>();
