@@ -5,7 +5,8 @@ namespace CalsaBex.Application.Services;
 /// <summary>
 /// Keeps the system-managed vaults: the project data, personal data and system presets vaults
 /// under the save layout, and the folders listed under SystemManagedVaults:AdditionalDirectories.
-/// Ensuring a vault creates its built-in folder and upserts its registry entry.
+/// Ensuring a vault creates its built-in folder and upserts its registry entry; the system presets
+/// vault also gets the bundled preset files it lacks.
 /// </summary>
 public sealed class SystemManagedVaultService : ISystemManagedVaultService
 {
@@ -14,6 +15,7 @@ public sealed class SystemManagedVaultService : ISystemManagedVaultService
     private const string FrontendConfigFolderName = "frontend-config";
     private const string FrontendConfigFileName = "config.yaml";
     private const string ScheduledPlansFolderName = "scheduled-plans";
+    private const string BundledSystemPresetsFolder = "Resources/SystemPresets";
 
     private readonly IConfiguration _configuration;
     private readonly IVaultRegistryStore _vaultRegistryStore;
@@ -131,6 +133,11 @@ public sealed class SystemManagedVaultService : ISystemManagedVaultService
             Directory.CreateDirectory(descriptor.PhysicalPath);
         }
 
+        if (string.Equals(descriptor.Id, SystemManagedVaultConstants.SystemPresetsVaultId, StringComparison.OrdinalIgnoreCase))
+        {
+            SeedBundledSystemPresets(descriptor.PhysicalPath);
+        }
+
         var result = await _vaultRegistryStore.UpsertSystemAsync(
             descriptor.Id,
             descriptor.Name,
@@ -138,6 +145,29 @@ public sealed class SystemManagedVaultService : ISystemManagedVaultService
             descriptor.PhysicalPath,
             cancellationToken);
         return result.Entry;
+    }
+
+    /// <summary>
+    /// Copies each preset file shipped beside the program that the vault lacks; files already in
+    /// the vault, edited or not, are kept.
+    /// </summary>
+    private static void SeedBundledSystemPresets(string vaultPath)
+    {
+        var bundled = Path.Combine(AppContext.BaseDirectory, BundledSystemPresetsFolder);
+        if (!Directory.Exists(bundled))
+        {
+            return;
+        }
+
+        foreach (var source in Directory.EnumerateFiles(bundled, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(vaultPath, Path.GetRelativePath(bundled, source));
+            if (!File.Exists(target))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+                File.Copy(source, target);
+            }
+        }
     }
 
     private sealed record VaultDescriptor(string Id, string Name, string PhysicalPath, bool CreateFolder);
