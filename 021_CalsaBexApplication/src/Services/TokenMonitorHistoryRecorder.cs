@@ -34,6 +34,8 @@ public sealed class TokenMonitorHistoryRecorder : ITokenMonitorHistoryRecorder, 
         _writer = Task.Run(WriteLoopAsync);
     }
 
+    private int _disposed;
+
     public void Enqueue(TokenMonitorUsageSnapshotDto snapshot)
     {
         ArgumentNullException.ThrowIfNull(snapshot);
@@ -42,6 +44,12 @@ public sealed class TokenMonitorHistoryRecorder : ITokenMonitorHistoryRecorder, 
 
     public async ValueTask DisposeAsync()
     {
+        // The container disposes the recorder once for each of its two registrations.
+        if (Interlocked.Exchange(ref _disposed, 1) == 1)
+        {
+            return;
+        }
+
         _queue.Writer.TryComplete();
         await _stopping.CancelAsync().ConfigureAwait(false);
         try
