@@ -30,28 +30,16 @@ public sealed class ClaudeSteerOutcomeEventArgs(string steerId, ClaudeSteerOutco
 /// </summary>
 public sealed class ClaudeRunSteering
 {
-    private readonly object _gate = new();
-    private Func<string, string, CancellationToken, Task<bool>>? _writer;
+    private readonly SteeringWriterSlot _slot = new();
 
     public event EventHandler<ClaudeSteerOutcomeEventArgs>? OutcomeObserved;
 
     public async Task<ClaudeSteerResult> SteerAsync(string steerId, string text, CancellationToken cancellationToken = default)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(steerId);
-        Func<string, string, CancellationToken, Task<bool>>? writer;
-        lock (_gate)
-        {
-            writer = _writer;
-        }
-
-        if (writer is null)
-        {
-            return ClaudeSteerResult.NotRunning;
-        }
-
         try
         {
-            return await writer(steerId, text, cancellationToken).ConfigureAwait(false)
+            return await _slot.WriteAsync(steerId, text, cancellationToken).ConfigureAwait(false) == true
                 ? ClaudeSteerResult.Delivered
                 : ClaudeSteerResult.NotRunning;
         }
@@ -61,21 +49,9 @@ public sealed class ClaudeRunSteering
         }
     }
 
-    internal void Attach(Func<string, string, CancellationToken, Task<bool>> writer)
-    {
-        lock (_gate)
-        {
-            _writer = writer;
-        }
-    }
+    internal void Attach(Func<string, string, CancellationToken, Task<bool>> writer) => _slot.Attach(writer);
 
-    internal void Detach()
-    {
-        lock (_gate)
-        {
-            _writer = null;
-        }
-    }
+    internal void Detach() => _slot.Detach();
 
     internal void Report(string steerId, ClaudeSteerOutcome outcome)
         => OutcomeObserved?.Invoke(this, new ClaudeSteerOutcomeEventArgs(steerId, outcome));

@@ -30,28 +30,16 @@ public sealed class PiSteerOutcomeEventArgs(string steerId, PiSteerOutcome outco
 /// </summary>
 public sealed class PiRunSteering
 {
-    private readonly object _gate = new();
-    private Func<string, string, CancellationToken, Task<bool>>? _writer;
+    private readonly SteeringWriterSlot _slot = new();
 
     public event EventHandler<PiSteerOutcomeEventArgs>? OutcomeObserved;
 
     public async Task<PiSteerResult> SteerAsync(string steerId, string text, CancellationToken cancellationToken = default)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(steerId);
-        Func<string, string, CancellationToken, Task<bool>>? writer;
-        lock (_gate)
-        {
-            writer = _writer;
-        }
-
-        if (writer is null)
-        {
-            return PiSteerResult.NotRunning;
-        }
-
         try
         {
-            return await writer(steerId, text, cancellationToken).ConfigureAwait(false)
+            return await _slot.WriteAsync(steerId, text, cancellationToken).ConfigureAwait(false) == true
                 ? PiSteerResult.Accepted
                 : PiSteerResult.NotRunning;
         }
@@ -61,21 +49,9 @@ public sealed class PiRunSteering
         }
     }
 
-    internal void Attach(Func<string, string, CancellationToken, Task<bool>> writer)
-    {
-        lock (_gate)
-        {
-            _writer = writer;
-        }
-    }
+    internal void Attach(Func<string, string, CancellationToken, Task<bool>> writer) => _slot.Attach(writer);
 
-    internal void Detach()
-    {
-        lock (_gate)
-        {
-            _writer = null;
-        }
-    }
+    internal void Detach() => _slot.Detach();
 
     internal void Report(string steerId, PiSteerOutcome outcome)
         => OutcomeObserved?.Invoke(this, new PiSteerOutcomeEventArgs(steerId, outcome));
