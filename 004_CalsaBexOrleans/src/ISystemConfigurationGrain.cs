@@ -64,6 +64,20 @@ public interface ISystemConfigurationGrain : IGrainWithStringKey, IResettableGra
     [Alias("SetOpenCodeRuntimeStatusAsync")]
     Task SetOpenCodeRuntimeStatusAsync(OpenCodeRuntimeStatusSnapshot snapshot);
 
+    [Alias("GetOmniRouteRuntimeStatusAsync")]
+    [AlwaysInterleave]
+    Task<OmniRouteRuntimeStatusSnapshot> GetOmniRouteRuntimeStatusAsync();
+
+    [Alias("SetOmniRouteRuntimeStatusAsync")]
+    Task SetOmniRouteRuntimeStatusAsync(OmniRouteRuntimeStatusSnapshot snapshot);
+
+    [Alias("GetOmniRouteModelCatalogAsync")]
+    [AlwaysInterleave]
+    Task<OmniRouteModelCatalogSnapshot> GetOmniRouteModelCatalogAsync();
+
+    [Alias("SetOmniRouteModelCatalogAsync")]
+    Task SetOmniRouteModelCatalogAsync(OmniRouteModelCatalogSnapshot snapshot);
+
     [Alias("GetVsCodeServerSettingsAsync")]
     [AlwaysInterleave]
     Task<VsCodeServerSettingsSnapshot> GetVsCodeServerSettingsAsync();

@@ -432,6 +432,34 @@ internal class SystemConfigurationGrain : Grain, ISystemConfigurationGrain, IRes
         return Task.FromResult(CloneOpenCodeRuntimeStatusSnapshot(_state.State.OpenCodeRuntimeStatus ?? CreateDefaultOpenCodeRuntimeStatusSnapshot()));
     }
 
+    /// <summary>
+    /// With nothing stored the OmniRoute runtime reads as disabled and the catalog as empty; neither
+    /// default is persisted.
+    /// </summary>
+    public Task<OmniRouteRuntimeStatusSnapshot> GetOmniRouteRuntimeStatusAsync()
+    {
+        return Task.FromResult(_state.State.OmniRouteRuntimeStatus ?? new OmniRouteRuntimeStatusSnapshot());
+    }
+
+    public async Task SetOmniRouteRuntimeStatusAsync(OmniRouteRuntimeStatusSnapshot snapshot)
+    {
+        ArgumentNullException.ThrowIfNull(snapshot);
+        _state.State.OmniRouteRuntimeStatus = snapshot;
+        await _state.WriteStateAsync();
+    }
+
+    public Task<OmniRouteModelCatalogSnapshot> GetOmniRouteModelCatalogAsync()
+    {
+        return Task.FromResult(_state.State.OmniRouteModelCatalog ?? new OmniRouteModelCatalogSnapshot());
+    }
+
+    public async Task SetOmniRouteModelCatalogAsync(OmniRouteModelCatalogSnapshot snapshot)
+    {
+        ArgumentNullException.ThrowIfNull(snapshot);
+        _state.State.OmniRouteModelCatalog = snapshot;
+        await _state.WriteStateAsync();
+    }
+
     public async Task SetVsCodeServerSettingsAsync(VsCodeServerSettingsSnapshot snapshot)
     {
         ArgumentNullException.ThrowIfNull(snapshot);

@@ -55,4 +55,10 @@ public class SystemConfigurationState
 
     [Id(18)]
     public QuavazoGameDriverDebugSettingsSnapshot QuavazoGameDriverDebugSettings { get; set; }
+
+    [Id(19)]
+    public OmniRouteRuntimeStatusSnapshot OmniRouteRuntimeStatus { get; set; }
+
+    [Id(20)]
+    public OmniRouteModelCatalogSnapshot OmniRouteModelCatalog { get; set; }
 }

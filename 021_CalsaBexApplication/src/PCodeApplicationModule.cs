@@ -210,6 +210,13 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<MagpieAgentModelCatalogService>();
         services.AddSingleton<MagpieConnectionProbeService>();
         services.AddSingleton<MagpieServiceSettingsService>();
+        services.AddSingleton<OmniRouteConfigurationStore>();
+        services.AddSingleton<OmniRouteConnectionResolver>();
+        services.AddSingleton<OmniRouteModelCatalogService>();
+        services.AddSingleton<OmniRouteRuntimeManager>();
+        services.AddSingleton<OmniRouteHealthProbeService>();
+        services.AddSingleton<IOmniRouteHealthProbe>(provider => provider.GetRequiredService<OmniRouteHealthProbeService>());
+        services.AddSingleton<OmniRouteSettingsService>();
         services.AddSingleton<OpenCodeRuntimeCoordinator>();
         services.AddSingleton<OpenCodeRuntimeStartupInitializer>();
         services.AddSingleton<OpenCodeModelCatalogRefreshService>();

@@ -12,5 +12,10 @@ public enum HealthStatus
     /// <summary>
     /// Reachable but not fully working, or still being probed.
     /// </summary>
-    Degraded = 3
+    Degraded = 3,
+
+    /// <summary>
+    /// Nothing to check, or not in use: a disabled integration.
+    /// </summary>
+    Idle = 4
 }

@@ -70,7 +70,7 @@ public sealed class OmniRouteHealthProbeService : IOmniRouteHealthProbe
     }
 
     /// <summary>
-    /// Placeholder shown before the first check finishes: an enabled integration shows Warning with
+    /// Placeholder shown before the first check finishes: an enabled integration shows Degraded with
     /// runtime "starting" and a stale catalog, matching what DeriveHealthStatus reports for
     /// "starting".
     /// </summary>
@@ -78,7 +78,7 @@ public sealed class OmniRouteHealthProbeService : IOmniRouteHealthProbe
     {
         var snapshot = new OmniRouteHealthSnapshotDto
         {
-            Status = settings.Enabled ? HealthStatus.Warning : HealthStatus.Idle,
+            Status = settings.Enabled ? HealthStatus.Degraded : HealthStatus.Idle,
             LastCheckTime = DateTime.UtcNow,
             Runtime = settings.Enabled
                 ? new OmniRouteRuntimeStatusDto { Status = "starting" }
@@ -372,14 +372,14 @@ public sealed class OmniRouteHealthProbeService : IOmniRouteHealthProbe
         var normalizedStatus = runtime.Status.Trim().ToLowerInvariant();
         if (normalizedStatus == "starting")
         {
-            return HealthStatus.Warning;
+            return HealthStatus.Degraded;
         }
 
         // Success requires both a reachable runtime and a fresh catalog; a stale catalog
         // downgrades an otherwise ready runtime to Idle.
         if ((normalizedStatus == "ready" || normalizedStatus == "unmanaged") && !modelCatalog.IsStale)
         {
-            return HealthStatus.Success;
+            return HealthStatus.Healthy;
         }
 
         // Every other status, including errors, maps to Idle rather than a failure level.

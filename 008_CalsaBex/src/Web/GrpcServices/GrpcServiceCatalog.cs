@@ -139,6 +139,7 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<TemplatesGrpcService>();
         grpc.MapGrpcService<PlanningDirectionDefaultsGrpcService>();
         grpc.MapGrpcService<MagpieGrpcService>();
+        grpc.MapGrpcService<OmniRouteGrpcService>();
         grpc.MapGrpcService<DoubaoVoiceGrpcService>();
         grpc.MapGrpcService<AppManagementGrpcService>();
         grpc.MapGrpcService<FavoritesGrpcService>();

@@ -5,6 +5,7 @@ using CalsaBex.HttpApi.GrpcContracts.Config.V1;
 using Grpc.Core;
 using Microsoft.Extensions.Logging;
 using Volo.Abp;
+using TestOmniRouteConnectionDto = CalsaBex.Application.Contracts.Dto.TestOmniRouteConnectionDto;
 
 namespace CalsaBex.Web.GrpcServices.Config;
 
