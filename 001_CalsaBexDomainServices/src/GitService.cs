@@ -482,6 +482,19 @@ public class GitService : IGitService
     }
 
     /// <inheritdoc />
+    public async Task<string?> GetFileDiffAsync(string repositoryPath, string filePath, bool staged)
+    {
+        var result = await _git.GetDiffAsync(repositoryPath, filePath, staged);
+        if (!result.Success)
+        {
+            _logger.LogWarning("Failed to diff file {FilePath} in {Path}: {Error}", filePath, repositoryPath, result.Failure!.Message);
+            return null;
+        }
+
+        return result.Value;
+    }
+
+    /// <inheritdoc />
     public async Task<bool> UnstageFileAsync(string repositoryPath, string filePath)
     {
         if (string.IsNullOrWhiteSpace(repositoryPath))

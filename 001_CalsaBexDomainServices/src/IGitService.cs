@@ -68,6 +68,10 @@ public interface IGitService
     Task<bool> StageFileAsync(string repositoryPath, string filePath);
     Task<bool> UnstageFileAsync(string repositoryPath, string filePath);
     /// <summary>
+    /// The unified diff of one file (staged: index against HEAD); null when git could not give it.
+    /// </summary>
+    Task<string?> GetFileDiffAsync(string repositoryPath, string filePath, bool staged);
+    /// <summary>
     /// Returns how many files changed state, so zero means there was nothing to stage.
     /// </summary>
     Task<int> StageAllAsync(string repositoryPath);

@@ -1028,6 +1028,25 @@ public sealed class GitClient : IGitClient
     }
 
     /// <inheritdoc/>
+    public async Task<GitResult<string>> GetDiffAsync(string repositoryPath, string path, bool staged, CancellationToken cancellationToken = default)
+    {
+        if (!GitRepositoryLayout.IsRepositoryRoot(repositoryPath))
+        {
+            return GitResult<string>.Fail(InvalidRepository(repositoryPath));
+        }
+        var relative = ResolveRelativePath(repositoryPath, path, out var failure);
+        if (relative is null)
+        {
+            return GitResult<string>.Fail(failure!);
+        }
+        string[] arguments = staged
+            ? ["--literal-pathspecs", "diff", "--cached", "--", relative]
+            : ["--literal-pathspecs", "diff", "--", relative];
+        var result = await RunAsync(repositoryPath, arguments, CommandKind.Read, cancellationToken).ConfigureAwait(false);
+        return result.Succeeded ? GitResult<string>.Ok(result.StandardOutput) : GitResult<string>.Fail(ToFailure(result, GitFailureCode.CommandFailed, "Failed to diff '" + relative + "'."));
+    }
+
+    /// <inheritdoc/>
     public async Task<GitResult<int>> StageAllAsync(string repositoryPath, CancellationToken cancellationToken = default)
     {
         var status = await GetStatusAsync(repositoryPath, cancellationToken).ConfigureAwait(false);

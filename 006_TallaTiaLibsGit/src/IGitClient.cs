@@ -69,6 +69,16 @@ public interface IGitClient
         CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// The unified diff of one path: the working tree against the index, or with staged the index
+    /// against HEAD. No change gives an empty text.
+    /// </summary>
+    Task<GitResult<string>> GetDiffAsync(
+        string repositoryPath,
+        string path,
+        bool staged,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>
     /// The result carries a count from the staging operation.
     /// </summary>
     Task<GitResult<int>> StageAllAsync(

@@ -69,6 +69,12 @@ public class GitAppService : ApplicationService, IGitAppService
     public async Task<int> UnstageAllAsync(ProjectId projectId) =>
         await _gitService.UnstageAllAsync(await ResolveRepositoryAsync(projectId, null));
 
+    public async Task<GitDiffDto?> GetDiffAsync(ProjectId projectId, string filePath, bool staged) =>
+        await DiffCoreAsync(await ResolveRepositoryAsync(projectId, null), filePath, staged);
+
+    public async Task<GitDiffDto?> GetDiffByPathAsync(ProjectId projectId, string repositoryPath, string filePath, bool staged) =>
+        await DiffCoreAsync(await ResolveRepositoryAsync(projectId, repositoryPath), filePath, staged);
+
     public async Task<GitCommitResponseDto> CommitAsync(ProjectId projectId, GitCommitRequestDto request) =>
         await CommitCoreAsync(await ResolveRepositoryAsync(projectId, null), request);
 
@@ -222,6 +228,20 @@ public class GitAppService : ApplicationService, IGitAppService
             CoAuthorAdded = result.CoAuthorAdded,
             ErrorMessage = result.ErrorMessage
         };
+    }
+
+    /// <summary>
+    /// A file with no diff that is not on disk either (a wrong path) gives null.
+    /// </summary>
+    private async Task<GitDiffDto?> DiffCoreAsync(string repositoryPath, string filePath, bool staged)
+    {
+        var diff = await _gitService.GetFileDiffAsync(repositoryPath, filePath, staged);
+        if (diff is null || (diff.Length == 0 && !File.Exists(Path.Combine(repositoryPath, filePath))))
+        {
+            return null;
+        }
+
+        return new GitDiffDto { FilePath = filePath, Diff = diff };
     }
 
     /// <summary>

@@ -65,6 +65,17 @@ public interface IGitAppService : IApplicationService, IRemoteService
     Task<int> UnstageAllAsync(ProjectId projectId);
 
     /// <summary>
+    /// Gets the diff of one file of the project root (staged: index against HEAD); null when the
+    /// file is neither on disk nor changed.
+    /// </summary>
+    Task<GitDiffDto?> GetDiffAsync(ProjectId projectId, string filePath, bool staged);
+
+    /// <summary>
+    /// Gets the diff of one file of a repository inside the project.
+    /// </summary>
+    Task<GitDiffDto?> GetDiffByPathAsync(ProjectId projectId, string repositoryPath, string filePath, bool staged);
+
+    /// <summary>
     /// Commits staged changes by project ID.
     /// </summary>
     /// <param name="projectId">The ID of the project.</param>

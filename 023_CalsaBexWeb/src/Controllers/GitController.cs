@@ -138,8 +138,8 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<CalsaBex.DomainServices.GitDiffDto>> GetDiff(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath,
-        [FromQuery] string filePath,
+        [FromQuery] string? repositoryPath,
+        [FromQuery] string? filePath,
         [FromQuery] bool staged = false)
     {
         try
@@ -264,8 +264,8 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<object>> StageFile(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath,
-        [FromQuery] string filePath)
+        [FromQuery] string? repositoryPath,
+        [FromQuery] string? filePath)
     {
         try
         {
@@ -315,8 +315,8 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<object>> UnstageFile(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath,
-        [FromQuery] string filePath)
+        [FromQuery] string? repositoryPath,
+        [FromQuery] string? filePath)
     {
         try
         {
@@ -361,7 +361,7 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<object>> StageAll(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath)
+        [FromQuery] string? repositoryPath)
     {
         try
         {
@@ -404,7 +404,7 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<object>> UnstageAll(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath)
+        [FromQuery] string? repositoryPath)
     {
         try
         {
@@ -447,7 +447,7 @@ public partial class GitController : ControllerBase
     [Produces("application/json")]
     public async Task<ActionResult<CalsaBex.DomainServices.Contracts.GitCommitResponseDto>> Commit(
         [FromQuery] Guid? projectId,
-        [FromQuery] string repositoryPath,
+        [FromQuery] string? repositoryPath,
         [FromBody] CalsaBex.DomainServices.Contracts.GitCommitRequestDto request)
     {
         try
