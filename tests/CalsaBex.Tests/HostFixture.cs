@@ -1,0 +1,135 @@
+using System.Buffers.Binary;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using CalsaBex.Web;
+using CalsaBex.Web.Hosting;
+using Google.Protobuf;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+[CollectionDefinition(Name)]
+public class HostCollection : ICollectionFixture<HostFixture>
+{
+    public const string Name = "Host";
+}
+
+/// <summary>
+/// The real host started once in process, as host/Program.cs starts it, on free loopback ports with
+/// its data in a fresh temp folder and the stand-in CLIs on PATH.
+/// </summary>
+public sealed class HostFixture : IAsyncLifetime
+{
+    private readonly TaskCompletionSource<IServiceProvider> started = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private Task? run;
+
+    public string Home { get; } = Directory.CreateTempSubdirectory("calsabex-host-").FullName;
+
+    public HttpClient Http { get; private set; } = null!;
+
+    public IServiceProvider Services { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(root, "stubs", "agent-clis")))
+        {
+            root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar))!;
+        }
+        Environment.SetEnvironmentVariable("PATH",
+            $"{Path.Combine(root, "stubs", "agent-clis")}:{Path.Combine(root, "stubs", "host-clis")}:{Environment.GetEnvironmentVariable("PATH")}");
+
+        var httpUrl = $"http://127.0.0.1:{FreePort()}";
+        run = CalsaBexWebHostBootstrap.RunAsync<PCodeWebModule>(
+            [],
+            args => new WebApplicationOptions
+            {
+                Args = args,
+                ContentRootPath = AppContext.BaseDirectory,
+                WebRootPath = Directory.CreateDirectory(Path.Combine(Home, "wwwroot")).FullName,
+                ApplicationName = typeof(PCodeWebModule).Assembly.GetName().Name,
+            },
+            builder =>
+            {
+                builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+                {
+                    ["ServerData:Home"] = Home,
+                    ["Kestrel:Endpoints:Http:Url"] = httpUrl,
+                    ["Kestrel:Endpoints:Grpc:Url"] = $"http://127.0.0.1:{FreePort()}",
+                });
+                builder.Services.AddHostedService(services => new StartSignal(services, started));
+            });
+
+        var first = await Task.WhenAny(started.Task, run, Task.Delay(TimeSpan.FromMinutes(2)));
+        if (first != started.Task)
+        {
+            await run;
+            throw new TimeoutException("The host did not start within two minutes.");
+        }
+        Services = await started.Task;
+        var signal = new TaskCompletionSource();
+        Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(signal.SetResult);
+        await signal.Task;
+        Http = new HttpClient { BaseAddress = new Uri(httpUrl + "/") };
+    }
+
+    public async Task DisposeAsync()
+    {
+        Http.Dispose();
+        Services.GetRequiredService<IHostApplicationLifetime>().StopApplication();
+        await run!;
+        Directory.Delete(Home, recursive: true);
+    }
+
+    /// <summary>One unary gRPC-Web call, as the browser front end makes it: POST /grpc/package.Service/Method.</summary>
+    public async Task<TResponse> CallAsync<TResponse>(string method, IMessage request)
+        where TResponse : IMessage<TResponse>, new()
+    {
+        var body = request.ToByteArray();
+        var frame = new byte[5 + body.Length];
+        BinaryPrimitives.WriteInt32BigEndian(frame.AsSpan(1), body.Length);
+        body.CopyTo(frame, 5);
+        using var message = new HttpRequestMessage(HttpMethod.Post, "grpc/" + method) { Content = new ByteArrayContent(frame) };
+        message.Content.Headers.ContentType = new MediaTypeHeaderValue("application/grpc-web+proto");
+        message.Headers.Add("x-grpc-web", "1");
+        using var response = await Http.SendAsync(message);
+        var bytes = await response.Content.ReadAsByteArrayAsync();
+        if (response.StatusCode != HttpStatusCode.OK || response.Headers.Contains("grpc-status") || bytes.Length < 5 || bytes[0] != 0)
+        {
+            throw new GrpcCallException(method, $"{(int)response.StatusCode} {string.Join(",", response.Headers.Select(h => $"{h.Key}={string.Join(";", h.Value)}"))} {Encoding.UTF8.GetString(bytes)}");
+        }
+        var length = BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(1));
+        var trailers = Encoding.UTF8.GetString(bytes, 10 + length, bytes.Length - 10 - length);
+        if (!trailers.Replace(" ", "").Contains("grpc-status:0\r\n", StringComparison.Ordinal))
+        {
+            throw new GrpcCallException(method, trailers);
+        }
+        return new MessageParser<TResponse>(() => new TResponse()).ParseFrom(bytes, 5, length);
+    }
+
+    private static int FreePort()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    private sealed class StartSignal(IServiceProvider services, TaskCompletionSource<IServiceProvider> started) : IHostedService
+    {
+        public Task StartAsync(CancellationToken cancellationToken)
+        {
+            started.TrySetResult(services);
+            return Task.CompletedTask;
+        }
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+    }
+}
+
+public sealed class GrpcCallException(string method, string detail) : Exception($"{method}: {detail}");
