@@ -1,8 +1,17 @@
+using CalsaBex.HttpApi.GrpcContracts.Config.V1;
+using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
+using CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using System.Reflection;
+using System.Security.Cryptography;
+using CalsaBex.DomainServices;
 using CalsaBex.HttpApi.GrpcContracts.SystemInfo.V1;
+using CalsaBex.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace CalsaBex.Tests;
 
+/// <summary>One job per mapped gRPC service, called over gRPC-Web on the host started in process.</summary>
 [Collection(HostCollection.Name)]
 public class HostGrpcJobsTests(HostFixture host)
 {
@@ -13,5 +22,219 @@ public class HostGrpcJobsTests(HostFixture host)
 
         Assert.NotEmpty(info.DocumentSubjectThemes);
         Assert.Contains(info.DocumentSubjectThemes, theme => theme.Id == info.DefaultDocumentSubjectThemeId);
+    }
+
+    [Fact]
+    public async Task Server_time_day_bounds_hold_the_current_instant()
+    {
+        var time = (await host.CallAsync<GetServerTimeResponse>("tallatia.platform.v1.TimeService/GetServerTime", new GetServerTimeRequest())).Result;
+
+        var now = time.ServerNowUtc.ToDateTimeOffset();
+        Assert.InRange(now, DateTimeOffset.UtcNow.AddMinutes(-1), DateTimeOffset.UtcNow.AddMinutes(1));
+        Assert.InRange(now, time.DayStartUtc.ToDateTimeOffset(), time.NextDayStartUtc.ToDateTimeOffset());
+    }
+
+    [Fact]
+    public async Task Version_info_names_the_running_build()
+    {
+        var info = (await host.CallAsync<GetVersionInfoResponse>("tallatia.platform.v1.VersionInfoService/GetVersionInfo", new GetVersionInfoRequest())).Result;
+
+        var build = typeof(PCodeWebModule).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()!.InformationalVersion;
+        Assert.Equal("v" + build, info.ProductVersion);
+    }
+
+    [Fact]
+    public async Task Voice_reminder_catalog_without_plugins_is_empty_with_the_hash_of_nothing()
+    {
+        var catalog = (await host.CallAsync<GetVoiceReminderCatalogResponse>("tallatia.platform.v1.NotificationService/GetVoiceReminderCatalog", new GetVoiceReminderCatalogRequest())).Result;
+
+        Assert.Empty(catalog.Voices);
+        Assert.Equal(Convert.ToHexStringLower(SHA256.HashData([])), catalog.CatalogVersion);
+    }
+
+    [Fact]
+    public async Task Chat_profile_of_a_fresh_home_has_no_custom_nickname_or_avatar()
+    {
+        var profile = (await host.CallAsync<GetChatProfileResponse>("tallatia.config.v1.ChatProfileService/GetChatProfile", new GetChatProfileRequest())).Result;
+
+        Assert.False(profile.HasCustomNickname);
+        Assert.False(profile.HasCustomAvatar);
+    }
+
+    [Fact]
+    public async Task Magpie_configuration_saved_is_read_back_with_only_a_key_flag()
+    {
+        await host.CallAsync<SaveMagpieConfigurationResponse>("tallatia.config.v1.MagpieService/SaveMagpieConfiguration",
+            new SaveMagpieConfigurationRequest { Body = new SaveMagpieServiceConfigurationDto { BaseUrl = "http://127.0.0.1:9/", ApiKey = "key-1" } });
+        var read = (await host.CallAsync<GetMagpieConfigurationResponse>("tallatia.config.v1.MagpieService/GetMagpieConfiguration", new GetMagpieConfigurationRequest())).Result;
+
+        Assert.Equal("http://127.0.0.1:9", read.BaseUrl);
+        Assert.True(read.HasApiKey);
+    }
+
+    [Fact]
+    public async Task Save_catalog_and_database_info_point_into_the_home()
+    {
+        var catalog = (await host.CallAsync<GetSaveCatalogResponse>("tallatia.config.v1.AppManagementService/GetSaveCatalog", new GetSaveCatalogRequest())).Result;
+        var database = (await host.CallAsync<GetDatabaseInfoResponse>("tallatia.config.v1.AppManagementService/GetDatabaseInfo", new GetDatabaseInfoRequest())).Result;
+
+        var save = Assert.Single(catalog.Saves);
+        Assert.True(save.IsActive);
+        Assert.Equal(Path.Combine(host.Home, "saves", save.SaveId), catalog.ActiveSaveRootPath);
+        Assert.Equal(Path.Combine(catalog.ActiveSaveConfigRootPath, "tallatia.db"), database.DatabasePath);
+        Assert.Equal(new FileInfo(database.DatabasePath).Length, database.SizeBytes);
+    }
+
+    [Fact]
+    public async Task Doubao_connection_test_without_an_app_id_fails_with_the_reason()
+    {
+        var result = (await host.CallAsync<TestDoubaoConnectionResponse>("tallatia.config.v1.DoubaoVoiceService/TestDoubaoConnection",
+            new TestDoubaoConnectionRequest { Body = new ClientConfig { SampleRate = 16000, Channels = 1, BitsPerSample = 16 } })).Result;
+
+        Assert.False(result.Success);
+        Assert.Contains("AppId", result.Message);
+    }
+
+    [Fact]
+    public async Task Updated_project_keeps_its_design_document_and_is_a_path_candidate()
+    {
+        var (project, folder) = await CreateProjectAsync("design");
+
+        var updated = (await host.CallAsync<UpdateProjectResponse>("tallatia.project.v1.ProjectService/UpdateProject",
+            new UpdateProjectRequest { Id = project.Id, Body = new UpdateProjectDto { Name = "Design Renamed", Path = folder } })).Result;
+        await host.CallAsync<SaveProjectDesignDocumentResponse>("tallatia.project.v1.ProjectService/SaveProjectDesignDocument",
+            new SaveProjectDesignDocumentRequest { ProjectId = project.Id, Body = new UpdateProjectDesignDocumentRequestDto { Content = "# Design" } });
+        var document = (await host.CallAsync<GetProjectDesignDocumentResponse>("tallatia.project.v1.ProjectService/GetProjectDesignDocument",
+            new GetProjectDesignDocumentRequest { ProjectId = project.Id })).Result;
+        var candidates = (await host.CallAsync<GetPathReferenceCandidatesResponse>("tallatia.project.v1.PathReferenceService/GetPathReferenceCandidates",
+            new GetPathReferenceCandidatesRequest())).Result;
+
+        Assert.Equal("Design Renamed", updated.Name);
+        Assert.True(document.Exists);
+        Assert.Equal("# Design", File.ReadAllText(document.Path));
+        Assert.Contains(candidates.Groups.Single(group => group.Key == "projects").Candidates,
+            candidate => candidate.ProjectId == project.Id && candidate.DisplayValue == "Design Renamed" && candidate.PhysicalPath == folder);
+    }
+
+    [Fact]
+    public async Task Git_stages_and_commits_the_changes_of_a_project_repository()
+    {
+        var (project, folder) = await CreateProjectAsync("git");
+        var status = new GetGitStatusRequest { ProjectId = project.Id, ForceRefresh = true };
+
+        var before = (await host.CallAsync<GetGitStatusResponse>("tallatia.project.v1.GitService/GetGitStatus", status)).Result;
+        await host.CallAsync<StageAllGitFilesResponse>("tallatia.project.v1.GitService/StageAllGitFiles", new StageAllGitFilesRequest { ProjectId = project.Id });
+        var commit = (await host.CallAsync<CommitGitResponse>("tallatia.project.v1.GitService/CommitGit",
+            new CommitGitRequest { ProjectId = project.Id, Body = new GitCommitRequestDto { Message = "first" } })).Result;
+        var after = (await host.CallAsync<GetGitStatusResponse>("tallatia.project.v1.GitService/GetGitStatus", status)).Result;
+
+        Assert.True(before.HasUncommittedChanges);
+        Assert.Equal("main", before.Branch);
+        Assert.True(commit.Success);
+        Assert.Equal(commit.CommitHash, Git(folder, "rev-parse HEAD"));
+        Assert.False(after.HasUncommittedChanges);
+    }
+
+    [Fact]
+    public async Task Open_spec_changes_of_a_project_are_listed_with_their_files()
+    {
+        var (project, folder) = await CreateProjectAsync("openspec");
+        Directory.CreateDirectory(Path.Combine(folder, "openspec", "changes", "add-login"));
+        File.WriteAllText(Path.Combine(folder, "openspec", "changes", "add-login", "proposal.md"), "# Add login");
+
+        var changes = (await host.CallAsync<ListOpenSpecChangesResponse>("tallatia.project.v1.OpenSpecService/ListOpenSpecChanges",
+            new ListOpenSpecChangesRequest { ProjectId = project.Id })).Result;
+
+        var change = Assert.Single(changes.Folders);
+        Assert.Equal("add-login", change.Name);
+        Assert.Equal(1, change.FileCount);
+    }
+
+    [Fact]
+    public async Task Saved_project_prompt_is_in_the_prompt_library()
+    {
+        var (project, folder) = await CreateProjectAsync("prompts");
+
+        await host.CallAsync<SavePromptResponse>("tallatia.project.v1.ProjectPromptService/SavePrompt", new SavePromptRequest
+        {
+            ProjectId = project.Id, FileName = "review.md",
+            Body = new SaveProjectPromptRequestDto { FrontMatter = "title: Review", Body = "Review the change." },
+        });
+        var library = (await host.CallAsync<GetPromptLibraryResponse>("tallatia.project.v1.ProjectPromptService/GetPromptLibrary",
+            new GetPromptLibraryRequest { ProjectId = project.Id })).Result;
+
+        var prompt = Assert.Single(library.Prompts);
+        Assert.Equal(("Review", "Review the change."), (prompt.Title, prompt.Body));
+        Assert.True(File.Exists(Path.Combine(folder, prompt.RelativePath)));
+    }
+
+    [Fact]
+    public async Task Shipped_prompts_are_listed_by_scenario_and_locale()
+    {
+        var prompts = (await host.CallAsync<ListPromptsResponse>("tallatia.project.v1.PromptsService/ListPrompts", new ListPromptsRequest())).Result;
+
+        Assert.Contains(prompts, prompt => prompt.Id == $"{prompt.Scenario}.{prompt.Locale}" && prompt.Scenario == "auto-compose-commit");
+    }
+
+    [Fact]
+    public async Task Project_without_sagas_lists_none_and_an_unknown_saga_is_not_found()
+    {
+        var (project, _) = await CreateProjectAsync("sagas");
+
+        var sagas = await host.CallAsync<ListSagasResponse>("tallatia.project.v1.SagaOverviewService/ListSagas", new ListSagasRequest { ProjectId = project.Id });
+        var missing = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<GetSagaSummaryResponse>(
+            "tallatia.project.v1.SagaService/GetSagaSummary", new GetSagaSummaryRequest { ProjectId = project.Id, SagaId = "s1" }));
+
+        Assert.Empty(sagas.Sagas);
+        Assert.Contains("Saga identity was not found", missing.Message);
+    }
+
+    [Fact]
+    public async Task Code_server_language_is_saved_and_an_unknown_one_refused()
+    {
+        await host.CallAsync<UpdateVsCodeServerSettingsResponse>("tallatia.project.v1.VsCodeServerService/UpdateVsCodeServerSettings",
+            new UpdateVsCodeServerSettingsRequest { Body = new UpdateVsCodeServerSettingsBody
+            {
+                Language = "en-US", Enabled = true, CodeServer = new UpdateVsCodeServerImplementationSettings { Host = "127.0.0.1", Port = 39001, AuthMode = "none" },
+            } });
+        var refused = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<UpdateVsCodeServerSettingsResponse>(
+            "tallatia.project.v1.VsCodeServerService/UpdateVsCodeServerSettings",
+            new UpdateVsCodeServerSettingsRequest { Body = new UpdateVsCodeServerSettingsBody { Language = "de", Enabled = true } }));
+        var settings = (await host.CallAsync<GetVsCodeServerSettingsResponse>("tallatia.project.v1.VsCodeServerService/GetVsCodeServerSettings",
+            new GetVsCodeServerSettingsRequest())).Result.Settings;
+
+        Assert.Equal(("en-US", 39001), (settings.Language, settings.CodeServer.Port));
+        Assert.Contains("Unsupported AI language: de", refused.Message);
+    }
+
+    [Fact]
+    public async Task Calrero_input_is_stored_trimmed_under_the_returned_id()
+    {
+        var id = (await host.CallAsync<PersistCalreroInputResponse>("tallatia.project.v1.CalreroInputService/PersistCalreroInput",
+            new PersistCalreroInputRequest { Body = new CalreroInputMessageRequestDto { Content = "  note one ", SourceContext = "test" } })).Result.Id;
+
+        var stored = await host.Services.GetRequiredService<ICalreroInputStore>().GetAsync(Guid.Parse(id));
+        Assert.Equal(("note one", "test"), (stored.Content, stored.SourceContext));
+    }
+
+    private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
+        Git(folder, "init -q -b main");
+        File.WriteAllText(Path.Combine(folder, "readme.md"), name);
+        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = name, Path = folder } })).Result;
+        return (project, folder);
+    }
+
+    private static string Git(string folder, string arguments)
+    {
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("git", arguments)
+        {
+            WorkingDirectory = folder, RedirectStandardOutput = true,
+        })!;
+        var output = process.StandardOutput.ReadToEnd().Trim();
+        process.WaitForExit();
+        return output;
     }
 }
