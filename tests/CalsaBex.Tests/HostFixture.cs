@@ -28,10 +28,14 @@ public sealed class HostFixture : IAsyncLifetime
 {
     private readonly TaskCompletionSource<IServiceProvider> started = new(TaskCreationOptions.RunContinuationsAsynchronously);
     private Task? run;
+    private System.Diagnostics.Process? catalogue;
 
     public string Home { get; } = Directory.CreateTempSubdirectory("calsabex-host-").FullName;
 
     public HttpClient Http { get; private set; } = null!;
+
+    /// <summary>The folder the catalogue stand-in serves (version index, gallery, templates, docs presets).</summary>
+    public string Catalogue => Path.Combine(Home, "catalogue");
 
     public IServiceProvider Services { get; private set; } = null!;
 
@@ -45,6 +49,14 @@ public sealed class HostFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("PATH",
             $"{Path.Combine(root, "stubs", "agent-clis")}:{Path.Combine(root, "stubs", "host-clis")}:{Environment.GetEnvironmentVariable("PATH")}");
 
+        Environment.SetEnvironmentVariable("GH_CONFIG_DIR", Path.Combine(Home, "gh"));
+
+        // The remote hosts the settings name on 127.0.0.1:509x: the catalogue stand-in on a port of
+        // its own, the others on free ports where nothing answers.
+        var cataloguePort = FreePort();
+        Directory.CreateDirectory(Catalogue);
+        catalogue = System.Diagnostics.Process.Start("python3",
+            [Path.Combine(root, "stubs", "web-hosts", "catalogue_host.py"), "--port", cataloguePort.ToString(), "--root", Catalogue]);
         var httpUrl = $"http://127.0.0.1:{FreePort()}";
         run = CalsaBexWebHostBootstrap.RunAsync<PCodeWebModule>(
             [],
@@ -57,7 +69,11 @@ public sealed class HostFixture : IAsyncLifetime
             },
             builder =>
             {
-                builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+                var remotes = builder.Configuration.AsEnumerable()
+                    .Where(pair => pair.Value?.Contains("127.0.0.1:509", StringComparison.Ordinal) == true)
+                    .ToDictionary(pair => pair.Key, pair => (string?)System.Text.RegularExpressions.Regex.Replace(pair.Value!, @"127\.0\.0\.1:509\d",
+                        match => $"127.0.0.1:{(match.Value.EndsWith('1') ? cataloguePort : FreePort())}"));
+                builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>(remotes)
                 {
                     ["ServerData:Home"] = Home,
                     ["Kestrel:Endpoints:Http:Url"] = httpUrl,
@@ -84,6 +100,8 @@ public sealed class HostFixture : IAsyncLifetime
         Http.Dispose();
         Services.GetRequiredService<IHostApplicationLifetime>().StopApplication();
         await run!;
+        catalogue!.Kill();
+        await catalogue.WaitForExitAsync();
         Directory.Delete(Home, recursive: true);
     }
 

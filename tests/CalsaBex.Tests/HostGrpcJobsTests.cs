@@ -1,4 +1,6 @@
+using CalsaBex.HttpApi.GrpcContracts.Community.V1;
 using CalsaBex.HttpApi.GrpcContracts.Config.V1;
+using CalsaBex.HttpApi.GrpcContracts.Coordination.V1;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using System.Reflection;
@@ -6,6 +8,7 @@ using System.Security.Cryptography;
 using CalsaBex.DomainServices;
 using CalsaBex.HttpApi.GrpcContracts.SystemInfo.V1;
 using CalsaBex.Web;
+using Google.Protobuf.WellKnownTypes;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -215,6 +218,162 @@ public class HostGrpcJobsTests(HostFixture host)
 
         var stored = await host.Services.GetRequiredService<ICalreroInputStore>().GetAsync(Guid.Parse(id));
         Assert.Equal(("note one", "test"), (stored.Content, stored.SourceContext));
+    }
+
+    [Fact]
+    public async Task Version_index_is_computed_from_the_catalogue_releases_newest_first()
+    {
+        foreach (var version in new[] { "1.2.3", "1.10.0" })
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(host.Catalogue, "server", "releases", "stable", version)).FullName, "app.zip"), version);
+        }
+
+        var channels = (await host.CallAsync<GetAvailableChannelsResponse>("tallatia.platform.v1.VersionService/GetAvailableChannels", new GetAvailableChannelsRequest())).Result;
+        var versions = (await host.CallAsync<GetVersionsForChannelResponse>("tallatia.platform.v1.VersionService/GetVersionsForChannel", new GetVersionsForChannelRequest { Channel = "stable" })).Result;
+        var latest = (await host.CallAsync<GetLatestVersionResponse>("tallatia.platform.v1.VersionService/GetLatestVersion", new GetLatestVersionRequest())).Result;
+
+        Assert.Equal(["stable"], channels);
+        Assert.Equal(["1.10.0", "1.2.3"], versions.Select(version => version.Version));
+        Assert.Equal(("1.10.0", "/server/releases/stable/1.10.0/app.zip"), (latest.Version, latest.Files.Single()));
+    }
+
+    [Fact]
+    public async Task Agent_template_manifest_is_read_from_the_template_index()
+    {
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(host.Catalogue, "templates", "agents")).FullName, "manifest.json"),
+            """{"version":"7","generatedAt":"2026-01-01T00:00:00Z","types":[{"templateType":"coder","title":"Coder","description":"d","path":"agents/coder/index.json","count":2}]}""");
+
+        var manifest = (await host.CallAsync<GetAgentTemplateManifestResponse>("tallatia.config.v1.TemplatesService/GetAgentTemplateManifest", new GetAgentTemplateManifestRequest())).Result;
+
+        Assert.Equal("7", manifest.Version);
+        var type = Assert.Single(manifest.Types_);
+        Assert.Equal(("coder", 2), (type.TemplateType, type.Count));
+    }
+
+    [Fact]
+    public async Task Community_gallery_index_lists_the_published_tasks()
+    {
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(host.Catalogue, "gallery")).FullName, "index.json"), $$$"""
+            {"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":"p","tasks":[{"taskId":"review","name":{"en":"Review"},
+            "summary":{"en":"Reviews code"},"category":"quality","publisher":"p","source":"s","version":"1.0.0","detailUrl":"/tasks/review.json",
+            "packageUrl":"/packages/review.zip","integrity":{"algorithm":"sha256","sha256":"{{{new string('a', 64)}}}"}}]}
+            """);
+
+        var index = (await host.CallAsync<GetCommunityGalleryIndexResponse>("tallatia.community.v1.CalreroTaskCommunityGalleryService/GetCommunityGalleryIndex",
+            new GetCommunityGalleryIndexRequest { Refresh = true })).Result;
+
+        Assert.True(index.Succeeded, index.Error);
+        var task = Assert.Single(index.Tasks);
+        Assert.Equal(("review", "Review"), (task.TaskId, task.Name["en"]));
+    }
+
+    [Fact]
+    public async Task Frontend_theme_updated_is_read_back()
+    {
+        await host.CallAsync<UpdateFrontendConfigResponse>("tallatia.config.v1.FrontendConfigService/UpdateFrontendConfig",
+            new UpdateFrontendConfigRequest { Body = new UpdateFrontendConfigRequestDto { Theme = "dark" } });
+        var config = (await host.CallAsync<GetFrontendConfigResponse>("tallatia.config.v1.FrontendConfigService/GetFrontendConfig", new GetFrontendConfigRequest())).Result;
+
+        Assert.Equal("dark", config.Snapshot.Theme);
+    }
+
+    [Fact]
+    public async Task Lock_queues_a_second_owner_and_hands_over_on_release()
+    {
+        var first = (await host.CallAsync<AcquireLockResponse>("tallatia.coordination.v1.ResourceLockService/AcquireLock",
+            new AcquireLockRequest { LockId = "build/main", OwnerId = "a", LeaseSeconds = 60, Label = "A" })).Result;
+        var second = (await host.CallAsync<AcquireLockResponse>("tallatia.coordination.v1.ResourceLockService/AcquireLock",
+            new AcquireLockRequest { LockId = "build/main", OwnerId = "b", LeaseSeconds = 60, Label = "B" })).Result;
+        var listed = await host.CallAsync<ListLocksResponse>("tallatia.coordination.v1.ResourceLockService/ListLocks", new ListLocksRequest { Prefix = "build/" });
+        var released = await host.CallAsync<ReleaseLockResponse>("tallatia.coordination.v1.ResourceLockService/ReleaseLock",
+            new ReleaseLockRequest { LockId = "build/main", OwnerId = "a", Epoch = first.Epoch });
+        var handedOver = (await host.CallAsync<GetLockStatusResponse>("tallatia.coordination.v1.ResourceLockService/GetLockStatus",
+            new GetLockStatusRequest { LockId = "build/main", OwnerId = "b" })).Result;
+
+        Assert.Equal(("Holding", "Queued", 1), (first.Status, second.Status, second.Position));
+        Assert.Equal(("a", 1), (listed.Locks.Single().HolderOwnerId, listed.Locks.Single().QueueLength));
+        Assert.True(released.Released);
+        Assert.Equal(("Holding", first.Epoch + 1), (handedOver.Status, handedOver.Epoch));
+    }
+
+    [Fact]
+    public async Task Scheduled_plan_created_for_a_project_is_listed_and_one_without_a_title_refused()
+    {
+        var (project, _) = await CreateProjectAsync("plans");
+        ScheduledPlanSaveRequest Plan(params (string Key, string Value)[] payload) => new()
+        {
+            Type = "proposal", Scope = "team", Name = "Nightly", Enabled = true,
+            Schedule = new ScheduledPlanScheduleDto { Mode = "once", RunAt = Timestamp.FromDateTimeOffset(DateTimeOffset.UtcNow.AddDays(1)) },
+            Payload = Value.ForStruct(new Struct { Fields = { payload.ToDictionary(pair => pair.Key, pair => Value.ForString(pair.Value)) } }),
+        };
+
+        var created = (await host.CallAsync<CreateScheduledPlanResponse>("tallatia.community.v1.ScheduledPlansService/CreateScheduledPlan",
+            new CreateScheduledPlanRequest { Body = Plan(("projectId", project.Id), ("title", "Nightly review")) })).Result;
+        var refused = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<CreateScheduledPlanResponse>(
+            "tallatia.community.v1.ScheduledPlansService/CreateScheduledPlan", new CreateScheduledPlanRequest { Body = Plan(("projectId", project.Id)) }));
+        var plans = (await host.CallAsync<ListScheduledPlansResponse>("tallatia.community.v1.ScheduledPlansService/ListScheduledPlans",
+            new ListScheduledPlansRequest { ProjectId = project.Id })).Result;
+
+        Assert.Equal(project.Id, created.ProjectId);
+        Assert.Equal(created.Id, Assert.Single(plans).Id);
+        Assert.Contains("Scheduled plan is invalid", refused.Message);
+    }
+
+    [Fact]
+    public async Task Added_task_source_folder_is_listed_with_the_built_in_ones()
+    {
+        var (_, folder) = await CreateProjectAsync("source");
+
+        var added = (await host.CallAsync<AddCalreroTaskSourceResponse>("tallatia.community.v1.CalreroTaskSourcesService/AddCalreroTaskSource",
+            new AddCalreroTaskSourceRequest { Body = new AddCalreroTaskSourceRequestDto { Path = folder, DisplayName = "Mine" } })).Result;
+        var sources = (await host.CallAsync<ListCalreroTaskSourcesResponse>("tallatia.community.v1.CalreroTaskSourcesService/ListCalreroTaskSources",
+            new ListCalreroTaskSourcesRequest())).Result;
+        var presets = (await host.CallAsync<ListCommunityPresetsResponse>("tallatia.community.v1.CommunityPresetsService/ListCommunityPresets",
+            new ListCommunityPresetsRequest())).Result;
+
+        Assert.True(added.Succeeded);
+        Assert.Contains(sources.Items, source => source.Id == added.SourceId && source.Path == folder && source.Removable && source.SourceKind == "folder");
+        Assert.Contains(presets.Items, preset => preset.PresetId == "create-proposal" && preset.SourceKind == "system");
+    }
+
+    [Fact]
+    public async Task GitHub_status_without_a_gh_login_names_the_remedy()
+    {
+        var status = (await host.CallAsync<GetGitHubAuthStatusResponse>("tallatia.community.v1.GitHubAuthService/GetGitHubAuthStatus", new GetGitHubAuthStatusRequest())).Result;
+
+        Assert.True(status.GhAvailable);
+        Assert.False(status.IsAuthenticated);
+        Assert.Equal(("gh_not_logged_in", "gh auth login"), (status.ErrorCode, status.RemediationCommand));
+    }
+
+    [Fact]
+    public async Task Soul_and_trait_marketplaces_answer_that_they_moved()
+    {
+        var souls = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<ListSoulMarketplaceItemsResponse>(
+            "tallatia.community.v1.SoulMarketplaceService/ListSoulMarketplaceItems", new ListSoulMarketplaceItemsRequest()));
+        var traits = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<ListTraitMarketplaceItemsResponse>(
+            "tallatia.community.v1.TraitMarketplaceService/ListTraitMarketplaceItems", new ListTraitMarketplaceItemsRequest()));
+
+        Assert.Contains("grpc-message=SOUL Marketplace endpoint deprecated", souls.Message);
+        Assert.Contains("grpc-message=Trait Marketplace endpoint deprecated", traits.Message);
+    }
+
+    [Fact]
+    public async Task Steam_achievements_are_refused_while_the_integration_is_disabled()
+    {
+        var refused = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<ListAchievementsResponse>(
+            "tallatia.platform.v1.SteamService/ListAchievements", new ListAchievementsRequest()));
+
+        Assert.Contains("grpc-message=Steam integration is disabled", refused.Message);
+    }
+
+    [Fact]
+    public async Task Images_of_an_unknown_session_are_not_found()
+    {
+        var missing = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<GetSessionImagesResponse>(
+            "tallatia.config.v1.ImagesService/GetSessionImages", new GetSessionImagesRequest { SessionId = Guid.NewGuid().ToString() }));
+
+        Assert.Contains("grpc-status=5", missing.Message);
     }
 
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
