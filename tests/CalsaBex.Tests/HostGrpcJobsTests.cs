@@ -328,12 +328,36 @@ public class HostGrpcJobsTests(HostFixture host)
             new AddCalreroTaskSourceRequest { Body = new AddCalreroTaskSourceRequestDto { Path = folder, DisplayName = "Mine" } })).Result;
         var sources = (await host.CallAsync<ListCalreroTaskSourcesResponse>("tallatia.community.v1.CalreroTaskSourcesService/ListCalreroTaskSources",
             new ListCalreroTaskSourcesRequest())).Result;
-        var presets = (await host.CallAsync<ListCommunityPresetsResponse>("tallatia.community.v1.CommunityPresetsService/ListCommunityPresets",
-            new ListCommunityPresetsRequest())).Result;
 
         Assert.True(added.Succeeded);
         Assert.Contains(sources.Items, source => source.Id == added.SourceId && source.Path == folder && source.Removable && source.SourceKind == "folder");
+    }
+
+    [Fact]
+    public async Task Installed_community_preset_is_listed_and_offered_as_a_preset_task()
+    {
+        var archive = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(archive, System.IO.Compression.ZipArchiveMode.Create, leaveOpen: true))
+        using (var writer = new StreamWriter(zip.CreateEntry("triage/manifest.json").Open()))
+        {
+            writer.Write("""
+                {"id":"triage","version":"1.0.0","displayName":"Triage","title":"Triage","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main",
+                 "layout":"stack","fields":[{"id":"goal","renderer":"text","label":{"en-US":"Goal"},"output":"goal"}]}]},
+                 "inputBindings":[{"input":"goal","required":true}],"localeBundles":[{"locale":"en-US","strings":{"panel.title":"Triage issues"}}]}
+                """);
+        }
+
+        var installed = (await host.CallAsync<InstallCommunityPresetResponse>("tallatia.community.v1.CommunityPresetsService/InstallCommunityPreset",
+            new InstallCommunityPresetRequest { Body = new CommunityPresetInstallRequestDto { ArchiveBase64 = Convert.ToBase64String(archive.ToArray()), Publisher = "tests" } })).Result;
+        var presets = (await host.CallAsync<ListCommunityPresetsResponse>("tallatia.community.v1.CommunityPresetsService/ListCommunityPresets",
+            new ListCommunityPresetsRequest())).Result;
+        var catalog = (await host.CallAsync<GetPresetTaskCatalogResponse>("tallatia.community.v1.PresetTasksService/GetPresetTaskCatalog",
+            new GetPresetTaskCatalogRequest())).Result;
+
+        Assert.True(installed.Succeeded, installed.Error);
+        Assert.Contains(presets.Items, preset => preset.PresetId == "triage" && preset.Publisher == "tests" && preset.IsRemovable);
         Assert.Contains(presets.Items, preset => preset.PresetId == "create-proposal" && preset.SourceKind == "system");
+        Assert.Contains(catalog.Items, item => item.Id == "triage" && item.Title == "Triage issues");
     }
 
     [Fact]
