@@ -313,6 +313,12 @@ public class PCodeApplicationModule : AbpModule
         services.AddTransient<IVaultAppService, VaultAppService>();
         services.AddTransient<IFrontendConfigAppService, FrontendConfigAppService>();
         services.AddTransient<ISkillGalleryAppService, SkillGalleryAppService>();
+        services.Configure<SkillGalleryOptions>(configuration.GetSection(SkillGalleryOptions.SectionName));
+        services.AddOptions<SkillInstallServiceOptions>();
+        services.AddSingleton<SkillBaseLockStore>();
+        services.AddSingleton<SkillBaseInstaller>();
+        services.AddSingleton<ISkillInstallService, SkillInstallService>();
+        services.AddTransient<ISkillGalleryOperationsAppService, SkillGalleryOperationsAppService>();
         services.AddSingleton<ISoulMarketplaceCatalogProvider, SoulMarketplaceCatalogProvider>();
         services.AddSingleton<IPresetTaskCatalogProvider, PresetTaskCatalogProvider>();
         services.AddSingleton<IPresetTaskRequirementCheckService, PresetTaskRequirementCheckService>();

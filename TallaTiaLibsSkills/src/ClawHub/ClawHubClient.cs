@@ -3,16 +3,21 @@ using System.Text.Json.Serialization;
 
 namespace TallaTia.Libs.Skills.ClawHub;
 
-/// <summary>A skill listed by the online gallery, with the catalogue source that holds it.</summary>
+/// <summary>
+/// A skill listed by the online gallery, with the catalogue source that holds it, its id in that catalogue
+/// ("owner/repo" or "owner/repo/slug") and how often it was installed.
+/// </summary>
 public sealed record ClawHubSkill(
     [property: JsonPropertyName("slug")] string Slug,
     [property: JsonPropertyName("name")] string? Name,
     [property: JsonPropertyName("description")] string? Description,
-    [property: JsonPropertyName("source")] string Source);
+    [property: JsonPropertyName("source")] string Source,
+    [property: JsonPropertyName("id")] string? Id = null,
+    [property: JsonPropertyName("installs")] int Installs = 0);
 
 /// <summary>
 /// Searches the online skill gallery: GET {base}/api/v1/skills/search?q=QUERY&amp;source=S&amp;limit=N answers
-/// <c>{"skills":[{"slug","name","description","source"}]}</c>. The gallery gathers several catalogue sources.
+/// <c>{"skills":[{"slug","name","description","source","id","installs"}]}</c>. The gallery gathers several catalogue sources.
 /// </summary>
 public sealed class ClawHubClient
 {

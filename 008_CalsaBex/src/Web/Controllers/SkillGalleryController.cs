@@ -13,7 +13,7 @@ namespace CalsaBex.Web.Controllers;
 [Route("api/skills")]
 public class SkillGalleryController : AbpControllerBase
 {
-    private readonly ISkillGalleryAppService _skillGalleryAppService;
+    private readonly ISkillGalleryOperationsAppService _skillGalleryAppService;
     private readonly JsonSerializerOptions _jsonSerializerOptions;
 
     /// <summary>
@@ -21,7 +21,7 @@ public class SkillGalleryController : AbpControllerBase
     /// normal responses.
     /// </summary>
     public SkillGalleryController(
-        ISkillGalleryAppService skillGalleryAppService,
+        ISkillGalleryOperationsAppService skillGalleryAppService,
         IOptions<JsonOptions> jsonOptions)
     {
         _skillGalleryAppService = skillGalleryAppService;

@@ -175,6 +175,7 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<DocsPresetsGrpcService>();
         grpc.MapGrpcService<GitHubAuthGrpcService>();
         grpc.MapGrpcService<SkillGalleryGrpcService>();
+        grpc.MapGrpcService<SkillInstallStreamGrpcService>();
         grpc.MapGrpcService<SoulMarketplaceGrpcService>();
         grpc.MapGrpcService<TraitMarketplaceGrpcService>();
 
