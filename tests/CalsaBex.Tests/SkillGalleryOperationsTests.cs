@@ -8,6 +8,7 @@ using CalsaBex.Orleans.State;
 using CalsaBex.Web.GrpcServices;
 using CalsaBex.Web.GrpcServices.Community;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Hosting.Internal;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Orleans.Runtime;
@@ -49,6 +50,20 @@ public sealed class SkillGalleryOperationsTests
         public object Grain { get; set; } = null!;
 
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => Grain;
+    }
+
+    /// <summary>Only the frontend config folder, where the skill bases are stored, is served.</summary>
+    public class VaultsFake : DispatchProxy
+    {
+        public string Root { get; set; } = null!;
+
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Root, "frontend-config")).FullName;
+            return targetMethod!.Name == nameof(ISystemManagedVaultService.GetFrontendConfigDirectoryPhysicalPath)
+                ? folder
+                : Task.FromResult(new FrontendConfigDirectoryInfo(folder, Path.Combine(folder, "config.yaml")));
+        }
     }
 
     private sealed class Environment(IReadOnlyDictionary<string, string> variables) : IRuntimeEnvironmentResolver
@@ -102,6 +117,8 @@ public sealed class SkillGalleryOperationsTests
 
     private string GlobalSkills => Path.Combine(_root, ".agents", "skills");
 
+    private UserSkillBaseService _skillBases = null!;
+
     /// <summary>
     /// The operations service as the host joins it, with the skills CLI found on the given PATH (the stand-in's
     /// folder by default) and the user's home in the test folder.
@@ -127,9 +144,20 @@ public sealed class SkillGalleryOperationsTests
                 GlobalSkillDirectories = new Dictionary<string, string> { ["agents"] = GlobalSkills }
             }));
         var normalizer = new SkillInstallReferenceNormalizer();
+        var vaults = DispatchProxy.Create<ISystemManagedVaultService, VaultsFake>();
+        ((VaultsFake)(object)vaults).Root = _root;
+        var baseStore = new UserSkillBaseStore(vaults, NullLogger<UserSkillBaseStore>.Instance);
+        var scanner = new RecursiveSkillFolderScanner(new SkillFolderScanner());
+        var builtIns = new BuiltInSkillCatalog(
+            Options.Create(new BuiltInSkillsOptions { PackagedRoot = Directory.CreateDirectory(Path.Combine(_root, "built-in")).FullName }),
+            new HostingEnvironment { ContentRootPath = _root },
+            NullLogger<BuiltInSkillCatalog>.Instance);
+        _skillBases = new UserSkillBaseService(baseStore, scanner, builtIns, NullLogger<UserSkillBaseService>.Instance);
         var installService = new SkillInstallService(
             normalizer, environment, commandRunner, adapter, metadataStore,
-            Options.Create(new SkillInstallServiceOptions()), NullLogger<SkillInstallService>.Instance, resolver);
+            Options.Create(new SkillInstallServiceOptions()), NullLogger<SkillInstallService>.Instance, resolver,
+            new SkillBaseInstaller(baseStore, scanner, builtIns, commandRunner, new SkillBaseLockStore(),
+                Options.Create(new SkillInstallServiceOptions()), NullLogger<SkillBaseInstaller>.Instance));
         var grains = DispatchProxy.Create<IGrainFactory, GrainFactoryFake>();
         ((GrainFactoryFake)(object)grains).Grain = new TrustedSkillProviderGrain(
             NullLogger<TrustedSkillProviderGrain>.Instance,
@@ -245,6 +273,27 @@ public sealed class SkillGalleryOperationsTests
         Assert.Equal(HeroAgentCliInstallStatus.PrerequisiteMissing, missing.Status);
         Assert.Equal(HeroAgentCliInstallStatus.Failed, unpublished.Status);
         Assert.Contains("Could not fetch", unpublished.DiagnosticMessage);
+        Assert.False(Directory.Exists(GlobalSkills));
+    }
+
+    [Fact]
+    public async Task Install_into_a_skills_base_copies_the_fetched_skill_records_it_in_the_lock_and_keeps_the_first_copy()
+    {
+        Publish("acme/tools", "pdf-helper");
+        var service = Create();
+        var skillBase = Directory.CreateDirectory(Path.Combine(_root, "base")).FullName;
+        var added = await _skillBases.AddAsync(new AddUserSkillBaseRequestDto { Path = skillBase });
+        var request = new InstallSkillRequestDto { Id = "acme/tools/pdf-helper", Source = "info.sh", SkillSlug = "pdf-helper", InstallTarget = " Skills-Base ", SkillBaseId = added.Base!.Id };
+
+        var first = await service.InstallSkillAsync(request);
+        var second = await service.InstallSkillAsync(request);
+        var unknown = await service.InstallSkillAsync(new InstallSkillRequestDto { Id = request.Id, Source = request.Source, SkillSlug = request.SkillSlug, InstallTarget = "skills-base", SkillBaseId = "nope" });
+
+        Assert.Equal((HeroAgentCliInstallStatus.Succeeded, "skills-base", added.Base.Id), (first.Status, first.InstallTarget, first.SkillBaseId));
+        Assert.True(File.Exists(Path.Combine(skillBase, "pdf-helper", "SKILL.md")));
+        Assert.Contains("pdf-helper", (await new SkillBaseLockStore().ReadAsync(skillBase)).Keys);
+        Assert.Equal(HeroAgentCliInstallStatus.AlreadyInstalled, second.Status);
+        Assert.Equal(HeroAgentCliInstallStatus.Failed, unknown.Status);
         Assert.False(Directory.Exists(GlobalSkills));
     }
 
