@@ -3,11 +3,13 @@ using System.Reflection;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Options;
 using CalsaBex.Application.Services;
+using CalsaBex.HttpApi;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.State;
 using CalsaBex.Web.GrpcServices;
 using CalsaBex.Web.GrpcServices.Community;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting.Internal;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -335,7 +337,8 @@ public sealed class SkillGalleryOperationsTests
     [Fact]
     public async Task Grpc_install_stream_sends_each_event_with_its_status_name()
     {
-        var service = new SkillInstallStreamGrpcService(Create(), new GrpcMessageMapper(Options.Create(new JsonOptions())));
+        var service = new SkillInstallStreamGrpcService(Create(), new GrpcMessageMapper(
+            new ServiceCollection().AddPCodeHttpApiControllers().Services.BuildServiceProvider().GetRequiredService<IOptions<JsonOptions>>()));
         var writer = new Writer();
 
         await service.StreamInstallSkill(

@@ -1,12 +1,9 @@
-using System.Text.Json.Serialization;
-
 namespace CalsaBex.Application.Contracts.Dto;
 
 /// <summary>
 /// Busy and AlreadyInstalled are outcomes distinct from Failed; keep numeric values stable because
-/// callers may persist them. JSON carries the member name, the form the gRPC status fields take.
+/// callers may persist them.
 /// </summary>
-[JsonConverter(typeof(JsonStringEnumConverter<HeroAgentCliInstallStatus>))]
 public enum HeroAgentCliInstallStatus
 {
     NeverRun = 0,
