@@ -1,6 +1,10 @@
+using System.Text.Json;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
 public class CreateFavoriteRequestDto
 {
+    public string CatalogId { get; set; } = string.Empty;
+    public string? SessionId { get; set; }
+    public JsonElement Payload { get; set; }
 }

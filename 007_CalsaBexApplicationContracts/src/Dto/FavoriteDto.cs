@@ -1,6 +1,11 @@
+using System.Text.Json;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
 public class FavoriteDto
 {
+    public string Id { get; set; } = string.Empty;
+    public string CatalogId { get; set; } = string.Empty;
+    public string? SessionId { get; set; }
+    public JsonElement Payload { get; set; }
 }

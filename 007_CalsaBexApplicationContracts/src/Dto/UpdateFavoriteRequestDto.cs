@@ -1,6 +1,8 @@
+using System.Text.Json;
+
 namespace CalsaBex.Application.Contracts.Dto;
 
-[GenerateSerializer]
 public class UpdateFavoriteRequestDto
 {
+    public JsonElement Payload { get; set; }
 }

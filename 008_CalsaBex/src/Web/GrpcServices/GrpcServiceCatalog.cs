@@ -123,6 +123,7 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<TimeGrpcService>();
         grpc.MapGrpcService<VersionGrpcService>();
         grpc.MapGrpcService<VersionInfoGrpcService>();
+        grpc.MapGrpcService<DiagnosticsGrpcService>();
         grpc.MapGrpcService<StatisticsGrpcService>();
         grpc.MapGrpcService<NotificationGrpcService>();
         grpc.MapGrpcService<SteamGrpcService>();

@@ -3,6 +3,8 @@ using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
+using UpdateDlcDebugStateRequestDto = CalsaBex.Application.Contracts.Dto.UpdateDlcDebugStateRequestDto;
+using UpdateQuavazoDebugStateRequestDto = CalsaBex.Application.Contracts.Dto.UpdateQuavazoDebugStateRequestDto;
 
 namespace CalsaBex.Web.GrpcServices.Platform;
 

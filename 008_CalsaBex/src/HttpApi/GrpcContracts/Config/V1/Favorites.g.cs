@@ -25,43 +25,49 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       byte[] descriptorData = global::System.Convert.FromBase64String(
           string.Concat(
             "CiJ0YWxsYXRpYS9jb25maWcvdjEvZmF2b3JpdGVzLnByb3RvEhJ0YWxsYXRp",
-            "YS5jb25maWcudjEiUgoUTGlzdEZhdm9yaXRlc1JlcXVlc3QSEgoKY2F0YWxv",
-            "Z19pZBgBIAEoCRIXCgpzZXNzaW9uX2lkGAIgASgJSACIAQFCDQoLX3Nlc3Np",
-            "b25faWQiSQoVTGlzdEZhdm9yaXRlc1Jlc3BvbnNlEjAKBnJlc3VsdBgBIAEo",
-            "CzIgLnRhbGxhdGlhLmNvbmZpZy52MS5GYXZvcml0ZUxpc3QiXAoSR2V0RmF2",
-            "b3JpdGVSZXF1ZXN0EhIKCmNhdGFsb2dfaWQYASABKAkSCgoCaWQYAiABKAkS",
-            "FwoKc2Vzc2lvbl9pZBgDIAEoCUgAiAEBQg0KC19zZXNzaW9uX2lkIkMKE0dl",
-            "dEZhdm9yaXRlUmVzcG9uc2USLAoGcmVzdWx0GAEgASgLMhwudGFsbGF0aWEu",
-            "Y29uZmlnLnYxLkZhdm9yaXRlIk0KFUNyZWF0ZUZhdm9yaXRlUmVxdWVzdBI0",
-            "CgRib2R5GAEgASgLMiYudGFsbGF0aWEuY29uZmlnLnYxLkNyZWF0ZUZhdm9y",
-            "aXRlQm9keSJGChZDcmVhdGVGYXZvcml0ZVJlc3BvbnNlEiwKBnJlc3VsdBgB",
-            "IAEoCzIcLnRhbGxhdGlhLmNvbmZpZy52MS5GYXZvcml0ZSKVAQoVVXBkYXRl",
-            "RmF2b3JpdGVSZXF1ZXN0EhIKCmNhdGFsb2dfaWQYASABKAkSCgoCaWQYAiAB",
-            "KAkSNAoEYm9keRgDIAEoCzImLnRhbGxhdGlhLmNvbmZpZy52MS5VcGRhdGVG",
-            "YXZvcml0ZUJvZHkSFwoKc2Vzc2lvbl9pZBgEIAEoCUgAiAEBQg0KC19zZXNz",
-            "aW9uX2lkIkYKFlVwZGF0ZUZhdm9yaXRlUmVzcG9uc2USLAoGcmVzdWx0GAEg",
-            "ASgLMhwudGFsbGF0aWEuY29uZmlnLnYxLkZhdm9yaXRlIl8KFURlbGV0ZUZh",
-            "dm9yaXRlUmVxdWVzdBISCgpjYXRhbG9nX2lkGAEgASgJEgoKAmlkGAIgASgJ",
-            "EhcKCnNlc3Npb25faWQYAyABKAlIAIgBAUINCgtfc2Vzc2lvbl9pZCIYChZE",
-            "ZWxldGVGYXZvcml0ZVJlc3BvbnNlIjsKDEZhdm9yaXRlTGlzdBIrCgVpdGVt",
-            "cxgBIAMoCzIcLnRhbGxhdGlhLmNvbmZpZy52MS5GYXZvcml0ZSIKCghGYXZv",
-            "cml0ZSIUChJDcmVhdGVGYXZvcml0ZUJvZHkiFAoSVXBkYXRlRmF2b3JpdGVC",
-            "b2R5MpMEChBGYXZvcml0ZXNTZXJ2aWNlEmQKDUxpc3RGYXZvcml0ZXMSKC50",
-            "YWxsYXRpYS5jb25maWcudjEuTGlzdEZhdm9yaXRlc1JlcXVlc3QaKS50YWxs",
-            "YXRpYS5jb25maWcudjEuTGlzdEZhdm9yaXRlc1Jlc3BvbnNlEl4KC0dldEZh",
-            "dm9yaXRlEiYudGFsbGF0aWEuY29uZmlnLnYxLkdldEZhdm9yaXRlUmVxdWVz",
-            "dBonLnRhbGxhdGlhLmNvbmZpZy52MS5HZXRGYXZvcml0ZVJlc3BvbnNlEmcK",
-            "DkNyZWF0ZUZhdm9yaXRlEikudGFsbGF0aWEuY29uZmlnLnYxLkNyZWF0ZUZh",
-            "dm9yaXRlUmVxdWVzdBoqLnRhbGxhdGlhLmNvbmZpZy52MS5DcmVhdGVGYXZv",
-            "cml0ZVJlc3BvbnNlEmcKDlVwZGF0ZUZhdm9yaXRlEikudGFsbGF0aWEuY29u",
-            "ZmlnLnYxLlVwZGF0ZUZhdm9yaXRlUmVxdWVzdBoqLnRhbGxhdGlhLmNvbmZp",
-            "Zy52MS5VcGRhdGVGYXZvcml0ZVJlc3BvbnNlEmcKDkRlbGV0ZUZhdm9yaXRl",
-            "EikudGFsbGF0aWEuY29uZmlnLnYxLkRlbGV0ZUZhdm9yaXRlUmVxdWVzdBoq",
-            "LnRhbGxhdGlhLmNvbmZpZy52MS5EZWxldGVGYXZvcml0ZVJlc3BvbnNlQiuq",
-            "AihDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuQ29uZmlnLlYxYgZw",
-            "cm90bzM="));
+            "YS5jb25maWcudjEaHGdvb2dsZS9wcm90b2J1Zi9zdHJ1Y3QucHJvdG8iUgoU",
+            "TGlzdEZhdm9yaXRlc1JlcXVlc3QSEgoKY2F0YWxvZ19pZBgBIAEoCRIXCgpz",
+            "ZXNzaW9uX2lkGAIgASgJSACIAQFCDQoLX3Nlc3Npb25faWQiSQoVTGlzdEZh",
+            "dm9yaXRlc1Jlc3BvbnNlEjAKBnJlc3VsdBgBIAEoCzIgLnRhbGxhdGlhLmNv",
+            "bmZpZy52MS5GYXZvcml0ZUxpc3QiXAoSR2V0RmF2b3JpdGVSZXF1ZXN0EhIK",
+            "CmNhdGFsb2dfaWQYASABKAkSCgoCaWQYAiABKAkSFwoKc2Vzc2lvbl9pZBgD",
+            "IAEoCUgAiAEBQg0KC19zZXNzaW9uX2lkIkMKE0dldEZhdm9yaXRlUmVzcG9u",
+            "c2USLAoGcmVzdWx0GAEgASgLMhwudGFsbGF0aWEuY29uZmlnLnYxLkZhdm9y",
+            "aXRlIk0KFUNyZWF0ZUZhdm9yaXRlUmVxdWVzdBI0CgRib2R5GAEgASgLMiYu",
+            "dGFsbGF0aWEuY29uZmlnLnYxLkNyZWF0ZUZhdm9yaXRlQm9keSJGChZDcmVh",
+            "dGVGYXZvcml0ZVJlc3BvbnNlEiwKBnJlc3VsdBgBIAEoCzIcLnRhbGxhdGlh",
+            "LmNvbmZpZy52MS5GYXZvcml0ZSKVAQoVVXBkYXRlRmF2b3JpdGVSZXF1ZXN0",
+            "EhIKCmNhdGFsb2dfaWQYASABKAkSCgoCaWQYAiABKAkSNAoEYm9keRgDIAEo",
+            "CzImLnRhbGxhdGlhLmNvbmZpZy52MS5VcGRhdGVGYXZvcml0ZUJvZHkSFwoK",
+            "c2Vzc2lvbl9pZBgEIAEoCUgAiAEBQg0KC19zZXNzaW9uX2lkIkYKFlVwZGF0",
+            "ZUZhdm9yaXRlUmVzcG9uc2USLAoGcmVzdWx0GAEgASgLMhwudGFsbGF0aWEu",
+            "Y29uZmlnLnYxLkZhdm9yaXRlIl8KFURlbGV0ZUZhdm9yaXRlUmVxdWVzdBIS",
+            "CgpjYXRhbG9nX2lkGAEgASgJEgoKAmlkGAIgASgJEhcKCnNlc3Npb25faWQY",
+            "AyABKAlIAIgBAUINCgtfc2Vzc2lvbl9pZCIYChZEZWxldGVGYXZvcml0ZVJl",
+            "c3BvbnNlIjsKDEZhdm9yaXRlTGlzdBIrCgVpdGVtcxgBIAMoCzIcLnRhbGxh",
+            "dGlhLmNvbmZpZy52MS5GYXZvcml0ZSJ7CghGYXZvcml0ZRIKCgJpZBgBIAEo",
+            "CRISCgpjYXRhbG9nX2lkGAIgASgJEhcKCnNlc3Npb25faWQYAyABKAlIAIgB",
+            "ARInCgdwYXlsb2FkGAQgASgLMhYuZ29vZ2xlLnByb3RvYnVmLlZhbHVlQg0K",
+            "C19zZXNzaW9uX2lkInkKEkNyZWF0ZUZhdm9yaXRlQm9keRISCgpjYXRhbG9n",
+            "X2lkGAEgASgJEhcKCnNlc3Npb25faWQYAiABKAlIAIgBARInCgdwYXlsb2Fk",
+            "GAMgASgLMhYuZ29vZ2xlLnByb3RvYnVmLlZhbHVlQg0KC19zZXNzaW9uX2lk",
+            "Ij0KElVwZGF0ZUZhdm9yaXRlQm9keRInCgdwYXlsb2FkGAEgASgLMhYuZ29v",
+            "Z2xlLnByb3RvYnVmLlZhbHVlMpMEChBGYXZvcml0ZXNTZXJ2aWNlEmQKDUxp",
+            "c3RGYXZvcml0ZXMSKC50YWxsYXRpYS5jb25maWcudjEuTGlzdEZhdm9yaXRl",
+            "c1JlcXVlc3QaKS50YWxsYXRpYS5jb25maWcudjEuTGlzdEZhdm9yaXRlc1Jl",
+            "c3BvbnNlEl4KC0dldEZhdm9yaXRlEiYudGFsbGF0aWEuY29uZmlnLnYxLkdl",
+            "dEZhdm9yaXRlUmVxdWVzdBonLnRhbGxhdGlhLmNvbmZpZy52MS5HZXRGYXZv",
+            "cml0ZVJlc3BvbnNlEmcKDkNyZWF0ZUZhdm9yaXRlEikudGFsbGF0aWEuY29u",
+            "ZmlnLnYxLkNyZWF0ZUZhdm9yaXRlUmVxdWVzdBoqLnRhbGxhdGlhLmNvbmZp",
+            "Zy52MS5DcmVhdGVGYXZvcml0ZVJlc3BvbnNlEmcKDlVwZGF0ZUZhdm9yaXRl",
+            "EikudGFsbGF0aWEuY29uZmlnLnYxLlVwZGF0ZUZhdm9yaXRlUmVxdWVzdBoq",
+            "LnRhbGxhdGlhLmNvbmZpZy52MS5VcGRhdGVGYXZvcml0ZVJlc3BvbnNlEmcK",
+            "DkRlbGV0ZUZhdm9yaXRlEikudGFsbGF0aWEuY29uZmlnLnYxLkRlbGV0ZUZh",
+            "dm9yaXRlUmVxdWVzdBoqLnRhbGxhdGlhLmNvbmZpZy52MS5EZWxldGVGYXZv",
+            "cml0ZVJlc3BvbnNlQiuqAihDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFj",
+            "dHMuQ29uZmlnLlYxYgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
-          new pbr::FileDescriptor[] { },
+          new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ListFavoritesRequest), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ListFavoritesRequest.Parser, new[]{ "CatalogId", "SessionId" }, new[]{ "SessionId" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ListFavoritesResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ListFavoritesResponse.Parser, new[]{ "Result" }, null, null, null, null),
@@ -74,9 +80,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DeleteFavoriteRequest), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DeleteFavoriteRequest.Parser, new[]{ "CatalogId", "Id", "SessionId" }, new[]{ "SessionId" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DeleteFavoriteResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.DeleteFavoriteResponse.Parser, null, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.FavoriteList), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.FavoriteList.Parser, new[]{ "Items" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.Favorite), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.Favorite.Parser, null, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.CreateFavoriteBody), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.CreateFavoriteBody.Parser, null, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateFavoriteBody), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateFavoriteBody.Parser, null, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.Favorite), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.Favorite.Parser, new[]{ "Id", "CatalogId", "SessionId", "Payload" }, new[]{ "SessionId" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.CreateFavoriteBody), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.CreateFavoriteBody.Parser, new[]{ "CatalogId", "SessionId", "Payload" }, new[]{ "SessionId" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateFavoriteBody), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateFavoriteBody.Parser, new[]{ "Payload" }, null, null, null, null)
           }));
     }
     #endregion
@@ -2654,6 +2660,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public Favorite(Favorite other) : this() {
+      id_ = other.id_;
+      catalogId_ = other.catalogId_;
+      sessionId_ = other.sessionId_;
+      payload_ = other.payload_ != null ? other.payload_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2661,6 +2671,68 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public Favorite Clone() {
       return new Favorite(this);
+    }
+
+    /// <summary>Field number for the "id" field.</summary>
+    public const int IdFieldNumber = 1;
+    private string id_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Id {
+      get { return id_; }
+      set {
+        id_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "catalog_id" field.</summary>
+    public const int CatalogIdFieldNumber = 2;
+    private string catalogId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string CatalogId {
+      get { return catalogId_; }
+      set {
+        catalogId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "session_id" field.</summary>
+    public const int SessionIdFieldNumber = 3;
+    private readonly static string SessionIdDefaultValue = "";
+
+    private string sessionId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SessionId {
+      get { return sessionId_ ?? SessionIdDefaultValue; }
+      set {
+        sessionId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "session_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSessionId {
+      get { return sessionId_ != null; }
+    }
+    /// <summary>Clears the value of the "session_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSessionId() {
+      sessionId_ = null;
+    }
+
+    /// <summary>Field number for the "payload" field.</summary>
+    public const int PayloadFieldNumber = 4;
+    private global::Google.Protobuf.WellKnownTypes.Value payload_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Value Payload {
+      get { return payload_; }
+      set {
+        payload_ = value;
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -2678,6 +2750,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (Id != other.Id) return false;
+      if (CatalogId != other.CatalogId) return false;
+      if (SessionId != other.SessionId) return false;
+      if (!object.Equals(Payload, other.Payload)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2685,6 +2761,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (Id.Length != 0) hash ^= Id.GetHashCode();
+      if (CatalogId.Length != 0) hash ^= CatalogId.GetHashCode();
+      if (HasSessionId) hash ^= SessionId.GetHashCode();
+      if (payload_ != null) hash ^= Payload.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2703,6 +2783,22 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (CatalogId.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(CatalogId);
+      }
+      if (HasSessionId) {
+        output.WriteRawTag(26);
+        output.WriteString(SessionId);
+      }
+      if (payload_ != null) {
+        output.WriteRawTag(34);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -2713,6 +2809,22 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (CatalogId.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(CatalogId);
+      }
+      if (HasSessionId) {
+        output.WriteRawTag(26);
+        output.WriteString(SessionId);
+      }
+      if (payload_ != null) {
+        output.WriteRawTag(34);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -2723,6 +2835,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (Id.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Id);
+      }
+      if (CatalogId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(CatalogId);
+      }
+      if (HasSessionId) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SessionId);
+      }
+      if (payload_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Payload);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -2734,6 +2858,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     public void MergeFrom(Favorite other) {
       if (other == null) {
         return;
+      }
+      if (other.Id.Length != 0) {
+        Id = other.Id;
+      }
+      if (other.CatalogId.Length != 0) {
+        CatalogId = other.CatalogId;
+      }
+      if (other.HasSessionId) {
+        SessionId = other.SessionId;
+      }
+      if (other.payload_ != null) {
+        if (payload_ == null) {
+          Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+        }
+        Payload.MergeFrom(other.Payload);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2754,6 +2893,25 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            CatalogId = input.ReadString();
+            break;
+          }
+          case 26: {
+            SessionId = input.ReadString();
+            break;
+          }
+          case 34: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     #endif
@@ -2773,6 +2931,25 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            CatalogId = input.ReadString();
+            break;
+          }
+          case 26: {
+            SessionId = input.ReadString();
+            break;
+          }
+          case 34: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     }
@@ -2815,6 +2992,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public CreateFavoriteBody(CreateFavoriteBody other) : this() {
+      catalogId_ = other.catalogId_;
+      sessionId_ = other.sessionId_;
+      payload_ = other.payload_ != null ? other.payload_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2822,6 +3002,56 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public CreateFavoriteBody Clone() {
       return new CreateFavoriteBody(this);
+    }
+
+    /// <summary>Field number for the "catalog_id" field.</summary>
+    public const int CatalogIdFieldNumber = 1;
+    private string catalogId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string CatalogId {
+      get { return catalogId_; }
+      set {
+        catalogId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "session_id" field.</summary>
+    public const int SessionIdFieldNumber = 2;
+    private readonly static string SessionIdDefaultValue = "";
+
+    private string sessionId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SessionId {
+      get { return sessionId_ ?? SessionIdDefaultValue; }
+      set {
+        sessionId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "session_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSessionId {
+      get { return sessionId_ != null; }
+    }
+    /// <summary>Clears the value of the "session_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSessionId() {
+      sessionId_ = null;
+    }
+
+    /// <summary>Field number for the "payload" field.</summary>
+    public const int PayloadFieldNumber = 3;
+    private global::Google.Protobuf.WellKnownTypes.Value payload_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Value Payload {
+      get { return payload_; }
+      set {
+        payload_ = value;
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -2839,6 +3069,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (CatalogId != other.CatalogId) return false;
+      if (SessionId != other.SessionId) return false;
+      if (!object.Equals(Payload, other.Payload)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2846,6 +3079,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (CatalogId.Length != 0) hash ^= CatalogId.GetHashCode();
+      if (HasSessionId) hash ^= SessionId.GetHashCode();
+      if (payload_ != null) hash ^= Payload.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2864,6 +3100,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (CatalogId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(CatalogId);
+      }
+      if (HasSessionId) {
+        output.WriteRawTag(18);
+        output.WriteString(SessionId);
+      }
+      if (payload_ != null) {
+        output.WriteRawTag(26);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -2874,6 +3122,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (CatalogId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(CatalogId);
+      }
+      if (HasSessionId) {
+        output.WriteRawTag(18);
+        output.WriteString(SessionId);
+      }
+      if (payload_ != null) {
+        output.WriteRawTag(26);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -2884,6 +3144,15 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (CatalogId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(CatalogId);
+      }
+      if (HasSessionId) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SessionId);
+      }
+      if (payload_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Payload);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -2895,6 +3164,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     public void MergeFrom(CreateFavoriteBody other) {
       if (other == null) {
         return;
+      }
+      if (other.CatalogId.Length != 0) {
+        CatalogId = other.CatalogId;
+      }
+      if (other.HasSessionId) {
+        SessionId = other.SessionId;
+      }
+      if (other.payload_ != null) {
+        if (payload_ == null) {
+          Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+        }
+        Payload.MergeFrom(other.Payload);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2915,6 +3196,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            CatalogId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SessionId = input.ReadString();
+            break;
+          }
+          case 26: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     #endif
@@ -2934,6 +3230,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            CatalogId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SessionId = input.ReadString();
+            break;
+          }
+          case 26: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     }
@@ -2976,6 +3287,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public UpdateFavoriteBody(UpdateFavoriteBody other) : this() {
+      payload_ = other.payload_ != null ? other.payload_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2983,6 +3295,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public UpdateFavoriteBody Clone() {
       return new UpdateFavoriteBody(this);
+    }
+
+    /// <summary>Field number for the "payload" field.</summary>
+    public const int PayloadFieldNumber = 1;
+    private global::Google.Protobuf.WellKnownTypes.Value payload_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Value Payload {
+      get { return payload_; }
+      set {
+        payload_ = value;
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -3000,6 +3324,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (!object.Equals(Payload, other.Payload)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -3007,6 +3332,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (payload_ != null) hash ^= Payload.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -3025,6 +3351,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (payload_ != null) {
+        output.WriteRawTag(10);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -3035,6 +3365,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (payload_ != null) {
+        output.WriteRawTag(10);
+        output.WriteMessage(Payload);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -3045,6 +3379,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (payload_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Payload);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -3056,6 +3393,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
     public void MergeFrom(UpdateFavoriteBody other) {
       if (other == null) {
         return;
+      }
+      if (other.payload_ != null) {
+        if (payload_ == null) {
+          Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+        }
+        Payload.MergeFrom(other.Payload);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -3076,6 +3419,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     #endif
@@ -3095,6 +3445,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            if (payload_ == null) {
+              Payload = new global::Google.Protobuf.WellKnownTypes.Value();
+            }
+            input.ReadMessage(Payload);
+            break;
+          }
         }
       }
     }
