@@ -163,6 +163,8 @@ public class PCodeWebModule : AbpModule
         // 配置語音播報外掛選項
         services.Configure<VoiceReminderPluginOptions>(configuration.GetSection("VoiceReminderPlugins"));
         services.AddSingleton<IPostConfigureOptions<VoiceReminderPluginOptions>, VoiceReminderPluginOptionsPostConfigurer>();
+        services.Configure<AdventureContentPluginOptions>(configuration.GetSection(AdventureContentPluginOptions.SectionName));
+        services.AddSingleton<IPostConfigureOptions<AdventureContentPluginOptions>, AdventureContentPluginOptionsPostConfigurer>();
 
         // 配置容器選項
         services.Configure<ContainerOptions>(configuration.GetSection("Container"));

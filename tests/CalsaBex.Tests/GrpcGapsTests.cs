@@ -223,4 +223,48 @@ public class GrpcGapsTests
         Assert.Equal("PCode.Favorites.PayloadTooLarge", tooLarge.Code);
         Assert.Empty((await favorites.ListFavorites(new ListFavoritesRequest { CatalogId = "prompts" }, new CallContext())).Result.Items);
     }
+
+    private static AdventureContentCatalogService AdventureCatalog(string bundled, string mutable) => new(
+        new Microsoft.Extensions.Caching.Memory.MemoryCache(Options.Create(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions())),
+        Options.Create(new AdventureContentPluginOptions { BundledPluginsDirectoryPath = bundled, PluginsDirectoryPath = mutable }),
+        NullLogger<AdventureContentCatalogService>.Instance);
+
+    private static string AdventurePlugin(string root, string folder, string manifest, string asset)
+    {
+        var pluginRoot = Path.Combine(root, folder);
+        Directory.CreateDirectory(Path.Combine(pluginRoot, "assets", "icons"));
+        Directory.CreateDirectory(Path.Combine(pluginRoot, "locales"));
+        File.WriteAllText(Path.Combine(pluginRoot, "manifest.json"), manifest);
+        File.WriteAllText(Path.Combine(pluginRoot, "assets", "icons", "map.png"), asset);
+        File.WriteAllText(Path.Combine(pluginRoot, "locales", "en-US.json"), "{}");
+        File.WriteAllText(Path.Combine(pluginRoot, "secret.txt"), "secret");
+        return pluginRoot;
+    }
+
+    [Fact]
+    public async Task Adventure_plugin_files_come_from_the_plugin_its_manifest_names_and_a_bundled_plugin_wins()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var bundled = AdventurePlugin(Path.Combine(root, "bundled"), "forest", """{ "pluginId": "forest" }""", "bundled");
+        AdventurePlugin(Path.Combine(root, "mutable"), "forest-copy", """{ "pluginId": "Forest" }""", "mutable");
+        var desert = AdventurePlugin(Path.Combine(root, "mutable"), "desert", "{}", "desert");
+        var catalog = AdventureCatalog(Path.Combine(root, "bundled"), Path.Combine(root, "mutable"));
+
+        Assert.Equal(Path.Combine(bundled, "assets", "icons", "map.png"), (await catalog.GetPluginAssetAsync("forest", "icons/map.png"))!.PhysicalPath);
+        Assert.Equal(Path.Combine(desert, "locales", "en-US.json"), (await catalog.GetPluginLocaleAsync("desert", "en-US"))!.PhysicalPath);
+        Assert.Null(await catalog.GetPluginLocaleAsync("desert", "fr-FR"));
+        Assert.Null(await catalog.GetPluginAssetAsync("forest-copy", "icons/map.png"));
+    }
+
+    [Fact]
+    public async Task Adventure_plugin_paths_that_leave_the_plugin_folder_are_not_served()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        AdventurePlugin(root, "forest", "{}", "x");
+        var catalog = AdventureCatalog(root, Path.Combine(root, "none"));
+
+        Assert.Null(await catalog.GetPluginAssetAsync("forest", "../secret.txt"));
+        Assert.Null(await catalog.GetPluginAssetAsync("forest", "../../forest/secret.txt"));
+        Assert.Null(await catalog.GetPluginLocaleAsync("forest", "../en-US"));
+    }
 }
