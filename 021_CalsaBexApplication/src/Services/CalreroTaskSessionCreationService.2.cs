@@ -401,18 +401,11 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         var message = lookup.BuildUnavailableMessage();
         return BuildCalreroTaskFailure(
             message,
-            promptId: null,
-            projectId: null,
-            projectName: null,
-            projectPath: null,
             workingDirectory: null,
             targetType: normalizedTargetType,
             vaultId: vaultId,
             outputVaultId: outputVaultId,
-            projectFallbackReason: null,
-            presetTaskAgentFamily: null,
-            sessionId: null,
-            diagnostics: lookup.DisabledDefinition?.Diagnostics);
+            presetTaskDiagnostics: lookup.DisabledDefinition?.Diagnostics);
     }
 
     private bool TryResolveBoundInput(

@@ -31,7 +31,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                 projectId,
                 targetsElement,
                 cancellationToken);
-            return new TargetRepositoriesResolution(isValid, targetRepositories, failureMessage, FallbackReason: null, IsSelectAllDegraded: false);
+            return new TargetRepositoriesResolution(isValid, targetRepositories, failureMessage, SelectAllAccessType: null, SelectAllFallback: false);
         }
 
         Project? project = await _projectRepository.GetByIdDirectAsync(ProjectId.New(projectId), cancellationToken);
@@ -43,10 +43,10 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                     false,
                     new List<TargetRepositoryDto>(),
                     $"Project '{projectId}' does not exist.",
-                    FallbackReason: null,
-                    IsSelectAllDegraded: false);
+                    SelectAllAccessType: null,
+                    SelectAllFallback: false);
             // A failed repository query does not fail the request. It falls back to the explicit
-            // list and sets IsSelectAllDegraded so callers can tell this result apart from a real
+            // list and sets SelectAllFallback so callers can tell this result apart from a real
             // select-all.
             case SelectAllRepositoryResolutionStatus.QueryFailed:
                 _logger.LogWarning(
@@ -59,7 +59,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                     projectId,
                     targetsElement,
                     cancellationToken);
-                return new TargetRepositoriesResolution(degradedIsValid, degradedTargetRepositories, degradedFailureMessage, FallbackReason: null, IsSelectAllDegraded: true);
+                return new TargetRepositoriesResolution(degradedIsValid, degradedTargetRepositories, degradedFailureMessage, SelectAllAccessType: null, SelectAllFallback: true);
             default:
                 List<TargetRepositoryDto> targetRepositories = NormalizeTargetRepositories(resolution.Repositories.ToList());
                 // An empty select-all result is an error only for required selections. Optional
@@ -70,18 +70,18 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                         false,
                         new List<TargetRepositoryDto>(),
                         $"Preset task target selection '{repositorySelection.Id}' must include at least one repository.",
-                        FallbackReason: null,
-                        IsSelectAllDegraded: false);
+                        SelectAllAccessType: null,
+                        SelectAllFallback: false);
                 }
 
-                // On success the scope's access type is passed in the FallbackReason slot. Every
-                // other path leaves that slot null.
+                // On success the scope's access type is passed as SelectAllAccessType. Every other
+                // path leaves it null.
                 return new TargetRepositoriesResolution(
                     true,
                     targetRepositories,
                     FailureMessage: null,
                     targetScope.AccessType,
-                    IsSelectAllDegraded: false);
+                    SelectAllFallback: false);
         }
     }
 

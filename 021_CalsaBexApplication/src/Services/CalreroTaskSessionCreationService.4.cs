@@ -5,8 +5,6 @@ using CalsaBex.Application.DTOs;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using Microsoft.Extensions.DependencyInjection;
-using CalsaBex.ClaudeHelper.AI.ClaudeCode;
-using CalsaBex.ClaudeHelper.Heros.Installation;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -24,13 +22,15 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
     /// Outcome of choosing a script and agent for a session. Error is nullable, so a non-null value
     /// presumably marks a failed pick; the other members stay non-nullable strings.
     /// </summary>
-    private sealed record CalreroTaskScenarioResolution(
+    // A repeat of the record in CalreroTaskSessionCreationService.3.cs (whose Error defaults to
+    // null, as the callers need), so it stays here as text only.
+    /*private sealed record CalreroTaskScenarioResolution(
         string ScriptKey,
         AIProviderType? ExecutorType,
         string Source,
         string HeroId,
         string HeroName,
-        string? Error);
+        string? Error);*/
 
     /// <summary>
     /// IsGuidHeroOverride separates an override given by GUID from other override forms, and

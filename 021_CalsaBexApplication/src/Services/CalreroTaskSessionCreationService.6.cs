@@ -1,8 +1,9 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Contracts.Sessions;
 using CalsaBex.DomainServices;
-using CalsaBex.DomainServices.CoAuthorInjector;
+using static CalsaBex.DomainServices.CoAuthorInjector;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
 using CalsaBex.Web.Controllers;
@@ -21,11 +22,11 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
     /// but the request object itself is modified in place as values are resolved.
     /// </summary>
     public async Task<CalreroTaskSessionCreationResult> CreateAsync(
-        SessionCreationRequest request,
-        string origin,
-        Func<PreDispatchContext, Task<bool>>? preDispatchGate,
-        CancellationToken cancellationToken,
-        Guid? ownerUserId = null)
+        CreateCalreroTaskSessionRequest request,
+        Guid? ownerUserId = null,
+        SessionOrigin? origin = null,
+        CancellationToken cancellationToken = default,
+        CalreroTaskPreDispatchGate? preDispatchGate = null)
     {
         if (string.IsNullOrWhiteSpace(request.Title))
         {
@@ -119,7 +120,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                 return resolvedPresetTaskResult.Failure;
             }
 
-            resolvedPresetTask = resolvedPresetTaskResult.ResolvedPresetTask!;
+            resolvedPresetTask = resolvedPresetTaskResult.PresetTaskRequest!;
             // The preset's effective prompt and script key replace whatever the caller sent.
             // Everything after this point reads request.PromptId, not the original value.
             request.PromptId = resolvedPresetTask.EffectivePromptId;
@@ -321,9 +322,9 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                 request.EditableVaultIds,
                 normalizedTargetType,
                 request.OutputVaultId);
-            if (referenceResolutionResult.Failure is not null)
+            if (referenceResolutionResult.FailureResult is not null)
             {
-                return referenceResolutionResult.Failure;
+                return referenceResolutionResult.FailureResult;
             }
 
             referenceVaults = referenceResolutionResult.ResolvedReferenceVaults!;
@@ -474,8 +475,8 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                         repositoryPath: resolvedRepositoryPath,
                         workingDirectory: workingDirectory,
                         scriptKey: calreroTaskScenario.ScriptKey,
-                        admissionBlockedReason: "root-repository-current-branch-must-be-resolvable-before-push",
-                        admissionCurrentBranch: currentBranch,
+                        rejectedPrecondition: "root-repository-current-branch-must-be-resolvable-before-push",
+                        currentBranch: currentBranch,
                         targetType: normalizedTargetType,
                         vaultId: request.VaultId);
                 }
@@ -684,7 +685,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         ValidateDraftImageLinks(renderedMessage, request.DraftImageRefs);
 
         // The normal-session preset creates a plain chat. It gets none of the CalreroTask dispatch
-        // metadata, and the message is sent directly in Build mode instead of being queued.
+        // metadata, and the message is sent directly in Edit mode instead of being queued.
         if (isNormalSessionPrompt && resolvedPresetTask is not null)
         {
             var createNormalSessionResult = await sessionManagerGrain.CreateChatSessionAsync(
@@ -736,7 +737,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
             var normalSessionGrain = _grainFactory.GetSessionGrain(normalSessionId);
             await normalSessionGrain.SendChatMessageAsync(
                 normalSessionMessage,
-                MessageMode.Build,
+                MessageMode.Edit,
                 BuildChatImageRefsMetadata(normalSessionImageRefs));
 
             var createdChat = createNormalSessionResult.ChatHero;
@@ -943,7 +944,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         // "queued", chat binding, title optimization, and scheduled-plan origin. Each step takes
         // the previous JSON as input.
         var initialMetadataJson = JsonSerializer.Serialize(metadataModel);
-        initialMetadataJson = CalreroTaskDispatchMetadata.Upsert(
+        initialMetadataJson = AutoTaskDispatchMetadata.Upsert(
             initialMetadataJson,
             "queued",
             promptId,
@@ -973,7 +974,9 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
                 request.ProjectId,
                 request.Title,
                 SessionType.Chat,
-                metadataJson: initialMetadataJson,
+                null,
+                null,
+                metadata: initialMetadataJson,
                 workingDirectory: workingDirectory));
 
         // Get the created session

@@ -27,7 +27,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         {
             return createdSession with
             {
-                Metadata = CalreroTaskDispatchMetadata.Upsert(
+                Metadata = AutoTaskDispatchMetadata.Upsert(
                     createdSession.Metadata,
                     "failed",
                     promptId,
@@ -40,7 +40,7 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
             };
         }
 
-        session.Metadata = CalreroTaskDispatchMetadata.Upsert(
+        session.Metadata = AutoTaskDispatchMetadata.Upsert(
             session.Metadata,
             "failed",
             promptId,
@@ -128,11 +128,11 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         }
 
         // Picking runs only when no manual override applied and the requested id matched no
-        // scenario member; the sub-hero list is passed as a delegate, so the grain is queried only
-        // if the picker calls it.
+        // scenario member; the special emergency team is passed as a delegate, so the grain is
+        // queried only if the picker calls it.
         var picked = await CalreroTaskScenarioHeroPicker.PickAsync(
             scenario?.Members,
-            () => _grainFactory.GetEnabledSubHeroesWithFatigueOrderedAsync(),
+            async () => (await heroScenarioGrain.GetSpecialEmergencyTeamAsync()).Members,
             heroSelectionMode);
 
         if (picked is not null)

@@ -1,8 +1,6 @@
 using System.Text.Json;
-using AutoLoggerMessageGenerator;
 using Microsoft.Extensions.Logging;
-using CalsaBex.Application.Contracts.ChatSessions;
-using CalsaBex.Application.Contracts.VaultAssistant;
+using CalsaBex.Application.Contracts.Sessions;
 using CalsaBex.DomainServices;
 using TallaTia.Libs.Skills;
 using CalsaBex.DomainServices.Contracts;
@@ -15,7 +13,9 @@ namespace CalsaBex.Application.Services;
 /// <summary>
 /// Creates Calrero chat sessions, scene instances, and live preset-task scene submissions.
 /// </summary>
-public sealed partial class CalreroTaskSessionCreationService(
+// The primary constructor below belongs to another generation of this class; the built one is in
+// CalreroTaskSessionCreationService.cs, so it stays here as text only.
+public sealed partial class CalreroTaskSessionCreationService /*(
     IAssistantService assistantService,
     IChatSessionService chatSessionService,
     ICommandService commandService,
@@ -28,7 +28,7 @@ public sealed partial class CalreroTaskSessionCreationService(
     ICalreroTaskSceneCatalog sceneCatalog,
     IPresetTaskCatalogProvider presetTaskCatalogProvider,
     IPresetTaskRequirementCheckService presetTaskRequirementCheckService,
-    IUnitOfWorkManager unitOfWorkManager) : ICalreroTaskSessionCreationService, ITransientDependency
+    IUnitOfWorkManager unitOfWorkManager)*/ : ICalreroTaskSessionCreationService, ITransientDependency
 {
     /// <summary>
     /// Resolves the optional preset task on a request. It returns (null, null) when no preset is
@@ -38,7 +38,7 @@ public sealed partial class CalreroTaskSessionCreationService(
     /// </summary>
     private async Task<(ResolvedPresetTaskRequest? PresetTaskRequest, CalreroTaskSessionCreationResult? Failure)>
         TryResolvePresetTaskRequestAsync(
-            CalreroTaskSessionCreationRequest request,
+            CreateCalreroTaskSessionRequest request,
             string normalizedTargetType,
             string? outputVaultId,
             CancellationToken cancellationToken)
@@ -106,16 +106,16 @@ public sealed partial class CalreroTaskSessionCreationService(
                     ? "Research requests require a selected CodeRef vault target."
                     : "This preset task requires a selected vault target.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: request.OutputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: request.OutputVaultId));
         }
         else if (string.Equals(normalizedTargetType, "vault", StringComparison.Ordinal))
         {
             return (null, BuildCalreroTaskFailure(
                 "This preset task currently supports repository targets only.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         if (request.PresetTaskInput is not { ValueKind: JsonValueKind.Object } presetTaskInput)
@@ -123,8 +123,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 "PresetTaskInput must be a JSON object.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         // A missing section is allowed. A section that is present but is not a JSON object fails.
@@ -139,8 +139,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 "PresetTaskInput sections must be JSON objects when provided.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         // Only plain inputs from the "inputs" section are known here. Produced inputs belong to
@@ -155,8 +155,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 $"Preset task input '{unsupportedInput}' is not defined by preset '{presetTaskId}'.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         var knownTargetSelections = preset.TargetSelections.Select(selection => selection.Id).ToHashSet(StringComparer.OrdinalIgnoreCase);
@@ -165,8 +165,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 $"Preset task target selection '{unsupportedTarget}' is not defined by preset '{presetTaskId}'.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         // Target scopes must use the same selection ids as "targets". A scope for an undefined
@@ -176,8 +176,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 $"Preset task target selection '{unsupportedScopeTarget}' is not defined by preset '{presetTaskId}'.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         var targetScopes = ParseTargetScopes(preset, rawTargetScopes, out var targetScopeError);
@@ -186,8 +186,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 targetScopeError,
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         var knownDerivedInputs = preset.InputBindings
@@ -199,8 +199,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 $"Preset task derived input '{unsupportedDerivedInput}' is not defined by preset '{presetTaskId}'.",
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         var fileInputReferences = new List<PresetTaskFileInputReference>();
@@ -214,8 +214,8 @@ public sealed partial class CalreroTaskSessionCreationService(
                 return (null, BuildCalreroTaskFailure(
                     "The selected project was not found.",
                     targetType: normalizedTargetType,
-                    requestedVaultId: request.VaultId,
-                    requestedOutputVaultId: outputVaultId));
+                    vaultId: request.VaultId,
+                    outputVaultId: outputVaultId));
             }
 
             if (!PresetTaskFileInputResolver.TryResolve(
@@ -229,8 +229,8 @@ public sealed partial class CalreroTaskSessionCreationService(
                 return (null, BuildCalreroTaskFailure(
                     fileInputError!,
                     targetType: normalizedTargetType,
-                    requestedVaultId: request.VaultId,
-                    requestedOutputVaultId: outputVaultId));
+                    vaultId: request.VaultId,
+                    outputVaultId: outputVaultId));
             }
 
             // Resolved file references are merged into rawInputs before the bound inputs are read.
@@ -248,8 +248,8 @@ public sealed partial class CalreroTaskSessionCreationService(
                 return (null, BuildCalreroTaskFailure(
                     boundInputError!,
                     targetType: normalizedTargetType,
-                    requestedVaultId: request.VaultId,
-                    requestedOutputVaultId: outputVaultId));
+                    vaultId: request.VaultId,
+                    outputVaultId: outputVaultId));
             }
 
             // Inputs that resolve to null are left out of the dictionary. Later lookups then skip
@@ -268,8 +268,8 @@ public sealed partial class CalreroTaskSessionCreationService(
                 return (null, BuildCalreroTaskFailure(
                     derivedInputError!,
                     targetType: normalizedTargetType,
-                    requestedVaultId: request.VaultId,
-                    requestedOutputVaultId: outputVaultId));
+                    vaultId: request.VaultId,
+                    outputVaultId: outputVaultId));
             }
 
             if (derivedInputValue is not null)
@@ -318,8 +318,8 @@ public sealed partial class CalreroTaskSessionCreationService(
                 return (null, BuildCalreroTaskFailure(
                     compatibilityFailure,
                     targetType: normalizedTargetType,
-                    requestedVaultId: request.VaultId,
-                    requestedOutputVaultId: outputVaultId));
+                    vaultId: request.VaultId,
+                    outputVaultId: outputVaultId));
             }
 
             selectedPresetTaskHeroAgentFamily = await ResolvePresetTaskHeroAgentFamilyAsync(
@@ -334,8 +334,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 sceneKeyError,
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
 
         var repositoryResolution = await TryResolveTargetRepositoriesAsync(
@@ -351,8 +351,8 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 repositoryResolutionError!,
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId));
         }
         // A non-null SelectAllAccessType means the targets came from a select-all scope rather
         // than a list of repositories.
@@ -370,9 +370,9 @@ public sealed partial class CalreroTaskSessionCreationService(
             return (null, BuildCalreroTaskFailure(
                 BuildPresetTaskRequirementFailureMessage(failedRequirements),
                 targetType: normalizedTargetType,
-                requestedVaultId: request.VaultId,
-                requestedOutputVaultId: outputVaultId,
-                requirementChecks: failedRequirements));
+                vaultId: request.VaultId,
+                outputVaultId: outputVaultId,
+                failedRequirements: failedRequirements));
         }
 
         // The locale comes from the request's explicit PresetTaskLocale, or else is derived from

@@ -2,7 +2,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Sessions;
-using CalsaBex.Application.Contracts.Vaults;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Prompts;
 using CalsaBex.ClaudeHelper.Services;
@@ -170,11 +169,11 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
             // Blank input means no manual override was asked for, so there is no failure reason
             // and no resolved hero.
             return new CalreroTaskManualHeroOverrideResolution(
-                Succeeded: false,
-                FailureReason: null,
-                ResolvedHeroId: null,
-                ResolvedProviderType: null,
-                ResolvedHeroName: null);
+                IsGuidHeroOverride: false,
+                Error: null,
+                HeroId: null,
+                ExecutorType: null,
+                HeroName: null);
         }
 
         var requestedHeroId = heroId.Trim();
@@ -183,11 +182,11 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         if (!Guid.TryParse(requestedHeroId, out var parsedHeroId) || parsedHeroId == Guid.Empty)
         {
             return new CalreroTaskManualHeroOverrideResolution(
-                Succeeded: false,
-                FailureReason: null,
-                ResolvedHeroId: null,
-                ResolvedProviderType: null,
-                ResolvedHeroName: null);
+                IsGuidHeroOverride: false,
+                Error: null,
+                HeroId: null,
+                ExecutorType: null,
+                HeroName: null);
         }
 
         var hero = await _heroRepository.FindAsync(
@@ -201,21 +200,21 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
             // blank or unparsable ids, which report Succeeded false with no reason; callers tell
             // "no override requested" apart from "override rejected" by this split.
             return new CalreroTaskManualHeroOverrideResolution(
-                Succeeded: true,
-                FailureReason: $"Selected hero '{requestedHeroId}' is unavailable.",
-                ResolvedHeroId: null,
-                ResolvedProviderType: null,
-                ResolvedHeroName: null);
+                IsGuidHeroOverride: true,
+                Error: $"Selected hero '{requestedHeroId}' is unavailable.",
+                HeroId: null,
+                ExecutorType: null,
+                HeroName: null);
         }
 
         if (hero.ExecutorType.IsCompatibilityOnlyProviderType())
         {
             return new CalreroTaskManualHeroOverrideResolution(
-                Succeeded: true,
-                FailureReason: $"Selected hero '{requestedHeroId}' uses a provider that is no longer supported.",
-                ResolvedHeroId: null,
-                ResolvedProviderType: null,
-                ResolvedHeroName: null);
+                IsGuidHeroOverride: true,
+                Error: $"Selected hero '{requestedHeroId}' uses a provider that is no longer supported.",
+                HeroId: null,
+                ExecutorType: null,
+                HeroName: null);
         }
 
         // Runs only after the enabled and compatibility checks pass, so the provider resolver is
@@ -226,19 +225,19 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
         if (!providerResolvable)
         {
             return new CalreroTaskManualHeroOverrideResolution(
-                Succeeded: true,
-                FailureReason: $"Selected hero '{requestedHeroId}' cannot execute with its current provider configuration.",
-                ResolvedHeroId: null,
-                ResolvedProviderType: null,
-                ResolvedHeroName: null);
+                IsGuidHeroOverride: true,
+                Error: $"Selected hero '{requestedHeroId}' cannot execute with its current provider configuration.",
+                HeroId: null,
+                ExecutorType: null,
+                HeroName: null);
         }
 
         return new CalreroTaskManualHeroOverrideResolution(
-            Succeeded: true,
-            FailureReason: null,
-            ResolvedHeroId: requestedHeroId,
-            ResolvedProviderType: hero.ExecutorType,
-            ResolvedHeroName: hero.Name);
+            IsGuidHeroOverride: true,
+            Error: null,
+            HeroId: requestedHeroId,
+            ExecutorType: hero.ExecutorType,
+            HeroName: hero.Name);
     }
 
     private async Task<bool> IsCalreroTaskHeroProviderExecutableAsync(

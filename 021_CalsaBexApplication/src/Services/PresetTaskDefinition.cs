@@ -21,7 +21,7 @@ public sealed record PresetTaskLocaleBundle(string Locale, IReadOnlyDictionary<s
 /// One task preset (CalreroTask) as loaded from its plugin folder: what the creation panel shows,
 /// which targets and inputs it takes, which requirements it has and how its prompt is chosen.
 /// </summary>
-public sealed record PresetTaskDefinition
+public sealed partial record PresetTaskDefinition
 {
     public required string Id { get; init; }
 
@@ -293,7 +293,7 @@ public sealed record PresetTaskInputBindingDefinition
 /// <summary>
 /// A requirement of the preset: a CLI, skills or an agent, by one name or several.
 /// </summary>
-public sealed record PresetTaskRequirementDefinition(string Type, string Name, IReadOnlyList<string> Names);
+public sealed partial record PresetTaskRequirementDefinition(string Type, string Name, IReadOnlyList<string> Names);
 
 public sealed record PresetTaskPromptPackageDefinition
 {

@@ -99,6 +99,7 @@ public static class GrpcServiceCatalog
         services.AddTransient<ISessionProposalAppService, SessionProposalAppService>();
         services.AddTransient<ISessionChatAppService, SessionChatAppService>();
         services.AddTransient<ISessionAgentSwitchAppService, SessionAgentSwitchAppService>();
+        services.AddTransient<ISessionCalreroTaskAppService, SessionCalreroTaskAppService>();
         services.AddTransient<ISessionValidationAppService, SessionValidationAppService>();
         services.AddTransient<ISessionWorkspaceAppService, SessionWorkspaceAppService>();
         services.AddTransient<ISessionScopeAppService, SessionScopeAppService>();
