@@ -62,7 +62,7 @@ public class CalreroTaskSessionTests
 
     private static readonly Guid OwnerProjectId = Guid.NewGuid();
 
-    private static Wiring Wire()
+    private static Wiring Wire(PresetTaskDefinition? preset = null)
     {
         var sessionId = SessionId.New();
         var manager = Fake.Of<ISessionManagerGrain>(out var managerFake);
@@ -115,8 +115,8 @@ public class CalreroTaskSessionTests
             NullLogger<CalreroTaskSessionCreationService>.Instance,
             Fake.Of<IMessageService>(out _),
             monoSpecs,
-            Fake.Of<IPresetTaskCatalogProvider>(out _),
-            Fake.Of<IPresetTaskRequirementCheckService>(out _),
+            Catalog(preset),
+            Requirements(),
             Fake.Of<IProjectRepository>(out _),
             prompts,
             Fake.Of<IRootServiceProvider>(out _),
@@ -126,6 +126,22 @@ public class CalreroTaskSessionTests
             Fake.Of<IVaultLookup>(out _),
             Fake.Of<IDefaultGitProfileResolver>(out _));
         return new Wiring(new SessionCalreroTaskAppService(service, new ServiceCollection().BuildServiceProvider()), service, managerFake, sessionFake);
+    }
+
+    private static IPresetTaskCatalogProvider Catalog(PresetTaskDefinition? preset)
+    {
+        var catalog = Fake.Of<IPresetTaskCatalogProvider>(out var fake);
+        fake.On[nameof(IPresetTaskCatalogProvider.GetSnapshotAsync)] = (_, _) =>
+            Task.FromResult(new PresetTaskCatalogSnapshot("", "", preset is null ? [] : [preset], [], null));
+        return catalog;
+    }
+
+    private static IPresetTaskRequirementCheckService Requirements()
+    {
+        var service = Fake.Of<IPresetTaskRequirementCheckService>(out var fake);
+        fake.On[nameof(IPresetTaskRequirementCheckService.CheckAsync)] = (_, args) =>
+            Task.FromResult(new PresetTaskRequirementCheckResult(((PresetTaskDefinition)args[0]!).Id, true, []));
+        return service;
     }
 
     private static CreateCalreroTaskSessionRequest Request() => new() { Title = "Tidy up", ProjectId = OwnerProjectId, PromptId = "tidy.en-US" };
@@ -197,5 +213,36 @@ public class CalreroTaskSessionTests
         }
 
         Assert.DoesNotContain(wiring.Manager.Calls, call => call.Method == nameof(ISessionManagerGrain.CreateSessionAsync));
+    }
+
+    [Fact]
+    public async Task A_preset_task_renders_the_prompt_of_its_locale_with_its_inputs_and_refuses_inputs_it_does_not_define()
+    {
+        var pluginRoot = Directory.CreateTempSubdirectory("calrero-preset-").FullName;
+        Directory.CreateDirectory(Path.Combine(pluginRoot, "prompts"));
+        File.WriteAllText(Path.Combine(pluginRoot, "prompts", "zh-CN.md"), "{{presetTaskTitle}}: {{goal}} @ {{projectName}}");
+        var preset = new PresetTaskDefinition
+        {
+            Id = "tidy",
+            Title = "Tidy",
+            ScriptKey = "prompt.tidy",
+            PluginRootPath = pluginRoot,
+            PromptPackage = new PresetTaskPromptPackageDefinition { DefaultLocale = "en-US", SupportedLocales = ["en-US", "zh-CN"] },
+            InputBindings = [new PresetTaskInputBindingDefinition { Input = "goal", PromptParameter = "goal", Required = true }],
+        };
+        var wiring = Wire(preset);
+        var request = Request();
+        (request.PromptId, request.PresetTaskId, request.PresetTaskLocale) = (null, "tidy", "zh");
+        request.PresetTaskInput = JsonDocument.Parse("{\"inputs\":{\"goal\":\"less noise\"}}").RootElement;
+
+        var session = await wiring.App.CreateCalreroTask(request);
+
+        Assert.Equal("task-preset.tidy.zh-CN", Metadata(session).GetProperty("promptId").GetString());
+        var queued = (CalreroTaskInitialMessageCommand)wiring.Session.Calls.Single(call => call.Method == nameof(ISessionGrain.SendCalreroTaskInitialMessageAsync)).Args[0]!;
+        Assert.Equal("Tidy: less noise @ Alpha", queued.Content);
+        request.PresetTaskInput = JsonDocument.Parse("{\"inputs\":{\"goal\":\"x\",\"mood\":\"y\"}}").RootElement;
+        var refused = await Assert.ThrowsAsync<BusinessException>(() => wiring.App.CreateCalreroTask(request));
+        Assert.Equal("Preset task input 'mood' is not defined by preset 'tidy'.", refused.Message);
+        Directory.Delete(pluginRoot, recursive: true);
     }
 }
