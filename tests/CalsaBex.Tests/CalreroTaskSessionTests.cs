@@ -245,4 +245,22 @@ public class CalreroTaskSessionTests
         Assert.Equal("Preset task input 'mood' is not defined by preset 'tidy'.", refused.Message);
         Directory.Delete(pluginRoot, recursive: true);
     }
+
+    [Fact]
+    public async Task Recovering_a_manual_description_optimization_restores_the_status_only_while_the_session_is_still_optimizing()
+    {
+        var session = new CalsaBex.DomainServices.Session(SessionId.New(), ProjectId.New(), SessionCode.From(1), "t", SessionType.Proposal);
+        var sessions = Fake.Of<ISessionRepository>(out var fake);
+        fake.On["GetAsync"] = fake.On["FindAsync"] = fake.On["UpdateAsync"] = (_, _) => Task.FromResult(session);
+        var store = new SessionGrainDbService(sessions, Fake.Of<ISessionStateRecordRepository>(out _), Fake.Of<IProjectRepository>(out _),
+            Fake.Of<IHeroRepository>(out _), Fake.Of<IStructuredMessageDomainService>(out _), Fake.Of<IMessageService>(out _), NullLogger<SessionGrainDbService>.Instance);
+
+        var previous = await store.StartManualDescriptionOptimizationAsync(session.Id);
+        var optimizing = session.Status;
+        var recovered = await store.RecoverManualDescriptionOptimizationAsync(session.Id, previous);
+        var movedOn = await store.RecoverManualDescriptionOptimizationAsync(session.Id, SessionStatus.Archived);
+
+        Assert.Equal((SessionStatus.Optimizing, session, previous), (optimizing, recovered, session.Status));
+        Assert.Null(movedOn);
+    }
 }
