@@ -99,6 +99,7 @@ public static class GrpcServiceCatalog
         services.AddTransient<ISessionProposalAppService, SessionProposalAppService>();
         services.AddTransient<ISessionChatAppService, SessionChatAppService>();
         services.AddTransient<ISessionAgentSwitchAppService, SessionAgentSwitchAppService>();
+        services.AddTransient<ISessionCalreroTaskAppService, SessionCalreroTaskAppService>();
         services.AddTransient<ISessionValidationAppService, SessionValidationAppService>();
         services.AddTransient<ISessionWorkspaceAppService, SessionWorkspaceAppService>();
         services.AddTransient<ISessionScopeAppService, SessionScopeAppService>();
@@ -123,6 +124,7 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<TimeGrpcService>();
         grpc.MapGrpcService<VersionGrpcService>();
         grpc.MapGrpcService<VersionInfoGrpcService>();
+        grpc.MapGrpcService<DiagnosticsGrpcService>();
         grpc.MapGrpcService<StatisticsGrpcService>();
         grpc.MapGrpcService<NotificationGrpcService>();
         grpc.MapGrpcService<SteamGrpcService>();
@@ -176,6 +178,7 @@ public static class GrpcServiceCatalog
         grpc.MapGrpcService<DocsPresetsGrpcService>();
         grpc.MapGrpcService<GitHubAuthGrpcService>();
         grpc.MapGrpcService<SkillGalleryGrpcService>();
+        grpc.MapGrpcService<SkillInstallStreamGrpcService>();
         grpc.MapGrpcService<SoulMarketplaceGrpcService>();
         grpc.MapGrpcService<TraitMarketplaceGrpcService>();
 
