@@ -37,6 +37,16 @@ namespace Volo.Abp.EntityFrameworkCore
 
         public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
         {
+            // ABP fills the audit times of tracked entities as it saves them.
+            foreach (var entry in ChangeTracker.Entries())
+            {
+                var audited = entry.State == EntityState.Added ? "CreationTime" : entry.State == EntityState.Modified ? "LastModificationTime" : null;
+                if (audited != null && entry.Metadata.FindProperty(audited) != null && entry.Property(audited).CurrentValue is null or DateTime { Ticks: 0 })
+                {
+                    entry.Property(audited).CurrentValue = DateTime.UtcNow;
+                }
+            }
+
             try
             {
                 return await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);

@@ -3,6 +3,7 @@ using CalsaBex.HttpApi.GrpcContracts.Config.V1;
 using CalsaBex.HttpApi.GrpcContracts.Coordination.V1;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using System.Reflection;
 using System.Security.Cryptography;
 using CalsaBex.DomainServices;
@@ -113,6 +114,7 @@ public class HostGrpcJobsTests(HostFixture host)
             new GetPathReferenceCandidatesRequest())).Result;
 
         Assert.Equal("Design Renamed", updated.Name);
+        Assert.InRange(updated.CreationTime.ToDateTime(), DateTime.UtcNow.AddMinutes(-1), updated.LastModificationTime.ToDateTime());
         Assert.True(document.Exists);
         Assert.Equal("# Design", File.ReadAllText(document.Path));
         Assert.Contains(candidates.Groups.Single(group => group.Key == "projects").Candidates,
