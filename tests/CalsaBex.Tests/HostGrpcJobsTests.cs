@@ -4,6 +4,7 @@ using CalsaBex.HttpApi.GrpcContracts.Coordination.V1;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using System.Reflection;
 using System.Security.Cryptography;
 using CalsaBex.DomainServices;
@@ -400,6 +401,20 @@ public class HostGrpcJobsTests(HostFixture host)
             "tallatia.config.v1.ImagesService/GetSessionImages", new GetSessionImagesRequest { SessionId = Guid.NewGuid().ToString() }));
 
         Assert.Contains("grpc-status=5", missing.Message);
+    }
+
+    [Fact]
+    public async Task Scope_suggestion_refuses_a_blank_request_and_an_agent_answer_without_a_choice()
+    {
+        var (project, _) = await CreateProjectAsync("scope");
+        Task<SuggestScopeSelectionResponse> Suggest(string text) => host.CallAsync<SuggestScopeSelectionResponse>(
+            "tallatia.session.v1.SessionScopeService/SuggestScopeSelection", new SuggestScopeSelectionRequest { RequestText = text, ProjectId = project.Id });
+
+        var blank = await Assert.ThrowsAsync<GrpcCallException>(() => Suggest(" "));
+        var echoed = await Assert.ThrowsAsync<GrpcCallException>(() => Suggest("fix the login page"));
+
+        Assert.Contains("grpc-status=3", blank.Message);
+        Assert.Contains("grpc-status=10", echoed.Message);
     }
 
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
