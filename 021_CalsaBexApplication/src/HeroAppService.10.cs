@@ -147,9 +147,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
     private async Task<HeroScenarioFavoriteCommandDto> BuildFavoriteCommandAsync(HeroScenarioFavoritePreconditionDto expectedLive)
     {
-        // Favourite commands build the catalog with activateOnHeroSelect enabled, unlike the plain
-        // roster reads and saves elsewhere in this class.
-        var definitions = await BuildScenarioCatalogAsync(activateOnHeroSelect: true);
+        var definitions = await BuildScenarioCatalogAsync();
         var effectivePrimaryEnablement = await BuildEffectiveAgentCliEnablementAsync();
         var heroes = await _heroRepository.GetListAsync();
         var availableHeroes = heroes
@@ -165,7 +163,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
     public async Task<List<HeroScenarioRosterDto>> GetScenariosAsync()
     {
-        var definitions = await BuildScenarioCatalogAsync(activateOnHeroSelect: false);
+        var definitions = await BuildScenarioCatalogAsync();
         var herocatalog = _grainFactory.GetHeroScenarioConfigurationGrain();
         // The catalog is ensured once before the summary sync and again after it. The rosters
         // returned afterwards then reflect any summaries the sync wrote, rather than the state
@@ -233,7 +231,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             return await SaveFallbackScenarioAsync(input);
         }
 
-        var definitions = await BuildScenarioCatalogAsync(activateOnHeroSelect: false);
+        var definitions = await BuildScenarioCatalogAsync();
 
         var definition = definitions.FirstOrDefault(x => x.ScriptKey == normalizedScriptKey);
         if (definition is null)
@@ -260,7 +258,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         // All submitted members are stored as non-primary, whatever their state was before.
         var members = requestedHeroIds
-            .Select(heroId => BuildScenarioMemberDto(heroLookup[heroId], isPrimary: false))
+            .Select(heroId => BuildScenarioMemberDto(heroLookup[heroId], isDefault: false))
             .ToList();
 
         var grain = _grainFactory.GetHeroScenarioConfigurationGrain();
@@ -288,7 +286,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             HeroIds = input.HeroIds,
             ExpectedVersion = input.ExpectedVersion
         });
-        var standardItems = await BuildScenarioCatalogAsync(activateOnHeroSelect: false);
+        var standardItems = await BuildScenarioCatalogAsync();
         return BuildFallbackScenarioRoster(team, ResolveFallbackSortOrder(standardItems));
     }
 
@@ -385,7 +383,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         // The full selectable hero list is passed along with the requested ids, not just the
         // requested heroes. This lets the grain describe every hero, including those not chosen.
         var members = heroLookup.Values
-            .Select(hero => BuildScenarioMemberDto(hero, isPrimary: false))
+            .Select(hero => BuildScenarioMemberDto(hero, isDefault: false))
             .ToList();
 
         return await grain.SaveSpecialEmergencyTeamAsync(requestedHeroIds, members, input.ExpectedVersion);
@@ -405,7 +403,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         var grain = _grainFactory.GetHeroScenarioConfigurationGrain();
         var heroLookup = await BuildSelectableHeroLookupAsync();
         var members = heroLookup.Values
-            .Select(hero => BuildScenarioMemberDto(hero, isPrimary: false))
+            .Select(hero => BuildScenarioMemberDto(hero, isDefault: false))
             .ToList();
 
         await grain.SetSystemDefaultHeroAsync(input.HeroId, members);

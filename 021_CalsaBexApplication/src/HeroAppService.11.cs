@@ -87,7 +87,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
                     presetTask.Description,
                     "hagitask",
                     200 + presetTask.SortOrder,
-                    sceneBackgroundImageSlot: PresetTaskCatalogProvider.ResolvePresetTaskBackgroundImageSlot(presetTask.Id),
+                    sceneBackgroundImageSlot: PresetTaskCatalogProvider.ResolvePresetTaskBackgroundImageSlot(presetTask),
                     displayNames: presetTask.SupportedLocales.ToDictionary(
                         locale => locale,
                         locale => presetTask.ResolveText(locale, presetTask.Panel.Title, presetTask.Title),
@@ -404,7 +404,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
                 SoulDisplayName: null,
                 SoulStyleType: null,
                 SoulSummary: null,
-                ResolvedSoul: normalizedSoul);
+                Soul: normalizedSoul);
         }
 
         // An unknown catalog id is rejected with a user-facing error rather than falling back to
@@ -422,7 +422,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             SoulDisplayName: resolvedCatalogEntry.DisplayName,
             SoulStyleType: resolvedCatalogEntry.StyleType,
             SoulSummary: resolvedCatalogEntry.Summary,
-            ResolvedSoul: resolvedCatalogEntry.Soul);
+            Soul: resolvedCatalogEntry.Soul);
     }
 
     private static string? NormalizeOptional(string? value)

@@ -42,8 +42,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
                     entry,
                     primary,
                     CustomModelSource,
-                    isMutable: true,
-                    sourceId: entry.Id));
+                    isEditable: true,
+                    sourceTemplateId: entry.Id));
             })
             .OrderBy(item => item.SortOrder)
             .ThenBy(item => item.Name, StringComparer.OrdinalIgnoreCase)

@@ -24,11 +24,8 @@ namespace CalsaBex.Application
             CancellationToken cancellationToken)
         {
             var normalizedRequestedId = NormalizeRequestedModelId(requestedModelEquipmentId, executorType);
-            // The provider check passes when the agent CLI lists no providers (null yields null,
-            // which is not false), so an id match alone is enough then.
             var existingModel = settings.Models.FirstOrDefault(model =>
-                string.Equals(model.Id, normalizedRequestedId, StringComparison.OrdinalIgnoreCase)
-                && agentCli.Providers?.Any(provider => provider.Id == model.ProviderId) != false);
+                string.Equals(model.Id, normalizedRequestedId, StringComparison.OrdinalIgnoreCase));
 
             if (existingModel is not null)
             {

@@ -222,7 +222,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         var agentCli = GetRequiredAgentCli(settings, input.CliEquipmentId);
         // Model resolution can change the settings, so the returned settings replace the earlier
         // ones for validation and mapping.
-        var (resolvedSettings, model) = await ResolveModelForCreateAsync(settings, agentCli, input.ExecutorType, input.ModelEquipmentId, input.Model, configuration);
+        var (resolvedSettings, model) = await ResolveEquippedModelAsync(settings, agentCli, input.ExecutorType, input.ModelEquipmentId, input.Model, configuration, CancellationToken.None);
         settings = resolvedSettings;
         var normalizedModelEquipmentId = model.Id;
         ValidateModelConsistency(input.ExecutorType, input.Model, configuration, model, input.Configuration?.AdditionalSettings);
@@ -326,7 +326,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
                     primary.ProviderType,
                     avatarIds[index],
                     primary.Family,
-                    secondary.Family);
+                    secondary.Family,
+                    agentCliModelSummary: null);
 
                 // Reuse the shared custom avatar, if one was resolved, for every hero in the batch.
                 ApplyHeroCustomAvatarSettings(configuration, resolvedSharedCustomAvatar, resolvedSharedCustomAvatar is not null);

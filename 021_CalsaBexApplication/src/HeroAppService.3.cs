@@ -356,7 +356,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         // Legacy Kimi ids are rewritten to the K2.5 id only when the executor is Kimi, and the
         // input has already been trimmed.
-        if (executorType == AIProviderType.Kimi && KimiLegacyModelIds.Contains(normalized))
+        if (executorType == AIProviderType.KimiCli && KimiLegacyModelIds.Contains(normalized))
         {
             return KimiK25ModelId;
         }
@@ -593,7 +593,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
     {
         // Kimi is the only executor without a managed runtime model, so model consistency is never
         // enforced for it.
-        return executorType != AIProviderType.Kimi;
+        return executorType != AIProviderType.KimiCli;
     }
 
     private static void ValidateModelConsistency(

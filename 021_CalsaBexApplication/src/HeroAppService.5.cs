@@ -6,6 +6,7 @@ using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
+using TallaTia.Libs.Providers.Copilot;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 
@@ -107,7 +108,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         AIProviderType executorType,
         HeroConfigurationDto configuration)
     {
-        if (executorType == AIProviderType.ClaudeCode)
+        if (executorType == AIProviderType.ClaudeCodeCli)
         {
             configuration.Cli.Parameters.Remove("permissionMode");
         }
@@ -182,7 +183,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         // ClaudeCode is excluded here, which matches RemoveUnsupportedCliParameters dropping
         // permissionMode for that provider.
-        if (executorType != AIProviderType.ClaudeCode
+        if (executorType != AIProviderType.ClaudeCodeCli
             && configuration.AdditionalSettings.TryGetValue("provider.permissionMode", out var topLevelPermissionMode)
             && !string.IsNullOrWhiteSpace(topLevelPermissionMode)
             && !configuration.Cli.Parameters.ContainsKey("permissionMode"))
@@ -248,7 +249,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         var incoming = NormalizeAdditionalSettings(incomingAdditionalSettings);
         // Junie credentials are removed from persisted settings before the merge so stored secrets
         // are not carried forward.
-        if (executorType == AIProviderType.Junie)
+        if (executorType == AIProviderType.JunieCli)
         {
             RemoveJunieCredentialSettings(persisted);
         }
@@ -345,7 +346,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         AIProviderType executorType,
         HeroConfigurationDto configuration)
     {
-        if (executorType != AIProviderType.CopilotSdk)
+        if (executorType != AIProviderType.GitHubCopilot)
         {
             return;
         }
@@ -408,7 +409,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         AIProviderType executorType,
         HeroConfigurationDto configuration)
     {
-        if (executorType != AIProviderType.Junie || configuration == null)
+        if (executorType != AIProviderType.JunieCli || configuration == null)
         {
             return;
         }
@@ -444,7 +445,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         AIProviderType executorType,
         HeroConfigurationDto configuration)
     {
-        if (executorType != AIProviderType.Junie)
+        if (executorType != AIProviderType.JunieCli)
         {
             return;
         }
@@ -554,7 +555,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         string equipmentId,
         string name)
     {
-        if (executorType == AIProviderType.ClaudeCode)
+        if (executorType == AIProviderType.ClaudeCodeCli)
         {
             return "claude";
         }
@@ -564,22 +565,22 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             return "codex";
         }
 
-        if (executorType == AIProviderType.CopilotSdk)
+        if (executorType == AIProviderType.GitHubCopilot)
         {
             return "copilot";
         }
 
-        if (executorType == AIProviderType.HermesNative)
+        if (executorType == AIProviderType.HermesCli)
         {
             return "hermes";
         }
 
-        if (executorType == AIProviderType.OpenCode)
+        if (executorType == AIProviderType.OpenCodeCli)
         {
             return "opencode";
         }
 
-        if (executorType == AIProviderType.CodeBuddy)
+        if (executorType == AIProviderType.CodebuddyCli)
         {
             return "codebuddy";
         }
@@ -594,37 +595,37 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             return "kiro";
         }
 
-        if (executorType == AIProviderType.Kimi)
+        if (executorType == AIProviderType.KimiCli)
         {
             return "kimi";
         }
 
-        if (executorType == AIProviderType.Gemini)
+        if (executorType == AIProviderType.GeminiCli)
         {
             return "gemini";
         }
 
-        if (executorType == AIProviderType.Junie)
+        if (executorType == AIProviderType.JunieCli)
         {
             return "junie";
         }
 
-        if (executorType == AIProviderType.DeepAgents)
+        if (executorType == AIProviderType.DeepAgentsCli)
         {
             return "deepagents";
         }
 
-        if (executorType == AIProviderType.Reasonix)
+        if (executorType == AIProviderType.ReasonixCli)
         {
             return "reasonix";
         }
 
-        if (executorType == AIProviderType.Pi)
+        if (executorType == AIProviderType.PiCli)
         {
             return "pi";
         }
 
-        if (executorType == AIProviderType.Omp)
+        if (executorType == AIProviderType.OmpCli)
         {
             return "omp";
         }
@@ -915,12 +916,10 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             sourceAction,
             sourceDedupeKey,
             metadata,
-            occurredAt: occurredAtUtc,
+            occurredAtUtc: occurredAtUtc,
             projectId: projectId,
             sessionId: sessionId,
-            source: "hero-achievement-event",
-            viewerId: viewerId,
-            dedupeKey: sourceDedupeKey);
+            source: "hero-achievement-event");
     }
 
     /// <summary>

@@ -382,7 +382,7 @@ namespace CalsaBex.Application
                 : input.Id.Trim();
             // On create, the check runs after the id has been normalised, so a generated id goes
             // through the same conflict rules as one the caller supplied.
-            EnsureModelMutationAllowed(normalizedId, input.AgentCliId, currentCatalog, currentDefinitions, allowCreate: true);
+            EnsureModelMutationAllowed(normalizedId, input.AgentCliId, currentCatalog, currentDefinitions, isCreate: true);
             var entry = BuildCustomStateEntry(
                 normalizedId,
                 primary,
@@ -426,14 +426,14 @@ namespace CalsaBex.Application
 
             var normalizedModelId = modelId.Trim();
             // allowCreate is false here, so an update cannot be used to create a model.
-            EnsureModelMutationAllowed(normalizedModelId, input.AgentCliId, currentCatalog, currentDefinitions, allowCreate: false);
+            EnsureModelMutationAllowed(normalizedModelId, input.AgentCliId, currentCatalog, currentDefinitions, isCreate: false);
             var existingEntry = TryGetCustomModelEntry(currentCatalog, primary.Id, normalizedModelId);
             // The fingerprint is taken from the catalog entry as it stood before the upsert.
             // Taking it after the write would compare the new state with itself and always report
             // no change.
             var previousSettings = existingEntry is null
                 ? null
-                : ToModelDto(normalizedModelId, existingEntry, primary, CustomModelSource, canEdit: true, sourceModelId: existingEntry.Id);
+                : ToModelDto(normalizedModelId, existingEntry, primary, CustomModelSource, isEditable: true, sourceTemplateId: existingEntry.Id);
             var previousFingerprint = previousSettings is null ? null : BuildModelFingerprint(previousSettings);
             var entry = BuildCustomStateEntry(
                 normalizedModelId,

@@ -200,7 +200,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         var grain = _grainFactory.GetModelCatalogGrain(ResolveModelCatalogUserId());
         var snapshot = await grain.GetCatalogAsync();
-        EnsureModelMutationAllowed(modelId, agentCliId, snapshot, defaultCatalog, allowDefaultDeletion: false);
+        EnsureModelMutationAllowed(modelId, agentCliId, snapshot, defaultCatalog, isCreate: false);
 
         // The check above gets the raw ids, while the grain gets the trimmed ones.
         await grain.DeleteAsync(modelId.Trim(), agentCliId.Trim());
@@ -219,7 +219,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         var agentClis = await BuildAgentCliSettingsAsync(configuredSettings, cancellationToken);
         var openCodeCatalogSnapshot = await _grainFactory.GetSystemConfigurationGrain().GetOpenCodeModelCatalogAsync();
         var configuredDefaultModels = await BuildSystemDefaultModelSettingsAsync(catalogSnapshot, agentClis, openCodeCatalogSnapshot);
-        var customModels = await BuildCustomModelSettingsAsync(agentClis);
+        var customModels = await LoadDynamicModelSettingsAsync(null!, null, agentClis, cancellationToken);
         var magpieCatalogs = new Dictionary<string, MagpieModelCatalogDto>(StringComparer.OrdinalIgnoreCase);
         var magpieModels = new List<HeroModelSettingDto>();
         var liveMagpieCatalogs = await _magpieAgentModelCatalogService.GetCatalogsAsync(cancellationToken);
@@ -343,7 +343,7 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         IReadOnlyDictionary<string, string> defaultParameters)
     {
         var clone = new Dictionary<string, string>(defaultParameters, StringComparer.OrdinalIgnoreCase);
-        if (providerType == AIProviderType.Junie)
+        if (providerType == AIProviderType.JunieCli)
         {
             RemoveJunieCredentialParameters(clone);
         }

@@ -83,10 +83,10 @@ namespace CalsaBex.Application
                 // the grain returned no map, the empty case-insensitive map makes every row fall
                 // back to DefaultEnabled.
                 var persistedEnabled = overrideMap.TryGetValue(primary.Id, out var value) ? value : primary.DefaultEnabled;
-                // Only the DshAgent provider resolves an image-input decision. Every other
+                // Only the DshCli provider resolves an image-input decision. Every other
                 // provider passes null here, so ImageInputReasonCode stays null and the supported
                 // features are built without a DSH decision.
-                DshImageInputDecision? dshDecision = primary.ProviderType == AIProviderType.DshAgent
+                DshImageInputDecision? dshDecision = primary.ProviderType == AIProviderType.DshCli
                     ? await ResolveDshImageInputAsync(primary, cancellationToken)
                     : null;
                 // IsEnabled is the persisted choice ANDed with availability. A CLI that is enabled
@@ -109,7 +109,7 @@ namespace CalsaBex.Application
                     IsCliAvailable = cliAvailable,
                     SupportedFeatures = BuildDshAwareSupportedFeatures(primary, dshDecision),
                     BuiltInSkillsReasonCode = primary.BuiltInSkillsReasonCode,
-                    ImageInputReasonCode = dshDecision?.ReasonCode,
+                    ImageInputReasonCode = dshDecision?.Reason,
                     CustomIcon = customIcons.TryGetValue(primary.Id, out var customIcon) ? customIcon : null,
                     ModelImageInputsAvailable = ReadModelImageInputs(primary.ProviderType) is not null,
                     ModelImageInputs = ReadModelImageInputs(primary.ProviderType) ?? new List<HeroAgentCliModelImageInputDto>(),
@@ -125,15 +125,15 @@ namespace CalsaBex.Application
         /// </summary>
         private static List<HeroAgentCliModelImageInputDto>? ReadModelImageInputs(AIProviderType providerType)
         {
-            // OhMyPi is checked first and reads its own list. Of the other providers, only
-            // CodeFuseCli gets a list. Everything else returns null, which the caller reports as
+            // OmpCli is checked first and reads its own list. Of the other providers, only
+            // PiCli gets a list. Everything else returns null, which the caller reports as
             // ModelImageInputsAvailable = false with an empty list.
-            if (providerType == AIProviderType.OhMyPi)
+            if (providerType == AIProviderType.OmpCli)
             {
                 return ReadOmpModelImageInputs();
             }
 
-            if (providerType != AIProviderType.CodeFuseCli)
+            if (providerType != AIProviderType.PiCli)
             {
                 return null;
             }
@@ -174,10 +174,10 @@ namespace CalsaBex.Application
                 return null;
             }
 
-            // Entries whose support is NotInstalled are left out. The remaining ones are shown as
+            // Entries whose support is Unknown are left out. The remaining ones are shown as
             // "image" or "text_only" together with the decision's reason code.
             return entries
-                .Where(entry => entry.Decision.Support != OmpImageInputSupport.NotInstalled)
+                .Where(entry => entry.Decision.Support != OmpImageInputSupport.Unknown)
                 .Select(entry => new HeroAgentCliModelImageInputDto
                 {
                     Provider = entry.Provider,
@@ -250,7 +250,7 @@ namespace CalsaBex.Application
             OpenCodeModelCatalogSnapshot openCodeCatalogSnapshot)
         {
             // When no OpenCode CLI is among the built rows, no synced models are produced at all.
-            var openCodePrimary = agentClis.FirstOrDefault(item => item.ProviderType == AIProviderType.OpenCode);
+            var openCodePrimary = agentClis.FirstOrDefault(item => item.ProviderType == AIProviderType.OpenCodeCli);
             if (openCodePrimary is null)
             {
                 return new List<HeroModelSettingDto>();

@@ -84,23 +84,23 @@ namespace CalsaBex.Application
         private static readonly IReadOnlyDictionary<AIProviderType, IReadOnlyList<string>> ManagedCliParameterKeysByProvider =
             new Dictionary<AIProviderType, IReadOnlyList<string>>
             {
-                [AIProviderType.ClaudeCode] = HeroClaudeCodeOptions.ManagedCliParameterKeys.ToArray(),
-                [AIProviderType.Copilot] = HeroCopilotOptions.ManagedCliParameterKeys.ToArray(),
-                [AIProviderType.CodebuddyCLI] = HeroCodebuddyCliOptions.ManagedCliParameterKeys.ToArray(),
-                [AIProviderType.CodexCLI] = HeroCodexOptions.ManagedCliParameterKeys.ToArray(),
-                [AIProviderType.GeminiCLI] = HeroGeminiOptions.ManagedCliParameterKeys.ToArray(),
-                [AIProviderType.Hermes] = HeroHermesOptions.ManagedCliParameterKeys.ToArray()
+                [AIProviderType.ClaudeCodeCli] = HeroClaudeCodeOptions.ManagedCliParameterKeys.ToArray(),
+                [AIProviderType.GitHubCopilot] = HeroCopilotOptions.ManagedCliParameterKeys.ToArray(),
+                [AIProviderType.CodebuddyCli] = HeroCodebuddyCliOptions.ManagedCliParameterKeys.ToArray(),
+                [AIProviderType.CodexCli] = HeroCodexOptions.ManagedCliParameterKeys.ToArray(),
+                [AIProviderType.GeminiCli] = HeroGeminiOptions.ManagedCliParameterKeys.ToArray(),
+                [AIProviderType.HermesCli] = HeroHermesOptions.ManagedCliParameterKeys.ToArray()
             };
 
         private static readonly IReadOnlyDictionary<AIProviderType, IReadOnlyList<string>> ManagedModelParameterKeysByProvider =
             new Dictionary<AIProviderType, IReadOnlyList<string>>
             {
-                [AIProviderType.ClaudeCode] = HeroClaudeCodeOptions.ManagedCliModelParameterKeys.ToArray(),
-                [AIProviderType.Copilot] = HeroCopilotOptions.ManagedCliModelParameterKeys.ToArray(),
-                [AIProviderType.CodebuddyCLI] = HeroCodebuddyCliOptions.ManagedCliModelParameterKeys.ToArray(),
-                [AIProviderType.CodexCLI] = HeroCodexOptions.ManagedCliModelParameterKeys.ToArray(),
-                [AIProviderType.GeminiCLI] = HeroGeminiOptions.ManagedCliModelParameterKeys.ToArray(),
-                [AIProviderType.Hermes] = HeroHermesOptions.ManagedCliModelParameterKeys.ToArray()
+                [AIProviderType.ClaudeCodeCli] = HeroClaudeCodeOptions.ManagedCliModelParameterKeys.ToArray(),
+                [AIProviderType.GitHubCopilot] = HeroCopilotOptions.ManagedCliModelParameterKeys.ToArray(),
+                [AIProviderType.CodebuddyCli] = HeroCodebuddyCliOptions.ManagedCliModelParameterKeys.ToArray(),
+                [AIProviderType.CodexCli] = HeroCodexOptions.ManagedCliModelParameterKeys.ToArray(),
+                [AIProviderType.GeminiCli] = HeroGeminiOptions.ManagedCliModelParameterKeys.ToArray(),
+                [AIProviderType.HermesCli] = HeroHermesOptions.ManagedCliModelParameterKeys.ToArray()
             };
 
         private const string CopilotFusionTierParameterKey = "fusionTier";
@@ -158,6 +158,9 @@ namespace CalsaBex.Application
         private const string ScenarioCatalogCacheKey = "hero-scenario-catalog";
         private const string SelectableHeroLookupCacheKey = "hero-scenario-selectable-heroes";
         private const string ScenarioSummarySyncThrottleCacheKey = "hero-scenario-summary-sync";
+        private static readonly TimeSpan ScenarioCatalogCacheDuration = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan SelectableHeroLookupCacheDuration = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan ScenarioSummarySyncThrottleDuration = TimeSpan.FromSeconds(30);
         private const string FallbackScenarioDisplayName = "Fallback Crew";
         private const string FallbackScenarioDescription = "Backup heroes used when an execution scenario has no suitable member.";
         private const string FallbackRequiredMessage = "Set up the Fallback Crew with at least one enabled hero before adding heroes to an execution scenario.";

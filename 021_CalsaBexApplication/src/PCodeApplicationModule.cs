@@ -181,6 +181,7 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<HeroAvatarPluginStateStore>();
         services.AddSingleton<HeroAvatarPluginLoader>();
         services.AddSingleton<IHeroAvatarCatalogService, HeroAvatarCatalogService>();
+        services.AddSingleton<IHeroRealtimeDashboardComposer, HeroRealtimeDashboardComposer>();
         services.AddSingleton<VoiceReminderPluginManifestValidator>();
         services.AddSingleton<BundledVoiceReminderPluginProvider>();
         services.AddSingleton<FilesystemVoiceReminderPluginProvider>();

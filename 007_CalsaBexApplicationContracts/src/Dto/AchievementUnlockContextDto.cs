@@ -11,6 +11,6 @@ public class AchievementUnlockContextDto
     [Id(3)] public string CategoryKey { get; set; } = string.Empty;
     [Id(4)] public long RewardAmount { get; set; }
     [Id(5)] public DateTime OccurredAtUtc { get; set; }
-    [Id(6)] public int Threshold { get; set; }
+    [Id(6)] public int? Threshold { get; set; }
     [Id(7)] public int? Milestone { get; set; }
 }

@@ -23,7 +23,7 @@ public class DailyAchievementNotificationDto
     [Id(15)] public string GoalType { get; set; } = string.Empty;
     [Id(16)] public string? OnlineGrowthState { get; set; }
     [Id(17)] public string? OnlineGrowthStatus { get; set; }
-    [Id(18)] public int OnlineMinutesToday { get; set; }
+    [Id(18)] public int? OnlineMinutesToday { get; set; }
     [Id(19)] public long? NextRewardAmount { get; set; }
     [Id(20)] public int? ThresholdReached { get; set; }
     [Id(21)] public int? NextThreshold { get; set; }

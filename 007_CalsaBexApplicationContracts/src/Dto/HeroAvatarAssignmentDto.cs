@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class HeroAvatarAssignmentDto
 {
-    [Id(0)] public string HeroId { get; set; } = string.Empty;
+    [Id(0)] public Guid HeroId { get; set; }
     [Id(1)] public string AvatarId { get; set; } = string.Empty;
 }

@@ -7,5 +7,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class HeroRealtimeDashboardDto
 {
     [Id(0)] public DateTime GeneratedAtUtc { get; set; }
-    [Id(1)] public List<HeroDungeonCatalogItemDto> Items { get; set; } = [];
+    [Id(1)] public List<HeroRealtimeDashboardHeroCardDto> Items { get; set; } = [];
 }

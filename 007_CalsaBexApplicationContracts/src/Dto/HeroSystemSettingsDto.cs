@@ -12,5 +12,5 @@ public class HeroSystemSettingsDto
     [Id(4)] public List<HeroSoulPresetDto> SoulPresets { get; set; } = [];
     [Id(5)] public ModelCatalogStatusDto ModelCatalog { get; set; }
     [Id(6)] public OpenCodeModelCatalogStatusDto OpenCodeModelCatalog { get; set; }
-    [Id(7)] public Dictionary<string, string> CompatibilityMatrix { get; set; } = new();
+    [Id(7)] public Dictionary<string, List<string>> CompatibilityMatrix { get; set; } = new();
 }

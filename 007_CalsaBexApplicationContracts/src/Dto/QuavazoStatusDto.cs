@@ -10,5 +10,5 @@ public class QuavazoStatusDto
     [Id(2)] public DateTime? UpdatedAtUtc { get; set; }
     [Id(3)] public long DailyConsumedAmount { get; set; }
     [Id(4)] public string TodayKeyUtc { get; set; } = string.Empty;
-    [Id(5)] public string ViewerAutoGrowth { get; set; } = string.Empty;
+    [Id(5)] public QuavazoAutoGrowthStatusDto? ViewerAutoGrowth { get; set; }
 }

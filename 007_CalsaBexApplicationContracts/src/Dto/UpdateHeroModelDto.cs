@@ -13,5 +13,5 @@ public class UpdateHeroModelDto
     [Id(5)] public string SourceLabel { get; set; } = string.Empty;
     [Id(6)] public int SortOrder { get; set; }
     [Id(7)] public Dictionary<string, string> DefaultParameters { get; set; } = new();
-    [Id(8)] public List<string> FieldConstraints { get; set; } = [];
+    [Id(8)] public List<HeroModelFieldConstraintDto> FieldConstraints { get; set; } = [];
 }

@@ -5,6 +5,6 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UpdateHeroModelResultDto
 {
-    [Id(0)] public List<string> Settings { get; set; } = [];
-    [Id(1)] public string SyncImpact { get; set; } = string.Empty;
+    [Id(0)] public HeroSystemSettingsDto Settings { get; set; } = new();
+    [Id(1)] public HeroModelSyncImpactDto SyncImpact { get; set; } = new();
 }

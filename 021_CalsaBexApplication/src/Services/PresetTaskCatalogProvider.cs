@@ -228,6 +228,15 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
             management);
     }
 
+    /// <summary>
+    /// The background image slot of the task's default scene; null when the task declares no
+    /// scene or no registration for its default scene key.
+    /// </summary>
+    public static int? ResolvePresetTaskBackgroundImageSlot(PresetTaskDefinition presetTask)
+        => presetTask.Scene?.Registrations
+            .FirstOrDefault(registration => string.Equals(registration.SceneKey, presetTask.Scene.DefaultSceneKey, StringComparison.Ordinal))
+            ?.BackgroundImageSlot;
+
     private static PresetTaskDisabledDefinition Disabled(
         string id,
         PresetTaskEffectiveGroup group,
