@@ -1,0 +1,208 @@
+using CalsaBex.Application.Contracts;
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Models;
+using CalsaBex.Web;
+using CalsaBex.Web.Hosting;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Volo.Abp;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+/// <summary>
+/// Starts the web host as Program does (own data home, free ports) and hands out the services it
+/// wires.
+/// </summary>
+public sealed class HeroHostFixture : IAsyncLifetime
+{
+    private readonly string _home = Path.Combine(Path.GetTempPath(), "calsabex-hero-" + Guid.NewGuid().ToString("N"));
+    private readonly TaskCompletionSource<IServiceProvider> _services = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private Task? _run;
+
+    public IServiceProvider Services { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        Directory.CreateDirectory(Path.Combine(_home, "wwwroot"));
+        var options = new WebApplicationOptions { Args = [], WebRootPath = Path.Combine(_home, "wwwroot") };
+        _run = Task.Run(() => CalsaBexWebHostBootstrap.RunAsync<PCodeWebModule>([], _ => options, builder =>
+        {
+            builder.Configuration["ServerData:Home"] = _home;
+            builder.Configuration["Kestrel:Endpoints:Http:Url"] = "http://127.0.0.1:0";
+            builder.Configuration["Kestrel:Endpoints:Grpc:Url"] = "http://127.0.0.1:0";
+            builder.Services.AddHostedService(services => new StartedSignal(services, _services));
+        }));
+        var started = await Task.WhenAny(_services.Task, _run, Task.Delay(TimeSpan.FromMinutes(3)));
+        if (started != _services.Task)
+        {
+            await _run;
+            throw new TimeoutException("The host did not start.");
+        }
+
+        Services = await _services.Task;
+    }
+
+    public async Task DisposeAsync()
+    {
+        Services?.GetRequiredService<IHostApplicationLifetime>().StopApplication();
+        if (_run is not null)
+        {
+            await _run;
+        }
+
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(_home, recursive: true);
+    }
+
+    public async Task<T> WithAsync<T>(Func<IHeroAppService, Task<T>> call)
+    {
+        using var scope = Services.CreateScope();
+        return await call(scope.ServiceProvider.GetRequiredService<IHeroAppService>());
+    }
+
+    private sealed class StartedSignal(IServiceProvider services, TaskCompletionSource<IServiceProvider> signal) : IHostedService
+    {
+        public Task StartAsync(CancellationToken cancellationToken)
+        {
+            services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => signal.TrySetResult(services));
+            return Task.CompletedTask;
+        }
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+    }
+}
+
+public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostFixture>
+{
+    private static CreateHeroDto NewHero(string name, string model = "claude-sonnet-4") => new()
+    {
+        Name = name,
+        ExecutorType = AIProviderType.ClaudeCodeCli,
+        CliEquipmentId = "claude-code",
+        ModelEquipmentId = model,
+        Model = model,
+        IsEnabled = true,
+        Soul = "Calm and exact.",
+        Configuration = new HeroConfigurationDto
+        {
+            Traits = [new HeroTraitDto { Name = "Careful", Prompt = "Check twice." }]
+        }
+    };
+
+    [Fact]
+    public async Task A_created_hero_is_listed_and_read_back_with_its_persona_and_wizard_model()
+    {
+        var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Ada " + Guid.NewGuid().ToString("N")[..6])));
+
+        var read = await host.WithAsync(hero => hero.GetAsync(created.Id));
+        var listed = await host.WithAsync(hero => hero.GetListAsync());
+        var settings = await host.WithAsync(hero => hero.GetHeroSystemSettingsAsync());
+
+        Assert.Contains(listed, item => item.Id == created.Id);
+        Assert.Equal("Calm and exact.", read.Soul);
+        Assert.True(File.Exists(read.SoulPath));
+        Assert.Equal("Check twice.", Assert.Single(read.Configuration.Traits).Prompt);
+        // The model identity was new, so a reusable custom model was created for it.
+        Assert.Contains(settings.Models, model =>
+            model.Id == read.ModelEquipmentId && model.AgentCliId == "claude-code" && model.Source == "user-custom");
+    }
+
+    private static UpdateHeroDto Edit(HeroDto hero, string name, string? soul, List<HeroTraitDto> traits) => new()
+    {
+        Name = name,
+        ExecutorType = hero.ExecutorType,
+        CliEquipmentId = hero.CliEquipmentId,
+        ModelEquipmentId = hero.ModelEquipmentId,
+        Model = hero.Model,
+        IsEnabled = true,
+        Soul = soul,
+        Configuration = new HeroConfigurationDto { Traits = traits }
+    };
+
+    [Fact]
+    public async Task An_update_renames_the_hero_and_rewrites_its_persona_files_dropping_the_unused_ones()
+    {
+        var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Bea " + Guid.NewGuid().ToString("N")[..6])));
+        var oldTraitPath = Assert.Single(created.Configuration.Traits).PromptPath!;
+
+        var updated = await host.WithAsync(hero => hero.UpdateAsync(created.Id, Edit(created, "Bea renamed", "Bold now.", [])));
+
+        Assert.Equal("Bea renamed", updated.Name);
+        Assert.Equal("Bold now.", File.ReadAllText(updated.SoulPath));
+        Assert.Empty(updated.Configuration.Traits);
+        Assert.False(File.Exists(oldTraitPath));
+    }
+
+    [Fact]
+    public async Task A_deleted_hero_is_gone_with_its_persona_folder_and_a_second_delete_fails()
+    {
+        var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Cid " + Guid.NewGuid().ToString("N")[..6])));
+        var personaDirectory = Path.GetDirectoryName(created.SoulPath)!;
+
+        await host.WithAsync(async hero => { await hero.DeleteAsync(created.Id); return 0; });
+
+        Assert.DoesNotContain(await host.WithAsync(hero => hero.GetListAsync()), item => item.Id == created.Id);
+        Assert.False(Directory.Exists(personaDirectory));
+        await Assert.ThrowsAsync<Volo.Abp.Domain.Entities.EntityNotFoundException>(() =>
+            host.WithAsync(async hero => { await hero.DeleteAsync(created.Id); return 0; }));
+    }
+
+    [Fact]
+    public async Task Creating_a_hero_under_a_taken_name_replays_the_existing_hero_instead_of_adding_one()
+    {
+        var name = "Dot " + Guid.NewGuid().ToString("N")[..6];
+        var first = await host.WithAsync(hero => hero.CreateAsync(NewHero(name)));
+
+        var again = await host.WithAsync(hero => hero.CreateAsync(NewHero(name)));
+
+        Assert.Equal(first.Id, again.Id);
+        Assert.Single(await host.WithAsync(hero => hero.GetListAsync()), item => item.Name == name);
+    }
+
+    [Fact]
+    public async Task A_changed_custom_model_reports_its_heroes_and_syncs_them_only_with_a_fresh_token()
+    {
+        var modelName = "model-" + Guid.NewGuid().ToString("N")[..6];
+        var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Eve " + Guid.NewGuid().ToString("N")[..6], modelName)));
+        var model = (await host.WithAsync(hero => hero.GetHeroSystemSettingsAsync()))
+            .Models.Single(item => item.Id == created.ModelEquipmentId);
+
+        var changed = await host.WithAsync(hero => hero.UpdateModelAsync(model.Id, new UpdateHeroModelDto
+        {
+            AgentCliId = model.AgentCliId,
+            Name = model.Name,
+            Family = model.Family,
+            SourceLabel = model.SourceLabel,
+            DefaultParameters = new Dictionary<string, string> { ["model"] = modelName, ["effort"] = "high" }
+        }));
+
+        Assert.Equal(1, changed.SyncImpact.AffectedHeroCount);
+        Assert.Contains(created.Name, changed.SyncImpact.SampleHeroNames);
+        await Assert.ThrowsAsync<UserFriendlyException>(() => host.WithAsync(hero => hero.SyncModelAsync(
+            model.Id,
+            new SyncHeroModelDto { AgentCliId = model.AgentCliId, SyncToken = changed.SyncImpact.SyncToken.Split("::")[0] + "::stale" })));
+
+        var synced = await host.WithAsync(hero => hero.SyncModelAsync(
+            model.Id,
+            new SyncHeroModelDto { AgentCliId = model.AgentCliId, SyncToken = changed.SyncImpact.SyncToken }));
+
+        Assert.Equal([created.Id.ToString()], synced.UpdatedHeroIds);
+        var read = await host.WithAsync(hero => hero.GetAsync(created.Id));
+        Assert.Equal("high", read.Configuration.Model.Parameters["effort"]);
+    }
+
+    [Fact]
+    public async Task A_hero_goes_through_the_grpc_mapper_with_its_executor_type_by_name_both_ways()
+    {
+        var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Fay " + Guid.NewGuid().ToString("N")[..6])));
+        var mapper = host.Services.GetRequiredService<CalsaBex.Web.GrpcServices.GrpcMessageMapper>();
+
+        var message = mapper.ToResponse<CalsaBex.HttpApi.GrpcContracts.Hero.V1.GetHeroResponse>(created);
+        var back = mapper.ToDto<CreateHeroDto>(new CalsaBex.HttpApi.GrpcContracts.Hero.V1.CreateHeroDto { Name = "x", ExecutorType = "CodexCli" });
+
+        Assert.Equal("ClaudeCodeCli", message.Result.ExecutorType);
+        Assert.Equal(AIProviderType.CodexCli, back.ExecutorType);
+    }
+}
