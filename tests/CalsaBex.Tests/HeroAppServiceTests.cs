@@ -205,4 +205,25 @@ public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostF
         Assert.Equal("ClaudeCodeCli", message.Result.ExecutorType);
         Assert.Equal(AIProviderType.CodexCli, back.ExecutorType);
     }
+
+    [Fact]
+    public async Task Achievement_and_quavazo_snapshots_reach_their_grpc_messages()
+    {
+        var mapper = host.Services.GetRequiredService<CalsaBex.Web.GrpcServices.GrpcMessageMapper>();
+        var ingested = await host.WithAsync(hero => hero.IngestAchievementEventAsync(new AchievementEventRequestDto
+        {
+            ViewerId = "viewer-1",
+            SourceAction = "review.submitted",
+            SourceDedupeKey = "r-" + Guid.NewGuid().ToString("N"),
+            OccurredAtUtc = DateTime.UtcNow
+        }));
+        var quavazo = await host.WithAsync(hero => hero.GetQuavazoStatusAsync());
+
+        var ingestMessage = mapper.ToResponse<CalsaBex.HttpApi.GrpcContracts.Hero.V1.IngestAchievementEventResponse>(ingested);
+        var quavazoMessage = mapper.ToResponse<CalsaBex.HttpApi.GrpcContracts.Hero.V1.GetQuavazoStatusResponse>(quavazo);
+
+        Assert.Equal(ingested.Global.Tracks.Count, ingestMessage.Result.Global.Tracks.Count);
+        Assert.Equal(ingested.Daily.ProductBehaviorGroups.Count, ingestMessage.Result.Daily.ProductBehaviorGroups.Count);
+        Assert.Equal(quavazo.PublicBalance, quavazoMessage.Result.PublicBalance);
+    }
 }

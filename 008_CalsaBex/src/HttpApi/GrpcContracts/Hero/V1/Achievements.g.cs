@@ -61,131 +61,148 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             "ZW1lbnROb3RpZmljYXRpb25EdG8SRAoNbGF0ZXN0X3VubG9jaxgNIAEoCzIt",
             "LnRhbGxhdGlhLmhlcm8udjEuQWNoaWV2ZW1lbnRVbmxvY2tDb250ZXh0RHRv",
             "EhAKCGlzX3N0YWxlGA4gASgIEh4KEWVycm9yX21lc3NhZ2Vfa2V5GA8gASgJ",
-            "SACIAQFCFAoSX2Vycm9yX21lc3NhZ2Vfa2V5IkMKIkFjaGlldmVtZW50RXZl",
-            "bnRJbmdlc3Rpb25SZXN1bHREdG8SDQoFZGFpbHkYASABKAkSDgoGZ2xvYmFs",
-            "GAIgASgJItoCChxHbG9iYWxBY2hpZXZlbWVudFNuYXBzaG90RHRvEg8KB3Vz",
-            "ZXJfaWQYASABKAkSMgoOdXBkYXRlZF9hdF91dGMYAiABKAsyGi5nb29nbGUu",
-            "cHJvdG9idWYuVGltZXN0YW1wEhsKE3RvdGFsX3Jld2FyZF9lYXJuZWQYAyAB",
-            "KAMSGwoTbGF0ZXN0X25vdGlmaWNhdGlvbhgEIAEoCRIVCg1sYXRlc3RfdW5s",
-            "b2NrGAUgASgJEhAKCGlzX3N0YWxlGAYgASgIEjsKBnRyYWNrcxgHIAMoCzIr",
-            "LnRhbGxhdGlhLmhlcm8udjEuR2xvYmFsQWNoaWV2ZW1lbnRUcmFja0R0bxIf",
-            "Chdwcm9kdWN0X2JlaGF2aW9yX2dyb3VwcxgIIAMoCRIeChFlcnJvcl9tZXNz",
-            "YWdlX2tleRgJIAEoCUgAiAEBQhQKEl9lcnJvcl9tZXNzYWdlX2tleSLvBgof",
-            "RGFpbHlBY2hpZXZlbWVudE5vdGlmaWNhdGlvbkR0bxIXCg9ub3RpZmljYXRp",
-            "b25faWQYASABKAkSEwoLc291cmNlX2tpbmQYAiABKAkSHQoQYWNoaWV2ZW1l",
-            "bnRfdHlwZRgDIAEoCUgAiAEBEhoKDWNhbm9uaWNhbF9rZXkYBCABKAlIAYgB",
-            "ARIWCglncm91cF9rZXkYBSABKAlIAogBARIWCglnb2FsX3R5cGUYBiABKAlI",
-            "A4gBARIXCg9wcm9ncmVzc19iZWZvcmUYByABKAUSFgoOcHJvZ3Jlc3NfYWZ0",
-            "ZXIYCCABKAUSDgoGdGFyZ2V0GAkgASgFEhoKEnByb2dyZXNzX2luY3JlbWVu",
-            "dBgKIAEoBRIVCg1yZXdhcmRfYW1vdW50GAsgASgDEhQKDGlzX2NvbXBsZXRl",
-            "ZBgMIAEoCBIzCg9vY2N1cnJlZF9hdF91dGMYDSABKAsyGi5nb29nbGUucHJv",
-            "dG9idWYuVGltZXN0YW1wEiAKE29ubGluZV9ncm93dGhfc3RhdGUYDiABKAlI",
-            "BIgBARIhChRvbmxpbmVfZ3Jvd3RoX3N0YXR1cxgPIAEoCUgFiAEBEiEKFG9u",
-            "bGluZV9taW51dGVzX3RvZGF5GBAgASgFSAaIAQESHwoSbmV4dF9yZXdhcmRf",
-            "YW1vdW50GBEgASgDSAeIAQESHgoRdGhyZXNob2xkX3JlYWNoZWQYEiABKAVI",
-            "CIgBARIbCg5uZXh0X3RocmVzaG9sZBgTIAEoBUgJiAEBEiMKG2NvbXBsZXRl",
-            "ZF9zdGVwX2NvdW50X2JlZm9yZRgUIAEoBRIiChpjb21wbGV0ZWRfc3RlcF9j",
-            "b3VudF9hZnRlchgVIAEoBRIYChB0b3RhbF9zdGVwX2NvdW50GBYgASgFQhMK",
-            "EV9hY2hpZXZlbWVudF90eXBlQhAKDl9jYW5vbmljYWxfa2V5QgwKCl9ncm91",
-            "cF9rZXlCDAoKX2dvYWxfdHlwZUIWChRfb25saW5lX2dyb3d0aF9zdGF0ZUIX",
-            "ChVfb25saW5lX2dyb3d0aF9zdGF0dXNCFwoVX29ubGluZV9taW51dGVzX3Rv",
-            "ZGF5QhUKE19uZXh0X3Jld2FyZF9hbW91bnRCFAoSX3RocmVzaG9sZF9yZWFj",
-            "aGVkQhEKD19uZXh0X3RocmVzaG9sZCLHAQoQUXVhdmF6b1N0YXR1c0R0bxIW",
-            "Cg5wdWJsaWNfYmFsYW5jZRgBIAEoAxIVCg10b3RhbF9iYWxhbmNlGAIgASgD",
-            "EjIKDnVwZGF0ZWRfYXRfdXRjGAMgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRp",
-            "bWVzdGFtcBIdChVkYWlseV9jb25zdW1lZF9hbW91bnQYBCABKAMSFQoNdG9k",
-            "YXlfa2V5X3V0YxgFIAEoCRIaChJ2aWV3ZXJfYXV0b19ncm93dGgYBiABKAki",
-            "hAEKFVVzZXJQb2ludHNTbmFwc2hvdER0bxIPCgd1c2VyX2lkGAEgASgJEhUK",
-            "DXJ1bGVzX3ZlcnNpb24YAiABKAkSDwoHYmFsYW5jZRgDIAEoAxIyCg51cGRh",
-            "dGVkX2F0X3V0YxgEIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXAi",
-            "pgcKF0RhaWx5QWNoaWV2ZW1lbnRJdGVtRHRvEhgKEGFjaGlldmVtZW50X3R5",
-            "cGUYASABKAkSFQoNY2Fub25pY2FsX2tleRgCIAEoCRIRCglncm91cF9rZXkY",
-            "AyABKAkSEwoLZ3JvdXBfb3JkZXIYBCABKAUSEgoKc29ydF9vcmRlchgFIAEo",
-            "BRIRCglnb2FsX3R5cGUYBiABKAkSEAoIbmFtZV9rZXkYByABKAkSEAoIcHJv",
-            "Z3Jlc3MYCCABKAUSDgoGdGFyZ2V0GAkgASgFEhQKDGlzX2NvbXBsZXRlZBgK",
-            "IAEoCBIgChhjb21wbGV0aW9uX3Jld2FyZF9hbW91bnQYCyABKAMSGwoTdG90",
-            "YWxfcmV3YXJkX2Vhcm5lZBgMIAEoAxIyCg51cGRhdGVkX2F0X3V0YxgNIAEo",
-            "CzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASHAoUY29tcGxldGVkX3N0",
-            "ZXBfY291bnQYDiABKAUSGAoQdG90YWxfc3RlcF9jb3VudBgPIAEoBRIUCgxj",
-            "YXRlZ29yeV9rZXkYECABKAkSFwoPc291cmNlX2hpbnRfa2V5GBEgASgJEhUK",
-            "DWlzX2JhZGdlX29ubHkYEiABKAgSEAoIaXNfc3RhbGUYEyABKAgSHwoSbmV4",
-            "dF9yZXdhcmRfYW1vdW50GBQgASgDSACIAQESHwoSbGFzdF9yZXdhcmRfYW1v",
-            "dW50GBUgASgDSAGIAQESGgoSY2xhaW1lZF90aHJlc2hvbGRzGBYgAygFEh4K",
-            "EWN1cnJlbnRfdGhyZXNob2xkGBcgASgFSAKIAQESGwoObmV4dF90aHJlc2hv",
-            "bGQYGCABKAVIA4gBARJGCg1yZXdhcmRfbGFkZGVyGBkgAygLMi8udGFsbGF0",
-            "aWEuaGVyby52MS5EYWlseUFjaGlldmVtZW50UmV3YXJkU3RlcER0bxIWCg5s",
-            "ZWdhY3lfYWxpYXNlcxgaIAMoCRIfChJjb21wbGV0aW9uX2NvbnRleHQYGyAB",
-            "KAlIBIgBARIeChFlcnJvcl9tZXNzYWdlX2tleRgcIAEoCUgFiAEBQhUKE19u",
-            "ZXh0X3Jld2FyZF9hbW91bnRCFQoTX2xhc3RfcmV3YXJkX2Ftb3VudEIUChJf",
-            "Y3VycmVudF90aHJlc2hvbGRCEQoPX25leHRfdGhyZXNob2xkQhUKE19jb21w",
-            "bGV0aW9uX2NvbnRleHRCFAoSX2Vycm9yX21lc3NhZ2Vfa2V5IvQCCh9EYWls",
-            "eUFjaGlldmVtZW50T25saW5lR3Jvd3RoRHRvEg0KBXN0YXRlGAEgASgJEhwK",
-            "FG9ubGluZV9taW51dGVzX3RvZGF5GAIgASgFEhQKDGVhcm5lZF90b2RheRgD",
-            "IAEoAxIRCglkYWlseV9jYXAYBCABKAMSIQoZY3VycmVudF9taWxlc3RvbmVf",
-            "bWludXRlcxgFIAEoBRI5ChVsYXN0X2hlYXJ0YmVhdF9hdF91dGMYBiABKAsy",
-            "Gi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEhUKDXRvZGF5X2tleV91dGMY",
-            "ByABKAkSDgoGc3RhdHVzGAggASgJEiMKFm5leHRfbWlsZXN0b25lX21pbnV0",
-            "ZXMYCSABKAVIAIgBARIfChJuZXh0X3Jld2FyZF9hbW91bnQYCiABKANIAYgB",
-            "AUIZChdfbmV4dF9taWxlc3RvbmVfbWludXRlc0IVChNfbmV4dF9yZXdhcmRf",
-            "YW1vdW50Iv4BChtBY2hpZXZlbWVudFVubG9ja0NvbnRleHREdG8SFwoPbm90",
-            "aWZpY2F0aW9uX2lkGAEgASgJEhgKEGFjaGlldmVtZW50X3R5cGUYAiABKAkS",
-            "EQoJZ3JvdXBfa2V5GAMgASgJEhQKDGNhdGVnb3J5X2tleRgEIAEoCRIVCg1y",
-            "ZXdhcmRfYW1vdW50GAUgASgDEjMKD29jY3VycmVkX2F0X3V0YxgGIAEoCzIa",
-            "Lmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASEQoJdGhyZXNob2xkGAcgASgF",
-            "EhYKCW1pbGVzdG9uZRgIIAEoBUgAiAEBQgwKCl9taWxlc3RvbmUi/wYKGUds",
-            "b2JhbEFjaGlldmVtZW50VHJhY2tEdG8SGAoQYWNoaWV2ZW1lbnRfdHlwZRgB",
-            "IAEoCRIWCg5saWZldGltZV9jb3VudBgCIAEoBRIfChdjdXJyZW50X21pbGVz",
-            "dG9uZV9mbG9vchgDIAEoBRIlCh1wcm9ncmVzc19pbl9jdXJyZW50X21pbGVz",
-            "dG9uZRgEIAEoBRIgChhjb21wbGV0ZWRfYWxsX21pbGVzdG9uZXMYBSABKAgS",
-            "HAoUcmV3YXJkX3Blcl9taWxlc3RvbmUYBiABKAMSGwoTdG90YWxfcmV3YXJk",
-            "X2Vhcm5lZBgHIAEoAxIyCg51cGRhdGVkX2F0X3V0YxgIIAEoCzIaLmdvb2ds",
-            "ZS5wcm90b2J1Zi5UaW1lc3RhbXASEQoJZ3JvdXBfa2V5GAkgASgJEhQKDGNh",
-            "dGVnb3J5X2tleRgKIAEoCRIQCghuYW1lX2tleRgLIAEoCRIXCg9zb3VyY2Vf",
-            "aGludF9rZXkYDCABKAkSGwoTaXNfZmlyc3RfZXhwZXJpZW5jZRgNIAEoCBIl",
-            "ChhsYXN0X2NvbXBsZXRlZF9taWxlc3RvbmUYDiABKAVIAIgBARIbCg5uZXh0",
-            "X21pbGVzdG9uZRgPIAEoBUgBiAEBEhwKD3Byb2dyZXNzX3RhcmdldBgQIAEo",
-            "BUgCiAEBEh8KEmxhc3RfcmV3YXJkX2Ftb3VudBgRIAEoA0gDiAEBEh8KEnJh",
-            "d19wcm9ncmVzc192YWx1ZRgSIAEoA0gEiAEBEh8KEnByb2dyZXNzX3VuaXRf",
-            "c2l6ZRgTIAEoA0gFiAEBEjUKKHJlbWFpbmluZ19yYXdfcHJvZ3Jlc3NfdG9f",
-            "bmV4dF9taWxlc3RvbmUYFCABKANIBogBARI0ChBjb21wbGV0ZWRfYXRfdXRj",
-            "GBUgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcEIbChlfbGFzdF9j",
-            "b21wbGV0ZWRfbWlsZXN0b25lQhEKD19uZXh0X21pbGVzdG9uZUISChBfcHJv",
-            "Z3Jlc3NfdGFyZ2V0QhUKE19sYXN0X3Jld2FyZF9hbW91bnRCFQoTX3Jhd19w",
-            "cm9ncmVzc192YWx1ZUIVChNfcHJvZ3Jlc3NfdW5pdF9zaXplQisKKV9yZW1h",
-            "aW5pbmdfcmF3X3Byb2dyZXNzX3RvX25leHRfbWlsZXN0b25lIpMDChpBY2hp",
-            "ZXZlbWVudEV2ZW50UmVxdWVzdER0bxIRCgl2aWV3ZXJfaWQYASABKAkSFQoN",
-            "c291cmNlX2FjdGlvbhgCIAEoCRIzCg9vY2N1cnJlZF9hdF91dGMYAyABKAsy",
-            "Gi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEhkKEXNvdXJjZV9kZWR1cGVf",
-            "a2V5GAQgASgJEhcKCnByb2plY3RfaWQYBSABKAlIAIgBARIaCg1yZXBvc2l0",
-            "b3J5X2lkGAYgASgJSAGIAQESFwoKc2Vzc2lvbl9pZBgHIAEoCUgCiAEBEkwK",
-            "CG1ldGFkYXRhGAggAygLMjoudGFsbGF0aWEuaGVyby52MS5BY2hpZXZlbWVu",
-            "dEV2ZW50UmVxdWVzdER0by5NZXRhZGF0YUVudHJ5Gi8KDU1ldGFkYXRhRW50",
-            "cnkSCwoDa2V5GAEgASgJEg0KBXZhbHVlGAIgASgJOgI4AUINCgtfcHJvamVj",
-            "dF9pZEIQCg5fcmVwb3NpdG9yeV9pZEINCgtfc2Vzc2lvbl9pZCLgAgoaUXVh",
-            "dmF6b0F1dG9Hcm93dGhTdGF0dXNEdG8SDgoGc3RhdHVzGAEgASgJEhwKFG9u",
-            "bGluZV9taW51dGVzX3RvZGF5GAIgASgFEhQKDGVhcm5lZF90b2RheRgDIAEo",
-            "AxIRCglkYWlseV9jYXAYBCABKAMSIQoZY3VycmVudF9taWxlc3RvbmVfbWlu",
-            "dXRlcxgFIAEoBRIjChZuZXh0X21pbGVzdG9uZV9taW51dGVzGAYgASgFSACI",
-            "AQESHwoSbmV4dF9yZXdhcmRfYW1vdW50GAcgASgDSAGIAQESOQoVbGFzdF9o",
-            "ZWFydGJlYXRfYXRfdXRjGAggASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVz",
-            "dGFtcBIVCg10b2RheV9rZXlfdXRjGAkgASgJQhkKF19uZXh0X21pbGVzdG9u",
-            "ZV9taW51dGVzQhUKE19uZXh0X3Jld2FyZF9hbW91bnQiSQodRGFpbHlBY2hp",
-            "ZXZlbWVudFJld2FyZFN0ZXBEdG8SEQoJdGhyZXNob2xkGAEgASgFEhUKDXJl",
-            "d2FyZF9hbW91bnQYAiABKAMy1AQKF0hlcm9BY2hpZXZlbWVudHNTZXJ2aWNl",
-            "EnUKFEdldERhaWx5QWNoaWV2ZW1lbnRzEi0udGFsbGF0aWEuaGVyby52MS5H",
-            "ZXREYWlseUFjaGlldmVtZW50c1JlcXVlc3QaLi50YWxsYXRpYS5oZXJvLnYx",
-            "LkdldERhaWx5QWNoaWV2ZW1lbnRzUmVzcG9uc2USewoWSW5nZXN0QWNoaWV2",
-            "ZW1lbnRFdmVudBIvLnRhbGxhdGlhLmhlcm8udjEuSW5nZXN0QWNoaWV2ZW1l",
-            "bnRFdmVudFJlcXVlc3QaMC50YWxsYXRpYS5oZXJvLnYxLkluZ2VzdEFjaGll",
-            "dmVtZW50RXZlbnRSZXNwb25zZRJ4ChVHZXRHbG9iYWxBY2hpZXZlbWVudHMS",
-            "Li50YWxsYXRpYS5oZXJvLnYxLkdldEdsb2JhbEFjaGlldmVtZW50c1JlcXVl",
-            "c3QaLy50YWxsYXRpYS5oZXJvLnYxLkdldEdsb2JhbEFjaGlldmVtZW50c1Jl",
-            "c3BvbnNlEmkKEEdldFF1YXZhem9TdGF0dXMSKS50YWxsYXRpYS5oZXJvLnYx",
-            "LkdldFF1YXZhem9TdGF0dXNSZXF1ZXN0GioudGFsbGF0aWEuaGVyby52MS5H",
-            "ZXRRdWF2YXpvU3RhdHVzUmVzcG9uc2USYAoNR2V0VXNlclBvaW50cxImLnRh",
-            "bGxhdGlhLmhlcm8udjEuR2V0VXNlclBvaW50c1JlcXVlc3QaJy50YWxsYXRp",
-            "YS5oZXJvLnYxLkdldFVzZXJQb2ludHNSZXNwb25zZUIpqgImQ2Fsc2FCZXgu",
-            "SHR0cEFwaS5HcnBjQ29udHJhY3RzLkhlcm8uVjFiBnByb3RvMw=="));
+            "SACIAQFCFAoSX2Vycm9yX21lc3NhZ2Vfa2V5IqIBCiJBY2hpZXZlbWVudEV2",
+            "ZW50SW5nZXN0aW9uUmVzdWx0RHRvEjwKBWRhaWx5GAEgASgLMi0udGFsbGF0",
+            "aWEuaGVyby52MS5EYWlseUFjaGlldmVtZW50U25hcHNob3REdG8SPgoGZ2xv",
+            "YmFsGAIgASgLMi4udGFsbGF0aWEuaGVyby52MS5HbG9iYWxBY2hpZXZlbWVu",
+            "dFNuYXBzaG90RHRvIvMDChxHbG9iYWxBY2hpZXZlbWVudFNuYXBzaG90RHRv",
+            "Eg8KB3VzZXJfaWQYASABKAkSMgoOdXBkYXRlZF9hdF91dGMYAiABKAsyGi5n",
+            "b29nbGUucHJvdG9idWYuVGltZXN0YW1wEhsKE3RvdGFsX3Jld2FyZF9lYXJu",
+            "ZWQYAyABKAMSTwoTbGF0ZXN0X25vdGlmaWNhdGlvbhgEIAEoCzIyLnRhbGxh",
+            "dGlhLmhlcm8udjEuR2xvYmFsQWNoaWV2ZW1lbnROb3RpZmljYXRpb25EdG8S",
+            "RAoNbGF0ZXN0X3VubG9jaxgFIAEoCzItLnRhbGxhdGlhLmhlcm8udjEuQWNo",
+            "aWV2ZW1lbnRVbmxvY2tDb250ZXh0RHRvEhAKCGlzX3N0YWxlGAYgASgIEjsK",
+            "BnRyYWNrcxgHIAMoCzIrLnRhbGxhdGlhLmhlcm8udjEuR2xvYmFsQWNoaWV2",
+            "ZW1lbnRUcmFja0R0bxJVChdwcm9kdWN0X2JlaGF2aW9yX2dyb3VwcxgIIAMo",
+            "CzI0LnRhbGxhdGlhLmhlcm8udjEuQWNoaWV2ZW1lbnRQcm9kdWN0QmVoYXZp",
+            "b3JHcm91cER0bxIeChFlcnJvcl9tZXNzYWdlX2tleRgJIAEoCUgAiAEBQhQK",
+            "El9lcnJvcl9tZXNzYWdlX2tleSLvBgofRGFpbHlBY2hpZXZlbWVudE5vdGlm",
+            "aWNhdGlvbkR0bxIXCg9ub3RpZmljYXRpb25faWQYASABKAkSEwoLc291cmNl",
+            "X2tpbmQYAiABKAkSHQoQYWNoaWV2ZW1lbnRfdHlwZRgDIAEoCUgAiAEBEhoK",
+            "DWNhbm9uaWNhbF9rZXkYBCABKAlIAYgBARIWCglncm91cF9rZXkYBSABKAlI",
+            "AogBARIWCglnb2FsX3R5cGUYBiABKAlIA4gBARIXCg9wcm9ncmVzc19iZWZv",
+            "cmUYByABKAUSFgoOcHJvZ3Jlc3NfYWZ0ZXIYCCABKAUSDgoGdGFyZ2V0GAkg",
+            "ASgFEhoKEnByb2dyZXNzX2luY3JlbWVudBgKIAEoBRIVCg1yZXdhcmRfYW1v",
+            "dW50GAsgASgDEhQKDGlzX2NvbXBsZXRlZBgMIAEoCBIzCg9vY2N1cnJlZF9h",
+            "dF91dGMYDSABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEiAKE29u",
+            "bGluZV9ncm93dGhfc3RhdGUYDiABKAlIBIgBARIhChRvbmxpbmVfZ3Jvd3Ro",
+            "X3N0YXR1cxgPIAEoCUgFiAEBEiEKFG9ubGluZV9taW51dGVzX3RvZGF5GBAg",
+            "ASgFSAaIAQESHwoSbmV4dF9yZXdhcmRfYW1vdW50GBEgASgDSAeIAQESHgoR",
+            "dGhyZXNob2xkX3JlYWNoZWQYEiABKAVICIgBARIbCg5uZXh0X3RocmVzaG9s",
+            "ZBgTIAEoBUgJiAEBEiMKG2NvbXBsZXRlZF9zdGVwX2NvdW50X2JlZm9yZRgU",
+            "IAEoBRIiChpjb21wbGV0ZWRfc3RlcF9jb3VudF9hZnRlchgVIAEoBRIYChB0",
+            "b3RhbF9zdGVwX2NvdW50GBYgASgFQhMKEV9hY2hpZXZlbWVudF90eXBlQhAK",
+            "Dl9jYW5vbmljYWxfa2V5QgwKCl9ncm91cF9rZXlCDAoKX2dvYWxfdHlwZUIW",
+            "ChRfb25saW5lX2dyb3d0aF9zdGF0ZUIXChVfb25saW5lX2dyb3d0aF9zdGF0",
+            "dXNCFwoVX29ubGluZV9taW51dGVzX3RvZGF5QhUKE19uZXh0X3Jld2FyZF9h",
+            "bW91bnRCFAoSX3RocmVzaG9sZF9yZWFjaGVkQhEKD19uZXh0X3RocmVzaG9s",
+            "ZCL1AQoQUXVhdmF6b1N0YXR1c0R0bxIWCg5wdWJsaWNfYmFsYW5jZRgBIAEo",
+            "AxIVCg10b3RhbF9iYWxhbmNlGAIgASgDEjIKDnVwZGF0ZWRfYXRfdXRjGAMg",
+            "ASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBIdChVkYWlseV9jb25z",
+            "dW1lZF9hbW91bnQYBCABKAMSFQoNdG9kYXlfa2V5X3V0YxgFIAEoCRJIChJ2",
+            "aWV3ZXJfYXV0b19ncm93dGgYBiABKAsyLC50YWxsYXRpYS5oZXJvLnYxLlF1",
+            "YXZhem9BdXRvR3Jvd3RoU3RhdHVzRHRvIoQBChVVc2VyUG9pbnRzU25hcHNo",
+            "b3REdG8SDwoHdXNlcl9pZBgBIAEoCRIVCg1ydWxlc192ZXJzaW9uGAIgASgJ",
+            "Eg8KB2JhbGFuY2UYAyABKAMSMgoOdXBkYXRlZF9hdF91dGMYBCABKAsyGi5n",
+            "b29nbGUucHJvdG9idWYuVGltZXN0YW1wIqYHChdEYWlseUFjaGlldmVtZW50",
+            "SXRlbUR0bxIYChBhY2hpZXZlbWVudF90eXBlGAEgASgJEhUKDWNhbm9uaWNh",
+            "bF9rZXkYAiABKAkSEQoJZ3JvdXBfa2V5GAMgASgJEhMKC2dyb3VwX29yZGVy",
+            "GAQgASgFEhIKCnNvcnRfb3JkZXIYBSABKAUSEQoJZ29hbF90eXBlGAYgASgJ",
+            "EhAKCG5hbWVfa2V5GAcgASgJEhAKCHByb2dyZXNzGAggASgFEg4KBnRhcmdl",
+            "dBgJIAEoBRIUCgxpc19jb21wbGV0ZWQYCiABKAgSIAoYY29tcGxldGlvbl9y",
+            "ZXdhcmRfYW1vdW50GAsgASgDEhsKE3RvdGFsX3Jld2FyZF9lYXJuZWQYDCAB",
+            "KAMSMgoOdXBkYXRlZF9hdF91dGMYDSABKAsyGi5nb29nbGUucHJvdG9idWYu",
+            "VGltZXN0YW1wEhwKFGNvbXBsZXRlZF9zdGVwX2NvdW50GA4gASgFEhgKEHRv",
+            "dGFsX3N0ZXBfY291bnQYDyABKAUSFAoMY2F0ZWdvcnlfa2V5GBAgASgJEhcK",
+            "D3NvdXJjZV9oaW50X2tleRgRIAEoCRIVCg1pc19iYWRnZV9vbmx5GBIgASgI",
+            "EhAKCGlzX3N0YWxlGBMgASgIEh8KEm5leHRfcmV3YXJkX2Ftb3VudBgUIAEo",
+            "A0gAiAEBEh8KEmxhc3RfcmV3YXJkX2Ftb3VudBgVIAEoA0gBiAEBEhoKEmNs",
+            "YWltZWRfdGhyZXNob2xkcxgWIAMoBRIeChFjdXJyZW50X3RocmVzaG9sZBgX",
+            "IAEoBUgCiAEBEhsKDm5leHRfdGhyZXNob2xkGBggASgFSAOIAQESRgoNcmV3",
+            "YXJkX2xhZGRlchgZIAMoCzIvLnRhbGxhdGlhLmhlcm8udjEuRGFpbHlBY2hp",
+            "ZXZlbWVudFJld2FyZFN0ZXBEdG8SFgoObGVnYWN5X2FsaWFzZXMYGiADKAkS",
+            "HwoSY29tcGxldGlvbl9jb250ZXh0GBsgASgJSASIAQESHgoRZXJyb3JfbWVz",
+            "c2FnZV9rZXkYHCABKAlIBYgBAUIVChNfbmV4dF9yZXdhcmRfYW1vdW50QhUK",
+            "E19sYXN0X3Jld2FyZF9hbW91bnRCFAoSX2N1cnJlbnRfdGhyZXNob2xkQhEK",
+            "D19uZXh0X3RocmVzaG9sZEIVChNfY29tcGxldGlvbl9jb250ZXh0QhQKEl9l",
+            "cnJvcl9tZXNzYWdlX2tleSL0AgofRGFpbHlBY2hpZXZlbWVudE9ubGluZUdy",
+            "b3d0aER0bxINCgVzdGF0ZRgBIAEoCRIcChRvbmxpbmVfbWludXRlc190b2Rh",
+            "eRgCIAEoBRIUCgxlYXJuZWRfdG9kYXkYAyABKAMSEQoJZGFpbHlfY2FwGAQg",
+            "ASgDEiEKGWN1cnJlbnRfbWlsZXN0b25lX21pbnV0ZXMYBSABKAUSOQoVbGFz",
+            "dF9oZWFydGJlYXRfYXRfdXRjGAYgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRp",
+            "bWVzdGFtcBIVCg10b2RheV9rZXlfdXRjGAcgASgJEg4KBnN0YXR1cxgIIAEo",
+            "CRIjChZuZXh0X21pbGVzdG9uZV9taW51dGVzGAkgASgFSACIAQESHwoSbmV4",
+            "dF9yZXdhcmRfYW1vdW50GAogASgDSAGIAQFCGQoXX25leHRfbWlsZXN0b25l",
+            "X21pbnV0ZXNCFQoTX25leHRfcmV3YXJkX2Ftb3VudCL+AQobQWNoaWV2ZW1l",
+            "bnRVbmxvY2tDb250ZXh0RHRvEhcKD25vdGlmaWNhdGlvbl9pZBgBIAEoCRIY",
+            "ChBhY2hpZXZlbWVudF90eXBlGAIgASgJEhEKCWdyb3VwX2tleRgDIAEoCRIU",
+            "CgxjYXRlZ29yeV9rZXkYBCABKAkSFQoNcmV3YXJkX2Ftb3VudBgFIAEoAxIz",
+            "Cg9vY2N1cnJlZF9hdF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGlt",
+            "ZXN0YW1wEhEKCXRocmVzaG9sZBgHIAEoBRIWCgltaWxlc3RvbmUYCCABKAVI",
+            "AIgBAUIMCgpfbWlsZXN0b25lIv8GChlHbG9iYWxBY2hpZXZlbWVudFRyYWNr",
+            "RHRvEhgKEGFjaGlldmVtZW50X3R5cGUYASABKAkSFgoObGlmZXRpbWVfY291",
+            "bnQYAiABKAUSHwoXY3VycmVudF9taWxlc3RvbmVfZmxvb3IYAyABKAUSJQod",
+            "cHJvZ3Jlc3NfaW5fY3VycmVudF9taWxlc3RvbmUYBCABKAUSIAoYY29tcGxl",
+            "dGVkX2FsbF9taWxlc3RvbmVzGAUgASgIEhwKFHJld2FyZF9wZXJfbWlsZXN0",
+            "b25lGAYgASgDEhsKE3RvdGFsX3Jld2FyZF9lYXJuZWQYByABKAMSMgoOdXBk",
+            "YXRlZF9hdF91dGMYCCABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1w",
+            "EhEKCWdyb3VwX2tleRgJIAEoCRIUCgxjYXRlZ29yeV9rZXkYCiABKAkSEAoI",
+            "bmFtZV9rZXkYCyABKAkSFwoPc291cmNlX2hpbnRfa2V5GAwgASgJEhsKE2lz",
+            "X2ZpcnN0X2V4cGVyaWVuY2UYDSABKAgSJQoYbGFzdF9jb21wbGV0ZWRfbWls",
+            "ZXN0b25lGA4gASgFSACIAQESGwoObmV4dF9taWxlc3RvbmUYDyABKAVIAYgB",
+            "ARIcCg9wcm9ncmVzc190YXJnZXQYECABKAVIAogBARIfChJsYXN0X3Jld2Fy",
+            "ZF9hbW91bnQYESABKANIA4gBARIfChJyYXdfcHJvZ3Jlc3NfdmFsdWUYEiAB",
+            "KANIBIgBARIfChJwcm9ncmVzc191bml0X3NpemUYEyABKANIBYgBARI1Cihy",
+            "ZW1haW5pbmdfcmF3X3Byb2dyZXNzX3RvX25leHRfbWlsZXN0b25lGBQgASgD",
+            "SAaIAQESNAoQY29tcGxldGVkX2F0X3V0YxgVIAEoCzIaLmdvb2dsZS5wcm90",
+            "b2J1Zi5UaW1lc3RhbXBCGwoZX2xhc3RfY29tcGxldGVkX21pbGVzdG9uZUIR",
+            "Cg9fbmV4dF9taWxlc3RvbmVCEgoQX3Byb2dyZXNzX3RhcmdldEIVChNfbGFz",
+            "dF9yZXdhcmRfYW1vdW50QhUKE19yYXdfcHJvZ3Jlc3NfdmFsdWVCFQoTX3By",
+            "b2dyZXNzX3VuaXRfc2l6ZUIrCilfcmVtYWluaW5nX3Jhd19wcm9ncmVzc190",
+            "b19uZXh0X21pbGVzdG9uZSKTAwoaQWNoaWV2ZW1lbnRFdmVudFJlcXVlc3RE",
+            "dG8SEQoJdmlld2VyX2lkGAEgASgJEhUKDXNvdXJjZV9hY3Rpb24YAiABKAkS",
+            "MwoPb2NjdXJyZWRfYXRfdXRjGAMgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRp",
+            "bWVzdGFtcBIZChFzb3VyY2VfZGVkdXBlX2tleRgEIAEoCRIXCgpwcm9qZWN0",
+            "X2lkGAUgASgJSACIAQESGgoNcmVwb3NpdG9yeV9pZBgGIAEoCUgBiAEBEhcK",
+            "CnNlc3Npb25faWQYByABKAlIAogBARJMCghtZXRhZGF0YRgIIAMoCzI6LnRh",
+            "bGxhdGlhLmhlcm8udjEuQWNoaWV2ZW1lbnRFdmVudFJlcXVlc3REdG8uTWV0",
+            "YWRhdGFFbnRyeRovCg1NZXRhZGF0YUVudHJ5EgsKA2tleRgBIAEoCRINCgV2",
+            "YWx1ZRgCIAEoCToCOAFCDQoLX3Byb2plY3RfaWRCEAoOX3JlcG9zaXRvcnlf",
+            "aWRCDQoLX3Nlc3Npb25faWQi4AIKGlF1YXZhem9BdXRvR3Jvd3RoU3RhdHVz",
+            "RHRvEg4KBnN0YXR1cxgBIAEoCRIcChRvbmxpbmVfbWludXRlc190b2RheRgC",
+            "IAEoBRIUCgxlYXJuZWRfdG9kYXkYAyABKAMSEQoJZGFpbHlfY2FwGAQgASgD",
+            "EiEKGWN1cnJlbnRfbWlsZXN0b25lX21pbnV0ZXMYBSABKAUSIwoWbmV4dF9t",
+            "aWxlc3RvbmVfbWludXRlcxgGIAEoBUgAiAEBEh8KEm5leHRfcmV3YXJkX2Ft",
+            "b3VudBgHIAEoA0gBiAEBEjkKFWxhc3RfaGVhcnRiZWF0X2F0X3V0YxgIIAEo",
+            "CzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASFQoNdG9kYXlfa2V5X3V0",
+            "YxgJIAEoCUIZChdfbmV4dF9taWxlc3RvbmVfbWludXRlc0IVChNfbmV4dF9y",
+            "ZXdhcmRfYW1vdW50IkkKHURhaWx5QWNoaWV2ZW1lbnRSZXdhcmRTdGVwRHRv",
+            "EhEKCXRocmVzaG9sZBgBIAEoBRIVCg1yZXdhcmRfYW1vdW50GAIgASgDItkD",
+            "CiBHbG9iYWxBY2hpZXZlbWVudE5vdGlmaWNhdGlvbkR0bxIXCg9ub3RpZmlj",
+            "YXRpb25faWQYASABKAkSEwoLc291cmNlX2tpbmQYAiABKAkSGAoQYWNoaWV2",
+            "ZW1lbnRfdHlwZRgDIAEoCRIWCg5saWZldGltZV9jb3VudBgEIAEoBRIbChNj",
+            "b21wbGV0ZWRfbWlsZXN0b25lGAUgASgFEhUKDXJld2FyZF9hbW91bnQYBiAB",
+            "KAMSGwoObmV4dF9taWxlc3RvbmUYByABKAVIAIgBARIgChhjb21wbGV0ZWRf",
+            "YWxsX21pbGVzdG9uZXMYCCABKAgSMwoPb2NjdXJyZWRfYXRfdXRjGAkgASgL",
+            "MhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBIfChJwcm9ncmVzc191bml0",
+            "X3NpemUYCiABKANIAYgBARI1CihyZW1haW5pbmdfcmF3X3Byb2dyZXNzX3Rv",
+            "X25leHRfbWlsZXN0b25lGAsgASgDSAKIAQFCEQoPX25leHRfbWlsZXN0b25l",
+            "QhUKE19wcm9ncmVzc191bml0X3NpemVCKwopX3JlbWFpbmluZ19yYXdfcHJv",
+            "Z3Jlc3NfdG9fbmV4dF9taWxlc3RvbmUy1AQKF0hlcm9BY2hpZXZlbWVudHNT",
+            "ZXJ2aWNlEnUKFEdldERhaWx5QWNoaWV2ZW1lbnRzEi0udGFsbGF0aWEuaGVy",
+            "by52MS5HZXREYWlseUFjaGlldmVtZW50c1JlcXVlc3QaLi50YWxsYXRpYS5o",
+            "ZXJvLnYxLkdldERhaWx5QWNoaWV2ZW1lbnRzUmVzcG9uc2USewoWSW5nZXN0",
+            "QWNoaWV2ZW1lbnRFdmVudBIvLnRhbGxhdGlhLmhlcm8udjEuSW5nZXN0QWNo",
+            "aWV2ZW1lbnRFdmVudFJlcXVlc3QaMC50YWxsYXRpYS5oZXJvLnYxLkluZ2Vz",
+            "dEFjaGlldmVtZW50RXZlbnRSZXNwb25zZRJ4ChVHZXRHbG9iYWxBY2hpZXZl",
+            "bWVudHMSLi50YWxsYXRpYS5oZXJvLnYxLkdldEdsb2JhbEFjaGlldmVtZW50",
+            "c1JlcXVlc3QaLy50YWxsYXRpYS5oZXJvLnYxLkdldEdsb2JhbEFjaGlldmVt",
+            "ZW50c1Jlc3BvbnNlEmkKEEdldFF1YXZhem9TdGF0dXMSKS50YWxsYXRpYS5o",
+            "ZXJvLnYxLkdldFF1YXZhem9TdGF0dXNSZXF1ZXN0GioudGFsbGF0aWEuaGVy",
+            "by52MS5HZXRRdWF2YXpvU3RhdHVzUmVzcG9uc2USYAoNR2V0VXNlclBvaW50",
+            "cxImLnRhbGxhdGlhLmhlcm8udjEuR2V0VXNlclBvaW50c1JlcXVlc3QaJy50",
+            "YWxsYXRpYS5oZXJvLnYxLkdldFVzZXJQb2ludHNSZXNwb25zZUIpqgImQ2Fs",
+            "c2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLkhlcm8uVjFiBnByb3RvMw=="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -212,7 +229,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementTrackDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementTrackDto.Parser, new[]{ "AchievementType", "LifetimeCount", "CurrentMilestoneFloor", "ProgressInCurrentMilestone", "CompletedAllMilestones", "RewardPerMilestone", "TotalRewardEarned", "UpdatedAtUtc", "GroupKey", "CategoryKey", "NameKey", "SourceHintKey", "IsFirstExperience", "LastCompletedMilestone", "NextMilestone", "ProgressTarget", "LastRewardAmount", "RawProgressValue", "ProgressUnitSize", "RemainingRawProgressToNextMilestone", "CompletedAtUtc" }, new[]{ "LastCompletedMilestone", "NextMilestone", "ProgressTarget", "LastRewardAmount", "RawProgressValue", "ProgressUnitSize", "RemainingRawProgressToNextMilestone" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementEventRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementEventRequestDto.Parser, new[]{ "ViewerId", "SourceAction", "OccurredAtUtc", "SourceDedupeKey", "ProjectId", "RepositoryId", "SessionId", "Metadata" }, new[]{ "ProjectId", "RepositoryId", "SessionId" }, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto.Parser, new[]{ "Status", "OnlineMinutesToday", "EarnedToday", "DailyCap", "CurrentMilestoneMinutes", "NextMilestoneMinutes", "NextRewardAmount", "LastHeartbeatAtUtc", "TodayKeyUtc" }, new[]{ "NextMilestoneMinutes", "NextRewardAmount" }, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementRewardStepDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementRewardStepDto.Parser, new[]{ "Threshold", "RewardAmount" }, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementRewardStepDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementRewardStepDto.Parser, new[]{ "Threshold", "RewardAmount" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto), global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto.Parser, new[]{ "NotificationId", "SourceKind", "AchievementType", "LifetimeCount", "CompletedMilestone", "RewardAmount", "NextMilestone", "CompletedAllMilestones", "OccurredAtUtc", "ProgressUnitSize", "RemainingRawProgressToNextMilestone" }, new[]{ "NextMilestone", "ProgressUnitSize", "RemainingRawProgressToNextMilestone" }, null, null, null)
           }));
     }
     #endregion
@@ -1898,8 +1916,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
   }
 
-
-
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class DailyAchievementSnapshotDto : pb::IMessage<DailyAchievementSnapshotDto>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
@@ -2706,8 +2722,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public AchievementEventIngestionResultDto(AchievementEventIngestionResultDto other) : this() {
-      daily_ = other.daily_;
-      global_ = other.global_;
+      daily_ = other.daily_ != null ? other.daily_.Clone() : null;
+      global_ = other.global_ != null ? other.global_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2719,25 +2735,25 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
     /// <summary>Field number for the "daily" field.</summary>
     public const int DailyFieldNumber = 1;
-    private string daily_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementSnapshotDto daily_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string Daily {
+    public global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementSnapshotDto Daily {
       get { return daily_; }
       set {
-        daily_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        daily_ = value;
       }
     }
 
     /// <summary>Field number for the "global" field.</summary>
     public const int GlobalFieldNumber = 2;
-    private string global_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementSnapshotDto global_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string Global {
+    public global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementSnapshotDto Global {
       get { return global_; }
       set {
-        global_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        global_ = value;
       }
     }
 
@@ -2756,8 +2772,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
-      if (Daily != other.Daily) return false;
-      if (Global != other.Global) return false;
+      if (!object.Equals(Daily, other.Daily)) return false;
+      if (!object.Equals(Global, other.Global)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2765,8 +2781,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
-      if (Daily.Length != 0) hash ^= Daily.GetHashCode();
-      if (Global.Length != 0) hash ^= Global.GetHashCode();
+      if (daily_ != null) hash ^= Daily.GetHashCode();
+      if (global_ != null) hash ^= Global.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2785,13 +2801,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
-      if (Daily.Length != 0) {
+      if (daily_ != null) {
         output.WriteRawTag(10);
-        output.WriteString(Daily);
+        output.WriteMessage(Daily);
       }
-      if (Global.Length != 0) {
+      if (global_ != null) {
         output.WriteRawTag(18);
-        output.WriteString(Global);
+        output.WriteMessage(Global);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
@@ -2803,13 +2819,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
-      if (Daily.Length != 0) {
+      if (daily_ != null) {
         output.WriteRawTag(10);
-        output.WriteString(Daily);
+        output.WriteMessage(Daily);
       }
-      if (Global.Length != 0) {
+      if (global_ != null) {
         output.WriteRawTag(18);
-        output.WriteString(Global);
+        output.WriteMessage(Global);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
@@ -2821,11 +2837,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
-      if (Daily.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(Daily);
+      if (daily_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Daily);
       }
-      if (Global.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(Global);
+      if (global_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Global);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -2839,11 +2855,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (other == null) {
         return;
       }
-      if (other.Daily.Length != 0) {
-        Daily = other.Daily;
+      if (other.daily_ != null) {
+        if (daily_ == null) {
+          Daily = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementSnapshotDto();
+        }
+        Daily.MergeFrom(other.Daily);
       }
-      if (other.Global.Length != 0) {
-        Global = other.Global;
+      if (other.global_ != null) {
+        if (global_ == null) {
+          Global = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementSnapshotDto();
+        }
+        Global.MergeFrom(other.Global);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2865,11 +2887,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
           case 10: {
-            Daily = input.ReadString();
+            if (daily_ == null) {
+              Daily = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementSnapshotDto();
+            }
+            input.ReadMessage(Daily);
             break;
           }
           case 18: {
-            Global = input.ReadString();
+            if (global_ == null) {
+              Global = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementSnapshotDto();
+            }
+            input.ReadMessage(Global);
             break;
           }
         }
@@ -2892,11 +2920,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
           case 10: {
-            Daily = input.ReadString();
+            if (daily_ == null) {
+              Daily = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.DailyAchievementSnapshotDto();
+            }
+            input.ReadMessage(Daily);
             break;
           }
           case 18: {
-            Global = input.ReadString();
+            if (global_ == null) {
+              Global = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementSnapshotDto();
+            }
+            input.ReadMessage(Global);
             break;
           }
         }
@@ -2944,8 +2978,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       userId_ = other.userId_;
       updatedAtUtc_ = other.updatedAtUtc_ != null ? other.updatedAtUtc_.Clone() : null;
       totalRewardEarned_ = other.totalRewardEarned_;
-      latestNotification_ = other.latestNotification_;
-      latestUnlock_ = other.latestUnlock_;
+      latestNotification_ = other.latestNotification_ != null ? other.latestNotification_.Clone() : null;
+      latestUnlock_ = other.latestUnlock_ != null ? other.latestUnlock_.Clone() : null;
       isStale_ = other.isStale_;
       tracks_ = other.tracks_.Clone();
       productBehaviorGroups_ = other.productBehaviorGroups_.Clone();
@@ -2997,25 +3031,25 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
     /// <summary>Field number for the "latest_notification" field.</summary>
     public const int LatestNotificationFieldNumber = 4;
-    private string latestNotification_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto latestNotification_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string LatestNotification {
+    public global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto LatestNotification {
       get { return latestNotification_; }
       set {
-        latestNotification_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        latestNotification_ = value;
       }
     }
 
     /// <summary>Field number for the "latest_unlock" field.</summary>
     public const int LatestUnlockFieldNumber = 5;
-    private string latestUnlock_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementUnlockContextDto latestUnlock_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string LatestUnlock {
+    public global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementUnlockContextDto LatestUnlock {
       get { return latestUnlock_; }
       set {
-        latestUnlock_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        latestUnlock_ = value;
       }
     }
 
@@ -3044,12 +3078,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
     /// <summary>Field number for the "product_behavior_groups" field.</summary>
     public const int ProductBehaviorGroupsFieldNumber = 8;
-    private static readonly pb::FieldCodec<string> _repeated_productBehaviorGroups_codec
-        = pb::FieldCodec.ForString(66);
-    private readonly pbc::RepeatedField<string> productBehaviorGroups_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementProductBehaviorGroupDto> _repeated_productBehaviorGroups_codec
+        = pb::FieldCodec.ForMessage(66, global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementProductBehaviorGroupDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementProductBehaviorGroupDto> productBehaviorGroups_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementProductBehaviorGroupDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> ProductBehaviorGroups {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementProductBehaviorGroupDto> ProductBehaviorGroups {
       get { return productBehaviorGroups_; }
     }
 
@@ -3097,8 +3131,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (UserId != other.UserId) return false;
       if (!object.Equals(UpdatedAtUtc, other.UpdatedAtUtc)) return false;
       if (TotalRewardEarned != other.TotalRewardEarned) return false;
-      if (LatestNotification != other.LatestNotification) return false;
-      if (LatestUnlock != other.LatestUnlock) return false;
+      if (!object.Equals(LatestNotification, other.LatestNotification)) return false;
+      if (!object.Equals(LatestUnlock, other.LatestUnlock)) return false;
       if (IsStale != other.IsStale) return false;
       if(!tracks_.Equals(other.tracks_)) return false;
       if(!productBehaviorGroups_.Equals(other.productBehaviorGroups_)) return false;
@@ -3113,8 +3147,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (UserId.Length != 0) hash ^= UserId.GetHashCode();
       if (updatedAtUtc_ != null) hash ^= UpdatedAtUtc.GetHashCode();
       if (TotalRewardEarned != 0L) hash ^= TotalRewardEarned.GetHashCode();
-      if (LatestNotification.Length != 0) hash ^= LatestNotification.GetHashCode();
-      if (LatestUnlock.Length != 0) hash ^= LatestUnlock.GetHashCode();
+      if (latestNotification_ != null) hash ^= LatestNotification.GetHashCode();
+      if (latestUnlock_ != null) hash ^= LatestUnlock.GetHashCode();
       if (IsStale != false) hash ^= IsStale.GetHashCode();
       hash ^= tracks_.GetHashCode();
       hash ^= productBehaviorGroups_.GetHashCode();
@@ -3149,13 +3183,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
         output.WriteRawTag(24);
         output.WriteInt64(TotalRewardEarned);
       }
-      if (LatestNotification.Length != 0) {
+      if (latestNotification_ != null) {
         output.WriteRawTag(34);
-        output.WriteString(LatestNotification);
+        output.WriteMessage(LatestNotification);
       }
-      if (LatestUnlock.Length != 0) {
+      if (latestUnlock_ != null) {
         output.WriteRawTag(42);
-        output.WriteString(LatestUnlock);
+        output.WriteMessage(LatestUnlock);
       }
       if (IsStale != false) {
         output.WriteRawTag(48);
@@ -3189,13 +3223,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
         output.WriteRawTag(24);
         output.WriteInt64(TotalRewardEarned);
       }
-      if (LatestNotification.Length != 0) {
+      if (latestNotification_ != null) {
         output.WriteRawTag(34);
-        output.WriteString(LatestNotification);
+        output.WriteMessage(LatestNotification);
       }
-      if (LatestUnlock.Length != 0) {
+      if (latestUnlock_ != null) {
         output.WriteRawTag(42);
-        output.WriteString(LatestUnlock);
+        output.WriteMessage(LatestUnlock);
       }
       if (IsStale != false) {
         output.WriteRawTag(48);
@@ -3226,11 +3260,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (TotalRewardEarned != 0L) {
         size += 1 + pb::CodedOutputStream.ComputeInt64Size(TotalRewardEarned);
       }
-      if (LatestNotification.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(LatestNotification);
+      if (latestNotification_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(LatestNotification);
       }
-      if (LatestUnlock.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(LatestUnlock);
+      if (latestUnlock_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(LatestUnlock);
       }
       if (IsStale != false) {
         size += 1 + 1;
@@ -3264,11 +3298,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (other.TotalRewardEarned != 0L) {
         TotalRewardEarned = other.TotalRewardEarned;
       }
-      if (other.LatestNotification.Length != 0) {
-        LatestNotification = other.LatestNotification;
+      if (other.latestNotification_ != null) {
+        if (latestNotification_ == null) {
+          LatestNotification = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto();
+        }
+        LatestNotification.MergeFrom(other.LatestNotification);
       }
-      if (other.LatestUnlock.Length != 0) {
-        LatestUnlock = other.LatestUnlock;
+      if (other.latestUnlock_ != null) {
+        if (latestUnlock_ == null) {
+          LatestUnlock = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementUnlockContextDto();
+        }
+        LatestUnlock.MergeFrom(other.LatestUnlock);
       }
       if (other.IsStale != false) {
         IsStale = other.IsStale;
@@ -3313,11 +3353,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             break;
           }
           case 34: {
-            LatestNotification = input.ReadString();
+            if (latestNotification_ == null) {
+              LatestNotification = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto();
+            }
+            input.ReadMessage(LatestNotification);
             break;
           }
           case 42: {
-            LatestUnlock = input.ReadString();
+            if (latestUnlock_ == null) {
+              LatestUnlock = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementUnlockContextDto();
+            }
+            input.ReadMessage(LatestUnlock);
             break;
           }
           case 48: {
@@ -3371,11 +3417,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             break;
           }
           case 34: {
-            LatestNotification = input.ReadString();
+            if (latestNotification_ == null) {
+              LatestNotification = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.GlobalAchievementNotificationDto();
+            }
+            input.ReadMessage(LatestNotification);
             break;
           }
           case 42: {
-            LatestUnlock = input.ReadString();
+            if (latestUnlock_ == null) {
+              LatestUnlock = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementUnlockContextDto();
+            }
+            input.ReadMessage(LatestUnlock);
             break;
           }
           case 48: {
@@ -3400,7 +3452,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
     #endif
 
   }
-
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class QuavazoStatusDto : pb::IMessage<QuavazoStatusDto>
@@ -3442,7 +3493,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       updatedAtUtc_ = other.updatedAtUtc_ != null ? other.updatedAtUtc_.Clone() : null;
       dailyConsumedAmount_ = other.dailyConsumedAmount_;
       todayKeyUtc_ = other.todayKeyUtc_;
-      viewerAutoGrowth_ = other.viewerAutoGrowth_;
+      viewerAutoGrowth_ = other.viewerAutoGrowth_ != null ? other.viewerAutoGrowth_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -3514,13 +3565,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
     /// <summary>Field number for the "viewer_auto_growth" field.</summary>
     public const int ViewerAutoGrowthFieldNumber = 6;
-    private string viewerAutoGrowth_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto viewerAutoGrowth_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string ViewerAutoGrowth {
+    public global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto ViewerAutoGrowth {
       get { return viewerAutoGrowth_; }
       set {
-        viewerAutoGrowth_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        viewerAutoGrowth_ = value;
       }
     }
 
@@ -3544,7 +3595,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (!object.Equals(UpdatedAtUtc, other.UpdatedAtUtc)) return false;
       if (DailyConsumedAmount != other.DailyConsumedAmount) return false;
       if (TodayKeyUtc != other.TodayKeyUtc) return false;
-      if (ViewerAutoGrowth != other.ViewerAutoGrowth) return false;
+      if (!object.Equals(ViewerAutoGrowth, other.ViewerAutoGrowth)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -3557,7 +3608,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (updatedAtUtc_ != null) hash ^= UpdatedAtUtc.GetHashCode();
       if (DailyConsumedAmount != 0L) hash ^= DailyConsumedAmount.GetHashCode();
       if (TodayKeyUtc.Length != 0) hash ^= TodayKeyUtc.GetHashCode();
-      if (ViewerAutoGrowth.Length != 0) hash ^= ViewerAutoGrowth.GetHashCode();
+      if (viewerAutoGrowth_ != null) hash ^= ViewerAutoGrowth.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -3596,9 +3647,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
         output.WriteRawTag(42);
         output.WriteString(TodayKeyUtc);
       }
-      if (ViewerAutoGrowth.Length != 0) {
+      if (viewerAutoGrowth_ != null) {
         output.WriteRawTag(50);
-        output.WriteString(ViewerAutoGrowth);
+        output.WriteMessage(ViewerAutoGrowth);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
@@ -3630,9 +3681,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
         output.WriteRawTag(42);
         output.WriteString(TodayKeyUtc);
       }
-      if (ViewerAutoGrowth.Length != 0) {
+      if (viewerAutoGrowth_ != null) {
         output.WriteRawTag(50);
-        output.WriteString(ViewerAutoGrowth);
+        output.WriteMessage(ViewerAutoGrowth);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
@@ -3659,8 +3710,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (TodayKeyUtc.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(TodayKeyUtc);
       }
-      if (ViewerAutoGrowth.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(ViewerAutoGrowth);
+      if (viewerAutoGrowth_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(ViewerAutoGrowth);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -3692,8 +3743,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
       if (other.TodayKeyUtc.Length != 0) {
         TodayKeyUtc = other.TodayKeyUtc;
       }
-      if (other.ViewerAutoGrowth.Length != 0) {
-        ViewerAutoGrowth = other.ViewerAutoGrowth;
+      if (other.viewerAutoGrowth_ != null) {
+        if (viewerAutoGrowth_ == null) {
+          ViewerAutoGrowth = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto();
+        }
+        ViewerAutoGrowth.MergeFrom(other.ViewerAutoGrowth);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -3738,7 +3792,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             break;
           }
           case 50: {
-            ViewerAutoGrowth = input.ReadString();
+            if (viewerAutoGrowth_ == null) {
+              ViewerAutoGrowth = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto();
+            }
+            input.ReadMessage(ViewerAutoGrowth);
             break;
           }
         }
@@ -3784,7 +3841,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
             break;
           }
           case 50: {
-            ViewerAutoGrowth = input.ReadString();
+            if (viewerAutoGrowth_ == null) {
+              ViewerAutoGrowth = new global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.QuavazoAutoGrowthStatusDto();
+            }
+            input.ReadMessage(ViewerAutoGrowth);
             break;
           }
         }
@@ -7495,8 +7555,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
 
   }
 
-
-
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class DailyAchievementRewardStepDto : pb::IMessage<DailyAchievementRewardStepDto>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
@@ -7723,6 +7781,630 @@ namespace CalsaBex.HttpApi.GrpcContracts.Hero.V1 {
           }
           case 16: {
             RewardAmount = input.ReadInt64();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class GlobalAchievementNotificationDto : pb::IMessage<GlobalAchievementNotificationDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<GlobalAchievementNotificationDto> _parser = new pb::MessageParser<GlobalAchievementNotificationDto>(() => new GlobalAchievementNotificationDto());
+    private pb::UnknownFieldSet _unknownFields;
+    private int _hasBits0;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<GlobalAchievementNotificationDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Hero.V1.AchievementsReflection.Descriptor.MessageTypes[24]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GlobalAchievementNotificationDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GlobalAchievementNotificationDto(GlobalAchievementNotificationDto other) : this() {
+      _hasBits0 = other._hasBits0;
+      notificationId_ = other.notificationId_;
+      sourceKind_ = other.sourceKind_;
+      achievementType_ = other.achievementType_;
+      lifetimeCount_ = other.lifetimeCount_;
+      completedMilestone_ = other.completedMilestone_;
+      rewardAmount_ = other.rewardAmount_;
+      nextMilestone_ = other.nextMilestone_;
+      completedAllMilestones_ = other.completedAllMilestones_;
+      occurredAtUtc_ = other.occurredAtUtc_ != null ? other.occurredAtUtc_.Clone() : null;
+      progressUnitSize_ = other.progressUnitSize_;
+      remainingRawProgressToNextMilestone_ = other.remainingRawProgressToNextMilestone_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GlobalAchievementNotificationDto Clone() {
+      return new GlobalAchievementNotificationDto(this);
+    }
+
+    /// <summary>Field number for the "notification_id" field.</summary>
+    public const int NotificationIdFieldNumber = 1;
+    private string notificationId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string NotificationId {
+      get { return notificationId_; }
+      set {
+        notificationId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "source_kind" field.</summary>
+    public const int SourceKindFieldNumber = 2;
+    private string sourceKind_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SourceKind {
+      get { return sourceKind_; }
+      set {
+        sourceKind_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "achievement_type" field.</summary>
+    public const int AchievementTypeFieldNumber = 3;
+    private string achievementType_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string AchievementType {
+      get { return achievementType_; }
+      set {
+        achievementType_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "lifetime_count" field.</summary>
+    public const int LifetimeCountFieldNumber = 4;
+    private int lifetimeCount_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int LifetimeCount {
+      get { return lifetimeCount_; }
+      set {
+        lifetimeCount_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "completed_milestone" field.</summary>
+    public const int CompletedMilestoneFieldNumber = 5;
+    private int completedMilestone_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CompletedMilestone {
+      get { return completedMilestone_; }
+      set {
+        completedMilestone_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "reward_amount" field.</summary>
+    public const int RewardAmountFieldNumber = 6;
+    private long rewardAmount_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long RewardAmount {
+      get { return rewardAmount_; }
+      set {
+        rewardAmount_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "next_milestone" field.</summary>
+    public const int NextMilestoneFieldNumber = 7;
+    private readonly static int NextMilestoneDefaultValue = 0;
+
+    private int nextMilestone_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int NextMilestone {
+      get { if ((_hasBits0 & 1) != 0) { return nextMilestone_; } else { return NextMilestoneDefaultValue; } }
+      set {
+        _hasBits0 |= 1;
+        nextMilestone_ = value;
+      }
+    }
+    /// <summary>Gets whether the "next_milestone" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasNextMilestone {
+      get { return (_hasBits0 & 1) != 0; }
+    }
+    /// <summary>Clears the value of the "next_milestone" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearNextMilestone() {
+      _hasBits0 &= ~1;
+    }
+
+    /// <summary>Field number for the "completed_all_milestones" field.</summary>
+    public const int CompletedAllMilestonesFieldNumber = 8;
+    private bool completedAllMilestones_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool CompletedAllMilestones {
+      get { return completedAllMilestones_; }
+      set {
+        completedAllMilestones_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "occurred_at_utc" field.</summary>
+    public const int OccurredAtUtcFieldNumber = 9;
+    private global::Google.Protobuf.WellKnownTypes.Timestamp occurredAtUtc_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Timestamp OccurredAtUtc {
+      get { return occurredAtUtc_; }
+      set {
+        occurredAtUtc_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "progress_unit_size" field.</summary>
+    public const int ProgressUnitSizeFieldNumber = 10;
+    private readonly static long ProgressUnitSizeDefaultValue = 0L;
+
+    private long progressUnitSize_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long ProgressUnitSize {
+      get { if ((_hasBits0 & 2) != 0) { return progressUnitSize_; } else { return ProgressUnitSizeDefaultValue; } }
+      set {
+        _hasBits0 |= 2;
+        progressUnitSize_ = value;
+      }
+    }
+    /// <summary>Gets whether the "progress_unit_size" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasProgressUnitSize {
+      get { return (_hasBits0 & 2) != 0; }
+    }
+    /// <summary>Clears the value of the "progress_unit_size" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearProgressUnitSize() {
+      _hasBits0 &= ~2;
+    }
+
+    /// <summary>Field number for the "remaining_raw_progress_to_next_milestone" field.</summary>
+    public const int RemainingRawProgressToNextMilestoneFieldNumber = 11;
+    private readonly static long RemainingRawProgressToNextMilestoneDefaultValue = 0L;
+
+    private long remainingRawProgressToNextMilestone_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long RemainingRawProgressToNextMilestone {
+      get { if ((_hasBits0 & 4) != 0) { return remainingRawProgressToNextMilestone_; } else { return RemainingRawProgressToNextMilestoneDefaultValue; } }
+      set {
+        _hasBits0 |= 4;
+        remainingRawProgressToNextMilestone_ = value;
+      }
+    }
+    /// <summary>Gets whether the "remaining_raw_progress_to_next_milestone" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasRemainingRawProgressToNextMilestone {
+      get { return (_hasBits0 & 4) != 0; }
+    }
+    /// <summary>Clears the value of the "remaining_raw_progress_to_next_milestone" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearRemainingRawProgressToNextMilestone() {
+      _hasBits0 &= ~4;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as GlobalAchievementNotificationDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(GlobalAchievementNotificationDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (NotificationId != other.NotificationId) return false;
+      if (SourceKind != other.SourceKind) return false;
+      if (AchievementType != other.AchievementType) return false;
+      if (LifetimeCount != other.LifetimeCount) return false;
+      if (CompletedMilestone != other.CompletedMilestone) return false;
+      if (RewardAmount != other.RewardAmount) return false;
+      if (NextMilestone != other.NextMilestone) return false;
+      if (CompletedAllMilestones != other.CompletedAllMilestones) return false;
+      if (!object.Equals(OccurredAtUtc, other.OccurredAtUtc)) return false;
+      if (ProgressUnitSize != other.ProgressUnitSize) return false;
+      if (RemainingRawProgressToNextMilestone != other.RemainingRawProgressToNextMilestone) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (NotificationId.Length != 0) hash ^= NotificationId.GetHashCode();
+      if (SourceKind.Length != 0) hash ^= SourceKind.GetHashCode();
+      if (AchievementType.Length != 0) hash ^= AchievementType.GetHashCode();
+      if (LifetimeCount != 0) hash ^= LifetimeCount.GetHashCode();
+      if (CompletedMilestone != 0) hash ^= CompletedMilestone.GetHashCode();
+      if (RewardAmount != 0L) hash ^= RewardAmount.GetHashCode();
+      if (HasNextMilestone) hash ^= NextMilestone.GetHashCode();
+      if (CompletedAllMilestones != false) hash ^= CompletedAllMilestones.GetHashCode();
+      if (occurredAtUtc_ != null) hash ^= OccurredAtUtc.GetHashCode();
+      if (HasProgressUnitSize) hash ^= ProgressUnitSize.GetHashCode();
+      if (HasRemainingRawProgressToNextMilestone) hash ^= RemainingRawProgressToNextMilestone.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (NotificationId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(NotificationId);
+      }
+      if (SourceKind.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(SourceKind);
+      }
+      if (AchievementType.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(AchievementType);
+      }
+      if (LifetimeCount != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(LifetimeCount);
+      }
+      if (CompletedMilestone != 0) {
+        output.WriteRawTag(40);
+        output.WriteInt32(CompletedMilestone);
+      }
+      if (RewardAmount != 0L) {
+        output.WriteRawTag(48);
+        output.WriteInt64(RewardAmount);
+      }
+      if (HasNextMilestone) {
+        output.WriteRawTag(56);
+        output.WriteInt32(NextMilestone);
+      }
+      if (CompletedAllMilestones != false) {
+        output.WriteRawTag(64);
+        output.WriteBool(CompletedAllMilestones);
+      }
+      if (occurredAtUtc_ != null) {
+        output.WriteRawTag(74);
+        output.WriteMessage(OccurredAtUtc);
+      }
+      if (HasProgressUnitSize) {
+        output.WriteRawTag(80);
+        output.WriteInt64(ProgressUnitSize);
+      }
+      if (HasRemainingRawProgressToNextMilestone) {
+        output.WriteRawTag(88);
+        output.WriteInt64(RemainingRawProgressToNextMilestone);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (NotificationId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(NotificationId);
+      }
+      if (SourceKind.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(SourceKind);
+      }
+      if (AchievementType.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(AchievementType);
+      }
+      if (LifetimeCount != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(LifetimeCount);
+      }
+      if (CompletedMilestone != 0) {
+        output.WriteRawTag(40);
+        output.WriteInt32(CompletedMilestone);
+      }
+      if (RewardAmount != 0L) {
+        output.WriteRawTag(48);
+        output.WriteInt64(RewardAmount);
+      }
+      if (HasNextMilestone) {
+        output.WriteRawTag(56);
+        output.WriteInt32(NextMilestone);
+      }
+      if (CompletedAllMilestones != false) {
+        output.WriteRawTag(64);
+        output.WriteBool(CompletedAllMilestones);
+      }
+      if (occurredAtUtc_ != null) {
+        output.WriteRawTag(74);
+        output.WriteMessage(OccurredAtUtc);
+      }
+      if (HasProgressUnitSize) {
+        output.WriteRawTag(80);
+        output.WriteInt64(ProgressUnitSize);
+      }
+      if (HasRemainingRawProgressToNextMilestone) {
+        output.WriteRawTag(88);
+        output.WriteInt64(RemainingRawProgressToNextMilestone);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (NotificationId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(NotificationId);
+      }
+      if (SourceKind.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SourceKind);
+      }
+      if (AchievementType.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(AchievementType);
+      }
+      if (LifetimeCount != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(LifetimeCount);
+      }
+      if (CompletedMilestone != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(CompletedMilestone);
+      }
+      if (RewardAmount != 0L) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(RewardAmount);
+      }
+      if (HasNextMilestone) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(NextMilestone);
+      }
+      if (CompletedAllMilestones != false) {
+        size += 1 + 1;
+      }
+      if (occurredAtUtc_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(OccurredAtUtc);
+      }
+      if (HasProgressUnitSize) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(ProgressUnitSize);
+      }
+      if (HasRemainingRawProgressToNextMilestone) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(RemainingRawProgressToNextMilestone);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(GlobalAchievementNotificationDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.NotificationId.Length != 0) {
+        NotificationId = other.NotificationId;
+      }
+      if (other.SourceKind.Length != 0) {
+        SourceKind = other.SourceKind;
+      }
+      if (other.AchievementType.Length != 0) {
+        AchievementType = other.AchievementType;
+      }
+      if (other.LifetimeCount != 0) {
+        LifetimeCount = other.LifetimeCount;
+      }
+      if (other.CompletedMilestone != 0) {
+        CompletedMilestone = other.CompletedMilestone;
+      }
+      if (other.RewardAmount != 0L) {
+        RewardAmount = other.RewardAmount;
+      }
+      if (other.HasNextMilestone) {
+        NextMilestone = other.NextMilestone;
+      }
+      if (other.CompletedAllMilestones != false) {
+        CompletedAllMilestones = other.CompletedAllMilestones;
+      }
+      if (other.occurredAtUtc_ != null) {
+        if (occurredAtUtc_ == null) {
+          OccurredAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+        }
+        OccurredAtUtc.MergeFrom(other.OccurredAtUtc);
+      }
+      if (other.HasProgressUnitSize) {
+        ProgressUnitSize = other.ProgressUnitSize;
+      }
+      if (other.HasRemainingRawProgressToNextMilestone) {
+        RemainingRawProgressToNextMilestone = other.RemainingRawProgressToNextMilestone;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            NotificationId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SourceKind = input.ReadString();
+            break;
+          }
+          case 26: {
+            AchievementType = input.ReadString();
+            break;
+          }
+          case 32: {
+            LifetimeCount = input.ReadInt32();
+            break;
+          }
+          case 40: {
+            CompletedMilestone = input.ReadInt32();
+            break;
+          }
+          case 48: {
+            RewardAmount = input.ReadInt64();
+            break;
+          }
+          case 56: {
+            NextMilestone = input.ReadInt32();
+            break;
+          }
+          case 64: {
+            CompletedAllMilestones = input.ReadBool();
+            break;
+          }
+          case 74: {
+            if (occurredAtUtc_ == null) {
+              OccurredAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(OccurredAtUtc);
+            break;
+          }
+          case 80: {
+            ProgressUnitSize = input.ReadInt64();
+            break;
+          }
+          case 88: {
+            RemainingRawProgressToNextMilestone = input.ReadInt64();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            NotificationId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SourceKind = input.ReadString();
+            break;
+          }
+          case 26: {
+            AchievementType = input.ReadString();
+            break;
+          }
+          case 32: {
+            LifetimeCount = input.ReadInt32();
+            break;
+          }
+          case 40: {
+            CompletedMilestone = input.ReadInt32();
+            break;
+          }
+          case 48: {
+            RewardAmount = input.ReadInt64();
+            break;
+          }
+          case 56: {
+            NextMilestone = input.ReadInt32();
+            break;
+          }
+          case 64: {
+            CompletedAllMilestones = input.ReadBool();
+            break;
+          }
+          case 74: {
+            if (occurredAtUtc_ == null) {
+              OccurredAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(OccurredAtUtc);
+            break;
+          }
+          case 80: {
+            ProgressUnitSize = input.ReadInt64();
+            break;
+          }
+          case 88: {
+            RemainingRawProgressToNextMilestone = input.ReadInt64();
             break;
           }
         }
