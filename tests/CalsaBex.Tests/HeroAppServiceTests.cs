@@ -226,4 +226,29 @@ public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostF
         Assert.Equal(ingested.Daily.ProductBehaviorGroups.Count, ingestMessage.Result.Daily.ProductBehaviorGroups.Count);
         Assert.Equal(quavazo.PublicBalance, quavazoMessage.Result.PublicBalance);
     }
+
+    [Fact]
+    public async Task A_soul_bound_by_catalog_id_takes_the_catalog_text_and_an_unknown_id_is_refused()
+    {
+        var entry = host.Services.GetRequiredService<CalsaBex.Application.ISoulMarketplaceCatalogProvider>().GetAll()[0];
+        var bound = NewHero("Gus " + Guid.NewGuid().ToString("N")[..6]);
+        bound.SoulCatalogId = entry.SoulCatalogId;
+
+        var created = await host.WithAsync(hero => hero.CreateAsync(bound));
+
+        Assert.Equal(entry.SoulCatalogId, created.SoulCatalogId);
+        Assert.Equal(entry.Soul.Trim(), created.Soul);
+        var unknown = NewHero("Hal " + Guid.NewGuid().ToString("N")[..6]);
+        unknown.SoulCatalogId = "no-such-soul";
+        await Assert.ThrowsAsync<UserFriendlyException>(() => host.WithAsync(hero => hero.CreateAsync(unknown)));
+    }
+
+    [Fact]
+    public async Task A_batch_outside_one_to_ten_heroes_is_refused_before_anything_is_read()
+    {
+        var error = await Assert.ThrowsAsync<UserFriendlyException>(() => host.WithAsync(hero =>
+            hero.BatchCreateAsync(new BatchCreateHeroDto { Count = 11, AgentCliId = "no-such-cli", ModelId = "x" })));
+
+        Assert.Contains("between 1 and 10", error.Message);
+    }
 }
