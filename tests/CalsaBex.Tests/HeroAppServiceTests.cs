@@ -194,7 +194,7 @@ public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostF
     }
 
     [Fact]
-    public async Task A_hero_goes_through_the_grpc_mapper_with_its_executor_type_by_name_both_ways()
+    public async Task A_hero_and_the_hero_settings_go_through_the_grpc_mapper_with_provider_types_by_name_both_ways()
     {
         var created = await host.WithAsync(hero => hero.CreateAsync(NewHero("Fay " + Guid.NewGuid().ToString("N")[..6])));
         var mapper = host.Services.GetRequiredService<CalsaBex.Web.GrpcServices.GrpcMessageMapper>();
@@ -202,8 +202,12 @@ public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostF
         var message = mapper.ToResponse<CalsaBex.HttpApi.GrpcContracts.Hero.V1.GetHeroResponse>(created);
         var back = mapper.ToDto<CreateHeroDto>(new CalsaBex.HttpApi.GrpcContracts.Hero.V1.CreateHeroDto { Name = "x", ExecutorType = "CodexCli" });
 
+        var settings = mapper.ToResponse<CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetHeroSystemSettingsResponse>(
+            await host.WithAsync(hero => hero.GetHeroSystemSettingsAsync()));
+
         Assert.Equal("ClaudeCodeCli", message.Result.ExecutorType);
         Assert.Equal(AIProviderType.CodexCli, back.ExecutorType);
+        Assert.Equal("ClaudeCodeCli", settings.Result.AgentClis.Single(cli => cli.Id == "claude-code").ProviderType);
     }
 
     [Fact]

@@ -63,7 +63,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             "CgNrZXkYASABKAkSDQoFdmFsdWUYAiABKAk6AjgBIpUGChZIZXJvQWdlbnRD",
             "bGlTZXR0aW5nRHRvEgoKAmlkGAEgASgJEgwKBG5hbWUYAiABKAkSDgoGZmFt",
             "aWx5GAMgASgJEhEKBGljb24YBCABKAlIAIgBARIUCgxzb3VyY2VfbGFiZWwY",
-            "BSABKAkSFQoNcHJvdmlkZXJfdHlwZRgGIAEoBRISCgpzb3J0X29yZGVyGAcg",
+            "BSABKAkSFQoNcHJvdmlkZXJfdHlwZRgGIAEoCRISCgpzb3J0X29yZGVyGAcg",
             "ASgFEhQKDGlzX3JlYWRfb25seRgIIAEoCBJfChJkZWZhdWx0X3BhcmFtZXRl",
             "cnMYCSADKAsyQy50YWxsYXRpYS5wbGF0Zm9ybS52MS5IZXJvQWdlbnRDbGlT",
             "ZXR0aW5nRHRvLkRlZmF1bHRQYXJhbWV0ZXJzRW50cnkSEgoKaXNfZW5hYmxl",
@@ -4323,13 +4323,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
     /// <summary>Field number for the "provider_type" field.</summary>
     public const int ProviderTypeFieldNumber = 6;
-    private int providerType_;
+    private string providerType_ = "";
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public int ProviderType {
+    public string ProviderType {
       get { return providerType_; }
       set {
-        providerType_ = value;
+        providerType_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
     }
 
@@ -4574,7 +4574,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (Family.Length != 0) hash ^= Family.GetHashCode();
       if (HasIcon) hash ^= Icon.GetHashCode();
       if (SourceLabel.Length != 0) hash ^= SourceLabel.GetHashCode();
-      if (ProviderType != 0) hash ^= ProviderType.GetHashCode();
+      if (ProviderType.Length != 0) hash ^= ProviderType.GetHashCode();
       if (SortOrder != 0) hash ^= SortOrder.GetHashCode();
       if (IsReadOnly != false) hash ^= IsReadOnly.GetHashCode();
       hash ^= DefaultParameters.GetHashCode();
@@ -4626,9 +4626,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(42);
         output.WriteString(SourceLabel);
       }
-      if (ProviderType != 0) {
-        output.WriteRawTag(48);
-        output.WriteInt32(ProviderType);
+      if (ProviderType.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(ProviderType);
       }
       if (SortOrder != 0) {
         output.WriteRawTag(56);
@@ -4703,9 +4703,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(42);
         output.WriteString(SourceLabel);
       }
-      if (ProviderType != 0) {
-        output.WriteRawTag(48);
-        output.WriteInt32(ProviderType);
+      if (ProviderType.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(ProviderType);
       }
       if (SortOrder != 0) {
         output.WriteRawTag(56);
@@ -4775,8 +4775,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (SourceLabel.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(SourceLabel);
       }
-      if (ProviderType != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeInt32Size(ProviderType);
+      if (ProviderType.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ProviderType);
       }
       if (SortOrder != 0) {
         size += 1 + pb::CodedOutputStream.ComputeInt32Size(SortOrder);
@@ -4838,7 +4838,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (other.SourceLabel.Length != 0) {
         SourceLabel = other.SourceLabel;
       }
-      if (other.ProviderType != 0) {
+      if (other.ProviderType.Length != 0) {
         ProviderType = other.ProviderType;
       }
       if (other.SortOrder != 0) {
@@ -4916,8 +4916,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             SourceLabel = input.ReadString();
             break;
           }
-          case 48: {
-            ProviderType = input.ReadInt32();
+          case 50: {
+            ProviderType = input.ReadString();
             break;
           }
           case 56: {
@@ -5014,8 +5014,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             SourceLabel = input.ReadString();
             break;
           }
-          case 48: {
-            ProviderType = input.ReadInt32();
+          case 50: {
+            ProviderType = input.ReadString();
             break;
           }
           case 56: {
@@ -5730,7 +5730,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
   /// Field 18 (magpie_capabilities) is a config.v1 Magpie message, which this file cannot name; the
   /// message class carries it on the wire, the descriptor leaves it out.
   /// </summary>
-
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class HeroModelBranchDto : pb::IMessage<HeroModelBranchDto>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
@@ -7240,9 +7239,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     #endif
 
   }
-
-
-
 
   #endregion
 
