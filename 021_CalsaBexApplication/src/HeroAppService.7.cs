@@ -192,8 +192,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         }
 
         var currentSettings = await BuildHeroSystemSettingsAsync(cancellationToken);
-        // Default models are passed to the check so a default entry cannot be deleted, because
-        // allowDefaultDeletion is false.
+        // Default models are passed to the check so a default entry cannot be deleted: the check
+        // refuses every system default.
         var defaultCatalog = currentSettings.Models
             .Where(item => string.Equals(item.Source, DefaultModelSource, StringComparison.OrdinalIgnoreCase))
             .ToList();
