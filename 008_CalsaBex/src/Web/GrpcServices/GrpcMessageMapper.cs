@@ -101,9 +101,6 @@ public sealed partial class GrpcMessageMapper
         // Inserted after the non-nullable one, so the nullable converter ends up first in the
         // list.
         _writeOptions.Converters.Insert(0, utcNullableConverter);
-        // DTO enums travel in proto string fields (executor types, statuses), so they are written
-        // and read by name.
-        _writeOptions.Converters.Add(new JsonStringEnumConverter());
 
         // A converter set on a property takes precedence over any other, so the
         // UTC converters are also attached to every DateTime property directly.
@@ -129,8 +126,7 @@ public sealed partial class GrpcMessageMapper
         // 64-bit integers.
         _readOptions = new JsonSerializerOptions(restOptions.Value.JsonSerializerOptions)
         {
-            NumberHandling = JsonNumberHandling.AllowReadingFromString,
-            Converters = { new JsonStringEnumConverter() }
+            NumberHandling = JsonNumberHandling.AllowReadingFromString
         };
     }
 
