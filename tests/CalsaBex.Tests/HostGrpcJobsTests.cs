@@ -417,6 +417,42 @@ public class HostGrpcJobsTests(HostFixture host)
         Assert.Contains("grpc-status=10", echoed.Message);
     }
 
+    [Fact]
+    public async Task Container_settings_report_the_data_folder_from_where_the_host_runs()
+    {
+        var settings = (await host.CallAsync<GetContainerSettingsResponse>("tallatia.platform.v1.SystemService/GetContainerSettings", new GetContainerSettingsRequest())).Result;
+
+        Assert.Equal(Path.GetFullPath("data"), settings.DataDir);
+    }
+
+    [Fact]
+    public async Task Opened_sessions_of_a_project_are_listed_valid_to_start_and_renamed()
+    {
+        var (project, _) = await CreateProjectAsync("sessions");
+
+        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "Chat one", ProjectId = project.Id } })).Result;
+        var proposal = (await host.CallAsync<OpenSessionResponse>("tallatia.session.v1.SessionsService/OpenSession", new OpenSessionRequest
+        {
+            Body = new CreateSessionRequest { Title = "Login", ChiefComplaint = "Add a login page", Type = "Proposal", ProjectId = project.Id },
+        })).Result;
+        var listed = (await host.CallAsync<ListSessionsResponse>("tallatia.session.v1.SessionsService/ListSessions", new ListSessionsRequest { ProjectId = project.Id })).Result;
+        var start = (await host.CallAsync<ValidateSessionStartResponse>("tallatia.session.v1.SessionProposalService/ValidateSessionStart",
+            new ValidateSessionStartRequest { SessionId = proposal.SessionId })).Result;
+        var renamed = await host.CallAsync<CorrectProposalNameResponse>("tallatia.session.v1.SessionWorkspaceService/CorrectProposalName", new CorrectProposalNameRequest
+        {
+            SessionId = proposal.SessionId, Body = new CorrectProposalNameRequestDto { NewProposalName = "add-login", CorrectionMethod = "custom" },
+        });
+        var read = (await host.CallAsync<GetSessionResponse>("tallatia.session.v1.SessionsService/GetSession", new GetSessionRequest { SessionId = proposal.SessionId })).Result;
+        var images = await host.CallAsync<GetSessionImagesResponse>("tallatia.config.v1.ImagesService/GetSessionImages", new GetSessionImagesRequest { SessionId = chat.SessionId });
+
+        Assert.Equal(("Chat", "Proposal", "Init"), (chat.Type, proposal.Type, proposal.Status));
+        Assert.Equal(new[] { proposal.SessionId, chat.SessionId }.Order(), listed.Sessions.Select(session => session.SessionId).Order());
+        Assert.True(start.IsValid);
+        Assert.Equal(("add-login", "add-login"), (renamed.Result.NewProposalName, read.ProposalName));
+        Assert.Empty(images.Result);
+    }
+
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
