@@ -457,6 +457,8 @@ public class HostGrpcJobsTests(HostFixture host)
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
         Git(folder, "init -q -b main");
+        Git(folder, "config user.name Tests");
+        Git(folder, "config user.email tests@example.invalid");
         File.WriteAllText(Path.Combine(folder, "readme.md"), name);
         var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
             new CreateProjectRequest { Body = new CreateProjectDto { Name = name, Path = folder } })).Result;
