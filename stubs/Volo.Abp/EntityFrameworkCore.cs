@@ -35,15 +35,22 @@ namespace Volo.Abp.EntityFrameworkCore
             base.OnModelCreating(modelBuilder);
         }
 
+        /// <summary>
+        /// As ABP does on save, an added entity with no creation time gets the current time and a
+        /// modified one its modification time.
+        /// </summary>
         public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
         {
-            // ABP fills the audit times of tracked entities as it saves them.
             foreach (var entry in ChangeTracker.Entries())
             {
-                var audited = entry.State == EntityState.Added ? "CreationTime" : entry.State == EntityState.Modified ? "LastModificationTime" : null;
-                if (audited != null && entry.Metadata.FindProperty(audited) != null && entry.Property(audited).CurrentValue is null or DateTime { Ticks: 0 })
+                if (entry.State == EntityState.Added && entry.Metadata.FindProperty("CreationTime") is not null &&
+                    entry.Property("CreationTime").CurrentValue is DateTime creationTime && creationTime == default)
                 {
-                    entry.Property(audited).CurrentValue = DateTime.UtcNow;
+                    entry.Property("CreationTime").CurrentValue = DateTime.UtcNow;
+                }
+                else if (entry.State == EntityState.Modified && entry.Metadata.FindProperty("LastModificationTime") is not null)
+                {
+                    entry.Property("LastModificationTime").CurrentValue = DateTime.UtcNow;
                 }
             }
 
