@@ -169,6 +169,10 @@ public class PCodeWebModule : AbpModule
         // 配置容器選項
         services.Configure<ContainerOptions>(configuration.GetSection("Container"));
 
+        // Workspace root from the "Workspace" section, overridden by PCODE_WORKSPACE_ROOT.
+        services.Configure<WorkspaceOptions>(configuration.GetSection(WorkspaceOptions.SectionName));
+        services.AddSingleton<IPostConfigureOptions<WorkspaceOptions>, WorkspaceOptionsPostConfigurer>();
+
         // 默认英雄预设启动器：在 Web 主机启动时初始化默认英雄和预设
         // Hero must be seeded BEFORE preset catalog because preset materialization requires Hero.IsDefault.
         if (!skipRuntimeInitialization)

@@ -1,4 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using CalsaBex.DomainServices;
 using CalsaBex.Orleans;
 using CalsaBex.SignalR.Hubs;
 using Volo.Abp.AspNetCore.SignalR;
@@ -20,6 +22,17 @@ public class PCodeSignalRModule : AbpModule
 
         // Plan-change notifier that broadcasts to every connected client.
         context.Services.AddSingleton<IScheduledPlanChangeNotifier, ScheduledPlanChangeNotifier>();
+
+        // The gRPC session messaging service answers user questions through this service outside
+        // any hub connection; the answers use neither the connection nor its clients and groups.
+        context.Services.AddTransient<ISubscriptionDomainService>(provider => new SubscriptionDomainService(
+            provider.GetRequiredService<global::Orleans.IGrainFactory>(),
+            provider.GetRequiredService<ILogger<SubscriptionDomainService>>(),
+            provider.GetRequiredService<ISessionRepository>(),
+            null!,
+            null!,
+            null!,
+            provider.GetRequiredService<IHistoricalMessageFilter>()));
 
         HubProtocolConfiguration.AddPCodeHubProtocol(context.Services);
     }

@@ -35,7 +35,7 @@ internal sealed class GrainStateResetTarget : ISystemResetTarget
 
     public async Task<SystemResetTargetOutcome> ResetAsync(CancellationToken cancellationToken)
     {
-        var storage = _serviceProvider.GetRequiredKeyedService<SqliteGrainStorage>("Default");
+        var storage = (SqliteGrainStorage)_serviceProvider.GetRequiredKeyedService<global::Orleans.Storage.IGrainStorage>("Default");
 
         var persistedGrains = await storage.EnumeratePersistedGrainsAsync(cancellationToken);
 
