@@ -9,6 +9,10 @@ using CalsaBex.SignalR;
 using CalsaBex.SignalR.Hubs;
 using CalsaBex.Web;
 using CalsaBex.Web.Controllers;
+using CalsaBex.Web.GrpcServices;
+using CalsaBex.Web.GrpcServices.Config;
+using Wire = CalsaBex.HttpApi.GrpcContracts.Config.V1;
+using CalsaBex.HttpApi;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,7 +37,7 @@ public sealed class RegistrationGapsTests : IDisposable
         Directory.Delete(_root, recursive: true);
     }
 
-    private StandardPhraseConfigurationController StandardPhrases()
+    private IStandardPhraseConfigurationAppService StandardPhrases()
     {
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(_root, "data") })
@@ -43,9 +47,23 @@ public sealed class RegistrationGapsTests : IDisposable
         // The application module registers both by ABP's conventions.
         services.AddType<StandardPhraseConfigurationStore>();
         services.AddType<StandardPhraseConfigurationAppService>();
-        var provider = services.BuildServiceProvider();
-        return new StandardPhraseConfigurationController(
-            provider.GetRequiredService<IStandardPhraseConfigurationAppService>(), NullLogger<StandardPhraseConfigurationController>.Instance);
+        return services.BuildServiceProvider().GetRequiredService<IStandardPhraseConfigurationAppService>();
+    }
+
+    private sealed class CallContext : Grpc.Core.ServerCallContext
+    {
+        protected override string MethodCore => "test";
+        protected override string HostCore => "localhost";
+        protected override string PeerCore => "test";
+        protected override DateTime DeadlineCore => DateTime.MaxValue;
+        protected override Grpc.Core.Metadata RequestHeadersCore { get; } = [];
+        protected override CancellationToken CancellationTokenCore => CancellationToken.None;
+        protected override Grpc.Core.Metadata ResponseTrailersCore { get; } = [];
+        protected override Grpc.Core.Status StatusCore { get; set; }
+        protected override Grpc.Core.WriteOptions? WriteOptionsCore { get; set; }
+        protected override Grpc.Core.AuthContext AuthContextCore => new(null, []);
+        protected override Grpc.Core.ContextPropagationToken CreatePropagationTokenCore(Grpc.Core.ContextPropagationOptions? options) => throw new NotSupportedException();
+        protected override Task WriteResponseHeadersAsyncCore(Grpc.Core.Metadata responseHeaders) => Task.CompletedTask;
     }
 
     private static StandardPhraseConfigurationDto OneGroup(params string[] phraseIds) => new()
@@ -61,23 +79,31 @@ public sealed class RegistrationGapsTests : IDisposable
     };
 
     [Fact]
-    public async Task Standard_phrases_are_saved_through_the_controller_and_read_back_normalized()
+    public async Task Standard_phrases_are_saved_through_the_grpc_service_and_read_back_normalized()
     {
-        var controller = StandardPhrases();
+        var service = new StandardPhraseGrpcService(StandardPhrases(), new GrpcMessageMapper(
+            new ServiceCollection().AddPCodeHttpApiControllers().Services.BuildServiceProvider().GetRequiredService<IOptions<JsonOptions>>()));
+        var body = new Wire.StandardPhraseConfiguration();
+        body.CustomGroups.Add(new Wire.StandardPhraseCustomGroupDto
+        {
+            Id = " review ", Name = "Review", Enabled = true,
+            Phrases = { new Wire.StandardPhraseEntryDto { Id = "lgtm", DisplayText = "LGTM", SubmittedText = "Looks good to me." } },
+        });
 
-        Assert.IsType<OkObjectResult>((await controller.Update(OneGroup("lgtm"), CancellationToken.None)).Result);
+        await service.UpdateStandardPhrases(new Wire.UpdateStandardPhrasesRequest { Body = body }, new CallContext());
 
-        var read = (StandardPhraseConfigurationDto)((OkObjectResult)(await controller.Get(CancellationToken.None)).Result!).Value!;
+        var read = (await service.GetStandardPhrases(new Wire.GetStandardPhrasesRequest(), new CallContext())).Result;
         var group = Assert.Single(read.CustomGroups);
         Assert.Equal("review", group.Id);
         Assert.Equal("Looks good to me.", Assert.Single(group.Phrases).SubmittedText);
+        Assert.Equal("custom", Assert.Single(read.Categories).Id);
         Assert.Equal(5, read.PathSources.Count);
     }
 
     [Fact]
     public async Task Standard_phrases_with_a_repeated_phrase_id_answer_400_with_the_field_and_keep_the_saved_file()
     {
-        var controller = StandardPhrases();
+        var controller = new StandardPhraseConfigurationController(StandardPhrases(), NullLogger<StandardPhraseConfigurationController>.Instance);
         await controller.Update(OneGroup("lgtm"), CancellationToken.None);
 
         var refused = Assert.IsType<BadRequestObjectResult>((await controller.Update(OneGroup("a", "A"), CancellationToken.None)).Result);
