@@ -1,0 +1,203 @@
+using System.Reflection;
+using CalsaBex.Application;
+using CalsaBex.Application.Contracts.Configuration;
+using CalsaBex.Application.Options;
+using CalsaBex.Orleans;
+using CalsaBex.Orleans.State;
+using CalsaBex.SignalR;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Orleans;
+using Orleans.Runtime;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+public sealed class GameJobsTests
+{
+    private sealed class MemoryState<T>(T state) : IPersistentState<T>
+    {
+        public T State { get; set; } = state;
+        public string? Etag { get; private set; }
+        public bool RecordExists { get; private set; }
+        public Task ClearStateAsync() { RecordExists = false; return Task.CompletedTask; }
+        public Task WriteStateAsync() { RecordExists = true; Etag = Guid.NewGuid().ToString("N"); return Task.CompletedTask; }
+        public Task ReadStateAsync() => Task.CompletedTask;
+    }
+
+    /// <summary>Hands out one grain instance per grain interface; calls with no answer complete empty.</summary>
+    public class Stub<T> : DispatchProxy where T : class
+    {
+        public Dictionary<Type, object> Grains { get; } = [];
+
+        public static T Create(params object[] grains)
+        {
+            var proxy = DispatchProxy.Create<T, Stub<T>>();
+            foreach (var grain in grains)
+            {
+                foreach (var grainInterface in grain.GetType().GetInterfaces())
+                {
+                    ((Stub<T>)(object)proxy).Grains[grainInterface] = grain;
+                }
+            }
+
+            return proxy;
+        }
+
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+        {
+            if (targetMethod!.Name == "GetGrain" && targetMethod.IsGenericMethod)
+            {
+                return Grains.GetValueOrDefault(targetMethod.GetGenericArguments()[0]);
+            }
+
+            return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+        }
+    }
+
+    private static QuavazoGrain Quavazo(MemoryState<QuavazoState> state, QuavazoAutoGrowthOptions? growth = null) => new(
+        state,
+        Stub<IGrainFactory>.Create(),
+        Options.Create(new QuavazoAllocationOptions()),
+        Options.Create(growth ?? new QuavazoAutoGrowthOptions()),
+        NullLogger<QuavazoGrain>.Instance);
+
+    [Fact]
+    public async Task An_achievement_event_advances_the_daily_bucket_once_and_pays_its_reward_step_into_the_pool()
+    {
+        var pool = new MemoryState<QuavazoState>(new QuavazoState());
+        var daily = new MemoryState<DailyAchievementState>(new DailyAchievementState());
+        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(Quavazo(pool)), NullLogger<DailyAchievementGrain>.Instance);
+        var review = new AchievementEventRequest { SourceAction = " Review.Submitted ", SourceDedupeKey = "review-1", OccurredAtUtc = DateTime.UtcNow };
+
+        await grain.ApplyAchievementEventAsync(review);
+        var snapshot = await grain.ApplyAchievementEventAsync(review);
+
+        var bucket = snapshot.Achievements.Single(item => item.CanonicalKey == DailyAchievementKinds.ReviewSubmission);
+        Assert.Equal(1, bucket.Progress);
+        Assert.Equal([1], bucket.ClaimedThresholds);
+        Assert.Equal(bucket.TotalRewardEarned, pool.State.PublicBalance);
+        Assert.True(pool.State.PublicBalance > 0);
+        Assert.Empty(daily.State.PendingRewardGrants);
+        Assert.Equal(bucket.CanonicalKey, snapshot.LatestUnlock!.AchievementType);
+    }
+
+    [Fact]
+    public async Task A_daily_event_with_an_unknown_action_or_no_dedupe_key_changes_nothing()
+    {
+        var daily = new MemoryState<DailyAchievementState>(new DailyAchievementState());
+        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(), NullLogger<DailyAchievementGrain>.Instance);
+
+        var unknown = await grain.ApplyAchievementEventAsync(new AchievementEventRequest { SourceAction = "no.such.action", SourceDedupeKey = "k" });
+        var keyless = await grain.ApplyAchievementEventAsync(new AchievementEventRequest { SourceAction = "review.submitted", SourceDedupeKey = " " });
+
+        Assert.Equal(0, unknown.TotalProgress);
+        Assert.Equal(0, keyless.TotalProgress);
+        Assert.Empty(daily.State.ProcessedSourceKeys);
+    }
+
+    [Fact]
+    public async Task A_global_first_experience_unlocks_once_and_pays_its_reward_and_user_points()
+    {
+        var pool = new MemoryState<QuavazoState>(new QuavazoState());
+        var points = new MemoryState<UserPointsState>(new UserPointsState());
+        var global = new MemoryState<GlobalAchievementState>(new GlobalAchievementState());
+        var grains = Stub<IGrainFactory>.Create(Quavazo(pool), new UserPointsGrain(points));
+        var grain = new GlobalAchievementGrain(NullLogger<GlobalAchievementGrain>.Instance, Stub<IMessageService>.Create(), grains, global);
+        var opened = new AchievementEventRequest { SourceAction = "git-tab.opened", SourceDedupeKey = "tab-1", OccurredAtUtc = DateTime.UtcNow };
+
+        await grain.ApplyAchievementEventAsync(opened);
+        await grain.ApplyAchievementEventAsync(new AchievementEventRequest { SourceAction = "git-tab.opened", SourceDedupeKey = "tab-2", OccurredAtUtc = DateTime.UtcNow });
+
+        var track = global.State.Tracks["global.first.git-tab"];
+        Assert.Equal(1, track.LifetimeCount);
+        Assert.Equal([1], track.UnlockedMilestones);
+        Assert.Equal(track.TotalRewardEarned, pool.State.PublicBalance);
+        Assert.Empty(global.State.PendingRewardGrants);
+        var balance = (await new UserPointsGrain(points).GetSnapshotAsync()).Balance;
+        Assert.Equal(UserPointsRuleCatalog.Resolve("global-achievement", "global.first.git-tab")!.Points, balance);
+    }
+
+    [Fact]
+    public async Task Viewer_presence_mints_a_reached_milestone_once_and_a_hidden_tab_earns_nothing()
+    {
+        var now = DateTime.UtcNow;
+        var minute = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMinute, DateTimeKind.Utc);
+        var state = new QuavazoState();
+        state.AutoGrowthLedgersByUserId["viewer"] = new QuavazoAutoGrowthLedger
+        {
+            TodayKeyUtc = now.ToString("yyyy-MM-dd"),
+            LastHeartbeatAtUtc = now.AddSeconds(-30),
+            LastCountedMinuteBucketUtc = minute.AddMinutes(-1)
+        };
+        var pool = new MemoryState<QuavazoState>(state);
+        var growth = new QuavazoAutoGrowthOptions { DailyCap = 70, MilestoneMinutes = [1, 2], MilestoneRewardAmounts = [100, 200] };
+        var grain = Quavazo(pool, growth);
+
+        await grain.ReportPresenceAsync(new QuavazoPresenceReportRequest { UserId = "viewer", VisibilityState = "hidden", ReportedAtUtc = now });
+        Assert.Equal(0, pool.State.PublicBalance);
+
+        await grain.ReportPresenceAsync(new QuavazoPresenceReportRequest { UserId = "viewer", VisibilityState = "visible", ReportedAtUtc = now });
+        await grain.ReportPresenceAsync(new QuavazoPresenceReportRequest { UserId = "viewer", VisibilityState = "visible", ReportedAtUtc = now });
+
+        // The one-minute milestone pays 100, cut to the daily cap of 70, and only once.
+        Assert.Equal(70, pool.State.PublicBalance);
+        Assert.Equal("capped", (await grain.GetSnapshotForUserAsync("viewer")).ViewerAutoGrowth.Status);
+    }
+
+    [Fact]
+    public void An_adventure_probe_carries_the_entry_cost_and_its_run_reveals_nothing_before_the_steps()
+    {
+        var engine = new AdventurePluginExecutionEngine(Options.Create(new QuavazoGameDriverConfiguration { AdventureEntryCostPower = 0 }));
+        var hero = new AdventureHeroContext { HeroId = "hero-1", HeroName = "Alpha", TotalExperience = 40, NextLevelExperience = 100 };
+        var at = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+
+        var probe = engine.CreateProbe(hero, "probe-1", at, at);
+        Assert.Equal(1, probe.CostPowerM);
+        Assert.Equal(at.AddSeconds(1), probe.ExpiresAtUtc);
+
+        var run = engine.CreateRun(hero, probe, "run-1", at);
+        Assert.Equal("probe-1", run.ProbeId);
+        Assert.Equal("running", run.Status);
+        Assert.All(run.Steps, step => Assert.False(step.IsRevealed));
+        Assert.Equal(run.Steps.Sum(step => step.ScoreDelta), run.ScoreTotal);
+        Assert.Equal(hero.TotalExperience + run.FinalOutcome!.XpDelta, run.FinalOutcome.TotalExperienceAfter);
+        Assert.Equal("Alpha", run.TextArgs["heroName"]);
+    }
+
+    [Fact]
+    public void A_game_round_hits_only_active_heroes_and_supplements_one_uncovered_hero_when_allowed()
+    {
+        var roundId = "round-7";
+        var active = new[] { "hero-a", "hero-b", "hero-c" };
+        var plan = GameDriverGrain.PlanRoundTargets(roundId, active, ["hero-a", "hero-b", "hero-c", "hero-gone"], canUsePublicSupplement: true);
+
+        Assert.DoesNotContain("hero-gone", plan.IndividualHitHeroIds);
+        Assert.Equal(active.Except(plan.IndividualHitHeroIds), plan.UncoveredHeroIds);
+        if (plan.UncoveredHeroIds.Count > 0)
+        {
+            Assert.Contains(plan.PublicSupplementTargetHeroId, plan.UncoveredHeroIds);
+        }
+
+        Assert.Equal(plan.IndividualHitHeroIds, GameDriverGrain.PlanRoundTargets(roundId, active, active, true).IndividualHitHeroIds);
+        Assert.Null(GameDriverGrain.PlanRoundTargets(roundId, active, [], canUsePublicSupplement: false).PublicSupplementTargetHeroId);
+        Assert.Empty(GameDriverGrain.PlanIndividualHitHeroIds(" ", active));
+    }
+
+    [Fact]
+    public async Task A_secondary_profession_upsert_replaces_the_same_id_in_any_casing_and_needs_a_primary_profession()
+    {
+        var state = new MemoryState<SecondaryProfessionCatalogState>(new SecondaryProfessionCatalogState());
+        var grain = new SecondaryProfessionCatalogGrain(NullLogger<SecondaryProfessionCatalogGrain>.Instance, state);
+
+        await grain.UpsertAsync(new SecondaryProfessionCatalogEntryState { Id = "writer", PrimaryProfessionId = "MINING", Name = "Writer" });
+        var snapshot = await grain.UpsertAsync(new SecondaryProfessionCatalogEntryState { Id = " Writer ", PrimaryProfessionId = "MINING", Name = "Writer 2" });
+
+        var entry = Assert.Single(snapshot.EntriesByPrimaryProfessionId["MINING"]);
+        Assert.Equal("Writer", entry.Id);
+        Assert.Equal("Writer 2", entry.Name);
+        Assert.False(entry.SupportsImage);
+        Assert.Equal(2, snapshot.Version);
+        await Assert.ThrowsAsync<ArgumentException>(() => grain.UpsertAsync(new SecondaryProfessionCatalogEntryState { Id = "x", PrimaryProfessionId = " " }));
+    }
+}
