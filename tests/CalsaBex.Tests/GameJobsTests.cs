@@ -2,6 +2,7 @@ using System.Reflection;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Configuration;
 using CalsaBex.Application.Options;
+using CalsaBex.DomainServices;
 using CalsaBex.Orleans;
 using CalsaBex.Orleans.State;
 using CalsaBex.SignalR;
@@ -182,6 +183,26 @@ public sealed class GameJobsTests
         Assert.Equal(plan.IndividualHitHeroIds, GameDriverGrain.PlanRoundTargets(roundId, active, active, true).IndividualHitHeroIds);
         Assert.Null(GameDriverGrain.PlanRoundTargets(roundId, active, [], canUsePublicSupplement: false).PublicSupplementTargetHeroId);
         Assert.Empty(GameDriverGrain.PlanIndividualHitHeroIds(" ", active));
+    }
+
+    [Fact]
+    public async Task Hero_progression_counts_an_execution_once_and_applies_an_adventure_loss_uncapped()
+    {
+        var state = new MemoryState<HeroProgressionState>(new HeroProgressionState
+        {
+            IsBackfillCompleted = true,
+            ProgressionVersion = HeroProgressionCalculator.ProgressionVersion
+        });
+        var grain = new HeroProgressionGrain(NullLogger<HeroProgressionGrain>.Instance, Stub<IHeroProgressionPersistenceService>.Create(), state);
+        var loss = new HeroProgressionEvent { HeroId = "Hero-1", ExecutionMessageId = "run-1", GrantedExperience = -7, CompletedAtUtc = DateTime.UtcNow };
+
+        await grain.ReportExecutionAsync(loss);
+        await grain.ReportExecutionAsync(loss);
+        await grain.ReportExecutionAsync(new HeroProgressionEvent { HeroId = " ", ExecutionMessageId = "run-2", GrantedExperience = -3 });
+
+        Assert.Equal(-7, state.State.PendingByHeroId["hero-1"].ExperienceDelta);
+        Assert.Equal(1, state.State.PendingEventCount);
+        Assert.False(state.State.ProcessedExecutionIds.ContainsKey("run-2"));
     }
 
     [Fact]
