@@ -1,6 +1,7 @@
 using System.Reflection;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Configuration;
+using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Options;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans;
@@ -203,6 +204,59 @@ public sealed class GameJobsTests
         Assert.Equal(-7, state.State.PendingByHeroId["hero-1"].ExperienceDelta);
         Assert.Equal(1, state.State.PendingEventCount);
         Assert.False(state.State.ProcessedExecutionIds.ContainsKey("run-2"));
+    }
+
+    private sealed class HeroPlay : IHeroGamePlayGrain
+    {
+        public List<AdventureProbePayloadDto> Started { get; } = [];
+        public Task<AdventureRunSnapshotDto?> StartRunAsync(AdventureProbePayloadDto probe, DateTime acknowledgedAtUtc) => throw new NotSupportedException();
+        public Task<AdventureRunSnapshotDto?> StartSettledRunAsync(AdventureProbePayloadDto probe, DateTime occurredAtUtc)
+        {
+            Started.Add(probe);
+            return Task.FromResult<AdventureRunSnapshotDto?>(new AdventureRunSnapshotDto { ProbeId = probe.ProbeId });
+        }
+        public Task<AdventureRunSnapshotDto?> GetCurrentRunAsync() => throw new NotSupportedException();
+        public Task AdvanceRunAsync(DateTime nowUtc) => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task The_first_valid_probe_ack_charges_the_pool_once_and_starts_the_drawn_heros_run()
+    {
+        var engine = new AdventurePluginExecutionEngine();
+        var now = DateTime.UtcNow;
+        var probe = engine.CreateProbe(new AdventureHeroContext { HeroId = "hero-a", HeroName = "Alpha" }, "round-1:hero:hero-a", now, now.AddSeconds(30));
+        var driverState = new MemoryState<GameDriverState>(new GameDriverState
+        {
+            ActiveRound = new GameDriverProbeRoundSnapshot
+            {
+                RoundId = "round-1",
+                CreatedAtUtc = now,
+                ExpiresAtUtc = now.AddSeconds(30),
+                SuccessfulDraws = [new GameDriverRoundDispatchProbe { HeroId = "hero-a", Probe = probe }]
+            }
+        });
+        var pool = new MemoryState<QuavazoState>(new QuavazoState { PublicBalance = engine.AdventureEntryCostPower + 5 });
+        var heroPlay = new HeroPlay();
+        var driver = new GameDriverGrain(
+            NullLogger<GameDriverGrain>.Instance,
+            Options.Create(new QuavazoGameDriverConfiguration()),
+            Stub<IMessageService>.Create(),
+            engine,
+            null!,
+            Stub<IGrainFactory>.Create(Quavazo(pool), heroPlay),
+            driverState);
+
+        await driver.AcknowledgeProbeAsync(new QuavazoGameProbeAckRequest { ProbeId = probe.ProbeId, HeroId = "hero-b", AcknowledgedAtUtc = now });
+        Assert.Equal(engine.AdventureEntryCostPower + 5, pool.State.PublicBalance);
+
+        var ack = new QuavazoGameProbeAckRequest { ProbeId = probe.ProbeId, HeroId = "HERO-A", AcknowledgedAtUtc = now };
+        await driver.AcknowledgeProbeAsync(ack);
+        await driver.AcknowledgeProbeAsync(ack);
+
+        Assert.Equal(5, pool.State.PublicBalance);
+        Assert.Equal(probe.ProbeId, Assert.Single(heroPlay.Started).ProbeId);
+        Assert.Null(driverState.State.ActiveRound);
+        Assert.Equal(["hero-a"], driverState.State.LastCompletedRound!.DispatchedHeroIds);
     }
 
     [Fact]
