@@ -5,6 +5,7 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Options;
 using CalsaBex.DomainServices;
 using CalsaBex.Orleans;
+using CalsaBex.Orleans.Grains;
 using CalsaBex.Orleans.State;
 using CalsaBex.SignalR;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -257,6 +258,43 @@ public sealed class GameJobsTests
         Assert.Equal(probe.ProbeId, Assert.Single(heroPlay.Started).ProbeId);
         Assert.Null(driverState.State.ActiveRound);
         Assert.Equal(["hero-a"], driverState.State.LastCompletedRound!.DispatchedHeroIds);
+    }
+
+    private sealed class Sessions(Func<string, DateTime?> release) : IScheduledMessageSessionGateway
+    {
+        public List<string> Released { get; } = [];
+        public Task<DateTime?> ReleaseDueAsync(string sessionId)
+        {
+            Released.Add(sessionId);
+            return Task.FromResult(release(sessionId));
+        }
+    }
+
+    private sealed class FixedClock(DateTimeOffset now) : TimeProvider
+    {
+        public override DateTimeOffset GetUtcNow() => now;
+    }
+
+    [Fact]
+    public async Task The_message_dispatcher_releases_only_due_sessions_and_keeps_a_failed_one_for_the_next_tick()
+    {
+        var now = new DateTime(2026, 1, 2, 3, 0, 0, DateTimeKind.Utc);
+        var sessions = new Sessions(sessionId => sessionId == "broken" ? throw new InvalidOperationException() : sessionId == "again" ? now.AddHours(1) : null);
+        var state = new MemoryState<ScheduledMessageDispatcherState>(new ScheduledMessageDispatcherState());
+        var dispatcher = new ScheduledMessageDispatcherGrain(sessions, new FixedClock(now), new ScheduledMessageDispatcherOptions(), NullLogger<ScheduledMessageDispatcherGrain>.Instance, state);
+
+        await dispatcher.RegisterAsync("once", now.AddMinutes(-1));
+        await dispatcher.RegisterAsync("once", now.AddMinutes(5));
+        await dispatcher.RegisterAsync("again", now);
+        await dispatcher.RegisterAsync("broken", now.AddMinutes(-2));
+        await dispatcher.RegisterAsync("later", now.AddMinutes(1));
+        await dispatcher.EvaluateDueAsync();
+
+        Assert.Equal(["again", "broken", "once"], sessions.Released.Order());
+        Assert.Null(await dispatcher.GetEarliestDueAsync("once"));
+        Assert.Equal(now.AddHours(1), await dispatcher.GetEarliestDueAsync("again"));
+        Assert.Equal(now.AddMinutes(-2), await dispatcher.GetEarliestDueAsync("broken"));
+        Assert.Equal(["again", "broken", "later"], state.State.EarliestDueBySessionId.Keys.Order());
     }
 
     [Fact]
