@@ -117,7 +117,7 @@ public sealed class ProjectGitGrainTests : IDisposable
     }
 
     [Fact]
-    public async Task Invalidated_repository_is_reread_alone_and_a_failed_refresh_keeps_the_stale_snapshot()
+    public async Task An_invalidated_repository_is_reread_on_the_next_read_and_a_failed_refresh_keeps_the_stale_snapshot()
     {
         var grain = CreateGrain();
         await grain.GetSnapshotAsync();
@@ -129,6 +129,7 @@ public sealed class ProjectGitGrainTests : IDisposable
         Assert.True(reread.Repository!.Status.HasUncommittedChanges);
         Assert.Equal("partial-miss", reread.Snapshot!.LastRefreshReason);
         Assert.Equal(ProjectGitCacheOutcome.CacheHit, (await grain.GetRepositoryAsync(".")).Outcome);
+        Assert.Equal(2, _statusReads);
         Assert.Equal(ProjectGitCacheOutcome.InvalidRepository, (await grain.GetRepositoryAsync("missing")).Outcome);
 
         _project = null;
