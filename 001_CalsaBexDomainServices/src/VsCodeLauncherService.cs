@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace CalsaBex.DomainServices;
 
 [AutoConstructor]
-public class VsCodeLauncherService : IVsCodeLauncherService
+public partial class VsCodeLauncherService : IVsCodeLauncherService
 {
     private readonly ILogger<VsCodeLauncherService> _logger;
 

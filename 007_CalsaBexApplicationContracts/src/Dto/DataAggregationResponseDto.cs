@@ -6,5 +6,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 public class DataAggregationResponseDto
 {
     [Id(0)] public List<ProjectDto> Projects { get; set; } = [];
-    [Id(1)] public string Metadata { get; set; } = string.Empty;
+    [Id(1)] public AggregationMetadataDto Metadata { get; set; } = new();
 }

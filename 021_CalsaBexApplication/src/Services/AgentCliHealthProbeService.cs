@@ -17,7 +17,7 @@ namespace CalsaBex.Application.Services;
 /// an unknown cliId throws.
 /// </summary>
 [AutoConstructor]
-public class AgentCliHealthProbeService
+public partial class AgentCliHealthProbeService
 {
     private readonly IConfiguration _configuration;
     private readonly IGrainFactory _grainFactory;

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
 using Microsoft.Extensions.Caching.Memory;
@@ -29,7 +28,12 @@ public sealed class DataAggregationAppService(IProjectAppService projectAppServi
         var response = new DataAggregationResponseDto
         {
             Projects = projects.Items.ToList(),
-            Metadata = JsonSerializer.Serialize(new { generatedAtUtc = DateTimeOffset.UtcNow, projectCount = projects.Items.Count })
+            Metadata = new AggregationMetadataDto
+            {
+                Timestamp = DateTime.UtcNow,
+                TotalProjects = projects.Items.Count,
+                TotalRepositories = projects.Items.Sum(project => project.SubRepositories.Count)
+            }
         };
         cache.Set(CacheKey, response, CacheDuration);
         return response;

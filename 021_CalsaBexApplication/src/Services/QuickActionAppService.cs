@@ -13,7 +13,7 @@ namespace CalsaBex.Application.Services;
 /// Application service for handling quick action operations.
 /// </summary>
 [AutoConstructor]
-public class QuickActionAppService : IQuickActionAppService, IApplicationService
+public partial class QuickActionAppService : IQuickActionAppService, IApplicationService
 {
     private readonly ILogger<QuickActionAppService> _logger;
     private readonly IQuickActionExecutor _executor;

@@ -13,7 +13,7 @@ namespace CalsaBex.Application.Services;
 /// are always AVIF whatever was uploaded.
 /// </summary>
 [AutoConstructor]
-public class SessionBackgroundImageAppService : ApplicationService, ISessionBackgroundImageAppService
+public partial class SessionBackgroundImageAppService : ApplicationService, ISessionBackgroundImageAppService
 {
     /// <summary>
     /// The declared content type must map to a set that contains the file's extension, so

@@ -22,9 +22,9 @@ public sealed class SessionMessagingGrpcService : global::CalsaBex.HttpApi.GrpcC
 {
     private readonly GrpcMessageMapper _mapper;
     private readonly ISessionMessagingAppService _messaging;
-    private readonly global::CalsaBex.SignalR.Hubs.ISubscriptionDomainService _subscriptions;
+    private readonly global::CalsaBex.SignalR.Hubs.ISubscriptionServiceHandler _subscriptions;
 
-    public SessionMessagingGrpcService(GrpcMessageMapper mapper, ISessionMessagingAppService messaging, global::CalsaBex.SignalR.Hubs.ISubscriptionDomainService subscriptions)
+    public SessionMessagingGrpcService(GrpcMessageMapper mapper, ISessionMessagingAppService messaging, global::CalsaBex.SignalR.Hubs.ISubscriptionServiceHandler subscriptions)
     {
         _mapper = mapper;
         _messaging = messaging;
@@ -130,24 +130,25 @@ public sealed class SessionMessagingGrpcService : global::CalsaBex.HttpApi.GrpcC
     }
 
     /// <summary>
-    /// Answers go the way the hub sends them: through the subscription domain service to the
-    /// session grain, which resolves the pending question.
+    /// Answers go the way the hub sends them: through the subscription domain service (run by the
+    /// hub's handler, with no hub connection) to the session grain, which resolves the pending
+    /// question.
     /// </summary>
     public override async global::System.Threading.Tasks.Task<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionResponse> AnswerSessionQuestion(global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionRequest request, global::Grpc.Core.ServerCallContext context)
     {
-        var result = await this._subscriptions.AnswerSessionQuestionAsync(new global::CalsaBex.Models.AnswerSessionQuestionRequest
+        var result = await this._subscriptions.InvokeAsync(null, null, null, subscriptions => subscriptions.AnswerSessionQuestionAsync(new global::CalsaBex.Models.AnswerSessionQuestionRequest
         {
             SessionId = global::CalsaBex.Models.SessionId.New(ParseGuid(request.SessionId, "session_id")),
             MessageId = ParseGuid(request.MessageId, "message_id"),
             QuestionId = Require(request.QuestionId, "question_id is required."),
             Answers = this.Answers(request.Answers)
-        });
+        }));
         return this._mapper.ToResponse<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionResponse>(result);
     }
 
     public override async global::System.Threading.Tasks.Task<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsResponse> AnswerSessionQuestions(global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsRequest request, global::Grpc.Core.ServerCallContext context)
     {
-        var result = await this._subscriptions.AnswerSessionQuestionsAsync(new global::CalsaBex.Models.AnswerSessionQuestionsRequest
+        var result = await this._subscriptions.InvokeAsync(null, null, null, subscriptions => subscriptions.AnswerSessionQuestionsAsync(new global::CalsaBex.Models.AnswerSessionQuestionsRequest
         {
             SessionId = global::CalsaBex.Models.SessionId.New(ParseGuid(request.SessionId, "session_id")),
             Items = request.Items.Select(item => new global::CalsaBex.Models.AnswerSessionQuestionItem
@@ -156,7 +157,7 @@ public sealed class SessionMessagingGrpcService : global::CalsaBex.HttpApi.GrpcC
                 QuestionId = Require(item.QuestionId, "question_id is required."),
                 Answers = this.Answers(item.Answers)
             }).ToList()
-        });
+        }));
         return this._mapper.ToResponse<global::CalsaBex.HttpApi.GrpcContracts.Session.V1.AnswerSessionQuestionsResponse>(result);
     }
 

@@ -35,17 +35,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             "Zy52MS5Qcm9wb3NhbFBsYW5uaW5nRGlyZWN0aW9uRGVmYXVsdHMicAonVXBk",
             "YXRlUGxhbm5pbmdEaXJlY3Rpb25EZWZhdWx0c1Jlc3BvbnNlEkUKBnJlc3Vs",
             "dBgBIAEoCzI1LnRhbGxhdGlhLmNvbmZpZy52MS5Qcm9wb3NhbFBsYW5uaW5n",
-            "RGlyZWN0aW9uRGVmYXVsdHMiTwohUHJvcG9zYWxQbGFubmluZ0RpcmVjdGlv",
-            "bkRlZmF1bHRzEhYKDnNjaGVtYV92ZXJzaW9uGAEgASgJEhIKCmFnZW50X2Ns",
-            "aXMYAiADKAky0wIKIFBsYW5uaW5nRGlyZWN0aW9uRGVmYXVsdHNTZXJ2aWNl",
-            "EpEBChxHZXRQbGFubmluZ0RpcmVjdGlvbkRlZmF1bHRzEjcudGFsbGF0aWEu",
-            "Y29uZmlnLnYxLkdldFBsYW5uaW5nRGlyZWN0aW9uRGVmYXVsdHNSZXF1ZXN0",
-            "GjgudGFsbGF0aWEuY29uZmlnLnYxLkdldFBsYW5uaW5nRGlyZWN0aW9uRGVm",
-            "YXVsdHNSZXNwb25zZRKaAQofVXBkYXRlUGxhbm5pbmdEaXJlY3Rpb25EZWZh",
-            "dWx0cxI6LnRhbGxhdGlhLmNvbmZpZy52MS5VcGRhdGVQbGFubmluZ0RpcmVj",
-            "dGlvbkRlZmF1bHRzUmVxdWVzdBo7LnRhbGxhdGlhLmNvbmZpZy52MS5VcGRh",
-            "dGVQbGFubmluZ0RpcmVjdGlvbkRlZmF1bHRzUmVzcG9uc2VCK6oCKENhbHNh",
-            "QmV4Lkh0dHBBcGkuR3JwY0NvbnRyYWN0cy5Db25maWcuVjFiBnByb3RvMw=="));
+            "RGlyZWN0aW9uRGVmYXVsdHMijgEKIVByb3Bvc2FsUGxhbm5pbmdEaXJlY3Rp",
+            "b25EZWZhdWx0cxIWCg5zY2hlbWFfdmVyc2lvbhgBIAEoCRJRCgphZ2VudF9j",
+            "bGlzGAIgAygLMj0udGFsbGF0aWEuY29uZmlnLnYxLlByb3Bvc2FsUGxhbm5p",
+            "bmdEaXJlY3Rpb25BZ2VudENsaURlZmF1bHRzIloKKVByb3Bvc2FsUGxhbm5p",
+            "bmdEaXJlY3Rpb25BZ2VudENsaURlZmF1bHRzEhEKCWFnZW50X2NsaRgBIAEo",
+            "CRIaChJlbmFibGVkX2RpcmVjdGlvbnMYAiADKAky0wIKIFBsYW5uaW5nRGly",
+            "ZWN0aW9uRGVmYXVsdHNTZXJ2aWNlEpEBChxHZXRQbGFubmluZ0RpcmVjdGlv",
+            "bkRlZmF1bHRzEjcudGFsbGF0aWEuY29uZmlnLnYxLkdldFBsYW5uaW5nRGly",
+            "ZWN0aW9uRGVmYXVsdHNSZXF1ZXN0GjgudGFsbGF0aWEuY29uZmlnLnYxLkdl",
+            "dFBsYW5uaW5nRGlyZWN0aW9uRGVmYXVsdHNSZXNwb25zZRKaAQofVXBkYXRl",
+            "UGxhbm5pbmdEaXJlY3Rpb25EZWZhdWx0cxI6LnRhbGxhdGlhLmNvbmZpZy52",
+            "MS5VcGRhdGVQbGFubmluZ0RpcmVjdGlvbkRlZmF1bHRzUmVxdWVzdBo7LnRh",
+            "bGxhdGlhLmNvbmZpZy52MS5VcGRhdGVQbGFubmluZ0RpcmVjdGlvbkRlZmF1",
+            "bHRzUmVzcG9uc2VCK6oCKENhbHNhQmV4Lkh0dHBBcGkuR3JwY0NvbnRyYWN0",
+            "cy5Db25maWcuVjFiBnByb3RvMw=="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -53,7 +57,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.GetPlanningDirectionDefaultsResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.GetPlanningDirectionDefaultsResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdatePlanningDirectionDefaultsRequest), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdatePlanningDirectionDefaultsRequest.Parser, new[]{ "Body" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdatePlanningDirectionDefaultsResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdatePlanningDirectionDefaultsResponse.Parser, new[]{ "Result" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionDefaults), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionDefaults.Parser, new[]{ "SchemaVersion", "AgentClis" }, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionDefaults), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionDefaults.Parser, new[]{ "SchemaVersion", "AgentClis" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults.Parser, new[]{ "AgentCli", "EnabledDirections" }, null, null, null, null)
           }));
     }
     #endregion
@@ -902,12 +907,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     /// <summary>Field number for the "agent_clis" field.</summary>
     public const int AgentClisFieldNumber = 2;
-    private static readonly pb::FieldCodec<string> _repeated_agentClis_codec
-        = pb::FieldCodec.ForString(18);
-    private readonly pbc::RepeatedField<string> agentClis_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults> _repeated_agentClis_codec
+        = pb::FieldCodec.ForMessage(18, global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults> agentClis_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> AgentClis {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.ProposalPlanningDirectionAgentCliDefaults> AgentClis {
       get { return agentClis_; }
     }
 
@@ -1057,6 +1062,230 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           }
           case 18: {
             agentClis_.AddEntriesFrom(ref input, _repeated_agentClis_codec);
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class ProposalPlanningDirectionAgentCliDefaults : pb::IMessage<ProposalPlanningDirectionAgentCliDefaults>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<ProposalPlanningDirectionAgentCliDefaults> _parser = new pb::MessageParser<ProposalPlanningDirectionAgentCliDefaults>(() => new ProposalPlanningDirectionAgentCliDefaults());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<ProposalPlanningDirectionAgentCliDefaults> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Config.V1.PlanningDirectionDefaultsReflection.Descriptor.MessageTypes[5]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public ProposalPlanningDirectionAgentCliDefaults() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public ProposalPlanningDirectionAgentCliDefaults(ProposalPlanningDirectionAgentCliDefaults other) : this() {
+      agentCli_ = other.agentCli_;
+      enabledDirections_ = other.enabledDirections_.Clone();
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public ProposalPlanningDirectionAgentCliDefaults Clone() {
+      return new ProposalPlanningDirectionAgentCliDefaults(this);
+    }
+
+    /// <summary>Field number for the "agent_cli" field.</summary>
+    public const int AgentCliFieldNumber = 1;
+    private string agentCli_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string AgentCli {
+      get { return agentCli_; }
+      set {
+        agentCli_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "enabled_directions" field.</summary>
+    public const int EnabledDirectionsFieldNumber = 2;
+    private static readonly pb::FieldCodec<string> _repeated_enabledDirections_codec
+        = pb::FieldCodec.ForString(18);
+    private readonly pbc::RepeatedField<string> enabledDirections_ = new pbc::RepeatedField<string>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<string> EnabledDirections {
+      get { return enabledDirections_; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as ProposalPlanningDirectionAgentCliDefaults);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(ProposalPlanningDirectionAgentCliDefaults other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (AgentCli != other.AgentCli) return false;
+      if(!enabledDirections_.Equals(other.enabledDirections_)) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (AgentCli.Length != 0) hash ^= AgentCli.GetHashCode();
+      hash ^= enabledDirections_.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (AgentCli.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(AgentCli);
+      }
+      enabledDirections_.WriteTo(output, _repeated_enabledDirections_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (AgentCli.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(AgentCli);
+      }
+      enabledDirections_.WriteTo(ref output, _repeated_enabledDirections_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (AgentCli.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(AgentCli);
+      }
+      size += enabledDirections_.CalculateSize(_repeated_enabledDirections_codec);
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(ProposalPlanningDirectionAgentCliDefaults other) {
+      if (other == null) {
+        return;
+      }
+      if (other.AgentCli.Length != 0) {
+        AgentCli = other.AgentCli;
+      }
+      enabledDirections_.Add(other.enabledDirections_);
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            AgentCli = input.ReadString();
+            break;
+          }
+          case 18: {
+            enabledDirections_.AddEntriesFrom(input, _repeated_enabledDirections_codec);
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            AgentCli = input.ReadString();
+            break;
+          }
+          case 18: {
+            enabledDirections_.AddEntriesFrom(ref input, _repeated_enabledDirections_codec);
             break;
           }
         }

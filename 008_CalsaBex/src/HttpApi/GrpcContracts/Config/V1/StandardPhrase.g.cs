@@ -33,24 +33,30 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             "YXNlc1JlcXVlc3QSPQoEYm9keRgBIAEoCzIvLnRhbGxhdGlhLmNvbmZpZy52",
             "MS5TdGFuZGFyZFBocmFzZUNvbmZpZ3VyYXRpb24iYAodVXBkYXRlU3RhbmRh",
             "cmRQaHJhc2VzUmVzcG9uc2USPwoGcmVzdWx0GAEgASgLMi8udGFsbGF0aWEu",
-            "Y29uZmlnLnYxLlN0YW5kYXJkUGhyYXNlQ29uZmlndXJhdGlvbiLZAQobU3Rh",
+            "Y29uZmlnLnYxLlN0YW5kYXJkUGhyYXNlQ29uZmlndXJhdGlvbiKIAgobU3Rh",
             "bmRhcmRQaHJhc2VDb25maWd1cmF0aW9uEhYKDnNjaGVtYV92ZXJzaW9uGAEg",
-            "ASgJEhIKCmNhdGVnb3JpZXMYAiADKAkSRQoMcGF0aF9zb3VyY2VzGAMgAygL",
-            "Mi8udGFsbGF0aWEuY29uZmlnLnYxLlN0YW5kYXJkUGhyYXNlUGF0aFNvdXJj",
-            "ZUR0bxJHCg1jdXN0b21fZ3JvdXBzGAQgAygLMjAudGFsbGF0aWEuY29uZmln",
-            "LnYxLlN0YW5kYXJkUGhyYXNlQ3VzdG9tR3JvdXBEdG8iWAobU3RhbmRhcmRQ",
-            "aHJhc2VQYXRoU291cmNlRHRvEgoKAmlkGAEgASgJEg0KBWxhYmVsGAIgASgJ",
-            "Eg8KB2VuYWJsZWQYAyABKAgSDQoFb3JkZXIYBCABKAUiaQocU3RhbmRhcmRQ",
-            "aHJhc2VDdXN0b21Hcm91cER0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIgASgJ",
-            "Eg8KB2VuYWJsZWQYAyABKAgSDQoFb3JkZXIYBCABKAUSDwoHcGhyYXNlcxgF",
-            "IAMoCTKKAgoVU3RhbmRhcmRQaHJhc2VTZXJ2aWNlEnMKEkdldFN0YW5kYXJk",
-            "UGhyYXNlcxItLnRhbGxhdGlhLmNvbmZpZy52MS5HZXRTdGFuZGFyZFBocmFz",
-            "ZXNSZXF1ZXN0Gi4udGFsbGF0aWEuY29uZmlnLnYxLkdldFN0YW5kYXJkUGhy",
-            "YXNlc1Jlc3BvbnNlEnwKFVVwZGF0ZVN0YW5kYXJkUGhyYXNlcxIwLnRhbGxh",
-            "dGlhLmNvbmZpZy52MS5VcGRhdGVTdGFuZGFyZFBocmFzZXNSZXF1ZXN0GjEu",
-            "dGFsbGF0aWEuY29uZmlnLnYxLlVwZGF0ZVN0YW5kYXJkUGhyYXNlc1Jlc3Bv",
-            "bnNlQiuqAihDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuQ29uZmln",
-            "LlYxYgZwcm90bzM="));
+            "ASgJEkEKCmNhdGVnb3JpZXMYAiADKAsyLS50YWxsYXRpYS5jb25maWcudjEu",
+            "U3RhbmRhcmRQaHJhc2VDYXRlZ29yeUR0bxJFCgxwYXRoX3NvdXJjZXMYAyAD",
+            "KAsyLy50YWxsYXRpYS5jb25maWcudjEuU3RhbmRhcmRQaHJhc2VQYXRoU291",
+            "cmNlRHRvEkcKDWN1c3RvbV9ncm91cHMYBCADKAsyMC50YWxsYXRpYS5jb25m",
+            "aWcudjEuU3RhbmRhcmRQaHJhc2VDdXN0b21Hcm91cER0byJYChtTdGFuZGFy",
+            "ZFBocmFzZVBhdGhTb3VyY2VEdG8SCgoCaWQYASABKAkSDQoFbGFiZWwYAiAB",
+            "KAkSDwoHZW5hYmxlZBgDIAEoCBINCgVvcmRlchgEIAEoBSKVAQocU3RhbmRh",
+            "cmRQaHJhc2VDdXN0b21Hcm91cER0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIg",
+            "ASgJEg8KB2VuYWJsZWQYAyABKAgSDQoFb3JkZXIYBCABKAUSOwoHcGhyYXNl",
+            "cxgFIAMoCzIqLnRhbGxhdGlhLmNvbmZpZy52MS5TdGFuZGFyZFBocmFzZUVu",
+            "dHJ5RHRvIlYKGVN0YW5kYXJkUGhyYXNlQ2F0ZWdvcnlEdG8SCgoCaWQYASAB",
+            "KAkSDQoFbGFiZWwYAiABKAkSDwoHZW5hYmxlZBgDIAEoCBINCgVvcmRlchgE",
+            "IAEoBSJ5ChZTdGFuZGFyZFBocmFzZUVudHJ5RHRvEgoKAmlkGAEgASgJEhQK",
+            "DGRpc3BsYXlfdGV4dBgCIAEoCRIbCg5zdWJtaXR0ZWRfdGV4dBgDIAEoCUgA",
+            "iAEBEg0KBW9yZGVyGAQgASgFQhEKD19zdWJtaXR0ZWRfdGV4dDKKAgoVU3Rh",
+            "bmRhcmRQaHJhc2VTZXJ2aWNlEnMKEkdldFN0YW5kYXJkUGhyYXNlcxItLnRh",
+            "bGxhdGlhLmNvbmZpZy52MS5HZXRTdGFuZGFyZFBocmFzZXNSZXF1ZXN0Gi4u",
+            "dGFsbGF0aWEuY29uZmlnLnYxLkdldFN0YW5kYXJkUGhyYXNlc1Jlc3BvbnNl",
+            "EnwKFVVwZGF0ZVN0YW5kYXJkUGhyYXNlcxIwLnRhbGxhdGlhLmNvbmZpZy52",
+            "MS5VcGRhdGVTdGFuZGFyZFBocmFzZXNSZXF1ZXN0GjEudGFsbGF0aWEuY29u",
+            "ZmlnLnYxLlVwZGF0ZVN0YW5kYXJkUGhyYXNlc1Jlc3BvbnNlQiuqAihDYWxz",
+            "YUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuQ29uZmlnLlYxYgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -60,7 +66,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateStandardPhrasesResponse), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.UpdateStandardPhrasesResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseConfiguration), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseConfiguration.Parser, new[]{ "SchemaVersion", "Categories", "PathSources", "CustomGroups" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhrasePathSourceDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhrasePathSourceDto.Parser, new[]{ "Id", "Label", "Enabled", "Order" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto.Parser, new[]{ "Id", "Name", "Enabled", "Order", "Phrases" }, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto.Parser, new[]{ "Id", "Name", "Enabled", "Order", "Phrases" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto.Parser, new[]{ "Id", "Label", "Enabled", "Order" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto.Parser, new[]{ "Id", "DisplayText", "SubmittedText", "Order" }, new[]{ "SubmittedText" }, null, null, null)
           }));
     }
     #endregion
@@ -911,12 +919,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     /// <summary>Field number for the "categories" field.</summary>
     public const int CategoriesFieldNumber = 2;
-    private static readonly pb::FieldCodec<string> _repeated_categories_codec
-        = pb::FieldCodec.ForString(18);
-    private readonly pbc::RepeatedField<string> categories_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto> _repeated_categories_codec
+        = pb::FieldCodec.ForMessage(18, global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto> categories_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> Categories {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto> Categories {
       get { return categories_; }
     }
 
@@ -1533,12 +1541,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     /// <summary>Field number for the "phrases" field.</summary>
     public const int PhrasesFieldNumber = 5;
-    private static readonly pb::FieldCodec<string> _repeated_phrases_codec
-        = pb::FieldCodec.ForString(42);
-    private readonly pbc::RepeatedField<string> phrases_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto> _repeated_phrases_codec
+        = pb::FieldCodec.ForMessage(42, global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto> phrases_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> Phrases {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto> Phrases {
       get { return phrases_; }
     }
 
@@ -1760,6 +1768,638 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
           }
           case 42: {
             phrases_.AddEntriesFrom(ref input, _repeated_phrases_codec);
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class StandardPhraseCategoryDto : pb::IMessage<StandardPhraseCategoryDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<StandardPhraseCategoryDto> _parser = new pb::MessageParser<StandardPhraseCategoryDto>(() => new StandardPhraseCategoryDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<StandardPhraseCategoryDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseReflection.Descriptor.MessageTypes[7]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseCategoryDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseCategoryDto(StandardPhraseCategoryDto other) : this() {
+      id_ = other.id_;
+      label_ = other.label_;
+      enabled_ = other.enabled_;
+      order_ = other.order_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseCategoryDto Clone() {
+      return new StandardPhraseCategoryDto(this);
+    }
+
+    /// <summary>Field number for the "id" field.</summary>
+    public const int IdFieldNumber = 1;
+    private string id_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Id {
+      get { return id_; }
+      set {
+        id_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "label" field.</summary>
+    public const int LabelFieldNumber = 2;
+    private string label_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Label {
+      get { return label_; }
+      set {
+        label_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "enabled" field.</summary>
+    public const int EnabledFieldNumber = 3;
+    private bool enabled_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Enabled {
+      get { return enabled_; }
+      set {
+        enabled_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "order" field.</summary>
+    public const int OrderFieldNumber = 4;
+    private int order_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int Order {
+      get { return order_; }
+      set {
+        order_ = value;
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as StandardPhraseCategoryDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(StandardPhraseCategoryDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (Id != other.Id) return false;
+      if (Label != other.Label) return false;
+      if (Enabled != other.Enabled) return false;
+      if (Order != other.Order) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (Id.Length != 0) hash ^= Id.GetHashCode();
+      if (Label.Length != 0) hash ^= Label.GetHashCode();
+      if (Enabled != false) hash ^= Enabled.GetHashCode();
+      if (Order != 0) hash ^= Order.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Label.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Label);
+      }
+      if (Enabled != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(Enabled);
+      }
+      if (Order != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(Order);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Label.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Label);
+      }
+      if (Enabled != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(Enabled);
+      }
+      if (Order != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(Order);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (Id.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Id);
+      }
+      if (Label.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Label);
+      }
+      if (Enabled != false) {
+        size += 1 + 1;
+      }
+      if (Order != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(Order);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(StandardPhraseCategoryDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.Id.Length != 0) {
+        Id = other.Id;
+      }
+      if (other.Label.Length != 0) {
+        Label = other.Label;
+      }
+      if (other.Enabled != false) {
+        Enabled = other.Enabled;
+      }
+      if (other.Order != 0) {
+        Order = other.Order;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Label = input.ReadString();
+            break;
+          }
+          case 24: {
+            Enabled = input.ReadBool();
+            break;
+          }
+          case 32: {
+            Order = input.ReadInt32();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Label = input.ReadString();
+            break;
+          }
+          case 24: {
+            Enabled = input.ReadBool();
+            break;
+          }
+          case 32: {
+            Order = input.ReadInt32();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class StandardPhraseEntryDto : pb::IMessage<StandardPhraseEntryDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<StandardPhraseEntryDto> _parser = new pb::MessageParser<StandardPhraseEntryDto>(() => new StandardPhraseEntryDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<StandardPhraseEntryDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseReflection.Descriptor.MessageTypes[8]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseEntryDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseEntryDto(StandardPhraseEntryDto other) : this() {
+      id_ = other.id_;
+      displayText_ = other.displayText_;
+      submittedText_ = other.submittedText_;
+      order_ = other.order_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public StandardPhraseEntryDto Clone() {
+      return new StandardPhraseEntryDto(this);
+    }
+
+    /// <summary>Field number for the "id" field.</summary>
+    public const int IdFieldNumber = 1;
+    private string id_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Id {
+      get { return id_; }
+      set {
+        id_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "display_text" field.</summary>
+    public const int DisplayTextFieldNumber = 2;
+    private string displayText_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string DisplayText {
+      get { return displayText_; }
+      set {
+        displayText_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "submitted_text" field.</summary>
+    public const int SubmittedTextFieldNumber = 3;
+    private readonly static string SubmittedTextDefaultValue = "";
+
+    private string submittedText_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SubmittedText {
+      get { return submittedText_ ?? SubmittedTextDefaultValue; }
+      set {
+        submittedText_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "submitted_text" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSubmittedText {
+      get { return submittedText_ != null; }
+    }
+    /// <summary>Clears the value of the "submitted_text" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSubmittedText() {
+      submittedText_ = null;
+    }
+
+    /// <summary>Field number for the "order" field.</summary>
+    public const int OrderFieldNumber = 4;
+    private int order_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int Order {
+      get { return order_; }
+      set {
+        order_ = value;
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as StandardPhraseEntryDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(StandardPhraseEntryDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (Id != other.Id) return false;
+      if (DisplayText != other.DisplayText) return false;
+      if (SubmittedText != other.SubmittedText) return false;
+      if (Order != other.Order) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (Id.Length != 0) hash ^= Id.GetHashCode();
+      if (DisplayText.Length != 0) hash ^= DisplayText.GetHashCode();
+      if (HasSubmittedText) hash ^= SubmittedText.GetHashCode();
+      if (Order != 0) hash ^= Order.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (DisplayText.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(DisplayText);
+      }
+      if (HasSubmittedText) {
+        output.WriteRawTag(26);
+        output.WriteString(SubmittedText);
+      }
+      if (Order != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(Order);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (DisplayText.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(DisplayText);
+      }
+      if (HasSubmittedText) {
+        output.WriteRawTag(26);
+        output.WriteString(SubmittedText);
+      }
+      if (Order != 0) {
+        output.WriteRawTag(32);
+        output.WriteInt32(Order);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (Id.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Id);
+      }
+      if (DisplayText.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(DisplayText);
+      }
+      if (HasSubmittedText) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SubmittedText);
+      }
+      if (Order != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(Order);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(StandardPhraseEntryDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.Id.Length != 0) {
+        Id = other.Id;
+      }
+      if (other.DisplayText.Length != 0) {
+        DisplayText = other.DisplayText;
+      }
+      if (other.HasSubmittedText) {
+        SubmittedText = other.SubmittedText;
+      }
+      if (other.Order != 0) {
+        Order = other.Order;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            DisplayText = input.ReadString();
+            break;
+          }
+          case 26: {
+            SubmittedText = input.ReadString();
+            break;
+          }
+          case 32: {
+            Order = input.ReadInt32();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            DisplayText = input.ReadString();
+            break;
+          }
+          case 26: {
+            SubmittedText = input.ReadString();
+            break;
+          }
+          case 32: {
+            Order = input.ReadInt32();
             break;
           }
         }

@@ -29,27 +29,39 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             "b3RvGh9nb29nbGUvcHJvdG9idWYvdGltZXN0YW1wLnByb3RvIiAKHkdldFZv",
             "aWNlUmVtaW5kZXJDYXRhbG9nUmVxdWVzdCJgCh9HZXRWb2ljZVJlbWluZGVy",
             "Q2F0YWxvZ1Jlc3BvbnNlEj0KBnJlc3VsdBgBIAEoCzItLnRhbGxhdGlhLnBs",
-            "YXRmb3JtLnYxLlZvaWNlUmVtaW5kZXJDYXRhbG9nRHRvIp0CChdWb2ljZVJl",
+            "YXRmb3JtLnYxLlZvaWNlUmVtaW5kZXJDYXRhbG9nRHRvIocDChdWb2ljZVJl",
             "bWluZGVyQ2F0YWxvZ0R0bxIXCg9jYXRhbG9nX3ZlcnNpb24YASABKAkSNAoQ",
             "Z2VuZXJhdGVkX2F0X3V0YxgCIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1l",
-            "c3RhbXASDwoHcGx1Z2lucxgDIAMoCRIYChBkaXNhYmxlZF9wbHVnaW5zGAQg",
-            "AygJEjsKBnZvaWNlcxgFIAMoCzIrLnRhbGxhdGlhLnBsYXRmb3JtLnYxLlZv",
-            "aWNlUmVtaW5kZXJWb2ljZUR0bxJLCgtkaWFnbm9zdGljcxgGIAMoCzI2LnRh",
-            "bGxhdGlhLnBsYXRmb3JtLnYxLlZvaWNlUmVtaW5kZXJQbHVnaW5EaWFnbm9z",
-            "dGljRHRvIssCChVWb2ljZVJlbWluZGVyVm9pY2VEdG8SEAoIdm9pY2VfaWQY",
-            "ASABKAkSFQoNc2VsZWN0aW9uX2tleRgCIAEoCRIUCgxkaXNwbGF5X25hbWUY",
-            "AyABKAkSGAoLZGVzY3JpcHRpb24YBCABKAlIAIgBARISCgphc3NldF9wYXRo",
-            "GAUgASgJEhMKC2R1cmF0aW9uX21zGAYgASgFEhUKDWNhdGVnb3J5X3RhZ3MY",
-            "ByADKAkSEQoJcGx1Z2luX2lkGAggASgJEhsKE3BsdWdpbl9kaXNwbGF5X25h",
-            "bWUYCSABKAkSFgoOcGx1Z2luX3ZlcnNpb24YCiABKAkSFQoNcGx1Z2luX3N0",
-            "YXR1cxgLIAEoCRITCgtzb3VyY2Vfa2luZBgMIAEoCRIVCg1pc19zZWxlY3Rh",
-            "YmxlGA0gASgIQg4KDF9kZXNjcmlwdGlvbiJBCiBWb2ljZVJlbWluZGVyUGx1",
-            "Z2luRGlhZ25vc3RpY0R0bxIMCgRjb2RlGAEgASgJEg8KB21lc3NhZ2UYAiAB",
-            "KAkyngEKE05vdGlmaWNhdGlvblNlcnZpY2UShgEKF0dldFZvaWNlUmVtaW5k",
-            "ZXJDYXRhbG9nEjQudGFsbGF0aWEucGxhdGZvcm0udjEuR2V0Vm9pY2VSZW1p",
-            "bmRlckNhdGFsb2dSZXF1ZXN0GjUudGFsbGF0aWEucGxhdGZvcm0udjEuR2V0",
-            "Vm9pY2VSZW1pbmRlckNhdGFsb2dSZXNwb25zZUItqgIqQ2Fsc2FCZXguSHR0",
-            "cEFwaS5HcnBjQ29udHJhY3RzLlBsYXRmb3JtLlYxYgZwcm90bzM="));
+            "c3RhbXASRAoHcGx1Z2lucxgDIAMoCzIzLnRhbGxhdGlhLnBsYXRmb3JtLnYx",
+            "LlZvaWNlUmVtaW5kZXJQbHVnaW5QYWNrYWdlRHRvEk0KEGRpc2FibGVkX3Bs",
+            "dWdpbnMYBCADKAsyMy50YWxsYXRpYS5wbGF0Zm9ybS52MS5Wb2ljZVJlbWlu",
+            "ZGVyUGx1Z2luUGFja2FnZUR0bxI7CgZ2b2ljZXMYBSADKAsyKy50YWxsYXRp",
+            "YS5wbGF0Zm9ybS52MS5Wb2ljZVJlbWluZGVyVm9pY2VEdG8SSwoLZGlhZ25v",
+            "c3RpY3MYBiADKAsyNi50YWxsYXRpYS5wbGF0Zm9ybS52MS5Wb2ljZVJlbWlu",
+            "ZGVyUGx1Z2luRGlhZ25vc3RpY0R0byLLAgoVVm9pY2VSZW1pbmRlclZvaWNl",
+            "RHRvEhAKCHZvaWNlX2lkGAEgASgJEhUKDXNlbGVjdGlvbl9rZXkYAiABKAkS",
+            "FAoMZGlzcGxheV9uYW1lGAMgASgJEhgKC2Rlc2NyaXB0aW9uGAQgASgJSACI",
+            "AQESEgoKYXNzZXRfcGF0aBgFIAEoCRITCgtkdXJhdGlvbl9tcxgGIAEoBRIV",
+            "Cg1jYXRlZ29yeV90YWdzGAcgAygJEhEKCXBsdWdpbl9pZBgIIAEoCRIbChNw",
+            "bHVnaW5fZGlzcGxheV9uYW1lGAkgASgJEhYKDnBsdWdpbl92ZXJzaW9uGAog",
+            "ASgJEhUKDXBsdWdpbl9zdGF0dXMYCyABKAkSEwoLc291cmNlX2tpbmQYDCAB",
+            "KAkSFQoNaXNfc2VsZWN0YWJsZRgNIAEoCEIOCgxfZGVzY3JpcHRpb24iQQog",
+            "Vm9pY2VSZW1pbmRlclBsdWdpbkRpYWdub3N0aWNEdG8SDAoEY29kZRgBIAEo",
+            "CRIPCgdtZXNzYWdlGAIgASgJIpMDCh1Wb2ljZVJlbWluZGVyUGx1Z2luUGFj",
+            "a2FnZUR0bxIRCglwbHVnaW5faWQYASABKAkSFAoMZGlzcGxheV9uYW1lGAIg",
+            "ASgJEg8KB3ZlcnNpb24YAyABKAkSGAoLZGVzY3JpcHRpb24YBCABKAlIAIgB",
+            "ARITCgtzb3VyY2Vfa2luZBgFIAEoCRIOCgZzdGF0dXMYBiABKAkSEgoKaXNf",
+            "YnVuZGxlZBgHIAEoCBIVCg1pc19zZWxlY3RhYmxlGAggASgIEhIKCnNvcnRf",
+            "b3JkZXIYCSABKAUSEwoLdm9pY2VfY291bnQYCiABKAUSFwoPbWluX3dlYl92",
+            "ZXJzaW9uGAsgASgJEhcKD21pbl9hcGlfdmVyc2lvbhgMIAEoCRIWCg5zZWxl",
+            "Y3Rpb25fa2V5cxgNIAMoCRJLCgtkaWFnbm9zdGljcxgOIAMoCzI2LnRhbGxh",
+            "dGlhLnBsYXRmb3JtLnYxLlZvaWNlUmVtaW5kZXJQbHVnaW5EaWFnbm9zdGlj",
+            "RHRvQg4KDF9kZXNjcmlwdGlvbjKeAQoTTm90aWZpY2F0aW9uU2VydmljZRKG",
+            "AQoXR2V0Vm9pY2VSZW1pbmRlckNhdGFsb2cSNC50YWxsYXRpYS5wbGF0Zm9y",
+            "bS52MS5HZXRWb2ljZVJlbWluZGVyQ2F0YWxvZ1JlcXVlc3QaNS50YWxsYXRp",
+            "YS5wbGF0Zm9ybS52MS5HZXRWb2ljZVJlbWluZGVyQ2F0YWxvZ1Jlc3BvbnNl",
+            "Qi2qAipDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuUGxhdGZvcm0u",
+            "VjFiBnByb3RvMw=="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -57,7 +69,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetVoiceReminderCatalogResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.GetVoiceReminderCatalogResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderCatalogDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderCatalogDto.Parser, new[]{ "CatalogVersion", "GeneratedAtUtc", "Plugins", "DisabledPlugins", "Voices", "Diagnostics" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderVoiceDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderVoiceDto.Parser, new[]{ "VoiceId", "SelectionKey", "DisplayName", "Description", "AssetPath", "DurationMs", "CategoryTags", "PluginId", "PluginDisplayName", "PluginVersion", "PluginStatus", "SourceKind", "IsSelectable" }, new[]{ "Description" }, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto.Parser, new[]{ "Code", "Message" }, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto.Parser, new[]{ "Code", "Message" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto.Parser, new[]{ "PluginId", "DisplayName", "Version", "Description", "SourceKind", "Status", "IsBundled", "IsSelectable", "SortOrder", "VoiceCount", "MinWebVersion", "MinApiVersion", "SelectionKeys", "Diagnostics" }, new[]{ "Description" }, null, null, null)
           }));
     }
     #endregion
@@ -508,23 +521,23 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
     /// <summary>Field number for the "plugins" field.</summary>
     public const int PluginsFieldNumber = 3;
-    private static readonly pb::FieldCodec<string> _repeated_plugins_codec
-        = pb::FieldCodec.ForString(26);
-    private readonly pbc::RepeatedField<string> plugins_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> _repeated_plugins_codec
+        = pb::FieldCodec.ForMessage(26, global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> plugins_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> Plugins {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> Plugins {
       get { return plugins_; }
     }
 
     /// <summary>Field number for the "disabled_plugins" field.</summary>
     public const int DisabledPluginsFieldNumber = 4;
-    private static readonly pb::FieldCodec<string> _repeated_disabledPlugins_codec
-        = pb::FieldCodec.ForString(34);
-    private readonly pbc::RepeatedField<string> disabledPlugins_ = new pbc::RepeatedField<string>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> _repeated_disabledPlugins_codec
+        = pb::FieldCodec.ForMessage(34, global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> disabledPlugins_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<string> DisabledPlugins {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginPackageDto> DisabledPlugins {
       get { return disabledPlugins_; }
     }
 
@@ -1651,6 +1664,677 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           }
           case 18: {
             Message = input.ReadString();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class VoiceReminderPluginPackageDto : pb::IMessage<VoiceReminderPluginPackageDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<VoiceReminderPluginPackageDto> _parser = new pb::MessageParser<VoiceReminderPluginPackageDto>(() => new VoiceReminderPluginPackageDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<VoiceReminderPluginPackageDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.NotificationReflection.Descriptor.MessageTypes[5]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VoiceReminderPluginPackageDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VoiceReminderPluginPackageDto(VoiceReminderPluginPackageDto other) : this() {
+      pluginId_ = other.pluginId_;
+      displayName_ = other.displayName_;
+      version_ = other.version_;
+      description_ = other.description_;
+      sourceKind_ = other.sourceKind_;
+      status_ = other.status_;
+      isBundled_ = other.isBundled_;
+      isSelectable_ = other.isSelectable_;
+      sortOrder_ = other.sortOrder_;
+      voiceCount_ = other.voiceCount_;
+      minWebVersion_ = other.minWebVersion_;
+      minApiVersion_ = other.minApiVersion_;
+      selectionKeys_ = other.selectionKeys_.Clone();
+      diagnostics_ = other.diagnostics_.Clone();
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VoiceReminderPluginPackageDto Clone() {
+      return new VoiceReminderPluginPackageDto(this);
+    }
+
+    /// <summary>Field number for the "plugin_id" field.</summary>
+    public const int PluginIdFieldNumber = 1;
+    private string pluginId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string PluginId {
+      get { return pluginId_; }
+      set {
+        pluginId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "display_name" field.</summary>
+    public const int DisplayNameFieldNumber = 2;
+    private string displayName_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string DisplayName {
+      get { return displayName_; }
+      set {
+        displayName_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "version" field.</summary>
+    public const int VersionFieldNumber = 3;
+    private string version_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Version {
+      get { return version_; }
+      set {
+        version_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "description" field.</summary>
+    public const int DescriptionFieldNumber = 4;
+    private readonly static string DescriptionDefaultValue = "";
+
+    private string description_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Description {
+      get { return description_ ?? DescriptionDefaultValue; }
+      set {
+        description_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "description" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasDescription {
+      get { return description_ != null; }
+    }
+    /// <summary>Clears the value of the "description" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearDescription() {
+      description_ = null;
+    }
+
+    /// <summary>Field number for the "source_kind" field.</summary>
+    public const int SourceKindFieldNumber = 5;
+    private string sourceKind_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SourceKind {
+      get { return sourceKind_; }
+      set {
+        sourceKind_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "status" field.</summary>
+    public const int StatusFieldNumber = 6;
+    private string status_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Status {
+      get { return status_; }
+      set {
+        status_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "is_bundled" field.</summary>
+    public const int IsBundledFieldNumber = 7;
+    private bool isBundled_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool IsBundled {
+      get { return isBundled_; }
+      set {
+        isBundled_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "is_selectable" field.</summary>
+    public const int IsSelectableFieldNumber = 8;
+    private bool isSelectable_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool IsSelectable {
+      get { return isSelectable_; }
+      set {
+        isSelectable_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "sort_order" field.</summary>
+    public const int SortOrderFieldNumber = 9;
+    private int sortOrder_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int SortOrder {
+      get { return sortOrder_; }
+      set {
+        sortOrder_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "voice_count" field.</summary>
+    public const int VoiceCountFieldNumber = 10;
+    private int voiceCount_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int VoiceCount {
+      get { return voiceCount_; }
+      set {
+        voiceCount_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "min_web_version" field.</summary>
+    public const int MinWebVersionFieldNumber = 11;
+    private string minWebVersion_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string MinWebVersion {
+      get { return minWebVersion_; }
+      set {
+        minWebVersion_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "min_api_version" field.</summary>
+    public const int MinApiVersionFieldNumber = 12;
+    private string minApiVersion_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string MinApiVersion {
+      get { return minApiVersion_; }
+      set {
+        minApiVersion_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "selection_keys" field.</summary>
+    public const int SelectionKeysFieldNumber = 13;
+    private static readonly pb::FieldCodec<string> _repeated_selectionKeys_codec
+        = pb::FieldCodec.ForString(106);
+    private readonly pbc::RepeatedField<string> selectionKeys_ = new pbc::RepeatedField<string>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<string> SelectionKeys {
+      get { return selectionKeys_; }
+    }
+
+    /// <summary>Field number for the "diagnostics" field.</summary>
+    public const int DiagnosticsFieldNumber = 14;
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto> _repeated_diagnostics_codec
+        = pb::FieldCodec.ForMessage(114, global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto> diagnostics_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.VoiceReminderPluginDiagnosticDto> Diagnostics {
+      get { return diagnostics_; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as VoiceReminderPluginPackageDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(VoiceReminderPluginPackageDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (PluginId != other.PluginId) return false;
+      if (DisplayName != other.DisplayName) return false;
+      if (Version != other.Version) return false;
+      if (Description != other.Description) return false;
+      if (SourceKind != other.SourceKind) return false;
+      if (Status != other.Status) return false;
+      if (IsBundled != other.IsBundled) return false;
+      if (IsSelectable != other.IsSelectable) return false;
+      if (SortOrder != other.SortOrder) return false;
+      if (VoiceCount != other.VoiceCount) return false;
+      if (MinWebVersion != other.MinWebVersion) return false;
+      if (MinApiVersion != other.MinApiVersion) return false;
+      if(!selectionKeys_.Equals(other.selectionKeys_)) return false;
+      if(!diagnostics_.Equals(other.diagnostics_)) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (PluginId.Length != 0) hash ^= PluginId.GetHashCode();
+      if (DisplayName.Length != 0) hash ^= DisplayName.GetHashCode();
+      if (Version.Length != 0) hash ^= Version.GetHashCode();
+      if (HasDescription) hash ^= Description.GetHashCode();
+      if (SourceKind.Length != 0) hash ^= SourceKind.GetHashCode();
+      if (Status.Length != 0) hash ^= Status.GetHashCode();
+      if (IsBundled != false) hash ^= IsBundled.GetHashCode();
+      if (IsSelectable != false) hash ^= IsSelectable.GetHashCode();
+      if (SortOrder != 0) hash ^= SortOrder.GetHashCode();
+      if (VoiceCount != 0) hash ^= VoiceCount.GetHashCode();
+      if (MinWebVersion.Length != 0) hash ^= MinWebVersion.GetHashCode();
+      if (MinApiVersion.Length != 0) hash ^= MinApiVersion.GetHashCode();
+      hash ^= selectionKeys_.GetHashCode();
+      hash ^= diagnostics_.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (PluginId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(PluginId);
+      }
+      if (DisplayName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(DisplayName);
+      }
+      if (Version.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Version);
+      }
+      if (HasDescription) {
+        output.WriteRawTag(34);
+        output.WriteString(Description);
+      }
+      if (SourceKind.Length != 0) {
+        output.WriteRawTag(42);
+        output.WriteString(SourceKind);
+      }
+      if (Status.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(Status);
+      }
+      if (IsBundled != false) {
+        output.WriteRawTag(56);
+        output.WriteBool(IsBundled);
+      }
+      if (IsSelectable != false) {
+        output.WriteRawTag(64);
+        output.WriteBool(IsSelectable);
+      }
+      if (SortOrder != 0) {
+        output.WriteRawTag(72);
+        output.WriteInt32(SortOrder);
+      }
+      if (VoiceCount != 0) {
+        output.WriteRawTag(80);
+        output.WriteInt32(VoiceCount);
+      }
+      if (MinWebVersion.Length != 0) {
+        output.WriteRawTag(90);
+        output.WriteString(MinWebVersion);
+      }
+      if (MinApiVersion.Length != 0) {
+        output.WriteRawTag(98);
+        output.WriteString(MinApiVersion);
+      }
+      selectionKeys_.WriteTo(output, _repeated_selectionKeys_codec);
+      diagnostics_.WriteTo(output, _repeated_diagnostics_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (PluginId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(PluginId);
+      }
+      if (DisplayName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(DisplayName);
+      }
+      if (Version.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Version);
+      }
+      if (HasDescription) {
+        output.WriteRawTag(34);
+        output.WriteString(Description);
+      }
+      if (SourceKind.Length != 0) {
+        output.WriteRawTag(42);
+        output.WriteString(SourceKind);
+      }
+      if (Status.Length != 0) {
+        output.WriteRawTag(50);
+        output.WriteString(Status);
+      }
+      if (IsBundled != false) {
+        output.WriteRawTag(56);
+        output.WriteBool(IsBundled);
+      }
+      if (IsSelectable != false) {
+        output.WriteRawTag(64);
+        output.WriteBool(IsSelectable);
+      }
+      if (SortOrder != 0) {
+        output.WriteRawTag(72);
+        output.WriteInt32(SortOrder);
+      }
+      if (VoiceCount != 0) {
+        output.WriteRawTag(80);
+        output.WriteInt32(VoiceCount);
+      }
+      if (MinWebVersion.Length != 0) {
+        output.WriteRawTag(90);
+        output.WriteString(MinWebVersion);
+      }
+      if (MinApiVersion.Length != 0) {
+        output.WriteRawTag(98);
+        output.WriteString(MinApiVersion);
+      }
+      selectionKeys_.WriteTo(ref output, _repeated_selectionKeys_codec);
+      diagnostics_.WriteTo(ref output, _repeated_diagnostics_codec);
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (PluginId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(PluginId);
+      }
+      if (DisplayName.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(DisplayName);
+      }
+      if (Version.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Version);
+      }
+      if (HasDescription) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Description);
+      }
+      if (SourceKind.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SourceKind);
+      }
+      if (Status.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Status);
+      }
+      if (IsBundled != false) {
+        size += 1 + 1;
+      }
+      if (IsSelectable != false) {
+        size += 1 + 1;
+      }
+      if (SortOrder != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(SortOrder);
+      }
+      if (VoiceCount != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(VoiceCount);
+      }
+      if (MinWebVersion.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(MinWebVersion);
+      }
+      if (MinApiVersion.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(MinApiVersion);
+      }
+      size += selectionKeys_.CalculateSize(_repeated_selectionKeys_codec);
+      size += diagnostics_.CalculateSize(_repeated_diagnostics_codec);
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(VoiceReminderPluginPackageDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.PluginId.Length != 0) {
+        PluginId = other.PluginId;
+      }
+      if (other.DisplayName.Length != 0) {
+        DisplayName = other.DisplayName;
+      }
+      if (other.Version.Length != 0) {
+        Version = other.Version;
+      }
+      if (other.HasDescription) {
+        Description = other.Description;
+      }
+      if (other.SourceKind.Length != 0) {
+        SourceKind = other.SourceKind;
+      }
+      if (other.Status.Length != 0) {
+        Status = other.Status;
+      }
+      if (other.IsBundled != false) {
+        IsBundled = other.IsBundled;
+      }
+      if (other.IsSelectable != false) {
+        IsSelectable = other.IsSelectable;
+      }
+      if (other.SortOrder != 0) {
+        SortOrder = other.SortOrder;
+      }
+      if (other.VoiceCount != 0) {
+        VoiceCount = other.VoiceCount;
+      }
+      if (other.MinWebVersion.Length != 0) {
+        MinWebVersion = other.MinWebVersion;
+      }
+      if (other.MinApiVersion.Length != 0) {
+        MinApiVersion = other.MinApiVersion;
+      }
+      selectionKeys_.Add(other.selectionKeys_);
+      diagnostics_.Add(other.diagnostics_);
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            PluginId = input.ReadString();
+            break;
+          }
+          case 18: {
+            DisplayName = input.ReadString();
+            break;
+          }
+          case 26: {
+            Version = input.ReadString();
+            break;
+          }
+          case 34: {
+            Description = input.ReadString();
+            break;
+          }
+          case 42: {
+            SourceKind = input.ReadString();
+            break;
+          }
+          case 50: {
+            Status = input.ReadString();
+            break;
+          }
+          case 56: {
+            IsBundled = input.ReadBool();
+            break;
+          }
+          case 64: {
+            IsSelectable = input.ReadBool();
+            break;
+          }
+          case 72: {
+            SortOrder = input.ReadInt32();
+            break;
+          }
+          case 80: {
+            VoiceCount = input.ReadInt32();
+            break;
+          }
+          case 90: {
+            MinWebVersion = input.ReadString();
+            break;
+          }
+          case 98: {
+            MinApiVersion = input.ReadString();
+            break;
+          }
+          case 106: {
+            selectionKeys_.AddEntriesFrom(input, _repeated_selectionKeys_codec);
+            break;
+          }
+          case 114: {
+            diagnostics_.AddEntriesFrom(input, _repeated_diagnostics_codec);
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            PluginId = input.ReadString();
+            break;
+          }
+          case 18: {
+            DisplayName = input.ReadString();
+            break;
+          }
+          case 26: {
+            Version = input.ReadString();
+            break;
+          }
+          case 34: {
+            Description = input.ReadString();
+            break;
+          }
+          case 42: {
+            SourceKind = input.ReadString();
+            break;
+          }
+          case 50: {
+            Status = input.ReadString();
+            break;
+          }
+          case 56: {
+            IsBundled = input.ReadBool();
+            break;
+          }
+          case 64: {
+            IsSelectable = input.ReadBool();
+            break;
+          }
+          case 72: {
+            SortOrder = input.ReadInt32();
+            break;
+          }
+          case 80: {
+            VoiceCount = input.ReadInt32();
+            break;
+          }
+          case 90: {
+            MinWebVersion = input.ReadString();
+            break;
+          }
+          case 98: {
+            MinApiVersion = input.ReadString();
+            break;
+          }
+          case 106: {
+            selectionKeys_.AddEntriesFrom(ref input, _repeated_selectionKeys_codec);
+            break;
+          }
+          case 114: {
+            diagnostics_.AddEntriesFrom(ref input, _repeated_diagnostics_codec);
             break;
           }
         }

@@ -42,7 +42,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             "bmZpZ3VyZWQYAyABKAgSFQoNZXJyb3Jfc3VtbWFyeRgEIAEoCRJACgVpdGVt",
             "cxgFIAMoCzIxLnRhbGxhdGlhLnBsYXRmb3JtLnYxLlN0ZWFtQWNoaWV2ZW1l",
             "bnRTeW5jSXRlbUR0bxIPCgdza2lwcGVkGAYgASgFEhEKCWF0dGVtcHRlZBgH",
-            "IAEoBRIRCglzdWNjZWVkZWQYCCABKAgSDgoGZmFpbGVkGAkgASgFIh0KG1Vw",
+            "IAEoBRIRCglzdWNjZWVkZWQYCCABKAUSDgoGZmFpbGVkGAkgASgFIh0KG1Vw",
             "ZGF0ZVN0ZWFtQ29uZmlnUmVxdWVzdER0byIQCg5TdGVhbUNvbmZpZ0R0byKU",
             "AQobU3RlYW1BY2hpZXZlbWVudFN5bmNJdGVtRHRvEhwKFGxvY2FsX2FjaGll",
             "dmVtZW50X2lkGAEgASgJEhwKFHN0ZWFtX2FjaGlldmVtZW50X2lkGAIgASgJ",
@@ -1733,10 +1733,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
 
     /// <summary>Field number for the "succeeded" field.</summary>
     public const int SucceededFieldNumber = 8;
-    private bool succeeded_;
+    private int succeeded_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool Succeeded {
+    public int Succeeded {
       get { return succeeded_; }
       set {
         succeeded_ = value;
@@ -1793,7 +1793,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       hash ^= items_.GetHashCode();
       if (Skipped != 0) hash ^= Skipped.GetHashCode();
       if (Attempted != 0) hash ^= Attempted.GetHashCode();
-      if (Succeeded != false) hash ^= Succeeded.GetHashCode();
+      if (Succeeded != 0) hash ^= Succeeded.GetHashCode();
       if (Failed != 0) hash ^= Failed.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
@@ -1838,9 +1838,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(56);
         output.WriteInt32(Attempted);
       }
-      if (Succeeded != false) {
+      if (Succeeded != 0) {
         output.WriteRawTag(64);
-        output.WriteBool(Succeeded);
+        output.WriteInt32(Succeeded);
       }
       if (Failed != 0) {
         output.WriteRawTag(72);
@@ -1881,9 +1881,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
         output.WriteRawTag(56);
         output.WriteInt32(Attempted);
       }
-      if (Succeeded != false) {
+      if (Succeeded != 0) {
         output.WriteRawTag(64);
-        output.WriteBool(Succeeded);
+        output.WriteInt32(Succeeded);
       }
       if (Failed != 0) {
         output.WriteRawTag(72);
@@ -1918,8 +1918,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (Attempted != 0) {
         size += 1 + pb::CodedOutputStream.ComputeInt32Size(Attempted);
       }
-      if (Succeeded != false) {
-        size += 1 + 1;
+      if (Succeeded != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(Succeeded);
       }
       if (Failed != 0) {
         size += 1 + pb::CodedOutputStream.ComputeInt32Size(Failed);
@@ -1955,7 +1955,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (other.Attempted != 0) {
         Attempted = other.Attempted;
       }
-      if (other.Succeeded != false) {
+      if (other.Succeeded != 0) {
         Succeeded = other.Succeeded;
       }
       if (other.Failed != 0) {
@@ -2009,7 +2009,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             break;
           }
           case 64: {
-            Succeeded = input.ReadBool();
+            Succeeded = input.ReadInt32();
             break;
           }
           case 72: {
@@ -2064,7 +2064,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             break;
           }
           case 64: {
-            Succeeded = input.ReadBool();
+            Succeeded = input.ReadInt32();
             break;
           }
           case 72: {

@@ -44,20 +44,25 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             "LnYxLkdpdENvbmZpZ1Byb2ZpbGVzRHRvEjwKCWFpX2NvbW1pdBgDIAEoCzIp",
             "LnRhbGxhdGlhLnByb2plY3QudjEuR2l0Q29uZmlnQWlDb21taXREdG8iWgoW",
             "R2l0Q29uZmlnTW9uaXRvcmluZ0R0bxIcChRhdXRvX3JlZnJlc2hfZW5hYmxl",
-            "ZBgBIAEoCBIiChptYXhfbW9uaXRvcmVkX3JlcG9zaXRvcmllcxgCIAEoBSJo",
-            "ChRHaXRDb25maWdQcm9maWxlc0R0bxISCgVpdGVtcxgBIAEoCUgAiAEBEh0K",
-            "EGxhc3Rfc2VsZWN0ZWRfaWQYAiABKAlIAYgBAUIICgZfaXRlbXNCEwoRX2xh",
-            "c3Rfc2VsZWN0ZWRfaWQirgEKFEdpdENvbmZpZ0FpQ29tbWl0RHRvEhgKEGRl",
-            "ZmF1bHRfYmVoYXZpb3IYASABKAkSFAoMZGVmYXVsdF9wdXNoGAIgASgJEicK",
-            "H2RlZmF1bHRfcHVsbF9yZWJhc2VfYmVmb3JlX3B1c2gYAyABKAkSHQoVZGVm",
-            "YXVsdF9zaWduZWRfb2ZmX2J5GAQgASgJEh4KFmRlZmF1bHRfY29fYXV0aG9y",
-            "ZWRfYnkYBSABKAky5QEKEEdpdENvbmZpZ1NlcnZpY2USYwoMR2V0R2l0Q29u",
-            "ZmlnEigudGFsbGF0aWEucHJvamVjdC52MS5HZXRHaXRDb25maWdSZXF1ZXN0",
-            "GikudGFsbGF0aWEucHJvamVjdC52MS5HZXRHaXRDb25maWdSZXNwb25zZRJs",
-            "Cg9VcGRhdGVHaXRDb25maWcSKy50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0",
-            "ZUdpdENvbmZpZ1JlcXVlc3QaLC50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0",
-            "ZUdpdENvbmZpZ1Jlc3BvbnNlQiyqAilDYWxzYUJleC5IdHRwQXBpLkdycGND",
-            "b250cmFjdHMuUHJvamVjdC5WMWIGcHJvdG8z"));
+            "ZBgBIAEoCBIiChptYXhfbW9uaXRvcmVkX3JlcG9zaXRvcmllcxgCIAEoBSKD",
+            "AQoUR2l0Q29uZmlnUHJvZmlsZXNEdG8SNwoFaXRlbXMYASADKAsyKC50YWxs",
+            "YXRpYS5wcm9qZWN0LnYxLkdpdENvbmZpZ1Byb2ZpbGVEdG8SHQoQbGFzdF9z",
+            "ZWxlY3RlZF9pZBgCIAEoCUgAiAEBQhMKEV9sYXN0X3NlbGVjdGVkX2lkIt0B",
+            "ChRHaXRDb25maWdBaUNvbW1pdER0bxIYChBkZWZhdWx0X2JlaGF2aW9yGAEg",
+            "ASgJEhQKDGRlZmF1bHRfcHVzaBgCIAEoCRInCh9kZWZhdWx0X3B1bGxfcmVi",
+            "YXNlX2JlZm9yZV9wdXNoGAMgASgJEh0KFWRlZmF1bHRfc2lnbmVkX29mZl9i",
+            "eRgEIAEoCRJNChZkZWZhdWx0X2NvX2F1dGhvcmVkX2J5GAUgASgLMi0udGFs",
+            "bGF0aWEucHJvamVjdC52MS5HaXRDb25maWdDb0F1dGhvcmVkQnlEdG8iPgoT",
+            "R2l0Q29uZmlnUHJvZmlsZUR0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIgASgJ",
+            "Eg0KBWVtYWlsGAMgASgJIkUKGEdpdENvbmZpZ0NvQXV0aG9yZWRCeUR0bxIM",
+            "CgRtb2RlGAEgASgJEgwKBG5hbWUYAiABKAkSDQoFZW1haWwYAyABKAky5QEK",
+            "EEdpdENvbmZpZ1NlcnZpY2USYwoMR2V0R2l0Q29uZmlnEigudGFsbGF0aWEu",
+            "cHJvamVjdC52MS5HZXRHaXRDb25maWdSZXF1ZXN0GikudGFsbGF0aWEucHJv",
+            "amVjdC52MS5HZXRHaXRDb25maWdSZXNwb25zZRJsCg9VcGRhdGVHaXRDb25m",
+            "aWcSKy50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0ZUdpdENvbmZpZ1JlcXVl",
+            "c3QaLC50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0ZUdpdENvbmZpZ1Jlc3Bv",
+            "bnNlQiyqAilDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuUHJvamVj",
+            "dC5WMWIGcHJvdG8z"));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -68,8 +73,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigDocumentDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigDocumentDto.Parser, new[]{ "SchemaVersion", "Monitoring", "Profiles", "AiCommit" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigUpdateRequest), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigUpdateRequest.Parser, new[]{ "Monitoring", "Profiles", "AiCommit" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigMonitoringDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigMonitoringDto.Parser, new[]{ "AutoRefreshEnabled", "MaxMonitoredRepositories" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfilesDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfilesDto.Parser, new[]{ "Items", "LastSelectedId" }, new[]{ "Items", "LastSelectedId" }, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigAiCommitDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigAiCommitDto.Parser, new[]{ "DefaultBehavior", "DefaultPush", "DefaultPullRebaseBeforePush", "DefaultSignedOffBy", "DefaultCoAuthoredBy" }, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfilesDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfilesDto.Parser, new[]{ "Items", "LastSelectedId" }, new[]{ "LastSelectedId" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigAiCommitDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigAiCommitDto.Parser, new[]{ "DefaultBehavior", "DefaultPush", "DefaultPullRebaseBeforePush", "DefaultSignedOffBy", "DefaultCoAuthoredBy" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto.Parser, new[]{ "Id", "Name", "Email" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto.Parser, new[]{ "Mode", "Name", "Email" }, null, null, null, null)
           }));
     }
     #endregion
@@ -1763,7 +1770,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public GitConfigProfilesDto(GitConfigProfilesDto other) : this() {
-      items_ = other.items_;
+      items_ = other.items_.Clone();
       lastSelectedId_ = other.lastSelectedId_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
@@ -1776,28 +1783,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "items" field.</summary>
     public const int ItemsFieldNumber = 1;
-    private readonly static string ItemsDefaultValue = "";
-
-    private string items_;
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto> _repeated_items_codec
+        = pb::FieldCodec.ForMessage(10, global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto> items_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string Items {
-      get { return items_ ?? ItemsDefaultValue; }
-      set {
-        items_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
-      }
-    }
-    /// <summary>Gets whether the "items" field is set</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool HasItems {
-      get { return items_ != null; }
-    }
-    /// <summary>Clears the value of the "items" field</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public void ClearItems() {
-      items_ = null;
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigProfileDto> Items {
+      get { return items_; }
     }
 
     /// <summary>Field number for the "last_selected_id" field.</summary>
@@ -1841,7 +1833,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
-      if (Items != other.Items) return false;
+      if(!items_.Equals(other.items_)) return false;
       if (LastSelectedId != other.LastSelectedId) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
@@ -1850,7 +1842,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
-      if (HasItems) hash ^= Items.GetHashCode();
+      hash ^= items_.GetHashCode();
       if (HasLastSelectedId) hash ^= LastSelectedId.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
@@ -1870,10 +1862,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
-      if (HasItems) {
-        output.WriteRawTag(10);
-        output.WriteString(Items);
-      }
+      items_.WriteTo(output, _repeated_items_codec);
       if (HasLastSelectedId) {
         output.WriteRawTag(18);
         output.WriteString(LastSelectedId);
@@ -1888,10 +1877,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
-      if (HasItems) {
-        output.WriteRawTag(10);
-        output.WriteString(Items);
-      }
+      items_.WriteTo(ref output, _repeated_items_codec);
       if (HasLastSelectedId) {
         output.WriteRawTag(18);
         output.WriteString(LastSelectedId);
@@ -1906,9 +1892,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
-      if (HasItems) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(Items);
-      }
+      size += items_.CalculateSize(_repeated_items_codec);
       if (HasLastSelectedId) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(LastSelectedId);
       }
@@ -1924,9 +1908,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (other == null) {
         return;
       }
-      if (other.HasItems) {
-        Items = other.Items;
-      }
+      items_.Add(other.items_);
       if (other.HasLastSelectedId) {
         LastSelectedId = other.LastSelectedId;
       }
@@ -1950,7 +1932,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
           case 10: {
-            Items = input.ReadString();
+            items_.AddEntriesFrom(input, _repeated_items_codec);
             break;
           }
           case 18: {
@@ -1977,7 +1959,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
           case 10: {
-            Items = input.ReadString();
+            items_.AddEntriesFrom(ref input, _repeated_items_codec);
             break;
           }
           case 18: {
@@ -2030,7 +2012,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       defaultPush_ = other.defaultPush_;
       defaultPullRebaseBeforePush_ = other.defaultPullRebaseBeforePush_;
       defaultSignedOffBy_ = other.defaultSignedOffBy_;
-      defaultCoAuthoredBy_ = other.defaultCoAuthoredBy_;
+      defaultCoAuthoredBy_ = other.defaultCoAuthoredBy_ != null ? other.defaultCoAuthoredBy_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2090,13 +2072,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "default_co_authored_by" field.</summary>
     public const int DefaultCoAuthoredByFieldNumber = 5;
-    private string defaultCoAuthoredBy_ = "";
+    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto defaultCoAuthoredBy_;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public string DefaultCoAuthoredBy {
+    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto DefaultCoAuthoredBy {
       get { return defaultCoAuthoredBy_; }
       set {
-        defaultCoAuthoredBy_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+        defaultCoAuthoredBy_ = value;
       }
     }
 
@@ -2119,7 +2101,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (DefaultPush != other.DefaultPush) return false;
       if (DefaultPullRebaseBeforePush != other.DefaultPullRebaseBeforePush) return false;
       if (DefaultSignedOffBy != other.DefaultSignedOffBy) return false;
-      if (DefaultCoAuthoredBy != other.DefaultCoAuthoredBy) return false;
+      if (!object.Equals(DefaultCoAuthoredBy, other.DefaultCoAuthoredBy)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2131,7 +2113,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (DefaultPush.Length != 0) hash ^= DefaultPush.GetHashCode();
       if (DefaultPullRebaseBeforePush.Length != 0) hash ^= DefaultPullRebaseBeforePush.GetHashCode();
       if (DefaultSignedOffBy.Length != 0) hash ^= DefaultSignedOffBy.GetHashCode();
-      if (DefaultCoAuthoredBy.Length != 0) hash ^= DefaultCoAuthoredBy.GetHashCode();
+      if (defaultCoAuthoredBy_ != null) hash ^= DefaultCoAuthoredBy.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2166,9 +2148,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteRawTag(34);
         output.WriteString(DefaultSignedOffBy);
       }
-      if (DefaultCoAuthoredBy.Length != 0) {
+      if (defaultCoAuthoredBy_ != null) {
         output.WriteRawTag(42);
-        output.WriteString(DefaultCoAuthoredBy);
+        output.WriteMessage(DefaultCoAuthoredBy);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
@@ -2196,9 +2178,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteRawTag(34);
         output.WriteString(DefaultSignedOffBy);
       }
-      if (DefaultCoAuthoredBy.Length != 0) {
+      if (defaultCoAuthoredBy_ != null) {
         output.WriteRawTag(42);
-        output.WriteString(DefaultCoAuthoredBy);
+        output.WriteMessage(DefaultCoAuthoredBy);
       }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
@@ -2222,8 +2204,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (DefaultSignedOffBy.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(DefaultSignedOffBy);
       }
-      if (DefaultCoAuthoredBy.Length != 0) {
-        size += 1 + pb::CodedOutputStream.ComputeStringSize(DefaultCoAuthoredBy);
+      if (defaultCoAuthoredBy_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(DefaultCoAuthoredBy);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -2249,8 +2231,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (other.DefaultSignedOffBy.Length != 0) {
         DefaultSignedOffBy = other.DefaultSignedOffBy;
       }
-      if (other.DefaultCoAuthoredBy.Length != 0) {
-        DefaultCoAuthoredBy = other.DefaultCoAuthoredBy;
+      if (other.defaultCoAuthoredBy_ != null) {
+        if (defaultCoAuthoredBy_ == null) {
+          DefaultCoAuthoredBy = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto();
+        }
+        DefaultCoAuthoredBy.MergeFrom(other.DefaultCoAuthoredBy);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2288,7 +2273,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 42: {
-            DefaultCoAuthoredBy = input.ReadString();
+            if (defaultCoAuthoredBy_ == null) {
+              DefaultCoAuthoredBy = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto();
+            }
+            input.ReadMessage(DefaultCoAuthoredBy);
             break;
           }
         }
@@ -2327,7 +2315,554 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 42: {
-            DefaultCoAuthoredBy = input.ReadString();
+            if (defaultCoAuthoredBy_ == null) {
+              DefaultCoAuthoredBy = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigCoAuthoredByDto();
+            }
+            input.ReadMessage(DefaultCoAuthoredBy);
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class GitConfigProfileDto : pb::IMessage<GitConfigProfileDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<GitConfigProfileDto> _parser = new pb::MessageParser<GitConfigProfileDto>(() => new GitConfigProfileDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<GitConfigProfileDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigReflection.Descriptor.MessageTypes[9]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigProfileDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigProfileDto(GitConfigProfileDto other) : this() {
+      id_ = other.id_;
+      name_ = other.name_;
+      email_ = other.email_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigProfileDto Clone() {
+      return new GitConfigProfileDto(this);
+    }
+
+    /// <summary>Field number for the "id" field.</summary>
+    public const int IdFieldNumber = 1;
+    private string id_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Id {
+      get { return id_; }
+      set {
+        id_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "name" field.</summary>
+    public const int NameFieldNumber = 2;
+    private string name_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Name {
+      get { return name_; }
+      set {
+        name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "email" field.</summary>
+    public const int EmailFieldNumber = 3;
+    private string email_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Email {
+      get { return email_; }
+      set {
+        email_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as GitConfigProfileDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(GitConfigProfileDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (Id != other.Id) return false;
+      if (Name != other.Name) return false;
+      if (Email != other.Email) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (Id.Length != 0) hash ^= Id.GetHashCode();
+      if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (Email.Length != 0) hash ^= Email.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Name);
+      }
+      if (Email.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Email);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Id.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Id);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Name);
+      }
+      if (Email.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Email);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (Id.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Id);
+      }
+      if (Name.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (Email.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Email);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(GitConfigProfileDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.Id.Length != 0) {
+        Id = other.Id;
+      }
+      if (other.Name.Length != 0) {
+        Name = other.Name;
+      }
+      if (other.Email.Length != 0) {
+        Email = other.Email;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Name = input.ReadString();
+            break;
+          }
+          case 26: {
+            Email = input.ReadString();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            Id = input.ReadString();
+            break;
+          }
+          case 18: {
+            Name = input.ReadString();
+            break;
+          }
+          case 26: {
+            Email = input.ReadString();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class GitConfigCoAuthoredByDto : pb::IMessage<GitConfigCoAuthoredByDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<GitConfigCoAuthoredByDto> _parser = new pb::MessageParser<GitConfigCoAuthoredByDto>(() => new GitConfigCoAuthoredByDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<GitConfigCoAuthoredByDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.GitConfigReflection.Descriptor.MessageTypes[10]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigCoAuthoredByDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigCoAuthoredByDto(GitConfigCoAuthoredByDto other) : this() {
+      mode_ = other.mode_;
+      name_ = other.name_;
+      email_ = other.email_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public GitConfigCoAuthoredByDto Clone() {
+      return new GitConfigCoAuthoredByDto(this);
+    }
+
+    /// <summary>Field number for the "mode" field.</summary>
+    public const int ModeFieldNumber = 1;
+    private string mode_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Mode {
+      get { return mode_; }
+      set {
+        mode_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "name" field.</summary>
+    public const int NameFieldNumber = 2;
+    private string name_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Name {
+      get { return name_; }
+      set {
+        name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "email" field.</summary>
+    public const int EmailFieldNumber = 3;
+    private string email_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Email {
+      get { return email_; }
+      set {
+        email_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as GitConfigCoAuthoredByDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(GitConfigCoAuthoredByDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (Mode != other.Mode) return false;
+      if (Name != other.Name) return false;
+      if (Email != other.Email) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (Mode.Length != 0) hash ^= Mode.GetHashCode();
+      if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (Email.Length != 0) hash ^= Email.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (Mode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Mode);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Name);
+      }
+      if (Email.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Email);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Mode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Mode);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Name);
+      }
+      if (Email.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Email);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (Mode.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Mode);
+      }
+      if (Name.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (Email.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Email);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(GitConfigCoAuthoredByDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.Mode.Length != 0) {
+        Mode = other.Mode;
+      }
+      if (other.Name.Length != 0) {
+        Name = other.Name;
+      }
+      if (other.Email.Length != 0) {
+        Email = other.Email;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            Mode = input.ReadString();
+            break;
+          }
+          case 18: {
+            Name = input.ReadString();
+            break;
+          }
+          case 26: {
+            Email = input.ReadString();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            Mode = input.ReadString();
+            break;
+          }
+          case 18: {
+            Name = input.ReadString();
+            break;
+          }
+          case 26: {
+            Email = input.ReadString();
             break;
           }
         }

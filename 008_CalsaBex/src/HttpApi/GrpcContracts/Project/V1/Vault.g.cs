@@ -54,82 +54,81 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             "VnNDb2RlU2VydmVyTGF1bmNoUmVzcG9uc2VEdG8iiAEKGVZhdWx0VmF1bHRM",
             "aXN0UmVzcG9uc2VEdG8SNAoQZ2VuZXJhdGVkX2F0X3V0YxgBIAEoCzIaLmdv",
             "b2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASNQoFaXRlbXMYAiADKAsyJi50YWxs",
-            "YXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRJdGVtRHRvIvgCChFWYXVsdFZh",
+            "YXRpYS5wcm9qZWN0LnYxLlZhdWx0VmF1bHRJdGVtRHRvIsQCChFWYXVsdFZh",
             "dWx0SXRlbUR0bxIKCgJpZBgBIAEoCRIMCgRuYW1lGAIgASgJEgwKBHR5cGUY",
             "AyABKAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEoCRIyCg5jcmVhdGVkX2F0X3V0",
             "YxgFIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASMgoOdXBkYXRl",
             "ZF9hdF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wElQK",
             "FWJvb3RzdHJhcF9kaWFnbm9zdGljcxgHIAMoCzI1LnRhbGxhdGlhLnByb2pl",
-            "Y3QudjEuVmF1bHRWYXVsdEJvb3RzdHJhcERpYWdub3N0aWNEdG8SQQoFc2Nv",
-            "cGUYCCABKAsyMi50YWxsYXRpYS5wcm9qZWN0LnYxLkZyb250ZW5kQ29uZmln",
-            "UHJvamVjdFNjb3BlRHRvEhIKCnByb2plY3RfaWQYCSABKAkSDwoHZ2l0X3Vy",
-            "bBgKIAEoCSJVCg9DcmVhdGVWYXVsdEJvZHkSFQoNcGh5c2ljYWxfcGF0aBgB",
-            "IAEoCRIMCgRuYW1lGAIgASgJEgwKBHR5cGUYAyABKAkSDwoHZ2l0X3VybBgE",
-            "IAEoCSJVCg9VcGRhdGVWYXVsdEJvZHkSDAoEbmFtZRgBIAEoCRIMCgR0eXBl",
-            "GAIgASgJEg8KB2dpdF91cmwYAyABKAkSFQoNcGh5c2ljYWxfcGF0aBgEIAEo",
-            "CSKdAQoWRGVsZXRlVmF1bHRSZXNwb25zZUR0bxIKCgJpZBgBIAEoCRIPCgdk",
-            "ZWxldGVkGAIgASgIEiQKHGRlbGV0ZV9sb2NhbF9maWxlc19yZXF1ZXN0ZWQY",
-            "AyABKAgSIwobbG9jYWxfZmlsZXNfZGVsZXRpb25fc3RhdHVzGAQgASgJEhsK",
-            "E2xvY2FsX2ZpbGVzX2RlbGV0ZWQYBSABKAgilAMKG1ZhdWx0RmlsZVByZXZp",
-            "ZXdSZXNwb25zZUR0bxIQCgh2YXVsdF9pZBgBIAEoCRISCgp2YXVsdF9uYW1l",
-            "GAIgASgJEhUKDXBoeXNpY2FsX3BhdGgYAyABKAkSFQoNcmVsYXRpdmVfcGF0",
-            "aBgEIAEoCRIRCglmaWxlX25hbWUYBSABKAkSEQoJZXh0ZW5zaW9uGAYgASgJ",
-            "EhIKCnNpemVfYnl0ZXMYByABKAMSNQoRbGFzdF9tb2RpZmllZF91dGMYCCAB",
-            "KAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wEg4KBnN0YXR1cxgJIAEo",
-            "CRIXCgplcnJvcl9jb2RlGAogASgJSACIAQESFAoHbWVzc2FnZRgLIAEoCUgB",
-            "iAEBEhkKEXByZXZpZXdfc3VwcG9ydGVkGAwgASgIEhkKEWNvbnRlbnRfdHJ1",
-            "bmNhdGVkGA0gASgIEhQKB2NvbnRlbnQYDiABKAlIAogBAUINCgtfZXJyb3Jf",
-            "Y29kZUIKCghfbWVzc2FnZUIKCghfY29udGVudCLzAQoYVmF1bHRGaWxlTGlz",
-            "dFJlc3BvbnNlRHRvEhAKCHZhdWx0X2lkGAEgASgJEhIKCnZhdWx0X25hbWUY",
-            "AiABKAkSFQoNcGh5c2ljYWxfcGF0aBgDIAEoCRIOCgZzdGF0dXMYBCABKAkS",
-            "FAoMaXNfdHJ1bmNhdGVkGAUgASgIEhgKEHRvdGFsX2ZpbGVfY291bnQYBiAB",
-            "KAUSNQoFaXRlbXMYByADKAsyJi50YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0",
-            "VmF1bHRJdGVtRHRvEhIKCmVycm9yX2NvZGUYCCABKAkSDwoHbWVzc2FnZRgJ",
-            "IAEoCSKmAgoiVmF1bHRWc0NvZGVTZXJ2ZXJMYXVuY2hSZXNwb25zZUR0bxIS",
-            "CgpsYXVuY2hfdXJsGAEgASgJEh0KEGNvbm5lY3Rpb25fdG9rZW4YAiABKAlI",
-            "AIgBARIRCglvcGVuX21vZGUYAyABKAkSRwoHcnVudGltZRgEIAEoCzI2LnRh",
-            "bGxhdGlhLnByb2plY3QudjEuVmF1bHRWc0NvZGVTZXJ2ZXJSdW50aW1lU3Rh",
-            "dHVzRHRvEhgKC2luc3RhbmNlX2lkGAUgASgJSAGIAQESMgoOZXhwaXJlc19h",
-            "dF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9idWYuVGltZXN0YW1wQhMKEV9j",
-            "b25uZWN0aW9uX3Rva2VuQg4KDF9pbnN0YW5jZV9pZCJqCiBWYXVsdFZhdWx0",
-            "Qm9vdHN0cmFwRGlhZ25vc3RpY0R0bxIQCghzZXZlcml0eRgBIAEoCRIMCgRj",
-            "b2RlGAIgASgJEg8KB21lc3NhZ2UYAyABKAkSFQoNcmVsYXRpdmVfcGF0aBgE",
-            "IAEoCSKEAgodRnJvbnRlbmRDb25maWdQcm9qZWN0U2NvcGVEdG8SEgoKc2Nv",
-            "cGVfbW9kZRgBIAEoCRIcChRzZWxlY3RlZF9wcm9qZWN0X2lkcxgCIAMoCRJh",
-            "ChBleHRyYV9wcm9wZXJ0aWVzGAMgAygLMkcudGFsbGF0aWEucHJvamVjdC52",
-            "MS5Gcm9udGVuZENvbmZpZ1Byb2plY3RTY29wZUR0by5FeHRyYVByb3BlcnRp",
-            "ZXNFbnRyeRpOChRFeHRyYVByb3BlcnRpZXNFbnRyeRILCgNrZXkYASABKAkS",
-            "JQoFdmFsdWUYAiABKAsyFi5nb29nbGUucHJvdG9idWYuVmFsdWU6AjgBIvMD",
-            "CiFWYXVsdFZzQ29kZVNlcnZlclJ1bnRpbWVTdGF0dXNEdG8SDgoGc3RhdHVz",
-            "GAEgASgJEhsKE2FjdGl2ZV9jYXBhYmlsaXRpZXMYAiADKAkSEQoEaG9zdBgD",
-            "IAEoCUgAiAEBEhcKD2NvbmZpZ3VyZWRfcG9ydBgEIAEoBRIWCg5lZmZlY3Rp",
-            "dmVfcG9ydBgFIAEoBRIVCghiYXNlX3VybBgGIAEoCUgBiAEBEhYKCWF1dGhf",
-            "bW9kZRgHIAEoCUgCiAEBEhMKBnNvdXJjZRgIIAEoCUgDiAEBEhUKDXNvdXJj",
-            "ZV9sb2NrZWQYCSABKAgSEgoKaGFzX3NlY3JldBgKIAEoCBIaCg1zZWNyZXRf",
-            "c291cmNlGAsgASgJSASIAQESOQoVbGFzdF9hdHRlbXB0ZWRfYXRfdXRjGAwg",
-            "ASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcBIXCgpsYXN0X2Vycm9y",
-            "GA0gASgJSAWIAQESGwoOc3RhdHVzX21lc3NhZ2UYDiABKAlIBogBAUIHCgVf",
-            "aG9zdEILCglfYmFzZV91cmxCDAoKX2F1dGhfbW9kZUIJCgdfc291cmNlQhAK",
-            "Dl9zZWNyZXRfc291cmNlQg0KC19sYXN0X2Vycm9yQhEKD19zdGF0dXNfbWVz",
-            "c2FnZTL1BQoMVmF1bHRTZXJ2aWNlEl0KCkxpc3RWYXVsdHMSJi50YWxsYXRp",
-            "YS5wcm9qZWN0LnYxLkxpc3RWYXVsdHNSZXF1ZXN0GicudGFsbGF0aWEucHJv",
-            "amVjdC52MS5MaXN0VmF1bHRzUmVzcG9uc2USYAoLQ3JlYXRlVmF1bHQSJy50",
-            "YWxsYXRpYS5wcm9qZWN0LnYxLkNyZWF0ZVZhdWx0UmVxdWVzdBooLnRhbGxh",
-            "dGlhLnByb2plY3QudjEuQ3JlYXRlVmF1bHRSZXNwb25zZRJgCgtVcGRhdGVW",
-            "YXVsdBInLnRhbGxhdGlhLnByb2plY3QudjEuVXBkYXRlVmF1bHRSZXF1ZXN0",
-            "GigudGFsbGF0aWEucHJvamVjdC52MS5VcGRhdGVWYXVsdFJlc3BvbnNlEmAK",
-            "C0RlbGV0ZVZhdWx0EicudGFsbGF0aWEucHJvamVjdC52MS5EZWxldGVWYXVs",
-            "dFJlcXVlc3QaKC50YWxsYXRpYS5wcm9qZWN0LnYxLkRlbGV0ZVZhdWx0UmVz",
-            "cG9uc2USZgoNR2V0VmF1bHRGaWxlcxIpLnRhbGxhdGlhLnByb2plY3QudjEu",
-            "R2V0VmF1bHRGaWxlc1JlcXVlc3QaKi50YWxsYXRpYS5wcm9qZWN0LnYxLkdl",
-            "dFZhdWx0RmlsZXNSZXNwb25zZRJ4ChNHZXRWYXVsdEZpbGVQcmV2aWV3Ei8u",
-            "dGFsbGF0aWEucHJvamVjdC52MS5HZXRWYXVsdEZpbGVQcmV2aWV3UmVxdWVz",
-            "dBowLnRhbGxhdGlhLnByb2plY3QudjEuR2V0VmF1bHRGaWxlUHJldmlld1Jl",
-            "c3BvbnNlEn4KFU9wZW5WYXVsdEluQ29kZVNlcnZlchIxLnRhbGxhdGlhLnBy",
-            "b2plY3QudjEuT3BlblZhdWx0SW5Db2RlU2VydmVyUmVxdWVzdBoyLnRhbGxh",
-            "dGlhLnByb2plY3QudjEuT3BlblZhdWx0SW5Db2RlU2VydmVyUmVzcG9uc2VC",
-            "LKoCKUNhbHNhQmV4Lkh0dHBBcGkuR3JwY0NvbnRyYWN0cy5Qcm9qZWN0LlYx",
-            "YgZwcm90bzM="));
+            "Y3QudjEuVmF1bHRWYXVsdEJvb3RzdHJhcERpYWdub3N0aWNEdG8SDQoFc2Nv",
+            "cGUYCCABKAkSEgoKcHJvamVjdF9pZBgJIAEoCRIPCgdnaXRfdXJsGAogASgJ",
+            "IlUKD0NyZWF0ZVZhdWx0Qm9keRIVCg1waHlzaWNhbF9wYXRoGAEgASgJEgwK",
+            "BG5hbWUYAiABKAkSDAoEdHlwZRgDIAEoCRIPCgdnaXRfdXJsGAQgASgJIlUK",
+            "D1VwZGF0ZVZhdWx0Qm9keRIMCgRuYW1lGAEgASgJEgwKBHR5cGUYAiABKAkS",
+            "DwoHZ2l0X3VybBgDIAEoCRIVCg1waHlzaWNhbF9wYXRoGAQgASgJIp0BChZE",
+            "ZWxldGVWYXVsdFJlc3BvbnNlRHRvEgoKAmlkGAEgASgJEg8KB2RlbGV0ZWQY",
+            "AiABKAgSJAocZGVsZXRlX2xvY2FsX2ZpbGVzX3JlcXVlc3RlZBgDIAEoCBIj",
+            "Chtsb2NhbF9maWxlc19kZWxldGlvbl9zdGF0dXMYBCABKAkSGwoTbG9jYWxf",
+            "ZmlsZXNfZGVsZXRlZBgFIAEoCCKUAwobVmF1bHRGaWxlUHJldmlld1Jlc3Bv",
+            "bnNlRHRvEhAKCHZhdWx0X2lkGAEgASgJEhIKCnZhdWx0X25hbWUYAiABKAkS",
+            "FQoNcGh5c2ljYWxfcGF0aBgDIAEoCRIVCg1yZWxhdGl2ZV9wYXRoGAQgASgJ",
+            "EhEKCWZpbGVfbmFtZRgFIAEoCRIRCglleHRlbnNpb24YBiABKAkSEgoKc2l6",
+            "ZV9ieXRlcxgHIAEoAxI1ChFsYXN0X21vZGlmaWVkX3V0YxgIIAEoCzIaLmdv",
+            "b2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASDgoGc3RhdHVzGAkgASgJEhcKCmVy",
+            "cm9yX2NvZGUYCiABKAlIAIgBARIUCgdtZXNzYWdlGAsgASgJSAGIAQESGQoR",
+            "cHJldmlld19zdXBwb3J0ZWQYDCABKAgSGQoRY29udGVudF90cnVuY2F0ZWQY",
+            "DSABKAgSFAoHY29udGVudBgOIAEoCUgCiAEBQg0KC19lcnJvcl9jb2RlQgoK",
+            "CF9tZXNzYWdlQgoKCF9jb250ZW50IvMBChhWYXVsdEZpbGVMaXN0UmVzcG9u",
+            "c2VEdG8SEAoIdmF1bHRfaWQYASABKAkSEgoKdmF1bHRfbmFtZRgCIAEoCRIV",
+            "Cg1waHlzaWNhbF9wYXRoGAMgASgJEg4KBnN0YXR1cxgEIAEoCRIUCgxpc190",
+            "cnVuY2F0ZWQYBSABKAgSGAoQdG90YWxfZmlsZV9jb3VudBgGIAEoBRI1CgVp",
+            "dGVtcxgHIAMoCzImLnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRWYXVsdEl0",
+            "ZW1EdG8SEgoKZXJyb3JfY29kZRgIIAEoCRIPCgdtZXNzYWdlGAkgASgJIqYC",
+            "CiJWYXVsdFZzQ29kZVNlcnZlckxhdW5jaFJlc3BvbnNlRHRvEhIKCmxhdW5j",
+            "aF91cmwYASABKAkSHQoQY29ubmVjdGlvbl90b2tlbhgCIAEoCUgAiAEBEhEK",
+            "CW9wZW5fbW9kZRgDIAEoCRJHCgdydW50aW1lGAQgASgLMjYudGFsbGF0aWEu",
+            "cHJvamVjdC52MS5WYXVsdFZzQ29kZVNlcnZlclJ1bnRpbWVTdGF0dXNEdG8S",
+            "GAoLaW5zdGFuY2VfaWQYBSABKAlIAYgBARIyCg5leHBpcmVzX2F0X3V0YxgG",
+            "IAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXBCEwoRX2Nvbm5lY3Rp",
+            "b25fdG9rZW5CDgoMX2luc3RhbmNlX2lkImoKIFZhdWx0VmF1bHRCb290c3Ry",
+            "YXBEaWFnbm9zdGljRHRvEhAKCHNldmVyaXR5GAEgASgJEgwKBGNvZGUYAiAB",
+            "KAkSDwoHbWVzc2FnZRgDIAEoCRIVCg1yZWxhdGl2ZV9wYXRoGAQgASgJIoQC",
+            "Ch1Gcm9udGVuZENvbmZpZ1Byb2plY3RTY29wZUR0bxISCgpzY29wZV9tb2Rl",
+            "GAEgASgJEhwKFHNlbGVjdGVkX3Byb2plY3RfaWRzGAIgAygJEmEKEGV4dHJh",
+            "X3Byb3BlcnRpZXMYAyADKAsyRy50YWxsYXRpYS5wcm9qZWN0LnYxLkZyb250",
+            "ZW5kQ29uZmlnUHJvamVjdFNjb3BlRHRvLkV4dHJhUHJvcGVydGllc0VudHJ5",
+            "Gk4KFEV4dHJhUHJvcGVydGllc0VudHJ5EgsKA2tleRgBIAEoCRIlCgV2YWx1",
+            "ZRgCIAEoCzIWLmdvb2dsZS5wcm90b2J1Zi5WYWx1ZToCOAEi8wMKIVZhdWx0",
+            "VnNDb2RlU2VydmVyUnVudGltZVN0YXR1c0R0bxIOCgZzdGF0dXMYASABKAkS",
+            "GwoTYWN0aXZlX2NhcGFiaWxpdGllcxgCIAMoCRIRCgRob3N0GAMgASgJSACI",
+            "AQESFwoPY29uZmlndXJlZF9wb3J0GAQgASgFEhYKDmVmZmVjdGl2ZV9wb3J0",
+            "GAUgASgFEhUKCGJhc2VfdXJsGAYgASgJSAGIAQESFgoJYXV0aF9tb2RlGAcg",
+            "ASgJSAKIAQESEwoGc291cmNlGAggASgJSAOIAQESFQoNc291cmNlX2xvY2tl",
+            "ZBgJIAEoCBISCgpoYXNfc2VjcmV0GAogASgIEhoKDXNlY3JldF9zb3VyY2UY",
+            "CyABKAlIBIgBARI5ChVsYXN0X2F0dGVtcHRlZF9hdF91dGMYDCABKAsyGi5n",
+            "b29nbGUucHJvdG9idWYuVGltZXN0YW1wEhcKCmxhc3RfZXJyb3IYDSABKAlI",
+            "BYgBARIbCg5zdGF0dXNfbWVzc2FnZRgOIAEoCUgGiAEBQgcKBV9ob3N0QgsK",
+            "CV9iYXNlX3VybEIMCgpfYXV0aF9tb2RlQgkKB19zb3VyY2VCEAoOX3NlY3Jl",
+            "dF9zb3VyY2VCDQoLX2xhc3RfZXJyb3JCEQoPX3N0YXR1c19tZXNzYWdlMvUF",
+            "CgxWYXVsdFNlcnZpY2USXQoKTGlzdFZhdWx0cxImLnRhbGxhdGlhLnByb2pl",
+            "Y3QudjEuTGlzdFZhdWx0c1JlcXVlc3QaJy50YWxsYXRpYS5wcm9qZWN0LnYx",
+            "Lkxpc3RWYXVsdHNSZXNwb25zZRJgCgtDcmVhdGVWYXVsdBInLnRhbGxhdGlh",
+            "LnByb2plY3QudjEuQ3JlYXRlVmF1bHRSZXF1ZXN0GigudGFsbGF0aWEucHJv",
+            "amVjdC52MS5DcmVhdGVWYXVsdFJlc3BvbnNlEmAKC1VwZGF0ZVZhdWx0Eicu",
+            "dGFsbGF0aWEucHJvamVjdC52MS5VcGRhdGVWYXVsdFJlcXVlc3QaKC50YWxs",
+            "YXRpYS5wcm9qZWN0LnYxLlVwZGF0ZVZhdWx0UmVzcG9uc2USYAoLRGVsZXRl",
+            "VmF1bHQSJy50YWxsYXRpYS5wcm9qZWN0LnYxLkRlbGV0ZVZhdWx0UmVxdWVz",
+            "dBooLnRhbGxhdGlhLnByb2plY3QudjEuRGVsZXRlVmF1bHRSZXNwb25zZRJm",
+            "Cg1HZXRWYXVsdEZpbGVzEikudGFsbGF0aWEucHJvamVjdC52MS5HZXRWYXVs",
+            "dEZpbGVzUmVxdWVzdBoqLnRhbGxhdGlhLnByb2plY3QudjEuR2V0VmF1bHRG",
+            "aWxlc1Jlc3BvbnNlEngKE0dldFZhdWx0RmlsZVByZXZpZXcSLy50YWxsYXRp",
+            "YS5wcm9qZWN0LnYxLkdldFZhdWx0RmlsZVByZXZpZXdSZXF1ZXN0GjAudGFs",
+            "bGF0aWEucHJvamVjdC52MS5HZXRWYXVsdEZpbGVQcmV2aWV3UmVzcG9uc2US",
+            "fgoVT3BlblZhdWx0SW5Db2RlU2VydmVyEjEudGFsbGF0aWEucHJvamVjdC52",
+            "MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXF1ZXN0GjIudGFsbGF0aWEucHJv",
+            "amVjdC52MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXNwb25zZUIsqgIpQ2Fs",
+            "c2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLlByb2plY3QuVjFiBnByb3Rv",
+            "Mw=="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -3519,7 +3518,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       createdAtUtc_ = other.createdAtUtc_ != null ? other.createdAtUtc_.Clone() : null;
       updatedAtUtc_ = other.updatedAtUtc_ != null ? other.updatedAtUtc_.Clone() : null;
       bootstrapDiagnostics_ = other.bootstrapDiagnostics_.Clone();
-      scope_ = other.scope_ != null ? other.scope_.Clone() : null;
+      scope_ = other.scope_;
       projectId_ = other.projectId_;
       gitUrl_ = other.gitUrl_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
@@ -3616,13 +3615,13 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "scope" field.</summary>
     public const int ScopeFieldNumber = 8;
-    private global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto scope_;
+    private string scope_ = "";
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto Scope {
+    public string Scope {
       get { return scope_; }
       set {
-        scope_ = value;
+        scope_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
     }
 
@@ -3672,7 +3671,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (!object.Equals(CreatedAtUtc, other.CreatedAtUtc)) return false;
       if (!object.Equals(UpdatedAtUtc, other.UpdatedAtUtc)) return false;
       if(!bootstrapDiagnostics_.Equals(other.bootstrapDiagnostics_)) return false;
-      if (!object.Equals(Scope, other.Scope)) return false;
+      if (Scope != other.Scope) return false;
       if (ProjectId != other.ProjectId) return false;
       if (GitUrl != other.GitUrl) return false;
       return Equals(_unknownFields, other._unknownFields);
@@ -3689,7 +3688,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
       if (createdAtUtc_ != null) hash ^= CreatedAtUtc.GetHashCode();
       if (updatedAtUtc_ != null) hash ^= UpdatedAtUtc.GetHashCode();
       hash ^= bootstrapDiagnostics_.GetHashCode();
-      if (scope_ != null) hash ^= Scope.GetHashCode();
+      if (Scope.Length != 0) hash ^= Scope.GetHashCode();
       if (ProjectId.Length != 0) hash ^= ProjectId.GetHashCode();
       if (GitUrl.Length != 0) hash ^= GitUrl.GetHashCode();
       if (_unknownFields != null) {
@@ -3735,9 +3734,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteMessage(UpdatedAtUtc);
       }
       bootstrapDiagnostics_.WriteTo(output, _repeated_bootstrapDiagnostics_codec);
-      if (scope_ != null) {
+      if (Scope.Length != 0) {
         output.WriteRawTag(66);
-        output.WriteMessage(Scope);
+        output.WriteString(Scope);
       }
       if (ProjectId.Length != 0) {
         output.WriteRawTag(74);
@@ -3782,9 +3781,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         output.WriteMessage(UpdatedAtUtc);
       }
       bootstrapDiagnostics_.WriteTo(ref output, _repeated_bootstrapDiagnostics_codec);
-      if (scope_ != null) {
+      if (Scope.Length != 0) {
         output.WriteRawTag(66);
-        output.WriteMessage(Scope);
+        output.WriteString(Scope);
       }
       if (ProjectId.Length != 0) {
         output.WriteRawTag(74);
@@ -3823,8 +3822,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         size += 1 + pb::CodedOutputStream.ComputeMessageSize(UpdatedAtUtc);
       }
       size += bootstrapDiagnostics_.CalculateSize(_repeated_bootstrapDiagnostics_codec);
-      if (scope_ != null) {
-        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Scope);
+      if (Scope.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Scope);
       }
       if (ProjectId.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(ProjectId);
@@ -3869,11 +3868,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
         UpdatedAtUtc.MergeFrom(other.UpdatedAtUtc);
       }
       bootstrapDiagnostics_.Add(other.bootstrapDiagnostics_);
-      if (other.scope_ != null) {
-        if (scope_ == null) {
-          Scope = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto();
-        }
-        Scope.MergeFrom(other.Scope);
+      if (other.Scope.Length != 0) {
+        Scope = other.Scope;
       }
       if (other.ProjectId.Length != 0) {
         ProjectId = other.ProjectId;
@@ -3935,10 +3931,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 66: {
-            if (scope_ == null) {
-              Scope = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto();
-            }
-            input.ReadMessage(Scope);
+            Scope = input.ReadString();
             break;
           }
           case 74: {
@@ -4003,10 +3996,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             break;
           }
           case 66: {
-            if (scope_ == null) {
-              Scope = new global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto();
-            }
-            input.ReadMessage(Scope);
+            Scope = input.ReadString();
             break;
           }
           case 74: {
@@ -4987,7 +4977,6 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     #endif
 
   }
-
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class VaultFileListResponseDto : pb::IMessage<VaultFileListResponseDto>

@@ -1,0 +1,27 @@
+using CalsaBex.Application.Contracts.Dto;
+using Volo.Abp.Application.Services;
+using Volo.Abp.DependencyInjection;
+
+namespace CalsaBex.Application.Services;
+
+public class StandardPhraseConfigurationAppService : ApplicationService, IStandardPhraseConfigurationAppService, ITransientDependency
+{
+    private readonly IStandardPhraseConfigurationStore _store;
+
+    public StandardPhraseConfigurationAppService(IStandardPhraseConfigurationStore store)
+    {
+        _store = store;
+    }
+
+    public virtual Task<StandardPhraseConfigurationDto> GetAsync(CancellationToken cancellationToken = default)
+    {
+        return _store.LoadAsync(cancellationToken);
+    }
+
+    public virtual Task<StandardPhraseConfigurationDto> UpdateAsync(
+        StandardPhraseConfigurationDto input,
+        CancellationToken cancellationToken = default)
+    {
+        return _store.SaveAsync(input, cancellationToken);
+    }
+}
