@@ -96,7 +96,7 @@ public class GrpcTests
         Assert.Equal(string.Empty, token.AccessToken);
     }
 
-    private sealed class CallContext : Grpc.Core.ServerCallContext
+    internal sealed class CallContext : Grpc.Core.ServerCallContext
     {
         protected override string MethodCore => "test";
         protected override string HostCore => "localhost";

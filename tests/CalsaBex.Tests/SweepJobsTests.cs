@@ -1,0 +1,143 @@
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Services;
+using CalsaBex.DomainServices;
+using CalsaBex.HttpApi;
+using CalsaBex.Models;
+using CalsaBex.Web.GrpcServices;
+using CalsaBex.Web.GrpcServices.Config;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Xunit;
+using Config = CalsaBex.HttpApi.GrpcContracts.Config.V1;
+using Platform = CalsaBex.HttpApi.GrpcContracts.Platform.V1;
+using Project = CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using Session = CalsaBex.HttpApi.GrpcContracts.Session.V1;
+
+namespace CalsaBex.Tests;
+
+/// <summary>Jobs of the started host that the runtime sweep found broken, through the classes the host joins.</summary>
+public class SweepJobsTests
+{
+    /// <summary>The gRPC mapper with the REST options as the host registers them.</summary>
+    private static GrpcMessageMapper HostMapper()
+    {
+        var services = new ServiceCollection();
+        services.AddPCodeHttpApiControllers();
+        return new GrpcMessageMapper(services.BuildServiceProvider().GetRequiredService<IOptions<JsonOptions>>());
+    }
+
+    private static IConfiguration DataDir() => new ConfigurationBuilder()
+        .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(Directory.CreateTempSubdirectory("sweep").FullName, "data") })
+        .Build();
+
+    private static StandardPhraseGrpcService StandardPhrases()
+    {
+        var configuration = DataDir();
+        var vaults = new SystemManagedVaultService(configuration, new VaultRegistryStore(configuration, TimeProvider.System));
+        return new StandardPhraseGrpcService(
+            new StandardPhraseConfigurationAppService(new StandardPhraseConfigurationStore(vaults, NullLogger<StandardPhraseConfigurationStore>.Instance)),
+            HostMapper());
+    }
+
+    private static Config.StandardPhraseConfiguration Phrases(int order) => new()
+    {
+        SchemaVersion = "1.0",
+        Categories = { new Config.StandardPhraseCategoryDto { Id = "custom", Label = "Custom", Enabled = true, Order = 10 } },
+        CustomGroups =
+        {
+            new Config.StandardPhraseCustomGroupDto
+            {
+                Id = "review", Name = "Review", Enabled = true, Order = order,
+                Phrases = { new Config.StandardPhraseEntryDto { Id = "lgtm", DisplayText = "Looks good", SubmittedText = "Looks good to me", Order = 1 } }
+            }
+        }
+    };
+
+    [Fact]
+    public async Task Standard_phrases_saved_over_grpc_are_read_back_with_their_groups_and_phrases()
+    {
+        var service = StandardPhrases();
+
+        await service.UpdateStandardPhrases(new Config.UpdateStandardPhrasesRequest { Body = Phrases(5) }, new GrpcTests.CallContext());
+        var saved = (await service.GetStandardPhrases(new Config.GetStandardPhrasesRequest(), new GrpcTests.CallContext())).Result;
+
+        Assert.Equal("custom", Assert.Single(saved.Categories).Id);
+        var phrase = Assert.Single(Assert.Single(saved.CustomGroups).Phrases);
+        Assert.Equal(("Looks good", "Looks good to me"), (phrase.DisplayText, phrase.SubmittedText));
+    }
+
+    [Fact]
+    public async Task Standard_phrases_with_a_negative_order_are_refused_and_not_saved()
+    {
+        var service = StandardPhrases();
+
+        var refused = await Assert.ThrowsAsync<Volo.Abp.BusinessException>(
+            () => service.UpdateStandardPhrases(new Config.UpdateStandardPhrasesRequest { Body = Phrases(-1) }, new GrpcTests.CallContext()));
+
+        Assert.Equal("PCode.StandardPhrase.Invalid", refused.Code);
+        Assert.Empty((await service.GetStandardPhrases(new Config.GetStandardPhrasesRequest(), new GrpcTests.CallContext())).Result.CustomGroups);
+    }
+
+    [Fact]
+    public void Opened_chat_session_goes_out_with_its_type_and_status_by_name()
+    {
+        var session = HostMapper().ToResponse<Session.OpenChatSessionResponse>(new SessionResponseDto
+        {
+            SessionId = SessionId.New(Guid.NewGuid()),
+            ProjectId = ProjectId.From(Guid.NewGuid()),
+            Title = "chat",
+            Type = SessionType.Chat,
+            Status = SessionStatus.Init,
+            ChatExecutorType = AIProviderType.ClaudeCodeCli
+        }).Result;
+
+        Assert.Equal(("Chat", "Init", "ClaudeCodeCli"), (session.Type, session.Status, session.ChatExecutorType));
+    }
+
+    [Fact]
+    public void Settings_and_lists_reach_the_wire_with_their_nested_entries()
+    {
+        var mapper = HostMapper();
+
+        var vault = mapper.ToResponse<Project.ListVaultsResponse>(new VaultListResponseDto { Items = [new VaultItemDto { Id = "v", Scope = "project" }] }).Result;
+        var git = mapper.ToResponse<Project.GetGitConfigResponse>(new GitConfigDocumentDto
+        {
+            Profiles = new GitConfigProfilesDto { Items = [new GitConfigProfileDto { Id = "work", Email = "a@b.c" }] },
+            AiCommit = new GitConfigAiCommitDto { DefaultCoAuthoredBy = new GitConfigCoAuthoredByDto { Mode = "hero" } }
+        }).Result;
+        var planning = mapper.ToResponse<Config.GetPlanningDirectionDefaultsResponse>(new ProposalPlanningDirectionDefaultsDto
+        {
+            AgentClis = [new ProposalPlanningDirectionAgentCliDefaultsDto { AgentCli = "ClaudeCodeCli", EnabledDirections = ["flowchart"] }]
+        }).Result;
+        var voices = mapper.ToResponse<Platform.GetVoiceReminderCatalogResponse>(new VoiceReminderCatalogDto
+        {
+            Plugins = [new VoiceReminderPluginPackageDto { PluginId = "bell", VoiceCount = 2 }]
+        }).Result;
+        var aggregation = mapper.ToResponse<Platform.GetAggregatedDataResponse>(new DataAggregationResponseDto
+        {
+            Metadata = new AggregationMetadataDto { Timestamp = DateTime.UtcNow, TotalProjects = 1, TotalRepositories = 3 }
+        }).Result;
+
+        Assert.Equal("project", Assert.Single(vault.Items).Scope);
+        Assert.Equal("a@b.c", Assert.Single(git.Profiles.Items).Email);
+        Assert.Equal("hero", git.AiCommit.DefaultCoAuthoredBy.Mode);
+        Assert.Equal("flowchart", Assert.Single(Assert.Single(planning.AgentClis).EnabledDirections));
+        Assert.Equal(2, Assert.Single(voices.Plugins).VoiceCount);
+        Assert.Equal((1, 3), (aggregation.Metadata.TotalProjects, aggregation.Metadata.TotalRepositories));
+    }
+
+    [Fact]
+    public async Task Background_images_of_a_user_with_none_list_empty_with_the_per_user_limit()
+    {
+        var domain = new SessionBackgroundImageDomainService(DataDir(), null!, NullLogger<SessionBackgroundImageDomainService>.Instance);
+        var service = new SessionBackgroundImageAppService(domain, null!, NullLogger<SessionBackgroundImageAppService>.Instance);
+
+        var list = await service.ListAsync("user-1");
+
+        Assert.Empty(list.Images);
+        Assert.Equal(domain.MaxImagesPerUser, list.MaxCount);
+    }
+}
