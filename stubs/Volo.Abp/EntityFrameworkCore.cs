@@ -35,8 +35,25 @@ namespace Volo.Abp.EntityFrameworkCore
             base.OnModelCreating(modelBuilder);
         }
 
+        /// <summary>
+        /// As ABP does on save, an added entity with no creation time gets the current time and a
+        /// modified one its modification time.
+        /// </summary>
         public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
         {
+            foreach (var entry in ChangeTracker.Entries())
+            {
+                if (entry.State == EntityState.Added && entry.Metadata.FindProperty("CreationTime") is not null &&
+                    entry.Property("CreationTime").CurrentValue is DateTime creationTime && creationTime == default)
+                {
+                    entry.Property("CreationTime").CurrentValue = DateTime.UtcNow;
+                }
+                else if (entry.State == EntityState.Modified && entry.Metadata.FindProperty("LastModificationTime") is not null)
+                {
+                    entry.Property("LastModificationTime").CurrentValue = DateTime.UtcNow;
+                }
+            }
+
             try
             {
                 return await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
