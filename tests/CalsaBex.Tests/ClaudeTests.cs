@@ -53,7 +53,7 @@ public class ClaudeTests
         throw new DirectoryNotFoundException($"{Path.Combine(parts)} not found above the test output.");
     }
 
-    private static string Stub(string name) => Path.Combine(StubDirectory, name);
+    internal static string Stub(string name) => Path.Combine(StubDirectory, name);
 
     private static async Task<List<CliMessage>> CollectAsync(IAsyncEnumerable<CliMessage> messages)
     {

@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Xunit;
+using Claude = CalsaBex.ClaudeHelper.Types;
 using Config = CalsaBex.HttpApi.GrpcContracts.Config.V1;
 using Platform = CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using Project = CalsaBex.HttpApi.GrpcContracts.Project.V1;
@@ -127,6 +128,39 @@ public class SweepJobsTests
         Assert.Equal("flowchart", Assert.Single(Assert.Single(planning.AgentClis).EnabledDirections));
         Assert.Equal(2, Assert.Single(voices.Plugins).VoiceCount);
         Assert.Equal((1, 3), (aggregation.Metadata.TotalProjects, aggregation.Metadata.TotalRepositories));
+    }
+
+    [Fact]
+    public async Task Claude_code_grain_run_streams_the_reply_with_message_ids_and_resumes_its_session()
+    {
+        await using var provider = new CalsaBex.ClaudeHelper.AI.Providers.ClaudeCodeCliProvider(
+            NullLogger<CalsaBex.ClaudeHelper.AI.Providers.ClaudeCodeCliProvider>.Instance,
+            Options.Create(new CalsaBex.ClaudeHelper.AI.Configuration.ProviderConfiguration { Type = AIProviderType.ClaudeCodeCli, ExecutablePath = ClaudeTests.Stub("claude") }),
+            new TallaTia.Libs.Providers.ClaudeCode.ClaudeCodeProvider());
+        async Task<List<Claude.IMessage>> Run(string prompt, string? resume)
+        {
+            var messages = new List<Claude.IMessage>();
+            var context = new CalsaBex.ClaudeHelper.AI.ClaudeProviderContext
+            {
+                CessionId = CessionId.New(), WorkingDirectory = Directory.CreateTempSubdirectory().FullName, ResumeCessionId = resume
+            };
+            await foreach (var message in provider.ExecuteClaudeStreamAsync(prompt, context))
+            {
+                messages.Add(message.Message!);
+            }
+
+            return messages;
+        }
+
+        var first = await Run("hello claude", null);
+        var started = first.OfType<Claude.SystemMessage>().Single().SessionId;
+        var second = await Run("again", started);
+
+        var reply = first.OfType<Claude.AssistantMessage>().Single();
+        Assert.True(Guid.TryParse(reply.Uuid, out _));
+        Assert.Contains("hello claude", reply.RawJson);
+        Assert.False(first.OfType<Claude.ResultMessage>().Single().IsError);
+        Assert.Equal(started, second.OfType<Claude.SystemMessage>().Single().SessionId);
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace CalsaBex.ClaudeHelper.AI.Providers;
 /// Claude writes is parsed into a message and turned into a streaming chunk. The Claude session
 /// of a cession is remembered and resumed on its next request.
 /// </summary>
-public sealed class ClaudeCodeCliProvider : IAIProvider, IVersionedAIProvider
+public sealed class ClaudeCodeCliProvider : IClaudeStreamProvider, IVersionedAIProvider
 {
     private const string DefaultExecutable = "claude";
 
@@ -111,6 +111,62 @@ public sealed class ClaudeCodeCliProvider : IAIProvider, IVersionedAIProvider
         string? embeddedCommandPrompt = null,
         CancellationToken cancellationToken = default)
         => StreamCoreAsync(request, embeddedCommandPrompt, cancellationToken);
+
+    /// <summary>
+    /// The Claude Code grain's form of a run: each line Claude writes is parsed and handed on as a
+    /// message, with the steering outcomes between them. The Claude session to resume is the one
+    /// the context names.
+    /// </summary>
+    public async IAsyncEnumerable<ClaudeStreamMessage> ExecuteClaudeStreamAsync(
+        string prompt,
+        ClaudeProviderContext context,
+        [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        ArgumentNullException.ThrowIfNull(context);
+
+        await using var runtimeEnvironmentScope = await AgentCliRuntimeEnvironmentScope.PushIfNeededAsync(_runtimeEnvironmentResolver, cancellationToken);
+        using var steering = ClaudeSteeringBinding.TryCreate(context.Steering);
+        var request = new AIRequest
+        {
+            Prompt = prompt,
+            CessionId = context.CessionId,
+            Model = context.Model,
+            WorkingDirectory = context.WorkingDirectory,
+            SystemMessage = context.SystemMessage,
+            AllowedTools = context.AllowedTools,
+            PermissionMode = context.PermissionMode,
+        };
+        var options = BuildOptions(request, bindingKey: null, steering?.Handle) with
+        {
+            SessionId = NormalizeOptional(context.ResumeCessionId),
+            DisallowedTools = context.DisallowedTools is { Length: > 0 } disallowedTools ? disallowedTools : _config.DisallowedTools ?? [],
+            UserInputHandler = context.UserInputHandler,
+        };
+
+        await foreach (var message in _provider.ExecuteAsync(options, prompt, cancellationToken))
+        {
+            foreach (var outcome in steering?.TakeOutcomeMessages() ?? [])
+            {
+                if (SteerOutcomeMessage.TryFromCliMessage(outcome, out var steerOutcome))
+                {
+                    yield return new ClaudeStreamMessage { Type = steerOutcome.Type, Message = steerOutcome, IsSuccess = true };
+                }
+            }
+
+            IMessage parsed;
+            try
+            {
+                parsed = MessageParser.ParseMessage(message);
+            }
+            catch (MessageParseException exception)
+            {
+                _logger.LogWarning(exception, "Skipping a Claude Code line of type {Type} that could not be read", message.Type);
+                continue;
+            }
+
+            yield return new ClaudeStreamMessage { Type = parsed.Type, Message = parsed, IsSuccess = parsed is not ResultMessage { IsError: true } };
+        }
+    }
 
     public async Task<ProviderTestResult> PingAsync(CancellationToken cancellationToken = default)
     {
