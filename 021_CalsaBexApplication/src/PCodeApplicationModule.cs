@@ -181,6 +181,7 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<HeroAvatarPluginStateStore>();
         services.AddSingleton<HeroAvatarPluginLoader>();
         services.AddSingleton<IHeroAvatarCatalogService, HeroAvatarCatalogService>();
+        services.AddSingleton<IHeroRealtimeDashboardComposer, HeroRealtimeDashboardComposer>();
         services.AddSingleton<VoiceReminderPluginManifestValidator>();
         services.AddSingleton<BundledVoiceReminderPluginProvider>();
         services.AddSingleton<FilesystemVoiceReminderPluginProvider>();
@@ -210,6 +211,13 @@ public class PCodeApplicationModule : AbpModule
         services.AddSingleton<MagpieAgentModelCatalogService>();
         services.AddSingleton<MagpieConnectionProbeService>();
         services.AddSingleton<MagpieServiceSettingsService>();
+        services.AddSingleton<OmniRouteConfigurationStore>();
+        services.AddSingleton<OmniRouteConnectionResolver>();
+        services.AddSingleton<OmniRouteModelCatalogService>();
+        services.AddSingleton<OmniRouteRuntimeManager>();
+        services.AddSingleton<OmniRouteHealthProbeService>();
+        services.AddSingleton<IOmniRouteHealthProbe>(provider => provider.GetRequiredService<OmniRouteHealthProbeService>());
+        services.AddSingleton<OmniRouteSettingsService>();
         services.AddSingleton<OpenCodeRuntimeCoordinator>();
         services.AddSingleton<OpenCodeRuntimeStartupInitializer>();
         services.AddSingleton<OpenCodeModelCatalogRefreshService>();
@@ -313,6 +321,12 @@ public class PCodeApplicationModule : AbpModule
         services.AddTransient<IVaultAppService, VaultAppService>();
         services.AddTransient<IFrontendConfigAppService, FrontendConfigAppService>();
         services.AddTransient<ISkillGalleryAppService, SkillGalleryAppService>();
+        services.Configure<SkillGalleryOptions>(configuration.GetSection(SkillGalleryOptions.SectionName));
+        services.AddOptions<SkillInstallServiceOptions>();
+        services.AddSingleton<SkillBaseLockStore>();
+        services.AddSingleton<SkillBaseInstaller>();
+        services.AddSingleton<ISkillInstallService, SkillInstallService>();
+        services.AddTransient<ISkillGalleryOperationsAppService, SkillGalleryOperationsAppService>();
         services.AddSingleton<ISoulMarketplaceCatalogProvider, SoulMarketplaceCatalogProvider>();
         services.AddSingleton<IPresetTaskCatalogProvider, PresetTaskCatalogProvider>();
         services.AddSingleton<IPresetTaskRequirementCheckService, PresetTaskRequirementCheckService>();

@@ -96,7 +96,7 @@ public class GrpcTests
         Assert.Equal(string.Empty, token.AccessToken);
     }
 
-    internal sealed class CallContext : Grpc.Core.ServerCallContext
+    private sealed class CallContext : Grpc.Core.ServerCallContext
     {
         protected override string MethodCore => "test";
         protected override string HostCore => "localhost";

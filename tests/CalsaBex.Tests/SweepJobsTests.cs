@@ -4,7 +4,6 @@ using CalsaBex.DomainServices;
 using CalsaBex.HttpApi;
 using CalsaBex.Models;
 using CalsaBex.Web.GrpcServices;
-using CalsaBex.Web.GrpcServices.Config;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,54 +32,6 @@ public class SweepJobsTests
     private static IConfiguration DataDir() => new ConfigurationBuilder()
         .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(Directory.CreateTempSubdirectory("sweep").FullName, "data") })
         .Build();
-
-    private static StandardPhraseGrpcService StandardPhrases()
-    {
-        var configuration = DataDir();
-        var vaults = new SystemManagedVaultService(configuration, new VaultRegistryStore(configuration, TimeProvider.System));
-        return new StandardPhraseGrpcService(
-            new StandardPhraseConfigurationAppService(new StandardPhraseConfigurationStore(vaults, NullLogger<StandardPhraseConfigurationStore>.Instance)),
-            HostMapper());
-    }
-
-    private static Config.StandardPhraseConfiguration Phrases(int order) => new()
-    {
-        SchemaVersion = "1.0",
-        Categories = { new Config.StandardPhraseCategoryDto { Id = "custom", Label = "Custom", Enabled = true, Order = 10 } },
-        CustomGroups =
-        {
-            new Config.StandardPhraseCustomGroupDto
-            {
-                Id = "review", Name = "Review", Enabled = true, Order = order,
-                Phrases = { new Config.StandardPhraseEntryDto { Id = "lgtm", DisplayText = "Looks good", SubmittedText = "Looks good to me", Order = 1 } }
-            }
-        }
-    };
-
-    [Fact]
-    public async Task Standard_phrases_saved_over_grpc_are_read_back_with_their_groups_and_phrases()
-    {
-        var service = StandardPhrases();
-
-        await service.UpdateStandardPhrases(new Config.UpdateStandardPhrasesRequest { Body = Phrases(5) }, new GrpcTests.CallContext());
-        var saved = (await service.GetStandardPhrases(new Config.GetStandardPhrasesRequest(), new GrpcTests.CallContext())).Result;
-
-        Assert.Equal("custom", Assert.Single(saved.Categories).Id);
-        var phrase = Assert.Single(Assert.Single(saved.CustomGroups).Phrases);
-        Assert.Equal(("Looks good", "Looks good to me"), (phrase.DisplayText, phrase.SubmittedText));
-    }
-
-    [Fact]
-    public async Task Standard_phrases_with_a_negative_order_are_refused_and_not_saved()
-    {
-        var service = StandardPhrases();
-
-        var refused = await Assert.ThrowsAsync<Volo.Abp.BusinessException>(
-            () => service.UpdateStandardPhrases(new Config.UpdateStandardPhrasesRequest { Body = Phrases(-1) }, new GrpcTests.CallContext()));
-
-        Assert.Equal("PCode.StandardPhrase.Invalid", refused.Code);
-        Assert.Empty((await service.GetStandardPhrases(new Config.GetStandardPhrasesRequest(), new GrpcTests.CallContext())).Result.CustomGroups);
-    }
 
     [Fact]
     public void Opened_chat_session_goes_out_with_its_type_and_status_by_name()

@@ -13,6 +13,10 @@ public class StandardPhraseConfigurationAppService : ApplicationService, IStanda
         _store = store;
     }
 
+    /// <summary>
+    /// Loading and saving are handed straight to the store, so normalization and the
+    /// StandardPhraseValidationException come from the store.
+    /// </summary>
     public virtual Task<StandardPhraseConfigurationDto> GetAsync(CancellationToken cancellationToken = default)
     {
         return _store.LoadAsync(cancellationToken);

@@ -47,16 +47,16 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             "cxgFIAMoCzIqLnRhbGxhdGlhLmNvbmZpZy52MS5TdGFuZGFyZFBocmFzZUVu",
             "dHJ5RHRvIlYKGVN0YW5kYXJkUGhyYXNlQ2F0ZWdvcnlEdG8SCgoCaWQYASAB",
             "KAkSDQoFbGFiZWwYAiABKAkSDwoHZW5hYmxlZBgDIAEoCBINCgVvcmRlchgE",
-            "IAEoBSJ5ChZTdGFuZGFyZFBocmFzZUVudHJ5RHRvEgoKAmlkGAEgASgJEhQK",
-            "DGRpc3BsYXlfdGV4dBgCIAEoCRIbCg5zdWJtaXR0ZWRfdGV4dBgDIAEoCUgA",
-            "iAEBEg0KBW9yZGVyGAQgASgFQhEKD19zdWJtaXR0ZWRfdGV4dDKKAgoVU3Rh",
-            "bmRhcmRQaHJhc2VTZXJ2aWNlEnMKEkdldFN0YW5kYXJkUGhyYXNlcxItLnRh",
-            "bGxhdGlhLmNvbmZpZy52MS5HZXRTdGFuZGFyZFBocmFzZXNSZXF1ZXN0Gi4u",
-            "dGFsbGF0aWEuY29uZmlnLnYxLkdldFN0YW5kYXJkUGhyYXNlc1Jlc3BvbnNl",
-            "EnwKFVVwZGF0ZVN0YW5kYXJkUGhyYXNlcxIwLnRhbGxhdGlhLmNvbmZpZy52",
-            "MS5VcGRhdGVTdGFuZGFyZFBocmFzZXNSZXF1ZXN0GjEudGFsbGF0aWEuY29u",
-            "ZmlnLnYxLlVwZGF0ZVN0YW5kYXJkUGhyYXNlc1Jlc3BvbnNlQiuqAihDYWxz",
-            "YUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuQ29uZmlnLlYxYgZwcm90bzM="));
+            "IAEoBSJhChZTdGFuZGFyZFBocmFzZUVudHJ5RHRvEgoKAmlkGAEgASgJEhQK",
+            "DGRpc3BsYXlfdGV4dBgCIAEoCRIWCg5zdWJtaXR0ZWRfdGV4dBgDIAEoCRIN",
+            "CgVvcmRlchgEIAEoBTKKAgoVU3RhbmRhcmRQaHJhc2VTZXJ2aWNlEnMKEkdl",
+            "dFN0YW5kYXJkUGhyYXNlcxItLnRhbGxhdGlhLmNvbmZpZy52MS5HZXRTdGFu",
+            "ZGFyZFBocmFzZXNSZXF1ZXN0Gi4udGFsbGF0aWEuY29uZmlnLnYxLkdldFN0",
+            "YW5kYXJkUGhyYXNlc1Jlc3BvbnNlEnwKFVVwZGF0ZVN0YW5kYXJkUGhyYXNl",
+            "cxIwLnRhbGxhdGlhLmNvbmZpZy52MS5VcGRhdGVTdGFuZGFyZFBocmFzZXNS",
+            "ZXF1ZXN0GjEudGFsbGF0aWEuY29uZmlnLnYxLlVwZGF0ZVN0YW5kYXJkUGhy",
+            "YXNlc1Jlc3BvbnNlQiuqAihDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFj",
+            "dHMuQ29uZmlnLlYxYgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -68,7 +68,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhrasePathSourceDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhrasePathSourceDto.Parser, new[]{ "Id", "Label", "Enabled", "Order" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCustomGroupDto.Parser, new[]{ "Id", "Name", "Enabled", "Order", "Phrases" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseCategoryDto.Parser, new[]{ "Id", "Label", "Enabled", "Order" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto.Parser, new[]{ "Id", "DisplayText", "SubmittedText", "Order" }, new[]{ "SubmittedText" }, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Config.V1.StandardPhraseEntryDto.Parser, new[]{ "Id", "DisplayText", "SubmittedText", "Order" }, null, null, null, null)
           }));
     }
     #endregion
@@ -2160,28 +2160,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
 
     /// <summary>Field number for the "submitted_text" field.</summary>
     public const int SubmittedTextFieldNumber = 3;
-    private readonly static string SubmittedTextDefaultValue = "";
-
-    private string submittedText_;
+    private string submittedText_ = "";
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public string SubmittedText {
-      get { return submittedText_ ?? SubmittedTextDefaultValue; }
+      get { return submittedText_; }
       set {
         submittedText_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
       }
-    }
-    /// <summary>Gets whether the "submitted_text" field is set</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public bool HasSubmittedText {
-      get { return submittedText_ != null; }
-    }
-    /// <summary>Clears the value of the "submitted_text" field</summary>
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public void ClearSubmittedText() {
-      submittedText_ = null;
     }
 
     /// <summary>Field number for the "order" field.</summary>
@@ -2224,7 +2210,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       int hash = 1;
       if (Id.Length != 0) hash ^= Id.GetHashCode();
       if (DisplayText.Length != 0) hash ^= DisplayText.GetHashCode();
-      if (HasSubmittedText) hash ^= SubmittedText.GetHashCode();
+      if (SubmittedText.Length != 0) hash ^= SubmittedText.GetHashCode();
       if (Order != 0) hash ^= Order.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
@@ -2252,7 +2238,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
         output.WriteRawTag(18);
         output.WriteString(DisplayText);
       }
-      if (HasSubmittedText) {
+      if (SubmittedText.Length != 0) {
         output.WriteRawTag(26);
         output.WriteString(SubmittedText);
       }
@@ -2278,7 +2264,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
         output.WriteRawTag(18);
         output.WriteString(DisplayText);
       }
-      if (HasSubmittedText) {
+      if (SubmittedText.Length != 0) {
         output.WriteRawTag(26);
         output.WriteString(SubmittedText);
       }
@@ -2302,7 +2288,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       if (DisplayText.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(DisplayText);
       }
-      if (HasSubmittedText) {
+      if (SubmittedText.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(SubmittedText);
       }
       if (Order != 0) {
@@ -2326,7 +2312,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Config.V1 {
       if (other.DisplayText.Length != 0) {
         DisplayText = other.DisplayText;
       }
-      if (other.HasSubmittedText) {
+      if (other.SubmittedText.Length != 0) {
         SubmittedText = other.SubmittedText;
       }
       if (other.Order != 0) {
