@@ -2,7 +2,8 @@
 # machine does not have; each tool's own launcher calls run() with its name and ACP-mode
 # arguments. It speaks the Agent Client Protocol (JSON-RPC 2.0, one message a line on stdio): initialize, authenticate,
 # session/new, session/load, session/set_model, session/prompt and session/cancel. A prompt is
-# answered by streaming its own text back as agent_message_chunk updates, one word at a time.
+# answered by streaming its own text back as agent_message_chunk updates, one word at a time
+# with the whitespace before it, as the tools' text chunks carry their spaces.
 # A prompt line "read: PATH" first asks permission and reads the file through the client's
 # fs/read_text_file, and the file's text is appended to the answer. Token counts in the result's
 # _meta.usage are the word counts of prompt and answer, unless the prompt asks for others with
@@ -70,7 +71,7 @@ def prompt(params):
             answer = text + "\n" + content
         else:
             update(session_id, {"sessionUpdate": "tool_call_update", "toolCallId": call_id, "status": "failed"})
-    for index, word in enumerate(re.split(r"(\s+)", answer)):
+    for index, word in enumerate(re.findall(r"\s*\S+", answer)):
         if word:
             update(session_id, {"sessionUpdate": "agent_message_chunk",
                                 "content": {"type": "text", "text": word}})
