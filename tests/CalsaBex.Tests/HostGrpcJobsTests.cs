@@ -453,6 +453,94 @@ public class HostGrpcJobsTests(HostFixture host)
         Assert.Empty(images.Result);
     }
 
+    [Fact]
+    public async Task Quick_action_runs_its_script_with_parameters_in_the_project_folder()
+    {
+        var (project, folder) = await CreateProjectAsync("quick");
+
+        var result = (await host.CallAsync<ExecuteQuickActionResponse>("tallatia.config.v1.QuickActionsService/ExecuteQuickAction", new ExecuteQuickActionRequest
+        {
+            Body = new QuickActionCommand { ProjectId = project.Id, Command = "echo {word} > made.txt; cat made.txt", Parameters = { ["word"] = "hello" }, CorrelationId = "c1" },
+        })).Result;
+
+        Assert.True(result.Success, result.Error);
+        Assert.Equal(("hello", "c1"), (result.Output.Trim(), result.CorrelationId));
+        Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "made.txt")).Trim());
+    }
+
+    [Fact]
+    public async Task Created_project_is_in_the_aggregated_data_with_its_repository()
+    {
+        var (project, folder) = await CreateProjectAsync("aggregate");
+
+        var data = (await host.CallAsync<GetAggregatedDataResponse>("tallatia.platform.v1.StatisticsService/GetAggregatedData", new GetAggregatedDataRequest { ForceRefresh = true })).Result;
+
+        var aggregated = Assert.Single(data.Projects, item => item.Id == project.Id);
+        Assert.Equal(folder, aggregated.Path);
+    }
+
+    [Fact]
+    public async Task Planning_direction_defaults_written_are_read_back()
+    {
+        const string service = "tallatia.config.v1.PlanningDirectionDefaultsService/";
+        var defaults = (await host.CallAsync<GetPlanningDirectionDefaultsResponse>(service + "GetPlanningDirectionDefaults", new GetPlanningDirectionDefaultsRequest())).Result;
+        var first = defaults.AgentClis[0];
+        var kept = first.EnabledDirections[^1];
+        first.EnabledDirections.Clear();
+        first.EnabledDirections.Add(kept);
+
+        await host.CallAsync<UpdatePlanningDirectionDefaultsResponse>(service + "UpdatePlanningDirectionDefaults", new UpdatePlanningDirectionDefaultsRequest { Body = defaults });
+        var read = (await host.CallAsync<GetPlanningDirectionDefaultsResponse>(service + "GetPlanningDirectionDefaults", new GetPlanningDirectionDefaultsRequest())).Result;
+
+        Assert.Equal([kept], read.AgentClis.Single(entry => entry.AgentCli == first.AgentCli).EnabledDirections);
+        Assert.Equal(defaults.AgentClis.Count, read.AgentClis.Count);
+    }
+
+    [Fact]
+    public async Task Created_vault_is_listed_and_counts_the_files_of_its_folder()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "notes")).FullName;
+        File.WriteAllText(Path.Combine(folder, "todo.md"), "- write tests");
+
+        var vault = (await host.CallAsync<CreateVaultResponse>("tallatia.project.v1.VaultService/CreateVault",
+            new CreateVaultRequest { Body = new CreateVaultBody { Name = "Notes", Type = "folder", PhysicalPath = folder } })).Result;
+        var vaults = (await host.CallAsync<ListVaultsResponse>("tallatia.project.v1.VaultService/ListVaults", new ListVaultsRequest())).Result;
+        var files = (await host.CallAsync<GetVaultFilesResponse>("tallatia.project.v1.VaultService/GetVaultFiles", new GetVaultFilesRequest { Id = vault.Id })).Result;
+
+        Assert.Contains(vaults.Items, item => item.Id == vault.Id && item.Name == "Notes" && item.PhysicalPath == folder);
+        Assert.Equal(("ready", 1), (files.Status, files.TotalFileCount));
+    }
+
+    [Fact]
+    public async Task Git_config_written_is_read_back()
+    {
+        var update = new GitConfigUpdateRequest
+        {
+            Monitoring = new GitConfigMonitoringDto { AutoRefreshEnabled = true, MaxMonitoredRepositories = 7 },
+            Profiles = new GitConfigProfilesDto { Items = { new GitConfigProfileDto { Id = "p1", Name = "Tests", Email = "tests@example.invalid" } }, LastSelectedId = "p1" },
+        };
+
+        await host.CallAsync<UpdateGitConfigResponse>("tallatia.project.v1.GitConfigService/UpdateGitConfig", new UpdateGitConfigRequest { Body = update });
+        var read = (await host.CallAsync<GetGitConfigResponse>("tallatia.project.v1.GitConfigService/GetGitConfig", new GetGitConfigRequest())).Result;
+
+        Assert.Equal(7, read.Monitoring.MaxMonitoredRepositories);
+        Assert.Contains(read.Profiles.Items, profile => profile.Email == "tests@example.invalid");
+    }
+
+    [Fact]
+    public async Task Messages_of_a_fresh_chat_session_are_an_empty_first_page()
+    {
+        var (project, _) = await CreateProjectAsync("chat");
+        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "Chat", ProjectId = project.Id } })).Result;
+
+        var messages = (await host.CallAsync<GetSessionMessagesResponse>("tallatia.session.v1.SessionMessagingService/GetSessionMessages",
+            new GetSessionMessagesRequest { SessionId = chat.SessionId })).Result;
+
+        Assert.Equal((chat.SessionId, 1, 50, 0), (messages.SessionId, messages.Page, messages.PageSize, messages.TotalCount));
+        Assert.Empty(messages.Messages);
+    }
+
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
