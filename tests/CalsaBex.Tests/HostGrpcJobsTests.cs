@@ -541,6 +541,22 @@ public class HostGrpcJobsTests(HostFixture host)
         Assert.Empty(messages.Messages);
     }
 
+    [Fact]
+    public async Task Docs_presets_are_proxied_from_the_catalogue_and_a_leaving_path_refused()
+    {
+        const string service = "tallatia.community.v1.DocsPresetsService/";
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(host.Catalogue, "docs-presets")).FullName, "index.json"), "{}");
+
+        await host.CallAsync<GetDocsPresetIndexResponse>(service + "GetDocsPresetIndex", new GetDocsPresetIndexRequest());
+        var missing = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<GetDocsProviderPresetResponse>(
+            service + "GetDocsProviderPreset", new GetDocsProviderPresetRequest { PresetType = "design", ProviderFileName = "claude.json" }));
+        var leaving = await Assert.ThrowsAsync<GrpcCallException>(() => host.CallAsync<GetDocsProviderPresetResponse>(
+            service + "GetDocsProviderPreset", new GetDocsProviderPresetRequest { PresetType = "..", ProviderFileName = "index.json" }));
+
+        Assert.Contains("grpc-status=5", missing.Message);
+        Assert.Contains("grpc-status=3", leaving.Message);
+    }
+
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync(string name)
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
