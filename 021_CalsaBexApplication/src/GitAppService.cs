@@ -4,6 +4,7 @@ using CalsaBex.DomainServices;
 using CalsaBex.DomainServices.Contracts;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
+using Microsoft.Extensions.Logging;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 
@@ -13,7 +14,9 @@ namespace CalsaBex.Application;
 /// Git operations for projects. A project operation runs on the project folder; a path operation
 /// with a project runs on a repository inside that folder (a relative path is taken from the
 /// project root, "." or blank is the root itself); a path operation without a project runs on
-/// the path as given. The work is done by the domain git service.
+/// the path as given. The work is done by the domain git service; a project's status is read
+/// through the project git grain's cached snapshot, and each project operation that changes a
+/// repository invalidates that repository's entry there.
 /// </summary>
 public class GitAppService : ApplicationService, IGitAppService
 {
@@ -31,9 +34,8 @@ public class GitAppService : ApplicationService, IGitAppService
         _grainFactory = grainFactory;
     }
 
-    /// <summary>The status is always read from the working tree, so it is fresh either way.</summary>
-    public async Task<GitStatusDto> GetStatusAsync(ProjectId projectId, bool forceRefresh = false) =>
-        await _gitService.GetRepositoryStatusAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<GitStatusDto> GetStatusAsync(ProjectId projectId, bool forceRefresh = false) =>
+        GetProjectScopedStatusAsync(projectId, null, forceRefresh);
 
     public async Task<string> GetBranchAsync(ProjectId projectId) =>
         await _gitService.GetCurrentBranchAsync(await ResolveRepositoryAsync(projectId, null));
@@ -57,17 +59,17 @@ public class GitAppService : ApplicationService, IGitAppService
         };
     }
 
-    public async Task<bool> StageFileAsync(ProjectId projectId, string filePath) =>
-        await _gitService.StageFileAsync(await ResolveRepositoryAsync(projectId, null), filePath);
+    public Task<bool> StageFileAsync(ProjectId projectId, string filePath) =>
+        RunAndInvalidateAsync(projectId, null, "git_stage", path => _gitService.StageFileAsync(path, filePath));
 
-    public async Task<bool> UnstageFileAsync(ProjectId projectId, string filePath) =>
-        await _gitService.UnstageFileAsync(await ResolveRepositoryAsync(projectId, null), filePath);
+    public Task<bool> UnstageFileAsync(ProjectId projectId, string filePath) =>
+        RunAndInvalidateAsync(projectId, null, "git_unstage", path => _gitService.UnstageFileAsync(path, filePath));
 
-    public async Task<int> StageAllAsync(ProjectId projectId) =>
-        await _gitService.StageAllAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<int> StageAllAsync(ProjectId projectId) =>
+        RunAndInvalidateAsync(projectId, null, "git_stage", _gitService.StageAllAsync);
 
-    public async Task<int> UnstageAllAsync(ProjectId projectId) =>
-        await _gitService.UnstageAllAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<int> UnstageAllAsync(ProjectId projectId) =>
+        RunAndInvalidateAsync(projectId, null, "git_unstage", _gitService.UnstageAllAsync);
 
     public async Task<GitDiffDto?> GetDiffAsync(ProjectId projectId, string filePath, bool staged) =>
         await DiffCoreAsync(await ResolveRepositoryAsync(projectId, null), filePath, staged);
@@ -75,62 +77,62 @@ public class GitAppService : ApplicationService, IGitAppService
     public async Task<GitDiffDto?> GetDiffByPathAsync(ProjectId projectId, string repositoryPath, string filePath, bool staged) =>
         await DiffCoreAsync(await ResolveRepositoryAsync(projectId, repositoryPath), filePath, staged);
 
-    public async Task<GitCommitResponseDto> CommitAsync(ProjectId projectId, GitCommitRequestDto request) =>
-        await CommitCoreAsync(await ResolveRepositoryAsync(projectId, null), request);
+    public Task<GitCommitResponseDto> CommitAsync(ProjectId projectId, GitCommitRequestDto request) =>
+        RunAndInvalidateAsync(projectId, null, "git_commit", path => CommitCoreAsync(path, request));
 
-    public async Task<GitRemoteSyncResponseDto> PushAsync(ProjectId projectId) =>
-        await _gitService.PushAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<GitRemoteSyncResponseDto> PushAsync(ProjectId projectId) =>
+        RunAndInvalidateAsync(projectId, null, "git_push", _gitService.PushAsync);
 
-    public async Task<GitRemoteSyncResponseDto> PullAsync(ProjectId projectId) =>
-        await _gitService.PullAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<GitRemoteSyncResponseDto> PullAsync(ProjectId projectId) =>
+        RunAndInvalidateAsync(projectId, null, "git_pull", _gitService.PullAsync);
 
-    public async Task<GitRebaseResponseDto> RebaseAsync(ProjectId projectId) =>
-        await _gitService.RebaseAsync(await ResolveRepositoryAsync(projectId, null));
+    public Task<GitRebaseResponseDto> RebaseAsync(ProjectId projectId) =>
+        RunAndInvalidateAsync(projectId, null, "git_rebase", _gitService.RebaseAsync);
 
     public Task<GitStatusDto> GetStatusByPathAsync(string repositoryPath) =>
         _gitService.GetRepositoryStatusAsync(RequirePath(repositoryPath));
 
-    public async Task<GitStatusDto> GetStatusByPathAsync(ProjectId projectId, string repositoryPath, bool forceRefresh = false) =>
-        await _gitService.GetRepositoryStatusAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<GitStatusDto> GetStatusByPathAsync(ProjectId projectId, string repositoryPath, bool forceRefresh = false) =>
+        GetProjectScopedStatusAsync(projectId, repositoryPath, forceRefresh);
 
     public Task<bool> StageFileByPathAsync(string repositoryPath, string filePath) =>
         _gitService.StageFileAsync(RequirePath(repositoryPath), filePath);
 
-    public async Task<bool> StageFileByPathAsync(ProjectId projectId, string repositoryPath, string filePath) =>
-        await _gitService.StageFileAsync(await ResolveRepositoryAsync(projectId, repositoryPath), filePath);
+    public Task<bool> StageFileByPathAsync(ProjectId projectId, string repositoryPath, string filePath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_stage", path => _gitService.StageFileAsync(path, filePath));
 
     public Task<int> StageAllByPathAsync(string repositoryPath) =>
         _gitService.StageAllAsync(RequirePath(repositoryPath));
 
-    public async Task<int> StageAllByPathAsync(ProjectId projectId, string repositoryPath) =>
-        await _gitService.StageAllAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<int> StageAllByPathAsync(ProjectId projectId, string repositoryPath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_stage", _gitService.StageAllAsync);
 
     public Task<bool> UnstageFileByPathAsync(string repositoryPath, string filePath) =>
         _gitService.UnstageFileAsync(RequirePath(repositoryPath), filePath);
 
-    public async Task<bool> UnstageFileByPathAsync(ProjectId projectId, string repositoryPath, string filePath) =>
-        await _gitService.UnstageFileAsync(await ResolveRepositoryAsync(projectId, repositoryPath), filePath);
+    public Task<bool> UnstageFileByPathAsync(ProjectId projectId, string repositoryPath, string filePath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_unstage", path => _gitService.UnstageFileAsync(path, filePath));
 
     public Task<int> UnstageAllByPathAsync(string repositoryPath) =>
         _gitService.UnstageAllAsync(RequirePath(repositoryPath));
 
-    public async Task<int> UnstageAllByPathAsync(ProjectId projectId, string repositoryPath) =>
-        await _gitService.UnstageAllAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<int> UnstageAllByPathAsync(ProjectId projectId, string repositoryPath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_unstage", _gitService.UnstageAllAsync);
 
     public Task<GitCommitResponseDto> CommitByPathAsync(string repositoryPath, GitCommitRequestDto request) =>
         CommitCoreAsync(RequirePath(repositoryPath), request);
 
-    public async Task<GitCommitResponseDto> CommitByPathAsync(ProjectId projectId, string repositoryPath, GitCommitRequestDto request) =>
-        await CommitCoreAsync(await ResolveRepositoryAsync(projectId, repositoryPath), request);
+    public Task<GitCommitResponseDto> CommitByPathAsync(ProjectId projectId, string repositoryPath, GitCommitRequestDto request) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_commit", path => CommitCoreAsync(path, request));
 
-    public async Task<GitRemoteSyncResponseDto> PushByPathAsync(ProjectId projectId, string repositoryPath) =>
-        await _gitService.PushAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<GitRemoteSyncResponseDto> PushByPathAsync(ProjectId projectId, string repositoryPath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_push", _gitService.PushAsync);
 
-    public async Task<GitRemoteSyncResponseDto> PullByPathAsync(ProjectId projectId, string repositoryPath) =>
-        await _gitService.PullAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<GitRemoteSyncResponseDto> PullByPathAsync(ProjectId projectId, string repositoryPath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_pull", _gitService.PullAsync);
 
-    public async Task<GitRebaseResponseDto> RebaseByPathAsync(ProjectId projectId, string repositoryPath) =>
-        await _gitService.RebaseAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+    public Task<GitRebaseResponseDto> RebaseByPathAsync(ProjectId projectId, string repositoryPath) =>
+        RunAndInvalidateAsync(projectId, repositoryPath, "git_rebase", _gitService.RebaseAsync);
 
     public Task<GitBatchRemoteSyncResponseDto> PushBatchAsync(ProjectId projectId, IEnumerable<string> repositoryPaths) =>
         RemoteSyncBatchAsync("push", projectId, repositoryPaths, _gitService.PushAsync);
@@ -150,7 +152,7 @@ public class GitAppService : ApplicationService, IGitAppService
             var item = new GitBatchRebaseItemResultDto { RepositoryPath = repositoryPath };
             try
             {
-                var result = await _gitService.RebaseAsync(await ResolveRepositoryAsync(projectId, repositoryPath));
+                var result = await RunAndInvalidateAsync(projectId, repositoryPath, "git_rebase", _gitService.RebaseAsync);
                 item.Success = result.Success;
                 item.Operation = result.Operation;
                 item.Message = result.Message;
@@ -192,7 +194,7 @@ public class GitAppService : ApplicationService, IGitAppService
             var item = new GitBatchRemoteSyncItemResultDto { RepositoryPath = repositoryPath, Operation = operation };
             try
             {
-                var result = await run(await ResolveRepositoryAsync(projectId, repositoryPath));
+                var result = await RunAndInvalidateAsync(projectId, repositoryPath, "git_" + operation, run);
                 item.Success = result.Success;
                 item.Message = result.Message;
                 item.Code = result.Code;
@@ -245,10 +247,75 @@ public class GitAppService : ApplicationService, IGitAppService
     }
 
     /// <summary>
-    /// Resolves a repository of the project: blank or "." is the project root, a relative path is
-    /// joined to the root, and the result must stay inside the root.
+    /// Reads the repository's entry of the project git grain (forceRefresh rereads it). A refresh
+    /// that failed with no earlier snapshot, or a repository that is not in the snapshot, gives
+    /// null as an unreadable repository does.
     /// </summary>
+    private async Task<GitStatusDto?> GetProjectScopedStatusAsync(ProjectId projectId, string? repositoryPath, bool forceRefresh)
+    {
+        var (_, key) = await ResolveRepositoryKeyAsync(projectId, repositoryPath);
+        var result = await _grainFactory.GetProjectGitGrain(projectId).GetRepositoryAsync(key, forceRefresh);
+        if (result.Repository is not { } repository)
+        {
+            return null;
+        }
+
+        var status = repository.Status
+            ?? throw new GitStatusNotLoadedException($"The git status of repository '{key}' has not been loaded yet.");
+        return new GitStatusDto
+        {
+            Branch = status.Branch,
+            RemoteUrl = status.RemoteUrl,
+            RemoteHost = status.RemoteHost,
+            IsGitHubRemote = status.IsGitHubRemote,
+            HasUncommittedChanges = status.HasUncommittedChanges,
+            StatusSource = result.Outcome == ProjectGitCacheOutcome.CacheHit ? "cache" : repository.StatusSource,
+            ServedStaleSnapshot = status.ServedStaleSnapshot || result.Outcome == ProjectGitCacheOutcome.PreservedStaleSnapshot,
+            RefreshedAtUtc = repository.RefreshedAtUtc,
+        };
+    }
+
+    private async Task<T> RunAndInvalidateAsync<T>(ProjectId projectId, string? repositoryPath, string reason, Func<string, Task<T>> run)
+    {
+        var (root, key) = await ResolveRepositoryKeyAsync(projectId, repositoryPath);
+        var result = await run(Path.GetFullPath(key, root));
+        await InvalidateProjectGitCacheAsync(projectId, key, reason);
+        return result;
+    }
+
+    /// <summary>
+    /// The git operation has already run, so a failed invalidation is only logged; the entry is
+    /// then reread when the snapshot's freshness window ends.
+    /// </summary>
+    private async Task InvalidateProjectGitCacheAsync(ProjectId projectId, string repositoryPath, string reason)
+    {
+        try
+        {
+            await _grainFactory.GetProjectGitGrain(projectId).InvalidateAsync(repositoryPath, reason: reason);
+        }
+        catch (Exception exception)
+        {
+            Logger.LogWarning(
+                exception,
+                "Project git cache invalidation failed. ProjectId={ProjectId} RepositoryPath={RepositoryPath} Reason={Reason}",
+                projectId,
+                repositoryPath,
+                reason);
+        }
+    }
+
     private async Task<string> ResolveRepositoryAsync(ProjectId projectId, string? repositoryPath)
+    {
+        var (root, key) = await ResolveRepositoryKeyAsync(projectId, repositoryPath);
+        return Path.GetFullPath(key, root);
+    }
+
+    /// <summary>
+    /// Resolves a repository of the project to the project root and the repository's path relative
+    /// to it, as the project git grain keys its repositories: blank or "." is the root itself ("."),
+    /// a relative path is joined to the root, and the result must stay inside the root.
+    /// </summary>
+    private async Task<(string Root, string Key)> ResolveRepositoryKeyAsync(ProjectId projectId, string? repositoryPath)
     {
         var project = await _projectRepository.FindAsync(projectId)
             ?? throw new BusinessException(ProjectNotFoundCode, $"Project '{projectId.Value}' was not found.");
@@ -256,7 +323,7 @@ public class GitAppService : ApplicationService, IGitAppService
         var trimmed = repositoryPath?.Trim();
         if (string.IsNullOrEmpty(trimmed) || trimmed == ".")
         {
-            return root;
+            return (root, ".");
         }
 
         var fullPath = Path.GetFullPath(Path.IsPathRooted(trimmed) ? trimmed : Path.Combine(root, trimmed));
@@ -266,7 +333,7 @@ public class GitAppService : ApplicationService, IGitAppService
             throw new BusinessException(RepositoryOutsideProjectCode, $"Repository '{repositoryPath}' is not inside the project.");
         }
 
-        return fullPath;
+        return (root, relative);
     }
 
     private static string RequirePath(string repositoryPath)

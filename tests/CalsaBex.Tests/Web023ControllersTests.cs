@@ -77,7 +77,9 @@ public class Web023ControllersTests
             var projects = scope.ServiceProvider.GetRequiredService<IProjectRepository>();
             var project = new Project(ProjectId.New(), "Repo", repository, "demo");
             await projects.InsertAsync(project, autoSave: true);
-            var gitAppService = new GitAppService(scope.ServiceProvider.GetRequiredService<IGitService>(), projects, null!);
+            var grains = CalreroTaskSessionTests.Fake.Of<global::Orleans.IGrainFactory>(out var grainsFake);
+            grainsFake.On["GetGrain"] = (_, _) => CalreroTaskSessionTests.Fake.Of<CalsaBex.Orleans.IProjectGitGrain>(out _);
+            var gitAppService = new GitAppService(scope.ServiceProvider.GetRequiredService<IGitService>(), projects, grains);
             await test(new GitController(gitAppService, NullLogger<GitController>.Instance), project.Id.Value);
         }
         finally
