@@ -182,16 +182,6 @@ public enum MessageMode
     Readonly = 0,
     Edit = 1,
     Resolve = 2,
-
-    /// <summary>
-    /// Queue - the message waits until the current run ends
-    /// </summary>
-    Queue = 3,
-
-    /// <summary>
-    /// Interrupt - the message is delivered into the current run
-    /// </summary>
-    Interrupt = 4,
 }
 
 /// <summary>

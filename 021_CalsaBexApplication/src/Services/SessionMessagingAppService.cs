@@ -559,14 +559,14 @@ public sealed class SessionMessagingAppService : ISessionMessagingAppService
     }
 
     /// <summary>
-    /// Only Queue is kept as requested. Every other mode value, including undefined enum values, is
-    /// sent as Interrupt.
+    /// Only Readonly is kept as requested. Every other mode value, including undefined enum values, is
+    /// sent as Edit.
     /// </summary>
     private static MessageMode NormalizeRequestedMessageMode(MessageMode requestedMode)
     {
-        return requestedMode == MessageMode.Queue
-            ? MessageMode.Queue
-            : MessageMode.Interrupt;
+        return requestedMode == MessageMode.Readonly
+            ? MessageMode.Readonly
+            : MessageMode.Edit;
     }
 
     private async Task<PostMessageResponseDto> InternalPostMessage(ISessionRepository sessionRepository, IGrainFactory grainFactory, Guid sessionId, PostMessageRequest request)
