@@ -11,70 +11,8 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
-/// <summary>
-/// Starts the web host as Program does (own data home, free ports) and hands out the services it
-/// wires.
-/// </summary>
-public sealed class HeroHostFixture : IAsyncLifetime
-{
-    private readonly string _home = Path.Combine(Path.GetTempPath(), "calsabex-hero-" + Guid.NewGuid().ToString("N"));
-    private readonly TaskCompletionSource<IServiceProvider> _services = new(TaskCreationOptions.RunContinuationsAsynchronously);
-    private Task? _run;
-
-    public IServiceProvider Services { get; private set; } = null!;
-
-    public async Task InitializeAsync()
-    {
-        Directory.CreateDirectory(Path.Combine(_home, "wwwroot"));
-        var options = new WebApplicationOptions { Args = [], WebRootPath = Path.Combine(_home, "wwwroot") };
-        _run = Task.Run(() => CalsaBexWebHostBootstrap.RunAsync<PCodeWebModule>([], _ => options, builder =>
-        {
-            builder.Configuration["ServerData:Home"] = _home;
-            builder.Configuration["Kestrel:Endpoints:Http:Url"] = "http://127.0.0.1:0";
-            builder.Configuration["Kestrel:Endpoints:Grpc:Url"] = "http://127.0.0.1:0";
-            builder.Services.AddHostedService(services => new StartedSignal(services, _services));
-        }));
-        var started = await Task.WhenAny(_services.Task, _run, Task.Delay(TimeSpan.FromMinutes(3)));
-        if (started != _services.Task)
-        {
-            await _run;
-            throw new TimeoutException("The host did not start.");
-        }
-
-        Services = await _services.Task;
-    }
-
-    public async Task DisposeAsync()
-    {
-        Services?.GetRequiredService<IHostApplicationLifetime>().StopApplication();
-        if (_run is not null)
-        {
-            await _run;
-        }
-
-        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        Directory.Delete(_home, recursive: true);
-    }
-
-    public async Task<T> WithAsync<T>(Func<IHeroAppService, Task<T>> call)
-    {
-        using var scope = Services.CreateScope();
-        return await call(scope.ServiceProvider.GetRequiredService<IHeroAppService>());
-    }
-
-    private sealed class StartedSignal(IServiceProvider services, TaskCompletionSource<IServiceProvider> signal) : IHostedService
-    {
-        public Task StartAsync(CancellationToken cancellationToken)
-        {
-            services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => signal.TrySetResult(services));
-            return Task.CompletedTask;
-        }
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
-    }
-}
-
-public class HeroAppServiceTests(HeroHostFixture host) : IClassFixture<HeroHostFixture>
+[Collection(HostCollection.Name)]
+public class HeroAppServiceTests(HostFixture host)
 {
     private static CreateHeroDto NewHero(string name, string model = "claude-sonnet-4") => new()
     {

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
+using CalsaBex.Application.Contracts;
 using CalsaBex.Web;
 using CalsaBex.Web.Hosting;
 using Google.Protobuf;
@@ -106,6 +107,12 @@ public sealed class HostFixture : IAsyncLifetime
     }
 
     /// <summary>One unary gRPC-Web call, as the browser front end makes it: POST /grpc/package.Service/Method.</summary>
+    public async Task<T> WithAsync<T>(Func<IHeroAppService, Task<T>> call)
+    {
+        using var scope = Services.CreateScope();
+        return await call(scope.ServiceProvider.GetRequiredService<IHeroAppService>());
+    }
+
     public async Task<TResponse> CallAsync<TResponse>(string method, IMessage request)
         where TResponse : IMessage<TResponse>, new()
     {

@@ -9,7 +9,8 @@ using Xunit;
 namespace CalsaBex.Tests;
 
 /// <summary>Posting a message to a chat session through the app services of the started host.</summary>
-public class PostSessionMessageTests(HeroHostFixture host) : IClassFixture<HeroHostFixture>
+[Collection(HostCollection.Name)]
+public class PostSessionMessageTests(HostFixture host)
 {
     private async Task<T> WithAsync<T, TService>(Func<TService, Task<T>> call) where TService : notnull
     {
