@@ -497,7 +497,7 @@ public class HostGrpcJobsTests(HostFixture host)
     }
 
     [Fact]
-    public async Task Created_vault_is_listed_and_counts_the_files_of_its_folder()
+    public async Task Created_vault_is_listed_and_lists_the_files_of_its_folder()
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "notes")).FullName;
         File.WriteAllText(Path.Combine(folder, "todo.md"), "- write tests");
@@ -509,6 +509,7 @@ public class HostGrpcJobsTests(HostFixture host)
 
         Assert.Contains(vaults.Items, item => item.Id == vault.Id && item.Name == "Notes" && item.PhysicalPath == folder);
         Assert.Equal(("ready", 1), (files.Status, files.TotalFileCount));
+        Assert.Equal("todo.md", Assert.Single(files.Items).FileName);
     }
 
     [Fact]

@@ -78,57 +78,62 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             "cm9yX2NvZGUYCiABKAlIAIgBARIUCgdtZXNzYWdlGAsgASgJSAGIAQESGQoR",
             "cHJldmlld19zdXBwb3J0ZWQYDCABKAgSGQoRY29udGVudF90cnVuY2F0ZWQY",
             "DSABKAgSFAoHY29udGVudBgOIAEoCUgCiAEBQg0KC19lcnJvcl9jb2RlQgoK",
-            "CF9tZXNzYWdlQgoKCF9jb250ZW50IvMBChhWYXVsdEZpbGVMaXN0UmVzcG9u",
+            "CF9tZXNzYWdlQgoKCF9jb250ZW50IvgBChhWYXVsdEZpbGVMaXN0UmVzcG9u",
             "c2VEdG8SEAoIdmF1bHRfaWQYASABKAkSEgoKdmF1bHRfbmFtZRgCIAEoCRIV",
             "Cg1waHlzaWNhbF9wYXRoGAMgASgJEg4KBnN0YXR1cxgEIAEoCRIUCgxpc190",
-            "cnVuY2F0ZWQYBSABKAgSGAoQdG90YWxfZmlsZV9jb3VudBgGIAEoBRI1CgVp",
-            "dGVtcxgHIAMoCzImLnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRWYXVsdEl0",
-            "ZW1EdG8SEgoKZXJyb3JfY29kZRgIIAEoCRIPCgdtZXNzYWdlGAkgASgJIqYC",
-            "CiJWYXVsdFZzQ29kZVNlcnZlckxhdW5jaFJlc3BvbnNlRHRvEhIKCmxhdW5j",
-            "aF91cmwYASABKAkSHQoQY29ubmVjdGlvbl90b2tlbhgCIAEoCUgAiAEBEhEK",
-            "CW9wZW5fbW9kZRgDIAEoCRJHCgdydW50aW1lGAQgASgLMjYudGFsbGF0aWEu",
-            "cHJvamVjdC52MS5WYXVsdFZzQ29kZVNlcnZlclJ1bnRpbWVTdGF0dXNEdG8S",
-            "GAoLaW5zdGFuY2VfaWQYBSABKAlIAYgBARIyCg5leHBpcmVzX2F0X3V0YxgG",
-            "IAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXBCEwoRX2Nvbm5lY3Rp",
-            "b25fdG9rZW5CDgoMX2luc3RhbmNlX2lkImoKIFZhdWx0VmF1bHRCb290c3Ry",
-            "YXBEaWFnbm9zdGljRHRvEhAKCHNldmVyaXR5GAEgASgJEgwKBGNvZGUYAiAB",
-            "KAkSDwoHbWVzc2FnZRgDIAEoCRIVCg1yZWxhdGl2ZV9wYXRoGAQgASgJIoQC",
-            "Ch1Gcm9udGVuZENvbmZpZ1Byb2plY3RTY29wZUR0bxISCgpzY29wZV9tb2Rl",
-            "GAEgASgJEhwKFHNlbGVjdGVkX3Byb2plY3RfaWRzGAIgAygJEmEKEGV4dHJh",
-            "X3Byb3BlcnRpZXMYAyADKAsyRy50YWxsYXRpYS5wcm9qZWN0LnYxLkZyb250",
-            "ZW5kQ29uZmlnUHJvamVjdFNjb3BlRHRvLkV4dHJhUHJvcGVydGllc0VudHJ5",
-            "Gk4KFEV4dHJhUHJvcGVydGllc0VudHJ5EgsKA2tleRgBIAEoCRIlCgV2YWx1",
-            "ZRgCIAEoCzIWLmdvb2dsZS5wcm90b2J1Zi5WYWx1ZToCOAEi8wMKIVZhdWx0",
-            "VnNDb2RlU2VydmVyUnVudGltZVN0YXR1c0R0bxIOCgZzdGF0dXMYASABKAkS",
-            "GwoTYWN0aXZlX2NhcGFiaWxpdGllcxgCIAMoCRIRCgRob3N0GAMgASgJSACI",
-            "AQESFwoPY29uZmlndXJlZF9wb3J0GAQgASgFEhYKDmVmZmVjdGl2ZV9wb3J0",
-            "GAUgASgFEhUKCGJhc2VfdXJsGAYgASgJSAGIAQESFgoJYXV0aF9tb2RlGAcg",
-            "ASgJSAKIAQESEwoGc291cmNlGAggASgJSAOIAQESFQoNc291cmNlX2xvY2tl",
-            "ZBgJIAEoCBISCgpoYXNfc2VjcmV0GAogASgIEhoKDXNlY3JldF9zb3VyY2UY",
-            "CyABKAlIBIgBARI5ChVsYXN0X2F0dGVtcHRlZF9hdF91dGMYDCABKAsyGi5n",
-            "b29nbGUucHJvdG9idWYuVGltZXN0YW1wEhcKCmxhc3RfZXJyb3IYDSABKAlI",
-            "BYgBARIbCg5zdGF0dXNfbWVzc2FnZRgOIAEoCUgGiAEBQgcKBV9ob3N0QgsK",
-            "CV9iYXNlX3VybEIMCgpfYXV0aF9tb2RlQgkKB19zb3VyY2VCEAoOX3NlY3Jl",
-            "dF9zb3VyY2VCDQoLX2xhc3RfZXJyb3JCEQoPX3N0YXR1c19tZXNzYWdlMvUF",
-            "CgxWYXVsdFNlcnZpY2USXQoKTGlzdFZhdWx0cxImLnRhbGxhdGlhLnByb2pl",
-            "Y3QudjEuTGlzdFZhdWx0c1JlcXVlc3QaJy50YWxsYXRpYS5wcm9qZWN0LnYx",
-            "Lkxpc3RWYXVsdHNSZXNwb25zZRJgCgtDcmVhdGVWYXVsdBInLnRhbGxhdGlh",
-            "LnByb2plY3QudjEuQ3JlYXRlVmF1bHRSZXF1ZXN0GigudGFsbGF0aWEucHJv",
-            "amVjdC52MS5DcmVhdGVWYXVsdFJlc3BvbnNlEmAKC1VwZGF0ZVZhdWx0Eicu",
-            "dGFsbGF0aWEucHJvamVjdC52MS5VcGRhdGVWYXVsdFJlcXVlc3QaKC50YWxs",
-            "YXRpYS5wcm9qZWN0LnYxLlVwZGF0ZVZhdWx0UmVzcG9uc2USYAoLRGVsZXRl",
-            "VmF1bHQSJy50YWxsYXRpYS5wcm9qZWN0LnYxLkRlbGV0ZVZhdWx0UmVxdWVz",
-            "dBooLnRhbGxhdGlhLnByb2plY3QudjEuRGVsZXRlVmF1bHRSZXNwb25zZRJm",
-            "Cg1HZXRWYXVsdEZpbGVzEikudGFsbGF0aWEucHJvamVjdC52MS5HZXRWYXVs",
-            "dEZpbGVzUmVxdWVzdBoqLnRhbGxhdGlhLnByb2plY3QudjEuR2V0VmF1bHRG",
-            "aWxlc1Jlc3BvbnNlEngKE0dldFZhdWx0RmlsZVByZXZpZXcSLy50YWxsYXRp",
-            "YS5wcm9qZWN0LnYxLkdldFZhdWx0RmlsZVByZXZpZXdSZXF1ZXN0GjAudGFs",
-            "bGF0aWEucHJvamVjdC52MS5HZXRWYXVsdEZpbGVQcmV2aWV3UmVzcG9uc2US",
-            "fgoVT3BlblZhdWx0SW5Db2RlU2VydmVyEjEudGFsbGF0aWEucHJvamVjdC52",
-            "MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXF1ZXN0GjIudGFsbGF0aWEucHJv",
-            "amVjdC52MS5PcGVuVmF1bHRJbkNvZGVTZXJ2ZXJSZXNwb25zZUIsqgIpQ2Fs",
-            "c2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLlByb2plY3QuVjFiBnByb3Rv",
-            "Mw=="));
+            "cnVuY2F0ZWQYBSABKAgSGAoQdG90YWxfZmlsZV9jb3VudBgGIAEoBRI6CgVp",
+            "dGVtcxgHIAMoCzIrLnRhbGxhdGlhLnByb2plY3QudjEuVmF1bHRWYXVsdEZp",
+            "bGVFbnRyeUR0bxISCgplcnJvcl9jb2RlGAggASgJEg8KB21lc3NhZ2UYCSAB",
+            "KAki5AEKFlZhdWx0VmF1bHRGaWxlRW50cnlEdG8SFQoNcmVsYXRpdmVfcGF0",
+            "aBgBIAEoCRIRCglmaWxlX25hbWUYAiABKAkSFAoMaXNfZGlyZWN0b3J5GAMg",
+            "ASgIEhYKCWV4dGVuc2lvbhgEIAEoCUgAiAEBEhIKCnNpemVfYnl0ZXMYBSAB",
+            "KAMSNQoRbGFzdF9tb2RpZmllZF91dGMYBiABKAsyGi5nb29nbGUucHJvdG9i",
+            "dWYuVGltZXN0YW1wEhkKEXByZXZpZXdfc3VwcG9ydGVkGAcgASgIQgwKCl9l",
+            "eHRlbnNpb24ipgIKIlZhdWx0VnNDb2RlU2VydmVyTGF1bmNoUmVzcG9uc2VE",
+            "dG8SEgoKbGF1bmNoX3VybBgBIAEoCRIdChBjb25uZWN0aW9uX3Rva2VuGAIg",
+            "ASgJSACIAQESEQoJb3Blbl9tb2RlGAMgASgJEkcKB3J1bnRpbWUYBCABKAsy",
+            "Ni50YWxsYXRpYS5wcm9qZWN0LnYxLlZhdWx0VnNDb2RlU2VydmVyUnVudGlt",
+            "ZVN0YXR1c0R0bxIYCgtpbnN0YW5jZV9pZBgFIAEoCUgBiAEBEjIKDmV4cGly",
+            "ZXNfYXRfdXRjGAYgASgLMhouZ29vZ2xlLnByb3RvYnVmLlRpbWVzdGFtcEIT",
+            "ChFfY29ubmVjdGlvbl90b2tlbkIOCgxfaW5zdGFuY2VfaWQiagogVmF1bHRW",
+            "YXVsdEJvb3RzdHJhcERpYWdub3N0aWNEdG8SEAoIc2V2ZXJpdHkYASABKAkS",
+            "DAoEY29kZRgCIAEoCRIPCgdtZXNzYWdlGAMgASgJEhUKDXJlbGF0aXZlX3Bh",
+            "dGgYBCABKAkihAIKHUZyb250ZW5kQ29uZmlnUHJvamVjdFNjb3BlRHRvEhIK",
+            "CnNjb3BlX21vZGUYASABKAkSHAoUc2VsZWN0ZWRfcHJvamVjdF9pZHMYAiAD",
+            "KAkSYQoQZXh0cmFfcHJvcGVydGllcxgDIAMoCzJHLnRhbGxhdGlhLnByb2pl",
+            "Y3QudjEuRnJvbnRlbmRDb25maWdQcm9qZWN0U2NvcGVEdG8uRXh0cmFQcm9w",
+            "ZXJ0aWVzRW50cnkaTgoURXh0cmFQcm9wZXJ0aWVzRW50cnkSCwoDa2V5GAEg",
+            "ASgJEiUKBXZhbHVlGAIgASgLMhYuZ29vZ2xlLnByb3RvYnVmLlZhbHVlOgI4",
+            "ASLzAwohVmF1bHRWc0NvZGVTZXJ2ZXJSdW50aW1lU3RhdHVzRHRvEg4KBnN0",
+            "YXR1cxgBIAEoCRIbChNhY3RpdmVfY2FwYWJpbGl0aWVzGAIgAygJEhEKBGhv",
+            "c3QYAyABKAlIAIgBARIXCg9jb25maWd1cmVkX3BvcnQYBCABKAUSFgoOZWZm",
+            "ZWN0aXZlX3BvcnQYBSABKAUSFQoIYmFzZV91cmwYBiABKAlIAYgBARIWCglh",
+            "dXRoX21vZGUYByABKAlIAogBARITCgZzb3VyY2UYCCABKAlIA4gBARIVCg1z",
+            "b3VyY2VfbG9ja2VkGAkgASgIEhIKCmhhc19zZWNyZXQYCiABKAgSGgoNc2Vj",
+            "cmV0X3NvdXJjZRgLIAEoCUgEiAEBEjkKFWxhc3RfYXR0ZW1wdGVkX2F0X3V0",
+            "YxgMIAEoCzIaLmdvb2dsZS5wcm90b2J1Zi5UaW1lc3RhbXASFwoKbGFzdF9l",
+            "cnJvchgNIAEoCUgFiAEBEhsKDnN0YXR1c19tZXNzYWdlGA4gASgJSAaIAQFC",
+            "BwoFX2hvc3RCCwoJX2Jhc2VfdXJsQgwKCl9hdXRoX21vZGVCCQoHX3NvdXJj",
+            "ZUIQCg5fc2VjcmV0X3NvdXJjZUINCgtfbGFzdF9lcnJvckIRCg9fc3RhdHVz",
+            "X21lc3NhZ2Uy9QUKDFZhdWx0U2VydmljZRJdCgpMaXN0VmF1bHRzEiYudGFs",
+            "bGF0aWEucHJvamVjdC52MS5MaXN0VmF1bHRzUmVxdWVzdBonLnRhbGxhdGlh",
+            "LnByb2plY3QudjEuTGlzdFZhdWx0c1Jlc3BvbnNlEmAKC0NyZWF0ZVZhdWx0",
+            "EicudGFsbGF0aWEucHJvamVjdC52MS5DcmVhdGVWYXVsdFJlcXVlc3QaKC50",
+            "YWxsYXRpYS5wcm9qZWN0LnYxLkNyZWF0ZVZhdWx0UmVzcG9uc2USYAoLVXBk",
+            "YXRlVmF1bHQSJy50YWxsYXRpYS5wcm9qZWN0LnYxLlVwZGF0ZVZhdWx0UmVx",
+            "dWVzdBooLnRhbGxhdGlhLnByb2plY3QudjEuVXBkYXRlVmF1bHRSZXNwb25z",
+            "ZRJgCgtEZWxldGVWYXVsdBInLnRhbGxhdGlhLnByb2plY3QudjEuRGVsZXRl",
+            "VmF1bHRSZXF1ZXN0GigudGFsbGF0aWEucHJvamVjdC52MS5EZWxldGVWYXVs",
+            "dFJlc3BvbnNlEmYKDUdldFZhdWx0RmlsZXMSKS50YWxsYXRpYS5wcm9qZWN0",
+            "LnYxLkdldFZhdWx0RmlsZXNSZXF1ZXN0GioudGFsbGF0aWEucHJvamVjdC52",
+            "MS5HZXRWYXVsdEZpbGVzUmVzcG9uc2USeAoTR2V0VmF1bHRGaWxlUHJldmll",
+            "dxIvLnRhbGxhdGlhLnByb2plY3QudjEuR2V0VmF1bHRGaWxlUHJldmlld1Jl",
+            "cXVlc3QaMC50YWxsYXRpYS5wcm9qZWN0LnYxLkdldFZhdWx0RmlsZVByZXZp",
+            "ZXdSZXNwb25zZRJ+ChVPcGVuVmF1bHRJbkNvZGVTZXJ2ZXISMS50YWxsYXRp",
+            "YS5wcm9qZWN0LnYxLk9wZW5WYXVsdEluQ29kZVNlcnZlclJlcXVlc3QaMi50",
+            "YWxsYXRpYS5wcm9qZWN0LnYxLk9wZW5WYXVsdEluQ29kZVNlcnZlclJlc3Bv",
+            "bnNlQiyqAilDYWxzYUJleC5IdHRwQXBpLkdycGNDb250cmFjdHMuUHJvamVj",
+            "dC5WMWIGcHJvdG8z"));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -153,6 +158,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.DeleteVaultResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.DeleteVaultResponseDto.Parser, new[]{ "Id", "Deleted", "DeleteLocalFilesRequested", "LocalFilesDeletionStatus", "LocalFilesDeleted" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFilePreviewResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFilePreviewResponseDto.Parser, new[]{ "VaultId", "VaultName", "PhysicalPath", "RelativePath", "FileName", "Extension", "SizeBytes", "LastModifiedUtc", "Status", "ErrorCode", "Message", "PreviewSupported", "ContentTruncated", "Content" }, new[]{ "ErrorCode", "Message", "Content" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFileListResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultFileListResponseDto.Parser, new[]{ "VaultId", "VaultName", "PhysicalPath", "Status", "IsTruncated", "TotalFileCount", "Items", "ErrorCode", "Message" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto.Parser, new[]{ "RelativePath", "FileName", "IsDirectory", "Extension", "SizeBytes", "LastModifiedUtc", "PreviewSupported" }, new[]{ "Extension" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerLaunchResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVsCodeServerLaunchResponseDto.Parser, new[]{ "LaunchUrl", "ConnectionToken", "OpenMode", "Runtime", "InstanceId", "ExpiresAtUtc" }, new[]{ "ConnectionToken", "InstanceId" }, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultBootstrapDiagnosticDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultBootstrapDiagnosticDto.Parser, new[]{ "Severity", "Code", "Message", "RelativePath" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto), global::CalsaBex.HttpApi.GrpcContracts.Project.V1.FrontendConfigProjectScopeDto.Parser, new[]{ "ScopeMode", "SelectedProjectIds", "ExtraProperties" }, null, null, null, new pbr::GeneratedClrTypeInfo[] { null, }),
@@ -5105,12 +5111,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
 
     /// <summary>Field number for the "items" field.</summary>
     public const int ItemsFieldNumber = 7;
-    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto> _repeated_items_codec
-        = pb::FieldCodec.ForMessage(58, global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto.Parser);
-    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto> items_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto>();
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto> _repeated_items_codec
+        = pb::FieldCodec.ForMessage(58, global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto> items_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto>();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
-    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultItemDto> Items {
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultVaultFileEntryDto> Items {
       get { return items_; }
     }
 
@@ -5462,6 +5468,449 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
   }
 
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class VaultVaultFileEntryDto : pb::IMessage<VaultVaultFileEntryDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<VaultVaultFileEntryDto> _parser = new pb::MessageParser<VaultVaultFileEntryDto>(() => new VaultVaultFileEntryDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<VaultVaultFileEntryDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[21]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VaultVaultFileEntryDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VaultVaultFileEntryDto(VaultVaultFileEntryDto other) : this() {
+      relativePath_ = other.relativePath_;
+      fileName_ = other.fileName_;
+      isDirectory_ = other.isDirectory_;
+      extension_ = other.extension_;
+      sizeBytes_ = other.sizeBytes_;
+      lastModifiedUtc_ = other.lastModifiedUtc_ != null ? other.lastModifiedUtc_.Clone() : null;
+      previewSupported_ = other.previewSupported_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public VaultVaultFileEntryDto Clone() {
+      return new VaultVaultFileEntryDto(this);
+    }
+
+    /// <summary>Field number for the "relative_path" field.</summary>
+    public const int RelativePathFieldNumber = 1;
+    private string relativePath_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string RelativePath {
+      get { return relativePath_; }
+      set {
+        relativePath_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "file_name" field.</summary>
+    public const int FileNameFieldNumber = 2;
+    private string fileName_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string FileName {
+      get { return fileName_; }
+      set {
+        fileName_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "is_directory" field.</summary>
+    public const int IsDirectoryFieldNumber = 3;
+    private bool isDirectory_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool IsDirectory {
+      get { return isDirectory_; }
+      set {
+        isDirectory_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "extension" field.</summary>
+    public const int ExtensionFieldNumber = 4;
+    private readonly static string ExtensionDefaultValue = "";
+
+    private string extension_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Extension {
+      get { return extension_ ?? ExtensionDefaultValue; }
+      set {
+        extension_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "extension" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasExtension {
+      get { return extension_ != null; }
+    }
+    /// <summary>Clears the value of the "extension" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearExtension() {
+      extension_ = null;
+    }
+
+    /// <summary>Field number for the "size_bytes" field.</summary>
+    public const int SizeBytesFieldNumber = 5;
+    private long sizeBytes_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long SizeBytes {
+      get { return sizeBytes_; }
+      set {
+        sizeBytes_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "last_modified_utc" field.</summary>
+    public const int LastModifiedUtcFieldNumber = 6;
+    private global::Google.Protobuf.WellKnownTypes.Timestamp lastModifiedUtc_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Timestamp LastModifiedUtc {
+      get { return lastModifiedUtc_; }
+      set {
+        lastModifiedUtc_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "preview_supported" field.</summary>
+    public const int PreviewSupportedFieldNumber = 7;
+    private bool previewSupported_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool PreviewSupported {
+      get { return previewSupported_; }
+      set {
+        previewSupported_ = value;
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as VaultVaultFileEntryDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(VaultVaultFileEntryDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (RelativePath != other.RelativePath) return false;
+      if (FileName != other.FileName) return false;
+      if (IsDirectory != other.IsDirectory) return false;
+      if (Extension != other.Extension) return false;
+      if (SizeBytes != other.SizeBytes) return false;
+      if (!object.Equals(LastModifiedUtc, other.LastModifiedUtc)) return false;
+      if (PreviewSupported != other.PreviewSupported) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (RelativePath.Length != 0) hash ^= RelativePath.GetHashCode();
+      if (FileName.Length != 0) hash ^= FileName.GetHashCode();
+      if (IsDirectory != false) hash ^= IsDirectory.GetHashCode();
+      if (HasExtension) hash ^= Extension.GetHashCode();
+      if (SizeBytes != 0L) hash ^= SizeBytes.GetHashCode();
+      if (lastModifiedUtc_ != null) hash ^= LastModifiedUtc.GetHashCode();
+      if (PreviewSupported != false) hash ^= PreviewSupported.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (RelativePath.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(RelativePath);
+      }
+      if (FileName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(FileName);
+      }
+      if (IsDirectory != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(IsDirectory);
+      }
+      if (HasExtension) {
+        output.WriteRawTag(34);
+        output.WriteString(Extension);
+      }
+      if (SizeBytes != 0L) {
+        output.WriteRawTag(40);
+        output.WriteInt64(SizeBytes);
+      }
+      if (lastModifiedUtc_ != null) {
+        output.WriteRawTag(50);
+        output.WriteMessage(LastModifiedUtc);
+      }
+      if (PreviewSupported != false) {
+        output.WriteRawTag(56);
+        output.WriteBool(PreviewSupported);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (RelativePath.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(RelativePath);
+      }
+      if (FileName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(FileName);
+      }
+      if (IsDirectory != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(IsDirectory);
+      }
+      if (HasExtension) {
+        output.WriteRawTag(34);
+        output.WriteString(Extension);
+      }
+      if (SizeBytes != 0L) {
+        output.WriteRawTag(40);
+        output.WriteInt64(SizeBytes);
+      }
+      if (lastModifiedUtc_ != null) {
+        output.WriteRawTag(50);
+        output.WriteMessage(LastModifiedUtc);
+      }
+      if (PreviewSupported != false) {
+        output.WriteRawTag(56);
+        output.WriteBool(PreviewSupported);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (RelativePath.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(RelativePath);
+      }
+      if (FileName.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(FileName);
+      }
+      if (IsDirectory != false) {
+        size += 1 + 1;
+      }
+      if (HasExtension) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Extension);
+      }
+      if (SizeBytes != 0L) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(SizeBytes);
+      }
+      if (lastModifiedUtc_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(LastModifiedUtc);
+      }
+      if (PreviewSupported != false) {
+        size += 1 + 1;
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(VaultVaultFileEntryDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.RelativePath.Length != 0) {
+        RelativePath = other.RelativePath;
+      }
+      if (other.FileName.Length != 0) {
+        FileName = other.FileName;
+      }
+      if (other.IsDirectory != false) {
+        IsDirectory = other.IsDirectory;
+      }
+      if (other.HasExtension) {
+        Extension = other.Extension;
+      }
+      if (other.SizeBytes != 0L) {
+        SizeBytes = other.SizeBytes;
+      }
+      if (other.lastModifiedUtc_ != null) {
+        if (lastModifiedUtc_ == null) {
+          LastModifiedUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+        }
+        LastModifiedUtc.MergeFrom(other.LastModifiedUtc);
+      }
+      if (other.PreviewSupported != false) {
+        PreviewSupported = other.PreviewSupported;
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            RelativePath = input.ReadString();
+            break;
+          }
+          case 18: {
+            FileName = input.ReadString();
+            break;
+          }
+          case 24: {
+            IsDirectory = input.ReadBool();
+            break;
+          }
+          case 34: {
+            Extension = input.ReadString();
+            break;
+          }
+          case 40: {
+            SizeBytes = input.ReadInt64();
+            break;
+          }
+          case 50: {
+            if (lastModifiedUtc_ == null) {
+              LastModifiedUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(LastModifiedUtc);
+            break;
+          }
+          case 56: {
+            PreviewSupported = input.ReadBool();
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            RelativePath = input.ReadString();
+            break;
+          }
+          case 18: {
+            FileName = input.ReadString();
+            break;
+          }
+          case 24: {
+            IsDirectory = input.ReadBool();
+            break;
+          }
+          case 34: {
+            Extension = input.ReadString();
+            break;
+          }
+          case 40: {
+            SizeBytes = input.ReadInt64();
+            break;
+          }
+          case 50: {
+            if (lastModifiedUtc_ == null) {
+              LastModifiedUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(LastModifiedUtc);
+            break;
+          }
+          case 56: {
+            PreviewSupported = input.ReadBool();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class VaultVsCodeServerLaunchResponseDto : pb::IMessage<VaultVsCodeServerLaunchResponseDto>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       , pb::IBufferMessage
@@ -5476,7 +5925,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[21]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[22]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -5905,7 +6354,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[22]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[23]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -6214,7 +6663,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[23]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[24]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -6464,7 +6913,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Project.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[24]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Project.V1.VaultReflection.Descriptor.MessageTypes[25]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
