@@ -42,6 +42,19 @@ public class HeroOptionsTests(HeroHostFixture host) : IClassFixture<HeroHostFixt
     }
 
     [Fact]
+    public async Task A_provider_model_override_submitted_for_a_gemini_hero_is_dropped_rather_than_stored()
+    {
+        var input = NewHero(AIProviderType.GeminiCli, "gemini", "model-gemini-2");
+        input.Configuration.AdditionalSettings["provider.model"] = "model-gemini-2";
+
+        var created = await host.WithAsync(hero => hero.CreateAsync(input));
+        var read = await host.WithAsync(hero => hero.GetAsync(created.Id));
+
+        Assert.DoesNotContain("provider.model", read.Configuration.AdditionalSettings.Keys);
+        Assert.Equal("model-gemini-2", read.Configuration.Model.Parameters["model"]);
+    }
+
+    [Fact]
     public async Task The_copilot_fusion_tier_of_a_fusion_hero_reaches_the_runtime_settings_and_is_dropped_for_another_model()
     {
         var fusion = await host.WithAsync(hero => hero.CreateAsync(NewHero(
