@@ -11,7 +11,8 @@ namespace CalsaBex.Tests;
 /// <summary>
 /// The hero options key lists as the host's hero service and runtime resolver use them.
 /// </summary>
-public class HeroOptionsTests(HeroHostFixture host) : IClassFixture<HeroHostFixture>
+[Collection(HostCollection.Name)]
+public class HeroOptionsTests(HostFixture host)
 {
     private static CreateHeroDto NewHero(AIProviderType type, string cli, string model, Dictionary<string, string>? modelParameters = null) => new()
     {

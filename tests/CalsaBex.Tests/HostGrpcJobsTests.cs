@@ -4,7 +4,6 @@ using CalsaBex.HttpApi.GrpcContracts.Coordination.V1;
 using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
-using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using System.Reflection;
 using System.Security.Cryptography;
 using CalsaBex.DomainServices;
