@@ -353,16 +353,16 @@ namespace CalsaBex.Orleans
 
             return statusForStageResolution switch
             {
-                SessionStatus.Analysis => ProposalStageExecutorKey.Generate,
-                SessionStatus.IssueCreation => ProposalStageExecutorKey.Generate,
-                SessionStatus.PRCreation => ProposalStageExecutorKey.Generate,
-                SessionStatus.PushOnly => ProposalStageExecutorKey.Generate,
-                SessionStatus.CloneRepository => ProposalStageExecutorKey.Generate,
+                SessionStatus.Init => ProposalStageExecutorKey.Generate,
+                SessionStatus.Drafting => ProposalStageExecutorKey.Generate,
+                SessionStatus.Optimizing => ProposalStageExecutorKey.Generate,
+                SessionStatus.Openspecing => ProposalStageExecutorKey.Generate,
+                SessionStatus.Reviewing => ProposalStageExecutorKey.Generate,
                 SessionStatus.Executing => ProposalStageExecutorKey.Execute,
-                SessionStatus.ImplementationExecute => ProposalStageExecutorKey.Execute,
+                SessionStatus.ExecutionCompleted => ProposalStageExecutorKey.Execute,
                 SessionStatus.Completed => ProposalStageExecutorKey.Execute,
                 SessionStatus.Archived => ProposalStageExecutorKey.Archive,
-                SessionStatus.Closed => ProposalStageExecutorKey.Archive,
+                SessionStatus.Archiving => ProposalStageExecutorKey.Archive,
                 _ => null,
             };
         }
