@@ -1,4 +1,3 @@
-using System.Reflection;
 using CalsaBex.Application;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.ClaudeHelper.Services;
@@ -6,13 +5,7 @@ using CalsaBex.DomainServices;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
 using CalsaBex.SignalR;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging.Abstractions;
-using Microsoft.Extensions.Options;
 using Orleans;
-using Orleans.Runtime;
-using Volo.Abp.DependencyInjection;
-using Volo.Abp.Uow;
 using Xunit;
 using Fake = CalsaBex.Tests.CalreroTaskSessionTests.Fake;
 
@@ -53,41 +46,7 @@ public sealed class GitStatusThroughGrainTests : IDisposable
         };
         gitFake.On["StageAllAsync"] = (_, _) => Task.FromResult(1);
 
-        var unitOfWorkManager = Fake.Of<IUnitOfWorkManager>(out var unitOfWorkFake);
-        unitOfWorkFake.On["Begin"] = (_, _) => Fake.Of<IUnitOfWork>(out _);
-        var services = new ServiceCollection()
-            .AddSingleton(unitOfWorkManager)
-            .AddSingleton(new ProjectGitGrainDbService(projects))
-            .AddSingleton(Fake.Of<IGrainRuntime>(out _))
-            .BuildServiceProvider();
-        var root = Fake.Of<IRootServiceProvider>(out var rootFake);
-        rootFake.On["GetService"] = (_, args) => services.GetService((Type)args[0]!);
-        var monoSpecs = Fake.Of<IMonoSpecsService>(out var monoSpecsFake);
-        monoSpecsFake.On["GetConfigAsync"] = (_, _) => Task.FromResult(new MonoSpecsConfigDto { IsMonoSpecs = false });
-        var context = Fake.Of<IGrainContext>(out var contextFake);
-        contextFake.On["get_GrainId"] = (_, _) => GrainId.Create("projectgit", _projectId.Value.ToString("D"));
-        contextFake.On["get_ActivationServices"] = (_, _) => services;
-        var runtimeContext = typeof(Grain).Assembly.GetType("Orleans.Runtime.RuntimeContext")!;
-        object?[] arguments = [context, null];
-        runtimeContext.GetMethod("SetExecutionContext", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, arguments);
-        ProjectGitGrain grain;
-        try
-        {
-            grain = new ProjectGitGrain(
-                root,
-                monoSpecs,
-                new RepositoryScanner(),
-                git,
-                Fake.Of<IMessageService>(out _),
-                Fake.Of<IProjectGitWatcherRegistry>(out _),
-                new ProjectGitMonitoringSettings(),
-                Options.Create(new ProjectGitCacheOptions()),
-                NullLogger<ProjectGitGrain>.Instance);
-        }
-        finally
-        {
-            runtimeContext.GetMethod("ResetExecutionContext", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [arguments[1]]);
-        }
+        var grain = ProjectGitGrainTests.NewGrain(_projectId.Value, projects, git, Fake.Of<IMessageService>(out _));
 
         var grains = Fake.Of<IGrainFactory>(out var grainsFake);
         grainsFake.On["GetGrain"] = (_, args) => Equals(args[0], _projectId.Value.ToString("D")) ? grain : null;

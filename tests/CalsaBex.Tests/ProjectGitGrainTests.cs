@@ -47,18 +47,6 @@ public sealed class ProjectGitGrainTests : IDisposable
         projectsFake.On["GetAsync"] = (_, _) => _project is null
             ? Task.FromException<Project>(new InvalidOperationException("project removed"))
             : Task.FromResult(_project);
-        var unitOfWorkManager = Fake.Of<IUnitOfWorkManager>(out var unitOfWorkFake);
-        unitOfWorkFake.On["Begin"] = (_, _) => Fake.Of<IUnitOfWork>(out _);
-        var services = new ServiceCollection()
-            .AddSingleton(unitOfWorkManager)
-            .AddSingleton(new ProjectGitGrainDbService(projects))
-            .AddSingleton(Fake.Of<IGrainRuntime>(out _))
-            .BuildServiceProvider();
-        var root = Fake.Of<IRootServiceProvider>(out var rootFake);
-        rootFake.On["GetService"] = (_, args) => services.GetService((Type)args[0]!);
-
-        var monoSpecs = Fake.Of<IMonoSpecsService>(out var monoSpecsFake);
-        monoSpecsFake.On["GetConfigAsync"] = (_, _) => Task.FromResult(new MonoSpecsConfigDto { IsMonoSpecs = false });
         var git = Fake.Of<IGitService>(out var gitFake);
         gitFake.On["GetRepositoryStatusAsync"] = (_, _) =>
         {
@@ -72,8 +60,29 @@ public sealed class ProjectGitGrainTests : IDisposable
             return Task.CompletedTask;
         };
 
+        return NewGrain(_projectId, projects, git, messages);
+    }
+
+    /// <summary>
+    /// A grain over the given project store, git status and client push, inside a grain context
+    /// keyed by the project id as GetProjectGitGrain keys it.
+    /// </summary>
+    internal static ProjectGitGrain NewGrain(Guid projectId, IProjectRepository projects, IGitService git, IMessageService messages)
+    {
+        var unitOfWorkManager = Fake.Of<IUnitOfWorkManager>(out var unitOfWorkFake);
+        unitOfWorkFake.On["Begin"] = (_, _) => Fake.Of<IUnitOfWork>(out _);
+        var services = new ServiceCollection()
+            .AddSingleton(unitOfWorkManager)
+            .AddSingleton(new ProjectGitGrainDbService(projects))
+            .AddSingleton(Fake.Of<IGrainRuntime>(out _))
+            .BuildServiceProvider();
+        var root = Fake.Of<IRootServiceProvider>(out var rootFake);
+        rootFake.On["GetService"] = (_, args) => services.GetService((Type)args[0]!);
+
+        var monoSpecs = Fake.Of<IMonoSpecsService>(out var monoSpecsFake);
+        monoSpecsFake.On["GetConfigAsync"] = (_, _) => Task.FromResult(new MonoSpecsConfigDto { IsMonoSpecs = false });
         var context = Fake.Of<IGrainContext>(out var contextFake);
-        contextFake.On["get_GrainId"] = (_, _) => GrainId.Create("projectgit", _projectId.ToString("D"));
+        contextFake.On["get_GrainId"] = (_, _) => GrainId.Create("projectgit", projectId.ToString("D"));
         contextFake.On["get_ActivationServices"] = (_, _) => services;
         // The grain takes its context when constructed; the thread's context is put back after.
         var runtimeContext = typeof(Grain).Assembly.GetType("Orleans.Runtime.RuntimeContext")!;
