@@ -145,6 +145,7 @@ public class ImagesDomainService : DomainService, IImagesDomainService
         // Save the file without modification for reliability
         await using var fileStream = new FileStream(storagePath, FileMode.Create, FileAccess.Write, FileShare.None);
         await file.CopyToAsync(fileStream);
+        await fileStream.FlushAsync();
 
         var fileInfo = new FileInfo(storagePath);
         var uploadedAt = fileInfo.CreationTimeUtc;

@@ -36,26 +36,38 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             "aWdSZXF1ZXN0Ej8KBGJvZHkYASABKAsyMS50YWxsYXRpYS5wbGF0Zm9ybS52",
             "MS5VcGRhdGVTdGVhbUNvbmZpZ1JlcXVlc3REdG8iTAoUVXBkYXRlQ29uZmln",
             "UmVzcG9uc2USNAoGcmVzdWx0GAEgASgLMiQudGFsbGF0aWEucGxhdGZvcm0u",
-            "djEuU3RlYW1Db25maWdEdG8iIQofU3RlYW1BY2hpZXZlbWVudExpc3RSZXNw",
-            "b25zZUR0byIVChNTdGVhbVN5bmNSZXF1ZXN0RHRvIucBChJTdGVhbVN5bmNS",
-            "ZXN1bHREdG8SDAoEbW9kZRgBIAEoCRIPCgdlbmFibGVkGAIgASgIEhIKCmNv",
-            "bmZpZ3VyZWQYAyABKAgSFQoNZXJyb3Jfc3VtbWFyeRgEIAEoCRJACgVpdGVt",
-            "cxgFIAMoCzIxLnRhbGxhdGlhLnBsYXRmb3JtLnYxLlN0ZWFtQWNoaWV2ZW1l",
-            "bnRTeW5jSXRlbUR0bxIPCgdza2lwcGVkGAYgASgFEhEKCWF0dGVtcHRlZBgH",
-            "IAEoBRIRCglzdWNjZWVkZWQYCCABKAUSDgoGZmFpbGVkGAkgASgFIh0KG1Vw",
-            "ZGF0ZVN0ZWFtQ29uZmlnUmVxdWVzdER0byIQCg5TdGVhbUNvbmZpZ0R0byKU",
-            "AQobU3RlYW1BY2hpZXZlbWVudFN5bmNJdGVtRHRvEhwKFGxvY2FsX2FjaGll",
-            "dmVtZW50X2lkGAEgASgJEhwKFHN0ZWFtX2FjaGlldmVtZW50X2lkGAIgASgJ",
-            "Eg8KB3NraXBwZWQYAyABKAgSFQoNZXJyb3Jfc3VtbWFyeRgEIAEoCRIRCglz",
-            "dWNjZWVkZWQYBSABKAgytwIKDFN0ZWFtU2VydmljZRJxChBMaXN0QWNoaWV2",
-            "ZW1lbnRzEi0udGFsbGF0aWEucGxhdGZvcm0udjEuTGlzdEFjaGlldmVtZW50",
-            "c1JlcXVlc3QaLi50YWxsYXRpYS5wbGF0Zm9ybS52MS5MaXN0QWNoaWV2ZW1l",
-            "bnRzUmVzcG9uc2USTQoEU3luYxIhLnRhbGxhdGlhLnBsYXRmb3JtLnYxLlN5",
-            "bmNSZXF1ZXN0GiIudGFsbGF0aWEucGxhdGZvcm0udjEuU3luY1Jlc3BvbnNl",
-            "EmUKDFVwZGF0ZUNvbmZpZxIpLnRhbGxhdGlhLnBsYXRmb3JtLnYxLlVwZGF0",
-            "ZUNvbmZpZ1JlcXVlc3QaKi50YWxsYXRpYS5wbGF0Zm9ybS52MS5VcGRhdGVD",
-            "b25maWdSZXNwb25zZUItqgIqQ2Fsc2FCZXguSHR0cEFwaS5HcnBjQ29udHJh",
-            "Y3RzLlBsYXRmb3JtLlYxYgZwcm90bzM="));
+            "djEuU3RlYW1Db25maWdEdG8iWwofU3RlYW1BY2hpZXZlbWVudExpc3RSZXNw",
+            "b25zZUR0bxI4CgVpdGVtcxgBIAMoCzIpLnRhbGxhdGlhLnBsYXRmb3JtLnYx",
+            "LlN0ZWFtQWNoaWV2ZW1lbnREdG8iIwoTU3RlYW1TeW5jUmVxdWVzdER0bxIM",
+            "CgRtb2RlGAEgASgJIucBChJTdGVhbVN5bmNSZXN1bHREdG8SDAoEbW9kZRgB",
+            "IAEoCRIPCgdlbmFibGVkGAIgASgIEhIKCmNvbmZpZ3VyZWQYAyABKAgSFQoN",
+            "ZXJyb3Jfc3VtbWFyeRgEIAEoCRJACgVpdGVtcxgFIAMoCzIxLnRhbGxhdGlh",
+            "LnBsYXRmb3JtLnYxLlN0ZWFtQWNoaWV2ZW1lbnRTeW5jSXRlbUR0bxIPCgdz",
+            "a2lwcGVkGAYgASgFEhEKCWF0dGVtcHRlZBgHIAEoBRIRCglzdWNjZWVkZWQY",
+            "CCABKAUSDgoGZmFpbGVkGAkgASgFIpkBChtVcGRhdGVTdGVhbUNvbmZpZ1Jl",
+            "cXVlc3REdG8SGQoMc3RlYW1fYXBwX2lkGAEgASgFSACIAQESGgoNc3RlYW1f",
+            "dXNlcl9pZBgCIAEoCUgBiAEBEhQKB2FwaV9rZXkYAyABKAlIAogBAUIPCg1f",
+            "c3RlYW1fYXBwX2lkQhAKDl9zdGVhbV91c2VyX2lkQgoKCF9hcGlfa2V5IpsB",
+            "Cg5TdGVhbUNvbmZpZ0R0bxIPCgdlbmFibGVkGAEgASgIEiAKGGFjaGlldmVt",
+            "ZW50X3N5bmNfZW5hYmxlZBgCIAEoCBIZCgxzdGVhbV9hcHBfaWQYAyABKAVI",
+            "AIgBARIVCg1zdGVhbV91c2VyX2lkGAQgASgJEhMKC2hhc19hcGlfa2V5GAUg",
+            "ASgIQg8KDV9zdGVhbV9hcHBfaWQiswEKE1N0ZWFtQWNoaWV2ZW1lbnREdG8S",
+            "HAoUbG9jYWxfYWNoaWV2ZW1lbnRfaWQYASABKAkSHAoUc3RlYW1fYWNoaWV2",
+            "ZW1lbnRfaWQYAiABKAkSGQoRcmV0dXJuZWRfYnlfc3RlYW0YAyABKAgSEAoI",
+            "YWNoaWV2ZWQYBCABKAgSMwoPdW5sb2NrZWRfYXRfdXRjGAUgASgLMhouZ29v",
+            "Z2xlLnByb3RvYnVmLlRpbWVzdGFtcCKUAQobU3RlYW1BY2hpZXZlbWVudFN5",
+            "bmNJdGVtRHRvEhwKFGxvY2FsX2FjaGlldmVtZW50X2lkGAEgASgJEhwKFHN0",
+            "ZWFtX2FjaGlldmVtZW50X2lkGAIgASgJEg8KB3NraXBwZWQYAyABKAgSFQoN",
+            "ZXJyb3Jfc3VtbWFyeRgEIAEoCRIRCglzdWNjZWVkZWQYBSABKAgytwIKDFN0",
+            "ZWFtU2VydmljZRJxChBMaXN0QWNoaWV2ZW1lbnRzEi0udGFsbGF0aWEucGxh",
+            "dGZvcm0udjEuTGlzdEFjaGlldmVtZW50c1JlcXVlc3QaLi50YWxsYXRpYS5w",
+            "bGF0Zm9ybS52MS5MaXN0QWNoaWV2ZW1lbnRzUmVzcG9uc2USTQoEU3luYxIh",
+            "LnRhbGxhdGlhLnBsYXRmb3JtLnYxLlN5bmNSZXF1ZXN0GiIudGFsbGF0aWEu",
+            "cGxhdGZvcm0udjEuU3luY1Jlc3BvbnNlEmUKDFVwZGF0ZUNvbmZpZxIpLnRh",
+            "bGxhdGlhLnBsYXRmb3JtLnYxLlVwZGF0ZUNvbmZpZ1JlcXVlc3QaKi50YWxs",
+            "YXRpYS5wbGF0Zm9ybS52MS5VcGRhdGVDb25maWdSZXNwb25zZUItqgIqQ2Fs",
+            "c2FCZXguSHR0cEFwaS5HcnBjQ29udHJhY3RzLlBsYXRmb3JtLlYxYgZwcm90",
+            "bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -65,11 +77,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SyncResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SyncResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateConfigRequest), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateConfigRequest.Parser, new[]{ "Body" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateConfigResponse), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateConfigResponse.Parser, new[]{ "Result" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementListResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementListResponseDto.Parser, null, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncRequestDto.Parser, null, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementListResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementListResponseDto.Parser, new[]{ "Items" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncRequestDto.Parser, new[]{ "Mode" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncResultDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamSyncResultDto.Parser, new[]{ "Mode", "Enabled", "Configured", "ErrorSummary", "Items", "Skipped", "Attempted", "Succeeded", "Failed" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateSteamConfigRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateSteamConfigRequestDto.Parser, null, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamConfigDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamConfigDto.Parser, null, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateSteamConfigRequestDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.UpdateSteamConfigRequestDto.Parser, new[]{ "SteamAppId", "SteamUserId", "ApiKey" }, new[]{ "SteamAppId", "SteamUserId", "ApiKey" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamConfigDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamConfigDto.Parser, new[]{ "Enabled", "AchievementSyncEnabled", "SteamAppId", "SteamUserId", "HasApiKey" }, new[]{ "SteamAppId" }, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto.Parser, new[]{ "LocalAchievementId", "SteamAchievementId", "ReturnedBySteam", "Achieved", "UnlockedAtUtc" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementSyncItemDto), global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementSyncItemDto.Parser, new[]{ "LocalAchievementId", "SteamAchievementId", "Skipped", "ErrorSummary", "Succeeded" }, null, null, null, null)
           }));
     }
@@ -1308,6 +1321,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamAchievementListResponseDto(SteamAchievementListResponseDto other) : this() {
+      items_ = other.items_.Clone();
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -1315,6 +1329,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamAchievementListResponseDto Clone() {
       return new SteamAchievementListResponseDto(this);
+    }
+
+    /// <summary>Field number for the "items" field.</summary>
+    public const int ItemsFieldNumber = 1;
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto> _repeated_items_codec
+        = pb::FieldCodec.ForMessage(10, global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto> items_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamAchievementDto> Items {
+      get { return items_; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1332,6 +1357,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if(!items_.Equals(other.items_)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -1339,6 +1365,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      hash ^= items_.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -1357,6 +1384,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      items_.WriteTo(output, _repeated_items_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -1367,6 +1395,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      items_.WriteTo(ref output, _repeated_items_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -1377,6 +1406,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      size += items_.CalculateSize(_repeated_items_codec);
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -1389,6 +1419,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (other == null) {
         return;
       }
+      items_.Add(other.items_);
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
 
@@ -1408,6 +1439,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            items_.AddEntriesFrom(input, _repeated_items_codec);
+            break;
+          }
         }
       }
     #endif
@@ -1427,6 +1462,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            items_.AddEntriesFrom(ref input, _repeated_items_codec);
+            break;
+          }
         }
       }
     }
@@ -1469,6 +1508,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamSyncRequestDto(SteamSyncRequestDto other) : this() {
+      mode_ = other.mode_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -1476,6 +1516,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamSyncRequestDto Clone() {
       return new SteamSyncRequestDto(this);
+    }
+
+    /// <summary>Field number for the "mode" field.</summary>
+    public const int ModeFieldNumber = 1;
+    private string mode_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Mode {
+      get { return mode_; }
+      set {
+        mode_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1493,6 +1545,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (Mode != other.Mode) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -1500,6 +1553,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (Mode.Length != 0) hash ^= Mode.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -1518,6 +1572,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (Mode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Mode);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -1528,6 +1586,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Mode.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Mode);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -1538,6 +1600,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (Mode.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Mode);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -1549,6 +1614,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     public void MergeFrom(SteamSyncRequestDto other) {
       if (other == null) {
         return;
+      }
+      if (other.Mode.Length != 0) {
+        Mode = other.Mode;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -1569,6 +1637,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            Mode = input.ReadString();
+            break;
+          }
         }
       }
     #endif
@@ -1588,6 +1660,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            Mode = input.ReadString();
+            break;
+          }
         }
       }
     }
@@ -2086,6 +2162,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
   {
     private static readonly pb::MessageParser<UpdateSteamConfigRequestDto> _parser = new pb::MessageParser<UpdateSteamConfigRequestDto>(() => new UpdateSteamConfigRequestDto());
     private pb::UnknownFieldSet _unknownFields;
+    private int _hasBits0;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pb::MessageParser<UpdateSteamConfigRequestDto> Parser { get { return _parser; } }
@@ -2113,6 +2190,10 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public UpdateSteamConfigRequestDto(UpdateSteamConfigRequestDto other) : this() {
+      _hasBits0 = other._hasBits0;
+      steamAppId_ = other.steamAppId_;
+      steamUserId_ = other.steamUserId_;
+      apiKey_ = other.apiKey_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2120,6 +2201,85 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public UpdateSteamConfigRequestDto Clone() {
       return new UpdateSteamConfigRequestDto(this);
+    }
+
+    /// <summary>Field number for the "steam_app_id" field.</summary>
+    public const int SteamAppIdFieldNumber = 1;
+    private readonly static int SteamAppIdDefaultValue = 0;
+
+    private int steamAppId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int SteamAppId {
+      get { if ((_hasBits0 & 1) != 0) { return steamAppId_; } else { return SteamAppIdDefaultValue; } }
+      set {
+        _hasBits0 |= 1;
+        steamAppId_ = value;
+      }
+    }
+    /// <summary>Gets whether the "steam_app_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSteamAppId {
+      get { return (_hasBits0 & 1) != 0; }
+    }
+    /// <summary>Clears the value of the "steam_app_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSteamAppId() {
+      _hasBits0 &= ~1;
+    }
+
+    /// <summary>Field number for the "steam_user_id" field.</summary>
+    public const int SteamUserIdFieldNumber = 2;
+    private readonly static string SteamUserIdDefaultValue = "";
+
+    private string steamUserId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SteamUserId {
+      get { return steamUserId_ ?? SteamUserIdDefaultValue; }
+      set {
+        steamUserId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "steam_user_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSteamUserId {
+      get { return steamUserId_ != null; }
+    }
+    /// <summary>Clears the value of the "steam_user_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSteamUserId() {
+      steamUserId_ = null;
+    }
+
+    /// <summary>Field number for the "api_key" field.</summary>
+    public const int ApiKeyFieldNumber = 3;
+    private readonly static string ApiKeyDefaultValue = "";
+
+    private string apiKey_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string ApiKey {
+      get { return apiKey_ ?? ApiKeyDefaultValue; }
+      set {
+        apiKey_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+    /// <summary>Gets whether the "api_key" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasApiKey {
+      get { return apiKey_ != null; }
+    }
+    /// <summary>Clears the value of the "api_key" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearApiKey() {
+      apiKey_ = null;
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -2137,6 +2297,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (SteamAppId != other.SteamAppId) return false;
+      if (SteamUserId != other.SteamUserId) return false;
+      if (ApiKey != other.ApiKey) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2144,6 +2307,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (HasSteamAppId) hash ^= SteamAppId.GetHashCode();
+      if (HasSteamUserId) hash ^= SteamUserId.GetHashCode();
+      if (HasApiKey) hash ^= ApiKey.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2162,6 +2328,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (HasSteamAppId) {
+        output.WriteRawTag(8);
+        output.WriteInt32(SteamAppId);
+      }
+      if (HasSteamUserId) {
+        output.WriteRawTag(18);
+        output.WriteString(SteamUserId);
+      }
+      if (HasApiKey) {
+        output.WriteRawTag(26);
+        output.WriteString(ApiKey);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -2172,6 +2350,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (HasSteamAppId) {
+        output.WriteRawTag(8);
+        output.WriteInt32(SteamAppId);
+      }
+      if (HasSteamUserId) {
+        output.WriteRawTag(18);
+        output.WriteString(SteamUserId);
+      }
+      if (HasApiKey) {
+        output.WriteRawTag(26);
+        output.WriteString(ApiKey);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -2182,6 +2372,15 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (HasSteamAppId) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(SteamAppId);
+      }
+      if (HasSteamUserId) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SteamUserId);
+      }
+      if (HasApiKey) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ApiKey);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -2193,6 +2392,15 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     public void MergeFrom(UpdateSteamConfigRequestDto other) {
       if (other == null) {
         return;
+      }
+      if (other.HasSteamAppId) {
+        SteamAppId = other.SteamAppId;
+      }
+      if (other.HasSteamUserId) {
+        SteamUserId = other.SteamUserId;
+      }
+      if (other.HasApiKey) {
+        ApiKey = other.ApiKey;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2213,6 +2421,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 8: {
+            SteamAppId = input.ReadInt32();
+            break;
+          }
+          case 18: {
+            SteamUserId = input.ReadString();
+            break;
+          }
+          case 26: {
+            ApiKey = input.ReadString();
+            break;
+          }
         }
       }
     #endif
@@ -2232,6 +2452,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 8: {
+            SteamAppId = input.ReadInt32();
+            break;
+          }
+          case 18: {
+            SteamUserId = input.ReadString();
+            break;
+          }
+          case 26: {
+            ApiKey = input.ReadString();
+            break;
+          }
         }
       }
     }
@@ -2247,6 +2479,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
   {
     private static readonly pb::MessageParser<SteamConfigDto> _parser = new pb::MessageParser<SteamConfigDto>(() => new SteamConfigDto());
     private pb::UnknownFieldSet _unknownFields;
+    private int _hasBits0;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pb::MessageParser<SteamConfigDto> Parser { get { return _parser; } }
@@ -2274,6 +2507,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamConfigDto(SteamConfigDto other) : this() {
+      _hasBits0 = other._hasBits0;
+      enabled_ = other.enabled_;
+      achievementSyncEnabled_ = other.achievementSyncEnabled_;
+      steamAppId_ = other.steamAppId_;
+      steamUserId_ = other.steamUserId_;
+      hasApiKey_ = other.hasApiKey_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -2281,6 +2520,81 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public SteamConfigDto Clone() {
       return new SteamConfigDto(this);
+    }
+
+    /// <summary>Field number for the "enabled" field.</summary>
+    public const int EnabledFieldNumber = 1;
+    private bool enabled_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Enabled {
+      get { return enabled_; }
+      set {
+        enabled_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "achievement_sync_enabled" field.</summary>
+    public const int AchievementSyncEnabledFieldNumber = 2;
+    private bool achievementSyncEnabled_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool AchievementSyncEnabled {
+      get { return achievementSyncEnabled_; }
+      set {
+        achievementSyncEnabled_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "steam_app_id" field.</summary>
+    public const int SteamAppIdFieldNumber = 3;
+    private readonly static int SteamAppIdDefaultValue = 0;
+
+    private int steamAppId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int SteamAppId {
+      get { if ((_hasBits0 & 1) != 0) { return steamAppId_; } else { return SteamAppIdDefaultValue; } }
+      set {
+        _hasBits0 |= 1;
+        steamAppId_ = value;
+      }
+    }
+    /// <summary>Gets whether the "steam_app_id" field is set</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasSteamAppId {
+      get { return (_hasBits0 & 1) != 0; }
+    }
+    /// <summary>Clears the value of the "steam_app_id" field</summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void ClearSteamAppId() {
+      _hasBits0 &= ~1;
+    }
+
+    /// <summary>Field number for the "steam_user_id" field.</summary>
+    public const int SteamUserIdFieldNumber = 4;
+    private string steamUserId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SteamUserId {
+      get { return steamUserId_; }
+      set {
+        steamUserId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "has_api_key" field.</summary>
+    public const int HasApiKeyFieldNumber = 5;
+    private bool hasApiKey_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool HasApiKey {
+      get { return hasApiKey_; }
+      set {
+        hasApiKey_ = value;
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -2298,6 +2612,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (Enabled != other.Enabled) return false;
+      if (AchievementSyncEnabled != other.AchievementSyncEnabled) return false;
+      if (SteamAppId != other.SteamAppId) return false;
+      if (SteamUserId != other.SteamUserId) return false;
+      if (HasApiKey != other.HasApiKey) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -2305,6 +2624,11 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (Enabled != false) hash ^= Enabled.GetHashCode();
+      if (AchievementSyncEnabled != false) hash ^= AchievementSyncEnabled.GetHashCode();
+      if (HasSteamAppId) hash ^= SteamAppId.GetHashCode();
+      if (SteamUserId.Length != 0) hash ^= SteamUserId.GetHashCode();
+      if (HasApiKey != false) hash ^= HasApiKey.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2323,6 +2647,26 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (Enabled != false) {
+        output.WriteRawTag(8);
+        output.WriteBool(Enabled);
+      }
+      if (AchievementSyncEnabled != false) {
+        output.WriteRawTag(16);
+        output.WriteBool(AchievementSyncEnabled);
+      }
+      if (HasSteamAppId) {
+        output.WriteRawTag(24);
+        output.WriteInt32(SteamAppId);
+      }
+      if (SteamUserId.Length != 0) {
+        output.WriteRawTag(34);
+        output.WriteString(SteamUserId);
+      }
+      if (HasApiKey != false) {
+        output.WriteRawTag(40);
+        output.WriteBool(HasApiKey);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -2333,6 +2677,26 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Enabled != false) {
+        output.WriteRawTag(8);
+        output.WriteBool(Enabled);
+      }
+      if (AchievementSyncEnabled != false) {
+        output.WriteRawTag(16);
+        output.WriteBool(AchievementSyncEnabled);
+      }
+      if (HasSteamAppId) {
+        output.WriteRawTag(24);
+        output.WriteInt32(SteamAppId);
+      }
+      if (SteamUserId.Length != 0) {
+        output.WriteRawTag(34);
+        output.WriteString(SteamUserId);
+      }
+      if (HasApiKey != false) {
+        output.WriteRawTag(40);
+        output.WriteBool(HasApiKey);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -2343,6 +2707,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (Enabled != false) {
+        size += 1 + 1;
+      }
+      if (AchievementSyncEnabled != false) {
+        size += 1 + 1;
+      }
+      if (HasSteamAppId) {
+        size += 1 + pb::CodedOutputStream.ComputeInt32Size(SteamAppId);
+      }
+      if (SteamUserId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SteamUserId);
+      }
+      if (HasApiKey != false) {
+        size += 1 + 1;
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -2354,6 +2733,21 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     public void MergeFrom(SteamConfigDto other) {
       if (other == null) {
         return;
+      }
+      if (other.Enabled != false) {
+        Enabled = other.Enabled;
+      }
+      if (other.AchievementSyncEnabled != false) {
+        AchievementSyncEnabled = other.AchievementSyncEnabled;
+      }
+      if (other.HasSteamAppId) {
+        SteamAppId = other.SteamAppId;
+      }
+      if (other.SteamUserId.Length != 0) {
+        SteamUserId = other.SteamUserId;
+      }
+      if (other.HasApiKey != false) {
+        HasApiKey = other.HasApiKey;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -2374,6 +2768,26 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 8: {
+            Enabled = input.ReadBool();
+            break;
+          }
+          case 16: {
+            AchievementSyncEnabled = input.ReadBool();
+            break;
+          }
+          case 24: {
+            SteamAppId = input.ReadInt32();
+            break;
+          }
+          case 34: {
+            SteamUserId = input.ReadString();
+            break;
+          }
+          case 40: {
+            HasApiKey = input.ReadBool();
+            break;
+          }
         }
       }
     #endif
@@ -2393,6 +2807,381 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 8: {
+            Enabled = input.ReadBool();
+            break;
+          }
+          case 16: {
+            AchievementSyncEnabled = input.ReadBool();
+            break;
+          }
+          case 24: {
+            SteamAppId = input.ReadInt32();
+            break;
+          }
+          case 34: {
+            SteamUserId = input.ReadString();
+            break;
+          }
+          case 40: {
+            HasApiKey = input.ReadBool();
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class SteamAchievementDto : pb::IMessage<SteamAchievementDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<SteamAchievementDto> _parser = new pb::MessageParser<SteamAchievementDto>(() => new SteamAchievementDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<SteamAchievementDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamReflection.Descriptor.MessageTypes[11]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public SteamAchievementDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public SteamAchievementDto(SteamAchievementDto other) : this() {
+      localAchievementId_ = other.localAchievementId_;
+      steamAchievementId_ = other.steamAchievementId_;
+      returnedBySteam_ = other.returnedBySteam_;
+      achieved_ = other.achieved_;
+      unlockedAtUtc_ = other.unlockedAtUtc_ != null ? other.unlockedAtUtc_.Clone() : null;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public SteamAchievementDto Clone() {
+      return new SteamAchievementDto(this);
+    }
+
+    /// <summary>Field number for the "local_achievement_id" field.</summary>
+    public const int LocalAchievementIdFieldNumber = 1;
+    private string localAchievementId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string LocalAchievementId {
+      get { return localAchievementId_; }
+      set {
+        localAchievementId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "steam_achievement_id" field.</summary>
+    public const int SteamAchievementIdFieldNumber = 2;
+    private string steamAchievementId_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string SteamAchievementId {
+      get { return steamAchievementId_; }
+      set {
+        steamAchievementId_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "returned_by_steam" field.</summary>
+    public const int ReturnedBySteamFieldNumber = 3;
+    private bool returnedBySteam_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool ReturnedBySteam {
+      get { return returnedBySteam_; }
+      set {
+        returnedBySteam_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "achieved" field.</summary>
+    public const int AchievedFieldNumber = 4;
+    private bool achieved_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Achieved {
+      get { return achieved_; }
+      set {
+        achieved_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "unlocked_at_utc" field.</summary>
+    public const int UnlockedAtUtcFieldNumber = 5;
+    private global::Google.Protobuf.WellKnownTypes.Timestamp unlockedAtUtc_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::Google.Protobuf.WellKnownTypes.Timestamp UnlockedAtUtc {
+      get { return unlockedAtUtc_; }
+      set {
+        unlockedAtUtc_ = value;
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as SteamAchievementDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(SteamAchievementDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (LocalAchievementId != other.LocalAchievementId) return false;
+      if (SteamAchievementId != other.SteamAchievementId) return false;
+      if (ReturnedBySteam != other.ReturnedBySteam) return false;
+      if (Achieved != other.Achieved) return false;
+      if (!object.Equals(UnlockedAtUtc, other.UnlockedAtUtc)) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (LocalAchievementId.Length != 0) hash ^= LocalAchievementId.GetHashCode();
+      if (SteamAchievementId.Length != 0) hash ^= SteamAchievementId.GetHashCode();
+      if (ReturnedBySteam != false) hash ^= ReturnedBySteam.GetHashCode();
+      if (Achieved != false) hash ^= Achieved.GetHashCode();
+      if (unlockedAtUtc_ != null) hash ^= UnlockedAtUtc.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (LocalAchievementId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(LocalAchievementId);
+      }
+      if (SteamAchievementId.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(SteamAchievementId);
+      }
+      if (ReturnedBySteam != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(ReturnedBySteam);
+      }
+      if (Achieved != false) {
+        output.WriteRawTag(32);
+        output.WriteBool(Achieved);
+      }
+      if (unlockedAtUtc_ != null) {
+        output.WriteRawTag(42);
+        output.WriteMessage(UnlockedAtUtc);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (LocalAchievementId.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(LocalAchievementId);
+      }
+      if (SteamAchievementId.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(SteamAchievementId);
+      }
+      if (ReturnedBySteam != false) {
+        output.WriteRawTag(24);
+        output.WriteBool(ReturnedBySteam);
+      }
+      if (Achieved != false) {
+        output.WriteRawTag(32);
+        output.WriteBool(Achieved);
+      }
+      if (unlockedAtUtc_ != null) {
+        output.WriteRawTag(42);
+        output.WriteMessage(UnlockedAtUtc);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (LocalAchievementId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(LocalAchievementId);
+      }
+      if (SteamAchievementId.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(SteamAchievementId);
+      }
+      if (ReturnedBySteam != false) {
+        size += 1 + 1;
+      }
+      if (Achieved != false) {
+        size += 1 + 1;
+      }
+      if (unlockedAtUtc_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(UnlockedAtUtc);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(SteamAchievementDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.LocalAchievementId.Length != 0) {
+        LocalAchievementId = other.LocalAchievementId;
+      }
+      if (other.SteamAchievementId.Length != 0) {
+        SteamAchievementId = other.SteamAchievementId;
+      }
+      if (other.ReturnedBySteam != false) {
+        ReturnedBySteam = other.ReturnedBySteam;
+      }
+      if (other.Achieved != false) {
+        Achieved = other.Achieved;
+      }
+      if (other.unlockedAtUtc_ != null) {
+        if (unlockedAtUtc_ == null) {
+          UnlockedAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+        }
+        UnlockedAtUtc.MergeFrom(other.UnlockedAtUtc);
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            LocalAchievementId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SteamAchievementId = input.ReadString();
+            break;
+          }
+          case 24: {
+            ReturnedBySteam = input.ReadBool();
+            break;
+          }
+          case 32: {
+            Achieved = input.ReadBool();
+            break;
+          }
+          case 42: {
+            if (unlockedAtUtc_ == null) {
+              UnlockedAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(UnlockedAtUtc);
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            LocalAchievementId = input.ReadString();
+            break;
+          }
+          case 18: {
+            SteamAchievementId = input.ReadString();
+            break;
+          }
+          case 24: {
+            ReturnedBySteam = input.ReadBool();
+            break;
+          }
+          case 32: {
+            Achieved = input.ReadBool();
+            break;
+          }
+          case 42: {
+            if (unlockedAtUtc_ == null) {
+              UnlockedAtUtc = new global::Google.Protobuf.WellKnownTypes.Timestamp();
+            }
+            input.ReadMessage(UnlockedAtUtc);
+            break;
+          }
         }
       }
     }
@@ -2415,7 +3204,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Platform.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamReflection.Descriptor.MessageTypes[11]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Platform.V1.SteamReflection.Descriptor.MessageTypes[12]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
