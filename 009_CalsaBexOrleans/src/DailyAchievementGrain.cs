@@ -2,14 +2,18 @@ using System.Globalization;
 using Microsoft.Extensions.Logging;
 using Orleans;
 using Orleans.Runtime;
+using CalsaBex.Application;
 using CalsaBex.Orleans.State;
+using CalsaBex.SignalR;
 
 namespace CalsaBex.Orleans;
 
 /// <summary>
 /// Tracks the daily achievements of the UTC day: progress per catalog entry, reward ladder steps
-/// claimed once per cycle and paid into the Quavazo pool, the online-growth summary and the
-/// product events forwarded to the global achievement ledger.
+/// claimed once per cycle and paid into the Quavazo pool, the user points of daily activity and
+/// completed steps, the online-growth summary and the product events forwarded to the global
+/// achievement ledger. An ended cycle's report is archived under its day; changes are pushed to
+/// clients.
 /// </summary>
 internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
 {
@@ -24,17 +28,21 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     private readonly IPersistentState<DailyAchievementState> _state;
     private readonly IGrainFactory _grainFactory;
     private readonly ILogger<DailyAchievementGrain> _logger;
+    private readonly IMessageService _messageService;
+    private readonly List<UserPointsGrantRequest> _pendingPointsGrants = [];
     private DailyAchievementOnlineGrowthSummary _onlineGrowth = new();
 
     public DailyAchievementGrain(
         [PersistentState("daily-achievement", "Default")]
         IPersistentState<DailyAchievementState> state,
         IGrainFactory grainFactory,
-        ILogger<DailyAchievementGrain> logger)
+        ILogger<DailyAchievementGrain> logger,
+        IMessageService messageService)
     {
         _state = state;
         _grainFactory = grainFactory;
         _logger = logger;
+        _messageService = messageService;
     }
 
     public Task ResetStateAsync()
@@ -51,27 +59,19 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
 
     public async Task EnsureActivatedAsync()
     {
-        if (EnsureCycle(DateTime.UtcNow))
-        {
-            await _state.WriteStateAsync();
-        }
-
+        await EnsureCycleAsync(DateTime.UtcNow);
         await FlushPendingAsync();
     }
 
-    public Task<DailyAchievementSnapshot> GetSnapshotAsync()
+    public async Task<DailyAchievementSnapshot> GetSnapshotAsync()
     {
-        EnsureCycle(DateTime.UtcNow);
-        return Task.FromResult(BuildSnapshot());
+        await EnsureCycleAsync(DateTime.UtcNow);
+        return BuildSnapshot();
     }
 
     public async Task<DailyAchievementSnapshot> RunCycleRefreshCheckAsync(DateTime currentUtc)
     {
-        if (EnsureCycle(NormalizeUtc(currentUtc)))
-        {
-            await _state.WriteStateAsync();
-        }
-
+        await EnsureCycleAsync(NormalizeUtc(currentUtc));
         return BuildSnapshot();
     }
 
@@ -83,7 +83,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     {
         ArgumentNullException.ThrowIfNull(request);
         var nowUtc = DateTime.UtcNow;
-        EnsureCycle(nowUtc);
+        await EnsureCycleAsync(nowUtc);
         var quavazoGrain = _grainFactory.GetQuavazoGrain();
         await quavazoGrain.ReportPresenceAsync(request);
         var viewer = (await quavazoGrain.GetSnapshotForUserAsync(request.UserId)).ViewerAutoGrowth;
@@ -123,7 +123,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
         }
 
         await _state.WriteStateAsync();
-        return BuildSnapshot();
+        return await PublishSnapshotAsync();
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     {
         ArgumentNullException.ThrowIfNull(request);
         var occurredAtUtc = NormalizeUtc(request.OccurredAtUtc);
-        EnsureCycle(DateTime.UtcNow);
+        await EnsureCycleAsync(DateTime.UtcNow);
         var sourceKey = string.IsNullOrWhiteSpace(request.SourceDedupeKey) ? request.SourceEventId : request.SourceDedupeKey;
         var changed = false;
         foreach (var achievementType in ProposalLifecycleAchievementRouting.ResolveAchievementTypes(request.Code, request.MetadataJson))
@@ -156,6 +156,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
             UpdateGrandCompletion(occurredAtUtc);
             await _state.WriteStateAsync();
             await FlushPendingAsync();
+            return await PublishSnapshotAsync();
         }
 
         return BuildSnapshot();
@@ -169,9 +170,13 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     {
         ArgumentNullException.ThrowIfNull(request);
         var action = AchievementEventActions.Normalize(request.SourceAction);
-        if (!AchievementEventActions.IsSupported(action)
-            || string.IsNullOrWhiteSpace(request.SourceDedupeKey)
-            || !EnsureCycleAndMarkProcessed($"{action}:{request.SourceDedupeKey}"))
+        if (!AchievementEventActions.IsSupported(action) || string.IsNullOrWhiteSpace(request.SourceDedupeKey))
+        {
+            return BuildSnapshot();
+        }
+
+        await EnsureCycleAsync(DateTime.UtcNow);
+        if (!_state.State.ProcessedSourceKeys.Add($"{action}:{request.SourceDedupeKey}"))
         {
             return BuildSnapshot();
         }
@@ -203,6 +208,17 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
                 break;
         }
 
+        var activityGrant = UserPointsGrantMapper.MapDailyActivity(
+            request.ViewerId,
+            CycleKey(_state.State),
+            action,
+            request.SourceDedupeKey,
+            occurredAtUtc);
+        if (activityGrant is not null)
+        {
+            _pendingPointsGrants.Add(activityGrant);
+        }
+
         if (AchievementEventActions.HasGlobalHandler(action))
         {
             _state.State.PendingGlobalForwards.Add(new DailyAchievementPendingGlobalForwardState
@@ -220,7 +236,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
 
         await _state.WriteStateAsync();
         await FlushPendingAsync();
-        return BuildSnapshot();
+        return await PublishSnapshotAsync();
     }
 
     /// <summary>
@@ -230,7 +246,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     {
         ArgumentNullException.ThrowIfNull(request);
         var occurredAtUtc = NormalizeUtc(request.OccurredAtUtc);
-        EnsureCycle(DateTime.UtcNow);
+        await EnsureCycleAsync(DateTime.UtcNow);
         var state = _state.State;
         state.CurrentConcurrentSessions = Math.Max(0, request.CurrentConcurrentSessions);
         if (state.CurrentConcurrentSessions > state.PeakConcurrentSessions)
@@ -242,13 +258,92 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
 
         await _state.WriteStateAsync();
         await FlushPendingAsync();
-        return BuildSnapshot();
+        return await PublishSnapshotAsync();
     }
 
-    private bool EnsureCycleAndMarkProcessed(string sourceKey)
+    /// <summary>
+    /// Starts a new cycle when the UTC day has changed and writes it; the report of the ended cycle
+    /// is archived under its day first.
+    /// </summary>
+    private async Task EnsureCycleAsync(DateTime nowUtc)
     {
-        EnsureCycle(DateTime.UtcNow);
-        return _state.State.ProcessedSourceKeys.Add(sourceKey);
+        var state = _state.State ??= new DailyAchievementState();
+        var endedCycleStart = state.CycleStartedAtUtc;
+        var report = endedCycleStart is { } started && started.Date != nowUtc.Date
+            ? BuildReportArchive(state, nowUtc)
+            : null;
+        if (!EnsureCycle(nowUtc))
+        {
+            return;
+        }
+
+        if (report is not null)
+        {
+            try
+            {
+                await _grainFactory.GetAchievementReportArchiveGrain(DateOnly.FromDateTime(endedCycleStart!.Value)).SetSnapshotAsync(report);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWarning(ex, "Failed to archive the daily achievement report of {ReportDate}", report.ReportDate);
+            }
+        }
+
+        await _state.WriteStateAsync();
+    }
+
+    /// <summary>
+    /// The day's report: goals completed out of the catalog, the latest unlocked step and a hint
+    /// for every goal left open.
+    /// </summary>
+    private static AchievementReportArchiveSnapshot BuildReportArchive(DailyAchievementState state, DateTime archivedAtUtc)
+    {
+        var progress = DailyAchievementCatalog.All
+            .Select(definition => (Definition: definition, Progress: state.Buckets.TryGetValue(definition.CanonicalKey, out var bucket) ? bucket.Progress : 0))
+            .ToList();
+        var completedCount = progress.Count(item => item.Progress >= item.Definition.Target);
+        var latest = state.LatestAchievementNotification;
+        return new AchievementReportArchiveSnapshot
+        {
+            ReportDate = CycleKey(state),
+            ArchivedAtUtc = archivedAtUtc,
+            HasArchiveData = true,
+            CompletedCount = completedCount,
+            TotalCount = progress.Count,
+            CompletionRate = progress.Count == 0 ? 0 : (double)completedCount / progress.Count,
+            LatestUnlocked = latest is null
+                ? null
+                : new AchievementReportLatestUnlockedSnapshot
+                {
+                    CanonicalKey = latest.CanonicalKey ?? string.Empty,
+                    NameKey = DailyAchievementCatalog.TryGet(latest.CanonicalKey ?? string.Empty, out var unlocked) ? unlocked.NameKey : string.Empty,
+                    SourceKind = latest.SourceKind,
+                    UnlockedAtUtc = latest.OccurredAtUtc,
+                    ProgressAfter = latest.ProgressAfter,
+                    Target = latest.Target,
+                    RewardAmount = latest.RewardAmount
+                },
+            PendingHints = progress
+                .Where(item => item.Progress < item.Definition.Target)
+                .Select(item => new AchievementReportPendingHintSnapshot
+                {
+                    CanonicalKey = item.Definition.CanonicalKey,
+                    NameKey = item.Definition.NameKey,
+                    GoalType = item.Definition.GoalType,
+                    Progress = item.Progress,
+                    Target = item.Definition.Target,
+                    RemainingCount = item.Definition.Target - item.Progress,
+                    CompletionRate = (double)item.Progress / item.Definition.Target
+                })
+                .ToList()
+        };
+    }
+
+    private async Task<DailyAchievementSnapshot> PublishSnapshotAsync()
+    {
+        var snapshot = BuildSnapshot();
+        await _messageService.SendDailyAchievementSnapshotUpdatedAsync(snapshot);
+        return snapshot;
     }
 
     /// <summary>
@@ -337,6 +432,19 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
         {
             bucket.ClaimedThresholds.Add(threshold);
             reached = threshold;
+            var rewardId = $"daily:{CycleKey(state)}:{definition.CanonicalKey}:{threshold}";
+            var completionGrant = UserPointsGrantMapper.MapDailyCompletion(
+                state.UserId,
+                CycleKey(state),
+                definition.CanonicalKey,
+                threshold,
+                rewardId,
+                occurredAtUtc);
+            if (completionGrant is not null)
+            {
+                _pendingPointsGrants.Add(completionGrant);
+            }
+
             var amount = DailyAchievementCatalog.ResolveReward(definition, threshold);
             if (amount <= 0)
             {
@@ -344,7 +452,6 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
             }
 
             reward += amount;
-            var rewardId = $"daily:{CycleKey(state)}:{definition.CanonicalKey}:{threshold}";
             state.PendingRewardGrants[rewardId] = new DailyAchievementPendingRewardGrantState
             {
                 RewardId = rewardId,
@@ -426,6 +533,20 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
 
     private async Task FlushPendingAsync()
     {
+        if (_pendingPointsGrants.Count > 0)
+        {
+            try
+            {
+                await UserPointsGrantBatcher.FlushAsync(_grainFactory, _pendingPointsGrants);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWarning(ex, "Failed to flush daily achievement user points grants");
+            }
+
+            _pendingPointsGrants.Clear();
+        }
+
         var state = _state.State;
         if (state.PendingRewardGrants.Count == 0 && state.PendingGlobalForwards.Count == 0)
         {

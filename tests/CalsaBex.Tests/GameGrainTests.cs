@@ -33,7 +33,8 @@ public sealed class GameGrainTests
             null!,
             Options.Create(new QuavazoAllocationOptions { HeroBoundPublicPoolRatio = 0.25 }),
             Options.Create(new QuavazoAutoGrowthOptions()),
-            NullLogger<QuavazoGrain>.Instance);
+            NullLogger<QuavazoGrain>.Instance,
+            GameJobsTests.Stub<CalsaBex.SignalR.IMessageService>.Create());
         var at = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
 
         await grain.AddFromExecutionAsync("exec-1", "hero-a", 1_000, at);
@@ -64,7 +65,8 @@ public sealed class GameGrainTests
             null!,
             Options.Create(new QuavazoAllocationOptions()),
             Options.Create(new QuavazoAutoGrowthOptions()),
-            NullLogger<QuavazoGrain>.Instance);
+            NullLogger<QuavazoGrain>.Instance,
+            GameJobsTests.Stub<CalsaBex.SignalR.IMessageService>.Create());
         var at = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
         var request = new QuavazoRoundSettlementRequest { RoundId = "round-1", OccurredAtUtc = at, RequestedDrawCount = 4, ConsumedPowerPerDrawM = 10 };
 

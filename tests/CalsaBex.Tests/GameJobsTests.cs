@@ -63,14 +63,15 @@ public sealed class GameJobsTests
         Stub<IGrainFactory>.Create(),
         Options.Create(new QuavazoAllocationOptions()),
         Options.Create(growth ?? new QuavazoAutoGrowthOptions()),
-        NullLogger<QuavazoGrain>.Instance);
+        NullLogger<QuavazoGrain>.Instance,
+        Stub<IMessageService>.Create());
 
     [Fact]
     public async Task An_achievement_event_advances_the_daily_bucket_once_and_pays_its_reward_step_into_the_pool()
     {
         var pool = new MemoryState<QuavazoState>(new QuavazoState());
         var daily = new MemoryState<DailyAchievementState>(new DailyAchievementState());
-        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(Quavazo(pool)), NullLogger<DailyAchievementGrain>.Instance);
+        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(Quavazo(pool)), NullLogger<DailyAchievementGrain>.Instance, Stub<IMessageService>.Create());
         var review = new AchievementEventRequest { SourceAction = " Review.Submitted ", SourceDedupeKey = "review-1", OccurredAtUtc = DateTime.UtcNow };
 
         await grain.ApplyAchievementEventAsync(review);
@@ -89,7 +90,7 @@ public sealed class GameJobsTests
     public async Task A_daily_event_with_an_unknown_action_or_no_dedupe_key_changes_nothing()
     {
         var daily = new MemoryState<DailyAchievementState>(new DailyAchievementState());
-        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(), NullLogger<DailyAchievementGrain>.Instance);
+        var grain = new DailyAchievementGrain(daily, Stub<IGrainFactory>.Create(), NullLogger<DailyAchievementGrain>.Instance, Stub<IMessageService>.Create());
 
         var unknown = await grain.ApplyAchievementEventAsync(new AchievementEventRequest { SourceAction = "no.such.action", SourceDedupeKey = "k" });
         var keyless = await grain.ApplyAchievementEventAsync(new AchievementEventRequest { SourceAction = "review.submitted", SourceDedupeKey = " " });

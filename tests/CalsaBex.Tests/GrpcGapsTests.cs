@@ -120,7 +120,8 @@ public class GrpcGapsTests
             null!,
             Options.Create(new QuavazoAllocationOptions()),
             Options.Create(new QuavazoAutoGrowthOptions()),
-            NullLogger<QuavazoGrain>.Instance);
+            NullLogger<QuavazoGrain>.Instance,
+            GameJobsTests.Stub<CalsaBex.SignalR.IMessageService>.Create());
         ((GrainFactoryFake)(object)grains).Grains[typeof(IQuavazoGrain)] = ledger;
         return (new QuavazoDebugAppService(grains), ledger);
     }
