@@ -140,4 +140,40 @@ public class GameGrainsTests2(HostFixture host)
         Assert.Equal(false, calls[1][2]);
         Assert.NotNull(((QuavazoSnapshot)calls[1][0]!).ViewerAutoGrowth);
     }
+
+    private sealed class FlakyStatistics : IQuavazoStatisticsGrain
+    {
+        public List<(long Balance, string Source)> Recorded { get; } = [];
+
+        public Task RecordSnapshotAsync(QuavazoSnapshot snapshot, DateTime occurredAtUtc, string source)
+        {
+            if (Recorded.Count == 0 && source == "reward-a")
+            {
+                Recorded.Add((-1, source));
+                throw new InvalidOperationException("history unavailable");
+            }
+
+            Recorded.Add((snapshot.PublicBalance, source));
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task A_quavazo_snapshot_that_failed_to_reach_the_history_is_recorded_before_the_next_one()
+    {
+        var statistics = new FlakyStatistics();
+        var grain = new QuavazoGrain(
+            new MemoryState<QuavazoState>(new QuavazoState()),
+            GameJobsTests.Stub<IGrainFactory>.Create(statistics),
+            Options.Create(new QuavazoAllocationOptions()),
+            Options.Create(new QuavazoAutoGrowthOptions()),
+            NullLogger<QuavazoGrain>.Instance,
+            DispatchProxy.Create<IMessageService, Pushes>());
+
+        await grain.GrantRewardAsync(new QuavazoRewardGrantRequest { RewardId = "a", Amount = 10, SourceCategory = "reward-a", OccurredAtUtc = DateTime.UtcNow });
+        await grain.GrantRewardAsync(new QuavazoRewardGrantRequest { RewardId = "b", Amount = 5, SourceCategory = "reward-b", OccurredAtUtc = DateTime.UtcNow });
+        await grain.GrantRewardAsync(new QuavazoRewardGrantRequest { RewardId = "c", Amount = 1, SourceCategory = "reward-c", OccurredAtUtc = DateTime.UtcNow });
+
+        Assert.Equal([(-1, "reward-a"), (10, "reward-a"), (15, "reward-b"), (16, "reward-c")], statistics.Recorded);
+    }
 }
