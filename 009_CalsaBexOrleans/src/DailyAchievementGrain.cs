@@ -198,7 +198,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
                 Advance(DailyAchievementKinds.ReviewSubmission, 1, occurredAtUtc, "product", request.SessionId);
                 break;
             case AchievementEventActions.MonoSpecDetected:
-                Advance(DailyAchievementKinds.MonoSpecDetected, 1, occurredAtUtc, "product", request.RepositoryId);
+                Advance(DailyAchievementKinds.MonoSpecDetected, 1, occurredAtUtc, "product", request.ProjectId ?? request.RepositoryId);
                 break;
             case AchievementEventActions.MonoSpecArchiveAutoCommitted:
                 Advance(DailyAchievementKinds.MonoSpecArchiveAutoCommit, 1, occurredAtUtc, "product", request.RepositoryId);

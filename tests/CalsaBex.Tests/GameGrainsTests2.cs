@@ -176,4 +176,26 @@ public class GameGrainsTests2(HostFixture host)
 
         Assert.Equal([(-1, "reward-a"), (10, "reward-a"), (15, "reward-b"), (16, "reward-c")], statistics.Recorded);
     }
+
+    [Fact]
+    public async Task A_monospec_detection_reported_for_a_project_completes_the_daily_badge_in_that_projects_context()
+    {
+        var grain = new DailyAchievementGrain(
+            new MemoryState<DailyAchievementState>(new DailyAchievementState()),
+            GameJobsTests.Stub<IGrainFactory>.Create(),
+            NullLogger<DailyAchievementGrain>.Instance,
+            DispatchProxy.Create<IMessageService, Pushes>());
+
+        var snapshot = await grain.ApplyAchievementEventAsync(new AchievementEventRequest
+        {
+            SourceAction = AchievementEventActions.MonoSpecDetected,
+            SourceDedupeKey = "monospec.detected:project-create:p-1",
+            ProjectId = "p-1",
+            OccurredAtUtc = DateTime.UtcNow
+        });
+
+        var badge = snapshot.Achievements.Single(item => item.CanonicalKey == DailyAchievementKinds.MonoSpecDetected);
+        Assert.True(badge.IsCompleted);
+        Assert.Equal("p-1", badge.CompletionContext);
+    }
 }
