@@ -31,6 +31,7 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
     private readonly IMessageService _messageService;
     private readonly List<UserPointsGrantRequest> _pendingPointsGrants = [];
     private DailyAchievementOnlineGrowthSummary _onlineGrowth = new();
+    private IGrainTimer? _cycleRefreshTimer;
 
     public DailyAchievementGrain(
         [PersistentState("daily-achievement", "Default")]
@@ -43,6 +44,31 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
         _grainFactory = grainFactory;
         _logger = logger;
         _messageService = messageService;
+    }
+
+    public override Task OnActivateAsync(CancellationToken cancellationToken)
+    {
+        ScheduleCycleRefresh();
+        return base.OnActivateAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// Runs the cycle refresh check when the next UTC day starts, so the ended day is archived and
+    /// clients get the new cycle without waiting for an event.
+    /// </summary>
+    private void ScheduleCycleRefresh()
+    {
+        var nowUtc = DateTime.UtcNow;
+        _cycleRefreshTimer?.Dispose();
+        _cycleRefreshTimer = this.RegisterGrainTimer(
+            async _ =>
+            {
+                var snapshot = await RunCycleRefreshCheckAsync(DateTime.UtcNow);
+                await _messageService.SendDailyAchievementSnapshotUpdatedAsync(snapshot);
+                ScheduleCycleRefresh();
+            },
+            nowUtc.Date.AddDays(1) - nowUtc,
+            TimeSpan.FromMilliseconds(-1));
     }
 
     public Task ResetStateAsync()
