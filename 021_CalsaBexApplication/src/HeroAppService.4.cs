@@ -254,7 +254,8 @@ public partial class HeroAppService
         return input.AvatarStrategy switch
         {
             BatchCreateHeroAvatarStrategy.FixedSeries => ResolveFixedSeriesAvatarIds(snapshot, input.AvatarSeriesKey, count),
-            BatchCreateHeroAvatarStrategy.Random => ResolveRandomAvatarIds(snapshot, count),
+            // The shared fallback sampling is the random sampling that fills a short catalog.
+            BatchCreateHeroAvatarStrategy.Random => ResolveSharedAvatarFallbackIds(snapshot, count),
             BatchCreateHeroAvatarStrategy.SharedCustomAvatar => ResolveSharedAvatarFallbackIds(snapshot, count),
             _ => throw new UserFriendlyException($"Unsupported avatar strategy '{input.AvatarStrategy}'.")
         };

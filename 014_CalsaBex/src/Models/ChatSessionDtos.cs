@@ -83,62 +83,9 @@ public enum SessionStatus
     Deleted = 12,
 
     /// <summary>
-    /// Backlog - parked; its previous status tells where it stood
-    /// </summary>
-    Backlog = 13,
-
-    /// <summary>
-    /// Reverting - the changes of an execution are being rolled back
-    /// </summary>
-    Reverting = 14,
-
-    /// <summary>
-    /// New - a proposal that has not started
-    /// </summary>
-    New = 15,
-
-    /// <summary>
-    /// OpenSpec - the proposal spec is being written
-    /// </summary>
-    OpenSpec = 16,
-
-    /// <summary>
     /// Active - the proposal is being worked on
     /// </summary>
     Active = 17,
-
-    /// <summary>
-    /// InProgress - the proposal is being generated
-    /// </summary>
-    InProgress = 18,
-
-    /// <summary>
-    /// Review - the proposal waits for review
-    /// </summary>
-    Review = 19,
-
-    /// <summary>
-    /// Implementing - the proposal tasks are being carried out
-    /// </summary>
-    Implementing = 20,
-
-    /// <summary>Analysis - requirement analysis; its executor stage resolves to Generate.</summary>
-    Analysis = 21,
-
-    /// <summary>IssueCreation - an issue is being created; its executor stage resolves to Generate.</summary>
-    IssueCreation = 22,
-
-    /// <summary>PRCreation - a pull request is being created; its executor stage resolves to Generate.</summary>
-    PRCreation = 23,
-
-    /// <summary>PushOnly - changes are only pushed; its executor stage resolves to Generate.</summary>
-    PushOnly = 24,
-
-    /// <summary>CloneRepository - the repository is being cloned; its executor stage resolves to Generate.</summary>
-    CloneRepository = 25,
-
-    /// <summary>ImplementationExecute - the implementation runs; its executor stage resolves to Execute.</summary>
-    ImplementationExecute = 26,
 
     /// <summary>
     /// Proposal optimized - a valid optimization result is stored; the proposal may be executed

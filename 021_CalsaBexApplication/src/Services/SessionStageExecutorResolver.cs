@@ -79,23 +79,23 @@ internal static class SessionStageExecutorResolver
         SessionStatus status,
         SessionStatus? previousStatus)
     {
-        // A backlogged session is treated as if it were still in its prior status. With no prior
-        // status it falls back to Reverting, which maps to the execute stage.
-        var effectiveStatus = status == SessionStatus.Backlog
-            ? previousStatus ?? SessionStatus.Reverting
+        // A session waiting for a reply is treated as if it were still in its prior status. With no
+        // prior status it falls back to Executing, which maps to the execute stage.
+        var effectiveStatus = status == SessionStatus.WaitingForReply
+            ? previousStatus ?? SessionStatus.Executing
             : status;
 
         // Statuses not listed here yield no stage, so no executor is chosen.
         return effectiveStatus switch
         {
-            SessionStatus.New => ProposalStageExecutorKey.Generate,
-            SessionStatus.OpenSpec => ProposalStageExecutorKey.Generate,
-            SessionStatus.Active => ProposalStageExecutorKey.Generate,
-            SessionStatus.InProgress => ProposalStageExecutorKey.Generate,
-            SessionStatus.Review => ProposalStageExecutorKey.Generate,
+            SessionStatus.Init => ProposalStageExecutorKey.Generate,
+            SessionStatus.Drafting => ProposalStageExecutorKey.Generate,
+            SessionStatus.Optimizing => ProposalStageExecutorKey.Generate,
+            SessionStatus.Openspecing => ProposalStageExecutorKey.Generate,
+            SessionStatus.Reviewing => ProposalStageExecutorKey.Generate,
             SessionStatus.Completed => ProposalStageExecutorKey.Execute,
-            SessionStatus.Implementing => ProposalStageExecutorKey.Execute,
-            SessionStatus.Reverting => ProposalStageExecutorKey.Execute,
+            SessionStatus.Executing => ProposalStageExecutorKey.Execute,
+            SessionStatus.ExecutionCompleted => ProposalStageExecutorKey.Execute,
             SessionStatus.Archiving => ProposalStageExecutorKey.Archive,
             SessionStatus.Archived => ProposalStageExecutorKey.Archive,
             _ => null,
