@@ -119,6 +119,6 @@ public class AppLeftoversTests(HostFixture host)
         Assert.Equal(AIProviderType.ClaudeCodeCli, SessionStageExecutorResolver.ResolveScheduledSendExecutorType(
             Proposal(SessionStatus.WaitingForReply, SessionStatus.Reviewing)));
         Assert.Equal(AIProviderType.CodexCli, SessionStageExecutorResolver.ResolveScheduledSendExecutorType(Proposal(SessionStatus.WaitingForReply)));
-        Assert.Null(SessionStageExecutorResolver.ResolveScheduledSendExecutorType(Proposal(SessionStatus.Closed)));
+        Assert.Null(SessionStageExecutorResolver.ResolveScheduledSendExecutorType(Proposal(SessionStatus.Deleted)));
     }
 }

@@ -453,6 +453,25 @@ public class HostGrpcJobsTests(HostFixture host)
     }
 
     [Fact]
+    public async Task An_archived_chat_session_is_left_out_of_the_active_session_list()
+    {
+        var (project, _) = await CreateProjectAsync("archived");
+        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "Done", ProjectId = project.Id } })).Result;
+
+        // Archiving is one-way; the session's next call is handled after it.
+        await host.CallAsync<ArchiveChatSessionResponse>("tallatia.session.v1.SessionsService/ArchiveChatSession", new ArchiveChatSessionRequest { SessionId = chat.SessionId });
+        var archived = (await host.CallAsync<GetSessionResponse>("tallatia.session.v1.SessionsService/GetSession", new GetSessionRequest { SessionId = chat.SessionId })).Result;
+        var active = (await host.CallAsync<ListSessionsResponse>("tallatia.session.v1.SessionsService/ListSessions",
+            new ListSessionsRequest { ProjectId = project.Id, ActiveOnly = true })).Result;
+        var all = (await host.CallAsync<ListSessionsResponse>("tallatia.session.v1.SessionsService/ListSessions", new ListSessionsRequest { ProjectId = project.Id })).Result;
+
+        Assert.Equal("Archived", archived.Status);
+        Assert.Empty(active.Sessions);
+        Assert.Equal(chat.SessionId, Assert.Single(all.Sessions).SessionId);
+    }
+
+    [Fact]
     public async Task Quick_action_runs_its_script_with_parameters_in_the_project_folder()
     {
         var (project, folder) = await CreateProjectAsync("quick");

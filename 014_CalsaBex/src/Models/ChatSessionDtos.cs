@@ -73,11 +73,6 @@ public enum SessionStatus
     WaitingForReply = 10,
 
     /// <summary>
-    /// Closed - the session was closed and no longer takes work
-    /// </summary>
-    Closed = 11,
-
-    /// <summary>
     /// Deleted - the session was removed from the lists
     /// </summary>
     Deleted = 12,

@@ -357,7 +357,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
         // false.
         if (activeOnly.GetValueOrDefault() && !includeArchived.GetValueOrDefault())
         {
-            sessions = sessions.Where(s => s.Status is not (SessionStatus.Closed or SessionStatus.Deleted)).ToList();
+            sessions = sessions.Where(s => s.Status is not (SessionStatus.Archived or SessionStatus.Deleted)).ToList();
         }
 
         // Step 2: Cache projects in dictionary for O(1) lookup
@@ -368,13 +368,13 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
         // Move saga worker sessions to the end, after them closed and deleted sessions.
         sessions = sessions.OrderBy(s =>
         {
-            if (s.Status is SessionStatus.Closed or SessionStatus.Deleted)
+            if (s.Status is SessionStatus.Archived or SessionStatus.Deleted)
                 return 2;
             return SessionUserMetadata.IsSagaWorker(s.Metadata) ? 1 : 0;
         }).ToList();
 
         // Step 4: SESSION-127 - Fetch first 50 sessions (deferred loading)
-        // Convention: `Closed` sessions do not expose a queue. The
+        // Convention: `Archived` sessions do not expose a queue. The
         // repository-restore path legitimately leaves
         // PreviousQueueStatus=Executing on closed sessions so that the restore
         // contract preserves history, but that value must not be surfaced to
@@ -385,7 +385,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
         // reflected. See PCode.Orleans.SessionFailedEntryRetryPolicy.
         var sessionBatch = sessions.Take(MaxSessionListCount).ToList();
         var nonClosedSessions = sessionBatch
-            .Where(s => s.Status != SessionStatus.Closed)
+            .Where(s => s.Status != SessionStatus.Archived)
             .ToList();
 
         // Dictionary building calls each Fetch method at once, which starts the grain call without
@@ -438,7 +438,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
             // not in the project list, which fails the whole request rather than skipping that
             // row.
             var project = projectMap[s.ProjectId]; // O(1) lookup
-            // Closed sessions have no entry in the queue and scheduled dictionaries, so
+            // Archived sessions have no entry in the queue and scheduled dictionaries, so
             // TryGetValue falls back to null and the counts show as zero. Reading .Result is
             // non-blocking here because every task was already awaited above.
             var scheduled = scheduledSummaryTasks.TryGetValue(s.Id, out var st) ? st.Result : null;
@@ -460,7 +460,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
                 ProposalName = s.ProposalName,
                 ProjectName = project.Name, // From dictionary, not extra query
                 ProjectPath = project.Path, // Include project path for macOS integration
-                PendingMessageCount = s.Status == SessionStatus.Closed
+                PendingMessageCount = s.Status == SessionStatus.Archived
                     ? 0
                     : (queueCountTasks.TryGetValue(s.Id, out var ct) ? ct.Result : 0),
                 ScheduledMessageCount = scheduled?.Count ?? 0,
