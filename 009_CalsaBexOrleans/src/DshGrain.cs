@@ -429,7 +429,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.Content && chunk.IsComplete)
+        if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
             var bufferedCompletionText = _completionTextBuffer.ToString();
             // A completion carries the buffered text only when no text delta was seen this turn;

@@ -449,7 +449,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 chunk.Content.Length);
             return ApplyDebugContext(new OpenCodeResponse
             {
-                Type = ExecutorResponseType.Status,
+                Type = ExecutorResponseType.Text,
                 Content = chunk.Content,
             }, chunk);
         }

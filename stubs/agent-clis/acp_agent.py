@@ -1,4 +1,4 @@
-# Shared body of the stand-ins for the ACP coding-agent tools (kiro-cli, qodercli, kimi, gemini, junie, deepagents, codebuddy, hermes, copilot, dsh), which this
+# Shared body of the stand-ins for the ACP coding-agent tools (kiro-cli, qodercli, kimi, gemini, junie, deepagents, codebuddy, hermes, copilot, dsh, codex, opencode, omp), which this
 # machine does not have; each tool's own launcher calls run() with its name and ACP-mode
 # arguments. It speaks the Agent Client Protocol (JSON-RPC 2.0, one message a line on stdio): initialize, authenticate,
 # session/new, session/load, session/set_model, session/prompt and session/cancel. A prompt is

@@ -1,0 +1,89 @@
+using System.Text.Json;
+using CalsaBex.HttpApi.GrpcContracts.Hero.V1;
+using CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
+using Xunit;
+
+namespace CalsaBex.Tests;
+
+/// <summary>
+/// A chat turn for each agent CLI family, from the hero to the stored reply, over gRPC-Web on the
+/// started host with the stand-in CLIs on PATH.
+/// </summary>
+[Collection(HostCollection.Name)]
+public class ProviderMatrixTests(HostFixture host)
+{
+    private async Task<string> OpenChatAsync(string executorType, string cli, string model)
+    {
+        if (executorType == "KimiCli")
+        {
+            // Kimi heroes only take a model that the settings already hold.
+            await host.CallAsync<CreateHeroModelResponse>("tallatia.hero.v1.HeroSettingsService/CreateHeroModel", new CreateHeroModelRequest
+            {
+                Body = new CreateHeroModelDto { Id = model, AgentCliId = cli, Name = model, Family = model, Summary = model, SourceLabel = "tests", DefaultParameters = { ["model"] = model } },
+            });
+        }
+
+        var hero = (await host.CallAsync<CreateHeroResponse>("tallatia.hero.v1.HeroService/CreateHero", new CreateHeroRequest
+        {
+            Body = new CreateHeroDto { Name = "Matrix " + executorType, ExecutorType = executorType, CliEquipmentId = cli, ModelEquipmentId = model, Model = model, IsEnabled = true },
+        })).Result;
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "matrix", cli)).FullName;
+        System.Diagnostics.Process.Start("git", ["-C", folder, "init", "-q"])!.WaitForExit();
+        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = "matrix-" + cli, Path = folder } })).Result;
+        return (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "chat", ProjectId = project.Id, HeroId = hero.Id } })).Result.SessionId;
+    }
+
+    /// <summary>Waits for the turn's result and returns the assistant text and the result blocks.</summary>
+    private async Task<(string Text, List<JsonElement> Results)> ReplyAsync(string sessionId)
+    {
+        for (var attempt = 0; attempt < 150; attempt++)
+        {
+            await Task.Delay(200);
+            var messages = (await host.CallAsync<GetSessionMessagesResponse>("tallatia.session.v1.SessionMessagingService/GetSessionMessages",
+                new GetSessionMessagesRequest { SessionId = sessionId })).Result.Messages;
+            List<JsonElement> Blocks(string type) => messages.Where(message => message.Type == type).Reverse()
+                .SelectMany(message => JsonDocument.Parse(message.ToString()).RootElement.TryGetProperty("contentBlocks", out var blocks) ? blocks.EnumerateArray() : [])
+                .ToList();
+            var results = Blocks("Result");
+            if (results.Count > 0)
+            {
+                return (string.Concat(Blocks("Assistant").Select(block => block.GetProperty("text").GetString())), results);
+            }
+        }
+
+        throw new TimeoutException($"Session {sessionId} got no result.");
+    }
+
+    [Theory]
+    [InlineData("ClaudeCodeCli", "claude-code", "claude-sonnet-4", true)]
+    [InlineData("CodexCli", "codex", "gpt-5", true)]
+    [InlineData("GitHubCopilot", "github-copilot", "gpt-5", true)]
+    [InlineData("OpenCodeCli", "opencode", "m1", true)]
+    [InlineData("GeminiCli", "gemini", "gemini-2.5-pro", true)]
+    [InlineData("KimiCli", "kimi", "kimi-matrix", true)]
+    [InlineData("KiroCli", "kiro", "m1", false)]
+    [InlineData("QoderCli", "qoder", "auto", false)]
+    [InlineData("JunieCli", "junie", "m1", true)]
+    [InlineData("DeepAgentsCli", "deepagents", "m1", true)]
+    [InlineData("CodebuddyCli", "codebuddy", "m1", true)]
+    [InlineData("PiCli", "pi", "m1", true)]
+    [InlineData("OmpCli", "omp", "m1", true)]
+    [InlineData("DshCli", "dsh", "m1", true)]
+    public async Task A_posted_message_comes_back_as_the_cli_answer_with_its_token_counts(string executorType, string cli, string model, bool reportsUsage)
+    {
+        var sessionId = await OpenChatAsync(executorType, cli, model);
+        var prompt = $"hello from {cli} [usage input=7 output=3]";
+
+        await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = prompt, Mode = "Edit" } });
+        var (text, results) = await ReplyAsync(sessionId);
+
+        Assert.Equal(prompt, text);
+        var usage = JsonDocument.Parse(results.Single(block => block.TryGetProperty("usage", out _)).GetProperty("usage").GetString()!).RootElement;
+        // Kiro and Qoder report no token counts (their providers end the turn with empty usage).
+        Assert.Equal(reportsUsage ? (7, 3) : (0, 0), (usage.GetProperty("input_tokens").GetInt32(), usage.GetProperty("output_tokens").GetInt32()));
+    }
+}
