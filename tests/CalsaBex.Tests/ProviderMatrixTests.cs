@@ -67,6 +67,7 @@ public class ProviderMatrixTests(HostFixture host)
     [InlineData("KiroCli", "kiro", "m1", false)]
     [InlineData("QoderCli", "qoder", "auto", false)]
     [InlineData("JunieCli", "junie", "m1", true)]
+    [InlineData("HermesCli", "hermes", "m1", true)]
     [InlineData("DeepAgentsCli", "deepagents", "m1", true)]
     [InlineData("CodebuddyCli", "codebuddy", "m1", true)]
     [InlineData("PiCli", "pi", "m1", true)]
