@@ -13,7 +13,7 @@ namespace CalsaBex.Tests;
 [Collection(HostCollection.Name)]
 public class ProviderMatrixTests(HostFixture host)
 {
-    private async Task<string> OpenChatAsync(string executorType, string cli, string model)
+    private async Task<(string SessionId, string Folder)> OpenChatAsync(string executorType, string cli, string model)
     {
         if (executorType == "KimiCli")
         {
@@ -26,18 +26,19 @@ public class ProviderMatrixTests(HostFixture host)
 
         var hero = (await host.CallAsync<CreateHeroResponse>("tallatia.hero.v1.HeroService/CreateHero", new CreateHeroRequest
         {
-            Body = new CreateHeroDto { Name = "Matrix " + executorType, ExecutorType = executorType, CliEquipmentId = cli, ModelEquipmentId = model, Model = model, IsEnabled = true },
+            Body = new CreateHeroDto { Name = "Matrix " + executorType + " " + model, ExecutorType = executorType, CliEquipmentId = cli, ModelEquipmentId = model, Model = model, IsEnabled = true },
         })).Result;
-        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "matrix", cli)).FullName;
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "matrix", cli + "-" + Guid.NewGuid().ToString("N")[..6])).FullName;
         System.Diagnostics.Process.Start("git", ["-C", folder, "init", "-q"])!.WaitForExit();
         var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
-            new CreateProjectRequest { Body = new CreateProjectDto { Name = "matrix-" + cli, Path = folder } })).Result;
-        return (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
-            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "chat", ProjectId = project.Id, HeroId = hero.Id } })).Result.SessionId;
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = Path.GetFileName(folder), Path = folder } })).Result;
+        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "chat", ProjectId = project.Id, HeroId = hero.Id } })).Result;
+        return (chat.SessionId, folder);
     }
 
     /// <summary>Waits for the turn's result and returns the assistant text and the result blocks.</summary>
-    private async Task<(string Text, List<JsonElement> Results)> ReplyAsync(string sessionId)
+    private async Task<(string Text, List<JsonElement> Results)> ReplyAsync(string sessionId, Func<IReadOnlyList<MessageResponseDto>, bool>? done = null)
     {
         for (var attempt = 0; attempt < 150; attempt++)
         {
@@ -48,7 +49,7 @@ public class ProviderMatrixTests(HostFixture host)
                 .SelectMany(message => JsonDocument.Parse(message.ToString()).RootElement.TryGetProperty("contentBlocks", out var blocks) ? blocks.EnumerateArray() : [])
                 .ToList();
             var results = Blocks("Result");
-            if (results.Count > 0)
+            if (results.Count > 0 && (done is null || done(messages)))
             {
                 return (string.Concat(Blocks("Assistant").Select(block => block.GetProperty("text").GetString())), results);
             }
@@ -75,7 +76,7 @@ public class ProviderMatrixTests(HostFixture host)
     [InlineData("DshCli", "dsh", "m1", true)]
     public async Task A_posted_message_comes_back_as_the_cli_answer_with_its_token_counts(string executorType, string cli, string model, bool reportsUsage)
     {
-        var sessionId = await OpenChatAsync(executorType, cli, model);
+        var (sessionId, _) = await OpenChatAsync(executorType, cli, model);
         var prompt = $"hello from {cli} [usage input=7 output=3]";
 
         await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
@@ -86,5 +87,21 @@ public class ProviderMatrixTests(HostFixture host)
         var usage = JsonDocument.Parse(results.Single(block => block.TryGetProperty("usage", out _)).GetProperty("usage").GetString()!).RootElement;
         // Kiro and Qoder report no token counts (their providers end the turn with empty usage).
         Assert.Equal(reportsUsage ? (7, 3) : (0, 0), (usage.GetProperty("input_tokens").GetInt32(), usage.GetProperty("output_tokens").GetInt32()));
+    }
+
+    [Theory]
+    [InlineData("HermesCli", "hermes")]
+    [InlineData("GeminiCli", "gemini")]
+    public async Task An_acp_agent_reads_a_file_through_the_client_after_asking_permission(string executorType, string cli)
+    {
+        var (sessionId, folder) = await OpenChatAsync(executorType, cli, "m-read");
+        var file = Path.Combine(folder, "notes.txt");
+        File.WriteAllText(file, "notes of " + cli);
+
+        await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "read: " + file, Mode = "Edit" } });
+        var (text, _) = await ReplyAsync(sessionId, messages => messages.Any(message => message.Type == "ToolResult"));
+
+        Assert.Equal($"read: {file}\nnotes of {cli}", text);
     }
 }

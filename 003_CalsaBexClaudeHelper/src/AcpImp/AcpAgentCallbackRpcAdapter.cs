@@ -41,7 +41,7 @@ internal sealed class AcpAgentCallbackRpcAdapter : IAcpAgentCallbackRpc
     /// a default.
     /// </summary>
     [JsonRpcMethod("fs/read_text_file")]
-    public Task<ReadTextFileResponse> ReadTextFileAsync(string sessionId, string path, uint? limit, uint? line, CancellationToken cancellationToken = default)
+    public Task<ReadTextFileResponse> ReadTextFileAsync(string sessionId, string path, uint? limit = null, uint? line = null, CancellationToken cancellationToken = default)
         => _callback.ReadTextFileAsync(new ReadTextFileRequest { SessionId = sessionId, Path = path, Limit = limit, Line = line }, cancellationToken).AsTask();
 
     /// <summary>
