@@ -51,7 +51,7 @@ public class ProviderMatrixTests(HostFixture host)
             var results = Blocks("Result");
             if (results.Count > 0 && (done is null || done(messages)))
             {
-                return (string.Concat(Blocks("Assistant").Select(block => block.GetProperty("text").GetString())), results);
+                return (string.Concat(Blocks("Assistant").Select(block => block.TryGetProperty("text", out var part) ? part.GetString() : null)), results);
             }
         }
 
@@ -103,5 +103,30 @@ public class ProviderMatrixTests(HostFixture host)
         var (text, _) = await ReplyAsync(sessionId, messages => messages.Any(message => message.Type == "ToolResult"));
 
         Assert.Equal($"read: {file}\nnotes of {cli}", text);
+    }
+
+    [Fact]
+    public async Task A_question_claude_asks_is_put_to_the_user_and_the_answer_finishes_the_turn()
+    {
+        var (sessionId, _) = await OpenChatAsync("ClaudeCodeCli", "claude-code", "claude-opus-4");
+        await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "ask: Which branch?", Mode = "Edit" } });
+
+        MessageResponseDto? asked = null;
+        for (var attempt = 0; attempt < 100 && asked is null; attempt++)
+        {
+            await Task.Delay(200);
+            asked = (await host.CallAsync<GetSessionMessagesResponse>("tallatia.session.v1.SessionMessagingService/GetSessionMessages",
+                new GetSessionMessagesRequest { SessionId = sessionId })).Result.Messages.FirstOrDefault(message => message.ToString().Contains("\"pending\""));
+        }
+        var questionId = JsonDocument.Parse(asked!.ToString()).RootElement.GetProperty("contentBlocks")[0].GetProperty("toolId").GetString();
+        var answered = await host.CallAsync<AnswerSessionQuestionResponse>("tallatia.session.v1.SessionMessagingService/AnswerSessionQuestion", new AnswerSessionQuestionRequest
+        {
+            SessionId = sessionId, MessageId = asked.Id, QuestionId = questionId, Answers = { new MessageUserQuestionAnswerDto { Question = "Which branch?", Values = { "main" } } },
+        });
+        var (text, _) = await ReplyAsync(sessionId);
+
+        Assert.Equal("delivered", answered.Result.Outcome);
+        Assert.EndsWith("main", text);
     }
 }

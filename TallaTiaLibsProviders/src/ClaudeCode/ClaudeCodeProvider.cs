@@ -115,6 +115,12 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
 
                 if (type == "control_request")
                 {
+                    // A question is handed on before it is answered, so the caller can put it to the user.
+                    if (options.UserInputHandler is not null && ClaudeUserInputRequest.TryFromControlRequest(element, out _))
+                    {
+                        yield return new CliMessage("user_question", element);
+                    }
+
                     await run.AnswerControlRequestAsync(element, cancellationToken).ConfigureAwait(false);
                     continue;
                 }
@@ -279,16 +285,12 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
             if (request.ValueKind == JsonValueKind.Object
                 && request.TryGetProperty("subtype", out var subtype) && subtype.GetString() == "can_use_tool")
             {
-                var toolName = request.TryGetProperty("tool_name", out var nameElement) ? nameElement.GetString() : null;
                 var input = request.TryGetProperty("input", out var inputElement) ? inputElement : default;
                 var updatedInput = input.ValueKind == JsonValueKind.Object ? JsonNode.Parse(input.GetRawText())!.AsObject() : new JsonObject();
 
-                if (toolName == "AskUserQuestion" && options.UserInputHandler is not null)
+                if (options.UserInputHandler is not null && ClaudeUserInputRequest.TryFromControlRequest(message, out var userQuestion))
                 {
-                    var toolUseId = request.TryGetProperty("tool_use_id", out var toolUseElement) ? toolUseElement.GetString() : requestId;
-                    var answers = await options.UserInputHandler(
-                        ClaudeUserInputRequest.FromToolInput(toolUseId ?? string.Empty, input),
-                        cancellationToken).ConfigureAwait(false);
+                    var answers = await options.UserInputHandler(userQuestion, cancellationToken).ConfigureAwait(false);
                     var answerObject = new JsonObject();
                     foreach (var (question, values) in answers.Answers)
                     {

@@ -153,6 +153,13 @@ public sealed class ClaudeCodeCliProvider : IClaudeStreamProvider, IVersionedAIP
                 }
             }
 
+            if (message.Type == "user_question" && ClaudeUserInputRequest.TryFromControlRequest(message.Content, out var question))
+            {
+                var asked = new UserQuestionMessage(question);
+                yield return new ClaudeStreamMessage { Type = asked.Type, Message = asked, IsSuccess = true };
+                continue;
+            }
+
             IMessage parsed;
             try
             {
@@ -227,6 +234,11 @@ public sealed class ClaudeCodeCliProvider : IClaudeStreamProvider, IVersionedAIP
                         SteerOutcome = steerOutcome.Outcome,
                     };
                 }
+            }
+
+            if (message.Type == "user_question")
+            {
+                continue;
             }
 
             IMessage parsed;
