@@ -13,7 +13,7 @@ namespace CalsaBex.Tests;
 [Collection(HostCollection.Name)]
 public class ProviderMatrixTests(HostFixture host)
 {
-    private async Task<(string SessionId, string Folder)> OpenChatAsync(string executorType, string cli, string model)
+    private async Task<(string SessionId, string Folder)> OpenChatAsync(string executorType, string cli, string model, string? executablePath = null)
     {
         if (executorType == "KimiCli")
         {
@@ -24,10 +24,13 @@ public class ProviderMatrixTests(HostFixture host)
             });
         }
 
-        var hero = (await host.CallAsync<CreateHeroResponse>("tallatia.hero.v1.HeroService/CreateHero", new CreateHeroRequest
+        var body = new CreateHeroDto { Name = "Matrix " + executorType + " " + model, ExecutorType = executorType, CliEquipmentId = cli, ModelEquipmentId = model, Model = model, IsEnabled = true };
+        if (executablePath is not null)
         {
-            Body = new CreateHeroDto { Name = "Matrix " + executorType + " " + model, ExecutorType = executorType, CliEquipmentId = cli, ModelEquipmentId = model, Model = model, IsEnabled = true },
-        })).Result;
+            body.Configuration = new HeroConfigurationDto { AdditionalSettings = { ["provider.executablePath"] = executablePath } };
+        }
+
+        var hero = (await host.CallAsync<CreateHeroResponse>("tallatia.hero.v1.HeroService/CreateHero", new CreateHeroRequest { Body = body })).Result;
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "matrix", cli + "-" + Guid.NewGuid().ToString("N")[..6])).FullName;
         System.Diagnostics.Process.Start("git", ["-C", folder, "init", "-q"])!.WaitForExit();
         var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
@@ -128,5 +131,21 @@ public class ProviderMatrixTests(HostFixture host)
 
         Assert.Equal("delivered", answered.Result.Outcome);
         Assert.EndsWith("main", text);
+    }
+
+    [Fact]
+    public async Task A_hero_whose_cli_cannot_be_started_ends_the_turn_with_an_error_result_naming_it()
+    {
+        var missing = Path.Combine(host.Home, "missing-tools", "codex");
+        var (sessionId, _) = await OpenChatAsync("CodexCli", "codex", "gpt-5-missing", missing);
+
+        await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "anyone there?", Mode = "Edit" } });
+        var (text, results) = await ReplyAsync(sessionId);
+
+        Assert.Empty(text);
+        var result = Assert.Single(results);
+        Assert.True(result.GetProperty("isError").GetBoolean());
+        Assert.Contains(missing, result.GetProperty("result").GetString());
     }
 }
