@@ -62,7 +62,8 @@ public sealed class SkillInstallCommandRunner : ISkillInstallCommandRunner
         {
             while (await reader.ReadLineAsync(CancellationToken.None) is { } line)
             {
-                string diagnostics;
+                // The gate also keeps the two pumps' progress calls apart: a caller writing them
+                // to one response stream may not write twice at once.
                 await gate.WaitAsync(CancellationToken.None);
                 try
                 {
@@ -72,16 +73,14 @@ public sealed class SkillInstallCommandRunner : ISkillInstallCommandRunner
                         captured.Remove(0, captured.Length - limit);
                     }
 
-                    diagnostics = captured.ToString();
+                    if (request.OnProgressAsync is not null && !cancellationToken.IsCancellationRequested)
+                    {
+                        await request.OnProgressAsync(new SkillInstallCommandProgress(line, captured.ToString(), isError), cancellationToken);
+                    }
                 }
                 finally
                 {
                     gate.Release();
-                }
-
-                if (request.OnProgressAsync is not null && !cancellationToken.IsCancellationRequested)
-                {
-                    await request.OnProgressAsync(new SkillInstallCommandProgress(line, diagnostics, isError), cancellationToken);
                 }
             }
         }
