@@ -215,8 +215,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             // If this transition fails, clients get a start-failure completion and the exception
             // is rethrown. The slot and the active flag are not released in this catch; this
             // happens before the try/finally below.
-            var sessionUpdated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(dbSvc =>
-                dbSvc.SetSessionActiveAsync(sessionId, true));
+            var sessionUpdated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async dbSvc =>
+                await handler.HandleStatusTransitionAsync(await dbSvc.SessionGrainGetAsync(sessionId), pendingMessage));
 
             // 只要更新成功就应该推送,因为前端可能没有订阅 SystemStateChanged
             // 通过向当前 Session 广播 SessionUpdated,确保前端能收到状态变更通知
@@ -373,6 +373,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             }
             await _state.WriteStateAsync(effectiveToken);
 
+            await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async dbSvc =>
+                await handler.OnMessageCompletedAsync(await dbSvc.SessionGrainGetAsync(sessionId), currentPendingMessage, totalChunks));
             // 处理结束时释放会话(IsProcessing = false)
             var isReleased = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(dbSvc => dbSvc.SetSessionActiveAsync(sessionId, false));
             var updatedSession = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, Session>(dbSvc => dbSvc.SessionGrainGetAsync(sessionId));

@@ -93,11 +93,6 @@ public enum SessionStatus
     OptimizationFailed = 28,
 
     /// <summary>
-    /// InitializationCompleted - the proposal session is set up and waits for its next step
-    /// </summary>
-    InitializationCompleted = 29,
-
-    /// <summary>
     /// ExecutionFailed - the proposal execution ended with an error
     /// </summary>
     ExecutionFailed = 30

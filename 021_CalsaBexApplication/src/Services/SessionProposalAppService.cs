@@ -98,9 +98,9 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
                 CreateOptimizeProposalError(exception.Message, "PROPOSAL_OPTIMIZE_INVALID_CONTENT_LANGUAGE"));
         }
 
-        // Only stable states may start optimization; rerunning from ProposalOptimized or
-        // ExecutionFailed is allowed.
-        if (session.Status is not (SessionStatus.InitializationCompleted or SessionStatus.ExecutionFailed or SessionStatus.ProposalOptimized))
+        // Only stable states may start optimization: Drafting, where initialization leaves the
+        // session; rerunning from ProposalOptimized or ExecutionFailed is allowed.
+        if (session.Status is not (SessionStatus.Drafting or SessionStatus.ExecutionFailed or SessionStatus.ProposalOptimized))
         {
             throw ApiFailure.Create(
                 StatusCodes.Status400BadRequest,
@@ -358,8 +358,9 @@ public sealed class SessionProposalAppService : ISessionProposalAppService
                 new ErrorDto { Error = "Only proposal sessions can be executed" });
         }
 
-        // Execution is only allowed after a valid optimization has set ProposalOptimized.
-        if (session.Status != SessionStatus.ProposalOptimized)
+        // Execution is only allowed once the generated proposal is in review (Reviewing) or after a
+        // valid optimization has set ProposalOptimized.
+        if (session.Status is not (SessionStatus.Reviewing or SessionStatus.ProposalOptimized))
         {
             throw ApiFailure.Create(
                 StatusCodes.Status400BadRequest,
