@@ -110,6 +110,7 @@ namespace CalsaBex.Orleans
             return associationType switch
             {
                 MessageAssociationType.ProposalGeneration => ProposalStageExecutorKey.Generate,
+                MessageAssociationType.Annotation => ProposalStageExecutorKey.Generate,
                 MessageAssociationType.ProposalExecution => ProposalStageExecutorKey.Execute,
                 MessageAssociationType.ProposalArchive => ProposalStageExecutorKey.Archive,
                 MessageAssociationType.None => ResolveStageKeyFromStatus(sessionStatus, waitingOrigin),

@@ -343,7 +343,7 @@ public class HostGrpcJobsTests(HostFixture host)
         using (var writer = new StreamWriter(zip.CreateEntry("triage/manifest.json").Open()))
         {
             writer.Write("""
-                {"id":"triage","version":"1.0.0","displayName":"Triage","title":"Triage","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main",
+                {"id":"triage","version":"1.0.0","scriptKey":"hagitask.triage","displayName":"Triage","title":"Triage","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main",
                  "layout":"stack","fields":[{"id":"goal","renderer":"text","label":{"en-US":"Goal"},"output":"goal"}]}]},
                  "inputBindings":[{"input":"goal","required":true}],"localeBundles":[{"locale":"en-US","strings":{"panel.title":"Triage issues"}}]}
                 """);

@@ -1,4 +1,6 @@
+using CalsaBex.Application.Contracts;
 using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Contracts.Sessions;
 using CalsaBex.ClaudeHelper.AI.Prompts;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
@@ -47,11 +49,33 @@ public class ProposalFlowTests(HostFixture host)
         await CallAsync<SessionGrpc.GenerateProposalResponse>("GenerateProposal", new SessionGrpc.GenerateProposalRequest { SessionId = sessionId, Body = new() { ProposalContentLanguage = "en-US" } });
         // The agent writes no proposal.md here; the generation still ends in review.
         await WaitForStatusAsync(sessionId, "Reviewing");
+        // A message in review is an annotation; the agent revises the proposal and the session stays in review.
+        using (var scope = host.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<ISessionMessagingAppService>().PostMessage(Guid.Parse(sessionId), new PostMessageRequest { Content = "Name the user." });
+        }
+        await WaitForReplyAsync(sessionId, "Name the user.");
+        await WaitForStatusAsync(sessionId, "Reviewing");
         var reoptimize = await Assert.ThrowsAsync<GrpcCallException>(() => CallAsync<SessionGrpc.OptimizeSessionProposalResponse>("OptimizeSessionProposal",
             new SessionGrpc.OptimizeSessionProposalRequest { SessionId = sessionId, Body = new() { Description = Bundle } }));
 
         Assert.Contains("Current state: Drafting", Detail(early));
         Assert.Contains("PROPOSAL_OPTIMIZE_UNSUPPORTED_STATE", Detail(reoptimize));
+    }
+
+    private async Task WaitForReplyAsync(string sessionId, string text)
+    {
+        for (var attempt = 0; attempt < 150; attempt++)
+        {
+            using var scope = host.Services.CreateScope();
+            var list = await scope.ServiceProvider.GetRequiredService<ISessionMessagingAppService>().GetMessages(Guid.Parse(sessionId), 1, 50, null!, "asc");
+            if (list.Messages.Any(message => message.Type == MessageType.Assistant && message.ContentBlocks.OfType<TextContentBlock>().Any(block => block.Text.Contains(text))))
+            {
+                return;
+            }
+            await Task.Delay(200);
+        }
+        Assert.Fail($"No reply carried '{text}'.");
     }
 
     private static string Detail(GrpcCallException exception)

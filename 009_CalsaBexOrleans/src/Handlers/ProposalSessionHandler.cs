@@ -104,6 +104,10 @@ internal class ProposalSessionHandler : ISessionHandler
                 }
                 break;
 
+            case MessageAssociationType.Annotation:
+                // Annotations revise the proposal in review; the session stays where it is.
+                break;
+
             case MessageAssociationType.ProposalGeneration:
                 // Skip state transition if already in Openspecing state
                 if (session.Status == SessionStatus.Openspecing)
@@ -194,6 +198,9 @@ internal class ProposalSessionHandler : ISessionHandler
                         session.Id.Value,
                         session.Status);
                 }
+                break;
+
+            case MessageAssociationType.Annotation:
                 break;
 
             case MessageAssociationType.ProposalGeneration:
