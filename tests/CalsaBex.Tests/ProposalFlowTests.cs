@@ -95,6 +95,21 @@ public class ProposalFlowTests(HostFixture host)
         Assert.Contains("optimizedDescription", prompt);
     }
 
+    [Fact]
+    public async Task Smart_scope_keeps_the_candidate_the_agent_chose_as_editable()
+    {
+        var (folder, projectId) = await CreateProjectWithStageHeroAsync("scoped");
+        var suggested = (await host.CallAsync<SessionGrpc.SuggestScopeSelectionResponse>("tallatia.session.v1.SessionScopeService/SuggestScopeSelection", new SessionGrpc.SuggestScopeSelectionRequest
+        {
+            RequestText = """Greet the user. {"editable": [{"kind": "repository", "id": "web", "reason": "start page"}, {"kind": "repository", "id": "gone"}], "summary": "the web app"}""",
+            ProjectId = projectId,
+            Candidates = { new SessionGrpc.ScopeCandidateDto { Kind = "repository", Id = "web", Name = "web", Path = folder, CanEdit = true } }
+        })).Result;
+
+        Assert.Equal(("web", "start page"), (Assert.Single(suggested.Editable).Id, suggested.Editable[0].Reason));
+        Assert.Equal(("the web app", 1), (suggested.Summary, suggested.DroppedCount));
+    }
+
     private async Task<(string Folder, string ProjectId)> CreateProjectWithStageHeroAsync(string name)
     {
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
