@@ -26,8 +26,11 @@ public class ProposalFlowTests(HostFixture host)
 
         Assert.Equal("add-greeting", (await WaitForStatusAsync(sessionId, "Drafting")).ProposalName);
         await CallAsync<SessionGrpc.GenerateProposalResponse>("GenerateProposal", new SessionGrpc.GenerateProposalRequest { SessionId = sessionId, Body = new() { ProposalContentLanguage = "en-US" } });
-        await WaitForStatusAsync(sessionId, "Reviewing");
-        Assert.True(File.Exists(Path.Combine(folder, "openspec", "changes", "add-greeting", "proposal.md")));
+        var reviewed = await WaitForStatusAsync(sessionId, "Reviewing");
+        var listed = Assert.Single(reviewed.OpenSpecFiles.Files, file => file.FileName == "proposal.md");
+        var proposal = (await host.CallAsync<SessionGrpc.GetSessionOpenSpecFileResponse>("tallatia.session.v1.SessionWorkspaceService/GetSessionOpenSpecFile",
+            new SessionGrpc.GetSessionOpenSpecFileRequest { SessionId = sessionId, RelativePath = listed.RelativePath })).Result;
+        Assert.Equal((true, "## Why\nUsers are not greeted.\n"), (listed.Exists, proposal.Content));
         await CallAsync<SessionGrpc.ExecuteProposalResponse>("ExecuteProposal", new SessionGrpc.ExecuteProposalRequest { SessionId = sessionId, Body = new() });
         await WaitForStatusAsync(sessionId, "ExecutionCompleted");
         await CallAsync<SessionGrpc.ArchiveSessionResponse>("ArchiveSession", new SessionGrpc.ArchiveSessionRequest { SessionId = sessionId, Body = new() });
