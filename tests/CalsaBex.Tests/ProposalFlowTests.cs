@@ -38,7 +38,7 @@ public class ProposalFlowTests(HostFixture host)
     }
 
     [Fact]
-    public async Task A_drafted_proposal_can_be_reoptimized_but_not_executed_and_in_review_it_cannot_be_reoptimized()
+    public async Task Stage_calls_start_only_from_their_stages_an_annotation_keeps_the_review_and_an_executed_proposal_completes()
     {
         var (_, projectId) = await CreateProjectWithStageHeroAsync("review");
         var sessionId = await OpenProposalAsync(projectId, "Greeting");
@@ -62,6 +62,11 @@ public class ProposalFlowTests(HostFixture host)
         var reoptimize = await Assert.ThrowsAsync<GrpcCallException>(() => CallAsync<SessionGrpc.OptimizeSessionProposalResponse>("OptimizeSessionProposal",
             new SessionGrpc.OptimizeSessionProposalRequest { SessionId = sessionId, Body = new() { Description = Bundle } }));
 
+        await CallAsync<SessionGrpc.ExecuteProposalResponse>("ExecuteProposal", new SessionGrpc.ExecuteProposalRequest { SessionId = sessionId, Body = new() });
+        await WaitForStatusAsync(sessionId, "ExecutionCompleted");
+        var completed = (await CallAsync<SessionGrpc.CompleteSessionResponse>("CompleteSession", new SessionGrpc.CompleteSessionRequest { SessionId = sessionId })).Result;
+
+        Assert.Equal("Completed", completed.Status);
         Assert.Contains("Current state: Drafting", Detail(early));
         Assert.Contains("PROPOSAL_OPTIMIZE_UNSUPPORTED_STATE", Detail(reoptimize));
     }
