@@ -93,12 +93,14 @@ public class ProposalFlowTests(HostFixture host)
     }
 
     [Fact]
-    public async Task The_optimization_prompt_carries_the_description_as_written_and_asks_for_the_fields_the_bundle_parser_reads()
+    public async Task The_optimization_and_annotation_prompts_carry_the_user_text_as_written_and_optimization_asks_for_the_bundle_fields()
     {
-        var prompt = await host.Services.GetRequiredService<IPromptProvider>().GetProposalOptimizationBundlePromptAsync(
-            "Greeting", """{"a": "x < y & z"}""", "en-US");
+        var prompts = host.Services.GetRequiredService<IPromptProvider>();
+        var prompt = await prompts.GetProposalOptimizationBundlePromptAsync("Greeting", """{"a": "x < y & z"}""", "en-US");
+        var annotation = await prompts.GetSessionAnnotationProcessingPromptAsync("s1", "add-greeting", """Say "hello" & <wave>""", "en-US");
 
         Assert.Contains("""{"a": "x < y & z"}""", prompt);
+        Assert.Contains("""Say "hello" & <wave>""", annotation);
         Assert.Contains("optimizedProposalName", prompt);
         Assert.Contains("optimizedDescription", prompt);
     }
