@@ -125,7 +125,7 @@ public class AppSkillsTests
             new CommunityPresetArchiveValidator(),
             catalog,
             NullLogger<CommunityPresetInstallationService>.Instance);
-        var archive = Zip(("review/manifest.json", """{"id":"Review","version":"1.0.0","displayName":"Review"}"""));
+        var archive = Zip(("review/manifest.json", """{"id":"Review","scriptKey":"hagitask.review","version":"1.0.0","displayName":"Review"}"""));
 
         var installed = await service.InstallAsync(new CommunityPresetInstallRequest(archive, ExpectedVersion: "1.0.0"));
         var traversing = await service.InstallAsync(new CommunityPresetInstallRequest(Zip(("../evil/manifest.json", "{}"))));
@@ -144,7 +144,7 @@ public class AppSkillsTests
     {
         var root = Directory.CreateTempSubdirectory().FullName;
         var folder = Directory.CreateDirectory(Path.Combine(root, "my-tasks", "triage")).FullName;
-        File.WriteAllText(Path.Combine(folder, "manifest.json"), """{"id":"triage","version":"1.0.0","displayName":"Triage"}""");
+        File.WriteAllText(Path.Combine(folder, "manifest.json"), """{"id":"triage","scriptKey":"hagitask.triage","version":"1.0.0","displayName":"Triage"}""");
         var registry = new CalreroTaskSourceRegistry(new ConfigFolderVaults(root));
         var catalog = Catalog(root, registry);
         var service = new CalreroTaskSourceService(registry, catalog, NullLogger<CalreroTaskSourceService>.Instance);
@@ -180,7 +180,7 @@ public class AppSkillsTests
         var catalog = Catalog(root);
         var presets = new CommunityPresetInstallationService(
             new CommunityPresetInstallationStore(catalog), new CommunityPresetArchiveValidator(), catalog, NullLogger<CommunityPresetInstallationService>.Instance);
-        var package = Zip(("manifest.json", """{"id":"review","version":"1.0.0","displayName":"Review"}"""));
+        var package = Zip(("manifest.json", """{"id":"review","scriptKey":"hagitask.review","version":"1.0.0","displayName":"Review"}"""));
         string Index(byte[] published) => $$$"""
             {"schemaVersion":1,"generatedAt":"2026-01-01T00:00:00Z","publisher":"p","tasks":[{"taskId":"review","version":"1.0.0",
              "name":{"en":"Review"},"summary":{"en":"Reviews"},"category":"quality","publisher":"p","source":"s",

@@ -221,13 +221,15 @@ public class AppTests
         var root = Directory.CreateTempSubdirectory("app-presets").FullName;
         Directory.CreateDirectory(Path.Combine(root, "review"));
         File.WriteAllText(Path.Combine(root, "review", "manifest.json"), """
-            {"id":" review ","title":"Review","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main","layout":"stack",
+            {"id":" review ","scriptKey":"hagitask.review","title":"Review","panel":{"title":{"key":"panel.title"},"sections":[{"id":"main","layout":"stack",
               "fields":[{"id":"goal","renderer":"text","label":{"en-US":"Goal","zh-CN":"目标"},"output":"goal"}]}]},
              "inputBindings":[{"input":"goal","required":true}],
              "localeBundles":[{"locale":"en-US","strings":{"panel.title":"Review code"}}]}
             """);
         Directory.CreateDirectory(Path.Combine(root, "broken"));
         File.WriteAllText(Path.Combine(root, "broken", "manifest.json"), "{ not json");
+        Directory.CreateDirectory(Path.Combine(root, "unkeyed"));
+        File.WriteAllText(Path.Combine(root, "unkeyed", "manifest.json"), """{"id":"unkeyed","title":"Unkeyed"}""");
         var provider = new PresetTaskCatalogProvider(
             Options.Create(new TaskPresetPluginOptions { PresetGroups = [new() { GroupId = "g", DirectoryPath = root, SourceKind = "bundled" }] }),
             NullLogger<PresetTaskCatalogProvider>.Instance);
@@ -240,6 +242,7 @@ public class AppTests
         Assert.Equal("Review code", preset.ResolveText("en", preset.Panel.Title, preset.Title));
         Assert.Equal("Review", preset.ResolveText("en-US", PresetTaskTextValue.FromKey("missing"), preset.Title));
         Assert.Contains("disabled (invalid)", snapshot.Lookup("broken").BuildUnavailableMessage());
+        Assert.Contains("disabled (invalid)", snapshot.Lookup("unkeyed").BuildUnavailableMessage());
         Assert.Same(snapshot, await provider.GetSnapshotAsync());
         var schema = PresetTaskCreationSchemaBuilder.Build(preset, "zh-CN");
         Assert.Equal("目标", Assert.Single(schema.Parameters).Label);

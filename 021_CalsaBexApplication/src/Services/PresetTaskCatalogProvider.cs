@@ -11,8 +11,9 @@ namespace CalsaBex.Application.Services;
 /// <summary>
 /// Reads the task presets of the configured preset groups: every sub-folder of a group folder
 /// holding a <c>manifest.json</c> is one preset. Relative group folders resolve against the program
-/// folder. A manifest that cannot be read, has no id, or repeats an id that an earlier group already
-/// provides is listed as disabled with a diagnostic. The snapshot is kept until a manifest is added,
+/// folder. A manifest that cannot be read, has no id or no script key (the scenario catalog keys its
+/// entry by it), or repeats an id that an earlier group already provides is listed as disabled with
+/// a diagnostic. The snapshot is kept until a manifest is added,
 /// removed or changed.
 /// </summary>
 public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
@@ -146,6 +147,11 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
             return PresetTaskPackageValidationResult.Invalid(new PresetTaskPluginDiagnostic("preset-id-missing", "The manifest names no preset id.", manifestPath));
         }
 
+        if (string.IsNullOrWhiteSpace(definition.ScriptKey))
+        {
+            return PresetTaskPackageValidationResult.Invalid(new PresetTaskPluginDiagnostic("preset-script-key-missing", "The manifest names no script key.", manifestPath));
+        }
+
         return new PresetTaskPackageValidationResult(
             true,
             definition with { Id = definition.Id.Trim(), GroupId = groupId, SourceKind = sourceKind, PluginRootPath = packageDirectory },
@@ -192,6 +198,12 @@ public sealed class PresetTaskCatalogProvider : IPresetTaskCatalogProvider
                 if (definition is null || string.IsNullOrWhiteSpace(definition.Id))
                 {
                     disabled.Add(Disabled(fallbackId, group, pluginRoot, "invalid", "preset-id-missing", "The manifest names no preset id.", manifestPath));
+                    continue;
+                }
+
+                if (string.IsNullOrWhiteSpace(definition.ScriptKey))
+                {
+                    disabled.Add(Disabled(definition.Id.Trim(), group, pluginRoot, "invalid", "preset-script-key-missing", "The manifest names no script key.", manifestPath));
                     continue;
                 }
 
