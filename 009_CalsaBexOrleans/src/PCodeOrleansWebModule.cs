@@ -197,6 +197,7 @@ public class PCodeOrleansWebModule : AbpModule
                 siloBuilder.AddStartupTask<TurboEngineDlcAchievementBootstrapTask>(stage: 20000);
                 siloBuilder.AddStartupTask<ScheduledPlanSchedulerStartupTask>(stage: 20000);
                 siloBuilder.AddStartupTask<ScheduledMessageDispatcherStartupTask>(stage: 20000);
+                siloBuilder.AddStartupTask((services, cancellationToken) => services.GetRequiredService<ProjectScheduledPlanWatcherRegistry>().StartAsync(cancellationToken), stage: 20000);
                 siloBuilder.AddStartupTask<SiloGrainWarmupStartupTask>(stage: 20000);
             }
 
