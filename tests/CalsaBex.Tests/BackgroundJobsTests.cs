@@ -152,16 +152,18 @@ public class BackgroundJobsTests(HostFixture host)
     }
 
     [Fact]
-    public async Task The_message_hub_pushes_the_run_of_a_posted_message_to_the_client_subscribed_to_its_session()
+    public async Task The_message_hub_pushes_the_updated_session_of_a_posted_message_to_every_client_and_stays_connected()
     {
         var (_, sessionId) = await OpenChatWithHeroAsync("hub-push");
         var pushed = new TaskCompletionSource<IDictionary<object, object>>(TaskCreationOptions.RunContinuationsAsynchronously);
-        await using var connection = await ConnectHubAsync("ReceiveMessage", message => Equals(message["type"], "message.completed.v1"), pushed);
+        // Session updates carry the session summary, which the hub serializes with MessagePack.
+        await using var connection = await ConnectHubAsync("SessionUpdated",
+            update => update["session"] is IDictionary<object, object> session && Equals(session["sessionId"], sessionId), pushed);
 
-        await connection.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, SessionId.From(sessionId), "request-1", null, DateTime.UtcNow);
         await PostAsync(sessionId, "push it");
-        var completed = await pushed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        var updated = await pushed.Task.WaitAsync(TimeSpan.FromSeconds(30));
 
-        Assert.Equal("session:" + sessionId, completed["target"]);
+        Assert.Equal(("hub-push", sessionId), (((IDictionary<object, object>)updated["session"])["title"], updated["sessionId"]));
+        Assert.Equal(HubConnectionState.Connected, connection.State);
     }
 }

@@ -7,6 +7,7 @@ namespace CalsaBex.Models;
 /// Aggregate payload describing a listing of OpenSpec files.
 /// </summary>
 [GenerateSerializer]
+[MessagePack.MessagePackObject]
 public sealed class OpenSpecFilesInfo
 {
     /// <summary>
@@ -15,9 +16,11 @@ public sealed class OpenSpecFilesInfo
     /// </summary>
     [Id(0)]
     [JsonPropertyName("basePath")]
+    [MessagePack.Key("basePath")]
     public string BasePath { get; set; } = string.Empty;
 
     [Id(1)]
     [JsonPropertyName("files")]
+    [MessagePack.Key("files")]
     public List<OpenSpecFileInfo> Files { get; set; } = new();
 }
