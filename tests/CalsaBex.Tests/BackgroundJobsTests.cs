@@ -166,4 +166,37 @@ public class BackgroundJobsTests(HostFixture host)
         Assert.Equal(("hub-push", sessionId), (((IDictionary<object, object>)updated["session"])["title"], updated["sessionId"]));
         Assert.Equal(HubConnectionState.Connected, connection.State);
     }
+
+    [Fact]
+    public async Task A_plan_file_written_by_hand_into_a_project_is_taken_in_by_the_plan_watcher_started_with_the_silo()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", "watched-plans")).FullName;
+        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = "watched-plans", Path = folder } })).Result;
+        var watcher = host.Services.GetRequiredService<CalsaBex.Orleans.ProjectScheduledPlanWatcherRegistry>();
+        // A project made after the start is taken in by the watcher's heartbeat, every 60 seconds.
+        Assert.True(await EventuallyAsync(() => Task.FromResult(watcher.IsRegistered(Guid.Parse(project.Id))), registered => registered, TimeSpan.FromSeconds(75)));
+
+        var plans = Directory.CreateDirectory(CalsaBex.Application.Services.ProjectScheduledPlanDefinitionStore.GetPlansFolderPath(folder)).FullName;
+        await File.WriteAllTextAsync(Path.Combine(plans, "edited.yaml"), $"""
+            schemaVersion: "1.0"
+            type: proposal
+            name: Edited
+            enabled: true
+            payload:
+              projectId: {project.Id}
+              title: Edited by hand
+            schedule:
+              mode: once
+              runAt: {DateTimeOffset.UtcNow.AddDays(2):yyyy-MM-ddTHH:mm:ss}+00:00
+            """);
+
+        var definitions = host.Services.GetRequiredService<CalsaBex.Application.Services.IProjectScheduledPlanDefinitionStore>();
+        var current = await definitions.GetSignatureAsync(folder);
+
+        Assert.NotEqual(definitions.EmptySignature, current);
+        Assert.Equal(current, await EventuallyAsync(() => Task.FromResult(definitions.GetRecordedSignature(Guid.Parse(project.Id))), recorded => recorded == current, TimeSpan.FromSeconds(20)));
+        Assert.Equal("Edited", Assert.Single((await host.CallAsync<ListScheduledPlansResponse>("tallatia.community.v1.ScheduledPlansService/ListScheduledPlans",
+            new ListScheduledPlansRequest { ProjectId = project.Id })).Result).Name);
+    }
 }
