@@ -71,10 +71,17 @@ public sealed class AcpRpcClient : IAcpRpcClient
     }
 
     /// <inheritdoc />
-    public Task<T> InvokeAsync<T>(string method, object? parameter = null, CancellationToken cancellationToken = default)
+    public async Task<T> InvokeAsync<T>(string method, object? parameter = null, CancellationToken cancellationToken = default)
     {
         ThrowIfDisposed();
-        return _rpc.InvokeWithParameterObjectAsync<T>(method, parameter, cancellationToken);
+        var result = await _rpc.InvokeWithParameterObjectAsync<T>(method, parameter, cancellationToken);
+        // The agent's notifications that came before this answer wait their turn on the JSON-RPC
+        // synchronization context, which runs them in order; the answer is handed on after them,
+        // so a prompt's last session/update is not overtaken by its completion.
+        var handled = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        _rpc.SynchronizationContext!.Post(_ => handled.SetResult(), null);
+        await handled.Task;
+        return result;
     }
 
     /// <inheritdoc />
