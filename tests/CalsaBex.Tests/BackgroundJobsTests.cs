@@ -199,4 +199,24 @@ public class BackgroundJobsTests(HostFixture host)
         Assert.Equal("Edited", Assert.Single((await host.CallAsync<ListScheduledPlansResponse>("tallatia.community.v1.ScheduledPlansService/ListScheduledPlans",
             new ListScheduledPlansRequest { ProjectId = project.Id })).Result).Name);
     }
+
+    [Fact]
+    public void A_project_git_snapshot_push_is_written_with_the_hubs_message_pack_options()
+    {
+        var options = host.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<Microsoft.AspNetCore.SignalR.MessagePackHubProtocolOptions>>().Value.SerializerOptions;
+        var pushed = new ProjectGitSnapshotUpdatedDto
+        {
+            ProjectId = "p1",
+            Snapshot = new ProjectGitSnapshotSignalRDto
+            {
+                ProjectId = "p1", ProjectPath = "/p1",
+                Repositories = [new ProjectGitRepositorySignalRDto { RepositoryPath = ".", FullPath = "/p1", Status = new ProjectGitStatusSignalRDto { Branch = "main" } }]
+            }
+        };
+
+        var read = (IDictionary<object, object>)MessagePack.MessagePackSerializer.Deserialize<object>(MessagePack.MessagePackSerializer.Serialize(pushed, options), options)!;
+
+        var repository = (IDictionary<object, object>)((object[])((IDictionary<object, object>)read["snapshot"])["repositories"])[0];
+        Assert.Equal("main", ((IDictionary<object, object>)repository["status"])["branch"]);
+    }
 }
