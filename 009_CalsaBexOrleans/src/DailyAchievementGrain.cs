@@ -63,8 +63,8 @@ internal sealed class DailyAchievementGrain : Grain, IDailyAchievementGrain
         _cycleRefreshTimer = this.RegisterGrainTimer(
             async _ =>
             {
-                var snapshot = await RunCycleRefreshCheckAsync(DateTime.UtcNow);
-                await _messageService.SendDailyAchievementSnapshotUpdatedAsync(snapshot);
+                await EnsureCycleAsync(DateTime.UtcNow);
+                await PublishSnapshotAsync();
                 ScheduleCycleRefresh();
             },
             nowUtc.Date.AddDays(1) - nowUtc,
