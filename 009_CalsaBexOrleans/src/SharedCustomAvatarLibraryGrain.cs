@@ -119,7 +119,10 @@ internal sealed class SharedCustomAvatarLibraryGrain(
         // ones.
         reordered.AddRange(entriesById.Values.OrderBy(item => item.SortOrder).ThenBy(item => item.AvatarId, StringComparer.OrdinalIgnoreCase));
         document.Avatars = reordered;
-        Reindex(document.Avatars);
+        // Renumbered in the new order: Reindex would sort by the old orders first and undo it.
+        for (var index = 0; index < reordered.Count; index++) {
+            reordered[index].SortOrder = (index + 1) * 10;
+        }
         await yamlStore.WriteAsync(document);
 
         return await MaterializeListAsync(document);
