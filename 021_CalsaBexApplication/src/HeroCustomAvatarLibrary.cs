@@ -18,7 +18,7 @@ public sealed record HeroCustomAvatarContentDescriptor(string PhysicalPath, stri
 
 /// <summary>
 /// The on-disk layout of the shared custom avatar library: one folder per avatar under
-/// <c>heroes/custom-avatar-library</c> of the active save's data, holding <c>metadata.json</c> and one
+/// <c>heroes/custom-avatar-library</c> of the active save's config, holding <c>metadata.json</c> and one
 /// AVIF file per size (older entries hold WebP files instead).
 /// </summary>
 internal static class HeroCustomAvatarLibrary
@@ -29,7 +29,7 @@ internal static class HeroCustomAvatarLibrary
     private static readonly ConcurrentDictionary<string, SemaphoreSlim> EntryLocks = new(StringComparer.OrdinalIgnoreCase);
 
     public static string GetLibraryRootPath(SaveLayout layout)
-        => Path.Combine(layout.ActiveSaveDataRootPath, HeroCustomAvatarStorageService.HeroRootDirectoryName, HeroCustomAvatarStorageService.SharedAvatarLibraryDirectoryName);
+        => Path.Combine(layout.ActiveSaveConfigRootPath, HeroCustomAvatarStorageService.HeroRootDirectoryName, HeroCustomAvatarStorageService.SharedAvatarLibraryDirectoryName);
 
     public static string GetLibraryRootPath(IConfiguration configuration)
         => GetLibraryRootPath(SaveLayoutResolver.Resolve(configuration));

@@ -9,7 +9,7 @@ namespace CalsaBex.Application;
 
 /// <summary>
 /// Persists the shared custom avatar library (which uploaded avatars the library lists, in which
-/// order) in <c>heroes/custom-avatar-library/shared-custom-avatar-library.yaml</c> of the active save's data,
+/// order) in <c>heroes/custom-avatar-library/shared-custom-avatar-library.yaml</c> of the active save's config,
 /// beside the avatar folders it lists.
 /// </summary>
 public sealed class SharedCustomAvatarLibraryYamlStore
