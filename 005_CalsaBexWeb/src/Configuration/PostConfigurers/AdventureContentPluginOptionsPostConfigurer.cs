@@ -2,6 +2,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using CalsaBex.Application;
+using CalsaBex.Application.Contracts.Configuration;
 
 namespace CalsaBex.Web.Configuration.PostConfigurers;
 
@@ -42,16 +43,11 @@ public sealed class AdventureContentPluginOptionsPostConfigurer(
             string.Equals(pluginsDirectoryPath, "./data/plugins", StringComparison.OrdinalIgnoreCase) ||
             string.Equals(pluginsDirectoryPath, "./data/plugins/quavazo-adventures", StringComparison.OrdinalIgnoreCase))
         {
-            // DataDir is read from the final configuration here, so command-line and appsettings
-            // values both apply; a missing value falls back to "./data".
-            var dataDirectory = configuration["DataDir"] ?? "./data";
-            var resolvedDataDirectory = Path.IsPathRooted(dataDirectory)
-                ? dataDirectory
-                : Path.GetFullPath(dataDirectory, Directory.GetCurrentDirectory());
-            options.PluginsDirectoryPath = Path.Combine(
-                resolvedDataDirectory,
-                "plugins",
-                "quavazo-adventures");
+            // Derive from the configured data root (ServerData:Home and DataDir), as the other
+            // plugin folders do.
+            var configuredHome = RuntimePathsOptions.ResolveConfiguredHome(configuration);
+            var dataRoot = RuntimePathResolver.ResolveDataRoot(configuredHome, configuration["DataDir"]);
+            options.PluginsDirectoryPath = Path.Combine(dataRoot, "plugins", "quavazo-adventures");
         }
         else if (!Path.IsPathRooted(pluginsDirectoryPath))
         {
