@@ -291,9 +291,13 @@ public sealed record PresetTaskInputBindingDefinition
 }
 
 /// <summary>
-/// A requirement of the preset: a CLI, skills or an agent, by one name or several.
+/// A requirement of the preset: a CLI, skills or an agent, by one name or several (a manifest
+/// without <c>names</c> gives an empty list).
 /// </summary>
-public sealed partial record PresetTaskRequirementDefinition(string Type, string Name, IReadOnlyList<string> Names);
+public sealed partial record PresetTaskRequirementDefinition(string Type, string Name, IReadOnlyList<string> Names)
+{
+    public IReadOnlyList<string> Names { get; init; } = Names ?? [];
+}
 
 public sealed record PresetTaskPromptPackageDefinition
 {
