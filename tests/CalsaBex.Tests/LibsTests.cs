@@ -15,6 +15,7 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
+[Collection(HostCollection.Name)] // reads the process PATH, which the host fixture sets as it starts
 public sealed class LibsTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("libs-tests-").FullName;
