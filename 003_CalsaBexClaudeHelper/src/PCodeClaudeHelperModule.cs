@@ -14,6 +14,7 @@ using TallaTia.Libs.Providers.Kiro;
 using TallaTia.Libs.Providers.Omp;
 using TallaTia.Libs.Providers.OpenCode;
 using TallaTia.Libs.Providers.Pi;
+using TallaTia.Libs.Providers.Runtime;
 using CalsaBex.ClaudeHelper.AI;
 using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.ClaudeHelper.AI.Mappers;
@@ -73,6 +74,8 @@ public class PCodeClaudeHelperModule : AbpModule
         context.Services.AddSingleton<IPostConfigureOptions<CliProcessOwnershipOptions>, CliProcessOwnershipOptionsPostConfigurer>();
         context.Services.AddSingleton<CliProcessOwnershipStartupInitializer>();
         context.Services.AddSingleton<CodexOwnedProcessCleanupCoordinator>();
+        // The providers hand each agent CLI process they start to the tracker.
+        context.Services.AddSingleton<ICliProcessOwnershipTracker, CliOwnedProcessTracker>();
 
         // Bound from the nested entry under AI:Providers, so the same section feeds both
         // AIProviderOptions and CopilotOptions.

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Channels;
 using TallaTia.Libs.Core.Process;
+using TallaTia.Libs.Providers.Runtime;
 using Microsoft.Extensions.Logging;
 using CalsaBex.ClaudeHelper.Utils;
 
@@ -21,6 +22,7 @@ public sealed class StdioAcpTransport : IAcpTransport
     private readonly Dictionary<string, string> _environmentVariables;
     private readonly ICliResourceLimitProvider? _resourceLimitProvider;
     private readonly CgroupScopeCapabilityProbe _cgroupScopeProbe;
+    private readonly ICliProcessOwnershipTracker? _processOwnershipTracker;
 
 
     /// <summary>
@@ -50,7 +52,8 @@ public sealed class StdioAcpTransport : IAcpTransport
         TimeSpan? startupTimeout = null,
         ILogger<StdioAcpTransport>? logger = null,
         ICliResourceLimitProvider? resourceLimitProvider = null,
-        CgroupScopeCapabilityProbe? cgroupScopeProbe = null)
+        CgroupScopeCapabilityProbe? cgroupScopeProbe = null,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         _executablePath = executablePath ?? throw new ArgumentNullException(nameof(executablePath));
         _arguments = arguments ?? string.Empty;
@@ -60,6 +63,7 @@ public sealed class StdioAcpTransport : IAcpTransport
         _logger = logger;
         _resourceLimitProvider = resourceLimitProvider;
         _cgroupScopeProbe = cgroupScopeProbe ?? CgroupScopeCapabilityProbe.Default;
+        _processOwnershipTracker = processOwnershipTracker;
     }
 
     /// <summary>
@@ -82,6 +86,11 @@ public sealed class StdioAcpTransport : IAcpTransport
         }
 
         _logger?.LogInformation("Started stdio transport process with PID: {Pid}", _process.Id);
+        if (_processOwnershipTracker is not null)
+        {
+            await _processOwnershipTracker.TrackAsync(_process, _executablePath, null);
+        }
+
         _stdin = _process.StandardInput;
         _stdout = _process.StandardOutput;
 

@@ -38,7 +38,9 @@ public static class CliOwnedProcessStateFile
     public static async Task WriteAsync(string path, IReadOnlyList<CliOwnedProcessRecord> records, CancellationToken cancellationToken)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        var temporary = path + ".tmp";
+        // A temporary file of its own, so two writers (the tracker and the Codex retry cleanup)
+        // never write into the same one.
+        var temporary = $"{path}.{Guid.NewGuid():N}.tmp";
         await using (var stream = File.Create(temporary))
         {
             await JsonSerializer.SerializeAsync(stream, records, SerializerOptions, cancellationToken).ConfigureAwait(false);

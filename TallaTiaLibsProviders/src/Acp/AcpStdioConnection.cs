@@ -37,7 +37,8 @@ public sealed class AcpStdioConnection : IAsyncDisposable
 
     private Func<string, JsonElement, Task> NotificationHandler { get; }
 
-    public static AcpStdioConnection Start(
+    public static async Task<AcpStdioConnection> StartAsync(
+        ICliProcessOwnershipTracker? processOwnershipTracker,
         string executablePath,
         IEnumerable<string> arguments,
         string? workingDirectory,
@@ -45,7 +46,7 @@ public sealed class AcpStdioConnection : IAsyncDisposable
         Func<string, JsonElement, CancellationToken, Task<JsonNode?>> requestHandler,
         Func<string, JsonElement, Task> notificationHandler)
     {
-        var process = CliProcessLauncher.Start(executablePath, arguments, workingDirectory, environmentVariables);
+        var process = await CliProcessLauncher.StartAsync(processOwnershipTracker, executablePath, arguments, workingDirectory, environmentVariables).ConfigureAwait(false);
         return new AcpStdioConnection(process, requestHandler, notificationHandler);
     }
 

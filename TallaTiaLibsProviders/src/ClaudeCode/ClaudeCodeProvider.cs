@@ -21,11 +21,16 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
 
     private readonly IRuntimeEnvironmentResolver? _runtimeEnvironmentResolver;
     private readonly string _pingExecutable;
+    private readonly ICliProcessOwnershipTracker? _processOwnershipTracker;
 
-    public ClaudeCodeProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string pingExecutable = DefaultExecutable)
+    public ClaudeCodeProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string pingExecutable = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         _runtimeEnvironmentResolver = runtimeEnvironmentResolver;
         _pingExecutable = pingExecutable;
+        _processOwnershipTracker = processOwnershipTracker;
     }
 
     public static IReadOnlyList<string> BuildArguments(ClaudeCodeOptions options)
@@ -90,7 +95,7 @@ public sealed class ClaudeCodeProvider : ICliProvider<ClaudeCodeOptions>
         ArgumentNullException.ThrowIfNull(options);
 
         var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, options.EnvironmentVariables, cancellationToken).ConfigureAwait(false);
-        using var process = CliProcessLauncher.Start(options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, environment);
+        using var process = await CliProcessLauncher.StartAsync(_processOwnershipTracker, options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, environment).ConfigureAwait(false);
         var run = new ClaudeRun(process, options);
         var stderrTask = process.StandardError.ReadToEndAsync(CancellationToken.None);
         options.Steering?.Attach(run.SteerAsync);

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Codebuddy;
 
@@ -10,8 +11,11 @@ public sealed class CodebuddyProvider : AcpCliProvider<CodebuddyOptions>
 {
     public const string DefaultExecutable = "codebuddy";
 
-    public CodebuddyProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", [], () => new CodebuddyOptions { ExecutablePath = executablePath, ExtraArguments = ["--acp"] }, runtimeEnvironmentResolver)
+    public CodebuddyProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", [], () => new CodebuddyOptions { ExecutablePath = executablePath, ExtraArguments = ["--acp"] }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Codex;
 
@@ -11,8 +12,11 @@ public sealed class CodexProvider : AcpCliProvider<CodexOptions>
 {
     public const string DefaultExecutable = "codex";
 
-    public CodexProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new CodexOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public CodexProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["acp"], () => new CodexOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 

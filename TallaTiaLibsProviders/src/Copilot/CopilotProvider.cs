@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Copilot;
 
@@ -10,8 +11,11 @@ public sealed class CopilotProvider : AcpCliProvider<CopilotRunOptions>
 {
     public const string DefaultExecutable = "copilot";
 
-    public CopilotProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new CopilotRunOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public CopilotProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--acp"], () => new CopilotRunOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

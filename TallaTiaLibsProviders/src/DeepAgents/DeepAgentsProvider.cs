@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.DeepAgents;
 
@@ -10,8 +11,11 @@ public sealed class DeepAgentsProvider : AcpCliProvider<DeepAgentsOptions>
 {
     public const string DefaultExecutable = "deepagents";
 
-    public DeepAgentsProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new DeepAgentsOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public DeepAgentsProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--acp"], () => new DeepAgentsOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Dsh;
 
@@ -11,8 +12,11 @@ public sealed class DshProvider : AcpCliProvider<DshOptions>
 {
     public const string DefaultExecutable = "dsh";
 
-    public DshProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new DshOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public DshProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["acp"], () => new DshOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Gemini;
 
@@ -10,8 +11,11 @@ public sealed class GeminiProvider : AcpCliProvider<GeminiOptions>
 {
     public const string DefaultExecutable = "gemini";
 
-    public GeminiProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--experimental-acp"], () => new GeminiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public GeminiProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--experimental-acp"], () => new GeminiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Hermes;
 
@@ -10,8 +11,11 @@ public sealed class HermesProvider : AcpCliProvider<HermesOptions>
 {
     public const string DefaultExecutable = "hermes";
 
-    public HermesProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new HermesOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public HermesProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["acp"], () => new HermesOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Junie;
 
@@ -10,8 +11,11 @@ public sealed class JunieProvider : AcpCliProvider<JunieOptions>
 {
     public const string DefaultExecutable = "junie";
 
-    public JunieProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new JunieOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public JunieProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--acp"], () => new JunieOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Kimi;
 
@@ -10,8 +11,11 @@ public sealed class KimiProvider : AcpCliProvider<KimiOptions>
 {
     public const string DefaultExecutable = "kimi";
 
-    public KimiProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new KimiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public KimiProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--acp"], () => new KimiOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.Kiro;
 
@@ -10,8 +11,11 @@ public sealed class KiroProvider : AcpCliProvider<KiroOptions>
 {
     public const string DefaultExecutable = "kiro-cli";
 
-    public KiroProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public KiroProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["acp"], () => new KiroOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.OpenCode;
 
@@ -10,8 +11,11 @@ public sealed class OpenCodeProvider : AcpCliProvider<OpenCodeOptions>
 {
     public const string DefaultExecutable = "opencode";
 
-    public OpenCodeProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["acp"], () => new OpenCodeOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public OpenCodeProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["acp"], () => new OpenCodeOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

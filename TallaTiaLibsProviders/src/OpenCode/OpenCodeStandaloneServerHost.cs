@@ -13,13 +13,17 @@ namespace TallaTia.Libs.Providers.OpenCode;
 public sealed class OpenCodeStandaloneServerHost : IAsyncDisposable
 {
     private readonly IRuntimeEnvironmentResolver? _runtimeEnvironmentResolver;
+    private readonly ICliProcessOwnershipTracker? _processOwnershipTracker;
     private readonly SemaphoreSlim _gate = new(1, 1);
     private Process? _process;
     private Uri? _baseAddress;
 
-    public OpenCodeStandaloneServerHost(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null)
+    public OpenCodeStandaloneServerHost(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         _runtimeEnvironmentResolver = runtimeEnvironmentResolver;
+        _processOwnershipTracker = processOwnershipTracker;
     }
 
     /// <summary>
@@ -42,7 +46,7 @@ public sealed class OpenCodeStandaloneServerHost : IAsyncDisposable
 
             var port = FreeLoopbackPort();
             var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, environmentVariables, cancellationToken).ConfigureAwait(false);
-            var process = CliProcessLauncher.Start(executablePath, ["serve", "--hostname", "127.0.0.1", "--port", port.ToString()], workingDirectory, environment);
+            var process = await CliProcessLauncher.StartAsync(_processOwnershipTracker, executablePath, ["serve", "--hostname", "127.0.0.1", "--port", port.ToString()], workingDirectory, environment).ConfigureAwait(false);
             var deadline = DateTime.UtcNow + startupTimeout;
             while (!await AcceptsConnectionsAsync(port, cancellationToken).ConfigureAwait(false))
             {

@@ -23,11 +23,16 @@ public sealed class PiProvider : ICliProvider<PiOptions>
 
     private readonly IRuntimeEnvironmentResolver? _runtimeEnvironmentResolver;
     private readonly string _pingExecutable;
+    private readonly ICliProcessOwnershipTracker? _processOwnershipTracker;
 
-    public PiProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string pingExecutable = DefaultExecutable)
+    public PiProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string pingExecutable = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         _runtimeEnvironmentResolver = runtimeEnvironmentResolver;
         _pingExecutable = pingExecutable;
+        _processOwnershipTracker = processOwnershipTracker;
     }
 
     public static IReadOnlyList<string> BuildArguments(PiOptions options)
@@ -67,7 +72,7 @@ public sealed class PiProvider : ICliProvider<PiOptions>
         ArgumentNullException.ThrowIfNull(options);
 
         var environment = await CliEnvironment.ResolveAsync(_runtimeEnvironmentResolver, options.EnvironmentVariables, cancellationToken).ConfigureAwait(false);
-        using var process = CliProcessLauncher.Start(options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, environment);
+        using var process = await CliProcessLauncher.StartAsync(_processOwnershipTracker, options.ExecutablePath, BuildArguments(options), options.WorkingDirectory, environment).ConfigureAwait(false);
         var stderrTask = process.StandardError.ReadToEndAsync(CancellationToken.None);
         var run = new PiRun(process, options);
         var channel = Channel.CreateUnbounded<CliMessage>(new UnboundedChannelOptions { SingleReader = true });

@@ -1,5 +1,6 @@
 using TallaTia.Libs.Core.Environment;
 using TallaTia.Libs.Providers.Acp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace TallaTia.Libs.Providers.QoderCli;
 
@@ -10,8 +11,11 @@ public sealed class QoderCliProvider : AcpCliProvider<QoderCliOptions>
 {
     public const string DefaultExecutable = "qodercli";
 
-    public QoderCliProvider(IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null, string executablePath = DefaultExecutable)
-        : base("calsabex", ["--acp"], () => new QoderCliOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver)
+    public QoderCliProvider(
+        IRuntimeEnvironmentResolver? runtimeEnvironmentResolver = null,
+        string executablePath = DefaultExecutable,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
+        : base("calsabex", ["--acp"], () => new QoderCliOptions { ExecutablePath = executablePath }, runtimeEnvironmentResolver, processOwnershipTracker)
     {
     }
 }

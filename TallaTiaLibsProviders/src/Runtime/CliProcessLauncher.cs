@@ -57,6 +57,26 @@ public static class CliProcessLauncher
     }
 
     /// <summary>
+    /// Starts the tool as <see cref="Start"/> does and hands it to the tracker, if any, before
+    /// anything is written to it.
+    /// </summary>
+    public static async Task<Process> StartAsync(
+        ICliProcessOwnershipTracker? tracker,
+        string executablePath,
+        IEnumerable<string> arguments,
+        string? workingDirectory,
+        IReadOnlyDictionary<string, string>? environmentVariables)
+    {
+        var process = Start(executablePath, arguments, workingDirectory, environmentVariables);
+        if (tracker is not null)
+        {
+            await tracker.TrackAsync(process, executablePath, workingDirectory).ConfigureAwait(false);
+        }
+
+        return process;
+    }
+
+    /// <summary>
     /// Kills the tool and everything it started, ignoring a process that already exited.
     /// </summary>
     public static async Task StopAsync(Process process, TimeSpan gracePeriod)

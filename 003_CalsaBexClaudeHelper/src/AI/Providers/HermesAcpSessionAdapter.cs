@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using CalsaBex.ClaudeHelper.AcpImp;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
 
@@ -27,7 +28,8 @@ internal sealed class HermesAcpSessionAdapter : IAsyncDisposable
         HermesPlatformConfiguration platformConfiguration,
         string? workingDirectory,
         ILoggerFactory loggerFactory,
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         ArgumentNullException.ThrowIfNull(platformConfiguration);
         ArgumentNullException.ThrowIfNull(loggerFactory);
@@ -41,7 +43,8 @@ internal sealed class HermesAcpSessionAdapter : IAsyncDisposable
             platformConfiguration.GetArguments(),
             platformConfiguration.GetEnvironmentVariables(),
             platformConfiguration.GetStartupTimeout(),
-            loggerFactory.CreateLogger<StdioAcpTransport>());
+            loggerFactory.CreateLogger<StdioAcpTransport>(),
+            processOwnershipTracker: processOwnershipTracker);
 
         var rpcClient = new AcpRpcClient(transport);
         var agentClient = new AcpAgentClient(rpcClient);

@@ -8,6 +8,7 @@ using CalsaBex.ClaudeHelper.AI.Configuration;
 using CalsaBex.ClaudeHelper.AI.Mappers;
 using CalsaBex.ClaudeHelper.AI.Models;
 using CalsaBex.Models;
+using TallaTia.Libs.Providers.Runtime;
 
 namespace CalsaBex.ClaudeHelper.AI.Providers;
 
@@ -22,13 +23,15 @@ public sealed class HermesCliProvider : IAIProvider
     private readonly ProviderConfiguration _config;
     private readonly HermesPlatformConfiguration _platformConfiguration;
     private readonly IAcpToAIResponseMapper _mapper;
+    private readonly ICliProcessOwnershipTracker? _processOwnershipTracker;
 
     public HermesCliProvider(
         ILogger<HermesCliProvider> logger,
         ILoggerFactory loggerFactory,
         IOptions<ProviderConfiguration> config,
         IOptions<PlatformConfigurationOptions> platformOptions,
-        IAcpToAIResponseMapper? mapper = null)
+        IAcpToAIResponseMapper? mapper = null,
+        ICliProcessOwnershipTracker? processOwnershipTracker = null)
     {
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
         _loggerFactory = loggerFactory ?? throw new ArgumentNullException(nameof(loggerFactory));
@@ -40,6 +43,7 @@ public sealed class HermesCliProvider : IAIProvider
         }
 
         _mapper = mapper ?? new AcpToAIResponseMapper();
+        _processOwnershipTracker = processOwnershipTracker;
     }
 
     public string Name => AIProviderType.HermesCli.ToStringValue();
@@ -107,7 +111,8 @@ public sealed class HermesCliProvider : IAIProvider
             _platformConfiguration,
             request.WorkingDirectory ?? _config.WorkingDirectory,
             _loggerFactory,
-            cancellationToken);
+            cancellationToken,
+            _processOwnershipTracker);
 
         var prompt = string.IsNullOrWhiteSpace(request.CommandPrompt)
             ? request.Prompt
@@ -203,7 +208,7 @@ public sealed class HermesCliProvider : IAIProvider
         var stopwatch = Stopwatch.StartNew();
         try
         {
-            await using var adapter = await HermesAcpSessionAdapter.CreateAsync(_platformConfiguration, _config.WorkingDirectory, _loggerFactory, cancellationToken);
+            await using var adapter = await HermesAcpSessionAdapter.CreateAsync(_platformConfiguration, _config.WorkingDirectory, _loggerFactory, cancellationToken, _processOwnershipTracker);
             return new ProviderTestResult { ProviderName = Name, Success = true, ResponseTimeMs = stopwatch.ElapsedMilliseconds };
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
