@@ -162,6 +162,16 @@ public sealed partial class GrpcMessageMapper
         public List<string> Anomalies { get; } = [];
 
         public List<string> NullMapEntries { get; } = [];
+
+        /// <summary>Set when the JSON goes from a message to a DTO rather than the other way.</summary>
+        public bool ToDto { get; init; }
+    }
+
+    /// <summary>The DTO's JSON name of a field: the descriptor's, unless the C# name is another word.</summary>
+    private static string DtoName(FieldDescriptor field)
+    {
+        var name = JsonNamingPolicy.CamelCase.ConvertName(field.PropertyName.TrimEnd('_'));
+        return string.Equals(name, field.JsonName, StringComparison.OrdinalIgnoreCase) ? field.JsonName : name;
     }
 
     /// <summary>
@@ -184,8 +194,22 @@ public sealed partial class GrpcMessageMapper
     {
         foreach (var field in descriptor.Fields.InDeclarationOrder())
         {
+            // The first commit's descriptors keep some older field names (hagiImageUrl, hagipower)
+            // where the C# and the DTOs name the field anew (CalreroImageUrl, Quavazo): the value
+            // moves to the name of the side it goes to.
+            var (from, to) = (DtoName(field), field.JsonName);
+            if (repairs.ToDto)
+            {
+                (from, to) = (to, from);
+            }
+            if (from != to && json.TryGetPropertyValue(from, out var moved))
+            {
+                json.Remove(from);
+                json[to] = moved;
+            }
+
             // Match whichever of the proto field name and the JSON name is present.
-            var jsonName = json.ContainsKey(field.Name) ? field.Name : field.JsonName;
+            var jsonName = json.ContainsKey(field.Name) ? field.Name : to;
             // Absent fields and explicit nulls are left alone.
             if (!json.TryGetPropertyValue(jsonName, out var child) || child is null)
             {
@@ -320,10 +344,14 @@ public sealed partial class GrpcMessageMapper
 
     public TDto ToDto<TDto>(IMessage message)
     {
-        var json = Formatter.Format(message);
+        var json = JsonNode.Parse(Formatter.Format(message));
+        if (json is JsonObject root)
+        {
+            RepairObject(root, message.Descriptor, string.Empty, new RepairLog { ToDto = true });
+        }
         try
         {
-            return JsonSerializer.Deserialize<TDto>(json, _readOptions)
+            return json.Deserialize<TDto>(_readOptions)
                 ?? throw new JsonException($"The request message could not be read as {typeof(TDto).Name}.");
         }
         catch (JsonException exception)
