@@ -365,6 +365,7 @@ public class EfCoreSessionRepository
             WorkingDirectory = session.WorkingDirectory,
             Metadata = session.Metadata,
             ExtraProperties = SerializeExtraProperties(session.ExtraProperties), // 空字典序列化为 "{}"
+            ConcurrencyStamp = session.ConcurrencyStamp,
             CreationTime = NormalizeUtc(session.CreationTime),
             CreatorId = session.CreatorId,
             LastModificationTime = NormalizeUtc(session.LastModificationTime),

@@ -218,6 +218,9 @@ public sealed class SessionRow
     [Column(Name = "ExtraProperties")]
     public string? ExtraProperties { get; set; }
 
+    [Column(Name = "ConcurrencyStamp")]
+    public string? ConcurrencyStamp { get; set; }
+
     [Column(Name = "CreationTime")]
     public DateTime CreationTime { get; set; }
 
@@ -394,9 +397,7 @@ public static class LinqToDbRelationalEntityMapper
         entity.BaseBranch = row.BaseBranch;
         entity.WorkingDirectory = row.WorkingDirectory;
         entity.Metadata = row.Metadata;
-        // The Sessions table has no ConcurrencyStamp column. Passing null leaves the entity's own
-        // stamp in place.
-        ApplyAggregateMetadata(entity, row.ExtraProperties, null, row.CreationTime, row.CreatorId,
+        ApplyAggregateMetadata(entity, row.ExtraProperties, row.ConcurrencyStamp, row.CreationTime, row.CreatorId,
             row.LastModificationTime, row.LastModifierId);
         return entity;
     }
