@@ -26,7 +26,7 @@ public sealed class SagaFileReader
         // Reserved names are method directories under the Saga root and would collide with a Saga
         // folder of the same name.
         if (string.IsNullOrEmpty(sagaId) || !IdPattern.IsMatch(sagaId) || Reserved.Contains(sagaId))
-            throw new BusinessException("CalsaBex.Saga.InvalidId",
+            throw new BusinessException(SagaErrorCodes.InvalidId,
                 "Saga ID must be 1–63 lowercase letters, digits or hyphens, start with a letter or digit, and not be a reserved method directory.",
                 logLevel: LogLevel.Warning);
     }
@@ -121,7 +121,7 @@ public sealed class SagaFileReader
     private static async Task EnsureIdentityAsync(string project, string root, string sagaId, CancellationToken cancellationToken)
     {
         var identity = await ReadBoundedAsync(ContainedPath(project, root, sagaId, "saga.json"), IdentityLimit, cancellationToken)
-            ?? throw new BusinessException("CalsaBex.Saga.NotFound", "Saga identity was not found.", logLevel: LogLevel.Warning);
+            ?? throw new BusinessException(SagaErrorCodes.NotFound, "Saga identity was not found.", logLevel: LogLevel.Warning);
         try
         {
             using var document = JsonDocument.Parse(identity);
@@ -143,7 +143,7 @@ public sealed class SagaFileReader
     private static bool IsParseFailure(Exception e) => e is
         JsonException or KeyNotFoundException or InvalidOperationException or FormatException or OverflowException;
 
-    private static BusinessException InvalidData() => new BusinessException("CalsaBex.Saga.InvalidData",
+    private static BusinessException InvalidData() => new BusinessException(SagaErrorCodes.InvalidData,
         "Saga identity or status is malformed, inconsistent, or unsupported.", logLevel: LogLevel.Warning);
 
     private static int Nonnegative(JsonElement value)
@@ -183,7 +183,7 @@ public sealed class SagaFileReader
         return Path.TrimEndingDirectorySeparator(current);
     }
 
-    private static BusinessException UnsafePath() => new BusinessException("CalsaBex.Saga.UnsafePath",
+    private static BusinessException UnsafePath() => new BusinessException(SagaErrorCodes.UnsafePath,
         "Saga path resolves outside the registered project's Saga root.", logLevel: LogLevel.Warning);
 
     private static bool Inside(string root, string candidate)
@@ -223,7 +223,7 @@ public sealed class SagaFileReader
                 bufferSize: 4096, useAsync: true);
             // Unlike the resolver, an oversized file here is an error rather than absent.
             if (stream.Length > limit)
-                throw new BusinessException("CalsaBex.Saga.TooLarge", "Saga file exceeds the supported size limit.", logLevel: LogLevel.Warning);
+                throw new BusinessException(SagaErrorCodes.TooLarge, "Saga file exceeds the supported size limit.", logLevel: LogLevel.Warning);
             var bytes = new byte[limit + 1];
             var size = 0;
             while (size < bytes.Length)
@@ -233,7 +233,7 @@ public sealed class SagaFileReader
                 size += read;
             }
             if (size > limit)
-                throw new BusinessException("CalsaBex.Saga.TooLarge", "Saga file exceeds the supported size limit.", logLevel: LogLevel.Warning);
+                throw new BusinessException(SagaErrorCodes.TooLarge, "Saga file exceeds the supported size limit.", logLevel: LogLevel.Warning);
             return bytes[..size];
         }
         catch (FileNotFoundException) { return null; }
