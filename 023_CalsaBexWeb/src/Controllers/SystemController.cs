@@ -36,6 +36,7 @@ public partial class SystemController : ControllerBase
     private readonly IOptions<DocumentSubjectThemesConfiguration> _documentSubjectThemesOptions;
     private readonly IRssFeedService _rssFeedService;
     private readonly IEnvironmentInfoAppService _environmentInfoAppService;
+    private readonly IPromoteRelayService _promoteRelayService;
 
 
     /// <summary>
@@ -200,6 +201,19 @@ public partial class SystemController : ControllerBase
             // unlike with the RSS feed.
             throw;
         }
+    }
+
+    /// <summary>
+    /// Serves a cached promote image; the promote URLs that GetPromotes hands out point here.
+    /// </summary>
+    /// <response code="404">No image for the key</response>
+    [HttpGet("promotes/images/{key}")]
+    public async Task<IActionResult> GetPromoteImageAsync(string key, CancellationToken cancellationToken)
+    {
+        var image = await _promoteRelayService.GetImageAsync(key, cancellationToken);
+        return image == null
+            ? NotFound()
+            : PhysicalFile(image.Path, image.ContentType, image.LastModifiedUtc, new Microsoft.Net.Http.Headers.EntityTagHeaderValue(image.ETag));
     }
 
     /// <summary>
