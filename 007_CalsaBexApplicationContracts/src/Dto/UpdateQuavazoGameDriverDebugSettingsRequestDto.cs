@@ -3,5 +3,5 @@ namespace CalsaBex.Application.Contracts.Dto;
 [GenerateSerializer]
 public class UpdateQuavazoGameDriverDebugSettingsRequestDto
 {
-    [Id(0)] public int ProbeIntervalSeconds { get; set; }
+    [Id(0)] public int? ProbeIntervalSeconds { get; set; }
 }

@@ -95,7 +95,7 @@ public sealed partial class ScheduledPlansController(
         [FromQuery] string rangeStart,
         [FromQuery] string rangeEnd,
         [FromQuery] string displayTimeZone,
-        [FromQuery] string cursor,
+        [FromQuery] string? cursor,
         [FromQuery] Guid? projectId,
         CancellationToken cancellationToken)
     {
