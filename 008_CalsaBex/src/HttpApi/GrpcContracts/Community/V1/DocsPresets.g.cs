@@ -33,16 +33,20 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
             "ZGVyUHJlc2V0UmVxdWVzdBITCgtwcmVzZXRfdHlwZRgBIAEoCRIaChJwcm92",
             "aWRlcl9maWxlX25hbWUYAiABKAkiZQodR2V0RG9jc1Byb3ZpZGVyUHJlc2V0",
             "UmVzcG9uc2USRAoGcmVzdWx0GAEgASgLMjQudGFsbGF0aWEuY29tbXVuaXR5",
-            "LnYxLkRvY3NQcm92aWRlclByZXNldFJlc3BvbnNlRHRvIhwKGkRvY3NQcmVz",
-            "ZXRJbmRleFJlc3BvbnNlRHRvIh8KHURvY3NQcm92aWRlclByZXNldFJlc3Bv",
-            "bnNlRHRvMpQCChJEb2NzUHJlc2V0c1NlcnZpY2USeQoSR2V0RG9jc1ByZXNl",
-            "dEluZGV4EjAudGFsbGF0aWEuY29tbXVuaXR5LnYxLkdldERvY3NQcmVzZXRJ",
-            "bmRleFJlcXVlc3QaMS50YWxsYXRpYS5jb21tdW5pdHkudjEuR2V0RG9jc1By",
-            "ZXNldEluZGV4UmVzcG9uc2USggEKFUdldERvY3NQcm92aWRlclByZXNldBIz",
-            "LnRhbGxhdGlhLmNvbW11bml0eS52MS5HZXREb2NzUHJvdmlkZXJQcmVzZXRS",
-            "ZXF1ZXN0GjQudGFsbGF0aWEuY29tbXVuaXR5LnYxLkdldERvY3NQcm92aWRl",
-            "clByZXNldFJlc3BvbnNlQi6qAitDYWxzYUJleC5IdHRwQXBpLkdycGNDb250",
-            "cmFjdHMuQ29tbXVuaXR5LlYxYgZwcm90bzM="));
+            "LnYxLkRvY3NQcm92aWRlclByZXNldFJlc3BvbnNlRHRvIl0KGkRvY3NQcmVz",
+            "ZXRJbmRleFJlc3BvbnNlRHRvEj8KB3ByZXNldHMYASADKAsyLi50YWxsYXRp",
+            "YS5jb21tdW5pdHkudjEuRG9jc1ByZXNldEluZGV4RW50cnlEdG8iWAoXRG9j",
+            "c1ByZXNldEluZGV4RW50cnlEdG8SEwoLcHJlc2V0X3R5cGUYASABKAkSGgoS",
+            "cHJvdmlkZXJfZmlsZV9uYW1lGAIgASgJEgwKBG5hbWUYAyABKAkiPgodRG9j",
+            "c1Byb3ZpZGVyUHJlc2V0UmVzcG9uc2VEdG8SDAoEbmFtZRgBIAEoCRIPCgdj",
+            "b250ZW50GAIgASgJMpQCChJEb2NzUHJlc2V0c1NlcnZpY2USeQoSR2V0RG9j",
+            "c1ByZXNldEluZGV4EjAudGFsbGF0aWEuY29tbXVuaXR5LnYxLkdldERvY3NQ",
+            "cmVzZXRJbmRleFJlcXVlc3QaMS50YWxsYXRpYS5jb21tdW5pdHkudjEuR2V0",
+            "RG9jc1ByZXNldEluZGV4UmVzcG9uc2USggEKFUdldERvY3NQcm92aWRlclBy",
+            "ZXNldBIzLnRhbGxhdGlhLmNvbW11bml0eS52MS5HZXREb2NzUHJvdmlkZXJQ",
+            "cmVzZXRSZXF1ZXN0GjQudGFsbGF0aWEuY29tbXVuaXR5LnYxLkdldERvY3NQ",
+            "cm92aWRlclByZXNldFJlc3BvbnNlQi6qAitDYWxzYUJleC5IdHRwQXBpLkdy",
+            "cGNDb250cmFjdHMuQ29tbXVuaXR5LlYxYgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Google.Protobuf.WellKnownTypes.StructReflection.Descriptor, global::Google.Protobuf.WellKnownTypes.TimestampReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {
@@ -50,8 +54,9 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsPresetIndexResponse), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsPresetIndexResponse.Parser, new[]{ "Result" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsProviderPresetRequest), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsProviderPresetRequest.Parser, new[]{ "PresetType", "ProviderFileName" }, null, null, null, null),
             new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsProviderPresetResponse), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.GetDocsProviderPresetResponse.Parser, new[]{ "Result" }, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexResponseDto.Parser, null, null, null, null, null),
-            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsProviderPresetResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsProviderPresetResponseDto.Parser, null, null, null, null, null)
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexResponseDto.Parser, new[]{ "Presets" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto.Parser, new[]{ "PresetType", "ProviderFileName", "Name" }, null, null, null, null),
+            new pbr::GeneratedClrTypeInfo(typeof(global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsProviderPresetResponseDto), global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsProviderPresetResponseDto.Parser, new[]{ "Name", "Content" }, null, null, null, null)
           }));
     }
     #endregion
@@ -903,6 +908,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public DocsPresetIndexResponseDto(DocsPresetIndexResponseDto other) : this() {
+      presets_ = other.presets_.Clone();
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -910,6 +916,17 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public DocsPresetIndexResponseDto Clone() {
       return new DocsPresetIndexResponseDto(this);
+    }
+
+    /// <summary>Field number for the "presets" field.</summary>
+    public const int PresetsFieldNumber = 1;
+    private static readonly pb::FieldCodec<global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto> _repeated_presets_codec
+        = pb::FieldCodec.ForMessage(10, global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto.Parser);
+    private readonly pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto> presets_ = new pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetIndexEntryDto> Presets {
+      get { return presets_; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -927,6 +944,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if(!presets_.Equals(other.presets_)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -934,6 +952,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      hash ^= presets_.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -952,6 +971,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      presets_.WriteTo(output, _repeated_presets_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -962,6 +982,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      presets_.WriteTo(ref output, _repeated_presets_codec);
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -972,6 +993,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      size += presets_.CalculateSize(_repeated_presets_codec);
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -983,6 +1005,263 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     public void MergeFrom(DocsPresetIndexResponseDto other) {
       if (other == null) {
         return;
+      }
+      presets_.Add(other.presets_);
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      input.ReadRawMessage(this);
+    #else
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
+            break;
+          case 10: {
+            presets_.AddEntriesFrom(input, _repeated_presets_codec);
+            break;
+          }
+        }
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            presets_.AddEntriesFrom(ref input, _repeated_presets_codec);
+            break;
+          }
+        }
+      }
+    }
+    #endif
+
+  }
+
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class DocsPresetIndexEntryDto : pb::IMessage<DocsPresetIndexEntryDto>
+  #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      , pb::IBufferMessage
+  #endif
+  {
+    private static readonly pb::MessageParser<DocsPresetIndexEntryDto> _parser = new pb::MessageParser<DocsPresetIndexEntryDto>(() => new DocsPresetIndexEntryDto());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<DocsPresetIndexEntryDto> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetsReflection.Descriptor.MessageTypes[5]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public DocsPresetIndexEntryDto() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public DocsPresetIndexEntryDto(DocsPresetIndexEntryDto other) : this() {
+      presetType_ = other.presetType_;
+      providerFileName_ = other.providerFileName_;
+      name_ = other.name_;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public DocsPresetIndexEntryDto Clone() {
+      return new DocsPresetIndexEntryDto(this);
+    }
+
+    /// <summary>Field number for the "preset_type" field.</summary>
+    public const int PresetTypeFieldNumber = 1;
+    private string presetType_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string PresetType {
+      get { return presetType_; }
+      set {
+        presetType_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "provider_file_name" field.</summary>
+    public const int ProviderFileNameFieldNumber = 2;
+    private string providerFileName_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string ProviderFileName {
+      get { return providerFileName_; }
+      set {
+        providerFileName_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "name" field.</summary>
+    public const int NameFieldNumber = 3;
+    private string name_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Name {
+      get { return name_; }
+      set {
+        name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as DocsPresetIndexEntryDto);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(DocsPresetIndexEntryDto other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (PresetType != other.PresetType) return false;
+      if (ProviderFileName != other.ProviderFileName) return false;
+      if (Name != other.Name) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (PresetType.Length != 0) hash ^= PresetType.GetHashCode();
+      if (ProviderFileName.Length != 0) hash ^= ProviderFileName.GetHashCode();
+      if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+      output.WriteRawMessage(this);
+    #else
+      if (PresetType.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(PresetType);
+      }
+      if (ProviderFileName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(ProviderFileName);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Name);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(output);
+      }
+    #endif
+    }
+
+    #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (PresetType.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(PresetType);
+      }
+      if (ProviderFileName.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(ProviderFileName);
+      }
+      if (Name.Length != 0) {
+        output.WriteRawTag(26);
+        output.WriteString(Name);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+    #endif
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (PresetType.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(PresetType);
+      }
+      if (ProviderFileName.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(ProviderFileName);
+      }
+      if (Name.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(DocsPresetIndexEntryDto other) {
+      if (other == null) {
+        return;
+      }
+      if (other.PresetType.Length != 0) {
+        PresetType = other.PresetType;
+      }
+      if (other.ProviderFileName.Length != 0) {
+        ProviderFileName = other.ProviderFileName;
+      }
+      if (other.Name.Length != 0) {
+        Name = other.Name;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -1003,6 +1282,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            PresetType = input.ReadString();
+            break;
+          }
+          case 18: {
+            ProviderFileName = input.ReadString();
+            break;
+          }
+          case 26: {
+            Name = input.ReadString();
+            break;
+          }
         }
       }
     #endif
@@ -1022,6 +1313,18 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            PresetType = input.ReadString();
+            break;
+          }
+          case 18: {
+            ProviderFileName = input.ReadString();
+            break;
+          }
+          case 26: {
+            Name = input.ReadString();
+            break;
+          }
         }
       }
     }
@@ -1044,7 +1347,7 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetsReflection.Descriptor.MessageTypes[5]; }
+      get { return global::CalsaBex.HttpApi.GrpcContracts.Community.V1.DocsPresetsReflection.Descriptor.MessageTypes[6]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1064,6 +1367,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public DocsProviderPresetResponseDto(DocsProviderPresetResponseDto other) : this() {
+      name_ = other.name_;
+      content_ = other.content_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -1071,6 +1376,30 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public DocsProviderPresetResponseDto Clone() {
       return new DocsProviderPresetResponseDto(this);
+    }
+
+    /// <summary>Field number for the "name" field.</summary>
+    public const int NameFieldNumber = 1;
+    private string name_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Name {
+      get { return name_; }
+      set {
+        name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
+    }
+
+    /// <summary>Field number for the "content" field.</summary>
+    public const int ContentFieldNumber = 2;
+    private string content_ = "";
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public string Content {
+      get { return content_; }
+      set {
+        content_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -1088,6 +1417,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (Name != other.Name) return false;
+      if (Content != other.Content) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -1095,6 +1426,8 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (Content.Length != 0) hash ^= Content.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -1113,6 +1446,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
       output.WriteRawMessage(this);
     #else
+      if (Name.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Name);
+      }
+      if (Content.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Content);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(output);
       }
@@ -1123,6 +1464,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Name.Length != 0) {
+        output.WriteRawTag(10);
+        output.WriteString(Name);
+      }
+      if (Content.Length != 0) {
+        output.WriteRawTag(18);
+        output.WriteString(Content);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -1133,6 +1482,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (Name.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (Content.Length != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeStringSize(Content);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -1144,6 +1499,12 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
     public void MergeFrom(DocsProviderPresetResponseDto other) {
       if (other == null) {
         return;
+      }
+      if (other.Name.Length != 0) {
+        Name = other.Name;
+      }
+      if (other.Content.Length != 0) {
+        Content = other.Content;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -1164,6 +1525,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, input);
             break;
+          case 10: {
+            Name = input.ReadString();
+            break;
+          }
+          case 18: {
+            Content = input.ReadString();
+            break;
+          }
         }
       }
     #endif
@@ -1183,6 +1552,14 @@ namespace CalsaBex.HttpApi.GrpcContracts.Community.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 10: {
+            Name = input.ReadString();
+            break;
+          }
+          case 18: {
+            Content = input.ReadString();
+            break;
+          }
         }
       }
     }
