@@ -83,7 +83,7 @@ public class GrpcTests
     }
 
     [Fact]
-    public async Task GitHub_token_call_reports_the_login_state_without_the_session_token()
+    public async Task GitHub_token_call_reports_the_login_state_and_hands_out_the_session_token()
     {
         var service = new GitHubAuthGrpcService(
             new GitHubAuthAppService(new SignedInGitHubCli()),
@@ -93,7 +93,7 @@ public class GrpcTests
 
         Assert.True(token.Success);
         Assert.True(token.IsAuthenticated);
-        Assert.Equal(string.Empty, token.AccessToken);
+        Assert.Equal("gho_secret", token.AccessToken);
     }
 
     private sealed class CallContext : Grpc.Core.ServerCallContext
