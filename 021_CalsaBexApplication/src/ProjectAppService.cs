@@ -59,8 +59,8 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 	private const string DemoProjectName = "MonoSpecs Demo";
 	private const string DemoProjectDescription = "Official TallaTia demo project";
 	private const string DemoProjectMarkerRelativePath = ".tallatia/monospecs.yaml";
-	private static readonly Uri DesignSiteBaseUri = new("https://index.tallatia.com/", UriKind.Absolute);
-	private static readonly Uri DesignSiteCatalogUri = new(DesignSiteBaseUri, "design.json");
+	private Uri DesignSiteBaseUri => new(_configuration["DesignSite:IndexBaseUrl"] ?? "https://index.tallatia.com/", UriKind.Absolute);
+	private Uri DesignSiteCatalogUri => new(DesignSiteBaseUri, "design.json");
 	private static readonly JsonSerializerOptions DesignSiteJsonOptions = new(JsonSerializerDefaults.Web)
 	{
 		PropertyNameCaseInsensitive = true,
@@ -1396,7 +1396,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 		}
 	}
 
-	private static ProjectDesignSiteIndexDto BuildCatalogDto(JsonElement root, HttpResponseMessage upstreamResponse)
+	private ProjectDesignSiteIndexDto BuildCatalogDto(JsonElement root, HttpResponseMessage upstreamResponse)
 	{
 		var entriesElement = TryGetEntriesElement(root);
 		// Any catalog shape that yields no array is rejected as a whole, rather than treated as an
@@ -1430,7 +1430,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 		};
 	}
 
-	private static ProjectDesignSiteIndexEntryDto ParseCatalogEntry(JsonElement entryElement)
+	private ProjectDesignSiteIndexEntryDto ParseCatalogEntry(JsonElement entryElement)
 	{
 		var slug = ReadOptionalString(entryElement, "slug")
 			?? ReadOptionalString(entryElement, "sourceKey")
@@ -1601,7 +1601,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 			logLevel: LogLevel.Warning);
 	}
 
-	private static string ResolveCatalogUrl(string value)
+	private string ResolveCatalogUrl(string value)
 	{
 		var trimmed = value.Trim();
 		if (trimmed.StartsWith("/", StringComparison.Ordinal))

@@ -3,9 +3,10 @@
 # server version index (VersionIndex:IndexUrl), the tips index, the model catalogue
 # (ModelCatalog:RemoteCatalogUrl), the task community gallery (PCode:CalreroTaskCommunityGallery),
 # the promote index (Promote:IndexBaseUrl: promote.json, promote_content.json, images) and the
-# RSS feed (RssFeed:FeedUrl), the template index (TemplateIndex:BaseUrl) and the docs preset index
-# (DocsPresets:BaseUrl). It serves the files of the folder it is given (--root), with
-# Content-Type, ETag and Last-Modified, and answers If-None-Match with 304. Two answers are
+# RSS feed (RssFeed:FeedUrl), the template index (TemplateIndex:BaseUrl), the docs preset index
+# (DocsPresets:BaseUrl) and the design site (DesignSite:IndexBaseUrl). It serves the files of the
+# folder it is given (--root), with Content-Type, ETag and Last-Modified, and answers If-None-Match
+# with 304. Two answers are
 # computed when no such file exists:
 #   <dir>/index.json, where <dir>/releases/<channel>/<version>/ holds release files: the version
 #       index (updatedAt, versions with files and assets, channels stable/beta/preview/custom)

@@ -1,8 +1,9 @@
 #!/usr/bin/env python3
 # Stand-in for GitHub's OAuth endpoints and its REST user endpoint (github.com/login/oauth/... and
-# api.github.com/user), which this machine cannot reach. One OAuth app is registered at start
-# (--client-id, --client-secret; they must equal the program's GitHub:ClientId and
-# GitHub:ClientSecret). The person signing in is named by ?login= on the authorize page.
+# api.github.com/user, the program's GitHub:OAuthBaseUrl and GitHub:ApiBaseUrl), which this machine
+# cannot reach. One OAuth app is registered at start (--client-id, --client-secret; they must equal
+# the program's GitHub:ClientId and GitHub:ClientSecret). The person signing in is named by
+# ?login= on the authorize page.
 #   GET  /login/oauth/authorize?client_id=&redirect_uri=&state=&scope=&login=NAME
 #        302 to redirect_uri?code=CODE&state=STATE (a one-time code, valid 10 minutes)
 #   POST /login/oauth/access_token   JSON or form: client_id, client_secret, code[, redirect_uri]

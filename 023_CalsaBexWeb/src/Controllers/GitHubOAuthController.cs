@@ -72,7 +72,7 @@ public class GitHubOAuthController : ControllerBase
             var jsonContent = JsonSerializer.Serialize(tokenRequestData);
             var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
-            var tokenResponse = await httpClient.PostAsync("https://github.com/login/oauth/access_token", content);
+            var tokenResponse = await httpClient.PostAsync(new Uri(new Uri(_configuration["GitHub:OAuthBaseUrl"] ?? "https://github.com/"), "login/oauth/access_token"), content);
 
             // Only non-2xx statuses land here; GitHub can also report a bad or expired code with a
             // 2xx body lacking access_token, which the check below catches.
@@ -121,7 +121,7 @@ public class GitHubOAuthController : ControllerBase
 
             // Uses the freshly obtained token as a Bearer credential to load the signed-in user's
             // profile.
-            var userResponse = await httpClient.GetAsync("https://api.github.com/user");
+            var userResponse = await httpClient.GetAsync(new Uri(new Uri(_configuration["GitHub:ApiBaseUrl"] ?? "https://api.github.com/"), "user"));
 
             if (!userResponse.IsSuccessStatusCode)
             {

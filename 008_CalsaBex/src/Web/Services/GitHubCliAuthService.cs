@@ -40,6 +40,7 @@ public sealed class GitHubCliAuthService : IGitHubCliAuthService
     private readonly IGitHubCliCommandRunner _commandRunner;
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly ILogger<GitHubCliAuthService> _logger;
+    private readonly Microsoft.Extensions.Configuration.IConfiguration _configuration;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="GitHubCliAuthService"/> class.
@@ -47,14 +48,17 @@ public sealed class GitHubCliAuthService : IGitHubCliAuthService
     /// <param name="commandRunner">The GitHub CLI command runner.</param>
     /// <param name="httpClientFactory">The HTTP client factory.</param>
     /// <param name="logger">The logger.</param>
+    /// <param name="configuration">The settings; GitHub:ApiBaseUrl is the GitHub REST API address.</param>
     public GitHubCliAuthService(
         IGitHubCliCommandRunner commandRunner,
         IHttpClientFactory httpClientFactory,
-        ILogger<GitHubCliAuthService> logger)
+        ILogger<GitHubCliAuthService> logger,
+        Microsoft.Extensions.Configuration.IConfiguration configuration)
     {
         _commandRunner = commandRunner;
         _httpClientFactory = httpClientFactory;
         _logger = logger;
+        _configuration = configuration;
     }
 
     /// <summary>
@@ -211,7 +215,7 @@ public sealed class GitHubCliAuthService : IGitHubCliAuthService
             // The GitHub API rejects requests without a User-Agent header.
             client.DefaultRequestHeaders.UserAgent.ParseAdd("TallaTia");
 
-            using var response = await client.GetAsync("https://api.github.com/user", cancellationToken);
+            using var response = await client.GetAsync(new Uri(new Uri(_configuration["GitHub:ApiBaseUrl"] ?? "https://api.github.com/"), "user"), cancellationToken);
             if (!response.IsSuccessStatusCode)
             {
                 _logger.LogInformation(
