@@ -25,6 +25,7 @@ using CalsaBex.Orleans.Storage;
 using CalsaBex.Dlc;
 using CalsaBex.Telemetry;
 using Volo.Abp;
+using Volo.Abp.DependencyInjection;
 using Volo.Abp.Modularity;
 
 namespace CalsaBex.Orleans;
@@ -254,6 +255,11 @@ public class PCodeOrleansWebModule : AbpModule
     {
         await base.OnPostApplicationInitializationAsync(context);
         var logger = context.ServiceProvider.GetRequiredService<ILogger<PCodeOrleansWebModule>>();
+
+        // The shared git monitoring settings load the saved git-config.yaml monitoring section
+        // before the silo's startup tasks ask for them.
+        context.ServiceProvider.GetRequiredService<ProjectGitMonitoringSettings>()
+            .ConfigureInitializer(context.ServiceProvider.GetRequiredService<IRootServiceProvider>());
 
         // The database is initialized after the application has started; this only happens when
         // the "Default" storage is the SQLite implementation.

@@ -17,4 +17,27 @@ public class Issue23ProjectsGitTests(HostFixture host)
         Assert.True(first.IsMonoSpecs);
         Assert.True(File.Exists(Path.Combine(first.Path, ".tallatia", "monospecs.yaml")));
     }
+
+    [Fact]
+    public async Task Git_monitoring_settings_saved_before_a_start_are_the_ones_the_started_host_reports()
+    {
+        var restarted = new HostFixture();
+        var configFolder = Directory.CreateDirectory(Path.Combine(restarted.Home, "saves", "save0", "config", "frontend-config")).FullName;
+        File.WriteAllText(Path.Combine(configFolder, "git-config.yaml"), "monitoring:\n  autoRefreshEnabled: false\n  maxMonitoredRepositories: 5\n");
+        var ghConfig = Environment.GetEnvironmentVariable("GH_CONFIG_DIR");
+        try
+        {
+            await restarted.InitializeAsync();
+            Environment.SetEnvironmentVariable("GH_CONFIG_DIR", ghConfig);
+            var status = (await restarted.CallAsync<GetProjectGitWatchStatusResponse>("tallatia.project.v1.ProjectService/GetProjectGitWatchStatus",
+                new GetProjectGitWatchStatusRequest { ProjectId = Guid.NewGuid().ToString() })).Result;
+
+            Assert.Equal((false, 5), (status.GitAutoRefreshEnabled, status.MaxMonitoredRepositories));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GH_CONFIG_DIR", ghConfig);
+            await restarted.DisposeAsync();
+        }
+    }
 }
