@@ -55,4 +55,6 @@ public sealed class ProjectGitWatchStatusStore
             scanStatus.IsRunning,
             maxMonitoredRepositories);
     }
+
+    public void Remove(Guid projectId) => _statuses.TryRemove(projectId, out _);
 }

@@ -485,6 +485,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 		try
 		{
 			await _projectRepository.DeleteAsync(project);
+			LazyServiceProvider.LazyGetRequiredService<IProjectGitWatcherRegistry>().Remove(projectId);
 			Logger.LogInformation("Project {ProjectId} deleted successfully", projectId);
 		}
 		catch (Exception ex)

@@ -40,4 +40,40 @@ public class Issue23ProjectsGitTests(HostFixture host)
             await restarted.DisposeAsync();
         }
     }
+
+    [Fact]
+    public async Task A_deleted_project_loses_its_git_watch_status()
+    {
+        var (project, _) = await CreateProjectAsync();
+        var watchStatus = new GetProjectGitWatchStatusRequest { ProjectId = project.Id };
+        await host.CallAsync<GetGitStatusResponse>("tallatia.project.v1.GitService/GetGitStatus", new GetGitStatusRequest { ProjectId = project.Id, ForceRefresh = true });
+        var watched = (await host.CallAsync<GetProjectGitWatchStatusResponse>("tallatia.project.v1.ProjectService/GetProjectGitWatchStatus", watchStatus)).Result;
+
+        await host.CallAsync<DeleteProjectResponse>("tallatia.project.v1.ProjectService/DeleteProject", new DeleteProjectRequest { Id = project.Id });
+        var deleted = (await host.CallAsync<GetProjectGitWatchStatusResponse>("tallatia.project.v1.ProjectService/GetProjectGitWatchStatus", watchStatus)).Result;
+
+        Assert.Equal(".", Assert.Single(watched.MonitoredRepositories));
+        Assert.Empty(deleted.MonitoredRepositories);
+    }
+
+    private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync()
+    {
+        var name = "issue23-" + Guid.NewGuid().ToString("N")[..8];
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
+        Git(folder, "init -q -b main");
+        Git(folder, "config user.name Tests");
+        Git(folder, "config user.email tests@example.invalid");
+        File.WriteAllText(Path.Combine(folder, "readme.md"), name);
+        Git(folder, "add .");
+        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = name, Path = folder } })).Result;
+        return (project, folder);
+    }
+
+    private static void Git(string folder, string arguments)
+    {
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("git", arguments) { WorkingDirectory = folder })!;
+        process.WaitForExit();
+        Assert.Equal(0, process.ExitCode);
+    }
 }
