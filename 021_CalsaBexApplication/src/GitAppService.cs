@@ -280,7 +280,37 @@ public class GitAppService : ApplicationService, IGitAppService
         var (root, key) = await ResolveRepositoryKeyAsync(projectId, repositoryPath);
         var result = await run(Path.GetFullPath(key, root));
         await InvalidateProjectGitCacheAsync(projectId, key, reason);
+        if (result is GitRemoteSyncResponseDto { Success: true })
+        {
+            await RecordRecentChangedRemoteAsync(projectId, key, Path.GetFullPath(key, root));
+        }
+
         return result;
+    }
+
+    /// <summary>
+    /// A push or pull that went through changed the repository's remote, so its remote goes on the
+    /// recently changed list; as with the invalidation, a failed record is only logged.
+    /// </summary>
+    private async Task RecordRecentChangedRemoteAsync(ProjectId projectId, string repositoryPath, string fullPath)
+    {
+        try
+        {
+            await _grainFactory.GetRecentChangedRepoGrain().RecordAsync(new RecentChangedRepoEntry
+            {
+                RemoteUrl = await _gitService.GetRemoteUrlAsync(fullPath),
+                ProjectId = projectId.Value,
+                RepositoryPath = repositoryPath
+            });
+        }
+        catch (Exception exception)
+        {
+            Logger.LogWarning(
+                exception,
+                "Recording the recently changed remote failed. ProjectId={ProjectId} RepositoryPath={RepositoryPath}",
+                projectId,
+                repositoryPath);
+        }
     }
 
     /// <summary>

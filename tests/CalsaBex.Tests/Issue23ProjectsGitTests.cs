@@ -56,6 +56,34 @@ public class Issue23ProjectsGitTests(HostFixture host)
         Assert.Empty(deleted.MonitoredRepositories);
     }
 
+    [Fact]
+    public async Task A_push_that_went_through_puts_the_remote_on_the_recently_changed_list_and_a_failed_one_does_not()
+    {
+        var (project, folder) = await CreateProjectAsync();
+        var bare = Directory.CreateTempSubdirectory("issue23-remote").FullName;
+        Git(bare, "init -q --bare");
+        var remote = $"https://example.test/owner/{Path.GetFileName(folder)}";
+        Git(folder, $"remote add origin {remote}.git");
+        Git(folder, $"config url.{bare}.insteadOf {remote}.git");
+        Git(folder, "commit -q -m first");
+        var push = new PushGitRequest { ProjectId = project.Id };
+
+        var refused = (await host.CallAsync<PushGitResponse>("tallatia.project.v1.GitService/PushGit", push)).Result;
+        var afterRefused = await RecentRemotesAsync();
+        Git(folder, "push -q -u origin main");
+        Git(folder, "commit -q --allow-empty -m second");
+        var pushed = (await host.CallAsync<PushGitResponse>("tallatia.project.v1.GitService/PushGit", push)).Result;
+
+        Assert.False(refused.Success);
+        Assert.DoesNotContain(remote, afterRefused);
+        Assert.True(pushed.Success);
+        Assert.Equal(remote, (await RecentRemotesAsync()).First());
+    }
+
+    private async Task<List<string>> RecentRemotesAsync()
+        => (await host.CallAsync<GetRecentChangedRemotesResponse>("tallatia.project.v1.GitService/GetRecentChangedRemotes", new GetRecentChangedRemotesRequest()))
+            .Result.Items.Select(item => item.RemoteUrl).ToList();
+
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync()
     {
         var name = "issue23-" + Guid.NewGuid().ToString("N")[..8];
