@@ -357,11 +357,15 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             totalChunks = await handler.ProcessMessageAsync(
                 pendingMessage,
                 messageStream,
-                _ =>
+                async sessionMessage =>
                 {
                     Interlocked.Increment(ref streamedChunks);
                     heartbeatState.LastProgressUtcTicks = DateTimeOffset.UtcNow.UtcTicks;
-                    return Task.CompletedTask;
+                    // Each stored message of the turn streams to the session's clients as one
+                    // chunk; the completion below counts them.
+                    await _messageService.SendToSessionAsync(
+                        sessionId,
+                        MessageStreamingDto.CreateSingle(MessagePayloadMapper.ToMessageResponseDto(sessionMessage)));
                 },
                 effectiveToken);
 

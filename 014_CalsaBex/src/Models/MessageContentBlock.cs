@@ -24,6 +24,16 @@ namespace CalsaBex.Models;
 [JsonDerivedType(typeof(ThinkingContentBlock))]
 [JsonDerivedType(typeof(ToolResultContentBlock))]
 [JsonDerivedType(typeof(ToolUseContentBlock))]
+// MessagePack writes a block as [its ContentBlockType number, its members], so a list of blocks
+// keeps each block's own type.
+[Union((int)ContentBlockType.Text, typeof(TextContentBlock))]
+[Union((int)ContentBlockType.Thinking, typeof(ThinkingContentBlock))]
+[Union((int)ContentBlockType.ToolUse, typeof(ToolUseContentBlock))]
+[Union((int)ContentBlockType.ToolResult, typeof(ToolResultContentBlock))]
+[Union((int)ContentBlockType.Image, typeof(ImageContentBlock))]
+[Union((int)ContentBlockType.Document, typeof(DocumentContentBlock))]
+[Union((int)ContentBlockType.CodeExecution, typeof(CodeExecutionBlock))]
+[Union((int)ContentBlockType.Result, typeof(ResultContentBlock))]
 public abstract class MessageContentBlock
 {
     /// <summary>

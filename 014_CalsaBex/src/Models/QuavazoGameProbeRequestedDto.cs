@@ -1,16 +1,22 @@
 using System.ComponentModel.DataAnnotations;
+using MessagePack;
+using KeyAttribute = MessagePack.KeyAttribute;
 
 namespace CalsaBex.Models;
 
+[MessagePackObject]
 public class QuavazoGameProbeRequestedDto : SignalRDtoBase
 {
     [Required]
+    [Key("probeId")]
     public required string ProbeId { get; set; }
 
     [Required]
+    [Key("createdAtUtc")]
     public required DateTime CreatedAtUtc { get; set; }
 
     [Required]
+    [Key("expiresAtUtc")]
     public required DateTime ExpiresAtUtc { get; set; }
 
     /// <summary>

@@ -1,0 +1,161 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
+using CalsaBex.Models;
+using CalsaBex.Orleans;
+using CalsaBex.SignalR.Hubs;
+using MessagePack;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Orleans;
+using Xunit;
+using CreateProjectDto = CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateProjectDto;
+using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessageRequest;
+
+namespace CalsaBex.Tests;
+
+/// <summary>Issue 21: what the message hub pushes reaches its MessagePack clients, and the remote voice input relay.</summary>
+[Collection(HostCollection.Name)]
+public class Issue21HubTests(HostFixture host)
+{
+    [Fact]
+    public void Every_type_the_hub_sends_or_returns_is_written_with_the_hubs_message_pack_options()
+    {
+        var options = host.Services.GetRequiredService<IOptions<MessagePackHubProtocolOptions>>().Value.SerializerOptions;
+        var models = typeof(SignalRDtoBase).Assembly.GetTypes().Concat(typeof(IMessageClient).Assembly.GetTypes()).Distinct().ToList();
+        var seen = new HashSet<Type>();
+        var failures = new List<string>();
+        // A value object (session, hero, project id) has no valid uninitialized value: it gets a new one.
+        static object? NewValue(Type type) => type.GetMethod("New", BindingFlags.Static | BindingFlags.Public, Type.EmptyTypes) is { } create && create.ReturnType == type ? create.Invoke(null, null) : null;
+        void Write(Type declared, Type concrete)
+        {
+            try
+            {
+                var instance = NewValue(concrete) ?? (concrete.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) is { } constructor
+                    ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(concrete));
+                foreach (var property in concrete.GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(property => property.SetMethod is not null))
+                {
+                    if (NewValue(Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType) is { } value)
+                    {
+                        property.SetValue(instance, value);
+                    }
+                }
+                MessagePackSerializer.Serialize(declared, instance, options);
+            }
+            catch (Exception exception)
+            {
+                failures.Add($"{declared.Name} as {concrete.Name}: {exception.GetBaseException().Message.Split('\n')[0]}");
+            }
+        }
+        // A hub argument is written as its own runtime type; a member is written as its declared type.
+        void Visit(Type type, bool argument)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            if (type == typeof(string) || type == typeof(object) || !seen.Add(type))
+            {
+                return;
+            }
+            if (type.IsArray || type.IsGenericType && type.Namespace!.StartsWith("System"))
+            {
+                foreach (var inner in type.IsArray ? [type.GetElementType()!] : type.GetGenericArguments())
+                {
+                    Visit(inner, false);
+                }
+                return;
+            }
+            var concretes = type.IsAbstract || type.IsInterface ? models.Where(model => type.IsAssignableFrom(model) && !model.IsAbstract).ToList() : [type];
+            foreach (var concrete in concretes)
+            {
+                Write(argument ? concrete : type, concrete);
+                var members = concrete.GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(property => property.GetIndexParameters().Length == 0).Select(property => (property.PropertyType, (MemberInfo)property))
+                    .Concat(concrete.GetFields(BindingFlags.Instance | BindingFlags.Public).Select(field => (field.FieldType, (MemberInfo)field)));
+                foreach (var (memberType, _) in members.Where(member => member.Item2.GetCustomAttribute<IgnoreMemberAttribute>() is null))
+                {
+                    Visit(memberType, false);
+                }
+            }
+        }
+
+        foreach (var sent in typeof(IMessageClient).GetMethods().SelectMany(method => method.GetParameters()).Select(parameter => parameter.ParameterType)
+            .Concat(typeof(MessageHub).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .Select(method => method.ReturnType).Where(returned => returned.IsGenericType).Select(returned => returned.GetGenericArguments()[0])))
+        {
+            Visit(sent, true);
+        }
+
+        Assert.True(failures.Count == 0, string.Join("\n", failures.Distinct()));
+    }
+
+    private async Task<HubConnection> ConnectAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, params string[] methods)
+    {
+        var connection = new HubConnectionBuilder().WithUrl(new Uri(host.Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
+        foreach (var method in methods)
+        {
+            connection.On(method, [typeof(object)], arguments =>
+            {
+                received.Enqueue((method, (IDictionary<object, object>)arguments[0]!));
+                return Task.CompletedTask;
+            });
+        }
+        await connection.StartAsync();
+        return connection;
+    }
+
+    private static async Task<IDictionary<object, object>> ReceivedAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, string method, Func<IDictionary<object, object>, bool>? wanted = null)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until; await Task.Delay(100))
+        {
+            if (received.FirstOrDefault(item => item.Method == method && (wanted is null || wanted(item.Message))) is { Message: not null } found)
+            {
+                return found.Message;
+            }
+        }
+        throw new TimeoutException($"no {method} arrived");
+    }
+
+    [Fact]
+    public async Task A_subscribed_client_receives_a_whole_claude_turn_and_stays_connected_across_a_game_driver_round()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", "hub-turn")).FullName;
+        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CreateProjectDto { Name = "hub-turn", Path = folder } })).Result;
+        var hero = await host.WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
+        {
+            Name = "Hub " + Guid.NewGuid().ToString("N")[..6], ExecutorType = AIProviderType.ClaudeCodeCli,
+            CliEquipmentId = "claude-code", ModelEquipmentId = "claude-sonnet-4", Model = "claude-sonnet-4", IsEnabled = true
+        }));
+        var sessionId = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "hub-turn", ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result.SessionId;
+        var received = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
+        await using var connection = await ConnectAsync(received, "ReceiveMessage", "QuavazoAdventureProbeRequested");
+
+        await connection.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, sessionId, "turn", "live-only", DateTime.UtcNow);
+        await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "relay this turn", Mode = "Edit" } });
+        await ReceivedAsync(received, "ReceiveMessage", message => Equals(message["type"], SignalRDtoType.MessageCompleted));
+        // A block comes as [its ContentBlockType number, its members].
+        var blocks = received.Where(item => Equals(item.Message["type"], SignalRDtoType.MessageStreaming))
+            .SelectMany(item => ((object[])item.Message["messages"]).Cast<IDictionary<object, object>>())
+            .SelectMany(message => ((object[])message["contentBlocks"]).Cast<object[]>()
+                .Select(block => ((MessageType)Convert.ToInt32(message["type"]), (ContentBlockType)Convert.ToInt32(block[0]), (IDictionary<object, object>)block[1]))).ToList();
+
+        var grains = host.Services.GetRequiredService<IGrainFactory>();
+        await grains.GetQuavazoGrain().SetDebugBalancesAsync(100_000_000, DateTime.UtcNow);
+        for (var round = 0; round < 3 && !received.Any(item => item.Method == "QuavazoAdventureProbeRequested"); round++)
+        {
+            await grains.GetGameDriverGrain().RunProbeCycleAsync();
+        }
+        var probe = await ReceivedAsync(received, "QuavazoAdventureProbeRequested");
+        var verified = await connection.InvokeAsync<IDictionary<object, object>>("VerifySessionSubscription", sessionId);
+
+        Assert.Contains(blocks, block => block is (MessageType.User, ContentBlockType.Text, var user) && Equals(user["text"], "relay this turn"));
+        Assert.Contains(blocks, block => block is (MessageType.Assistant, ContentBlockType.Text, _));
+        Assert.Contains(blocks, block => block is (MessageType.Result, ContentBlockType.Result, var result) && Equals(result["subtype"], "success"));
+        Assert.Equal("built-in", probe["pluginId"]);
+        Assert.Equal(("active", HubConnectionState.Connected), (verified["verificationState"], connection.State));
+    }
+}
