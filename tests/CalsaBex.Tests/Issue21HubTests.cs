@@ -158,4 +158,39 @@ public class Issue21HubTests(HostFixture host)
         Assert.Equal("built-in", probe["pluginId"]);
         Assert.Equal(("active", HubConnectionState.Connected), (verified["verificationState"], connection.State));
     }
+
+    [Fact]
+    public async Task Two_connections_of_the_voice_input_group_relay_dictated_text_and_a_command_and_its_result()
+    {
+        var phoneReceived = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
+        var deskReceived = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
+        string[] events = ["RemoteVoiceInputReceived", "RemoteVoiceInputCommandRequested", "RemoteVoiceInputCommandResult", "ErrorOccurred"];
+        await using var phone = await ConnectAsync(phoneReceived, events);
+        await using var desk = await ConnectAsync(deskReceived, events);
+
+        var joined = await phone.InvokeAsync<IDictionary<object, object>>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-1", "phone");
+        await desk.InvokeAsync<object>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-2", "desk");
+        var accepted = await phone.InvokeAsync<IDictionary<object, object>>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "hello desk", true, "send-1", "phone");
+        var dictated = await ReceivedAsync(deskReceived, "RemoteVoiceInputReceived");
+        await phone.InvokeAsync<object>(CommandTypes.EXECUTE_REMOTE_VOICE_INPUT_COMMAND, "submit", "send it", 3L, "command-1", "phone");
+        var requested = await ReceivedAsync(deskReceived, "RemoteVoiceInputCommandRequested");
+        var report = new Dictionary<string, object> { ["requestId"] = "command-1", ["commandId"] = "submit", ["status"] = "failed", ["errorCode"] = "BUSY" };
+        await desk.InvokeAsync<object>(CommandTypes.REPORT_REMOTE_VOICE_INPUT_COMMAND_RESULT, report);
+        var result = await ReceivedAsync(phoneReceived, "RemoteVoiceInputCommandResult");
+        var reportedTwice = await Assert.ThrowsAsync<HubException>(() => desk.InvokeAsync<object>(CommandTypes.REPORT_REMOTE_VOICE_INPUT_COMMAND_RESULT, report));
+        await phone.InvokeAsync<object>(CommandTypes.LEAVE_REMOTE_VOICE_INPUT, "leave-1", "phone");
+        await desk.InvokeAsync<object>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "after leaving", false, "send-2", "desk");
+        await phone.InvokeAsync<object>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-3", "phone");
+        await desk.InvokeAsync<object>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "back again", false, "send-3", "desk");
+        await ReceivedAsync(phoneReceived, "RemoteVoiceInputReceived", message => Equals(message["text"], "back again"));
+
+        Assert.Equal((RemoteVoiceInputGroup.Name, "phone"), (joined["groupName"], joined["inputInstanceId"]));
+        Assert.Equal(("send-1", SignalRDtoType.RemoteVoiceInputSendAccepted), (accepted["requestId"], accepted["type"]));
+        Assert.Equal(("hello desk", true, phone.ConnectionId), (dictated["text"], dictated["confirmAfterInsert"], dictated["senderConnectionId"]));
+        Assert.Equal(("submit", "send it", phone.ConnectionId), (requested["commandId"], requested["text"], requested["senderConnectionId"]));
+        Assert.Equal(("command-1", "failed", "BUSY", desk.ConnectionId, 3L), (result["requestId"], result["status"], result["errorCode"], result["receiverConnectionId"], Convert.ToInt64(result["receiverRevision"])));
+        Assert.Contains("command-1", reportedTwice.Message);
+        Assert.Equal(RemoteVoiceInputErrorCodes.UnknownCommandRequest, (await ReceivedAsync(deskReceived, "ErrorOccurred"))["code"]);
+        Assert.DoesNotContain(phoneReceived, item => item.Method == "RemoteVoiceInputReceived" && !Equals(item.Message["text"], "back again"));
+    }
 }

@@ -27,6 +27,17 @@ namespace CalsaBex.SignalR.Hubs
         Task UnsubscriptionConfirmed(UnsubscriptionConfirmedResponse response);
         Task ErrorOccurred(ErrorResponse error);
         /// <summary>
+        /// The remote voice input events: the join, leave and send confirmations go to the caller,
+        /// dictated text and command requests to the other connections of the voice input group, a
+        /// command's result to the connection that asked for it.
+        /// </summary>
+        Task RemoteVoiceInputSubscriptionConfirmed(RemoteVoiceInputSubscriptionConfirmedResponse response);
+        Task RemoteVoiceInputUnsubscriptionConfirmed(RemoteVoiceInputUnsubscriptionConfirmedResponse response);
+        Task RemoteVoiceInputSendAccepted(RemoteVoiceInputSendAcceptedResponse response);
+        Task RemoteVoiceInputReceived(RemoteVoiceInputReceivedDto message);
+        Task RemoteVoiceInputCommandRequested(RemoteVoiceInputCommandRequestedDto request);
+        Task RemoteVoiceInputCommandResult(RemoteVoiceInputCommandResultDto result);
+        /// <summary>
         /// Hub clients subscribe by these method names, so renaming one breaks existing browser
         /// handlers.
         /// </summary>
