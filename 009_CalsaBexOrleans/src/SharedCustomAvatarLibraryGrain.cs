@@ -120,7 +120,8 @@ internal sealed class SharedCustomAvatarLibraryGrain(
         reordered.AddRange(entriesById.Values.OrderBy(item => item.SortOrder).ThenBy(item => item.AvatarId, StringComparer.OrdinalIgnoreCase));
         document.Avatars = reordered;
         // Renumbered in the new order: Reindex would sort by the old orders first and undo it.
-        for (var index = 0; index < reordered.Count; index++) {
+        for (var index = 0; index < reordered.Count; index++)
+        {
             reordered[index].SortOrder = (index + 1) * 10;
         }
         await yamlStore.WriteAsync(document);
