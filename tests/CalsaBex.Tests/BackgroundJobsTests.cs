@@ -19,25 +19,6 @@ namespace CalsaBex.Tests;
 [Collection(HostCollection.Name)]
 public class BackgroundJobsTests(HostFixture host)
 {
-    private async Task<(string ProjectId, string SessionId)> OpenChatWithHeroAsync(string name)
-    {
-        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
-        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
-            new CreateProjectRequest { Body = new CreateProjectDto { Name = name, Path = folder } })).Result;
-        var hero = await host.WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
-        {
-            Name = "Timer " + Guid.NewGuid().ToString("N")[..6],
-            ExecutorType = AIProviderType.ClaudeCodeCli,
-            CliEquipmentId = "claude-code",
-            ModelEquipmentId = "claude-sonnet-4",
-            Model = "claude-sonnet-4",
-            IsEnabled = true
-        }));
-        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
-            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = name, ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result;
-        return (project.Id, chat.SessionId);
-    }
-
     private Task<PostSessionMessageResponse> PostAsync(string sessionId, string text, DateTimeOffset? scheduledAt = null)
     {
         var body = new PostMessageRequest { Content = text, Mode = "Edit" };
@@ -90,7 +71,7 @@ public class BackgroundJobsTests(HostFixture host)
     [Fact]
     public async Task A_message_scheduled_seconds_ahead_is_released_by_the_dispatcher_and_answered()
     {
-        var (_, sessionId) = await OpenChatWithHeroAsync("scheduled-message");
+        var (_, _, sessionId) = await host.OpenClaudeChatAsync("scheduled-message");
 
         var scheduled = (await PostAsync(sessionId, "wake me later", DateTimeOffset.UtcNow.AddSeconds(2))).Result;
         var answeredEarly = await RepliedAsync(sessionId, "wake me later");
@@ -104,7 +85,7 @@ public class BackgroundJobsTests(HostFixture host)
     [Fact]
     public async Task A_scheduled_message_due_now_or_a_week_and_more_ahead_is_refused_and_a_cancelled_one_is_no_longer_waiting()
     {
-        var (_, sessionId) = await OpenChatWithHeroAsync("scheduled-refusals");
+        var (_, _, sessionId) = await host.OpenClaudeChatAsync("scheduled-refusals");
 
         var past = await Assert.ThrowsAsync<GrpcCallException>(() => PostAsync(sessionId, "too late", DateTimeOffset.UtcNow.AddMinutes(-1)));
         var far = await Assert.ThrowsAsync<GrpcCallException>(() => PostAsync(sessionId, "too early", DateTimeOffset.UtcNow.AddDays(8)));
@@ -154,7 +135,7 @@ public class BackgroundJobsTests(HostFixture host)
     [Fact]
     public async Task The_message_hub_pushes_the_updated_session_of_a_posted_message_to_every_client_and_stays_connected()
     {
-        var (_, sessionId) = await OpenChatWithHeroAsync("hub-push");
+        var (_, _, sessionId) = await host.OpenClaudeChatAsync("hub-push");
         var pushed = new TaskCompletionSource<IDictionary<object, object>>(TaskCreationOptions.RunContinuationsAsynchronously);
         // Session updates carry the session summary, which the hub serializes with MessagePack.
         await using var connection = await ConnectHubAsync("SessionUpdated",

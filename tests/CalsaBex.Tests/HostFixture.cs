@@ -4,6 +4,8 @@ using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
 using CalsaBex.Application.Contracts;
+using CalsaBex.HttpApi.GrpcContracts.Project.V1;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using CalsaBex.Web;
 using CalsaBex.Web.Hosting;
 using Google.Protobuf;
@@ -111,6 +113,26 @@ public sealed class HostFixture : IAsyncLifetime
     {
         using var scope = Services.CreateScope();
         return await call(scope.ServiceProvider.GetRequiredService<IHeroAppService>());
+    }
+
+    /// <summary>A project in a folder of its own and a chat on a new claude hero, created over gRPC as the front end does.</summary>
+    public async Task<(string ProjectId, string Folder, string SessionId)> OpenClaudeChatAsync(string name)
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(Home, "projects", name)).FullName;
+        var project = (await CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
+            new CreateProjectRequest { Body = new CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateProjectDto { Name = name, Path = folder } })).Result;
+        var hero = await WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
+        {
+            Name = name + " " + Guid.NewGuid().ToString("N")[..6],
+            ExecutorType = CalsaBex.Models.AIProviderType.ClaudeCodeCli,
+            CliEquipmentId = "claude-code",
+            ModelEquipmentId = "claude-sonnet-4",
+            Model = "claude-sonnet-4",
+            IsEnabled = true
+        }));
+        var chat = (await CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
+            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = name, ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result;
+        return (project.Id, folder, chat.SessionId);
     }
 
     public async Task<TResponse> CallAsync<TResponse>(string method, IMessage request)

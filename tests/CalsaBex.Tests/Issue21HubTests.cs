@@ -13,7 +13,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Orleans;
 using Xunit;
-using CreateProjectDto = CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateProjectDto;
 using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessageRequest;
 
 namespace CalsaBex.Tests;
@@ -120,16 +119,7 @@ public class Issue21HubTests(HostFixture host)
     [Fact]
     public async Task A_subscribed_client_receives_a_whole_claude_turn_and_stays_connected_across_a_game_driver_round()
     {
-        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", "hub-turn")).FullName;
-        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
-            new CreateProjectRequest { Body = new CreateProjectDto { Name = "hub-turn", Path = folder } })).Result;
-        var hero = await host.WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
-        {
-            Name = "Hub " + Guid.NewGuid().ToString("N")[..6], ExecutorType = AIProviderType.ClaudeCodeCli,
-            CliEquipmentId = "claude-code", ModelEquipmentId = "claude-sonnet-4", Model = "claude-sonnet-4", IsEnabled = true
-        }));
-        var sessionId = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
-            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "hub-turn", ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result.SessionId;
+        var (_, _, sessionId) = await host.OpenClaudeChatAsync("hub-turn");
         var received = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
         await using var connection = await ConnectAsync(received, "ReceiveMessage", "QuavazoAdventureProbeRequested");
 

@@ -6,7 +6,6 @@ using CalsaBex.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Xunit;
-using CreateProjectDto = CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateProjectDto;
 using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessageRequest;
 
 namespace CalsaBex.Tests;
@@ -18,22 +17,9 @@ public class Issue24OwnedProcessTests(HostFixture host)
     [Fact]
     public async Task A_claude_turn_waiting_on_a_question_is_recorded_and_the_start_up_cleanup_ends_it()
     {
-        var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", "owned")).FullName;
-        var project = (await host.CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
-            new CreateProjectRequest { Body = new CreateProjectDto { Name = "owned", Path = folder } })).Result;
-        var hero = await host.WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
-        {
-            Name = "Asker " + Guid.NewGuid().ToString("N")[..6],
-            ExecutorType = AIProviderType.ClaudeCodeCli,
-            CliEquipmentId = "claude-code",
-            ModelEquipmentId = "claude-sonnet-4",
-            Model = "claude-sonnet-4",
-            IsEnabled = true
-        }));
-        var chat = (await host.CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
-            new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = "owned", ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result;
+        var (_, folder, sessionId) = await host.OpenClaudeChatAsync("owned");
         await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
-            new PostSessionMessageRequest { SessionId = chat.SessionId, Body = new PostMessageRequest { Content = "ask: Which colour?", Mode = "Edit" } });
+            new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "ask: Which colour?", Mode = "Edit" } });
 
         var stateFile = host.Services.GetRequiredService<IOptions<CliProcessOwnershipOptions>>().Value.StateFilePath!;
         CliOwnedProcessRecord? record = null;
