@@ -385,7 +385,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         {
             ExecutorResponseType.Text when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorTextMessage(sessionId, response, providerName, modelName),
-            ExecutorResponseType.Completion when !string.IsNullOrEmpty(response.Content) =>
+            ExecutorResponseType.Status when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorStatusMessage(sessionId, response, providerName, modelName),
             ExecutorResponseType.Thinking when !string.IsNullOrEmpty(response.Content) =>
                 BuildExecutorThinkingMessage(sessionId, response, providerName, modelName),

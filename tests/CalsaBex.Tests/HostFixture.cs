@@ -115,13 +115,16 @@ public sealed class HostFixture : IAsyncLifetime
         return await call(scope.ServiceProvider.GetRequiredService<IHeroAppService>());
     }
 
-    /// <summary>A project in a folder of its own and a chat on a new claude hero, created over gRPC as the front end does.</summary>
-    public async Task<(string ProjectId, string Folder, string SessionId)> OpenClaudeChatAsync(string name)
+    /// <summary>
+    /// A project in a folder of its own and a chat on a new claude hero, created over gRPC as the front end does; the hero
+    /// runs the given executable instead of the claude on PATH when one is named.
+    /// </summary>
+    public async Task<(string ProjectId, string Folder, string SessionId)> OpenClaudeChatAsync(string name, string? executablePath = null)
     {
         var folder = Directory.CreateDirectory(Path.Combine(Home, "projects", name)).FullName;
         var project = (await CallAsync<CreateProjectResponse>("tallatia.project.v1.ProjectService/CreateProject",
             new CreateProjectRequest { Body = new CalsaBex.HttpApi.GrpcContracts.Project.V1.CreateProjectDto { Name = name, Path = folder } })).Result;
-        var hero = await WithAsync(heroes => heroes.CreateAsync(new CalsaBex.Application.Contracts.Dto.CreateHeroDto
+        var heroDto = new CalsaBex.Application.Contracts.Dto.CreateHeroDto
         {
             Name = name + " " + Guid.NewGuid().ToString("N")[..6],
             ExecutorType = CalsaBex.Models.AIProviderType.ClaudeCodeCli,
@@ -129,7 +132,12 @@ public sealed class HostFixture : IAsyncLifetime
             ModelEquipmentId = "claude-sonnet-4",
             Model = "claude-sonnet-4",
             IsEnabled = true
-        }));
+        };
+        if (executablePath is not null)
+        {
+            heroDto.Configuration.AdditionalSettings["provider.executablePath"] = executablePath;
+        }
+        var hero = await WithAsync(heroes => heroes.CreateAsync(heroDto));
         var chat = (await CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
             new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = name, ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result;
         return (project.Id, folder, chat.SessionId);

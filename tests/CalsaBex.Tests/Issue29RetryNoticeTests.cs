@@ -1,0 +1,77 @@
+using System.Collections.Concurrent;
+using CalsaBex.Application.Contracts.Dto;
+using CalsaBex.Application.Services;
+using CalsaBex.HttpApi.GrpcContracts.Session.V1;
+using CalsaBex.Models;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessageRequest;
+
+namespace CalsaBex.Tests;
+
+/// <summary>Issue 29: a provider retry's notice is stored and pushed before the answer of the retried turn.</summary>
+[Collection(HostCollection.Name)]
+public class Issue29RetryNoticeTests(HostFixture host)
+{
+    [Fact]
+    public async Task A_claude_turn_retried_after_a_rate_limit_stores_and_pushes_its_retry_notice_before_the_answer()
+    {
+        // A claude that fails its first prompt with a rate-limit result, then hands over to the stand-in on PATH.
+        var claude = Path.Combine(Directory.CreateDirectory(Path.Combine(host.Home, "rate-limited-claude")).FullName, "claude");
+        File.WriteAllText(claude, """
+            #!/bin/sh
+            case " $* " in *" -p "*) if [ ! -e "$0.failed" ]; then
+              touch "$0.failed"; read -r line
+              echo '{"type":"result","subtype":"error_during_execution","is_error":true,"result":"API Error: 429 rate limit exceeded"}'
+              exit 1
+            fi;; esac
+            exec claude "$@"
+            """);
+        File.SetUnixFileMode(claude, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        // Claude's retries wait 1 s instead of 30 s, as the frontend config's retry settings say; restored afterwards.
+        var config = host.Services.GetRequiredService<IFrontendConfigStore>();
+        var general = (await config.GetAsync()).Snapshot?.GeneralSettings ?? new FrontendConfigGeneralSettingsDto();
+        general.ProviderErrorAutoRetry.CliOverrides["ClaudeCodeCli"] = new FrontendConfigProviderErrorAutoRetryPolicyDto { MaxRetries = 1, Intervals = [1] };
+        await config.UpdateAsync(new UpdateFrontendConfigRequestDto { GeneralSettings = general });
+        try
+        {
+            var (_, _, sessionId) = await host.OpenClaudeChatAsync("retry29", claude);
+            var pushed = new ConcurrentQueue<IDictionary<object, object>>();
+            await using var hub = new HubConnectionBuilder().WithUrl(new Uri(host.Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
+            hub.On("ReceiveMessage", [typeof(object)], arguments =>
+            {
+                pushed.Enqueue((IDictionary<object, object>)arguments[0]!);
+                return Task.CompletedTask;
+            });
+            await hub.StartAsync();
+            await hub.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, sessionId, "retry", "live-only", DateTime.UtcNow);
+
+            await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
+                new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "answered on retry", Mode = "Edit" } });
+            for (var until = DateTime.UtcNow.AddSeconds(30); !pushed.Any(message => Equals(message["type"], SignalRDtoType.MessageCompleted)) && DateTime.UtcNow < until;)
+            {
+                await Task.Delay(100);
+            }
+            // Each pushed block comes as [its ContentBlockType number, its members]; the history comes newest first.
+            var texts = pushed.Where(message => Equals(message["type"], SignalRDtoType.MessageStreaming))
+                .SelectMany(message => ((object[])message["messages"]).Cast<IDictionary<object, object>>())
+                .SelectMany(message => ((object[])message["contentBlocks"]).Cast<object[]>())
+                .Select(block => ((IDictionary<object, object>)block[1]).TryGetValue("text", out var text) ? text as string : null).ToList();
+            var history = (await host.CallAsync<GetSessionMessagesResponse>("tallatia.session.v1.SessionMessagingService/GetSessionMessages",
+                new GetSessionMessagesRequest { SessionId = sessionId })).Result.Messages.Reverse().Select(message => (message.Type, Json: message.ToString())).ToList();
+
+            const string notice = "Retrying... 1/1 (rate limited; next attempt in 1s).";
+            Assert.InRange(texts.IndexOf(notice), 0, texts.LastIndexOf("answered on retry") - 1);
+            Assert.InRange(history.FindIndex(message => message.Type == "Assistant" && message.Json.Contains(notice)), 0,
+                history.FindIndex(message => message.Type == "Assistant" && message.Json.Contains("\"answered on retry\"")) - 1);
+            Assert.Equal("Result", history[^1].Type);
+            Assert.Contains("\"subtype\": \"success\"", history[^1].Json);
+        }
+        finally
+        {
+            general.ProviderErrorAutoRetry.CliOverrides.Remove("ClaudeCodeCli");
+            await config.UpdateAsync(new UpdateFrontendConfigRequestDto { GeneralSettings = general });
+        }
+    }
+}
