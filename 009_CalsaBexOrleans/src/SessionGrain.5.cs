@@ -378,7 +378,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             toolWindowTracker?.ObserveBoundary(response);
         }
 
-        // Text, result and reasoning responses with empty content produce no message. A tool
+        // Text, status and thinking responses with empty content produce no message. A tool
         // result still "in progress" is built as a tool use. Error responses are always marked as
         // errors. Questions need at least one item.
         var message = response.Type switch

@@ -3,6 +3,7 @@ using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using CalsaBex.Models;
+using CalsaBex.Orleans;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -14,6 +15,19 @@ namespace CalsaBex.Tests;
 [Collection(HostCollection.Name)]
 public class Issue29RetryNoticeTests(HostFixture host)
 {
+    [Fact]
+    public void A_completion_that_carries_the_turns_text_ends_in_a_result_holding_it_and_a_status_is_a_notice()
+    {
+        var completion = SessionGrain.MapExecutorResponseToSessionMessage(
+            new ExecutorResponse { Type = ExecutorResponseType.Completion, Content = "the whole answer", CompletionTokens = 3 }, SessionId.New());
+        var status = SessionGrain.MapExecutorResponseToSessionMessage(
+            new ExecutorResponse { Type = ExecutorResponseType.Status, Content = "Retrying... 1/5" }, SessionId.New());
+
+        Assert.Equal(MessageType.Result, completion!.Type);
+        Assert.Equal("the whole answer", Assert.IsType<ResultContentBlock>(Assert.Single(completion.ContentBlocks)).Result);
+        Assert.Equal(MessageType.Assistant, status!.Type);
+    }
+
     [Fact]
     public async Task A_claude_turn_retried_after_a_rate_limit_stores_and_pushes_its_retry_notice_before_the_answer()
     {
