@@ -45,7 +45,7 @@ public sealed partial class ScheduledPlansController(
         var plans = projectId is { } id
             ? await planStore.ListAsync(id, cancellationToken)
             : await planStore.ListAsync(cancellationToken);
-        return Ok(plans.Select(plan => ScheduledPlanMapper.ToResponse(plan, inputFiles)).ToList());
+        return Ok(plans.Select(plan => Application.Services.ScheduledPlanMapper.ToResponse(plan, inputFiles)).ToList());
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public sealed partial class ScheduledPlansController(
     public async Task<ActionResult<ScheduledPlanResponse>> Get(string id, CancellationToken cancellationToken)
     {
         var plan = await planStore.FindAsync(id, cancellationToken);
-        return plan is null ? NotFound() : Ok(ScheduledPlanMapper.ToResponse(plan, inputFiles));
+        return plan is null ? NotFound() : Ok(Application.Services.ScheduledPlanMapper.ToResponse(plan, inputFiles));
     }
 
     /// <summary>
@@ -179,7 +179,7 @@ public sealed partial class ScheduledPlansController(
             RangeStart = query.RangeStart,
             RangeEnd = query.RangeEnd,
             DisplayTimeZone = query.DisplayTimeZone,
-            Entries = page.Select(ScheduledPlanMapper.ToOccurrenceResponse).ToList(),
+            Entries = page.Select(Application.Services.ScheduledPlanMapper.ToOccurrenceResponse).ToList(),
             NextCursor = hasMore && lastOccurrence is not null
                 ? ScheduledPlanOccurrenceCursor.Encode(new ScheduledPlanOccurrenceCursorPosition(
                     query,
@@ -200,7 +200,7 @@ public sealed partial class ScheduledPlansController(
     public async Task<ActionResult<ScheduledPlanResponse>> Create([FromBody] ScheduledPlanSaveRequest request, CancellationToken cancellationToken)
     {
         var now = timeProvider.GetUtcNow();
-        var plan = ScheduledPlanMapper.ToDomain(request, Guid.NewGuid().ToString("D"), now, null);
+        var plan = Application.Services.ScheduledPlanMapper.ToDomain(request, Guid.NewGuid().ToString("D"), now, null);
         var invalid = await ValidateAndScheduleAsync(plan, now, cancellationToken);
         if (invalid is not null)
         {
@@ -209,7 +209,7 @@ public sealed partial class ScheduledPlansController(
 
         var saved = await planStore.SaveAsync(plan, cancellationToken);
         await NotifyChangedAsync(saved.ProjectId);
-        return Ok(ScheduledPlanMapper.ToResponse(saved, inputFiles));
+        return Ok(Application.Services.ScheduledPlanMapper.ToResponse(saved, inputFiles));
     }
 
     /// <summary>
@@ -238,7 +238,7 @@ public sealed partial class ScheduledPlansController(
         }
 
         var now = timeProvider.GetUtcNow();
-        var plan = ScheduledPlanMapper.ToDomain(request, id, now, existing);
+        var plan = Application.Services.ScheduledPlanMapper.ToDomain(request, id, now, existing);
         // Scope and project are taken from the stored plan no matter what the mapper produced, so
         // an update can never move a plan to another scope or project.
         plan.Scope = existing.Scope;
@@ -260,7 +260,7 @@ public sealed partial class ScheduledPlansController(
         }
 
         await NotifyChangedAsync(saved.ProjectId);
-        return Ok(ScheduledPlanMapper.ToResponse(saved, inputFiles));
+        return Ok(Application.Services.ScheduledPlanMapper.ToResponse(saved, inputFiles));
     }
 
     /// <summary>
@@ -310,7 +310,7 @@ public sealed partial class ScheduledPlansController(
         {
             // The edit is also checked as a full plan: the override is folded into a copy, and
             // that materialized plan must pass the same validation as a saved plan.
-            var edited = ScheduledPlanOccurrenceResolver.Normalize(existing, occurrenceAt, ScheduledPlanMapper.ToOverride(request));
+            var edited = ScheduledPlanOccurrenceResolver.Normalize(existing, occurrenceAt, Application.Services.ScheduledPlanMapper.ToOverride(request));
             errors.AddRange(await validator.ValidateAsync(ScheduledPlanOccurrenceResolver.Materialize(existing, edited), now, cancellationToken));
         }
 
@@ -329,7 +329,7 @@ public sealed partial class ScheduledPlansController(
             {
                 // The same override is rebuilt from the request inside the mutation so that it is
                 // applied to the freshly read record, not to the earlier snapshot.
-                ScheduledPlanOccurrenceResolver.ApplyOccurrenceEdit(plan, occurrenceAt, ScheduledPlanMapper.ToOverride(request));
+                ScheduledPlanOccurrenceResolver.ApplyOccurrenceEdit(plan, occurrenceAt, Application.Services.ScheduledPlanMapper.ToOverride(request));
                 plan.UpdatedAt = now;
             }
             return fresh;
@@ -429,7 +429,7 @@ public sealed partial class ScheduledPlansController(
 
         // Clients are notified only after a change was actually stored.
         await NotifyChangedAsync(result.Plan.ProjectId);
-        return Ok(ScheduledPlanMapper.ToResponse(result.Plan, inputFiles));
+        return Ok(Application.Services.ScheduledPlanMapper.ToResponse(result.Plan, inputFiles));
     }
 
     private static readonly TimeSpan MaxOccurrenceRange = TimeSpan.FromDays(62);
