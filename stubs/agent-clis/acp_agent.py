@@ -8,14 +8,20 @@
 # fs/read_text_file, and the file's text is appended to the answer. Token counts in the result's
 # _meta.usage are the word counts of prompt and answer, unless the prompt asks for others with
 # "[usage input=N output=M]". Nothing is canned: everything it says comes from its input.
+# A tool started with replays=True keeps each session's assistant text in a file under the temp
+# folder and streams it back as agent_message_chunk updates on session/load, as ACP's session
+# loading replays the conversation.
 import json
+import os
 import re
 import sys
+import tempfile
 import uuid
 
 VERSION = "0.0.0 (stand-in)"
 sessions = {}
 TOOL = ["acp-agent"]
+STATE = [None]
 next_id = [1000]
 
 
@@ -45,6 +51,18 @@ def update(session_id, body):
           "params": {"sessionId": session_id, "update": body}})
 
 
+def stream(session_id, text):
+    words = re.findall(r"\s*\S+", text)
+    for word in words:
+        update(session_id, {"sessionUpdate": "agent_message_chunk",
+                            "content": {"type": "text", "text": word}})
+    return "".join(words)
+
+
+def transcript(session_id):
+    return os.path.join(STATE[0], session_id + ".txt")
+
+
 def prompt(params):
     session_id = params["sessionId"]
     if session_id not in sessions:
@@ -71,10 +89,10 @@ def prompt(params):
             answer = text + "\n" + content
         else:
             update(session_id, {"sessionUpdate": "tool_call_update", "toolCallId": call_id, "status": "failed"})
-    for index, word in enumerate(re.findall(r"\s*\S+", answer)):
-        if word:
-            update(session_id, {"sessionUpdate": "agent_message_chunk",
-                                "content": {"type": "text", "text": word}})
+    streamed = stream(session_id, answer)
+    if STATE[0]:
+        with open(transcript(session_id), "a", encoding="utf-8") as kept:
+            kept.write(streamed)
     usage = re.search(r"\[usage input=(\d+) output=(\d+)\]", text)
     input_tokens, output_tokens = ((int(usage.group(1)), int(usage.group(2))) if usage
                                    else (len(text.split()), len(answer.split())))
@@ -96,6 +114,9 @@ def handle(method, params):
         return {"sessionId": session_id}
     if method == "session/load":
         sessions[params["sessionId"]] = {"cwd": params.get("cwd")}
+        if STATE[0] and os.path.exists(transcript(params["sessionId"])):
+            with open(transcript(params["sessionId"]), encoding="utf-8") as kept:
+                stream(params["sessionId"], kept.read())
         return {}
     if method == "session/set_model":
         sessions[params["sessionId"]]["model"] = params["modelId"]
@@ -105,8 +126,11 @@ def handle(method, params):
     raise NotImplementedError(method)
 
 
-def run(tool, acp_arguments):
+def run(tool, acp_arguments, replays=False):
     TOOL[0] = tool
+    if replays:
+        STATE[0] = os.path.join(tempfile.gettempdir(), tool + "-stand-in-sessions")
+        os.makedirs(STATE[0], exist_ok=True)
     if "--version" in sys.argv[1:]:
         print(VERSION)
         return 0
