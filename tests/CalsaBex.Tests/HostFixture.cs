@@ -1,4 +1,5 @@
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
@@ -10,6 +11,7 @@ using CalsaBex.Web;
 using CalsaBex.Web.Hosting;
 using Google.Protobuf;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -141,6 +143,35 @@ public sealed class HostFixture : IAsyncLifetime
         var chat = (await CallAsync<OpenChatSessionResponse>("tallatia.session.v1.SessionsService/OpenChatSession",
             new OpenChatSessionRequest { Body = new CreateChatSessionRequest { Title = name, ProjectId = project.Id, HeroId = hero.Id.ToString() } })).Result;
         return (project.Id, folder, chat.SessionId);
+    }
+
+    /// <summary>A MessagePack client of the message hub; each push of the named methods lands in the queue with its method.</summary>
+    public async Task<HubConnection> ConnectHubAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, params string[] methods)
+    {
+        var connection = new HubConnectionBuilder().WithUrl(new Uri(Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
+        foreach (var method in methods)
+        {
+            connection.On(method, [typeof(object)], arguments =>
+            {
+                received.Enqueue((method, (IDictionary<object, object>)arguments[0]!));
+                return Task.CompletedTask;
+            });
+        }
+        await connection.StartAsync();
+        return connection;
+    }
+
+    /// <summary>The first push of the method that the test wants, waited for up to 30 seconds.</summary>
+    public static async Task<IDictionary<object, object>> ReceivedAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, string method, Func<IDictionary<object, object>, bool>? wanted = null)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until; await Task.Delay(100))
+        {
+            if (received.FirstOrDefault(item => item.Method == method && (wanted is null || wanted(item.Message))) is { Message: not null } found)
+            {
+                return found.Message;
+            }
+        }
+        throw new TimeoutException($"no {method} arrived");
     }
 
     public async Task<TResponse> CallAsync<TResponse>(string method, IMessage request)

@@ -89,44 +89,17 @@ public class Issue21HubTests(HostFixture host)
         Assert.True(failures.Count == 0, string.Join("\n", failures.Distinct()));
     }
 
-    private async Task<HubConnection> ConnectAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, params string[] methods)
-    {
-        var connection = new HubConnectionBuilder().WithUrl(new Uri(host.Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
-        foreach (var method in methods)
-        {
-            connection.On(method, [typeof(object)], arguments =>
-            {
-                received.Enqueue((method, (IDictionary<object, object>)arguments[0]!));
-                return Task.CompletedTask;
-            });
-        }
-        await connection.StartAsync();
-        return connection;
-    }
-
-    private static async Task<IDictionary<object, object>> ReceivedAsync(ConcurrentQueue<(string Method, IDictionary<object, object> Message)> received, string method, Func<IDictionary<object, object>, bool>? wanted = null)
-    {
-        for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until; await Task.Delay(100))
-        {
-            if (received.FirstOrDefault(item => item.Method == method && (wanted is null || wanted(item.Message))) is { Message: not null } found)
-            {
-                return found.Message;
-            }
-        }
-        throw new TimeoutException($"no {method} arrived");
-    }
-
     [Fact]
     public async Task A_subscribed_client_receives_a_whole_claude_turn_and_stays_connected_across_a_game_driver_round()
     {
         var (_, _, sessionId) = await host.OpenClaudeChatAsync("hub-turn");
         var received = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
-        await using var connection = await ConnectAsync(received, "ReceiveMessage", "QuavazoAdventureProbeRequested");
+        await using var connection = await host.ConnectHubAsync(received, "ReceiveMessage", "QuavazoAdventureProbeRequested");
 
         await connection.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, sessionId, "turn", "live-only", DateTime.UtcNow);
         await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
             new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "relay this turn", Mode = "Edit" } });
-        await ReceivedAsync(received, "ReceiveMessage", message => Equals(message["type"], SignalRDtoType.MessageCompleted));
+        await HostFixture.ReceivedAsync(received, "ReceiveMessage", message => Equals(message["type"], SignalRDtoType.MessageCompleted));
         // A block comes as [its ContentBlockType number, its members].
         var blocks = received.Where(item => Equals(item.Message["type"], SignalRDtoType.MessageStreaming))
             .SelectMany(item => ((object[])item.Message["messages"]).Cast<IDictionary<object, object>>())
@@ -139,7 +112,7 @@ public class Issue21HubTests(HostFixture host)
         {
             await grains.GetGameDriverGrain().RunProbeCycleAsync();
         }
-        var probe = await ReceivedAsync(received, "QuavazoAdventureProbeRequested");
+        var probe = await HostFixture.ReceivedAsync(received, "QuavazoAdventureProbeRequested");
         var verified = await connection.InvokeAsync<IDictionary<object, object>>("VerifySessionSubscription", sessionId);
 
         Assert.Contains(blocks, block => block is (MessageType.User, ContentBlockType.Text, var user) && Equals(user["text"], "relay this turn"));
@@ -155,24 +128,24 @@ public class Issue21HubTests(HostFixture host)
         var phoneReceived = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
         var deskReceived = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
         string[] events = ["RemoteVoiceInputReceived", "RemoteVoiceInputCommandRequested", "RemoteVoiceInputCommandResult", "ErrorOccurred"];
-        await using var phone = await ConnectAsync(phoneReceived, events);
-        await using var desk = await ConnectAsync(deskReceived, events);
+        await using var phone = await host.ConnectHubAsync(phoneReceived, events);
+        await using var desk = await host.ConnectHubAsync(deskReceived, events);
 
         var joined = await phone.InvokeAsync<IDictionary<object, object>>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-1", "phone");
         await desk.InvokeAsync<object>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-2", "desk");
         var accepted = await phone.InvokeAsync<IDictionary<object, object>>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "hello desk", true, "send-1", "phone");
-        var dictated = await ReceivedAsync(deskReceived, "RemoteVoiceInputReceived");
+        var dictated = await HostFixture.ReceivedAsync(deskReceived, "RemoteVoiceInputReceived");
         await phone.InvokeAsync<object>(CommandTypes.EXECUTE_REMOTE_VOICE_INPUT_COMMAND, "submit", "send it", 3L, "command-1", "phone");
-        var requested = await ReceivedAsync(deskReceived, "RemoteVoiceInputCommandRequested");
+        var requested = await HostFixture.ReceivedAsync(deskReceived, "RemoteVoiceInputCommandRequested");
         var report = new Dictionary<string, object> { ["requestId"] = "command-1", ["commandId"] = "submit", ["status"] = "failed", ["errorCode"] = "BUSY" };
         await desk.InvokeAsync<object>(CommandTypes.REPORT_REMOTE_VOICE_INPUT_COMMAND_RESULT, report);
-        var result = await ReceivedAsync(phoneReceived, "RemoteVoiceInputCommandResult");
+        var result = await HostFixture.ReceivedAsync(phoneReceived, "RemoteVoiceInputCommandResult");
         var reportedTwice = await Assert.ThrowsAsync<HubException>(() => desk.InvokeAsync<object>(CommandTypes.REPORT_REMOTE_VOICE_INPUT_COMMAND_RESULT, report));
         await phone.InvokeAsync<object>(CommandTypes.LEAVE_REMOTE_VOICE_INPUT, "leave-1", "phone");
         await desk.InvokeAsync<object>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "after leaving", false, "send-2", "desk");
         await phone.InvokeAsync<object>(CommandTypes.JOIN_REMOTE_VOICE_INPUT, "join-3", "phone");
         await desk.InvokeAsync<object>(CommandTypes.SEND_REMOTE_VOICE_INPUT, "back again", false, "send-3", "desk");
-        await ReceivedAsync(phoneReceived, "RemoteVoiceInputReceived", message => Equals(message["text"], "back again"));
+        await HostFixture.ReceivedAsync(phoneReceived, "RemoteVoiceInputReceived", message => Equals(message["text"], "back again"));
 
         Assert.Equal((RemoteVoiceInputGroup.Name, "phone"), (joined["groupName"], joined["inputInstanceId"]));
         Assert.Equal(("send-1", SignalRDtoType.RemoteVoiceInputSendAccepted), (accepted["requestId"], accepted["type"]));
@@ -180,7 +153,7 @@ public class Issue21HubTests(HostFixture host)
         Assert.Equal(("submit", "send it", phone.ConnectionId), (requested["commandId"], requested["text"], requested["senderConnectionId"]));
         Assert.Equal(("command-1", "failed", "BUSY", desk.ConnectionId, 3L), (result["requestId"], result["status"], result["errorCode"], result["receiverConnectionId"], Convert.ToInt64(result["receiverRevision"])));
         Assert.Contains("command-1", reportedTwice.Message);
-        Assert.Equal(RemoteVoiceInputErrorCodes.UnknownCommandRequest, (await ReceivedAsync(deskReceived, "ErrorOccurred"))["code"]);
+        Assert.Equal(RemoteVoiceInputErrorCodes.UnknownCommandRequest, (await HostFixture.ReceivedAsync(deskReceived, "ErrorOccurred"))["code"]);
         Assert.DoesNotContain(phoneReceived, item => item.Method == "RemoteVoiceInputReceived" && !Equals(item.Message["text"], "back again"));
     }
 }

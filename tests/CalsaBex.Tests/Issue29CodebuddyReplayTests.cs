@@ -33,14 +33,8 @@ public class Issue29CodebuddyReplayTests(HostFixture host)
             {
                 Body = new CreateChatSessionRequest { Title = "replay", ProjectId = project.Id, HeroId = hero.Id.ToString() }
             })).Result.SessionId;
-            var pushed = new ConcurrentQueue<IDictionary<object, object>>();
-            await using var connection = new HubConnectionBuilder().WithUrl(new Uri(host.Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
-            connection.On("ReceiveMessage", [typeof(object)], arguments =>
-            {
-                pushed.Enqueue((IDictionary<object, object>)arguments[0]!);
-                return Task.CompletedTask;
-            });
-            await connection.StartAsync();
+            var pushed = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
+            await using var connection = await host.ConnectHubAsync(pushed, "ReceiveMessage");
             await connection.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, sessionId, "replay", "live-only", DateTime.UtcNow);
             string[] turns = [$"v5 first ping for {cli}", $"v5 second turn for {cli}", $"v5 third turn for {cli}"];
             IReadOnlyList<MessageResponseDto> messages = [];
@@ -56,7 +50,7 @@ public class Issue29CodebuddyReplayTests(HostFixture host)
                         new GetSessionMessagesRequest { SessionId = sessionId })).Result.Messages;
                 }
             }
-            for (var attempt = 0; attempt < 50 && pushed.Count(item => Equals(item["type"], SignalRDtoType.MessageCompleted)) < turns.Length; attempt++)
+            for (var attempt = 0; attempt < 50 && pushed.Count(item => Equals(item.Message["type"], SignalRDtoType.MessageCompleted)) < turns.Length; attempt++)
             {
                 await Task.Delay(200);
             }
@@ -64,7 +58,7 @@ public class Issue29CodebuddyReplayTests(HostFixture host)
                 .Select(message => string.Concat(JsonDocument.Parse(message.ToString()).RootElement.GetProperty("contentBlocks").EnumerateArray()
                     .Select(block => block.TryGetProperty("text", out var text) ? text.GetString() : null)));
             // The last text the hub pushed for each assistant message, in the order the messages came.
-            var streamed = pushed.Where(item => item.TryGetValue("messages", out var list) && list is object[])
+            var streamed = pushed.Select(item => item.Message).Where(item => item.TryGetValue("messages", out var list) && list is object[])
                 .SelectMany(item => ((object[])item["messages"]).Cast<IDictionary<object, object>>())
                 .Where(message => (MessageType)Convert.ToInt32(message["type"]) == MessageType.Assistant)
                 .GroupBy(message => message["id"])

@@ -51,24 +51,15 @@ public class Issue29RetryNoticeTests(HostFixture host)
         try
         {
             var (_, _, sessionId) = await host.OpenClaudeChatAsync("retry29", claude);
-            var pushed = new ConcurrentQueue<IDictionary<object, object>>();
-            await using var hub = new HubConnectionBuilder().WithUrl(new Uri(host.Http.BaseAddress!, "hubs/message")).AddMessagePackProtocol().Build();
-            hub.On("ReceiveMessage", [typeof(object)], arguments =>
-            {
-                pushed.Enqueue((IDictionary<object, object>)arguments[0]!);
-                return Task.CompletedTask;
-            });
-            await hub.StartAsync();
+            var pushed = new ConcurrentQueue<(string Method, IDictionary<object, object> Message)>();
+            await using var hub = await host.ConnectHubAsync(pushed, "ReceiveMessage");
             await hub.InvokeAsync<object>(CommandTypes.SUBSCRIBE_TO_SESSION, sessionId, "retry", "live-only", DateTime.UtcNow);
 
             await host.CallAsync<PostSessionMessageResponse>("tallatia.session.v1.SessionMessagingService/PostSessionMessage",
                 new PostSessionMessageRequest { SessionId = sessionId, Body = new PostMessageRequest { Content = "answered on retry", Mode = "Edit" } });
-            for (var until = DateTime.UtcNow.AddSeconds(30); !pushed.Any(message => Equals(message["type"], SignalRDtoType.MessageCompleted)) && DateTime.UtcNow < until;)
-            {
-                await Task.Delay(100);
-            }
+            await HostFixture.ReceivedAsync(pushed, "ReceiveMessage", message => Equals(message["type"], SignalRDtoType.MessageCompleted));
             // Each pushed block comes as [its ContentBlockType number, its members]; the history comes newest first.
-            var texts = pushed.Where(message => Equals(message["type"], SignalRDtoType.MessageStreaming))
+            var texts = pushed.Select(item => item.Message).Where(message => Equals(message["type"], SignalRDtoType.MessageStreaming))
                 .SelectMany(message => ((object[])message["messages"]).Cast<IDictionary<object, object>>())
                 .SelectMany(message => ((object[])message["contentBlocks"]).Cast<object[]>())
                 .Select(block => ((IDictionary<object, object>)block[1]).TryGetValue("text", out var text) ? text as string : null).ToList();
