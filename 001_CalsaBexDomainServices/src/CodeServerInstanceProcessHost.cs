@@ -240,6 +240,10 @@ public sealed class CodeServerInstanceProcessHost(
             {
                 // The port is not listening yet.
             }
+            catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested)
+            {
+                // The probe timed out before the child answered.
+            }
 
             // Polling every 250 ms within the 20 s StartupTimeout gives at most about 80 probes,
             // fewer when probes are slow.
