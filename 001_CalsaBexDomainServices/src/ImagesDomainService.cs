@@ -806,7 +806,13 @@ public class ImagesDomainService : DomainService, IImagesDomainService
             throw new UserFriendlyException("Image ID is required", logLevel: LogLevel.Warning);
         }
 
-        return NormalizePathSegment(imageId, "Image ID");
+        var normalized = NormalizePathSegment(imageId, "Image ID");
+        if (normalized.IndexOfAny(new[] { '*', '?' }) >= 0)
+        {
+            throw new UserFriendlyException("Image ID is invalid.", logLevel: LogLevel.Warning);
+        }
+
+        return normalized;
     }
 
     private static string BuildCalreroImageUrl(string sessionId, string imageId)
