@@ -21,7 +21,7 @@ public static class ServiceProviderExtensions
         try
         {
             var uowManager = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>();
-            using var uow = uowManager.Begin();
+            using var uow = uowManager.Begin(requiresNew: true);
             try
             {
                 await func(scope.ServiceProvider);
@@ -51,7 +51,7 @@ public static class ServiceProviderExtensions
         try
         {
             var uowManager = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>();
-            using var uow = uowManager.Begin();
+            using var uow = uowManager.Begin(requiresNew: true);
             try
             {
                 await func(scope.ServiceProvider.GetRequiredService<TService>());
@@ -90,7 +90,7 @@ public static class ServiceProviderExtensions
         try
         {
             var uowManager = scope.ServiceProvider.GetRequiredService<IUnitOfWorkManager>();
-            using var uow = uowManager.Begin();
+            using var uow = uowManager.Begin(requiresNew: true);
             try
             {
                 var r = await func((TService) scope.ServiceProvider.GetRequiredService(serviceType));
