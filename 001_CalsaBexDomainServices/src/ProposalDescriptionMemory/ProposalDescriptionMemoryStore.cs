@@ -1012,11 +1012,9 @@ public class ProposalDescriptionMemoryStore(
                     document.RetrievalSummary.UsedMemories,
                     document.RetrievalSummary.OptimizationDirection,
                     graphUpdate.HasGraphEvidence),
-                ScoreHint = document.QualityScore > 0
-                    ? document.QualityScore
-                    : CalculateScoreHint(
-                        document.RetrievalSummary.UsedMemories,
-                        graphUpdate.StoredCorrections.Count),
+                ScoreHint = CalculateScoreHint(
+                    document.RetrievalSummary.UsedMemories,
+                    graphUpdate.StoredCorrections.Count),
                 UpdatedAtUtc = document.UpdatedAtUtc == default ? now : document.UpdatedAtUtc
             });
         }
