@@ -44,7 +44,7 @@ public sealed class VsCodeServerManager
                 "PCode.VsCodeServer.Disabled",
                 null,
                 SupportedCapabilities,
-                BuildBaseUrl(codeServerSettings.Host, codeServerSettings.Port),
+                BuildBaseUrlOrEmpty(codeServerSettings.Host, codeServerSettings.Port),
                 codeServerSettings.Host,
                 codeServerSettings.Port,
                 codeServerSettings.AuthMode,
@@ -61,7 +61,7 @@ public sealed class VsCodeServerManager
             status.ErrorCode,
             status.LastError,
             SupportedCapabilities,
-            BuildBaseUrl(codeServerSettings.Host, codeServerSettings.Port),
+            BuildBaseUrlOrEmpty(codeServerSettings.Host, codeServerSettings.Port),
             codeServerSettings.Host,
             codeServerSettings.Port,
             codeServerSettings.AuthMode,
@@ -308,6 +308,18 @@ public sealed class VsCodeServerManager
         {
             Path = "/"
         }.Uri.ToString();
+    }
+
+    private static string BuildBaseUrlOrEmpty(string host, int port)
+    {
+        try
+        {
+            return BuildBaseUrl(host, port);
+        }
+        catch (Exception ex) when (ex is UriFormatException or ArgumentOutOfRangeException)
+        {
+            return string.Empty;
+        }
     }
 
     /// <summary>
