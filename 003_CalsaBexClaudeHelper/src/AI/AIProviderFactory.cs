@@ -273,8 +273,8 @@ namespace CalsaBex.ClaudeHelper.AI
 
         private static string BuildDynamicCacheKey(AIProviderType providerType, ProviderConfiguration configuration)
         {
-            // The API key value is left out and only its presence is recorded, so two
-            // configurations that differ only in key text share one cached instance.
+            // The API key value is part of the hashed payload, so configurations that differ
+            // only in key text get separate cached instances.
             var payload = new
             {
                 providerType = providerType.ToString(),
@@ -286,6 +286,7 @@ namespace CalsaBex.ClaudeHelper.AI
                 executablePath = configuration.ExecutablePath,
                 apiEndpoint = configuration.ApiEndpoint,
                 hasApiKey = !string.IsNullOrWhiteSpace(configuration.ApiKey),
+                apiKey = configuration.ApiKey,
                 settings = configuration.Settings
                     .OrderBy(pair => pair.Key, StringComparer.Ordinal)
                     .Select(pair => $"{pair.Key}={pair.Value}")
