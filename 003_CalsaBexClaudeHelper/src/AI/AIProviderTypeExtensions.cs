@@ -215,13 +215,12 @@ namespace CalsaBex.ClaudeHelper.AI
             if (value.Contains('-'))
             {
                 // Each segment is title-cased; e.g. "gemini-cli" becomes "GeminiCli". An empty
-                // segment, as in "a--b" or a trailing hyphen, makes part[0] throw
-                // IndexOutOfRangeException.
+                // segment, as in "a--b" or a trailing hyphen, contributes nothing.
                 var parts = value.Split('-');
                 return string.Join("", parts.Select(part =>
                 {
                     // 将每个部分首字母大写
-                    return char.ToUpperInvariant(part[0]) + part[1..].ToLowerInvariant();
+                    return part.Length == 0 ? part : char.ToUpperInvariant(part[0]) + part[1..].ToLowerInvariant();
                 }));
             }
 
