@@ -625,12 +625,19 @@ public sealed class ACPSession : IACPSession, IAcpAgentCallback
                     var remaining = byteLimit - totalBytes;
                     if (remaining > 0)
                     {
-                        outputBuffer.Append(buffer, 0, (int)remaining);
+                        lock (outputBuffer)
+                        {
+                            outputBuffer.Append(buffer, 0, (int)remaining);
+                        }
                     }
-                    break;
+                    totalBytes = byteLimit;
+                    continue;
                 }
 
-                outputBuffer.Append(buffer, 0, bytesRead);
+                lock (outputBuffer)
+                {
+                    outputBuffer.Append(buffer, 0, bytesRead);
+                }
                 totalBytes += (ulong)bytesRead;
             }
         }
@@ -665,7 +672,11 @@ public sealed class ACPSession : IACPSession, IAcpAgentCallback
             byteLimit = ulong.MaxValue;
         }
 
-        var output = outputBuffer.ToString();
+        string output;
+        lock (outputBuffer)
+        {
+            output = outputBuffer.ToString();
+        }
         var truncated = (ulong)output.Length >= byteLimit && byteLimit != ulong.MaxValue;
 
         TerminalExitStatus? exitStatus = null;
