@@ -76,11 +76,12 @@ public sealed class PiCliProvider : IAIProvider, IVersionedAIProvider, IAsyncDis
         var usage = new TokenUsage();
         var completedAt = DateTimeOffset.UtcNow;
 
-        // Consumes the whole stream and folds it into one response; only Content chunks are
-        // appended, so ContentDelta text from this provider is not part of Content.
+        // Consumes the whole stream and folds it into one response; Content and ContentDelta
+        // chunks are appended to form the response Content.
         await foreach (var chunk in StreamCoreAsync(request, null, cancellationToken))
         {
-            if (chunk.Type == StreamingChunkType.Content && HasMeaningfulChunkContent(chunk.Content))
+            if ((chunk.Type == StreamingChunkType.Content || chunk.Type == StreamingChunkType.ContentDelta)
+                && HasMeaningfulChunkContent(chunk.Content))
             {
                 _ = responseBuilder.Append(chunk.Content);
             }
@@ -1121,12 +1122,9 @@ public sealed class PiCliProvider : IAIProvider, IVersionedAIProvider, IAsyncDis
                 return null;
             }
 
-            // Text that neither extends nor repeats the segment is appended to the current segment
-            // as is, rather than starting a new one; only completion events open a new segment on
-            // divergence.
-            _currentSegmentText += text;
-            HasVisibleAssistantContent = true;
-            return new PiResponseSegmentUpdate(_currentSegmentId!, text, false);
+            // Text that neither extends nor repeats the segment opens a new segment, so later
+            // cumulative snapshots of that message extend it.
+            return StartNewSegment(text);
         }
 
         public PiResponseSegmentUpdate? ReconcileCompletion(string text)
