@@ -569,12 +569,15 @@ public sealed class QoderCliProvider : IAIProvider, IVersionedAIProvider, IAsync
     }
 
     /// <summary>
-    /// The key is the trimmed cession value alone. A null or blank cession yields null, which turns
-    /// off both session lookup and binding for that request.
+    /// The key combines the trimmed cession value with the working directory, executable path and
+    /// model. A null or blank cession yields null, which turns off both session lookup and binding
+    /// for that request.
     /// </summary>
     private static string? BuildBindingKey(CessionId? cessionId, string? workingDirectory, string? executablePath, string? model)
     {
         var baseKey = cessionId?.Value;
-        return string.IsNullOrWhiteSpace(baseKey) ? null : baseKey.Trim();
+        return string.IsNullOrWhiteSpace(baseKey)
+            ? null
+            : string.Join('\u001F', baseKey.Trim(), workingDirectory ?? string.Empty, executablePath ?? string.Empty, model ?? string.Empty);
     }
 }
