@@ -115,7 +115,7 @@ public class WebSocketPlatformConfiguration : IAcpPlatformConfiguration
     /// <summary>
     /// Gets or sets the additional environment variables to set when starting the process.
     /// </summary>
-    public Dictionary<string, string> EnvironmentVariables { get; set; }
+    public Dictionary<string, string> EnvironmentVariables { get; set; } = new Dictionary<string, string>();
 
     /// <summary>
     /// Validates this configuration.
