@@ -75,9 +75,9 @@ public sealed class AcpAgentClient : IAcpAgentClient
     public Task CancelAsync(CancelNotification notification, CancellationToken cancellationToken = default)
     {
         ThrowIfDisposed();
-        // Sent through the request-style invoke rather than as a one-way notification, so the
-        // returned task completes only when the agent answers.
-        return _rpcClient.InvokeAsync("session/cancel", notification, cancellationToken);
+        // Sent as a one-way notification; the agent sends no reply, so the returned task
+        // completes once the message is written.
+        return _rpcClient.NotifyAsync("session/cancel", notification);
     }
 
     /// <inheritdoc />
@@ -114,7 +114,7 @@ public sealed class AcpAgentClient : IAcpAgentClient
     public Task ExtNotificationAsync(string method, JsonElement notification, CancellationToken cancellationToken = default)
     {
         ThrowIfDisposed();
-        return _rpcClient.InvokeAsync(method, notification, cancellationToken);
+        return _rpcClient.NotifyAsync(method, notification);
     }
 
     /// <summary>

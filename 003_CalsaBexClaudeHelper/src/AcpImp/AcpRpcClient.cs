@@ -71,6 +71,13 @@ public sealed class AcpRpcClient : IAcpRpcClient
     }
 
     /// <inheritdoc />
+    public Task NotifyAsync(string method, object? parameter = null)
+    {
+        ThrowIfDisposed();
+        return _rpc.NotifyWithParameterObjectAsync(method, parameter);
+    }
+
+    /// <inheritdoc />
     public async Task<T> InvokeAsync<T>(string method, object? parameter = null, CancellationToken cancellationToken = default)
     {
         ThrowIfDisposed();

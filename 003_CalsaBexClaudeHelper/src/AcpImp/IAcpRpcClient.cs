@@ -22,6 +22,14 @@ public interface IAcpRpcClient : IAsyncDisposable
     Task InvokeAsync(string method, object? parameter = null, CancellationToken cancellationToken = default);
 
     /// <summary>
+    /// Sends a JSON-RPC notification, which the remote side does not answer.
+    /// </summary>
+    /// <param name="method">The JSON-RPC method name</param>
+    /// <param name="parameter">Optional parameter payload</param>
+    /// <returns>A task that completes when the notification is written</returns>
+    Task NotifyAsync(string method, object? parameter = null);
+
+    /// <summary>
     /// Invokes a remote JSON-RPC method and waits for a response.
     /// </summary>
     /// <typeparam name="T">The expected return type</typeparam>
