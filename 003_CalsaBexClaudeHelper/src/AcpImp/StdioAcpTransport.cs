@@ -36,6 +36,7 @@ public sealed class StdioAcpTransport : IAcpTransport
     private StreamReader? _stdout;
     private readonly Channel<string> _messageChannel = Channel.CreateUnbounded<string>();
     private int _isDisposed;
+    private bool _disposing;
     private Task? _receiveTask;
 
     public bool IsConnected => _process is { HasExited: false } && _isDisposed == 0;
@@ -80,10 +81,27 @@ public sealed class StdioAcpTransport : IAcpTransport
 
         _process = new Process { StartInfo = startInfo };
 
+        // Stderr is read continuously so the tool never waits on a full pipe; lines are kept only
+        // until startup has been checked.
+        var startupStderr = new StringBuilder();
+        var captureStderr = true;
+        _process.ErrorDataReceived += (_, e) =>
+        {
+            if (e.Data == null)
+                return;
+            lock (startupStderr)
+            {
+                if (captureStderr)
+                    startupStderr.AppendLine(e.Data);
+            }
+        };
+
         if (!_process.Start())
         {
             throw new InvalidOperationException($"Failed to start process: {_executablePath}");
         }
+
+        _process.BeginErrorReadLine();
 
         _logger?.LogInformation("Started stdio transport process with PID: {Pid}", _process.Id);
         if (_processOwnershipTracker is not null)
@@ -103,10 +121,21 @@ public sealed class StdioAcpTransport : IAcpTransport
 
         if (_process.HasExited)
         {
-            // Stderr is redirected but read only here; it is read to the end once the process has
-            // exited, which is why this read can finish.
-            var output = await _process.StandardError.ReadToEndAsync(cancellationToken);
+            // Waiting for exit also waits for the redirected streams to end, so the collected
+            // stderr lines are complete.
+            await _process.WaitForExitAsync(cancellationToken);
+            string output;
+            lock (startupStderr)
+            {
+                output = startupStderr.ToString();
+            }
             throw new InvalidOperationException($"Process exited unexpectedly during startup: {output}");
+        }
+
+        lock (startupStderr)
+        {
+            captureStderr = false;
+            startupStderr.Clear();
         }
 
         _logger?.LogInformation("Stdio transport connected successfully");
@@ -294,9 +323,9 @@ public sealed class StdioAcpTransport : IAcpTransport
     /// </summary>
     public async Task DisconnectAsync(CancellationToken cancellationToken = default)
     {
-        // Only the disposed flag is checked, so calling this before ConnectAsync just does nothing
-        // because _process is null.
-        if (_isDisposed == 1)
+        // Only the disposed and disposing flags are checked, so calling this before ConnectAsync
+        // just does nothing because _process is null.
+        if (_isDisposed == 1 && !_disposing)
             return;
 
         _logger?.LogDebug("Disconnecting stdio transport");
@@ -341,9 +370,11 @@ public sealed class StdioAcpTransport : IAcpTransport
     public async ValueTask DisposeAsync()
     {
         // Interlocked.Exchange makes sure only the first caller disposes; the flag is set before
-        // DisconnectAsync, which therefore runs its body directly.
+        // DisconnectAsync, and _disposing lets DisconnectAsync still run its body.
         if (Interlocked.Exchange(ref _isDisposed, 1) == 1)
             return;
+
+        _disposing = true;
 
         await DisconnectAsync();
 
@@ -352,12 +383,15 @@ public sealed class StdioAcpTransport : IAcpTransport
 
         // Second kill attempt for when the wait in DisconnectAsync was cut short or failed; the
         // wait is capped at one second.
-        if (_process != null && !_process.HasExited)
+        if (_process != null)
         {
             try
             {
-                _process.Kill(entireProcessTree: true);
-                _process.WaitForExit(1000);
+                if (!_process.HasExited)
+                {
+                    _process.Kill(entireProcessTree: true);
+                    _process.WaitForExit(1000);
+                }
             }
             catch (Exception ex)
             {
