@@ -369,6 +369,7 @@ public class FilePromptLoaderV2 : IPromptLoader
     /// </summary>
     private (PromptTemplate? Prompt, bool Success) LoadPromptFileV2(string metadataFilePath)
     {
+        var strictValidationFailed = false;
         try
         {
             _logger.LogInformation("Loading V2 prompt file: {MetadataFilePath}", metadataFilePath);
@@ -450,6 +451,7 @@ public class FilePromptLoaderV2 : IPromptLoader
                 // In Strict mode, throw exception for invalid templates
                 if (_options.TemplateValidationMode == TemplateValidationMode.Strict)
                 {
+                    strictValidationFailed = true;
                     throw new InvalidOperationException(validationMessage);
                 }
 
@@ -490,7 +492,7 @@ public class FilePromptLoaderV2 : IPromptLoader
             _logger.LogError(ex, "JSON parsing error in file: {MetadataFilePath}", metadataFilePath);
             return (null, false);
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!strictValidationFailed)
         {
             _logger.LogError(ex, "Error loading V2 prompt file: {MetadataFilePath}", metadataFilePath);
             return (null, false);
