@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 using HandlebarsDotNet;
+using HandlebarsDotNet.IO;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using CalsaBex.ClaudeHelper.Prompts.Configuration;
@@ -50,6 +51,7 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
 
         // Create Handlebars context with default configuration
         _handlebarsContext = Handlebars.Create();
+        _handlebarsContext.Configuration.FormatterProviders.Add(new LowercaseBoolFormatter());
 
         // Register custom helpers
         RegisterCustomHelpers();
@@ -80,10 +82,6 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
 
             // Render template
             string output = compiledTemplate(parameters ?? new Dictionary<string, object?>());
-
-            // Post-process: Convert Python-style boolean values to proper JSON format
-            // This handles when booleans are serialized in templates
-            output = output.Replace("True", "true").Replace("False", "false");
 
             _logger.LogDebug("Handlebars template rendered successfully. Output preview: {Preview}",
                 output.Length > 200 ? output.Substring(0, 200) + "..." : output);
@@ -341,6 +339,20 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
             System.Collections.IEnumerable enumerable when value is not string => $"[{enumerable.OfType<object>().Count()} items]",
             _ => value.GetType().Name
         };
+    }
+
+    /// <summary>
+    /// Writes boolean values as lowercase true and false.
+    /// </summary>
+    private sealed class LowercaseBoolFormatter : IFormatter, IFormatterProvider
+    {
+        public void Format<T>(T value, in EncodedTextWriter writer) => writer.Write((bool)(object)value! ? "true" : "false", false);
+
+        public bool TryCreateFormatter(Type type, out IFormatter formatter)
+        {
+            formatter = this;
+            return type == typeof(bool);
+        }
     }
 }
 
