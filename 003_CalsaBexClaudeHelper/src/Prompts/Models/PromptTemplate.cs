@@ -135,7 +135,11 @@ public partial class PromptTemplate
         var handlebarsMatches = HandlebarsPlaceholderRegex().Matches(userPrompt);
         foreach (Match match in handlebarsMatches)
         {
-            placeholders.Add(match.Groups[1].Value);
+            var name = match.Groups[1].Value;
+            if (name != "else" && name != "this")
+            {
+                placeholders.Add(name);
+            }
         }
 
         // Legacy placeholders: {parameter} or { parameter } (single brace only)
