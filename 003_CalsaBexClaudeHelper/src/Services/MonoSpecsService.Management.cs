@@ -343,12 +343,21 @@ public partial class MonoSpecsService : IMonoSpecsService
             var configPath = ResolveConfigPath(projectPath);
             Directory.CreateDirectory(Path.GetDirectoryName(configPath)!);
 
+            var existingConfig = await GetConfigCoreAsync(projectPath);
+            var repositories = NormalizeRepositoryInputs(request.Repositories);
+            foreach (var repository in repositories)
+            {
+                repository.Ui = (existingConfig.Repositories ?? new List<MonoSpecsRepositoryConfig>())
+                    .FirstOrDefault(existing => string.Equals(
+                        existing.Path?.Trim(), repository.Path, StringComparison.OrdinalIgnoreCase))?.Ui;
+            }
+
             var config = new MonoSpecsConfig
             {
                 Version = NormalizeRequiredString(request.Version, DefaultMonoSpecsVersion),
                 RepoDir = NormalizeRequiredString(request.RepoDirectory, DefaultRepoDirectory),
                 CommitWhenArchive = request.CommitWhenArchive,
-                Repositories = NormalizeRepositoryInputs(request.Repositories),
+                Repositories = repositories,
                 Metadata = MonoSpecsMetadataCodec.BuildNested(NormalizeMetadataInputs(request.Metadata))
             };
 

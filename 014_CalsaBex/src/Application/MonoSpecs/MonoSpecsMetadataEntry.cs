@@ -25,5 +25,6 @@ public sealed record MonoSpecsMetadataIssue(
 /// </summary>
 public sealed class MonoSpecsRepositoryUiConfig
 {
+    [YamlDotNet.Serialization.YamlMember(Alias = "collapse_to_more")]
     public bool? CollapseToMore { get; set; }
 }
