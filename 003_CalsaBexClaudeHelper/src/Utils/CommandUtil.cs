@@ -216,7 +216,8 @@ public static class CommandUtil
             string.Join(" ", arguments.Select(argument => $"\"{argument}\""));
         // TrimEnd removes the trailing space left when there are no arguments, e.g. "\"a.cmd\" "
         // becomes "\"a.cmd\"".
-        startInfo.ArgumentList.Add($"\"{commandLine.TrimEnd()}\"");
+        startInfo.Arguments = string.Join(" ", startInfo.ArgumentList) + $" \"{commandLine.TrimEnd()}\"";
+        startInfo.ArgumentList.Clear();
     }
 
     private static string EscapeArgument(string? argument)
