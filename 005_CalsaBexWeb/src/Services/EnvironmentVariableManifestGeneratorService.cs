@@ -19,7 +19,7 @@ public sealed class EnvironmentVariableManifestGeneratorService : IEnvironmentVa
     /// "DbPasswordHash" or "ApiKeys__X" also count as sensitive.
     /// </summary>
     private static readonly Regex SensitiveKeyPattern = new(
-        "(password|pwd|secret|token|apikey|connectionstring)",
+        "(password|pwd|secret|token|apikey|connectionstring|passphrase|credential|signing|privatekey|encryptionkey|(^|_)key$)",
         RegexOptions.Compiled | RegexOptions.IgnoreCase);
     private static readonly HashSet<string> ExcludedConfigurationPaths = new(StringComparer.OrdinalIgnoreCase)
     {
