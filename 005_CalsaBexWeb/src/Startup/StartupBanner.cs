@@ -251,13 +251,17 @@ public class StartupBanner
         try
         {
             // The guard runs before the connection string is read, so a retired PostgreSQL setting
-            // throws InvalidOperationException. The catch below turns that into a yellow line, so
-            // it reaches DisplayAsync only if thrown elsewhere.
+            // throws InvalidOperationException. That exception is rethrown to DisplayAsync so
+            // startup stops.
             LegacyDatabaseConfigurationGuard.ValidateOrThrow(_configuration);
 
             var connectionString = _configuration.GetConnectionString("Default");
             Console.WriteLine($"Provider: Sqlite");
             Console.WriteLine($"Database: {ExtractSqliteDbPath(connectionString)}");
+        }
+        catch (InvalidOperationException)
+        {
+            throw;
         }
         catch (Exception ex)
         {
