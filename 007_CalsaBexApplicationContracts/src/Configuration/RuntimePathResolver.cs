@@ -116,11 +116,11 @@ public static class RuntimePathResolver
 
         // This covers the default case, where a blank value or a spelling such as "data/" resolves
         // "./data" against the working directory.
-        return ResolvePathFromCurrentDirectory(
+        return Path.TrimEndingDirectorySeparator(ResolvePathFromCurrentDirectory(
             string.IsNullOrWhiteSpace(configuredDataRootPath)
                 ? DefaultRelativeDataRootPath
                 : configuredDataRootPath.Trim(),
-            resolvedCurrentDirectory);
+            resolvedCurrentDirectory));
     }
 
     /// <summary>
