@@ -193,7 +193,10 @@ public static class AgentTemplateLanguageFilter
         var normalizedAlias = trimmedLanguage.Replace('_', '-').ToLowerInvariant();
         var normalizedLanguage = CatalogLanguageAliases.TryGetValue(normalizedAlias, out var catalogLanguage)
             ? catalogLanguage
-            : trimmedLanguage;
+            : !string.Equals(normalizedAlias, GenericChineseLanguage, StringComparison.Ordinal) &&
+              LocaleAliases.TryGetValue(normalizedAlias, out var localeLanguage)
+                ? localeLanguage
+                : trimmedLanguage;
 
         // Ordinal duplicate check keeps the first occurrence, so Language stays ahead of
         // AvailableLanguages.
