@@ -219,16 +219,17 @@ public partial class HealthController : ControllerBase
         }
 
         string version;
-        // The version lookup runs inside the runtime-environment scope. The model validation below
-        // runs after the scope has been disposed.
+        HealthStatusDto health;
+        // The version lookup and the model validation both run inside the runtime-environment
+        // scope.
         using (AgentCliRuntimeEnvironmentScope.Push(runtimeEnvironment))
         {
             version = await _cliVersionService.GetCliVersionAsync(descriptor.ProviderType, cancellationToken);
+            health = await CheckModelValidationHealthAsync(descriptor, model, cancellationToken);
         }
 
         // The model check sets ResolvedExecutablePath here, because it does not go through
         // CheckMonitoringDescriptorsAsync.
-        var health = await CheckModelValidationHealthAsync(descriptor, model, cancellationToken);
         health.ResolvedExecutablePath = resolvedExecutablePath;
         return MapChannelDto(descriptor, health, version);
     }
