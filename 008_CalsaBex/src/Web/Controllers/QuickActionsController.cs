@@ -89,7 +89,7 @@ namespace CalsaBex.Web.Controllers
                     {
                         Code = "EXECUTION_FAILED",
                         Message = "An unexpected error occurred",
-                        Details = ex.ToString(),
+                        Details = string.Empty,
                         CorrelationId = request?.CorrelationId ?? string.Empty
                     }
                 });
