@@ -80,8 +80,8 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
     {
         await EnsureStateInitializedAsync();
         _logger.LogInformation("Cancelling operation for CodexGrain {CessionId}", _state.State.CessionId.Value);
-        // CancelAsync does nothing when no run has started since activation. After a run ends the
-        // source is still kept, so cancelling then has no effect on later runs.
+        // CancelAsync does nothing when no run has started since activation. After a run ends its
+        // source is released, so cancelling then likewise has no effect on later runs.
         if (_cancellationTokenSource == null)
         {
             _logger.LogDebug(
@@ -243,13 +243,13 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
 
         var responseCount = 0;
         var succeeded = false;
-        // A new run replaces the previous source. The old one is disposed without being cancelled,
-        // so it must not be disposed while an earlier run on this grain still reads its token.
-        _cancellationTokenSource?.Dispose();
+        // A new run replaces the previous source in the field. Each run keeps its own source and
+        // disposes it when it finishes, so an earlier run still reading its token is unaffected.
         // Linked to the caller's token so that either CancelAsync or the caller's own cancellation
         // stops the provider stream, the question broker and the state writes below.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
-        var userQuestionBroker = CreateUserQuestionBroker(interactiveUserInput, _cancellationTokenSource.Token);
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
+        var userQuestionBroker = CreateUserQuestionBroker(interactiveUserInput, runCancellationTokenSource.Token);
         if (userQuestionBroker is not null)
         {
             request = request with
@@ -277,7 +277,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
 
         try
         {
-            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
                 // Question state changes collected by the broker (asked, answered, cancelled) are
                 // flushed before each chunk so the client sees them in order with the stream.
@@ -348,7 +348,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                 responseCount++;
                 _state.State.MessageCount++;
                 _state.State.LastActivityAt = DateTime.UtcNow;
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
                 yield return mapped;
             }
 
@@ -363,7 +363,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             await statisticsTracker.PersistAsync(token);
 
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
             _logger.LogInformation(
                 "CodexGrain provider execution completed: sessionId={SessionId}, cessionId={CessionId}, provider={ProviderName}, mode={Mode}, workingDirectory={WorkingDirectory}, streamedResponses={StreamedResponses}",
                 _state.State.SessionId?.Value ?? "(none)",
@@ -400,7 +400,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             {
                 // The outcome is "cancelled" if either the grain's own source or the caller's
                 // token was cancelled, and "failed" otherwise.
-                var outcome = _cancellationTokenSource.IsCancellationRequested || token.IsCancellationRequested
+                var outcome = runCancellationTokenSource.IsCancellationRequested || token.IsCancellationRequested
                     ? "cancelled"
                     : "failed";
                 _logger.LogWarning(
@@ -413,6 +413,13 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
                     _state.State.WorkingDirectory,
                     responseCount);
             }
+
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource.Dispose();
         }
     }
 
