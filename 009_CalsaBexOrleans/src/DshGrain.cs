@@ -431,7 +431,9 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var bufferedCompletionText = _completionTextBuffer.ToString();
+            var bufferedCompletionText = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // A completion carries the buffered text only when no text delta was seen this turn;
             // otherwise the caller already has the text from the deltas and would show it twice.
             var shouldEmitCompletionContent = !_sawTextDeltaInCurrentTurn;
