@@ -40,6 +40,7 @@ internal sealed class GameDriverGrain : Grain, IGameDriverGrain
     private readonly IPersistentState<GameDriverState> _state;
     private IGrainTimer? _timer;
     private TimeSpan? _scheduledProbeInterval;
+    private bool _settlementInProgress;
 
     public GameDriverGrain(
         ILogger<GameDriverGrain> logger,
@@ -203,10 +204,18 @@ internal sealed class GameDriverGrain : Grain, IGameDriverGrain
         // time instead of waiting for another ack.
         activeRound.SettlementRequestedAtUtc = acknowledgedAtUtc;
         activeRound.SettlementStatus = SettlementStatusPlanning;
-        await _state.WriteStateAsync();
-        _logger.LogInformation("Accepted QuavaZo probe ack for probe {ProbeId} hero {HeroId}; settling round {RoundId}", request.ProbeId, request.HeroId, activeRound.RoundId);
+        _settlementInProgress = true;
+        try
+        {
+            await _state.WriteStateAsync();
+            _logger.LogInformation("Accepted QuavaZo probe ack for probe {ProbeId} hero {HeroId}; settling round {RoundId}", request.ProbeId, request.HeroId, activeRound.RoundId);
 
-        await SettleAndDispatchRoundAsync(activeRound, acknowledgedAtUtc);
+            await SettleAndDispatchRoundAsync(activeRound, acknowledgedAtUtc);
+        }
+        finally
+        {
+            _settlementInProgress = false;
+        }
     }
 
     public async Task ReportAdventureReadinessAsync(QuavazoAdventureReadinessReportRequest request)
@@ -323,6 +332,11 @@ internal sealed class GameDriverGrain : Grain, IGameDriverGrain
         if (activeRound is null)
         {
             return false;
+        }
+
+        if (_settlementInProgress)
+        {
+            return true;
         }
 
         NormalizeRoundState(activeRound);
