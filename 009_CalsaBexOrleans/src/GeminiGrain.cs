@@ -375,9 +375,9 @@ namespace CalsaBex.Orleans
             // Clamped at zero so a backwards clock step never gives a negative duration.
             var elapsedMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
 
-            // Whitespace-only deltas are neither emitted nor buffered, and they do not mark the
+            // Empty deltas are neither emitted nor buffered, and they do not mark the
             // turn as having streamed text.
-            if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+            if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
             {
                 _completionTextBuffer.Append(chunk.Content);
                 _sawTextDeltaInCurrentTurn = true;
