@@ -449,7 +449,9 @@ public partial class GitHubCopilotGrain(
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var resultContent = _completionTextBuffer.ToString();
+            var resultContent = !string.IsNullOrEmpty(chunk.Content)
+                ? chunk.Content
+                : _completionTextBuffer.ToString();
             LogResultPipeline("generation", sessionLogValue, "completion", "success", resultContent.Length);
             // A completion only carries the buffered text when no top-level text delta was seen
             // this turn; otherwise the caller already streamed that text and repeating it would
