@@ -112,8 +112,15 @@ public sealed class OmniRouteHealthMonitorGrain(
             // state.
             _latestSnapshot = CloneSnapshot(snapshot);
 
-            var settings = await probeService.ReadNormalizedSettingsAsync();
-            await messageService.SendOmniRouteStatusSummaryUpdatedAsync(probeService.BuildResponse(settings, snapshot));
+            try
+            {
+                var settings = await probeService.ReadNormalizedSettingsAsync();
+                await messageService.SendOmniRouteStatusSummaryUpdatedAsync(probeService.BuildResponse(settings, snapshot));
+            }
+            catch (Exception publishEx)
+            {
+                logger.LogError(publishEx, "OmniRoute status publish failed");
+            }
         }
         catch (Exception ex)
         {
