@@ -161,12 +161,22 @@ internal sealed class HeroGameGrain(ILogger<HeroGameGrain> logger, IGrainFactory
             }
 
             var progressionGrain = grainFactory.GetHeroProgressionGrain();
+            var forwardedCount = 0;
 
             foreach (var progressionEvent in drainedEvents)
             {
-                // Cancelling partway leaves the undrained events in the local list. Those events
-                // are lost, and their counts and ids are never released.
+                // Cancelling partway puts the undrained events back in the queue with their
+                // counts and ids still reserved, so a later flush forwards them.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    foreach (var remainingEvent in drainedEvents.GetRange(forwardedCount, drainedEvents.Count - forwardedCount))
+                    {
+                        _pendingEvents.Enqueue(remainingEvent);
+                    }
+                }
+
                 cancellationToken.ThrowIfCancellationRequested();
+                forwardedCount++;
 
                 try
                 {
