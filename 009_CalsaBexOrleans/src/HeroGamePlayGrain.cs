@@ -36,6 +36,7 @@ namespace CalsaBex.Orleans
         private readonly List<HeroGamePlayQueuedRequest> _pendingRequests;
         private IGrainTimer? _timer;
         private int _isPlaybackLoopRunning;
+        private bool _isCompletionRunning;
 
         public HeroGamePlayGrain(
             ILogger<HeroGamePlayGrain> logger,
@@ -175,10 +176,17 @@ namespace CalsaBex.Orleans
                 _pendingRequests.Count);
 
             // Only one run is active at a time. A new request starts immediately only when nothing
-            // is active. Otherwise it waits for ProcessPendingQueueAsync.
-            if (_state.State.ActiveRun == null)
+            // is active and no playback loop is running. Otherwise it waits for ProcessPendingQueueAsync.
+            if (_state.State.ActiveRun == null && Interlocked.CompareExchange(ref _isPlaybackLoopRunning, 1, 0) == 0)
             {
-                await TryStartNextQueuedRunAsync();
+                try
+                {
+                    await TryStartNextQueuedRunAsync();
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref _isPlaybackLoopRunning, 0);
+                }
             }
 
             if (_state.State.ActiveRun != null &&
@@ -216,7 +224,7 @@ namespace CalsaBex.Orleans
 
             _state.State.ProcessedProbeIds ??= new HashSet<string>();
             var shouldPersist = !_state.RecordExists;
-            if (TryRecoverStuckCompletion(DateTime.UtcNow))
+            if (!_isCompletionRunning && TryRecoverStuckCompletion(DateTime.UtcNow))
             {
                 shouldPersist = true;
             }
@@ -523,12 +531,13 @@ namespace CalsaBex.Orleans
                 return;
             }
 
+            _isCompletionRunning = true;
             _state.State.IsCompletionInProgress = true;
             _state.State.UpdatedAtUtc = DateTime.UtcNow;
-            await _state.WriteStateAsync();
 
             try
             {
+                await _state.WriteStateAsync();
                 run.Status = "completed";
                 run.CurrentStepIndex = run.TotalSteps;
                 run.EndsAtUtc = completedAtUtc;
@@ -574,6 +583,7 @@ namespace CalsaBex.Orleans
 
                 // The stored copy includes the outcome. ActiveRun is cleared in the same write, so
                 // only one of the two ever holds this run after it is saved.
+                _isCompletionRunning = false;
                 _state.State.LastCompletedRun = CloneRun(run, true);
                 _state.State.ActiveRun = null;
                 _state.State.CompletionAvailableAtUtc = null;
@@ -585,6 +595,7 @@ namespace CalsaBex.Orleans
             }
             catch
             {
+                _isCompletionRunning = false;
                 _state.State.IsCompletionInProgress = false;
                 _state.State.UpdatedAtUtc = DateTime.UtcNow;
                 await _state.WriteStateAsync();
