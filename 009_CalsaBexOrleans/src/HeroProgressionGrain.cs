@@ -84,6 +84,9 @@ internal sealed class HeroProgressionGrain : Grain, IHeroProgressionGrain
 
         // The task is cached so concurrent callers share a single backfill instead of each
         // starting their own.
+        if (_initializationTask is { IsFaulted: true } or { IsCanceled: true })
+            _initializationTask = null;
+
         return _initializationTask ??= InitializeCoreAsync();
     }
 
