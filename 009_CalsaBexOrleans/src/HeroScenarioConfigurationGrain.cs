@@ -231,7 +231,12 @@ internal sealed class HeroScenarioConfigurationGrain : Grain, IHeroScenarioConfi
             // Settings are created only when a scene projection exists. The projected key may
             // replace a stored key that is no longer registered, or fill in an empty one.
             settings ??= GetOrCreateUiMasterSceneSettingsState();
-            var projectedSceneKey = ResolveProjectedUiMasterSceneKey(settings.SceneKey, sceneProjection);
+            var storedSceneKey = sceneProjection.Registrations.Count == 0
+                || sceneProjection.Registrations.Any(registration =>
+                    string.Equals(registration.SceneKey, NormalizeSceneKey(settings.SceneKey), StringComparison.OrdinalIgnoreCase))
+                ? settings.SceneKey
+                : null;
+            var projectedSceneKey = ResolveProjectedUiMasterSceneKey(storedSceneKey, sceneProjection);
             if (!string.Equals(settings.SceneKey, projectedSceneKey, StringComparison.Ordinal))
             {
                 settings.SceneKey = projectedSceneKey;
