@@ -435,8 +435,8 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         var durationMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        // Whitespace-only text and thinking chunks are dropped and never counted.
-        if (chunk.Type == StreamingChunkType.Content && !string.IsNullOrWhiteSpace(chunk.Content))
+        // Empty text chunks and whitespace-only thinking chunks are dropped and never counted.
+        if (chunk.Type == StreamingChunkType.Content && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
