@@ -60,19 +60,8 @@ internal sealed class CodebuddyAssistantReplayFilter
             return candidate[previousTranscript.Length..];
         }
 
-        var commonPrefixLength = 0;
-        var comparisonLength = Math.Min(candidate.Length, previousTranscript.Length);
-        while (
-            commonPrefixLength < comparisonLength
-            && candidate[commonPrefixLength] == previousTranscript[commonPrefixLength]
-        )
-        {
-            commonPrefixLength++;
-        }
-
-        // With no shared prefix the whole buffered text is treated as new.
-        return commonPrefixLength > 0
-            ? candidate[commonPrefixLength..]
-            : candidate;
+        // A reply that diverges before covering the whole transcript is new, so the whole
+        // buffered text is treated as new.
+        return candidate;
     }
 }
