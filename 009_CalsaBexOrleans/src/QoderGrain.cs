@@ -356,7 +356,7 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
         var elapsedMs = (int)Math.Max(durationMs, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
