@@ -12,7 +12,11 @@ internal sealed class SessionGrainActionHost(SessionGrain owner) : ISessionActio
     public async Task<PostStateSessionSnapshot?> GetSnapshotAsync()
     {
         var sessionId = owner.RuntimeContext.State.SessionId;
-        var session = await owner.RuntimeContext.RunInUoWAsync<SessionGrainDbService, Session>(async s => await s.SessionGrainGetAsync(sessionId));
+        var session = await owner.RuntimeContext.RunInUoWAsync<ISessionRepository, Session?>(async r => await r.FindAsync(sessionId));
+        if (session is null)
+        {
+            return null;
+        }
         // Pending messages are counted from grain state, not the database, so the snapshot
         // reflects queued work not yet stored.
         return new PostStateSessionSnapshot(session, owner.RuntimeContext.State.PendingMessages.Count > 0);
