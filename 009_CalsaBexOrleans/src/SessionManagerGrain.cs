@@ -37,6 +37,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
     private Task<SessionManagerInitializationSnapshot>? _initializationTask;
     private bool _checkpointInProgress;
     private bool _suppressCheckpointFlush;
+    private bool _initializedThisActivation;
 
     public SessionManagerGrain(
         ILogger<SessionManagerGrain> logger,
@@ -303,7 +304,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
     internal Task<SessionManagerInitializationSnapshot> EnsureInitializedAsync(ProjectId projectId)
     {
         _ = PersistentState;
-        if (PersistentState.IsInitialized)
+        if (_initializedThisActivation && PersistentState.IsInitialized)
         {
             // On the fast path the elapsed time is reported as 0, and the allocation source is the
             // one stored by the original initialization.
@@ -674,6 +675,7 @@ internal sealed class SessionManagerGrain : Grain, ISessionManagerGrain, IResett
 
         PersistentState.NextSessionCode = effectiveNextSessionCode.Value;
         PersistentState.IsInitialized = true;
+        _initializedThisActivation = true;
         PersistentState.LastInitializedAtUtc = DateTime.UtcNow;
         PersistentState.LastAllocationSource = allocationSource;
         _logger.LogInformation(
