@@ -19,7 +19,7 @@ internal static class SqliteGrainStorageExtensions
         // every shard component shares the same snapshot.
         services.AddGrainStorage(name, (sp, _) =>
         {
-            var optionsSnapshot = sp.GetRequiredService<IOptionsSnapshot<SqliteGrainStorageOptions>>();
+            var optionsSnapshot = sp.GetRequiredService<IOptionsMonitor<SqliteGrainStorageOptions>>();
             var options = optionsSnapshot.Get(name);
             var wrappedOptions = Options.Create(options);
             var shardSelector = sp.GetRequiredService<SqliteGrainShardRouter>();
