@@ -540,7 +540,7 @@ public static class HeroProgressionCalculator
 
             // The floors leave less than one unit per slot short, so remainingBudget is below
             // levelDeltaCount and the Take never runs out of slots.
-            var remainingBudget = stageBudget - allocations.Sum();
+            var remainingBudget = stageBudget - allocationList.Sum(item => item.BaseBudget);
             foreach (var allocation in allocationList
                          .OrderByDescending(item => item.Remainder)
                          .Take((int)remainingBudget))
