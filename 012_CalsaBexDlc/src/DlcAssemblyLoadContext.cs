@@ -14,11 +14,12 @@ internal sealed class DlcAssemblyLoadContext : AssemblyLoadContext
     private static readonly string     ContractAssemblyName =
         typeof(IPCodeDlc).Assembly.GetName().Name ?? "CalsaBex.Dlc";
 
-    public DlcAssemblyLoadContext(string assemblyDirectory)
+    public DlcAssemblyLoadContext(string assemblyDirectory, string mainAssemblyPath)
         : base(isCollectible: true)
     {
         _assemblyDirectory  = assemblyDirectory;
-        _dependencyResolver = new AssemblyDependencyResolver(_assemblyDirectory);
+        // The resolver takes the add-on's main assembly path and reads its .deps.json beside it.
+        _dependencyResolver = new AssemblyDependencyResolver(mainAssemblyPath);
     }
 
     protected override Assembly? Load(AssemblyName assemblyName)

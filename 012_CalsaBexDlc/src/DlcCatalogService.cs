@@ -308,7 +308,7 @@ public sealed class DlcCatalogService : IDlcCatalogService
         IPCodeDlc? instance = null;
         // Each attempt gets its own load context, which is unloaded in the finally block on every
         // path. Nothing loaded here outlives the call, so the catalog keeps only plain data.
-        var loadContext = new DlcAssemblyLoadContext(candidate.DirectoryPath);
+        var loadContext = new DlcAssemblyLoadContext(candidate.DirectoryPath, assemblyPath);
 
         try
         {
