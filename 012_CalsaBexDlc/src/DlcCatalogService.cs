@@ -821,7 +821,8 @@ public sealed class DlcCatalogService : IDlcCatalogService
             return false;
         }
 
-        if (!string.Equals(manifest.Version, descriptor.Version, StringComparison.Ordinal))
+        if (!string.IsNullOrWhiteSpace(manifest.Version)
+            && !string.Equals(manifest.Version, descriptor.Version, StringComparison.Ordinal))
         {
             failureReason = $"Manifest version '{manifest.Version}' does not match descriptor version '{descriptor.Version}'.";
             return false;
