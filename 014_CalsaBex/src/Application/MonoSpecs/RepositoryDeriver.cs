@@ -48,19 +48,18 @@ public class RepositoryDeriver : IRepositoryDeriver
     private static string GetRepoNameFromPath(string path)
     {
         // Normalize path separators and find last segment
-        var normalizedPath = path.Replace('\\', '/');
+        var normalizedPath = path.Replace('\\', '/').TrimEnd('/');
         // After normalizing, a Windows path like "..\\PCode.Models" splits the same way as
         // "../PCode.Models", giving "PCode.Models".
         var lastSlashIndex = normalizedPath.LastIndexOf('/');
 
-        // With no separator ("repo") or a trailing one ("../repo/"), the input is returned
-        // unchanged, so a trailing slash makes the whole path, slashes included, the repository
-        // name.
+        // Trailing separators are trimmed first, so "../repo/" gives "repo". With no separator
+        // left ("repo"), the trimmed path itself is the repository name.
         if (lastSlashIndex < 0 || lastSlashIndex >= normalizedPath.Length - 1)
         {
-            // Returns the original path, not the normalized one, so backslashes survive in this
-            // case.
-            return path;
+            // A path made only of separators trims to empty, so the original path is returned
+            // in that case.
+            return normalizedPath.Length > 0 ? normalizedPath : path;
         }
 
         return normalizedPath[(lastSlashIndex + 1)..];
