@@ -56,6 +56,7 @@ public class TextContentBlock : MessageContentBlock
     /// <summary>
     /// Text content.
     /// </summary>
+    [Orleans.Id(0)]
     [JsonProperty(PropertyName = "text")]
     public string? Text { get; set; }
 
