@@ -231,7 +231,7 @@ public static class ResearchOutputVaultMetadata
             return null;
         }
 
-        return value.GetValue<string>()?.Trim();
+        return value.TryGetValue<string>(out var text) ? text?.Trim() : null;
     }
 }
 
