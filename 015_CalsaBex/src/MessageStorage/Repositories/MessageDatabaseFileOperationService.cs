@@ -94,7 +94,7 @@ public partial class MessageDatabaseFileOperationService : IMessageDatabaseFileO
         try
         {
             // Read-only mode keeps the check from creating or changing the file.
-            await using var connection = new SqliteConnection($"Data Source={filePath};Mode=ReadOnly");
+            await using var connection = new SqliteConnection($"Data Source={filePath};Mode=ReadOnly;Pooling=False");
             await connection.OpenAsync(cancellationToken);
 
             await using var command = connection.CreateCommand();
