@@ -69,8 +69,9 @@ public partial class MessageDatabaseFileQueryService : IMessageDatabaseFileQuery
         var normalizedStatus = Normalize(input.ValidationStatus);
         // Only a Healthy or ValidationFailed filter opens every file for an integrity check,
         // because those statuses never come from metadata alone; other filters stay cheap.
-        var requiresDeepValidation = normalizedStatus is MessageDatabaseValidationStatuses.Healthy
-            or MessageDatabaseValidationStatuses.ValidationFailed;
+        var requiresDeepValidation =
+            string.Equals(normalizedStatus, MessageDatabaseValidationStatuses.Healthy, StringComparison.OrdinalIgnoreCase) ||
+            string.Equals(normalizedStatus, MessageDatabaseValidationStatuses.ValidationFailed, StringComparison.OrdinalIgnoreCase);
 
         var summaries = new List<MessageDatabaseFileSummaryDto>();
 
