@@ -174,7 +174,7 @@ public class SqliteHeroHistoryRepository : IHeroHistoryRepository
 
         // The cursor points at the last returned row; the next call continues strictly after it.
         var nextCursor = hasMore && pageRecords.Count > 0
-            ? EncodeCursor(pageRecords[^1].OccurredAtUtc, pageRecords[^1].Id)
+            ? EncodeCursor(EnsureUtc(pageRecords[^1].OccurredAtUtc), pageRecords[^1].Id)
             : null;
 
         return new HeroHistoryQueryResult
