@@ -84,7 +84,7 @@ public partial class MessageDatabaseFileOperationService : IMessageDatabaseFileO
         try
         {
             // Read-only mode lets the check run without writing to the shard or creating it.
-            await using var connection = new SqliteConnection($"Data Source={filePath};Mode=ReadOnly");
+            await using var connection = new SqliteConnection($"Data Source={filePath};Mode=ReadOnly;Pooling=False");
             await connection.OpenAsync(cancellationToken);
 
             await using var command = connection.CreateCommand();
