@@ -63,9 +63,10 @@ public partial class MessageDatabaseFileQueryService : IMessageDatabaseFileQuery
         var normalizedFileName = Normalize(input.FileName);
         var normalizedStatus = Normalize(input.ValidationStatus);
         // Healthy and ValidationFailed exist only after an integrity check, so filtering on them
-        // forces every file to be opened. This is costly with many shards. The status match is
-        // case-sensitive, so "healthy" skips deep validation.
-        var requiresDeepValidation = normalizedStatus is "Healthy" or "ValidationFailed";
+        // forces every file to be opened. This is costly with many shards. The status match
+        // ignores case.
+        var requiresDeepValidation = string.Equals(normalizedStatus, "Healthy", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(normalizedStatus, "ValidationFailed", StringComparison.OrdinalIgnoreCase);
 
         var summaries = new List<MessageDatabaseFileSummaryDto>();
         foreach (var file in GetManagedFiles())
