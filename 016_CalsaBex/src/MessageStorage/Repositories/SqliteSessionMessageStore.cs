@@ -51,11 +51,12 @@ public class SqliteSessionMessageStore : ISessionMessageStore
         // Blocks go before the message row so a re-save replaces the old set rather than merging
         // with it; without this, removed blocks would survive and reused block ids could collide
         // on insert.
+        await using var transaction = await db.BeginTransactionAsync(cancellationToken);
         await db.GetTable<MessageContentBlockRecord>().Where(block => block.MessageId == message.Id.ToString("D"))
             .DeleteAsync(cancellationToken);
         // Save is a delete-then-insert upsert on the message id. Both deletes and the inserts
-        // below run as separate statements with no transaction here, so a failure midway can leave
-        // the message without some or all of its blocks.
+        // below run in one transaction, so a failure midway rolls back to the previously stored
+        // message and blocks.
         await db.GetTable<SessionMessageRecord>().Where(existing => existing.Id == message.Id.ToString("D"))
             .DeleteAsync(cancellationToken);
 
@@ -65,6 +66,8 @@ public class SqliteSessionMessageStore : ISessionMessageStore
         {
             await db.InsertAsync(ToRecord(message.Id, block), token: cancellationToken);
         }
+
+        await transaction.CommitAsync(cancellationToken);
 
         _logger.LogInformation(
             "Saved message {MessageId} for session {SessionId} to shard {ShardKey}",
