@@ -157,6 +157,21 @@ public sealed class DatabaseCommandTelemetryInterceptor : DbCommandInterceptor
         return base.CommandFailedAsync(command, eventData, cancellationToken);
     }
 
+    public override void CommandCanceled(DbCommand command, CommandEndEventData eventData)
+    {
+        CompleteActivity(command, eventData, new OperationCanceledException());
+        base.CommandCanceled(command, eventData);
+    }
+
+    public override Task CommandCanceledAsync(
+        DbCommand command,
+        CommandEndEventData eventData,
+        CancellationToken cancellationToken = default)
+    {
+        CompleteActivity(command, eventData, new OperationCanceledException());
+        return base.CommandCanceledAsync(command, eventData, cancellationToken);
+    }
+
     public static string NormalizeProviderName(string? providerName)
         => CalsaBexTelemetryRegistrationExtensions.NormalizeProviderName(providerName);
 
