@@ -9,12 +9,12 @@ public sealed class GrainTelemetryFilter(IOptionsMonitor<CalsaBexTelemetryOption
     private readonly IOptionsMonitor<CalsaBexTelemetryOptions> _optionsMonitor = optionsMonitor;
 
     /// <summary>
-    /// Falls back from the interface method to the grain's runtime type and then to "unknown", so
+    /// Falls back from the grain's runtime type to the interface method and then to "unknown", so
     /// tags are never null.
     /// </summary>
     public Task Invoke(IIncomingGrainCallContext context)
     {
-        var grainType = context.InterfaceMethod?.DeclaringType?.Name ?? context.Grain?.GetType().Name ?? "unknown";
+        var grainType = context.Grain?.GetType().Name ?? context.InterfaceMethod?.DeclaringType?.Name ?? "unknown";
         var methodName = context.InterfaceMethod?.Name ?? context.ImplementationMethod?.Name ?? "unknown";
         return InvokeCoreAsync(grainType, methodName, context.Invoke);
     }
