@@ -144,9 +144,9 @@ public sealed class AdventurePluginExecutionEngine : ISingletonDependency
             return requestedXpDelta;
         }
 
-        // With NextLevelExperience 500 and TotalExperience 480, maxLoss is 20, so a requested -25
-        // becomes -20; a total at or above 500 gives maxLoss 0 and any loss becomes 0.
-        var maxLoss = Math.Max(0L, hero.NextLevelExperience.Value - hero.TotalExperience);
+        // With CurrentLevelStartExperience 460 and TotalExperience 480, maxLoss is 20, so a requested -25
+        // becomes -20; a total at or below 460 gives maxLoss 0 and any loss becomes 0.
+        var maxLoss = Math.Max(0L, hero.TotalExperience - hero.CurrentLevelStartExperience);
         if (-requestedXpDelta <= maxLoss)
         {
             wasClamped = false;
