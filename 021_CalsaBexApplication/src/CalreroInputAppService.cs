@@ -42,8 +42,8 @@ namespace CalsaBex.Application
                 CreatedAtUtc = DateTime.UtcNow
             };
 
-            // A storage failure is logged and swallowed, so the caller still gets the locally
-            // generated id even though nothing was saved.
+            // A storage failure is logged and rethrown, so the caller never gets an id for a
+            // message that was not saved.
             try
             {
                 var id = await _store.InsertAsync(message, cancellationToken);
@@ -52,7 +52,7 @@ namespace CalsaBex.Application
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Failed to persist haginput input message.");
-                return new CalreroInputMessageResponseDto { Id = message.Id };
+                throw;
             }
         }
     }
