@@ -176,7 +176,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         if (configuration.AdditionalSettings.TryGetValue("provider.executablePath", out var binary)
             && !string.IsNullOrWhiteSpace(binary)
-            && !configuration.Cli.Parameters.ContainsKey("binary"))
+            && (!configuration.Cli.Parameters.TryGetValue("binary", out var existingBinary)
+                || string.IsNullOrWhiteSpace(existingBinary)))
         {
             configuration.Cli.Parameters["binary"] = binary.Trim();
         }
@@ -186,7 +187,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
         if (executorType != AIProviderType.ClaudeCodeCli
             && configuration.AdditionalSettings.TryGetValue("provider.permissionMode", out var topLevelPermissionMode)
             && !string.IsNullOrWhiteSpace(topLevelPermissionMode)
-            && !configuration.Cli.Parameters.ContainsKey("permissionMode"))
+            && (!configuration.Cli.Parameters.TryGetValue("permissionMode", out var existingPermissionMode)
+                || string.IsNullOrWhiteSpace(existingPermissionMode)))
         {
             configuration.Cli.Parameters["permissionMode"] = topLevelPermissionMode.Trim();
         }
@@ -196,7 +198,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             foreach (var key in cliKeys)
             {
                 if (string.Equals(key, "binary", StringComparison.Ordinal)
-                    || configuration.Cli.Parameters.ContainsKey(key)
+                    || (configuration.Cli.Parameters.TryGetValue(key, out var existingCliValue)
+                        && !string.IsNullOrWhiteSpace(existingCliValue))
                     || !configuration.AdditionalSettings.TryGetValue($"provider.settings.{key}", out var value)
                     || string.IsNullOrWhiteSpace(value))
                 {
@@ -209,7 +212,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
 
         if (configuration.AdditionalSettings.TryGetValue("provider.model", out var model)
             && !string.IsNullOrWhiteSpace(model)
-            && !configuration.Model.Parameters.ContainsKey("model"))
+            && (!configuration.Model.Parameters.TryGetValue("model", out var existingModel)
+                || string.IsNullOrWhiteSpace(existingModel)))
         {
             configuration.Model.Parameters["model"] = model.Trim();
         }
@@ -219,7 +223,8 @@ public partial class HeroAppService : ApplicationService, IHeroAppService
             foreach (var key in modelKeys)
             {
                 if (string.Equals(key, "model", StringComparison.Ordinal)
-                    || configuration.Model.Parameters.ContainsKey(key)
+                    || (configuration.Model.Parameters.TryGetValue(key, out var existingModelValue)
+                        && !string.IsNullOrWhiteSpace(existingModelValue))
                     || !configuration.AdditionalSettings.TryGetValue($"provider.settings.{key}", out var value)
                     || string.IsNullOrWhiteSpace(value))
                 {
