@@ -174,7 +174,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				try
 				{
 					var repositories = await _monoSpecsService.GetSubRepositoriesAsync(projectPath);
-					projectDto.SubRepositories = await GetSubRepositoriesFromServiceAsync(repositories);
+					projectDto.SubRepositories = await GetSubRepositoriesFromServiceAsync(projectPath, repositories);
 				}
 				catch (MonoSpecsManagementValidationException ex) when (ex.ErrorCode == "MONOSPECS_UNSUPPORTED_LEGACY_WORKSPACE_CONFIG")
 				{
@@ -199,7 +199,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 	/// <summary>
 	/// 将 RepositoryInfoDto 转换为 SubRepoInfoDto，并检查 AGENTS.md 文件
 	/// </summary>
-	private async Task<List<SubRepoInfoDto>> GetSubRepositoriesFromServiceAsync(List<RepositoryInfoDto> repositories)
+	private async Task<List<SubRepoInfoDto>> GetSubRepositoriesFromServiceAsync(string projectPath, List<RepositoryInfoDto> repositories)
 	{
 		var subRepos = new List<SubRepoInfoDto>();
 
@@ -212,7 +212,7 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 			{
 				Name = !string.IsNullOrEmpty(repoName) ? repoName : repo.Name,
 				Path = repo.Path,
-				HasAgents = await CheckHasAgentsAsync(repo.Path)
+				HasAgents = await CheckHasAgentsAsync(Path.Combine(projectPath, repo.Path))
 			};
 			subRepos.Add(subRepo);
 		}
@@ -797,8 +797,16 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 				var repoName = Path.GetFileName(repoPath);
 
 				// Check if this is a MonoSpecs project using DomainServices
-				var monoSpecsData = await _monoSpecsService.GetMonoSpecsDataAsync(repoPath);
-				var isMonoSpecs = monoSpecsData.Config.IsMonoSpecs;
+				var isMonoSpecs = false;
+				try
+				{
+					var monoSpecsData = await _monoSpecsService.GetMonoSpecsDataAsync(repoPath);
+					isMonoSpecs = monoSpecsData.Config.IsMonoSpecs;
+				}
+				catch (Exception ex) when (ex is not OperationCanceledException)
+				{
+					Logger.LogWarning(ex, "Failed to detect MonoSpecs configuration for {RepoPath}", repoPath);
+				}
 
 				// Create repository DTO
 				var repoDto = new GitRepoDto
