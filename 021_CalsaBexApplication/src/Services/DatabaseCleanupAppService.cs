@@ -166,7 +166,7 @@ public class DatabaseCleanupAppService(IConfiguration configuration, ILogger<Dat
             return 0;
         }
 
-        // One transaction covers both deletes, so a failure or cancellation leaves neither table
+        // One transaction covers all deletes, so a failure or cancellation leaves no table
         // half purged.
         await using var transaction = await connection.BeginTransactionAsync(cancellationToken);
 
@@ -188,6 +188,14 @@ public class DatabaseCleanupAppService(IConfiguration configuration, ILogger<Dat
                 sessionIds,
                 cancellationToken);
         }
+
+        await DeleteRowsAsync(
+            connection,
+            transaction,
+            "Sessions",
+            "Id",
+            sessionIds,
+            cancellationToken);
 
         await transaction.CommitAsync(cancellationToken);
         return sessionIds.Count;
