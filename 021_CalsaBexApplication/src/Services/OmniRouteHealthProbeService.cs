@@ -175,9 +175,9 @@ public sealed class OmniRouteHealthProbeService : IOmniRouteHealthProbe
                 runtimeSnapshot = await _runtimeManager.MarkDisabledAsync(cancellationToken);
             }
 
-            // A forced refresh with no usable base URL clears the shared catalog only when no
-            // agent CLI has the catalog toggle on; with any toggle true, the last catalog is kept.
-            if (forceRefresh && !(settingsSnapshot.UseModelCatalogByAgentCliId?.Values.Any(value => value) ?? false))
+            // A forced refresh with no usable base URL clears the shared catalog only when some
+            // agent CLI has the catalog toggle on; with every toggle off, the last catalog is kept.
+            if (forceRefresh && (settingsSnapshot.UseModelCatalogByAgentCliId?.Values.Any(value => value) ?? false))
             {
                 modelCatalogSnapshot = await _modelCatalogService.ClearAsync(cancellationToken);
             }
