@@ -258,6 +258,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
             Language = NormalizeOptional(group.Language),
             Metadata = NormalizeMetadata(group.Metadata),
         };
+        AddDuplicateMetadataDiagnostics(group.Metadata, spec, diagnostics, fieldPrefix + ".metadata");
 
         var seenPhrases = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var (phrase, phraseIndex) in (group.Phrases ?? []).Select((phrase, index) => (phrase, index)))
@@ -310,6 +311,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
             Language = NormalizeOptional(phrase.Language),
             Metadata = NormalizeMetadata(phrase.Metadata),
         };
+        AddDuplicateMetadataDiagnostics(phrase.Metadata, spec, diagnostics, fieldPrefix + ".metadata");
     }
 
     private static void AddDuplicateKeyDiagnostics(string yaml, SourceSpec spec, List<ProjectStandardWordsDiagnosticDto> diagnostics)
@@ -460,6 +462,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
                 Language = NormalizeOptional(group.Language),
                 Metadata = NormalizeMetadata(group.Metadata),
             };
+            AddDuplicateMetadataDiagnostics(group.Metadata, spec, diagnostics, fieldPrefix + ".metadata");
 
             var seenPhrases = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var (phrase, phraseIndex) in (group.Phrases ?? []).Select((phrase, index) => (phrase, index)))
@@ -488,6 +491,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
                     Language = NormalizeOptional(phrase.Language),
                     Metadata = NormalizeMetadata(phrase.Metadata),
                 });
+                AddDuplicateMetadataDiagnostics(phrase.Metadata, spec, diagnostics, $"{fieldPrefix}.phrases[{phraseIndex}].metadata");
             }
 
             editableGroup.Phrases = editableGroup.Phrases
@@ -562,6 +566,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
             // Incoming orders are plain ints, so only negatives are rejected; there is no fallback
             // order as there is when reading YAML.
             ValidateOrder(group.Order, spec, diagnostics, groupPrefix + ".order");
+            AddDuplicateMetadataDiagnostics(group.Metadata, spec, diagnostics, groupPrefix + ".metadata");
             // Blank ids are already reported as required, so they are not also counted as
             // duplicates.
             if (groupId.Length > 0 && !normalizedGroupIds.Add(groupId))
@@ -584,6 +589,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
                 NormalizeRequired(phrase.Label, spec, diagnostics, phrasePrefix + ".label");
                 NormalizeRequired(phrase.SubmittedText, spec, diagnostics, phrasePrefix + ".submittedText");
                 ValidateOrder(phrase.Order, spec, diagnostics, phrasePrefix + ".order");
+                AddDuplicateMetadataDiagnostics(phrase.Metadata, spec, diagnostics, phrasePrefix + ".metadata");
                 if (key.Length > 0 && !normalizedPhraseKeys.Add(key))
                 {
                     diagnostics.Add(CreateDiagnostic(
@@ -596,7 +602,62 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
             }
         }
 
+        // Every group must be reachable from the root through its parents, or it would not be
+        // written.
+        var requestGroups = request.Groups ?? [];
+        var reachable = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var added = true;
+        while (added)
+        {
+            added = false;
+            foreach (var group in requestGroups)
+            {
+                var id = group.Id?.Trim();
+                var parentId = NormalizeOptional(group.ParentId);
+                if (!string.IsNullOrEmpty(id) && !reachable.Contains(id) && (parentId == null || reachable.Contains(parentId)))
+                {
+                    reachable.Add(id);
+                    added = true;
+                }
+            }
+        }
+
+        foreach (var (group, groupIndex) in requestGroups.Select((group, index) => (group, index)))
+        {
+            var id = group.Id?.Trim();
+            if (!string.IsNullOrEmpty(id) && !reachable.Contains(id))
+            {
+                diagnostics.Add(CreateDiagnostic(
+                    "error",
+                    "unreachable-group",
+                    $"Group '{id}' has a parent that is missing or part of a cycle.",
+                    spec,
+                    $"groups[{groupIndex}].parentId"));
+            }
+        }
+
         return diagnostics;
+    }
+
+    private static void AddDuplicateMetadataDiagnostics(
+        Dictionary<string, string>? metadata,
+        SourceSpec spec,
+        List<ProjectStandardWordsDiagnosticDto> diagnostics,
+        string field)
+    {
+        if (metadata == null)
+        {
+            return;
+        }
+
+        var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var key in metadata.Keys)
+        {
+            if (!string.IsNullOrWhiteSpace(key) && !keys.Add(key.Trim()))
+            {
+                diagnostics.Add(CreateDiagnostic("error", "duplicate-metadata-key", $"Duplicate metadata key '{key.Trim()}'.", spec, field));
+            }
+        }
     }
 
     private static void ValidateOrder(
@@ -982,7 +1043,7 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
     private static List<string> NormalizeTags(IReadOnlyList<string>? tags)
     {
         return (tags ?? [])
-            .Select(tag => tag.Trim())
+            .Select(tag => tag?.Trim() ?? string.Empty)
             .Where(tag => tag.Length > 0)
             .Distinct(StringComparer.OrdinalIgnoreCase)
             .OrderBy(tag => tag, StringComparer.OrdinalIgnoreCase)
@@ -997,11 +1058,12 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
 
     private static Dictionary<string, string> NormalizeMetadata(Dictionary<string, string>? metadata)
     {
-        // Blank keys are dropped and null values become empty strings; two keys equal after
-        // trimming and ignoring case make ToDictionary throw.
+        // Blank keys are dropped and null values become empty strings; of two keys equal after
+        // trimming and ignoring case, the first is kept.
         return (metadata ?? [])
             .Where(pair => !string.IsNullOrWhiteSpace(pair.Key))
-            .ToDictionary(pair => pair.Key.Trim(), pair => pair.Value?.Trim() ?? string.Empty, StringComparer.OrdinalIgnoreCase);
+            .GroupBy(pair => pair.Key.Trim(), StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(group => group.Key, group => group.First().Value?.Trim() ?? string.Empty, StringComparer.OrdinalIgnoreCase);
     }
 
     private static ProjectStandardWordsDiagnosticDto CreateDiagnostic(string severity, string code, string message, SourceSpec spec, string? field = null)
