@@ -575,12 +575,13 @@ public class PromptValidator
     {
         var placeholders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        // Match {{paramName}} patterns, including whitespace around the parameter name
-        var pattern = @"\{\{\s*([a-zA-Z_][a-zA-Z0-9_]*)\s*\}\}";
+        // Match {{paramName}} patterns, including whitespace around the parameter name, and the
+        // parameter that opens an if, unless, each or with block (or an else if branch)
+        var pattern = @"\{\{\s*(?:(?:#\s*(?:if|unless|each|with)|else\s+if)\s+)?([a-zA-Z_][a-zA-Z0-9_]*)\s*\}\}";
 
         foreach (Match match in Regex.Matches(template, pattern))
         {
-            if (match.Groups.Count > 1)
+            if (match.Groups.Count > 1 && match.Groups[1].Value is not ("else" or "this"))
             {
                 placeholders.Add(match.Groups[1].Value);
             }
