@@ -19,6 +19,8 @@ public class RssFeedService : IRssFeedService
     private readonly ILogger<RssFeedService> _logger;
     private readonly HttpClient _httpClient;
     private const string CacheKeyPrefix = "RssFeed_Items";
+    // Shared empty batch returned by a feed that could not be fetched or parsed.
+    private static readonly List<RssFeedItemDto> FailedBatch = new();
 
     public RssFeedService(
         IOptions<RssFeedOptions> options,
@@ -81,10 +83,13 @@ public class RssFeedService : IRssFeedService
                 LastUpdated = DateTime.UtcNow
             };
 
-            // Only successful merges are cached; the empty responses from the paths above are
-            // rebuilt on every call.
+            // Only merges in which every feed succeeded are cached; the empty responses from the
+            // paths above are rebuilt on every call.
             var cacheDuration = TimeSpan.FromHours(_options.Value.CacheDurationHours);
-            _cache.Set(cacheKey, responseDto, cacheDuration);
+            if (!itemBatches.Any(batch => ReferenceEquals(batch, FailedBatch)))
+            {
+                _cache.Set(cacheKey, responseDto, cacheDuration);
+            }
 
             _logger.LogInformation("Successfully fetched and cached {ItemCount} RSS items", orderedItems.Count);
             return responseDto;
@@ -138,12 +143,12 @@ public class RssFeedService : IRssFeedService
         catch (HttpRequestException httpEx)
         {
             _logger.LogError(httpEx, "HTTP error fetching RSS feed from {FeedUrl}", feedUrl);
-            return [];
+            return FailedBatch;
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error fetching or parsing RSS feed from {FeedUrl}", feedUrl);
-            return [];
+            return FailedBatch;
         }
     }
 
@@ -234,7 +239,7 @@ public class RssFeedService : IRssFeedService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error parsing RSS feed XML");
-            return new List<RssFeedItemDto>();
+            return FailedBatch;
         }
     }
 
