@@ -314,7 +314,7 @@ internal sealed class SkillInstallService : ISkillInstallService
             {
                 result = execution is not null
                     ? CreateResult(request, HeroAgentCliInstallStatus.Failed, "Unable to start the managed install command.", execution.StartErrorMessage)
-                    : CreateResult(request, HeroAgentCliInstallStatus.Failed, "The install command failed. Review the latest diagnostics and retry when ready.", execution!.Diagnostics);
+                    : CreateResult(request, HeroAgentCliInstallStatus.Failed, "The install command failed. Review the latest diagnostics and retry when ready.", "The managed skills command runner returned no execution result.");
             }
 
             if (result.Status == HeroAgentCliInstallStatus.Failed)
