@@ -93,7 +93,7 @@ public partial class QuickActionsController : AbpControllerBase
                 {
                     Code = "EXECUTION_FAILED",
                     Message = "An unexpected error occurred",
-                    Details = ex.ToString(),
+                    Details = string.Empty,
                     CorrelationId = request?.CorrelationId ?? string.Empty
                 }
             });
