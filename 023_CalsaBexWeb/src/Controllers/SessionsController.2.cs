@@ -77,7 +77,7 @@ public partial class SessionsController : AbpControllerBase
         if (projectIds != null && projectIds.Count > 1)
         {
             // Only more than one projectIds value takes the batch path; a single-entry projectIds
-            // list is ignored unless projectId is also given.
+            // list takes the single-project path below when projectId is not given.
             var projectIdValues = projectIds.Select(ProjectId.From).ToList();
             sessions = await _sessionRepository.GetSessionsByProjectIdsAsync(projectIdValues);
 
@@ -90,9 +90,9 @@ public partial class SessionsController : AbpControllerBase
             }
         }
         // 如果只有一个 projectId（向后兼容）,使用原有逻辑
-        else if (projectId.HasValue)
+        else if (projectId.HasValue || projectIds?.Count == 1)
         {
-            var projectIdValue = ProjectId.From(projectId.Value);
+            var projectIdValue = ProjectId.From(projectId ?? projectIds![0]);
             sessions = await _sessionRepository.GetSessionsByProjectIdOrderedByCodeAsync(projectIdValue);
 
             // 如果还有 type 筛选,再过滤
