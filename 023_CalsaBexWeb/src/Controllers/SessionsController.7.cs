@@ -43,7 +43,9 @@ public partial class SessionsController : AbpControllerBase
         // An explicitly requested hero is matched ignoring case and is taken even if it is
         // disabled, missing or the default. A null roster or a null HeroId yields no match and
         // falls through to the automatic choices.
-        var requestedMember = roster?.Members.FirstOrDefault(member => string.Equals(member.HeroId, request.HeroId, StringComparison.OrdinalIgnoreCase));
+        var requestedMember = request.HeroId == null
+            ? null
+            : roster?.Members.FirstOrDefault(member => string.Equals(member.HeroId, request.HeroId, StringComparison.OrdinalIgnoreCase));
         if (requestedMember != null)
         {
             return (scriptKey, requestedMember.ExecutorType, "requested-dungeon-hero", requestedMember.HeroId, requestedMember.Name);
