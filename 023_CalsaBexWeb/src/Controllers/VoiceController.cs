@@ -22,9 +22,8 @@ public partial class VoiceController : ControllerBase
             return;
         }
 
-        // The socket is accepted before credentials are checked, so the 400 status codes set below
-        // arrive after the upgrade response has started and the browser sees a closed socket
-        // rather than an HTTP 400.
+        // The socket is accepted before credentials are checked, so a missing credential is
+        // reported to the browser with a close frame rather than an HTTP 400.
         var webSocket = await HttpContext.WebSockets.AcceptWebSocketAsync();
         await HandleWebSocketConnection(HttpContext, webSocket);
     }
@@ -51,14 +50,14 @@ public partial class VoiceController : ControllerBase
         {
             _logger.LogWarning("Missing required credentials in query parameters: appid={HasAppId}, access_token={HasAccessToken}",
                 !string.IsNullOrEmpty(appId), !string.IsNullOrEmpty(accessToken));
-            context.Response.StatusCode = 400;
+            await webSocket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "Missing credentials", CancellationToken.None);
             return;
         }
 
         if (string.IsNullOrEmpty(resourceId))
         {
             _logger.LogWarning("Missing required parameter: resource_id");
-            context.Response.StatusCode = 400;
+            await webSocket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "Missing resource_id", CancellationToken.None);
             return;
         }
 
@@ -183,6 +182,18 @@ public partial class VoiceController : ControllerBase
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Error forwarding messages from Doubao to frontend: {ConnectionId}", connectionId);
+                    try
+                    {
+                        // Closing the frontend output lets the opposite loop's receive finish.
+                        if (frontendSocket.State == WebSocketState.Open)
+                        {
+                            await frontendSocket.CloseOutputAsync(WebSocketCloseStatus.InternalServerError, "Proxy error", CancellationToken.None);
+                        }
+                    }
+                    catch
+                    {
+                        // Ignore close errors
+                    }
                 }
             });
 
