@@ -74,8 +74,7 @@ public static class EnvironmentDetector
         {
             // Local development environment
             _capabilities.HasWriteAccessToProjectRoot = HasWriteAccessToCurrentDirectory();
-            // Both tool checks always report true, because the final "git" or "code" entry returns
-            // true without checking PATH.
+            // Both tool checks fall back to searching PATH for the final "git" or "code" entry.
             _capabilities.HasGitInstalled = IsGitInstalled();
             _capabilities.HasVsCodeInstalled = IsVsCodeInstalled();
         }
@@ -147,7 +146,7 @@ public static class EnvironmentDetector
 
             foreach (var path in paths)
             {
-                if (path == "git") return true; // In PATH
+                if (path == "git") return IsOnPath(path); // In PATH
                 if (File.Exists(path)) return true;
             }
 
@@ -176,7 +175,7 @@ public static class EnvironmentDetector
 
             foreach (var path in paths)
             {
-                if (path == "code") return true; // In PATH
+                if (path == "code") return IsOnPath(path); // In PATH
                 if (File.Exists(path)) return true;
             }
 
@@ -186,6 +185,27 @@ public static class EnvironmentDetector
         {
             return false;
         }
+    }
+
+    /// <summary>
+    /// Checks whether an executable with the given name exists in a PATH directory
+    /// </summary>
+    private static bool IsOnPath(string name)
+    {
+        var pathVar = Environment.GetEnvironmentVariable("PATH");
+        if (string.IsNullOrEmpty(pathVar))
+            return false;
+
+        foreach (var dir in pathVar.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
+        {
+            if (File.Exists(Path.Combine(dir, name)))
+                return true;
+            if (OperatingSystem.IsWindows() &&
+                (File.Exists(Path.Combine(dir, name + ".exe")) || File.Exists(Path.Combine(dir, name + ".cmd"))))
+                return true;
+        }
+
+        return false;
     }
 
     /// <summary>
