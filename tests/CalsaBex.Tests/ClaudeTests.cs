@@ -387,6 +387,28 @@ public class ClaudeTests
     }
 
     [Fact]
+    public async Task Factory_gives_each_api_key_its_own_provider_instance()
+    {
+        await using var services = BuildClaudeHelperServices(new());
+        var factory = services.GetRequiredService<IAIProviderFactory>();
+
+        var first = await factory.GetProviderAsync(AIProviderType.GitHubCopilot, new ProviderConfiguration { ExecutablePath = Stub("copilot"), ApiKey = "key-one" });
+        var second = await factory.GetProviderAsync(AIProviderType.GitHubCopilot, new ProviderConfiguration { ExecutablePath = Stub("copilot"), ApiKey = "key-two" });
+
+        Assert.NotSame(first, second);
+    }
+
+    [Fact]
+    public async Task Acp_transport_reads_the_tool_output_while_the_tool_writes_much_to_stderr()
+    {
+        await using var transport = new StdioAcpTransport("sh", "-c \"yes 'warning: slow disk' | head -n 100000 >&2; echo {}; cat\"", null, TimeSpan.FromMilliseconds(200));
+        await transport.ConnectAsync();
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+
+        Assert.Equal("{}", await transport.ReceiveMessagesAsync(timeout.Token).FirstAsync(timeout.Token));
+    }
+
+    [Fact]
     public async Task Pi_provider_asks_the_user_through_the_handler_and_resumes_its_session()
     {
         await using var provider = new PiCliProvider(
