@@ -22,7 +22,7 @@ public sealed class EnvironmentVariableManifestGeneratorService : IEnvironmentVa
     /// "Auth__ApiKeyHeader" and "Github__TokenUrl" are both treated as sensitive, and their
     /// defaults are withheld.
     /// </summary>
-    private static readonly Regex SensitiveKeyPattern = new("(password|pwd|secret|token|apikey|connectionstring)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex SensitiveKeyPattern = new("(password|pwd|secret|token|apikey|connectionstring|passphrase|credential|signing|privatekey|encryptionkey|(^|_)key$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     /// <summary>
     /// These paths are left out of the generated manifest even when present in configuration.
     /// </summary>
