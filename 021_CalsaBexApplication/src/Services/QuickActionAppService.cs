@@ -130,7 +130,6 @@ public partial class QuickActionAppService : IQuickActionAppService, IApplicatio
                 {
                     Code = "EXECUTION_FAILED",
                     Message = "An error occurred while executing the command",
-                    Details = ex.ToString(),
                     CorrelationId = request.CorrelationId
                 }
             };
