@@ -5,6 +5,8 @@ using CalsaBex.HttpApi.GrpcContracts.Platform.V1;
 using CalsaBex.HttpApi.GrpcContracts.Project.V1;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using System.Reflection;
+using CalsaBex.Application.MonoSpecs;
+using CalsaBex.ClaudeHelper.Services;
 using System.Security.Cryptography;
 using CalsaBex.DomainServices;
 using CalsaBex.HttpApi.GrpcContracts.SystemInfo.V1;
@@ -119,6 +121,24 @@ public class HostGrpcJobsTests(HostFixture host)
         Assert.Equal("# Design", File.ReadAllText(document.Path));
         Assert.Contains(candidates.Groups.Single(group => group.Key == "projects").Candidates,
             candidate => candidate.ProjectId == project.Id && candidate.DisplayValue == "Design Renamed" && candidate.PhysicalPath == folder);
+    }
+
+    [Fact]
+    public async Task Saved_mono_specs_document_keeps_the_collapse_setting_of_a_repository()
+    {
+        var configPath = MonoSpecsPaths.GetConfigPath(Path.Combine(host.Home, "projects", "monospecs"));
+        Directory.CreateDirectory(Path.GetDirectoryName(configPath)!);
+        File.WriteAllText(configPath, "version: \"2.0\"\nrepositories:\n  - path: api\n    ui:\n      collapse_to_more: true\n");
+        var (project, folder) = await CreateProjectAsync("monospecs");
+
+        await host.CallAsync<UpdateMonoSpecsManagementResponse>("tallatia.project.v1.ProjectService/UpdateMonoSpecsManagement", new UpdateMonoSpecsManagementRequest
+        {
+            ProjectId = project.Id,
+            Body = new UpdateMonoSpecsManagementRequestDto { Version = "2.0", RepoDirectory = "repos", Repositories = { new MonoSpecsManagementRepositoryDto { Path = "api" } } },
+        });
+        var config = await host.Services.GetRequiredService<IMonoSpecsService>().GetConfigAsync(folder);
+
+        Assert.True(Assert.Single(config.Repositories!).Ui?.CollapseToMore);
     }
 
     [Fact]

@@ -32,4 +32,14 @@ public class PromptTemplatesTests(HostFixture host)
         Assert.Contains("Tom & Jerry", scope);
         Assert.Contains("<api>", scope);
     }
+
+    [Fact]
+    public async Task The_words_True_and_False_in_user_text_keep_their_case()
+    {
+        var prompts = host.Services.GetRequiredService<IPromptProvider>();
+        var title = await prompts.GetConversationTitleOptimizationPromptAsync("True or False quiz", "TrueType fonts", locale: "en-US");
+
+        Assert.Contains("True or False quiz", title);
+        Assert.Contains("TrueType fonts", title);
+    }
 }
