@@ -322,10 +322,10 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
         var responseDurationMs = (int)Math.Max(totalDurationMs, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        // Whitespace-only text deltas are neither buffered nor forwarded, and they do not set the
+        // Empty text deltas are neither buffered nor forwarded, and they do not set the
         // delta flag.
         if (chunk.Type == StreamingChunkType.ContentDelta &&
-            !string.IsNullOrWhiteSpace(chunk.Content))
+            !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
