@@ -532,7 +532,7 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         var durationMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionDiagnostic = state.State.SessionId?.Value ?? "(none)";
 
-        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
