@@ -365,9 +365,9 @@ public class JunieGrain(
             (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionId = state.State.SessionId?.Value ?? "(none)";
 
-        // Whitespace-only text deltas are dropped entirely. They are not buffered and do not set
-        // the text flag, so a turn made only of whitespace counts as having no text.
-        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        // Empty text deltas are dropped entirely. They are not buffered and do not set the text
+        // flag.
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
