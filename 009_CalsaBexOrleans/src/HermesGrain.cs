@@ -374,9 +374,9 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
         var durationMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var responseSessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        // Whitespace-only deltas are neither buffered nor forwarded, and they do not set the
+        // Empty deltas are neither buffered nor forwarded, and they do not set the
         // text-seen flag.
-        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
