@@ -352,7 +352,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
 
     /// <summary>
     /// Maps one provider chunk to a response, or returns null for chunks that carry nothing to
-    /// forward, such as whitespace-only content or unknown chunk types.
+    /// forward, such as empty content or unknown chunk types.
     /// </summary>
     private KimiResponse? BuildChunkResponse(AIStreamingChunk chunk, DateTime startedAt)
     {
@@ -360,9 +360,8 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
         var durationMs = (int)Math.Max(0, (DateTime.UtcNow - startedAt).TotalMilliseconds);
         var sessionId = _state.State.SessionId?.Value ?? "(none)";
 
-        // Whitespace-only content is neither buffered nor marked as a delta, so a run that only
-        // streamed whitespace still repeats the buffer on Complete.
-        if (chunk.Type == StreamingChunkType.Content && !string.IsNullOrWhiteSpace(chunk.Content))
+        // Empty content is neither buffered nor marked as a delta.
+        if (chunk.Type == StreamingChunkType.Content && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
