@@ -562,7 +562,7 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
             }, chunk);
         }
 
-        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrWhiteSpace(chunk.Content))
+        if (chunk.Type == StreamingChunkType.ContentDelta && !string.IsNullOrEmpty(chunk.Content))
         {
             _completionTextBuffer.Append(chunk.Content);
             _sawTextDeltaInCurrentTurn = true;
