@@ -455,7 +455,9 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
         // Both the type and the IsComplete flag must agree before the turn is treated as finished.
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var finalContent = _completionTextBuffer.ToString();
+            var finalContent = !string.IsNullOrEmpty(chunk.Content)
+                ? chunk.Content
+                : _completionTextBuffer.ToString();
             _logger.LogDebug(
                 "Hermes result pipeline stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} outputLength={OutputLength}",
                 "completion",
