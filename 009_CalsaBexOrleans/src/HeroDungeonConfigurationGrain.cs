@@ -219,9 +219,8 @@ internal sealed class HeroDungeonConfigurationGrain : Grain, IHeroDungeonConfigu
 
     /// <summary>
     /// Reads the UI master scene settings. When the preset catalog offers a scene projection, a
-    /// stored key that is empty is filled in from the projection's default or first scene, and the
-    /// result is persisted. An unsupported key makes ResolveProjectedUiMasterSceneKey throw, so
-    /// this read can fail.
+    /// stored key that is empty or no longer registered is replaced by the projection's default or
+    /// first scene, and the result is persisted.
     /// </summary>
     public async Task<UiMasterSceneSettingsDto> GetUiMasterSceneSettingsAsync()
     {
@@ -233,7 +232,12 @@ internal sealed class HeroDungeonConfigurationGrain : Grain, IHeroDungeonConfigu
             // Settings are created here only when a projection exists. Without one, a missing
             // settings object maps to an empty DTO and nothing is created.
             settings ??= GetOrCreateUiMasterSceneSettingsState();
-            var projectedSceneKey = ResolveProjectedUiMasterSceneKey(settings.SceneKey, projection);
+            var storedSceneKey = projection.Registrations.Count == 0
+                || projection.Registrations.Any(registration =>
+                    string.Equals(registration.SceneKey, NormalizeSceneKey(settings.SceneKey), StringComparison.OrdinalIgnoreCase))
+                ? settings.SceneKey
+                : null;
+            var projectedSceneKey = ResolveProjectedUiMasterSceneKey(storedSceneKey, projection);
             if (!string.Equals(settings.SceneKey, projectedSceneKey, StringComparison.Ordinal))
             {
                 settings.SceneKey = projectedSceneKey;
