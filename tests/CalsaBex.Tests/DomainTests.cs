@@ -140,6 +140,29 @@ public class DomainTests
     }
 
     [Fact]
+    public void Hero_level_thresholds_spend_each_stage_budget_in_full()
+    {
+        HeroProgressionCalculator.Configure(new HeroProgressionConfiguration
+        {
+            DailyTargetExperienceM = 1000,
+            DaysToMaximumLevel = 365,
+            Stages =
+            [
+                new() { StartLevel = 1, EndLevel = 500, BudgetSharePercent = 50 },
+                new() { StartLevel = 501, EndLevel = 1000, BudgetSharePercent = 50 }
+            ]
+        });
+        try
+        {
+            Assert.Equal(182_500, HeroProgressionCalculator.GetRequiredExperience(500, 0));
+        }
+        finally
+        {
+            HeroProgressionCalculator.ResetConfiguration();
+        }
+    }
+
+    [Fact]
     public void Project_compares_on_trimmed_upper_case_name_and_full_path()
     {
         var project = new Project(ProjectId.New(), "  My App ", "repo/../repo", "demo");
