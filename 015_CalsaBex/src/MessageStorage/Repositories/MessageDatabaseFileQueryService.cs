@@ -212,7 +212,7 @@ public partial class MessageDatabaseFileQueryService : IMessageDatabaseFileQuery
 
         try
         {
-            await using var connection = new SqliteConnection($"Data Source={file.FullName};Mode=ReadOnly");
+            await using var connection = new SqliteConnection($"Data Source={file.FullName};Mode=ReadOnly;Pooling=False");
             await connection.OpenAsync(cancellationToken);
 
             await using var command = connection.CreateCommand();
