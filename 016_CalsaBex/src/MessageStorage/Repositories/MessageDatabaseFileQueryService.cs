@@ -185,7 +185,7 @@ public partial class MessageDatabaseFileQueryService : IMessageDatabaseFileQuery
         try
         {
             // Read-only mode means listing never modifies or creates shard files.
-            await using var connection = new SqliteConnection($"Data Source={file.FullName};Mode=ReadOnly");
+            await using var connection = new SqliteConnection($"Data Source={file.FullName};Mode=ReadOnly;Pooling=False");
             await connection.OpenAsync(cancellationToken);
 
             await using var command = connection.CreateCommand();
