@@ -171,6 +171,30 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public async Task A_lower_case_healthy_filter_lists_the_healthy_message_shards()
+    {
+        var directory = Directory.CreateDirectory(Path.Combine(_root, "messages")).FullName;
+        await using (var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(directory, "ab.db")};Pooling=False"))
+        {
+            await connection.OpenAsync();
+            await using var command = connection.CreateCommand();
+            command.CommandText = "CREATE TABLE Notes (Id INTEGER);";
+            await command.ExecuteNonQueryAsync();
+        }
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["MessageStorage:DirectoryPath"] = directory })
+            .Build();
+        var service = new CalsaBex.MessageStorage.Repositories.MessageDatabaseFileQueryService(
+            configuration,
+            Options.Create(new CalsaBex.MessageStorage.Options.MessageStorageOptions { DirectoryPath = directory }),
+            NullLogger<CalsaBex.MessageStorage.Repositories.MessageDatabaseFileQueryService>.Instance);
+
+        var page = await service.GetFilesAsync(new CalsaBex.Application.Contracts.Dto.DataManagement.MessageDatabaseFileQueryRequestDto { ValidationStatus = "healthy" });
+
+        Assert.Equal("Healthy", Assert.Single(page.Items).ValidationStatus);
+    }
+
+    [Fact]
     public async Task Hero_history_skips_duplicate_dedupe_keys_and_filters_by_event_type()
     {
         var options = Options.Create(new HeroHistoryStorageOptions { DirectoryPath = Path.Combine(_root, "history"), UseWalMode = false });

@@ -56,6 +56,18 @@ public class HeroOptionsTests(HostFixture host)
     }
 
     [Fact]
+    public async Task A_blank_binary_parameter_keeps_the_executable_path_override()
+    {
+        var input = NewHero(AIProviderType.ClaudeCodeCli, "claude-code", "claude-sonnet-4");
+        input.Configuration.Cli = new HeroEquipmentDto { Parameters = new() { ["binary"] = "" } };
+        input.Configuration.AdditionalSettings["provider.executablePath"] = "/opt/claude/bin/claude";
+
+        var created = await host.WithAsync(hero => hero.CreateAsync(input));
+
+        Assert.Equal("/opt/claude/bin/claude", created.Configuration.AdditionalSettings["provider.executablePath"]);
+    }
+
+    [Fact]
     public async Task The_copilot_fusion_tier_of_a_fusion_hero_reaches_the_runtime_settings_and_is_dropped_for_another_model()
     {
         var fusion = await host.WithAsync(hero => hero.CreateAsync(NewHero(

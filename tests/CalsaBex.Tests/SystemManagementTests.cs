@@ -144,6 +144,27 @@ public class SystemManagementTests
     }
 
     [Fact]
+    public async Task Cleaning_archived_sessions_removes_them_so_they_are_not_counted_again()
+    {
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["DataDir"] = Path.Combine(Directory.CreateTempSubdirectory().FullName, "data") })
+            .Build();
+        var databasePath = SaveLayoutResolver.EnsureInitialized(configuration).ResolveConfigPath("tallatia.db");
+        await using (var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={databasePath};Pooling=False"))
+        {
+            await connection.OpenAsync();
+            await using var command = connection.CreateCommand();
+            command.CommandText = "CREATE TABLE Sessions (Id TEXT PRIMARY KEY, Status INTEGER NOT NULL); INSERT INTO Sessions VALUES ('archived', 2), ('open', 3);";
+            await command.ExecuteNonQueryAsync();
+        }
+        var service = new DatabaseCleanupAppService(configuration, NullLogger<DatabaseCleanupAppService>.Instance);
+
+        Assert.Equal(1, (await service.CleanArchivedSessionsAsync()).DeletedSessionCount);
+        Assert.Equal(0, (await service.GetDatabaseInfoAsync()).ArchivedSessionCount);
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+    }
+
+    [Fact]
     public async Task Deleting_the_selected_background_clears_only_that_selection()
     {
         var store = Store();
