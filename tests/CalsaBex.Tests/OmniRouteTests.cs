@@ -136,6 +136,18 @@ public sealed class OmniRouteTests : IDisposable
         Assert.Equal((HealthStatus.Idle, "disabled", 1), (health.Status, health.Runtime.Status, _gateway.Requests));
     }
 
+    [Fact]
+    public async Task A_forced_refresh_after_the_endpoint_is_cleared_drops_the_catalog_that_an_agent_uses()
+    {
+        await _settings.GetStatusSummaryAsync(forceRefresh: true);
+        Assert.Equal(2, _state.State.OmniRouteModelCatalog.Entries.Count);
+
+        SaveSettings("enabled: true\napiEndpoint: ''\napiKey: sk-test\nuseModelCatalogByAgentCliId:\n  claude-code: true\n");
+        await _settings.ReconnectAsync();
+
+        Assert.Empty(_state.State.OmniRouteModelCatalog.Entries);
+    }
+
     private void SaveSettings(string yaml)
     {
         Directory.CreateDirectory(Path.Combine(_root, "frontend-config"));
