@@ -178,40 +178,53 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
         _toolLifecycle.Reset();
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
-        // The previous linked source is disposed before it is replaced, so CancelAsync only ever
-        // cancels the current run. The caller's token can still cancel through the link.
-        _cancellationTokenSource?.Dispose();
+        // A new run replaces the previous source in the field, so CancelAsync only ever cancels the
+        // current run. Each run keeps its own source and disposes it when it finishes, so the
+        // caller's token can still cancel an earlier run through the link.
         // The provider stream and the per-chunk writes use the linked token. The statistics
         // persist uses only the caller's token, so a CancelAsync call does not cancel it.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(
-            request,
-            cancellationToken: _cancellationTokenSource.Token))
+        try
         {
-            statisticsTracker.Observe(chunk);
-
-            var response = BuildChunkResponse(chunk, startedAt);
-            if (response == null)
+            await foreach (var chunk in provider.SendMessageAsync(
+                request,
+                cancellationToken: runCancellationTokenSource.Token))
             {
-                continue;
+                statisticsTracker.Observe(chunk);
+
+                var response = BuildChunkResponse(chunk, startedAt);
+                if (response == null)
+                {
+                    continue;
+                }
+
+                // MessageCount rises once for every response sent to the caller, not once for every
+                // provider chunk. State is written before each yield, so an enumeration stopped by the
+                // caller still keeps the count for what it already received.
+                _state.State.MessageCount++;
+                _state.State.LastActivityAt = DateTime.UtcNow;
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
+                yield return response;
             }
 
-            // MessageCount rises once for every response sent to the caller, not once for every
-            // provider chunk. State is written before each yield, so an enumeration stopped by the
-            // caller still keeps the count for what it already received.
-            _state.State.MessageCount++;
+            // Statistics and the last write are reached only when the provider stream ends normally.
+            // Cancellation or an exception skips them.
+            await statisticsTracker.PersistAsync(token);
+
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
-            yield return response;
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
 
-        // Statistics and the last write are reached only when the provider stream ends normally.
-        // Cancellation or an exception skips them.
-        await statisticsTracker.PersistAsync(token);
-
-        _state.State.LastActivityAt = DateTime.UtcNow;
-        await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     private async Task EnsureStateInitializedAsync(CancellationToken cancellationToken = default)
