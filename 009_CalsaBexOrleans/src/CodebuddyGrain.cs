@@ -38,9 +38,8 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
     {
         await EnsureStateInitializedAsync();
         logger.LogInformation("Cancelling operation for CodebuddyGrain {CessionId}", state.State.CessionId.Value);
-        // The source stays assigned after a run ends, so cancelling then signals an already
-        // finished run. The skip branch is taken only before any run has started on this
-        // activation.
+        // The source is released when a run ends, so the skip branch is taken whenever no run is
+        // in progress on this activation.
         if (_cancellationTokenSource is not null)
         {
             await _cancellationTokenSource.CancelAsync();
@@ -197,10 +196,11 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
         var assembledText = new StringBuilder();
         var completionObserved = false;
 
-        // Any previous run's source is disposed and replaced. The new source is linked to the
-        // caller's token, so both the caller and CancelAsync can stop the stream.
-        _cancellationTokenSource?.Dispose();
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // Any previous run's source is replaced in the field; each run keeps its own and disposes
+        // it when it finishes. The new source is linked to the caller's token, so both the caller
+        // and CancelAsync can stop the stream.
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
         // A steering channel exists only when the provider supports it. Otherwise SteerAsync
         // reports NotActive for the whole run.
@@ -210,12 +210,12 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
 
         try
         {
-            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
                 // The provider session handle is stored as soon as it changes, before the chunk is
                 // processed. This way BuildRequest can pass it as codebuddySessionId on the next
                 // run, even if this run is cancelled or fails later.
-                await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, _cancellationTokenSource.Token);
+                await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, runCancellationTokenSource.Token);
 
                 if (chunk.Type == StreamingChunkType.SteerOutcome)
                 {
@@ -274,9 +274,22 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
                 // as invalid tool transitions, cause no storage write.
                 state.State.MessageCount++;
                 state.State.LastActivityAt = DateTime.UtcNow;
-                await state.WriteStateAsync(_cancellationTokenSource.Token);
+                await state.WriteStateAsync(runCancellationTokenSource.Token);
                 yield return response;
             }
+
+            // The transcript grows only when this run reached a Complete chunk and produced visible
+            // text. Cancelled, failed or empty runs leave it unchanged, so their partial text is not
+            // treated as already delivered.
+            if (completionObserved && assembledText.Length > 0)
+            {
+                state.State.CompletedAssistantTranscript = string.Concat(state.State.CompletedAssistantTranscript, assembledText);
+            }
+
+            // Statistics are saved and the final state is written only after the stream ends normally.
+            await statisticsTracker.PersistAsync(token);
+            state.State.LastActivityAt = DateTime.UtcNow;
+            await state.WriteStateAsync(runCancellationTokenSource.Token);
         }
         finally
         {
@@ -286,20 +299,14 @@ public class CodebuddyGrain(ILogger<CodebuddyGrain> logger, IServiceProvider ser
             {
                 _steering = null;
             }
-        }
 
-        // The transcript grows only when this run reached a Complete chunk and produced visible
-        // text. Cancelled, failed or empty runs leave it unchanged, so their partial text is not
-        // treated as already delivered.
-        if (completionObserved && assembledText.Length > 0)
-        {
-            state.State.CompletedAssistantTranscript = string.Concat(state.State.CompletedAssistantTranscript, assembledText);
-        }
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
 
-        // Statistics are saved and the final state is written only after the stream ends normally.
-        await statisticsTracker.PersistAsync(token);
-        state.State.LastActivityAt = DateTime.UtcNow;
-        await state.WriteStateAsync(_cancellationTokenSource.Token);
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     private async Task EnsureStateInitializedAsync(CancellationToken cancellationToken = default)
