@@ -176,39 +176,51 @@ public class JunieGrain(
             logger);
 
         // Per-request tracking is reset before streaming, because one grain activation serves
-        // requests one after another. The previous linked source is disposed before it is
-        // replaced, so each request gets a fresh source tied to the caller's token.
+        // requests one after another. Each request gets a fresh source tied to the caller's token
+        // and disposes it when it finishes.
         _toolLifecycle.Reset();
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
-        _cancellationTokenSource?.Dispose();
         // The linked source lets CancelAsync stop the running request and also follows the
         // caller's token. The field holds only the most recent request's source.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(request, null, _cancellationTokenSource.Token))
+        try
         {
-            statisticsTracker.Observe(chunk);
-
-            var response = BuildChunkResponse(chunk, startedAt);
-            if (response != null)
+            await foreach (var chunk in provider.SendMessageAsync(request, null, runCancellationTokenSource.Token))
             {
-                state.State.MessageCount++;
-                state.State.LastActivityAt = DateTime.UtcNow;
-                // State is written after every yielded response, so MessageCount and
-                // LastActivityAt survive a deactivation part-way through a stream. This write uses
-                // the cancellable token, so a cancel can interrupt it.
-                await state.WriteStateAsync(_cancellationTokenSource.Token);
-                yield return response;
+                statisticsTracker.Observe(chunk);
+
+                var response = BuildChunkResponse(chunk, startedAt);
+                if (response != null)
+                {
+                    state.State.MessageCount++;
+                    state.State.LastActivityAt = DateTime.UtcNow;
+                    // State is written after every yielded response, so MessageCount and
+                    // LastActivityAt survive a deactivation part-way through a stream. This write uses
+                    // the cancellable token, so a cancel can interrupt it.
+                    await state.WriteStateAsync(runCancellationTokenSource.Token);
+                    yield return response;
+                }
             }
+
+            // Statistics are persisted only once the provider stream has finished. If enumeration ends
+            // early through cancellation or an exception, this line is never reached.
+            await statisticsTracker.PersistAsync(token);
+
+            state.State.LastActivityAt = DateTime.UtcNow;
+            await state.WriteStateAsync(runCancellationTokenSource.Token);
         }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
 
-        // Statistics are persisted only once the provider stream has finished. If enumeration ends
-        // early through cancellation or an exception, this line is never reached.
-        await statisticsTracker.PersistAsync(token);
-
-        state.State.LastActivityAt = DateTime.UtcNow;
-        await state.WriteStateAsync(_cancellationTokenSource.Token);
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     /// <summary>
