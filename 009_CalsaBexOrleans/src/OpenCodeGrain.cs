@@ -85,8 +85,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             "Cancelling operation for OpenCodeGrain {CessionId}",
             _state.State.CessionId.Value);
 
-        // Null only before the first run in this activation. After a run ends the source stays
-        // set, so cancelling then signals a finished run.
+        // Null whenever no run is in progress: a run releases its source when it ends.
         if (_cancellationTokenSource is null)
         {
             _logger.LogDebug(
@@ -188,13 +187,14 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
 
-        // Replaces the previous run's source. CancelAsync always targets the most recent run. The
-        // new source is linked to the caller's token, so either one stops the provider call.
-        _cancellationTokenSource?.Dispose();
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // Replaces the previous run's source; each run disposes its own when it finishes.
+        // CancelAsync always targets the most recent run. The new source is linked to the caller's
+        // token, so either one stops the provider call.
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
         // The broker is bound to the run's linked token, so cancelling the run also cancels
         // pending questions.
-        var questionBroker = CreateUserQuestionBroker(interactiveUserInput, _cancellationTokenSource.Token);
+        var questionBroker = CreateUserQuestionBroker(interactiveUserInput, runCancellationTokenSource.Token);
         if (questionBroker is not null)
         {
             request = request with { UserInputHandler = questionBroker.HandleAsync };
@@ -210,7 +210,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
 
         try
         {
-            var response = provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token);
+            var response = provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token);
 
             await foreach (var chunk in response)
             {
@@ -282,7 +282,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 // writes state once per emitted chunk.
                 _state.State.MessageCount++;
                 _state.State.LastActivityAt = DateTime.UtcNow;
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
                 yield return response2;
             }
 
@@ -298,7 +298,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             await statisticsTracker.PersistAsync(token);
 
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
         finally
         {
@@ -309,6 +309,8 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
             // A newer run's broker stays reachable by AnswerUserQuestionAsync.
             if (ReferenceEquals(_userQuestionBroker, questionBroker)) _userQuestionBroker = null;
             questionBroker?.Dispose();
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource)) _cancellationTokenSource = null;
+            runCancellationTokenSource.Dispose();
         }
     }
 
