@@ -51,8 +51,8 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
     {
         await EnsureStateInitializedAsync();
         _logger.LogDebug("Cancelling operation for QoderGrain {CessionId}", _state.State.CessionId.Value);
-        // With no turn ever started there is nothing to cancel. A finished turn's source is kept,
-        // so cancelling then has no effect on a new turn.
+        // With no turn in progress there is nothing to cancel. A finished turn's source is
+        // released, so cancelling then has no effect on a new turn.
         if (_cancellationTokenSource == null)
         {
             _logger.LogDebug(
@@ -184,36 +184,48 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
         _toolLifecycle.Reset();
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
-        _cancellationTokenSource?.Dispose();
         // The linked source lets either the caller's token or CancelAsync stop the provider
-        // stream. The previous turn's source is disposed first so it is not leaked.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // stream. Each turn disposes its own source when it ends so it is not leaked.
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+        try
         {
-            // Statistics see every raw chunk, including ones that are dropped below.
-            stats.Observe(chunk);
-            var current = BuildChunkResponse(chunk, startedAt);
-            // Chunks that map to nothing (unknown types, blank deltas, rejected tool transitions)
-            // are neither counted nor written to state.
-            if (current == null)
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
-                continue;
+                // Statistics see every raw chunk, including ones that are dropped below.
+                stats.Observe(chunk);
+                var current = BuildChunkResponse(chunk, startedAt);
+                // Chunks that map to nothing (unknown types, blank deltas, rejected tool transitions)
+                // are neither counted nor written to state.
+                if (current == null)
+                {
+                    continue;
+                }
+
+                // MessageCount counts emitted chunks, not chat messages, and state is written once per
+                // chunk before it is yielded.
+                _state.State.MessageCount++;
+                _state.State.LastActivityAt = DateTime.UtcNow;
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
+                yield return current;
             }
 
-            // MessageCount counts emitted chunks, not chat messages, and state is written once per
-            // chunk before it is yielded.
-            _state.State.MessageCount++;
+            // Statistics are persisted with the caller's token, while the state write uses the linked
+            // token, so CancelAsync can also stop the final state write.
+            await stats.PersistAsync(token);
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
-            yield return current;
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
 
-        // Statistics are persisted with the caller's token, while the state write uses the linked
-        // token, so CancelAsync can also stop the final state write.
-        await stats.PersistAsync(token);
-        _state.State.LastActivityAt = DateTime.UtcNow;
-        await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     /// <summary>
