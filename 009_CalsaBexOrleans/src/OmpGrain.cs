@@ -197,15 +197,15 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
             _toolLifecycle.Reset();
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
-            // Disposes the source from any earlier run before replacing it; CancelAsync always
-            // acts on the current run's source, which is linked to the caller's token so either
-            // side can cancel.
-            _cancellationTokenSource?.Dispose();
-            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            // Replaces the source from any earlier run, which disposes its own when it ends;
+            // CancelAsync always acts on the current run's source, which is linked to the caller's
+            // token so either side can cancel.
+            var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            _cancellationTokenSource = runCancellationTokenSource;
             UserQuestionBroker userQuestionBroker = null;
             if (interactiveUserInput)
             {
-                userQuestionBroker = new UserQuestionBroker(_cancellationTokenSource.Token);
+                userQuestionBroker = new UserQuestionBroker(runCancellationTokenSource.Token);
                 request = request with { UserInputHandler = userQuestionBroker.HandleAsync };
             }
 
@@ -226,7 +226,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
 
             try
             {
-                await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+                await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
                 {
                     if (userQuestionBroker is not null)
                     {
@@ -246,7 +246,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                     // Runs for every chunk, including steer and question chunks, so a changed
                     // provider session handle is saved before any early continue skips the rest of
                     // the loop.
-                    await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, _cancellationTokenSource.Token);
+                    await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, runCancellationTokenSource.Token);
                     if (chunk.Type == StreamingChunkType.SteerOutcome
                         && !string.IsNullOrEmpty(chunk.SteerId)
                         && chunk.SteerOutcome is { } steerOutcome)
@@ -298,7 +298,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                     // written for each one, so a write happens per streamed chunk.
                     _state.State.MessageCount++;
                     _state.State.LastActivityAt = DateTime.UtcNow;
-                    await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                    await _state.WriteStateAsync(runCancellationTokenSource.Token);
 
                     yield return response;
                 }
@@ -320,7 +320,7 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                 // just because only the grain's own source was cancelled.
                 await statisticsTracker.PersistAsync(token);
                 _state.State.LastActivityAt = DateTime.UtcNow;
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
             }
             finally
             {
@@ -338,6 +338,13 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
                 }
 
                 userQuestionBroker?.Dispose();
+
+                if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+                {
+                    _cancellationTokenSource = null;
+                }
+
+                runCancellationTokenSource.Dispose();
             }
         }
         finally
