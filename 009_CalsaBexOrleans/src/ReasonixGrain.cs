@@ -200,18 +200,18 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
 
-        // Each turn replaces the previous token source; CancelAsync always targets the latest turn
-        // only.
-        _cancellationTokenSource?.Dispose();
+        // Each turn replaces the previous token source and disposes its own when it ends;
+        // CancelAsync always targets the latest turn only.
         // Linked to the caller's token so either the caller or CancelAsync stops the provider
         // stream.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
         UserQuestionBroker? questionBroker = null;
         if (interactiveUserInput)
         {
             // Bound to the turn's token so pending questions end when the turn is cancelled.
-            questionBroker = new UserQuestionBroker(_cancellationTokenSource.Token);
+            questionBroker = new UserQuestionBroker(runCancellationTokenSource.Token);
             // Non-interactive turns get no handler; a request with one lets the provider wait for
             // an answer mid-turn.
             request = request with { UserInputHandler = questionBroker.HandleAsync };
@@ -220,7 +220,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
         _userQuestionBroker = questionBroker;
         try
         {
-            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
                 if (questionBroker is not null)
                 {
@@ -267,7 +267,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
                 // chunks do not count.
                 _state.State.MessageCount++;
                 _state.State.LastActivityAt = DateTime.UtcNow;
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
                 yield return response;
             }
 
@@ -289,7 +289,7 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
             // throwing; cancellation or provider errors skip them.
             await statistics.PersistAsync(token);
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
         finally
         {
@@ -303,6 +303,13 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
             // Disposed after it is detached so a late AnswerUserQuestionAsync call sees
             // TurnNotActive instead of a disposed broker.
             questionBroker?.Dispose();
+
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource.Dispose();
         }
     }
 
