@@ -208,35 +208,47 @@ public class HermesGrain : Grain, IHermesGrain, IExecutorStreamGrain
          // Complete or Error chunk cannot leak text into this one.
          _sawTextDeltaInCurrentTurn = false;
 
-         // Dispose the previous turn's source before replacing it, so only one source is ever
-         // held. The linked source lets either the caller's token or CancelAsync stop the provider
+         // Each turn keeps its own source and disposes it when the turn ends; the field holds the
+         // latest. The linked source lets either the caller's token or CancelAsync stop the provider
          // stream.
-         _cancellationTokenSource?.Dispose();
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+        try
         {
-            statsTracker.Observe(chunk);
-            var mappedResponse = BuildChunkResponse(chunk, trackingStartedAt);
-
-            if (mappedResponse != null)
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
-               _state.State.MessageCount++;
-               _state.State.LastActivityAt = DateTime.UtcNow;
-               // State is written before each yield, so MessageCount covers every response handed
-               // out, even if the consumer stops enumerating. The linked token means a cancel also
-               // aborts this write.
-               await _state.WriteStateAsync(_cancellationTokenSource.Token);
-                yield return mappedResponse;
-            }
-        }
+                statsTracker.Observe(chunk);
+                var mappedResponse = BuildChunkResponse(chunk, trackingStartedAt);
 
-         // Statistics are persisted with the caller's token rather than the linked one, so a
-         // CancelAsync alone does not stop them being saved. This point is reached only when the
-         // provider stream ends without throwing.
-         await statsTracker.PersistAsync(token);
-         _state.State.LastActivityAt = DateTime.UtcNow;
-         await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                if (mappedResponse != null)
+                {
+                   _state.State.MessageCount++;
+                   _state.State.LastActivityAt = DateTime.UtcNow;
+                   // State is written before each yield, so MessageCount covers every response handed
+                   // out, even if the consumer stops enumerating. The linked token means a cancel also
+                   // aborts this write.
+                   await _state.WriteStateAsync(runCancellationTokenSource.Token);
+                    yield return mappedResponse;
+                }
+            }
+
+             // Statistics are persisted with the caller's token rather than the linked one, so a
+             // CancelAsync alone does not stop them being saved. This point is reached only when the
+             // provider stream ends without throwing.
+             await statsTracker.PersistAsync(token);
+             _state.State.LastActivityAt = DateTime.UtcNow;
+             await _state.WriteStateAsync(runCancellationTokenSource.Token);
+        }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     /// <summary>
