@@ -88,8 +88,7 @@ public partial class GitHubCopilotGrain(
         await EnsureStateInitializedAsync();
         LogCancelling(state.State.CessionId.Value);
 
-        // With no run ever started there is nothing to cancel; a source left from a finished run
-        // is still cancelled, which has no effect on the ended run.
+        // With no run in progress there is nothing to cancel; a finished run releases its source.
         if (_cancellationTokenSource == null)
         {
             LogCancelSkipped(state.State.CessionId.Value);
@@ -641,12 +640,13 @@ public partial class GitHubCopilotGrain(
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
 
-        // Replace any existing cancellation token source with one linked to the caller's token
-        _cancellationTokenSource?.Dispose();
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // Replace any existing cancellation token source with one linked to the caller's token;
+        // each run disposes its own source when it ends
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
         // The broker is bound to the run token, so pending questions end when the run is cancelled
         // or the caller stops.
-        var userQuestionBroker = CreateUserQuestionBroker(interactiveUserInput, _cancellationTokenSource.Token);
+        var userQuestionBroker = CreateUserQuestionBroker(interactiveUserInput, runCancellationTokenSource.Token);
         if (userQuestionBroker is not null)
         {
             request = request with { UserInputHandler = userQuestionBroker.HandleAsync };
@@ -663,13 +663,13 @@ public partial class GitHubCopilotGrain(
         try
         {
             // Use our own cancellation token
-            var sendCancellationToken = _cancellationTokenSource.Token;
+            var sendCancellationToken = runCancellationTokenSource.Token;
             await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: sendCancellationToken))
             {
                 // The provider session handle is persisted as soon as any chunk reports a new one,
                 // so a later request can resume that session through the copilotSessionId setting
                 // even if this run fails or is cancelled afterwards.
-                await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, _cancellationTokenSource.Token);
+                await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, runCancellationTokenSource.Token);
 
                 // Question state changes made by the broker, such as answers or expiries, are
                 // drained before each chunk is handled so the caller sees them in order with the
@@ -725,7 +725,7 @@ public partial class GitHubCopilotGrain(
                 state.State.MessageCount++;
                 state.State.LastActivityAt = DateTime.UtcNow;
 
-                await state.WriteStateAsync(_cancellationTokenSource.Token);
+                await state.WriteStateAsync(runCancellationTokenSource.Token);
 
                 yield return response;
             }
@@ -742,7 +742,7 @@ public partial class GitHubCopilotGrain(
 
             // Update state - reset idle timer
             state.State.LastActivityAt = DateTime.UtcNow;
-            await state.WriteStateAsync(_cancellationTokenSource.Token);
+            await state.WriteStateAsync(runCancellationTokenSource.Token);
         }
         finally
         {
@@ -762,6 +762,13 @@ public partial class GitHubCopilotGrain(
 
             // After the run ends, SteerAsync reports stale instead of unsupported.
             _activeRunWithoutSteering = false;
+
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource.Dispose();
         }
     }
     
