@@ -55,8 +55,8 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
     {
         await EnsureStateInitializedAsync();
         _logger.LogInformation("Cancelling operation for DshGrain {CessionId}", _state.State.CessionId.Value);
-        // Cancelling with no request ever started does nothing. The source is not cleared after a
-        // run, so a later cancel still signals the last source without error.
+        // Cancelling with no request in progress does nothing: a run clears its source when it
+        // ends.
         if (_cancellationTokenSource is null)
         {
             _logger.LogDebug(
@@ -175,6 +175,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
                 token));
         // The scope is disposed in finally, so it is also released when the consumer stops
         // enumerating early or the stream throws.
+        CancellationTokenSource? runCancellationTokenSource = null;
         try
         {
         await EnsureStateInitializedAsync(token);
@@ -191,12 +192,13 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
         _toolLifecycle.Reset();
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
-        // The previous source is disposed before it is replaced. The new source is linked to the
-        // caller's token, so either CancelAsync or the caller can stop the provider stream.
-        _cancellationTokenSource?.Dispose();
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // The previous source is replaced; each run disposes its own when it ends. The new source
+        // is linked to the caller's token, so either CancelAsync or the caller can stop the
+        // provider stream.
+        runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+        await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
         {
             statisticsTracker.Observe(chunk);
             var response = BuildChunkResponse(chunk, startedAt);
@@ -209,7 +211,7 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
             // so an update reaches storage before its chunk is yielded.
             _state.State.MessageCount++;
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
             yield return response;
         }
 
@@ -217,11 +219,17 @@ public class DshGrain : Grain, IDshGrain, IExecutorStreamGrain
         // CancelAsync after the stream ends does not stop this write.
         await statisticsTracker.PersistAsync(token);
         _state.State.LastActivityAt = DateTime.UtcNow;
-        await _state.WriteStateAsync(_cancellationTokenSource.Token);
+        await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
         finally
         {
             scope.Dispose();
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource?.Dispose();
         }
     }
 
