@@ -57,7 +57,7 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
     }
 
     /// <summary>
-    /// Cancels only the run currently in progress; with no run yet started this only logs.
+    /// Cancels only the run currently in progress; with no run in progress this only logs.
     /// </summary>
     public async Task CancelAsync()
     {
@@ -202,35 +202,47 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
         _toolLifecycle.Reset();
         _completionTextBuffer.Clear();
         _sawTextDeltaInCurrentTurn = false;
-        _cancellationTokenSource?.Dispose();
         // The linked source lets CancelAsync stop the provider stream as well as the caller's
-        // token; the previous run's source is disposed first because only one run's source is kept
-        // at a time.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
-        await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+        // token; it replaces the previous run's source in the field, and each run disposes its own
+        // when it ends.
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
+        try
         {
-            statistics.Observe(chunk);
-
-            var response = BuildChunkResponse(chunk, startTime);
-            if (response == null)
+            await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
             {
-                continue;
+                statistics.Observe(chunk);
+
+                var response = BuildChunkResponse(chunk, startTime);
+                if (response == null)
+                {
+                    continue;
+                }
+
+                // State is written on every emitted chunk, so MessageCount counts responses sent, not
+                // raw provider chunks; skipped chunks leave it unchanged.
+                _state.State.MessageCount++;
+                _state.State.LastActivityAt = DateTime.UtcNow;
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
+
+                yield return response;
             }
 
-            // State is written on every emitted chunk, so MessageCount counts responses sent, not
-            // raw provider chunks; skipped chunks leave it unchanged.
-            _state.State.MessageCount++;
+            // Statistics are persisted only after the stream ends normally; if the enumeration is
+            // cancelled or throws, this and the final state write are skipped.
+            await statistics.PersistAsync(token);
             _state.State.LastActivityAt = DateTime.UtcNow;
-            await _state.WriteStateAsync(_cancellationTokenSource.Token);
-
-            yield return response;
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
         }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
 
-        // Statistics are persisted only after the stream ends normally; if the enumeration is
-        // cancelled or throws, this and the final state write are skipped.
-        await statistics.PersistAsync(token);
-        _state.State.LastActivityAt = DateTime.UtcNow;
-        await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            runCancellationTokenSource.Dispose();
+        }
     }
 
     /// <summary>
