@@ -68,7 +68,7 @@ namespace CalsaBex.Orleans
 
             logger.LogInformation("Cancelling operation for GeminiGrain {CessionId}", state.State.CessionId.Value);
 
-            // The token source only exists after the first SendAsync call. Before that there is
+            // The token source only exists while a SendAsync run is in progress. Otherwise there is
             // nothing to cancel.
             if (_cancellationTokenSource == null)
             {
@@ -211,31 +211,43 @@ namespace CalsaBex.Orleans
             _toolLifecycle.Reset();
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
-            // Release the previous run's source before replacing it.
-            _cancellationTokenSource?.Dispose();
+            // Each run replaces the previous run's source and releases its own when it ends.
             // Linked so the caller's token and CancelAsync both stop the provider stream.
-            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            _cancellationTokenSource = runCancellationTokenSource;
 
-            await foreach (var chunk in aiProvider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+            try
             {
-                statsTracker.Observe(chunk);
-                var response = BuildChunkResponse(chunk, startedAt);
-                if (response != null)
+                await foreach (var chunk in aiProvider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
                 {
-                    state.State.MessageCount++;
-                    state.State.LastActivityAt = DateTime.UtcNow;
-                    // The write uses the linked token, so a cancel also aborts a pending state
-                    // write.
-                    await state.WriteStateAsync(_cancellationTokenSource.Token);
-                    yield return response;
+                    statsTracker.Observe(chunk);
+                    var response = BuildChunkResponse(chunk, startedAt);
+                    if (response != null)
+                    {
+                        state.State.MessageCount++;
+                        state.State.LastActivityAt = DateTime.UtcNow;
+                        // The write uses the linked token, so a cancel also aborts a pending state
+                        // write.
+                        await state.WriteStateAsync(runCancellationTokenSource.Token);
+                        yield return response;
+                    }
                 }
-            }
 
-            // Reached only when the stream ends normally. A cancel or exception skips the stats
-            // persist and the final write.
-            await statsTracker.PersistAsync(token);
-            state.State.LastActivityAt = DateTime.UtcNow;
-            await state.WriteStateAsync(_cancellationTokenSource.Token);
+                // Reached only when the stream ends normally. A cancel or exception skips the stats
+                // persist and the final write.
+                await statsTracker.PersistAsync(token);
+                state.State.LastActivityAt = DateTime.UtcNow;
+                await state.WriteStateAsync(runCancellationTokenSource.Token);
+            }
+            finally
+            {
+                if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+                {
+                    _cancellationTokenSource = null;
+                }
+
+                runCancellationTokenSource.Dispose();
+            }
         }
 
         /// <summary>
