@@ -198,15 +198,15 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
             _toolLifecycle.Reset();
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
-            // Disposes the source from any earlier run before replacing it; CancelAsync always
-            // acts on the current run's source, which is linked to the caller's token so either
-            // side can cancel.
-            _cancellationTokenSource?.Dispose();
-            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            // Replaces the source from any earlier run, which disposes its own when it ends;
+            // CancelAsync always acts on the current run's source, which is linked to the caller's
+            // token so either side can cancel.
+            var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+            _cancellationTokenSource = runCancellationTokenSource;
             UserQuestionBroker userQuestionBroker = null;
             if (interactiveUserInput)
             {
-                userQuestionBroker = new UserQuestionBroker(_cancellationTokenSource.Token);
+                userQuestionBroker = new UserQuestionBroker(runCancellationTokenSource.Token);
                 request = request with { UserInputHandler = userQuestionBroker.HandleAsync };
             }
 
@@ -227,7 +227,7 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
 
             try
             {
-                await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: _cancellationTokenSource.Token))
+                await foreach (var chunk in provider.SendMessageAsync(request, cancellationToken: runCancellationTokenSource.Token))
                 {
                     if (userQuestionBroker is not null)
                     {
@@ -247,7 +247,7 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
                     // Runs for every chunk, including steer and question chunks, so a changed
                     // provider session handle is saved before any early continue skips the rest of
                     // the loop.
-                    await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, _cancellationTokenSource.Token);
+                    await PersistProviderSessionIdIfNeededAsync(chunk.ProviderSessionId, runCancellationTokenSource.Token);
                     if (chunk.Type == StreamingChunkType.SteerOutcome
                         && !string.IsNullOrEmpty(chunk.SteerId)
                         && chunk.SteerOutcome is { } steerOutcome)
@@ -299,7 +299,7 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
                     // written for each one, so a write happens per streamed chunk.
                     _state.State.MessageCount++;
                     _state.State.LastActivityAt = DateTime.UtcNow;
-                    await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                    await _state.WriteStateAsync(runCancellationTokenSource.Token);
 
                     yield return response;
                 }
@@ -321,7 +321,7 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
                 // just because only the grain's own source was cancelled.
                 await statisticsTracker.PersistAsync(token);
                 _state.State.LastActivityAt = DateTime.UtcNow;
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
+                await _state.WriteStateAsync(runCancellationTokenSource.Token);
             }
             finally
             {
@@ -339,6 +339,13 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
                 }
 
                 userQuestionBroker?.Dispose();
+
+                if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+                {
+                    _cancellationTokenSource = null;
+                }
+
+                runCancellationTokenSource.Dispose();
             }
         }
         finally
