@@ -122,31 +122,43 @@ public partial class DeepAgentsGrain
         _lastResponseSegmentId = null;
 
         // Create CancellationTokenSource that can be cancelled via CancelAsync()
-        _cancellationTokenSource?.Dispose();
         // Linked to the caller's token so that either the caller or CancelAsync stops the provider
-        // stream. The previous source is disposed first because only the latest run can be
-        // cancelled.
-        _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        // stream. It replaces the previous source in the field because only the latest run can be
+        // cancelled by CancelAsync; each run disposes its own source when it ends.
+        var runCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+        _cancellationTokenSource = runCancellationTokenSource;
 
-        await foreach (var chunk in provider.SendMessageAsync(request, null, _cancellationTokenSource.Token))
+        try
         {
-            statsTracker.Observe(chunk);
-            var response = BuildChunkResponse(chunk, startedAt);
-            if (response != null)
+            await foreach (var chunk in provider.SendMessageAsync(request, null, runCancellationTokenSource.Token))
             {
-                _state.State.MessageCount++;
-                _state.State.LastActivityAt = DateTime.UtcNow;
-                // State is written after every emitted response, not only at the end, so the
-                // message count and activity time persist even if the stream is abandoned midway.
-                await _state.WriteStateAsync(_cancellationTokenSource.Token);
-                yield return response;
+                statsTracker.Observe(chunk);
+                var response = BuildChunkResponse(chunk, startedAt);
+                if (response != null)
+                {
+                    _state.State.MessageCount++;
+                    _state.State.LastActivityAt = DateTime.UtcNow;
+                    // State is written after every emitted response, not only at the end, so the
+                    // message count and activity time persist even if the stream is abandoned midway.
+                    await _state.WriteStateAsync(runCancellationTokenSource.Token);
+                    yield return response;
+                }
             }
-        }
 
-        // Statistics are persisted with the caller's token rather than the linked one. A
-        // CancelAsync call alone therefore does not cancel persisting usage.
-        await statsTracker.PersistAsync(token);
-        _state.State.LastActivityAt = DateTime.UtcNow;
-        await _state.WriteStateAsync(_cancellationTokenSource.Token);
+            // Statistics are persisted with the caller's token rather than the linked one. A
+            // CancelAsync call alone therefore does not cancel persisting usage.
+            await statsTracker.PersistAsync(token);
+            _state.State.LastActivityAt = DateTime.UtcNow;
+            await _state.WriteStateAsync(runCancellationTokenSource.Token);
+        }
+        finally
+        {
+            if (ReferenceEquals(_cancellationTokenSource, runCancellationTokenSource))
+            {
+                _cancellationTokenSource = null;
+            }
+
+            runCancellationTokenSource.Dispose();
+        }
     }
 }

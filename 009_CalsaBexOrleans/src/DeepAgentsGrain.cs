@@ -53,8 +53,8 @@ public partial class DeepAgentsGrain : global::Orleans.Grain, IDeepAgentsGrain, 
     {
         await EnsureStateInitializedAsync();
         _logger.LogInformation("Cancelling operation for DeepAgentsGrain {CessionId}", _state.State.CessionId.Value);
-        // Only a run started by SendAsync creates the token source, so this returns quietly before
-        // the first run. After a run, the source stays, and cancelling it again has no effect.
+        // Only a run started by SendAsync creates the token source, so this returns quietly when no
+        // run is in progress. A run releases its source when it ends.
         if (_cancellationTokenSource == null)
         {
             _logger.LogDebug(
