@@ -435,7 +435,9 @@ public class KimiGrain : global::Orleans.Grain, IKimiGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var content = _completionTextBuffer.ToString();
+            var content = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // A provider that streamed content deltas has already sent the text chunk by chunk, so
             // the buffered text is repeated on Complete only when no delta arrived; otherwise
             // consumers would see the answer twice.
