@@ -429,7 +429,9 @@ public class QoderGrain : Grain, IQoderGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var completedContent = _completionTextBuffer.ToString();
+            var completedContent = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // When text already streamed as deltas, End carries null so the caller does not get
             // the same text twice; otherwise End carries whatever the buffer holds.
             var shouldEmitContent = !_sawTextDeltaInCurrentTurn;
