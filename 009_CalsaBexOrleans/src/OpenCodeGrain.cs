@@ -506,7 +506,9 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var bufferedText = _completionTextBuffer.ToString();
+            var bufferedText = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // A Completion carries the buffered text only when no text delta was seen this turn.
             // If deltas were streamed, the client already has the text and re-sending it would
             // show it twice. So the buffer is only emitted as terminal text when it is empty of
