@@ -587,7 +587,9 @@ public class OmpGrain : Grain, IOmpGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var completeText = _completionTextBuffer.ToString();
+            var completeText = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // Set only when no text delta arrived this turn, so Done carries the buffered text
             // just when it was not already streamed; otherwise Content stays null to avoid
             // repeating it.
