@@ -500,7 +500,9 @@ public class ReasonixGrain : Grain, IReasonixGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var deltaText = _completionTextBuffer.ToString();
+            var deltaText = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // Completion repeats the buffered text only when no text delta was streamed this turn;
             // if deltas were sent, the consumer already has the text and Content stays null to
             // avoid duplicating it.
