@@ -453,7 +453,9 @@ namespace CalsaBex.Orleans
             // through and return null.
             if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
             {
-                var bufferedText = _completionTextBuffer.ToString();
+                var bufferedText = _completionTextBuffer.Length > 0
+                    ? _completionTextBuffer.ToString()
+                    : chunk.Content;
                 // Text already streamed as deltas is not repeated in the completion. Content is
                 // set only when no delta arrived this turn.
                 var shouldReplayBufferedText = !_sawTextDeltaInCurrentTurn;
