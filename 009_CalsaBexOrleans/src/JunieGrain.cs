@@ -456,7 +456,9 @@ public class JunieGrain(
         // content.
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var textSnapshot = _completionTextBuffer.ToString();
+            var textSnapshot = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             var suppressText = !_sawTextDeltaInCurrentTurn;
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
