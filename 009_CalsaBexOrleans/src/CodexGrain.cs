@@ -611,7 +611,9 @@ public class CodexGrain : Grain, ICodexGrain, IExecutorStreamGrain
 
         if (chunk.Type == StreamingChunkType.Metadata && chunk.IsComplete)
         {
-            var content = _completionTextBuffer.ToString();
+            var content = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             _logger.LogDebug("Codex result pipeline stage={Stage} sessionId={SessionId} responseType={ResponseType} subtype={Subtype} contentLength={ContentLength}",
                 "generation", sessionId, "completion", "success", content.Length);
             // Content is sent with the completion only when no text deltas were streamed this
