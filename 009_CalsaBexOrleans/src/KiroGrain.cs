@@ -403,7 +403,9 @@ public class KiroGrain : Grain, IKiroGrain, IExecutorStreamGrain
         if (chunk.Type == StreamingChunkType.Metadata &&
             chunk.IsComplete)
         {
-            var completionText = _completionTextBuffer.ToString();
+            var completionText = _completionTextBuffer.Length > 0
+                ? _completionTextBuffer.ToString()
+                : chunk.Content;
             // The Complete chunk carries the buffered text only when no text delta arrived this
             // turn. If deltas were already streamed, Content stays null so the caller does not
             // show the same text twice.
