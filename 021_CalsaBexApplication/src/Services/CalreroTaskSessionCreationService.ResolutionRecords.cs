@@ -22,8 +22,8 @@ public sealed partial class CalreroTaskSessionCreationService : ICalreroTaskSess
     /// Outcome of choosing a script and agent for a session. Error is nullable, so a non-null value
     /// presumably marks a failed pick; the other members stay non-nullable strings.
     /// </summary>
-    // A repeat of the record in CalreroTaskSessionCreationService.3.cs (whose Error defaults to
-    // null, as the callers need), so it stays here as text only.
+    // A repeat of the record in CalreroTaskSessionCreationService.TargetScopes.cs (whose Error
+    // defaults to null, as the callers need), so it stays here as text only.
     /*private sealed record CalreroTaskScenarioResolution(
         string ScriptKey,
         AIProviderType? ExecutorType,
