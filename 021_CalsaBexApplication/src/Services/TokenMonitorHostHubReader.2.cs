@@ -1,3 +1,0 @@
-using CalsaBex.Orleans;
-
-namespace CalsaBex.Application.Services;

@@ -1,4 +1,0 @@
-using System.Security.Cryptography;
-using System.Text.Json;
-
-namespace CalsaBex.Application.Services;

@@ -1,1 +1,0 @@
-namespace CalsaBex.Application.Services;
