@@ -17,9 +17,9 @@ using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessage
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 21: what the message hub pushes reaches its MessagePack clients, and the remote voice input relay.</summary>
+/// <summary>What the message hub pushes reaches its MessagePack clients, and the remote voice input relay.</summary>
 [Collection(HostCollection.Name)]
-public class Issue21HubTests(HostFixture host)
+public class MessageHubTests(HostFixture host)
 {
     [Fact]
     public void Every_type_the_hub_sends_or_returns_is_written_with_the_hubs_message_pack_options()

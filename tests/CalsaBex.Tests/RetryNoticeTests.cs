@@ -11,9 +11,9 @@ using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessage
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 29: a provider retry's notice is stored and pushed before the answer of the retried turn.</summary>
+/// <summary>A provider retry's notice is stored and pushed before the answer of the retried turn.</summary>
 [Collection(HostCollection.Name)]
-public class Issue29RetryNoticeTests(HostFixture host)
+public class RetryNoticeTests(HostFixture host)
 {
     [Fact]
     public void A_completion_that_carries_the_turns_text_ends_in_a_result_holding_it_and_a_status_is_a_notice()

@@ -6,9 +6,9 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 22: shared custom avatars, a hero's custom avatar, adventure plugins under the data home, preset requirements.</summary>
+/// <summary>Shared custom avatars, a hero's custom avatar, adventure plugins under the data home, preset requirements.</summary>
 [Collection(HostCollection.Name)]
-public class Issue22HeroesPresetsTests(HostFixture host)
+public class HeroAvatarsAndPresetsTests(HostFixture host)
 {
     private async Task<string> UploadAvatarAsync(string name)
     {
@@ -57,11 +57,11 @@ public class Issue22HeroesPresetsTests(HostFixture host)
     [Fact]
     public async Task An_adventure_plugin_under_the_data_home_serves_its_assets()
     {
-        var plugin = Directory.CreateDirectory(Path.Combine(host.Home, "data", "plugins", "quavazo-adventures", "issue22-grove")).FullName;
-        File.WriteAllText(Path.Combine(plugin, "manifest.json"), """{ "pluginId": "issue22-grove" }""");
+        var plugin = Directory.CreateDirectory(Path.Combine(host.Home, "data", "plugins", "quavazo-adventures", "grove-plugin")).FullName;
+        File.WriteAllText(Path.Combine(plugin, "manifest.json"), """{ "pluginId": "grove-plugin" }""");
         File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(plugin, "assets")).FullName, "map.txt"), "grove");
 
-        using var response = await host.Http.GetAsync("quavazo-adventure-plugins/issue22-grove/assets/map.txt");
+        using var response = await host.Http.GetAsync("quavazo-adventure-plugins/grove-plugin/assets/map.txt");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
     }

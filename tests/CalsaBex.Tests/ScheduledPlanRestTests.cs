@@ -5,9 +5,9 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 29, on the started host: an interval plan saved and read back over REST.</summary>
+/// <summary>On the started host, an interval plan saved and read back over REST.</summary>
 [Collection(HostCollection.Name)]
-public class Issue29ScheduledPlanRestTests(HostFixture host)
+public class ScheduledPlanRestTests(HostFixture host)
 {
     [Fact]
     public async Task Interval_plan_is_created_updated_and_read_back_over_rest_with_its_window_and_interval()

@@ -12,7 +12,7 @@ namespace CalsaBex.Tests;
 
 /// <summary>The agent CLI processes the host starts are recorded, so the start-up cleanup ends the ones left over.</summary>
 [Collection(HostCollection.Name)]
-public class Issue24OwnedProcessTests(HostFixture host)
+public class OwnedProcessTests(HostFixture host)
 {
     [Fact]
     public async Task A_claude_turn_waiting_on_a_question_is_recorded_and_the_start_up_cleanup_ends_it()

@@ -3,9 +3,9 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 23: the demo project, saved git monitoring settings, watchers of deleted projects, recent remotes.</summary>
+/// <summary>The demo project, saved git monitoring settings, watchers of deleted projects, recent remotes.</summary>
 [Collection(HostCollection.Name)]
-public class Issue23ProjectsGitTests(HostFixture host)
+public class ProjectsAndGitTests(HostFixture host)
 {
     [Fact]
     public async Task The_demo_project_is_copied_from_the_bundled_content_once_and_answered_again_after()
@@ -60,7 +60,7 @@ public class Issue23ProjectsGitTests(HostFixture host)
     public async Task A_push_that_went_through_puts_the_remote_on_the_recently_changed_list_and_a_failed_one_does_not()
     {
         var (project, folder) = await CreateProjectAsync();
-        var bare = Directory.CreateTempSubdirectory("issue23-remote").FullName;
+        var bare = Directory.CreateTempSubdirectory("pushed-remote").FullName;
         Git(bare, "init -q --bare");
         var remote = $"https://example.test/owner/{Path.GetFileName(folder)}";
         Git(folder, $"remote add origin {remote}.git");
@@ -86,7 +86,7 @@ public class Issue23ProjectsGitTests(HostFixture host)
 
     private async Task<(ProjectDto Project, string Folder)> CreateProjectAsync()
     {
-        var name = "issue23-" + Guid.NewGuid().ToString("N")[..8];
+        var name = "git-project-" + Guid.NewGuid().ToString("N")[..8];
         var folder = Directory.CreateDirectory(Path.Combine(host.Home, "projects", name)).FullName;
         Git(folder, "init -q -b main");
         Git(folder, "config user.name Tests");

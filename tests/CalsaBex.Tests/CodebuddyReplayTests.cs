@@ -11,9 +11,9 @@ using PostMessageRequest = CalsaBex.HttpApi.GrpcContracts.Session.V1.PostMessage
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 29 part 3: a resumed codebuddy chat whose replies begin alike, on the host started in process.</summary>
+/// <summary>A resumed codebuddy chat whose replies begin alike, on the host started in process.</summary>
 [Collection(HostCollection.Name)]
-public class Issue29CodebuddyReplayTests(HostFixture host)
+public class CodebuddyReplayTests(HostFixture host)
 {
     private const string Messaging = "tallatia.session.v1.SessionMessagingService/";
 

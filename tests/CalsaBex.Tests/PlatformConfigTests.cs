@@ -11,9 +11,9 @@ using Xunit;
 
 namespace CalsaBex.Tests;
 
-/// <summary>Issue 26, on the started host: promote images, the game-driver debug reset, plan occurrences, docs presets, agent CLI health, GitHub sign-in and the design site.</summary>
+/// <summary>On the started host: promote images, the game-driver debug reset, plan occurrences, docs presets, agent CLI health, GitHub sign-in and the design site.</summary>
 [Collection(HostCollection.Name)]
-public class Issue26PlatformConfigTests(HostFixture host)
+public class PlatformConfigTests(HostFixture host)
 {
     private static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYGAAAAAEAAH2FzhVAAAAAElFTkSuQmCC");
 
