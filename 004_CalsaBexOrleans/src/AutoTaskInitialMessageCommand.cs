@@ -33,7 +33,7 @@ public record AutoTaskInitialMessageCommand
     [Id(2)] public string? HeroId { get; init; }
 
     /// <summary>
-    /// PromptId for the per-project PromptUsageTracker audit register (Phase 22
+    /// PromptId for the per-project PromptUsageTracker audit register (the
     /// BACKLOG vault queries). Optional — null for legacy ad-hoc dispatches.
     /// </summary>
     [Id(4)] public string? PromptId { get; init; }

@@ -13,7 +13,7 @@ namespace CalsaBex.Orleans;
 /// <remarks>
 /// 真相落点：
 /// - Proposal 绑定 formatter：当前 session stage 的 formatter 与 executor 快照 - languages/proposal.yaml
-/// - Proposal 优化 Grain：纯无状态路由，所有输入由方法参数传入 - bookkeeping/2026-03-10-issue376-proposal-optimize-grain-plan.md
+/// - Proposal 优化 Grain：纯无状态路由，所有输入由方法参数传入
 /// </remarks>
 [Alias("CalsaBex.Orleans.IProposalDescriptionGrain")]
 public interface IProposalDescriptionGrain : IGrainWithStringKey, IResettableGrain

@@ -270,7 +270,7 @@ public interface ISessionGrain : IGrainWithStringKey, IResettableGrain
     Task<SessionCancelResult> CancelSessionAsync();
 
     /// <summary>
-    /// [Beyond-Issue 50] P5: 获取队列状态信息
+    /// 获取队列状态信息
     /// 用于诊断并优化队列状态查询性能
     /// 不受单线程约束，可并发调用
     /// </summary>
@@ -279,7 +279,7 @@ public interface ISessionGrain : IGrainWithStringKey, IResettableGrain
     Task<QueueStatusInfo> GetQueueStatusAsync();
 
     /// <summary>
-    /// Step 2: 获取待处理消息数量
+    /// 获取待处理消息数量
     /// 用于 ProcessingMonitorService 的诊断日志
     /// 不受单线程约束，可并发调用
     /// </summary>
@@ -288,7 +288,7 @@ public interface ISessionGrain : IGrainWithStringKey, IResettableGrain
     Task<int> GetPendingMessageCountAsync();
 
     /// <summary>
-    /// Step 2: 获取会话处理状态
+    /// 获取会话处理状态
     /// 用于 ProcessingMonitorService 的诊断日志
     /// 不受单线程约束，可并发调用
     /// </summary>
@@ -297,7 +297,7 @@ public interface ISessionGrain : IGrainWithStringKey, IResettableGrain
     Task<bool> GetProcessingStatusAsync();
 
     /// <summary>
-    /// Step 2+3: 获取当前处理开始时间
+    /// 获取当前处理开始时间
     /// 用于 ProcessingMonitorService 强制恢复时记录诊断信息
     /// 不受单线程约束，可并发调用
     /// </summary>

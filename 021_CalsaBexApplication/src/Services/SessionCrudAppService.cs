@@ -364,7 +364,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
         var projects = await _projectRepository.GetListAsync();
         var projectMap = projects.ToDictionary(p => p.Id, p => p);
 
-        // Step 3: SESSION-126 - Sort sessions to prioritize user sessions in the first batch.
+        // Step 3: Sort sessions to prioritize user sessions in the first batch.
         // Move saga worker sessions to the end, after them closed and deleted sessions.
         sessions = sessions.OrderBy(s =>
         {
@@ -373,7 +373,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
             return SessionUserMetadata.IsSagaWorker(s.Metadata) ? 1 : 0;
         }).ToList();
 
-        // Step 4: SESSION-127 - Fetch first 50 sessions (deferred loading)
+        // Step 4: Fetch first 50 sessions (deferred loading)
         // Convention: `Archived` sessions do not expose a queue. The
         // repository-restore path legitimately leaves
         // PreviousQueueStatus=Executing on closed sessions so that the restore
