@@ -7,7 +7,7 @@ namespace CalsaBex.Tests;
 
 /// <summary>Write jobs the runtime sweep of the started host mended, called as the front end calls them.</summary>
 [Collection(HostCollection.Name)]
-public class Sweep2JobsTests(HostFixture host)
+public class SteamAndImageUploadJobsTests(HostFixture host)
 {
     [Fact]
     public async Task Steam_configuration_saved_over_grpc_keeps_the_fields_a_later_update_leaves_out()

@@ -16,7 +16,7 @@ using Xunit;
 namespace CalsaBex.Tests;
 
 [Collection(HostCollection.Name)]
-public class GameGrainsTests2(HostFixture host)
+public class DailyAchievementAndQuavazoGrainTests(HostFixture host)
 {
     private const string Achievements = "tallatia.hero.v1.HeroAchievementsService/";
 
