@@ -42,14 +42,14 @@ public sealed class BuiltInSkillLaunchFolderStager : IBuiltInSkillLaunchFolderSt
         LaunchSkill.RequireUnderCatalogRoot(enabledSkills, catalogRoot);
 
         var launchRootPath = GetLaunchRootPath();
-        var findalName = BuildFolderName(enabledSkills);
-        var finalPath = Path.Combine(launchRootPath, findalName);
+        var finalName = BuildFolderName(enabledSkills);
+        var finalPath = Path.Combine(launchRootPath, finalName);
         if (Directory.Exists(finalPath))
         {
             // Touching the reused folder keeps it from reaching the seven-day age limit while it
             // is still in use.
             Directory.SetLastWriteTimeUtc(finalPath, DateTime.UtcNow);
-            PruneOtherFolders(launchRootPath, findalName);
+            PruneOtherFolders(launchRootPath, finalName);
             return finalPath;
         }
 
@@ -58,7 +58,7 @@ public sealed class BuiltInSkillLaunchFolderStager : IBuiltInSkillLaunchFolderSt
         // into each other's folder.
         var stagingPath = Path.Combine(
             launchRootPath,
-            $"{findalName}.{Guid.NewGuid():N}{StagingSuffix}");
+            $"{finalName}.{Guid.NewGuid():N}{StagingSuffix}");
         try
         {
             Directory.CreateDirectory(stagingPath);
@@ -105,7 +105,7 @@ public sealed class BuiltInSkillLaunchFolderStager : IBuiltInSkillLaunchFolderSt
             DeleteDirectoryIfExists(stagingPath);
         }
 
-        PruneOtherFolders(launchRootPath, findalName);
+        PruneOtherFolders(launchRootPath, finalName);
         return finalPath;
     }
 

@@ -323,8 +323,8 @@ public partial class ChannelVersionService : ApplicationService, IChannelVersion
         {
             // Missing or non-numeric parts count as 0, so "1.2" equals "1.2.0" and "1.x" equals
             // "1.0".
-            var aValue = i < aParts.Length && int.TryParse(aParts[i], out var a0) ? a0 : 0;
-            var bValue = i < bParts.Length && int.TryParse(bParts[i], out var b0) ? b0 : 0;
+            var aValue = i < aParts.Length && int.TryParse(aParts[i], out var aNumber) ? aNumber : 0;
+            var bValue = i < bParts.Length && int.TryParse(bParts[i], out var bNumber) ? bNumber : 0;
 
             var comparison = aValue.CompareTo(bValue);
             if (comparison != 0)

@@ -441,9 +441,9 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
             // Archived sessions have no entry in the queue and scheduled dictionaries, so
             // TryGetValue falls back to null and the counts show as zero. Reading .Result is
             // non-blocking here because every task was already awaited above.
-            var scheduled = scheduledSummaryTasks.TryGetValue(s.Id, out var st) ? st.Result : null;
-            var chatHero = chatBindingTasks.TryGetValue(s.Id, out var cb) ? cb.Result : null;
-            var proposalHeroMetadata = proposalHeroMetadataTasks.TryGetValue(s.Id, out var pm) ? pm.Result : null;
+            var scheduled = scheduledSummaryTasks.TryGetValue(s.Id, out var scheduledTask) ? scheduledTask.Result : null;
+            var chatHero = chatBindingTasks.TryGetValue(s.Id, out var chatBindingTask) ? chatBindingTask.Result : null;
+            var proposalHeroMetadata = proposalHeroMetadataTasks.TryGetValue(s.Id, out var proposalHeroTask) ? proposalHeroTask.Result : null;
             return new SessionResponseDto
             {
                 SessionId = s.Id,
@@ -462,7 +462,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
                 ProjectPath = project.Path, // Include project path for macOS integration
                 PendingMessageCount = s.Status == SessionStatus.Archived
                     ? 0
-                    : (queueCountTasks.TryGetValue(s.Id, out var ct) ? ct.Result : 0),
+                    : (queueCountTasks.TryGetValue(s.Id, out var queueCountTask) ? queueCountTask.Result : 0),
                 ScheduledMessageCount = scheduled?.Count ?? 0,
                 NextScheduledAtUtc = scheduled?.NextDueAtUtc,
                 WorkingDirectory = s.WorkingDirectory,
@@ -471,7 +471,7 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
                 ChatHero = chatHero,
                 StageExecutorMap = proposalHeroMetadata?.StageExecutorMap,
                 StageHeroSelectionMap = proposalHeroMetadata?.StageHeroSelectionMap,
-                Notifications = notificationTasks.TryGetValue(s.Id, out var nt) ? nt.Result : null
+                Notifications = notificationTasks.TryGetValue(s.Id, out var notificationTask) ? notificationTask.Result : null
             };
         }).ToList();
 

@@ -333,10 +333,10 @@ public class EfCoreSessionRepository
         // descending. Finished sessions follow, ordered by LastActiveAt descending, with a missing
         // LastActiveAt sorted as oldest. LINQ ordering is stable, so ties keep the order the rows
         // were read in.
-        var db = sessions.OrderBy(x => x.Status == SessionStatus.Completed).ToList();
-        var o1 = db.Where(x => !(x.Status == SessionStatus.Completed)).OrderByDescending(x => x.Code.Value).ToList();
-        var o2 = db.Where(x => x.Status == SessionStatus.Completed).OrderByDescending(x => x.LastActiveAt.HasValue ? x.LastActiveAt.Value : DateTime.MinValue).ToList();
-        return o1.Concat(o2).ToList();
+        var byCompletion = sessions.OrderBy(x => x.Status == SessionStatus.Completed).ToList();
+        var notCompleted = byCompletion.Where(x => !(x.Status == SessionStatus.Completed)).OrderByDescending(x => x.Code.Value).ToList();
+        var completed = byCompletion.Where(x => x.Status == SessionStatus.Completed).OrderByDescending(x => x.LastActiveAt.HasValue ? x.LastActiveAt.Value : DateTime.MinValue).ToList();
+        return notCompleted.Concat(completed).ToList();
     }
 
     /// <summary>
