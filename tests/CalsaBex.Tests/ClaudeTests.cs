@@ -226,7 +226,7 @@ public class ClaudeTests
     [Fact]
     public void Shipped_prompts_load_for_every_scenario_and_render_with_their_parameters()
     {
-        var root = FindRepositoryPath("003_CalsaBexClaudeHelper", "Resources", "Prompts");
+        var root = FindRepositoryPath("src", "CalsaBex", "ClaudeHelper", "Resources", "Prompts");
         var loader = new FilePromptLoaderV2(
             NullLogger<FilePromptLoaderV2>.Instance,
             NullLoggerFactory.Instance,
@@ -359,7 +359,7 @@ public class ClaudeTests
         await using var services = BuildClaudeHelperServices(new()
         {
             ["AI:CliProcessOwnership:StateFilePath"] = stateFile,
-            ["Prompts:RootPath"] = FindRepositoryPath("003_CalsaBexClaudeHelper", "Resources", "Prompts"),
+            ["Prompts:RootPath"] = FindRepositoryPath("src", "CalsaBex", "ClaudeHelper", "Resources", "Prompts"),
         });
 
         await new PCodeClaudeHelperModule().OnApplicationInitializationAsync(new ApplicationInitializationContext(services));
