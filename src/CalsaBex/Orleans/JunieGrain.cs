@@ -459,14 +459,14 @@ public class JunieGrain(
             var textSnapshot = _completionTextBuffer.Length > 0
                 ? _completionTextBuffer.ToString()
                 : chunk.Content;
-            var suppressText = !_sawTextDeltaInCurrentTurn;
+            var shouldEmitCompletionContent = !_sawTextDeltaInCurrentTurn;
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
 
             return ExecutorResponseDebugMetadataMapper.Apply(new JunieResponse
             {
                 Type = ExecutorResponseType.Completion,
-                Content = suppressText ? textSnapshot : null,
+                Content = shouldEmitCompletionContent ? textSnapshot : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,
                 CompletionTokens = chunk.Usage?.CompletionTokens ?? 0,

@@ -586,14 +586,14 @@ public class PiGrain : Grain, IPiGrain, IExecutorStreamGrain
             // Set only when no text delta arrived this turn, so Done carries the buffered text
             // just when it was not already streamed; otherwise Content stays null to avoid
             // repeating it.
-            var hasBufferedText = !_sawTextDeltaInCurrentTurn;
+            var shouldEmitCompletionContent = !_sawTextDeltaInCurrentTurn;
             _completionTextBuffer.Clear();
             _sawTextDeltaInCurrentTurn = false;
 
             return ExecutorResponseDebugMetadataMapper.Apply(new PiResponse
             {
                 Type = ExecutorResponseType.Completion,
-                Content = hasBufferedText ? completeText : null,
+                Content = shouldEmitCompletionContent ? completeText : null,
                 PromptTokens = chunk.Usage?.PromptTokens ?? 0,
                 CachedPromptTokens = chunk.Usage?.CachedPromptTokens ?? 0,
                 CompletionTokens = chunk.Usage?.CompletionTokens ?? 0,
