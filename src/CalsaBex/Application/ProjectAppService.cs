@@ -139,8 +139,8 @@ public partial class ProjectAppService : ApplicationService, IProjectAppService
 			Name = project.Name,
 			Path = project.Path,
 			Description = project.Description,
-			CreationTime = (DateTime)project.CreationTime,
-			LastModificationTime = (DateTime?)project.LastModificationTime
+			CreationTime = project.CreationTime,
+			LastModificationTime = project.LastModificationTime
 		};
 	}
 

@@ -270,7 +270,7 @@ internal sealed class ExecutorGrainFactory : IExecutorGrainFactory
         => new()
         {
             MaxRetries = dto.MaxRetries,
-            Intervals = (IReadOnlyList<int>)dto.Intervals,
+            Intervals = dto.Intervals,
             TailDelaySeconds = dto.TailDelaySeconds
         };
 

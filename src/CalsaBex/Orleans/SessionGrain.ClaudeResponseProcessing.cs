@@ -226,7 +226,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
 
         foreach (var imageBlock in userMessage.ContentBlocks.OfType<ImageContentBlock>())
         {
-            var metadata = ((MessageContentBlock)imageBlock).Metadata;
+            var metadata = imageBlock.Metadata;
             var sessionId = ReadMetadataString(metadata, "sessionId");
             var imageId = ReadMetadataString(metadata, "imageId");
 

@@ -219,7 +219,7 @@ public static class ScheduledPlanScheduleCalculator
         // Integer division floors, and the +1 moves strictly past after. For example, first 09:00,
         // every 30 minutes, after 10:10: 70/30 = 2, plus 1 gives step 3, which is 10:30. When
         // after is exactly 10:00 the result is 10:30, not 10:00.
-        var stepsToMove = (long)((after - rule.FirstRunAt).Ticks / rule.Every.Ticks) + 1L;
+        var stepsToMove = ((after - rule.FirstRunAt).Ticks / rule.Every.Ticks) + 1L;
         var candidate = rule.FirstRunAt + TimeSpan.FromTicks(stepsToMove * rule.Every.Ticks);
         return candidate <= rule.WindowEnd ? candidate.ToUniversalTime() : null;
     }

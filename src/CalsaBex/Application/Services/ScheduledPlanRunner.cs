@@ -25,6 +25,6 @@ public sealed class ScheduledPlanRunner : IScheduledPlanRunner, ISingletonDepend
         string trigger,
         CancellationToken cancellationToken = default,
         string? confirmationSkippedReason = null) =>
-        ((IServiceProvider)_rootServiceProvider).RunInUoWAsync<IScheduledPlanExecutor, Models.SessionResponseDto>(executor =>
+        _rootServiceProvider.RunInUoWAsync<IScheduledPlanExecutor, Models.SessionResponseDto>(executor =>
             executor.RunAsync(plan, trigger, cancellationToken, confirmationSkippedReason));
 }

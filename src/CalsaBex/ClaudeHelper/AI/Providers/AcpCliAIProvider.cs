@@ -271,7 +271,7 @@ public abstract class AcpCliAIProvider<TOptions> : IAIProvider, IVersionedAIProv
             environment[key] = value;
         }
 
-        return (TOptions)(_seed with
+        return _seed with
         {
             ExecutablePath = ResolveExecutablePath(),
             WorkingDirectory = NormalizeOptional(request.WorkingDirectory) ?? NormalizeOptional(_config.WorkingDirectory),
@@ -280,7 +280,7 @@ public abstract class AcpCliAIProvider<TOptions> : IAIProvider, IVersionedAIProv
             StartupTimeout = _platformConfiguration.GetStartupTimeout(),
             EnvironmentVariables = environment,
             ExtraArguments = SplitArguments(_platformConfiguration.GetArguments()),
-        });
+        };
     }
 
     private static TokenUsage? ReadUsage(JsonElement content)
