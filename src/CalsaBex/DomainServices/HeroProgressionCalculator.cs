@@ -92,10 +92,9 @@ public static class HeroProgressionCalculator
         int toolCallCount,
         long totalTokens)
     {
-        var storedExperience = ConvertRawExperienceToStoredExperience(
+        return ConvertRawExperienceToStoredExperience(
             CalculateRawExperienceGain(toolCallCount, totalTokens),
             out _);
-        return storedExperience;
     }
 
     public static long CalculateRawExperienceGain(

@@ -1003,8 +1003,7 @@ public partial class AIGrain : Grain, IAIGrain
     {
         try
         {
-            var effectiveLocale = await _grainFactory.GetSystemConfigurationGrain().GetEffectiveAILanguageAsync();
-            return effectiveLocale;
+            return await _grainFactory.GetSystemConfigurationGrain().GetEffectiveAILanguageAsync();
         }
         catch (Exception ex)
         {

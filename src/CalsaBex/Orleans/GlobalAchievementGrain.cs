@@ -90,8 +90,7 @@ internal sealed class GlobalAchievementGrain : Grain, IGlobalAchievementGrain
         await EnsureInitializedAsync();
         await TryApplyActiveTurboEngineDlcAsync();
         await FlushPendingRewardGrantsAsync();
-        var snapshot = await BuildSnapshotAsync();
-        return snapshot;
+        return await BuildSnapshotAsync();
     }
 
     /// <summary>
@@ -163,12 +162,11 @@ internal sealed class GlobalAchievementGrain : Grain, IGlobalAchievementGrain
         // A default timestamp means the caller did not supply one, so the current time is used.
         // Local and unspecified kinds are converted to UTC.
         var occurredAt = NormalizeUtc(request.OccurredAtUtc == default ? DateTime.UtcNow : request.OccurredAtUtc);
-        var snapshot = await ApplyProgressCoreAsync(
+        return await ApplyProgressCoreAsync(
             achievementType,
             sourceDedupeKey,
             occurredAt,
             progressDelta: 1);
-        return snapshot;
     }
 
     /// <summary>
@@ -268,12 +266,11 @@ internal sealed class GlobalAchievementGrain : Grain, IGlobalAchievementGrain
         }
 
         var occurredAtUtc = NormalizeUtc(request.OccurredAtUtc == default ? DateTime.UtcNow : request.OccurredAtUtc);
-        var snapshot = await ApplyProgressCoreAsync(
+        return await ApplyProgressCoreAsync(
             achievementType,
             normalizedSourceDedupeKey,
             occurredAtUtc,
             progressDelta);
-        return snapshot;
     }
 
     /// <summary>
@@ -299,11 +296,10 @@ internal sealed class GlobalAchievementGrain : Grain, IGlobalAchievementGrain
         }
 
         var occurredAtUtc = NormalizeUtc(request.OccurredAtUtc == default ? DateTime.UtcNow : request.OccurredAtUtc);
-        var snapshot = await ApplyTokenConsumptionCoreAsync(
+        return await ApplyTokenConsumptionCoreAsync(
             normalizedSourceDedupeKey,
             occurredAtUtc,
             tokenCount);
-        return snapshot;
     }
 
     /// <summary>

@@ -1555,12 +1555,11 @@ internal sealed class HeroScenarioConfigurationGrain : Grain, IHeroScenarioConfi
         versions["fallback.emergency-team"] = _state.State.SpecialEmergencyTeam?.Version ?? 0;
         if (command?.ExpectedLive?.VersionsByKey == null || !VersionMapsEqual(command.ExpectedLive.VersionsByKey, versions))
             throw new InvalidOperationException("favorite-configuration-conflict");
-        var snapshot = new HeroScenarioFavoriteSnapshotState
+        return new HeroScenarioFavoriteSnapshotState
         {
             ScenarioHeroIdsByKey = _state.State.Entries.ToDictionary(x => x.Key, x => x.Value.Members.Select(GetHeroKey).ToList(), StringComparer.Ordinal),
             FallbackHeroIds = _state.State.SpecialEmergencyTeam?.Members.Select(GetHeroKey).ToList() ?? []
         };
-        return snapshot;
     }
 
     private HeroScenarioFavoriteState FindFavorite(string id)

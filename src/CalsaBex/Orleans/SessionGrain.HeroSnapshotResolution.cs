@@ -530,7 +530,6 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         }
 
         // Chat sessions without a normal execution hero fall back to the special emergency team
-        var emergencyContext = await ResolveSpecialEmergencyTeamExecutionContextAsync(preferredHeroId, token);
-        return emergencyContext;
+        return await ResolveSpecialEmergencyTeamExecutionContextAsync(preferredHeroId, token);
     }
 }

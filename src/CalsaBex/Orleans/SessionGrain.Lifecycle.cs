@@ -329,9 +329,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             throw new BadHttpRequestException($"Selected hero '{normalizedHeroId}' was not found.", StatusCodes.Status400BadRequest);
         }
 
-        var resolved = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async repo =>
+        return await _serviceProvider.RunInUoWAsync<SessionGrainDbService, ResolvedChatHero?>(async repo =>
             await repo.GetHeroChatHeroSummaryDtoAsync(heroId));
-        return resolved;
     }
 
     public override async Task OnActivateAsync(CancellationToken cancellationToken)

@@ -521,8 +521,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             await BroadcastSessionUpdatedAsync(session.Id);
         }
 
-        var detail = await GetSessionResponseAsync();
-        return detail;
+        return await GetSessionResponseAsync();
     }
 
     public async Task<SessionResponseDto> AddUserMetadataAsync(IReadOnlyDictionary<string, string> entries)
@@ -549,8 +548,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await EnsureStateInitializedAsync();
         var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteSessionAsync(_state.State.SessionId));
         await BroadcastSessionUpdatedAsync(session.Id);
-        var detail = await GetSessionResponseAsync();
-        return detail;
+        return await GetSessionResponseAsync();
     }
 
     public async Task DeleteAsync()
@@ -601,8 +599,7 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         await EnsureStateInitializedAsync();
         var session = await _serviceProvider.RunInUoWAsync(async (SessionGrainDbService s) => await s.CompleteManualDescriptionOptimizationAsync(_state.State.SessionId, optimizedDescription, previousStatus));
         await BroadcastSessionUpdatedAsync(_state.State.SessionId);
-        var detail = await GetSessionResponseAsync();
-        return detail;
+        return await GetSessionResponseAsync();
     }
 
     public async Task RecoverManualDescriptionOptimizationAsync(SessionStatus previousStatus)

@@ -194,11 +194,10 @@ public sealed class SessionCrudAppService : ISessionCrudAppService
     {
         try
         {
-            var response = await _proposalSessionCreationService.Value.CreateAsync(
+            return await _proposalSessionCreationService.Value.CreateAsync(
                 request,
                 CurrentUserId,
                 clientOrigin: clientOrigin);
-            return response;
         }
         catch (SessionCreationRequestException ex)
         {

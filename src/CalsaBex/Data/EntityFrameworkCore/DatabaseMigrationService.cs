@@ -57,9 +57,7 @@ public partial class DatabaseMigrationService : DomainService
             masked = Regex.Replace(masked, @"((?:Password|Pwd)\s*=\s*)([^;]+)", "$1****", RegexOptions.IgnoreCase);
         }
 
-        var result = masked;
-
-        return result;
+        return masked;
     }
 
     private async Task MigrateEfCoreAsync()

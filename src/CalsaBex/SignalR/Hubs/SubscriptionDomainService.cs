@@ -400,8 +400,7 @@ public partial class SubscriptionDomainService : ISubscriptionDomainService
     {
         if (ConnectionSubscriptions.TryRemove(connectionId, out var connectionSessions))
         {
-            var subscriptionCount = connectionSessions.Count;
-            return subscriptionCount;
+            return connectionSessions.Count;
         }
 
         return 0;

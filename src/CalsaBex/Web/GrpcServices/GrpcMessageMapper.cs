@@ -327,11 +327,10 @@ public sealed partial class GrpcMessageMapper
     {
         // "+05:30" matches because '+' is sixth from the end and ':' is third from the end;
         // strings of six characters or fewer only count if they end in 'Z'.
-        var offset = timestamp.EndsWith('Z') ||
+        return timestamp.EndsWith('Z') ||
             (timestamp.Length > 6 &&
                 (timestamp[^6] == '+' || timestamp[^6] == '-') &&
                 timestamp[^3] == ':');
-        return offset;
     }
 
     public TMessage ToMessageFromJson<TMessage>(string json)

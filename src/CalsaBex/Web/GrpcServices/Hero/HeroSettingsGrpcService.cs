@@ -21,16 +21,14 @@ public sealed class HeroSettingsGrpcService(
     public override async Task<GrpcContracts.GetHeroAvatarCatalogResponse> GetHeroAvatarCatalog(GrpcContracts.GetHeroAvatarCatalogRequest r, ServerCallContext context)
     {
         var token = context.CancellationToken;
-        var value = mapper.ToResponse<GrpcContracts.GetHeroAvatarCatalogResponse>(await catalog.GetCatalogAsync(token));
-        return value;
+        return mapper.ToResponse<GrpcContracts.GetHeroAvatarCatalogResponse>(await catalog.GetCatalogAsync(token));
     }
     public override async Task<GrpcContracts.SetAvatarPluginEnablementResponse> SetAvatarPluginEnablement(GrpcContracts.SetAvatarPluginEnablementRequest r, ServerCallContext context)
     {
         var token = context.CancellationToken;
         var body = Body<HeroAvatarPluginEnablementRequestDto>(r.Body);
         // Only CatalogKey and IsEnabled from the body are used.
-        var value = mapper.ToResponse<GrpcContracts.SetAvatarPluginEnablementResponse>(await catalog.SetPluginEnablementAsync(body.CatalogKey, body.IsEnabled, token));
-        return value;
+        return mapper.ToResponse<GrpcContracts.SetAvatarPluginEnablementResponse>(await catalog.SetPluginEnablementAsync(body.CatalogKey, body.IsEnabled, token));
     }
     public override async Task<GrpcContracts.UpdateAgentCliEnablementResponse> UpdateAgentCliEnablement(GrpcContracts.UpdateAgentCliEnablementRequest r, ServerCallContext context)
     {
@@ -66,8 +64,7 @@ public sealed class HeroSettingsGrpcService(
     {
         var token = context.CancellationToken;
         // Sync returns its mapped result without the compatibility pass.
-        var value = mapper.ToResponse<GrpcContracts.SyncHeroModelResponse>(await hero.SyncModelAsync(r.ModelId, Body<SyncHeroModelDto>(r.Body), token));
-        return value;
+        return mapper.ToResponse<GrpcContracts.SyncHeroModelResponse>(await hero.SyncModelAsync(r.ModelId, Body<SyncHeroModelDto>(r.Body), token));
     }
     public override async Task<GrpcContracts.DeleteHeroModelResponse> DeleteHeroModel(GrpcContracts.DeleteHeroModelRequest r, ServerCallContext context)
     {
