@@ -18,7 +18,7 @@ public class AIServiceSettings
     /// This timeout should be longer than the provider timeout to allow the provider to fail first with a more specific error.
     /// Default: 7200 seconds (120 minutes)
     /// </summary>
-    public int RequestTimeoutSeconds { get; set; } = 7200;
+    public int RequestTimeoutSeconds { get; set; } = DefaultRequestTimeoutSeconds;
 
     /// <summary>
     /// Gets or sets whether to automatically inject language preference instructions into prompts.

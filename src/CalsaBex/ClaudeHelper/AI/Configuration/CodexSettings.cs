@@ -241,7 +241,7 @@ public class CodexSettings
     /// Gets or sets the request timeout in seconds.
     /// Default value is 7200 seconds (120 minutes).
     /// </summary>
-    public int RequestTimeoutSeconds { get; set; } = 7200;
+    public int RequestTimeoutSeconds { get; set; } = DefaultRequestTimeoutSeconds;
 
     /// <summary>
     /// Gets or sets the connection string for the session-thread binding database.
