@@ -271,8 +271,8 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 // Snapshots and steer results return before this line, so only chunks passed to
                 // BuildChunkResponse are observed for statistics.
                 statisticsTracker.Observe(chunk);
-                var response2 = BuildChunkResponse(chunk, startedAt);
-                if (response2 is null)
+                var mappedResponse = BuildChunkResponse(chunk, startedAt);
+                if (mappedResponse is null)
                 {
                     continue;
                 }
@@ -283,7 +283,7 @@ public class OpenCodeGrain : Grain, IOpenCodeGrain, IExecutorStreamGrain
                 _state.State.MessageCount++;
                 _state.State.LastActivityAt = DateTime.UtcNow;
                 await _state.WriteStateAsync(runCancellationTokenSource.Token);
-                yield return response2;
+                yield return mappedResponse;
             }
 
             // The final drain catches questions resolved after the last chunk; without it those

@@ -19,8 +19,8 @@ internal static class SqliteGrainStorageExtensions
         // every shard component shares the same snapshot.
         services.AddGrainStorage(name, (sp, _) =>
         {
-            var optionsSnapshot = sp.GetRequiredService<IOptionsMonitor<SqliteGrainStorageOptions>>();
-            var options = optionsSnapshot.Get(name);
+            var optionsMonitor = sp.GetRequiredService<IOptionsMonitor<SqliteGrainStorageOptions>>();
+            var options = optionsMonitor.Get(name);
             var wrappedOptions = Options.Create(options);
             var shardSelector = sp.GetRequiredService<SqliteGrainShardRouter>();
             // The schema initializer and layout guard are passed explicitly so the connection
