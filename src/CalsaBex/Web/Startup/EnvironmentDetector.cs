@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CalsaBex.ClaudeHelper.Utils;
 
 namespace CalsaBex.Web.Startup;
 
@@ -146,7 +147,7 @@ public static class EnvironmentDetector
 
             foreach (var path in paths)
             {
-                if (path == "git") return IsOnPath(path); // In PATH
+                if (path == "git") return CommandUtil.ExecutableResolver.IsExecutableAvailable(path); // In PATH
                 if (File.Exists(path)) return true;
             }
 
@@ -175,7 +176,7 @@ public static class EnvironmentDetector
 
             foreach (var path in paths)
             {
-                if (path == "code") return IsOnPath(path); // In PATH
+                if (path == "code") return CommandUtil.ExecutableResolver.IsExecutableAvailable(path); // In PATH
                 if (File.Exists(path)) return true;
             }
 
@@ -185,27 +186,6 @@ public static class EnvironmentDetector
         {
             return false;
         }
-    }
-
-    /// <summary>
-    /// Checks whether an executable with the given name exists in a PATH directory
-    /// </summary>
-    private static bool IsOnPath(string name)
-    {
-        var pathVar = Environment.GetEnvironmentVariable("PATH");
-        if (string.IsNullOrEmpty(pathVar))
-            return false;
-
-        foreach (var dir in pathVar.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
-        {
-            if (File.Exists(Path.Combine(dir, name)))
-                return true;
-            if (OperatingSystem.IsWindows() &&
-                (File.Exists(Path.Combine(dir, name + ".exe")) || File.Exists(Path.Combine(dir, name + ".cmd"))))
-                return true;
-        }
-
-        return false;
     }
 
     /// <summary>
