@@ -717,8 +717,8 @@ public sealed class ProjectStandardWordsStore : IProjectStandardWordsStore, ISin
         string? schemaVersion,
         IReadOnlyList<ProjectStandardWordsEditableGroupDto> groups)
     {
-        // Groups are indexed by parent id so Build can recurse; a ParentId that matches no group
-        // id is never reached from the root and is left out of the written file.
+        // Groups are indexed by parent id so Build can recurse; validation has already refused a
+        // group that cannot be reached from the root.
         var byParent = groups.ToLookup(group => group.ParentId ?? string.Empty, StringComparer.OrdinalIgnoreCase);
         List<ProjectStandardWordsYamlGroup> Build(string? parentId)
         {
