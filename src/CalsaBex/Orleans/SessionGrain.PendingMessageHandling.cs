@@ -212,9 +212,9 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
         // 更新会话状态(处理中)
         try
         {
-            // If this transition fails, clients get a start-failure completion and the exception
-            // is rethrown. The slot and the active flag are not released in this catch; this
-            // happens before the try/finally below.
+            // If this transition fails, the session is released as in the finally below (active
+            // flag cleared, slot freed), clients get a start-failure completion and the exception
+            // is rethrown.
             var sessionUpdated = await _serviceProvider.RunInUoWAsync<SessionGrainDbService, bool>(async dbSvc =>
                 await handler.HandleStatusTransitionAsync(await dbSvc.SessionGrainGetAsync(sessionId), pendingMessage));
 
@@ -232,6 +232,8 @@ internal partial class SessionGrain : Grain, ISessionGrain, IResettableGrain, IE
             _logger.LogError(ex, "Failed to transition session {SessionId} status for message processing", sessionId.Value);
 
             // 确保不会留下半提交状态
+            await EnsureSessionReleasedAsync(sessionId);
+            await BroadcastSessionUpdatedAsync(sessionId);
             var dto = MessageCompletedDto.Create(sessionId, 0, executionRoute.ExecutorType);
             dto.RunId = run.RunId;
             dto.Error = $"Failed to start execution: {ex.Message}";
