@@ -14,10 +14,15 @@ using CalsaBex.HeroHistoryStorage.Infrastructure;
 using CalsaBex.HeroHistoryStorage.Options;
 using CalsaBex.HeroHistoryStorage.Repositories;
 using CalsaBex.HeroHistoryStorage.Routing;
+using CalsaBex.MessageStorage.Infrastructure;
+using CalsaBex.MessageStorage.Options;
+using CalsaBex.MessageStorage.Repositories;
+using CalsaBex.MessageStorage.Routing;
 using CalsaBex.QuavazoStatistics.Infrastructure;
 using CalsaBex.Models;
 using CalsaBex.QuavazoStatistics.Repositories;
 using CalsaBex.Telemetry;
+using LinqToDB;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -227,6 +232,35 @@ public class DataTests : IDisposable
         var item = Assert.Single(page.Items);
         Assert.Equal(HeroHistoryEventType.ActionCompleted, item.EventType);
         Assert.Equal(at.AddMinutes(1), item.OccurredAtUtc);
+    }
+
+    [Fact]
+    public async Task A_deleted_legacy_message_stays_deleted_after_its_session_is_compacted()
+    {
+        var options = Options.Create(new MessageStorageOptions { DirectoryPath = Path.Combine(_root, "messages"), UseWalMode = false });
+        var factory = new ShardedMessageConnectionFactory(
+            options,
+            new ShardedMessageSchemaInitializer(options, NullLogger<ShardedMessageSchemaInitializer>.Instance),
+            NullLogger<ShardedMessageConnectionFactory>.Instance);
+        var resolver = new SessionMessageShardResolver();
+        var store = new SqliteSessionMessageStore(factory, resolver, NullLogger<SqliteSessionMessageStore>.Instance);
+        var sessionId = SessionId.New();
+        var messageId = Guid.NewGuid();
+        await using (var db = await factory.CreateAsync(resolver.Resolve(sessionId)))
+        {
+            await db.InsertAsync(new SessionMessageRecord { Id = messageId.ToString("D"), SessionId = sessionId.Value, Timestamp = DateTime.UtcNow, CreationTime = DateTime.UtcNow });
+        }
+
+        // Metadata updates before the delete bring the session to the 100 events compaction needs.
+        await store.AppendEventsBatchAsync(Enumerable.Range(0, 99).Select(n => (SessionMessageEvent)new MetadataUpdatedEvent
+        {
+            EventId = Guid.NewGuid(), SessionId = sessionId, MessageId = messageId, Timestamp = DateTimeOffset.UtcNow, Metadata = new() { ["n"] = n }
+        }).ToList());
+        Assert.True(await store.DeleteMessageAsync(messageId));
+        await store.CompactSessionAsync(sessionId);
+
+        Assert.Empty(await store.FoldSessionMessagesAsync(sessionId));
+        Assert.Null(await store.GetMessageAsync(messageId));
     }
 
     [Theory]

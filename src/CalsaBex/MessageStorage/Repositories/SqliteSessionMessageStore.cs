@@ -321,9 +321,9 @@ public class SqliteSessionMessageStore : ISessionMessageStore
         CancellationToken cancellationToken)
     {
         var snapshot = await LoadSnapshotAsync(db, sessionId, cancellationToken);
-        // A snapshot already holds every message folded up to its sequence id, so its entries take
-        // priority. Legacy rows only fill in ids the snapshot lacks (TryAdd below). With no
-        // snapshot, legacy rows are the whole starting state.
+        // A snapshot is folded from the legacy rows and every event up to its sequence id, so it
+        // already covers the legacy rows, and one it lacks was deleted before compaction. Legacy
+        // rows are the starting state only when there is no snapshot.
         var state = snapshot?.Messages ?? new Dictionary<Guid, SessionMessage>();
         var legacyMessages = await LoadLegacyMessagesAsync(db, sessionId, cancellationToken);
 
@@ -332,13 +332,6 @@ public class SqliteSessionMessageStore : ISessionMessageStore
             foreach (var message in legacyMessages)
             {
                 state[message.Id] = message;
-            }
-        }
-        else
-        {
-            foreach (var message in legacyMessages)
-            {
-                state.TryAdd(message.Id, message);
             }
         }
 
