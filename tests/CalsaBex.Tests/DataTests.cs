@@ -235,6 +235,28 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public async Task Hero_history_queries_leave_one_pooled_connection_open_on_the_shard_file()
+    {
+        var options = Options.Create(new HeroHistoryStorageOptions { DirectoryPath = Path.Combine(_root, "history"), UseWalMode = false });
+        var factory = new ShardedHeroHistoryConnectionFactory(
+            options,
+            new ShardedHeroHistorySchemaInitializer(options, NullLogger<ShardedHeroHistorySchemaInitializer>.Instance),
+            NullLogger<ShardedHeroHistoryConnectionFactory>.Instance);
+        var resolver = new HeroHistoryShardResolver(NullLogger<HeroHistoryShardResolver>.Instance);
+        var repository = new SqliteHeroHistoryRepository(factory, resolver, NullLogger<SqliteHeroHistoryRepository>.Instance);
+
+        for (var query = 0; query < 5; query++)
+        {
+            await repository.QueryAsync(new HeroHistoryQuery { HeroId = "hero-1", PageSize = 10 });
+        }
+
+        // Disposing each query's context hands its connection back to the pool, so every query
+        // reuses the same open handle on the shard file.
+        var shardPath = factory.BuildShardPath(resolver.ResolveShardKey("hero-1"));
+        Assert.Single(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == shardPath);
+    }
+
+    [Fact]
     public async Task A_deleted_legacy_message_stays_deleted_after_its_session_is_compacted()
     {
         var options = Options.Create(new MessageStorageOptions { DirectoryPath = Path.Combine(_root, "messages"), UseWalMode = false });

@@ -8,7 +8,7 @@ namespace CalsaBex.HeroExecutionStatistics.Infrastructure;
 internal sealed class ShardedHeroExecutionStatisticsDbContext : DataConnection
 {
     public ShardedHeroExecutionStatisticsDbContext(SqliteConnection connection)
-        : base(new DataOptions().UseConnection(SQLiteTools.GetDataProvider(), connection))
+        : base(new DataOptions().UseConnection(SQLiteTools.GetDataProvider(), connection, disposeConnection: true))
     {
     }
 }

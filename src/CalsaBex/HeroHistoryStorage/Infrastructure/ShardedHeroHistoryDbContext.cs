@@ -15,7 +15,7 @@ class ShardedHeroHistoryDbContext : DataConnection
 
     public ShardedHeroHistoryDbContext(SqliteConnection connection)
         : base(new DataOptions()
-            .UseConnection(SQLiteTools.GetDataProvider(), connection))
+            .UseConnection(SQLiteTools.GetDataProvider(), connection, disposeConnection: true))
     {
     }
 }

@@ -8,7 +8,7 @@ namespace CalsaBex.HistoricalTimeline.Infrastructure;
 internal sealed class ShardedHistoricalTimelineDbContext : DataConnection
 {
     public ShardedHistoricalTimelineDbContext(SqliteConnection connection)
-        : base(new DataOptions().UseConnection(SQLiteTools.GetDataProvider(), connection))
+        : base(new DataOptions().UseConnection(SQLiteTools.GetDataProvider(), connection, disposeConnection: true))
     {
     }
 }
