@@ -14,10 +14,15 @@ using CalsaBex.HeroHistoryStorage.Infrastructure;
 using CalsaBex.HeroHistoryStorage.Options;
 using CalsaBex.HeroHistoryStorage.Repositories;
 using CalsaBex.HeroHistoryStorage.Routing;
+using CalsaBex.MessageStorage.Infrastructure;
+using CalsaBex.MessageStorage.Options;
+using CalsaBex.MessageStorage.Repositories;
+using CalsaBex.MessageStorage.Routing;
 using CalsaBex.QuavazoStatistics.Infrastructure;
 using CalsaBex.Models;
 using CalsaBex.QuavazoStatistics.Repositories;
 using CalsaBex.Telemetry;
+using LinqToDB;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -227,6 +232,57 @@ public class DataTests : IDisposable
         var item = Assert.Single(page.Items);
         Assert.Equal(HeroHistoryEventType.ActionCompleted, item.EventType);
         Assert.Equal(at.AddMinutes(1), item.OccurredAtUtc);
+    }
+
+    [Fact]
+    public async Task Hero_history_queries_leave_one_pooled_connection_open_on_the_shard_file()
+    {
+        var options = Options.Create(new HeroHistoryStorageOptions { DirectoryPath = Path.Combine(_root, "history"), UseWalMode = false });
+        var factory = new ShardedHeroHistoryConnectionFactory(
+            options,
+            new ShardedHeroHistorySchemaInitializer(options, NullLogger<ShardedHeroHistorySchemaInitializer>.Instance),
+            NullLogger<ShardedHeroHistoryConnectionFactory>.Instance);
+        var resolver = new HeroHistoryShardResolver(NullLogger<HeroHistoryShardResolver>.Instance);
+        var repository = new SqliteHeroHistoryRepository(factory, resolver, NullLogger<SqliteHeroHistoryRepository>.Instance);
+
+        for (var query = 0; query < 5; query++)
+        {
+            await repository.QueryAsync(new HeroHistoryQuery { HeroId = "hero-1", PageSize = 10 });
+        }
+
+        // Disposing each query's context hands its connection back to the pool, so every query
+        // reuses the same open handle on the shard file.
+        var shardPath = factory.BuildShardPath(resolver.ResolveShardKey("hero-1"));
+        Assert.Single(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == shardPath);
+    }
+
+    [Fact]
+    public async Task A_deleted_legacy_message_stays_deleted_after_its_session_is_compacted()
+    {
+        var options = Options.Create(new MessageStorageOptions { DirectoryPath = Path.Combine(_root, "messages"), UseWalMode = false });
+        var factory = new ShardedMessageConnectionFactory(
+            options,
+            new ShardedMessageSchemaInitializer(options, NullLogger<ShardedMessageSchemaInitializer>.Instance),
+            NullLogger<ShardedMessageConnectionFactory>.Instance);
+        var resolver = new SessionMessageShardResolver();
+        var store = new SqliteSessionMessageStore(factory, resolver, NullLogger<SqliteSessionMessageStore>.Instance);
+        var sessionId = SessionId.New();
+        var messageId = Guid.NewGuid();
+        await using (var db = await factory.CreateAsync(resolver.Resolve(sessionId)))
+        {
+            await db.InsertAsync(new SessionMessageRecord { Id = messageId.ToString("D"), SessionId = sessionId.Value, Timestamp = DateTime.UtcNow, CreationTime = DateTime.UtcNow });
+        }
+
+        // Metadata updates before the delete bring the session to the 100 events compaction needs.
+        await store.AppendEventsBatchAsync(Enumerable.Range(0, 99).Select(n => (SessionMessageEvent)new MetadataUpdatedEvent
+        {
+            EventId = Guid.NewGuid(), SessionId = sessionId, MessageId = messageId, Timestamp = DateTimeOffset.UtcNow, Metadata = new() { ["n"] = n }
+        }).ToList());
+        Assert.True(await store.DeleteMessageAsync(messageId));
+        await store.CompactSessionAsync(sessionId);
+
+        Assert.Empty(await store.FoldSessionMessagesAsync(sessionId));
+        Assert.Null(await store.GetMessageAsync(messageId));
     }
 
     [Theory]
