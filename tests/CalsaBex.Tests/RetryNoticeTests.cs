@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using CalsaBex.Application.Contracts.Dto;
 using CalsaBex.Application.Services;
+using CalsaBex.ClaudeHelper.AI.Providers;
 using CalsaBex.HttpApi.GrpcContracts.Session.V1;
 using CalsaBex.Models;
 using CalsaBex.Orleans;
@@ -26,6 +27,35 @@ public class RetryNoticeTests(HostFixture host)
         Assert.Equal(MessageType.Result, completion!.Type);
         Assert.Equal("the whole answer", Assert.IsType<ResultContentBlock>(Assert.Single(completion.ContentBlocks)).Result);
         Assert.Equal(MessageType.Assistant, status!.Type);
+    }
+
+    [Fact]
+    public async Task A_provider_that_answers_and_then_fails_on_every_attempt_is_retried_no_more_than_max_retries_times()
+    {
+        var attempts = 0;
+        async IAsyncEnumerable<string> Attempt(string prompt)
+        {
+            attempts++;
+            yield return "partial answer";
+            await Task.Yield();
+            yield return "rate limited";
+        }
+        var kinds = new List<ProviderErrorAutoRetryCoordinator.ProviderErrorAutoRetryEventKind>();
+        using (ProviderErrorAutoRetryCoordinator.PushDelayOverride((_, _) => Task.CompletedTask))
+        {
+            await foreach (var retryEvent in ProviderErrorAutoRetryCoordinator.ExecuteWithEventsAsync(
+                "answer", ProviderErrorAutoRetryExecutionSnapshot.Normalize(true, "ClaudeCodeCli", 2, [1, 1], 1), Attempt,
+                message => new(IsTerminalMessage: false, IsRetryableTerminalFailure: message == "rate limited", MarksOriginalPromptAccepted: true),
+                _ => true, CancellationToken.None))
+            {
+                kinds.Add(retryEvent.Kind);
+                if (attempts > 10) break;
+            }
+        }
+
+        // The first attempt and two retries run; the third failure ends the run as exhausted.
+        Assert.Equal(3, attempts);
+        Assert.Equal(ProviderErrorAutoRetryCoordinator.ProviderErrorAutoRetryEventKind.Exhausted, kinds[^2]);
     }
 
     [Fact]

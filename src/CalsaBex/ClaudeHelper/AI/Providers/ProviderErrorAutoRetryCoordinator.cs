@@ -179,13 +179,12 @@ internal static class ProviderErrorAutoRetryCoordinator
                 }
 
                 // Recovered is reported once per attempt, just before the first non-failure
-                // message after a retry. attempt is reset to 0 so a later failure in the same run
-                // starts counting again from 1.
+                // message after a retry. attempt is not reset, so a later failure in the same run
+                // goes on counting toward MaxRetries.
                 if (attempt > 0 && !recoveredEventYielded)
                 {
                     recoveredEventYielded = true;
                     var recoveredAttempt = attempt;
-                    attempt = 0;
                     yield return ProviderErrorAutoRetryEvent<TMessage>.Recovered(
                         snapshot.CliKey,
                         recoveredAttempt,
