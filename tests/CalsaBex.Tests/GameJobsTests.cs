@@ -123,6 +123,23 @@ public sealed class GameJobsTests
     }
 
     [Fact]
+    public async Task A_token_total_retried_after_its_achievement_call_failed_is_counted_once()
+    {
+        var counter = new MemoryState<GlobalCounterState>(new GlobalCounterState());
+        var grains = Stub<IGrainFactory>.Create();
+        var grain = new GlobalCounterGrain(NullLogger<GlobalCounterGrain>.Instance, counter, grains);
+        var tokens = new GlobalCounterMutation { Metric = "tokenTotal", Delta = 5, DedupeKey = "turn-1", OccurredAtUtc = DateTime.UtcNow };
+
+        // No achievement grain is handed out yet, so the first call throws; the retry reaches one.
+        await Assert.ThrowsAnyAsync<Exception>(() => grain.IncrementAsync(tokens));
+        ((Stub<IGrainFactory>)(object)grains).Grains[typeof(IGlobalAchievementGrain)] = new GlobalAchievementGrain(NullLogger<GlobalAchievementGrain>.Instance,
+            Stub<IMessageService>.Create(), Stub<IGrainFactory>.Create(), new MemoryState<GlobalAchievementState>(new GlobalAchievementState()));
+        await grain.IncrementAsync(tokens);
+
+        Assert.Equal(5, counter.State.TokenTotal);
+    }
+
+    [Fact]
     public async Task Viewer_presence_mints_a_reached_milestone_once_and_a_hidden_tab_earns_nothing()
     {
         var now = DateTime.UtcNow;

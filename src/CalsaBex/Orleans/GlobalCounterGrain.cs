@@ -69,11 +69,11 @@ internal sealed class GlobalCounterGrain : Grain, IGlobalCounterGrain
         }
 
         var occurredAtUtc = NormalizeTimestamp(mutation.OccurredAtUtc);
-        // The counter changes before the achievement call. The key is recorded and state is
-        // written only after that call returns, so if it throws, the key is not persisted and the
-        // same key is not treated as a duplicate on retry.
-        ApplyMetric(metric, mutation.Delta);
+        // The counter changes, the key is recorded and state is written only after the
+        // achievement call returns, so if it throws, nothing is applied and a retry with the same
+        // key is counted once.
         await ProjectAchievementsAsync(metric, dedupeKey, mutation.Delta, occurredAtUtc);
+        ApplyMetric(metric, mutation.Delta);
         _state.State.LastUpdatedUtc = occurredAtUtc;
         _state.State.RecentDedupeKeys[dedupeKey] = occurredAtUtc;
         // Trim before writing so the persisted dictionary never holds more than
