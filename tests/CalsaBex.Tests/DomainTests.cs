@@ -241,6 +241,14 @@ public class DomainTests
     }
 
     [Fact]
+    public void Image_compression_has_no_candidate_tools_for_a_missing_content_type()
+    {
+        IImageCompressionToolResolver resolver = new ImageCompressionToolResolver();
+
+        Assert.Empty(resolver.ResolveCandidates(null));
+    }
+
+    [Fact]
     public async Task Session_workspace_is_a_worktree_on_its_own_branch_and_deleting_it_keeps_the_branch()
     {
         var root = Directory.CreateTempSubdirectory("workspace-").FullName;

@@ -98,9 +98,9 @@ public class ImageCompressionToolResolver : IImageCompressionToolResolver
 
     private readonly ConcurrentDictionary<string, string?> _executableCache = new(StringComparer.OrdinalIgnoreCase);
 
-    public IReadOnlyList<ImageCompressionTool> ResolveCandidates(string contentType)
+    public IReadOnlyList<ImageCompressionTool> ResolveCandidates(string? contentType)
     {
-        if (!ToolMatrix.TryGetValue(contentType, out var definitions))
+        if (contentType is null || !ToolMatrix.TryGetValue(contentType, out var definitions))
         {
             return Array.Empty<ImageCompressionTool>();
         }
