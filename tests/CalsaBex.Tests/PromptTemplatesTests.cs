@@ -1,5 +1,6 @@
 using CalsaBex.Application.Contracts.Dto.ScopeSuggestion;
 using CalsaBex.ClaudeHelper.AI.Prompts;
+using CalsaBex.ClaudeHelper.Prompts;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -41,5 +42,15 @@ public class PromptTemplatesTests(HostFixture host)
 
         Assert.Contains("True or False quiz", title);
         Assert.Contains("TrueType fonts", title);
+    }
+
+    [Fact]
+    public void Eq_as_an_if_condition_renders_the_else_branch_for_unequal_values()
+    {
+        var renderer = host.Services.GetRequiredService<HandlebarsTemplateRenderer>();
+
+        var output = renderer.Render("{{#if (eq a b)}}same{{else}}different{{/if}} {{eq a a}}", new Dictionary<string, object?> { ["a"] = "x", ["b"] = "y" });
+
+        Assert.Equal("different true", output);
     }
 }

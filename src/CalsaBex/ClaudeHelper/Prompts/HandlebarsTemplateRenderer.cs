@@ -228,17 +228,16 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
     private void RegisterCustomHelpers()
     {
         // Comparison helpers
-        _handlebarsContext.RegisterHelper("eq", (writer, context, arguments) =>
+        _handlebarsContext.RegisterHelper("eq", (context, arguments) =>
         {
             if (arguments.Length < 2)
             {
-                return;
+                return null;
             }
 
-            // Writes "true" or "false" as text, so the output is a string, not a boolean usable by
-            // block helpers; fewer than two arguments write nothing.
-            writer.WriteSafeString(Equals(arguments[0], arguments[1])
-                .ToString().ToLowerInvariant());
+            // Returns a boolean, so block helpers such as if can use it as a condition; written out
+            // it prints lowercase true or false. Fewer than two arguments write nothing.
+            return Equals(arguments[0], arguments[1]);
         });
 
         _handlebarsContext.RegisterHelper("not", (writer, context, arguments) =>
