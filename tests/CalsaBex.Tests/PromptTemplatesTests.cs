@@ -45,12 +45,12 @@ public class PromptTemplatesTests(HostFixture host)
     }
 
     [Fact]
-    public void Eq_as_an_if_condition_renders_the_else_branch_for_unequal_values()
+    public void Eq_and_not_as_if_conditions_render_the_branch_their_result_picks()
     {
         var renderer = host.Services.GetRequiredService<HandlebarsTemplateRenderer>();
 
-        var output = renderer.Render("{{#if (eq a b)}}same{{else}}different{{/if}} {{eq a a}}", new Dictionary<string, object?> { ["a"] = "x", ["b"] = "y" });
+        var output = renderer.Render("{{#if (eq a b)}}same{{else}}different{{/if}} {{eq a a}} {{#if (not a)}}empty{{else}}set{{/if}} {{not a}}", new Dictionary<string, object?> { ["a"] = "x", ["b"] = "y" });
 
-        Assert.Equal("different true", output);
+        Assert.Equal("different true set false", output);
     }
 }

@@ -240,7 +240,7 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
             return Equals(arguments[0], arguments[1]);
         });
 
-        _handlebarsContext.RegisterHelper("not", (writer, context, arguments) =>
+        _handlebarsContext.RegisterHelper("not", (context, arguments) =>
         {
             if (arguments.Length > 0)
             {
@@ -270,8 +270,10 @@ public class HandlebarsTemplateRenderer : ITemplateRenderer
                     result = false;
                 }
 
-                writer.WriteSafeString(result.ToString().ToLowerInvariant());
+                return result;
             }
+
+            return null;
         });
 
         _handlebarsContext.RegisterHelper("formatDate", (writer, context, arguments) =>
