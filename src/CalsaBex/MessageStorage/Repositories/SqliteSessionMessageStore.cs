@@ -325,11 +325,10 @@ public class SqliteSessionMessageStore : ISessionMessageStore
         // already covers the legacy rows, and one it lacks was deleted before compaction. Legacy
         // rows are the starting state only when there is no snapshot.
         var state = snapshot?.Messages ?? new Dictionary<Guid, SessionMessage>();
-        var legacyMessages = await LoadLegacyMessagesAsync(db, sessionId, cancellationToken);
 
         if (snapshot is null)
         {
-            foreach (var message in legacyMessages)
+            foreach (var message in await LoadLegacyMessagesAsync(db, sessionId, cancellationToken))
             {
                 state[message.Id] = message;
             }
