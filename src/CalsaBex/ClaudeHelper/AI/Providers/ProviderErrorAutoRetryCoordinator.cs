@@ -184,10 +184,9 @@ internal static class ProviderErrorAutoRetryCoordinator
                 if (attempt > 0 && !recoveredEventYielded)
                 {
                     recoveredEventYielded = true;
-                    var recoveredAttempt = attempt;
                     yield return ProviderErrorAutoRetryEvent<TMessage>.Recovered(
                         snapshot.CliKey,
-                        recoveredAttempt,
+                        attempt,
                         snapshot.MaxRetries,
                         evaluation);
                 }
