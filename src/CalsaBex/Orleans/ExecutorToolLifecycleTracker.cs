@@ -20,7 +20,7 @@ public sealed class ExecutorToolLifecycleTracker
     [SuppressMessage("Compatibility", "MEAI035:AIToolCallLifecycleStatus is experimental in this compatibility-adapter convergence wave", Justification = "Compatibility adapters must handle the experimental lifecycle field until all reviewed providers expose only completed/failed tool call deltas.")]
     public ExecutorToolLifecycleStatus ResolveStatus(AIToolCallLifecycleStatus? sourceStatus)
     {
-        // Null and any unrecognised status map to Started, so unknown lifecycle values are treated
+        // Null and any unrecognised status map to Running, so unknown lifecycle values are treated
         // as in progress.
         return sourceStatus switch
         {
@@ -43,7 +43,7 @@ public sealed class ExecutorToolLifecycleTracker
             return true;
         }
 
-        // Refresh lets a running call repeat Started, but nothing is applied after it reaches
+        // Accept lets a running call repeat Running, but nothing is applied after it reaches
         // Completed or Failed.
         if (_repeatedRunningPolicy == ExecutorToolRepeatedRunningPolicy.Accept)
         {
@@ -57,8 +57,8 @@ public sealed class ExecutorToolLifecycleTracker
                 or ExecutorToolLifecycleStatus.Failed;
         }
 
-        // Without Refresh, repeated identical states are dropped and only a transition out of
-        // Started is allowed, so Completed to Failed is rejected.
+        // Under Drop, repeated identical states are dropped and only a transition out of
+        // Running is allowed, so Completed to Failed is rejected.
         if (currentStatus == nextStatus)
         {
             return false;
